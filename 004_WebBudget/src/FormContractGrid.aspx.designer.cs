@@ -1,0 +1,4 @@
+public partial class FormContractGrid
+{
+  protected global::System.Web.UI.HtmlControls.HtmlForm formContractGrid;
+}

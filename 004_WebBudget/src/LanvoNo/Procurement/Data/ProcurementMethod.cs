@@ -1,0 +1,17 @@
+namespace LanvoNo.Procurement.Data {
+	/// <summary>
+	/// Numeric values are explicit and start at 1, so members keep their values if reordered.
+	/// </summary>
+	public enum ProcurementMethod {
+		PublicTender = 1,
+		PrivateTender = 2,
+		PublicAuction = 3,
+		PrivateAuction = 4,
+		EPublicAuction = 5,
+		RequestQuotation = 6,
+		SupplierPreselection = 7,
+		UrgentRequestQuotation = 8,
+		SingleSupplier = 9,
+		StockExchange = 10,
+	}
+}

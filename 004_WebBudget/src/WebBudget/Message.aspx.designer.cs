@@ -1,0 +1,7 @@
+namespace WebBudget
+{
+  public partial class Message
+  {
+    protected global::System.Web.UI.HtmlControls.HtmlForm Form1;
+  }
+}

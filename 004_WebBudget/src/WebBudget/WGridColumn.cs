@@ -1,0 +1,16 @@
+using System;
+using System.Data;
+using System.Web.UI;
+
+namespace WebBudget
+{
+	/// <summary>
+	/// Колонки в том или ином Grid.
+	/// Класс создан для создания контролов в БД.
+	/// </summary>
+	[Serializable]
+	public class WGridColumn : ControlTemplate
+	{
+		public WGridColumn(DataRow dataRow): base(dataRow) {}
+	}
+}
