@@ -1,0 +1,114 @@
+// Stand-in for the Budget-KS SQL Server database: the program's start. It makes an SQLite database
+// from the seed, keeps the seed's procedure bodies and serves TDS on 127.0.0.1 (a thread a connection).
+//   mono BudgetKsServer.exe --port <p> --seed stubs/BudgetKsServer/seed.sql --log <file>
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Mono.Data.Sqlite;
+
+namespace BudgetKsServer;
+
+static class Program
+{
+    public static readonly Dictionary<string, ProcDef> Procs = new Dictionary<string, ProcDef>();
+    static string dbPath, connString;
+    static TextWriter log;
+    static readonly object logLock = new object();
+
+    static int Main(string[] args)
+    {
+        int port = 0; string seed = null, logPath = null;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--port") port = int.Parse(args[i + 1]);
+            else if (args[i] == "--seed") seed = args[i + 1];
+            else if (args[i] == "--log") logPath = args[i + 1];
+        }
+        if (port <= 0 || seed == null)
+        {
+            Console.Error.WriteLine("usage: mono BudgetKsServer.exe --port <p> --seed <seed.sql> [--log <file>]");
+            return 2;
+        }
+        log = logPath != null ? (TextWriter)new StreamWriter(logPath, true) : Console.Out;
+        dbPath = Path.Combine(Path.GetTempPath(), "budgetks-" + System.Diagnostics.Process.GetCurrentProcess().Id + ".db");
+        foreach (var f in Directory.GetFiles(Path.GetTempPath(), "budgetks-*.db*")) // left by a killed run
+        {
+            var pid = Regex.Match(Path.GetFileName(f), @"\d+").Value;
+            if (!Directory.Exists("/proc/" + pid)) try { File.Delete(f); } catch (Exception) { }
+        }
+        Cleanup();
+        connString = "Data Source=" + dbPath + ";Version=3";
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => Cleanup();
+        Console.CancelKeyPress += (s, e) => Cleanup();
+        try { LoadSeed(seed); }
+        catch (Exception e) { Console.Error.WriteLine("seed " + seed + ": " + e.Message); Cleanup(); return 1; }
+        var listener = new TcpListener(IPAddress.Loopback, port);
+        listener.Start();
+        Log("listening on 127.0.0.1:" + port + " (seed " + seed + ", " + Procs.Count + " procedures)");
+        Console.WriteLine("BudgetKsServer listening on 127.0.0.1:" + port);
+        int n = 0;
+        while (true)
+        {
+            var c = listener.AcceptTcpClient();
+            var s = new Session(c, Interlocked.Increment(ref n));
+            new Thread(s.Serve) { IsBackground = true }.Start();
+        }
+    }
+
+    static void Cleanup()
+    {
+        foreach (var f in new[] { dbPath, dbPath + "-wal", dbPath + "-shm", dbPath + "-journal" })
+            try { File.Delete(f); } catch (Exception) { }
+    }
+
+    public static SqliteConnection Open()
+    {
+        var c = new SqliteConnection(connString);
+        c.Open();
+        using (var cmd = c.CreateCommand()) { cmd.CommandText = "PRAGMA busy_timeout=10000"; cmd.ExecuteScalar(); }
+        return c;
+    }
+
+    public static void Log(string s)
+    {
+        lock (logLock) { log.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + s.Replace("\r", " ").Replace("\n", " ")); log.Flush(); }
+    }
+
+    // Blocks split by GO lines: CREATE PROCEDURE blocks are kept, the rest run on SQLite as written.
+    static void LoadSeed(string path)
+    {
+        using (var db = Open())
+        {
+            using (var cmd = db.CreateCommand()) { cmd.CommandText = "PRAGMA journal_mode=WAL"; cmd.ExecuteScalar(); }
+            foreach (var block in Regex.Split(File.ReadAllText(path), @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+            {
+                var sig = SqlText.Sig(SqlText.Tokenize(block));
+                if (sig.Count == 0) continue;
+                if (sig.Count > 2 && sig[0].Is("CREATE") && (sig[1].Is("PROC") || sig[1].Is("PROCEDURE")))
+                {
+                    var p = ProcDef.Parse(block);
+                    Runner.CheckLicence(p.Name);
+                    Procs[SqlText.ProcKey(p.Name)] = p;
+                    continue;
+                }
+                using (var cmd = db.CreateCommand()) { cmd.CommandText = block; cmd.ExecuteNonQuery(); }
+            }
+        }
+    }
+
+    public static bool CheckLogin(string user, string password)
+    {
+        using (var db = Open())
+        using (var cmd = db.CreateCommand())
+        {
+            cmd.CommandText = "SELECT password FROM stub_logins WHERE lower(name) = lower(@n)";
+            cmd.Parameters.Add(new SqliteParameter("@n", user));
+            var v = cmd.ExecuteScalar();
+            return v != null && !(v is DBNull) && (string)v == password;
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    /// <summary>
+    /// Starts the site once per run as start.sh does (the database stand-in, fastcgi-mono-server4
+    /// and nginx) on free loopback ports, and talks to it over HTTP with one cookie jar.
+    /// </summary>
+    public sealed class SiteFixture : IDisposable
+    {
+        public static readonly string RepoRoot = FindRepoRoot();
+        public readonly string RunDir = Path.Combine(Path.GetTempPath(), "webbudget-tests-" + Guid.NewGuid().ToString("N"));
+        public readonly int HttpPort = FreePort(), DbPort = FreePort();
+        private readonly Process site;
+        private HttpClient client = NewClient();
+
+        public SiteFixture()
+        {
+            var start = new ProcessStartInfo("setsid", "bash start.sh")
+            {
+                WorkingDirectory = RepoRoot, UseShellExecute = false,
+                RedirectStandardOutput = true, RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["NO_BUILD"] = "1";
+            start.EnvironmentVariables["RUN_DIR"] = RunDir;
+            start.EnvironmentVariables["HTTP_PORT"] = HttpPort.ToString();
+            start.EnvironmentVariables["FCGI_PORT"] = FreePort().ToString();
+            start.EnvironmentVariables["DB_PORT"] = DbPort.ToString();
+            site = Process.Start(start);
+            site.OutputDataReceived += (s, e) => { };
+            site.ErrorDataReceived += (s, e) => { };
+            site.BeginOutputReadLine();
+            site.BeginErrorReadLine();
+            // The first request compiles the pages, which takes Mono a while.
+            var until = DateTime.Now.AddMinutes(4);
+            while (true)
+            {
+                try
+                {
+                    if (Get("LogIn.aspx").StatusCode == HttpStatusCode.OK) break;
+                }
+                catch (Exception) when (DateTime.Now < until) { }
+                if (DateTime.Now >= until || site.HasExited)
+                    throw new InvalidOperationException("the site did not start; see " + RunDir);
+                Thread.Sleep(1000);
+            }
+        }
+
+        public string BaseUrl => "http://127.0.0.1:" + HttpPort + "/";
+
+        /// <summary>A new browser session: the cookies so far are dropped.</summary>
+        public void NewSession() { client.Dispose(); client = NewClient(); }
+
+        public HttpResponseMessage Get(string path) => client.GetAsync(BaseUrl + path).Result;
+
+        public string GetText(string path) => Get(path).Content.ReadAsStringAsync().Result;
+
+        /// <summary>
+        /// Posts a page's form back as a browser would: the page's hidden fields (view state and
+        /// the like) with the given values.
+        /// </summary>
+        public HttpResponseMessage PostBack(string path, IDictionary<string, string> values)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(GetText(path), "<input[^>]*type=\"hidden\"[^>]*>", RegexOptions.IgnoreCase))
+            {
+                var name = Regex.Match(m.Value, "name=\"([^\"]*)\"").Groups[1].Value;
+                if (name.Length > 0)
+                    fields[name] = WebUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+            }
+            foreach (var v in values) fields[v.Key] = v.Value;
+            return client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(fields)).Result;
+        }
+
+        public string Log(string name) => File.ReadAllText(Path.Combine(RunDir, name));
+
+        public void Dispose()
+        {
+            client.Dispose();
+            if (!site.HasExited)
+            {
+                Process.Start("kill", "-TERM -- -" + site.Id).WaitForExit();
+                site.WaitForExit(20000);
+            }
+            Process.Start("pkill", "-f " + RunDir).WaitForExit();
+        }
+
+        private static HttpClient NewClient() =>
+            new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true })
+            { Timeout = TimeSpan.FromMinutes(3) };
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private static string FindRepoRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "WebBudget.sln"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+    }
+
+    [CollectionDefinition("site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture> { }
+}
