@@ -1,9 +1,6 @@
 using Allabex.Core;
 using Allabex.Core.DomainObjects.DataHelpers;
-using Allabex.Core.DomainObjects.Extensions;
 using Allabex.Core.DomainObjects.Nodes;
-using Allabex.Meta.Diagnostics;
-using Allabex.Meta.Report;
 using Newtonsoft.Json;
 using System;
 using System.Data.SqlClient;
@@ -11,7 +8,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using WebBudget;
-using WebBudget.App_Code.WebSigner;
 
 public partial class FormShowMessage : System.Web.UI.Page
 {

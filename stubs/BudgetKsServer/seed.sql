@@ -24,29 +24,42 @@ INSERT INTO stub_logins VALUES ('budget', 'budget');
 INSERT INTO stub_logins VALUES ('admin', 'admin');
 GO
 
--- A table of every answered type, to prove the server.
-CREATE TABLE stub_types (
-  id INTEGER PRIMARY KEY, i int, b bigint, s smallint, t tinyint, f bit, d decimal(18,2), m money,
-  fl float, r real, dt datetime, nv nvarchar(100), v varchar(50), nt ntext, vb varbinary(50), g uniqueidentifier);
-INSERT INTO stub_types VALUES (1, 42, 9000000000, 7, 200, 1, 1234.56, 99.9901, 2.5, 1.25,
-  '2024-01-15 10:30:00', 'Бюджет', 'budget', 'long text', x'0102FF', '0f8fad5b-d9cb-469f-a165-70867728950e');
-INSERT INTO stub_types VALUES (2, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL);
+-- Sign-in (issue 6): the users of the database, their settings and the database version that
+-- WebBudget.UserID reads after signing in with the user's own login (web_get_user_info), and the
+-- password/client-info check that LoginManager calls through RegistrationAdapter.AdminCheckPwl
+-- (admin_check_pwl). The logins themselves are stub_logins (budget/budget, admin/admin).
+
+-- Database users: uid is what the pages put into "select gid from sysusers where uid=..".
+CREATE TABLE sysusers (uid int PRIMARY KEY, gid int NOT NULL, name nvarchar(128) NOT NULL COLLATE NOCASE);
+INSERT INTO sysusers VALUES (1, 0, 'dbo');
+INSERT INTO sysusers VALUES (5, 0, 'budget');
+INSERT INTO sysusers VALUES (6, 0, 'admin');
 GO
 
-CREATE TABLE stub_items (id INTEGER PRIMARY KEY, name nvarchar(50) NOT NULL, amount decimal(18,2) NOT NULL, created datetime);
-INSERT INTO stub_items (name, amount, created) VALUES ('Salaries', 1500.00, '2024-01-10 00:00:00');
-INSERT INTO stub_items (name, amount, created) VALUES ('Rent', 700.50, '2024-01-11 00:00:00');
-INSERT INTO stub_items (name, amount, created) VALUES ('Supplies', 120.25, '2024-01-12 00:00:00');
+-- Per-user settings of the web client: adm 1 = administrator of the complex; control_panel_type
+-- 0 = pda.ControlPanel.aspx, otherwise pda.ControlPanel1.aspx.
+CREATE TABLE web_user_info (uid int PRIMARY KEY, adm int NOT NULL, control_panel_type int NOT NULL);
+INSERT INTO web_user_info VALUES (5, 0, 0);
+INSERT INTO web_user_info VALUES (6, 1, 0);
 GO
 
--- Adds an item; @id answers its new id, the return value is the number of items.
-CREATE PROCEDURE stub_add_item @name nvarchar(50), @amount decimal(18,2), @id int OUTPUT AS
-INSERT INTO stub_items (name, amount, created) VALUES (@name, @amount, getdate())
-SET @id = SCOPE_IDENTITY()
-RETURN (SELECT count(*) FROM stub_items)
+-- Version of the Budget-KS database; LoginManager accepts a database whose major.minor is 13.1.
+CREATE TABLE db_version (version varchar(20) NOT NULL);
+INSERT INTO db_version VALUES ('13.1.1.6515');
 GO
 
--- Items of at least @min.
-CREATE PROCEDURE stub_items_over @min decimal(18,2) = 0 AS
-SELECT id, name, amount FROM stub_items WHERE amount >= @min ORDER BY id
+-- The signed-in user: uid, adm, control_panel_type, db_version (no row: not a user of the database).
+CREATE PROCEDURE web_get_user_info @cLogin nvarchar(128) AS
+SELECT u.uid AS uid, i.adm AS adm, i.control_panel_type AS control_panel_type,
+  (SELECT version FROM db_version) AS db_version
+FROM sysusers u LEFT JOIN web_user_info i ON i.uid = u.uid
+WHERE u.name = @cLogin
+GO
+
+-- Password and client-info check: @nMode 1 client info on sign-in (@cParam1 = login),
+-- 2 change password (@cParam1 old, @cParam2 new), 3 password expiry, 6 days until expiry.
+-- Answers result (negative = refused, message shown) and message; the stand-in keeps passwords
+-- unexpired and unchanged.
+CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
+SELECT 0 AS result, '' AS message
 GO

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -14,6 +15,41 @@ namespace WebBudget.Tests
         {
             var html = site.GetText("LogIn.aspx");
             Assert.Contains("<title>::: Бюджет-WEB. Версия 13.1.1.6515-13.02.00 :::", html);
+        }
+
+        [Fact]
+        public void PdaSignInWithASeedLoginGoesToTheControlPanel()
+        {
+            site.NewSession();
+            var answer = site.PostBack("pda.LogIn.aspx", new Dictionary<string, string>
+            {
+                { "tbUser", "budget" }, { "tbPassword", "budget" }, { "btOk", "OK" },
+            });
+            Assert.EndsWith("/pda.ControlPanel.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("rpc web_get_user_info: @cLogin='budget'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void PdaSignInWithAWrongPasswordShowsTheMessage()
+        {
+            site.NewSession();
+            var answer = site.PostBack("pda.LogIn.aspx", new Dictionary<string, string>
+            {
+                { "tbUser", "budget" }, { "tbPassword", "wrong" }, { "btOk", "OK" },
+            });
+            Assert.EndsWith("/pda.LogIn.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("Неверное имя пользователя или пароль.", answer.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ShowMessageTellsAnErrorFromInformation()
+        {
+            var error = site.GetText("FormShowMessage.aspx?m=0&txt=%23err%23%D0%9E%D1%88%D0%B8%D0%B1%D0%BA%D0%B0");
+            Assert.Contains("src=\"images/error.jpg\"", error);
+            Assert.Contains(">Ошибка</span>", error);
+            var info = site.GetText("FormShowMessage.aspx?m=0&txt=%23msg%23Done");
+            Assert.Contains("src=\"images/info.png\"", info);
+            Assert.Contains(">Done</span>", info);
         }
     }
 }

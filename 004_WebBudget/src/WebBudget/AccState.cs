@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Web.UI.WebControls;
-using FormsClass.Schema;
 using System.Data.SqlClient;
 using System.Xml.Serialization;
 using System.Xml.XPath;
@@ -401,7 +400,7 @@ namespace WebBudget
 				(this.documentModel.ControlByObjCode("gridOne") as DocumentGrid).gridModel.ExtToolBar.AddMenu("TOTAL", "Итоги", "TOTAL", "OpenSummator()");
 				return;
 			}
-			ExtToolBar extToolBar = this.Document.extToolBar;
+			ExtToolBar extToolBar = this.Document.ExtToolbar;
 			CorrectGridToolBar(this.documentModel.ControlByObjCode("gridOne") as DocumentGrid, extToolBar);
 			CorrectGridToolBar(this.documentModel.ControlByObjCode("gridTwo") as DocumentGrid, extToolBar);
 

@@ -5,8 +5,6 @@ using Allabex.Core;
 using Allabex.Core.Configuration;
 using Allabex.Core.DomainObjects;
 using Allabex.Core.Data;
-using Allabex.Core.Cells;
-using Allabex.Core.Identifiers.EOD;
 using Allabex.Core.MetaData;
 using Allabex.Core.Identifiers;
 using Allabex.Meta.DomainObjects;

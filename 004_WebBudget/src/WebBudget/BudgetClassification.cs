@@ -9,8 +9,6 @@ using Allabex.Core.Data;
 using Allabex.Core.DomainObjects;
 using Allabex.Meta.DomainObjects;
 using Allabex.Meta.DomainObjects.Adapters;
-using Allabex.Meta.DomainObjects.Annotations;
-using Allabex.Meta.DomainObjects.ObjectAliases;
 using Allabex.Webservice.Lib;
 
 namespace WebBudget
@@ -421,7 +419,7 @@ namespace WebBudget
         {
             FormData formData = doc.Data;
 
-            Alias aliases = formData.ObjectAliases.Aliases.Find(p => p.TableType == 11);
+            ObjectAliases.Alias aliases = formData.ObjectAliases.Aliases.Find(p => p.TableType == 11);
             FormSchema formSchema = FormSchema.GetDocumentEditSchema(doc.Code);
 
             if (aliases == null)

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Allabex.Core;
 using System.Web;
 using System;
-using ExtToolBar;
 using ExtJSPattern;
 
 namespace WebBudget
@@ -27,7 +26,7 @@ namespace WebBudget
         public string ListParamsID;
         public string EODExportCode;
         public string EODImportCode;
-        public List<ExtItemTB> TbItems;
+        public List<ExtToolBar.ExtItemTB> TbItems;
 
         public DocumentListClientBase(DocumentList dl) {
             IsList = true;

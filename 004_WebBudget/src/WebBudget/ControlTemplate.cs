@@ -6,7 +6,6 @@ using Allabex.Meta.DomainObjects;
 using Allabex.Meta.DomainObjects.OutcomeIdentifiers;
 using Allabex.Meta.DomainObjects.Adapters;
 using Allabex.Core.Data;
-using Allabex.Core.Xml;
 using Allabex.Core.Collections;
 using Allabex.Webservice.Lib;
 using Allabex.Core.DomainObjects;

@@ -1,15 +1,8 @@
 using System;
 using System.Web;
 using Microsoft.Win32;
-using Allabex.CommonTypes;
-using Allabex.Core.EOD.DomainObjects;
-using Allabex.Core.EOD.ObjTypesControllers;
  
 using Allabex.Core.Utils;
-using Allabex.Core.EOD.Criteria;
-using Allabex.Core.EOD.Attribute;
-using Keysys.BudgetPlanner.Criteria;
-using Allabex.Core.EOD.Utils;
 using Allabex.Core.DomainObjects;
 
 

@@ -3,7 +3,6 @@ using System.Web;
 using System.Data;
 using System.Data.SqlClient;
 using Allabex.Core.Utils;
-using Allabex.Core.ReportGenerator;
 
 namespace WebBudget
 {

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.Web.UI.HtmlControls;
 using System.Collections.Generic;
 using System.Linq;
-using Allabex.Budget.DomainObjects.Adapters.BudgetAdapters;
 using Allabex.Core.Data;
 using Allabex.Webservice.Lib;
 using System.Data;

@@ -30,7 +30,7 @@ namespace WebBudget
 			ListParams.Save();
 			Save();
 			// 65535 is passed through as given to the toolbar.
-			this.ExtToolBar = new ExtToolBar(ListParams.ObjectCode, (BaseToolbarAdapter.Visible)1, 65535, 0, ListParams.LinkVar);
+			this.ExtToolBar = new ExtToolBar(ListParams.ObjectCode, (BaseToolbarAdapter.Visible)1, 65535, 0, Utils.IsNumber(ListParams.LinkVar) ? (int?)int.Parse(ListParams.LinkVar) : null);
 		}
 
 		public ExtJSPattern.ExtGridModel DefineGridModel()

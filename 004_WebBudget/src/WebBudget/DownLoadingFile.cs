@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using Allabex.WCF.UploadService.Common;
 using Microsoft.Win32;
 using Allabex.WCF.Common;
 using Allabex.WCF.UploadService.Client;

@@ -5,57 +5,16 @@ using System.Collections.Generic;
 using System.Web;
 
 using Allabex.Core.DomainObjects;
-using Allabex.Core.DomainObjects.Localization;
-using Allabex.Core.Utils.Security;
-using Allabex.Meta.Security;
 using Allabex.Meta.DomainObjects.Adapters;
-using Allabex.Meta.DomainObjects.DocumentPrinting;
 
-using Allabex.Core.DomainObjects.CallerCheck;
-using Allabex.Meta.Entities.CallerCheck;
-using Allabex.Meta.DomainObjects.DocumentPrinting.Rtf;
-using Allabex.Meta.DomainObjects.DocumentPrinting.MS;
-using Allabex.Core.DomainObjects.Сonversion;
 
 using Allabex.Core.Logging;
-using Allabex.ODataPrinting;
-using Allabex.Core.Logging.Global;
-using Allabex.Core.Client.Logging;
-using Allabex.Core.Client;
-using Allabex.Meta.DomainObjects.Exchange.DataPairs;
-using Allabex.Meta.Exchange.DataPairs.PackCrypto;
-using Allabex.Meta.Exchange.DataPairs.PackCrypto.Readers;
-using Allabex.Core.DomainObjects.Import;
-using Allabex.Core.DomainObjects.Labels;
 using Allabex.Core.DomainObjects.Settings;
-using Allabex.Core.Entities.Settings;
-using Allabex.Budget.EOD.Models;
-using Allabex.Meta.Entities.Settings;
-using Allabex.Meta.Entities.DomainObjects;
-using Allabex.Core.BSO.Assistance;
-using Allabex.Core.BSO;
-using Allabex.Core.BSO.Constructors;
-using Allabex.Core.BSO.Constructors.DataAccess;
-using Allabex.Core.BSO.Exceptions;
-using Allabex.Core.BSO.Form;
-using Allabex.Core.BSO.ViewModels;
-using Allabex.Core.BSO.WorkProcess;
-using Allabex.Cell;
-using Allabex.UploadServices.Common;
-using Allabex.Uploading;
 using System.ServiceModel;
 using Allabex.WCF.UploadService.Client;
 using System.ServiceModel.Channels;
-using Allabex.Core.UploadServices;
 using Allabex.Webservice;
-using Allabex.WCF.UploadService.Common;
 using Allabex.WCF.Common;
-using Allabex.PublicInformation;
-using Allabex.Core.EOD.DomainObjects;
-using Allabex.Core.EOD.Entities;
-using Allabex.Exchange.Common;
-using Allabex.ODataServices;
-using Allabex.Core.CellModel.Exceptions;
 
 namespace WebBudget {
     /// <summary>

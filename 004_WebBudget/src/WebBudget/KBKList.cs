@@ -10,7 +10,6 @@ using Allabex.Core.DomainObjects.Adapters;
 using Allabex.Core.DomainObjects;
 using Allabex.Core.Data;
 using Allabex.Core.Identifiers;
-using Allabex.Identifiers.EOD;
 using Allabex.Core.MetaData;
 using Allabex.Webservice.Lib;
 using Allabex.Meta.DomainObjects.Adapters;

@@ -2939,7 +2939,7 @@ namespace WebBudget{
 						else
 						{
 							templ = replParam(templName,dt).Replace("@","");
-							templ = Allabex.Repmaker.Compiler.CalcFormula.CalculateString(null, templ.Replace(';',','));
+							templ = Allabex.Core.Repmaker.Compiler.CalcFormula.CalculateString(null, templ.Replace(';',','));
 							if (templ.ToLower().IndexOf(".xlt") == -1) {templ = templ + ".xlt";}
 						}
 					}

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Allabex.Core.DataAccess;
 
 namespace WebBudget
 {

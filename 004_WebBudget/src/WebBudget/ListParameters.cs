@@ -10,7 +10,7 @@ namespace WebBudget
     /// every field has to stay serializable, including the DataSet and the KBK reference.
     /// </summary>
     [Serializable]
-    [SerializationFormat(SerializationFormat.Bson)]
+    [SerializationFormat(Allabex.Core.Serialization.SerializationFormat.Bson)]
     public class ListParameters
     {
         /// <summary>

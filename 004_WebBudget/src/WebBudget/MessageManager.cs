@@ -9,28 +9,15 @@ using System.Data.SqlClient;
 using Allabex.Core.Data;
 using Allabex.Core.DomainObjects;
 using Allabex.Core.DomainObjects.Adapters;
-using Allabex.Core.DomainObjects.Context;
-using Allabex.Core.ReportGenerator.Base;
 
 using System.Web.SessionState;
 
-using Allabex.CommonTypes;
 
-using Keysys.BudgetPlanner.EO;
-using Allabex.Cell;
 using Allabex.Core;
-using Allabex.Core.BusinessProcesses;
-using Allabex.Core.EOD.Criteria;
-using Allabex.Core.EOD.DomainObjects;
-using Allabex.Core.EOD.IServices;
  
-using Allabex.Core.EOD.ObjTypesControllers;
  
-using Allabex.ReportProject.EO;
-using Allabex.ReportProject.IServices;
 using Newtonsoft.Json;
 using Allabex.Core.Serialization;
-using Allabex.Core.DomainObjects.Attribute;
 
 
 using Allabex.Meta.ReportGenerator.Service;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using ReportProject;
 using Allabex.Core.Functions;
 using Allabex.Core.Repmaker;
 

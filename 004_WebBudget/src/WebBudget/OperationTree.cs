@@ -1,5 +1,4 @@
 using System;
-using Allabex.Budget.DomainObjects.Adapters.BudgetAdapters;
 using Allabex.Budget.DomainObjects.Adapters.SystemAdapters;
 using Allabex.Core.Data;
 using Allabex.Core.DomainObjects;

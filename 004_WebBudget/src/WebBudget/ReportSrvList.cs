@@ -84,7 +84,7 @@ namespace WebBudget
             // Data requests for the grid are tied to this list's cache id.
             GridModel.ProxyURL = "Handlers/HandlersGrid.ashx?ac=getdata&rn=" + ListParams.CacheID;
             // Saved column settings are applied after headers and renderers are set up.
-            GridModel.SetColumnsSettings(GridSettings, GridSettings.MODE.XML, DataSchema);
+            GridModel.SetColumnsSettings(GridSettings, WebBudget.GridSettings.MODE.XML, DataSchema);
             GridModel.SettsID = GridSettID;
             GridModel.StrFilterValue = ListParams.StrFilterValue;
             GridModel.ListParamsCacheID = ListParams.CacheID;

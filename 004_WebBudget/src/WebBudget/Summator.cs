@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using Allabex.Core;
-using Allabex.Core.Caching;
 using Newtonsoft.Json;
-using Databases;
 
 namespace WebBudget
 {

@@ -25,7 +25,7 @@ namespace WebBudget
     /// <summary>
     /// Класс, содержащий полезные функции порой не только для WEB- программирования.
     /// </summary>
-    public class Utils
+    public partial class Utils
     {
         /// <summary>
         /// Режимы перезаписи при создании таблицы по строкам.

@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.Data.SqlClient;
 using Allabex.Core.Data;
 using Allabex.Core.Data.Client;
-using Allabex.ReportProject;
 
 namespace WebBudget
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using WebBudget;
-using Allabex.Budget.DataPrimitivesParser;
 
 namespace WebBudget
 {

@@ -13,7 +13,6 @@ using System.IO;
 using System.Xml;
 using System.Web.Hosting;
 using Allabex.Core;
-using Allabex.Core.CoreException;
 
 namespace WebBudget
 {

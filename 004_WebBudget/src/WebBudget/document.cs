@@ -193,14 +193,14 @@ namespace WebBudget
             // mask decides.
             model.AccessMaskOnEdit = (this.ExtToolbar == null) || ((this.ExtToolbar.tbAccessMask & ToolbarAccessMask.Edit) != ToolbarAccessMask.None);
 
-            Attr attrs = Meta.DomainObjects.Adapters.DocumentEditSchemaAdapter.ExtractAttributes(Schema.Property("ATTRIBUTES"));
+            Attr attrs = ControlAttributes.GetControlAttributes(Schema.Property("ATTRIBUTES"));
             AttrProperties attrProps = new AttrProperties();
             // ExtractAttributes is called a second time here to read Form; a null Form falls back
             // to an empty property set on the next line.
             if (attrs != null)
-                attrProps = Meta.DomainObjects.Adapters.DocumentEditSchemaAdapter.ExtractAttributes(Schema.Property("ATTRIBUTES")).Form;
+                attrProps = ControlAttributes.GetControlAttributes(Schema.Property("ATTRIBUTES")).Form;
             if (attrProps == null) attrProps = new AttrProperties();
-            Meta.DomainObjects.Adapters.DocumentEditSchemaAdapter.ParseAttributes(model.Attributes, attrProps.Props);
+            foreach (AttrProperty prop in attrProps.Props) model.Attributes[prop.name] = prop.Value;
 			model.ClientIdentifier = new ClientDocumentEditIdentifier()
 			{
 				Link = Link,
@@ -592,7 +592,7 @@ namespace WebBudget
 				// The grid alias is the 1-based table order, so alias "1" uses DataSchema[0]; a
 				// non-numeric alias throws FormatException.
 				Core.DomainObjects.TableSchema tsGridStuct = (data == null || data.DocEditOutcome.DataSchema == null) ? null : ((List<Core.DomainObjects.TableSchema>)data.DocEditOutcome.DataSchema)[int.Parse(docGrid.Alias) - 1];
-				egm.SetColumnsSettings(Allabex.Meta.ReportGenerator.Service.WGrid.GetGridSetting(egm, tsGridStuct));
+				egm.SetColumnsSettings(WGrid.GetGridSetting(egm, tsGridStuct));
 
 				egm.ExtToolBar = new ExtToolBar(ctrl.ObjCode, Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.View, ToolbarAccessMask.Full, GridPanelProperties.None);
 				egm.m_sourceMode = ExtGridModel.SOURCEMODE.CLIENTPAGING;
@@ -617,7 +617,7 @@ namespace WebBudget
             string columns = context.Request["columns"];
             string dei = context.Request["dei"];
             
-            return Utility.WAjax.UtilsConvert.Document(dei, tmp, columns, objectAliases);
+            return UtilsConvert.Document(dei, tmp, columns, objectAliases);
         }
         
     }

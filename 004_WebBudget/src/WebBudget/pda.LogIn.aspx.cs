@@ -101,8 +101,9 @@ namespace WebBudget
 			bool cacheDicts = Utils.IsStringsEqual(ConfigurationManager.AppSettings["cacheDicts"], "yes");
 			bool cacheToolBars = Utils.IsStringsEqual(ConfigurationManager.AppSettings["cacheToolBars"], "yes");
 
-			return LoginManager.Login(name.Trim(), pass.Trim(), dbName, serv, cacheSchemas, cacheDicts, cacheToolBars, 
-				realServerAddress, false);
+			object result = LoginManager.Login(name.Trim(), pass.Trim(), dbName, serv, realServerAddress, "1", false);
+			Allabex.Webservice.Lib.QueryResult qr = result as Allabex.Webservice.Lib.QueryResult;
+			return qr == null ? result.ToString() : (qr.Result < 0 ? qr.Message : "");
 		}
 
         protected System.Web.Profile.DefaultProfile Profile

@@ -4,7 +4,6 @@ using Allabex.Webservice.Lib.LongCommands;
 using Allabex.Budget.EOD.Models.Service;
 using Allabex.Core.DomainObjects;
 using Allabex.Core.Multithreading;
-using WebBudget.DocImport;
 using Allabex.Core.Data;
 using System.Data;
 using Allabex.Core;

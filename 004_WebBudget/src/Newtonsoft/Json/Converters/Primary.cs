@@ -135,7 +135,7 @@ namespace WebBudget
             return ",.jpg,.bmp,.gif,.jpeg,.png,".IndexOf("," + fileInfo.Extension.ToLower() + ",")!=-1;
         }
 
-        public static string CreateIMGFile(Allabex.WCF.UploadService.Client.UploadFileInfo ufi)
+        public static string CreateIMGFile(UploadFileInfo ufi)
         {
             string html = "<HTML><HEAD><SCRIPT>var angle=1;" +
                           "var width1=0;var height1=0;function rotate()"+
@@ -174,7 +174,7 @@ namespace WebBudget
             return docUrl;
         }
 
-        public static string CreateDocInfoFile(ArrayList dInfo, bool withPrint, Allabex.WCF.UploadService.Client.UploadFileInfo ufi)
+        public static string CreateDocInfoFile(ArrayList dInfo, bool withPrint, UploadFileInfo ufi)
         {
             if (dInfo == null) return "empty";
             if (dInfo.Count == 0) return "empty";
@@ -258,14 +258,14 @@ namespace WebBudget
                     
                 }
                 
-                Allabex.WCF.UploadService.Client.UploadFileInfo ufi = new Allabex.WCF.UploadService.Client.UploadFileInfo();
+                UploadFileInfo ufi = new UploadFileInfo();
                 for (int i = 0; i < arrDownInfo.Count; i++)
                 {
                     foreach(object obj in ((object[])((arrDownInfo[i]) as object[])[2]))
                     {
                         string [] arrObj = obj as string[];
 
-                        List<Allabex.WCF.UploadService.Client.UploadFileInfo> lst = UploadServiceWrapper.DownLoadingFiles(arrObj[2]);
+                        List<UploadFileInfo> lst = UploadServiceWrapper.DownLoadingFiles(arrObj[2]);
 
                         string guid = Guid.NewGuid().ToString();
                         WBCache.Set(lst[0].FilePath, guid + "filepath");

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace Allabex.Meta.ReportGenerator.Service
+{
+    /// <summary>
+    /// Длительная команда печати отчёта на сервисе отчётов.
+    /// </summary>
+    public class MetaPrintQueryLongCommand
+    {
+        /// <summary>
+        /// Версии сервиса отчётов, с которыми работает комплекс.
+        /// </summary>
+        public static List<string> GetServiceVersion()
+        {
+            return new List<string> { "13.1" };
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System.Data;
+
+namespace WebBudget
+{
+  public partial class FormData
+  {
+    private DataSet m_values;
+
+    /// <summary>
+    /// Таблицы данных документа (по умолчанию - данные, полученные для редактирования).
+    /// </summary>
+    public DataSet Values
+    {
+      get { return m_values ?? (DocEditOutcome == null ? null : DocEditOutcome.Data); }
+      set { m_values = value; }
+    }
+
+    /// <summary>
+    /// Сведения о полях запроса, по которому получены данные.
+    /// </summary>
+    public FieldsSQLInfo FieldsSQLInfo { get; set; }
+
+    /// <summary>
+    /// Свойство псевдонима таблицы (колонка таблицы псевдонимов, например KEY_FIELD).
+    /// </summary>
+    public string PropertyValueFromAlias(string alias, string property)
+    {
+      if (AliasTable == null || !AliasTable.Columns.Contains(property)) return string.Empty;
+      foreach (DataRow row in AliasTable.Rows)
+      {
+        if (Utils.IsStringsEqual(row["calias"], alias) || Utils.IsStringsEqual(row["orders"], alias))
+          return row[property].ToString().Trim();
+      }
+      return string.Empty;
+    }
+  }
+}

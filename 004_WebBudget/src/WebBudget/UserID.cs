@@ -1,0 +1,229 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using System.Web;
+using Allabex.Core;
+using Allabex.Core.Data;
+using Allabex.Core.Exceptions;
+
+namespace WebBudget
+{
+    /// <summary>
+    /// Пользователь, вошедший в комплекс: подключается к базе данных под своим именем и паролем
+    /// (проверка подлинности SQL Server), хранит строки подключения и настройки сеанса.
+    /// Текущий пользователь хранится в сессии.
+    /// </summary>
+    public class UserID
+    {
+        private const string SESSION_KEY = "WebBudget.UserID";
+        private const int LOGIN_FAILED = 18456;
+
+        private readonly string m_password;
+
+        /// <summary>
+        /// Вход в комплекс: подключение к базе данных и чтение сведений о пользователе
+        /// (процедура web_get_user_info). При успехе пользователь становится текущим.
+        /// </summary>
+        /// <param name="sType">Тип источника: "0" - Oracle, "1" - SQL Server</param>
+        public UserID(string name, string pass, string database, string server, string realServerAddress, string sType)
+        {
+            Name = name;
+            m_password = pass;
+            DataBase = database;
+            SqlServer = server;
+            RealServerAddress = realServerAddress;
+            SType = sType;
+            CommandTimeout = IntSetting("CommandTimeout", 600);
+
+            try
+            {
+                using (var connection = new SqlConnection(ConnectionString))
+                {
+                    connection.Open();
+                    using (var start = new SqlCommand(ConnStartSQL, connection))
+                        start.ExecuteNonQuery();
+                    using (var command = new SqlCommand("web_get_user_info", connection))
+                    {
+                        command.CommandType = CommandType.StoredProcedure;
+                        command.CommandTimeout = CommandTimeout;
+                        command.Parameters.Add(new SqlParameter("@cLogin", SqlDbType.VarChar, 128) { Value = name });
+                        var info = new DataTable();
+                        new SqlDataAdapter(command).Fill(info);
+                        if (info.Rows.Count == 0)
+                            throw new AuthorizationException(string.Format("Пользователь {0} не зарегистрирован в базе данных {1}.", name, database),
+                                AuthorizationExceptionType.LoginFailed, null);
+                        DataRow row = info.Rows[0];
+                        UID = Convert.ToInt32(row["uid"]);
+                        Adm = row["adm"] == DBNull.Value ? 0 : Convert.ToInt32(row["adm"]);
+                        ControlPanelType = row["control_panel_type"] == DBNull.Value ? 0 : Convert.ToInt32(row["control_panel_type"]);
+                        DBVersion = Convert.ToString(row["db_version"]);
+                    }
+                }
+            }
+            catch (SqlException ex)
+            {
+                if (ex.Number == LOGIN_FAILED)
+                    throw new AuthorizationException("Неверное имя пользователя или пароль.", AuthorizationExceptionType.LoginFailed, ex);
+                throw new AuthorizationException(string.Format("Ошибка подключения к базе данных {0} на сервере {1}: {2}", database, server, ex.Message),
+                    AuthorizationExceptionType.CommonWarning, ex);
+            }
+
+            ConnectionSettings = new ConnectionSettings
+            {
+                ConnectionString = ConnectionString,
+                CommandTimeout = CommandTimeout,
+                StartSql = ConnStartSQL
+            };
+            ProjectClass = new ProjectClass(server, database);
+            Current = this;
+            ApplicationContext.Current.UserName = name;
+        }
+
+        /// <summary>
+        /// Текущий пользователь сессии; вне запроса и до входа - null.
+        /// </summary>
+        public static UserID Current
+        {
+            get
+            {
+                var context = HttpContext.Current;
+                return context == null || context.Session == null ? null : context.Session[SESSION_KEY] as UserID;
+            }
+            set { HttpContext.Current.Session[SESSION_KEY] = value; }
+        }
+
+        /// <summary>
+        /// Строка подключения текущего пользователя.
+        /// </summary>
+        public static string ConnString
+        {
+            get { return Current.ConnectionString; }
+        }
+
+        /// <summary>
+        /// Время ожидания команды текущего пользователя, с.
+        /// </summary>
+        public static int CmdTimeout
+        {
+            get { return Current.CommandTimeout; }
+        }
+
+        /// <summary>
+        /// Скрипт, выполняемый в начале каждого соединения с базой данных.
+        /// </summary>
+        public static string ConnStartSQL
+        {
+            get { return "SET DATEFORMAT dmy"; }
+        }
+
+        public string Name { get; private set; }
+
+        /// <summary>
+        /// Сервер и база данных; строка подключения строится по их текущим значениям.
+        /// </summary>
+        public string SqlServer { get; set; }
+        public string DataBase { get; set; }
+        public string RealServerAddress { get; private set; }
+        public string SType { get; private set; }
+        public int CommandTimeout { get; private set; }
+
+        public string ConnectionString
+        {
+            get
+            {
+                return new SqlConnectionStringBuilder
+                {
+                    DataSource = SqlServer,
+                    InitialCatalog = DataBase,
+                    UserID = Name,
+                    Password = m_password,
+                    ApplicationName = "WebBudget"
+                }.ConnectionString;
+            }
+        }
+
+        /// <summary>
+        /// Идентификатор пользователя базы данных (sysusers.uid).
+        /// </summary>
+        public int UID { get; private set; }
+
+        /// <summary>
+        /// Признак администратора комплекса (1 - администратор).
+        /// </summary>
+        public int Adm { get; private set; }
+
+        /// <summary>
+        /// Версия базы данных Бюджет-КС.
+        /// </summary>
+        public string DBVersion { get; private set; }
+
+        /// <summary>
+        /// Вид панели управления: 0 - основная, иначе - вторая.
+        /// </summary>
+        public int ControlPanelType { get; private set; }
+
+        /// <summary>
+        /// Выполнять запросы от имени пользователя через SETUSER (настройка UseSetUser = "yes").
+        /// </summary>
+        public bool UseSetUser
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["UseSetUser"], "yes"); }
+        }
+
+        public string NameSetUser
+        {
+            get { return Name; }
+        }
+
+        /// <summary>
+        /// Кэширование справочников, схем форм и панелей инструментов (настройки cacheDicts,
+        /// cacheSchemas, cacheToolBars = "yes").
+        /// </summary>
+        public bool IsDictsCaching
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["cacheDicts"], "yes"); }
+        }
+
+        public bool IsSchemasCaching
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["cacheSchemas"], "yes"); }
+        }
+
+        public bool IsToolBarsCaching
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["cacheToolBars"], "yes"); }
+        }
+
+        /// <summary>
+        /// Разбор КБК в пакетах (настройка KBKEnabled = "yes") и его новый режим (KBKNewMode = "yes").
+        /// </summary>
+        public bool KBKEnabled
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["KBKEnabled"], "yes"); }
+        }
+
+        public bool KBKNewMode
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["KBKNewMode"], "yes"); }
+        }
+
+        /// <summary>
+        /// Проверять легальность входа пользователя (настройка DoCheckLegalUser); проверка
+        /// выключается только значением "no".
+        /// </summary>
+        public static bool DoCheckLegalUser
+        {
+            get { return !Utils.IsStringsEqual(ConfigurationManager.AppSettings["DoCheckLegalUser"], "no"); }
+        }
+
+        public ConnectionSettings ConnectionSettings { get; set; }
+        public ProjectClass ProjectClass { get; private set; }
+
+        private static int IntSetting(string name, int defaultValue)
+        {
+            int value;
+            return int.TryParse(ConfigurationManager.AppSettings[name], out value) ? value : defaultValue;
+        }
+    }
+}
