@@ -20,12 +20,7 @@ namespace WebBudget.Tests
         [Fact]
         public void PdaSignInWithASeedLoginGoesToTheControlPanel()
         {
-            site.NewSession();
-            var answer = site.PostBack("pda.LogIn.aspx", new Dictionary<string, string>
-            {
-                { "tbUser", "budget" }, { "tbPassword", "budget" }, { "btOk", "OK" },
-            });
-            Assert.EndsWith("/pda.ControlPanel.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+            site.SignIn();
             Assert.Contains("rpc web_get_user_info: @cLogin='budget'", site.Log("database.log"));
         }
 

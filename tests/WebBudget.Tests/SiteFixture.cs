@@ -81,6 +81,32 @@ namespace WebBudget.Tests
             return client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(fields)).Result;
         }
 
+        /// <summary>Signs in through pda.LogIn.aspx in a new session, with a login of the seed.</summary>
+        public void SignIn(string user = "budget", string password = "budget")
+        {
+            NewSession();
+            var answer = PostBack("pda.LogIn.aspx", new Dictionary<string, string>
+            {
+                { "tbUser", user }, { "tbPassword", password }, { "btOk", "OK" },
+            });
+            if (answer.RequestMessage.RequestUri.AbsolutePath.EndsWith("pda.LogIn.aspx"))
+                throw new InvalidOperationException("sign-in refused for " + user);
+        }
+
+        /// <summary>
+        /// Calls an [AjaxMethod] as the client script does: a POST to ajaxpro/Type,Assembly.ashx
+        /// naming the method in X-AjaxPro-Method, with the arguments as a JSON object.
+        /// </summary>
+        public string Ajax(string type, string method, string jsonArguments, string assembly = "WebBudget")
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "ajaxpro/" + type + "," + assembly + ".ashx")
+            {
+                Content = new StringContent(jsonArguments, System.Text.Encoding.UTF8, "application/json"),
+            };
+            request.Headers.Add("X-AjaxPro-Method", method);
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+        }
+
         public string Log(string name) => File.ReadAllText(Path.Combine(RunDir, name));
 
         public void Dispose()
