@@ -63,3 +63,89 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- Procurement registration and guest sign-in (issue 10): FormLoginAdd.aspx, UserRegister.aspx,
+-- UserLoginRegInfo.aspx and LanvoNo.Administration.UserAdministration.
+-- The guest login that the public pages sign in with (FormLoginAdd.aspx.cs: web_gz_guest and the
+-- password placeholder as the code writes it), and its database user.
+INSERT INTO stub_logins VALUES ('web_gz_guest', '<GUEST_PASSWORD>');
+INSERT INTO sysusers VALUES (1010, 0, 'web_gz_guest');
+INSERT INTO web_user_info VALUES (1010, 0, 0);
+GO
+
+-- Customers (buyers) a supplier's operator registers under: link_up NULL - top level.
+CREATE TABLE gzw_corr_tree (link int PRIMARY KEY, name nvarchar(255) NOT NULL, link_up int NULL);
+INSERT INTO gzw_corr_tree VALUES (101, 'Администрация района', NULL);
+INSERT INTO gzw_corr_tree VALUES (102, 'Управление образования', NULL);
+INSERT INTO gzw_corr_tree VALUES (201, 'Школа № 1', 102);
+INSERT INTO gzw_corr_tree VALUES (202, 'Школа № 2', 102);
+GO
+
+-- @nMode 1 top-level customers, 2 subordinate ones, 3 those under @nLink: link, name.
+CREATE PROCEDURE GZW_GET_CORR_TREE @nMode int, @nLink int = NULL AS
+SELECT link, name FROM gzw_corr_tree
+WHERE (CAST(@nMode AS int) = 1 AND link_up IS NULL) OR (CAST(@nMode AS int) = 2 AND link_up IS NOT NULL)
+  OR (CAST(@nMode AS int) = 3 AND link_up = CAST(@nLink AS int))
+ORDER BY name
+GO
+
+-- Legal forms of organisations (UserRegister.aspx).
+CREATE TABLE gzw_pravform (link int PRIMARY KEY, name nvarchar(255) NOT NULL);
+INSERT INTO gzw_pravform VALUES (1, 'Общество с ограниченной ответственностью');
+INSERT INTO gzw_pravform VALUES (2, 'Акционерное общество');
+GO
+
+CREATE PROCEDURE DICT_PRAVFORM_LIST AS
+SELECT link, name FROM gzw_pravform ORDER BY link
+GO
+
+-- Registered suppliers: status '0' new, '1' problem, '2' registration on, '3' stopped.
+CREATE TABLE gzw_users (link INTEGER PRIMARY KEY, login nvarchar(128) NULL, password nvarchar(128) NULL,
+  user_type nvarchar(64) NULL, name nvarchar(255) NULL, inn varchar(12) NULL, status char(1) NOT NULL);
+INSERT INTO gzw_users VALUES (301, 'postavshik', 'md5hash', 'Юридическое лицо', 'ООО "Поставщик"', '7701000001', '0');
+GO
+
+-- Registration of a supplier (@cLogin given: a new row, @cRes its link), a status change of
+-- supplier @nLink (@cStatus), or the current user's password change (@nMode 0: result 'ok').
+CREATE PROCEDURE GZW_USER_ADD @cLogin nvarchar(128) = NULL, @cPassword nvarchar(128) = NULL,
+  @cSign ntext = NULL, @cSignStr ntext = NULL, @cStatus char(1) = NULL, @cUserType nvarchar(64) = NULL,
+  @cOksmCode varchar(10) = NULL, @cJuridicalAddress nvarchar(255) = NULL, @cName nvarchar(255) = NULL,
+  @cSname nvarchar(255) = NULL, @cPhone varchar(50) = NULL, @cFax varchar(50) = NULL, @cEmail varchar(100) = NULL,
+  @cBossDocument nvarchar(255) = NULL, @cInn varchar(12) = NULL, @cDoverFio nvarchar(255) = NULL,
+  @cBankDetails nvarchar(255) = NULL, @cForm varchar(10) = NULL, @cBossFio nvarchar(255) = NULL,
+  @cBossPost nvarchar(255) = NULL, @cBossPhone varchar(50) = NULL, @cCppu varchar(9) = NULL,
+  @cPostAddress nvarchar(255) = NULL, @cStateSupport nvarchar(255) = NULL, @cContactFio nvarchar(255) = NULL,
+  @cContactPhone varchar(50) = NULL, @cContactPosition nvarchar(255) = NULL, @cBankName nvarchar(255) = NULL,
+  @cBankAccount varchar(20) = NULL, @cSmp char(1) = NULL, @nLink int = NULL, @nMode int = NULL,
+  @cRes varchar(254) = NULL OUTPUT AS
+INSERT INTO gzw_users (login, password, user_type, name, inn, status)
+SELECT @cLogin, @cPassword, @cUserType, @cName, @cInn, @cStatus WHERE @cLogin IS NOT NULL;
+SET @cRes = (SELECT CAST(max(link) AS varchar(20)) FROM gzw_users WHERE login = @cLogin);
+UPDATE gzw_users SET status = @cStatus WHERE link = @nLink;
+SELECT 'ok' AS res WHERE @nMode IS NOT NULL
+GO
+
+-- A supplier's sign-in card: one row of "label#&#value" columns ("&head&" - a heading; pwd,
+-- status - hidden fields of the page).
+CREATE PROCEDURE GZW_USER_GET_LOGIN @nLink int, @nMode int = NULL AS
+SELECT 'Пользователь#&#&head&' AS c0, 'Логин#&#' || login AS c1, 'Наименование#&#' || name AS c2,
+  'ИНН#&#' || inn AS c3, 'status#&#' || status AS c4, 'pwd#&#' || password AS c5
+FROM gzw_users WHERE link = @nLink
+GO
+
+-- Sign-in of a customer's operator (@cUserLogin given: a new row, @cRes its link), or of supplier
+-- @cUserLink: @nMode 1 login given (status '2'), 2 supplier deleted, 3 login taken away (status '0').
+CREATE TABLE gzw_logins (link INTEGER PRIMARY KEY, corr int NOT NULL, login nvarchar(128) NOT NULL,
+  fio nvarchar(255) NULL, post nvarchar(255) NULL, phone varchar(50) NULL, email varchar(100) NULL);
+GO
+
+CREATE PROCEDURE GZW_LOGIN_ADD @cUserLink int, @nMode int = 0, @cUserLogin nvarchar(128) = NULL,
+  @cUserPass nvarchar(128) = NULL, @cUserFio nvarchar(255) = NULL, @cUserPost nvarchar(255) = NULL,
+  @cUserPhone varchar(50) = NULL, @cUserEmail varchar(100) = NULL, @cRes varchar(254) OUTPUT AS
+INSERT INTO gzw_logins (corr, login, fio, post, phone, email)
+SELECT @cUserLink, @cUserLogin, @cUserFio, @cUserPost, @cUserPhone, @cUserEmail WHERE @cUserLogin IS NOT NULL;
+UPDATE gzw_users SET status = '2' WHERE link = @cUserLink AND @nMode = 1;
+UPDATE gzw_users SET status = '0' WHERE link = @cUserLink AND @nMode = 3;
+DELETE FROM gzw_users WHERE link = @cUserLink AND @nMode = 2;
+SET @cRes = (SELECT CASE WHEN @cUserLogin IS NOT NULL THEN (SELECT CAST(max(link) AS varchar(20)) FROM gzw_logins) ELSE 'ok' END)
+GO

@@ -50,6 +50,15 @@ namespace WebBudget
             get { return ReplaceInvalidFileNameChars(SystemSettings.Instance.DataBase); }
         }
 
+        /// <summary>
+        /// Физическая папка временных файлов базы данных из настроек (TEMP/&lt;база&gt;/), с разделителем
+        /// в конце; создаётся при отсутствии.
+        /// </summary>
+        public static string TempFolder
+        {
+            get { return Directory("TEMP/" + SubTempFolder) + "/"; }
+        }
+
         public string RealServerAddress
         {
             get { return m_realServerAddress; }

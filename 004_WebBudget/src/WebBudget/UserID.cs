@@ -144,6 +144,15 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Строка подключения общедоступных страниц (регистрация, вход гостя): они входят в комплекс
+        /// гостем, если в сеансе ещё никто не вошёл, и работают под пользователем сеанса.
+        /// </summary>
+        public string GuestConnectionString
+        {
+            get { return ConnectionString; }
+        }
+
+        /// <summary>
         /// Идентификатор пользователя базы данных (sysusers.uid).
         /// </summary>
         public int UID { get; private set; }
@@ -152,6 +161,11 @@ namespace WebBudget
         /// Признак администратора комплекса (1 - администратор).
         /// </summary>
         public int Adm { get; private set; }
+
+        public bool IsAdmin
+        {
+            get { return Adm == 1; }
+        }
 
         /// <summary>
         /// Версия базы данных Бюджет-КС.

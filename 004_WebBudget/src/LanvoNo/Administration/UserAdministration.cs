@@ -304,6 +304,12 @@ namespace LanvoNo.Administration {
       }
     }
 
+    // LoginManager.Login answers a QueryResult (an error message when Result is negative) or a string.
+    private static string LoginText(object result) {
+      Allabex.Webservice.Lib.QueryResult qr = result as Allabex.Webservice.Lib.QueryResult;
+      return qr == null ? result.ToString() : (qr.Result < 0 ? qr.Message : "");
+    }
+
     public static string SetChangeUserPwd(string link, string pwdOld, string pwdNew,
                   string pwdHash, string sign, string signString, int mode) {
       string strLogin = "";
@@ -350,9 +356,9 @@ namespace LanvoNo.Administration {
           strLoginRes = ds.Tables[0].Rows[0]["login"].ToString();
           // A guest login is tried first; only an empty result leads to logging in with the new
           // password.
-          strLogin = LoginManager.Login("guest", "", strBaseAddress);
+          strLogin = LoginText(LoginManager.Login("guest", "", strBaseAddress));
           if (strLogin == "")
-            strLogin = LoginManager.Login(strLoginRes, pwdNew, strBaseAddress);
+            strLogin = LoginText(LoginManager.Login(strLoginRes, pwdNew, strBaseAddress));
         }          
         // A non-empty login result takes priority over the procedure's "res" column.
         return (strLogin != "") ? strLogin : ds.Tables[0].Rows[0]["res"].ToString();

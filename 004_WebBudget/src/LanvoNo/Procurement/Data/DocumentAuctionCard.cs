@@ -522,6 +522,7 @@ namespace LanvoNo.Procurement.Data
 		{
 			if (link > 0)
 			{
+				m_link = link;
 				m_mode = mode;
 				LoadAuctionData();
 				FillUsersRequisites();

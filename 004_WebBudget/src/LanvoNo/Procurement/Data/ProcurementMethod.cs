@@ -3,6 +3,7 @@ namespace LanvoNo.Procurement.Data {
 	/// Numeric values are explicit and start at 1, so members keep their values if reordered.
 	/// </summary>
 	public enum ProcurementMethod {
+		Empty = 0,
 		PublicTender = 1,
 		PrivateTender = 2,
 		PublicAuction = 3,

@@ -10,7 +10,6 @@ using System.Globalization;
 using System.Web.Util;
 using AjaxPro;
 
-using LanvoNo.Procurement.Logic;
 using LanvoNo.Procurement.Util;
 using LanvoNo.Administration;
 using WebBudget;
@@ -70,7 +69,7 @@ namespace LanvoNo.Procurement.UI
       AjaxPro.Utility.RegisterTypeForAjax(typeof(LanvoNo.Procurement.UI.UserRegister));
       SetRegInfo();
       InitForm();
-      if (WebBudget.UserID.Current.Name == null)
+      if (WebBudget.UserID.Current?.Name == null)
       {
         LoginManager.Login("web_gz_guest", "GUEST_PASSWORD", "");
       }

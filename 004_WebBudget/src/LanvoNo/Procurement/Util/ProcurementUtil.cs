@@ -1618,7 +1618,7 @@ namespace LanvoNo.Procurement.Util
         public static string setRegInfo()
         {
             HttpContext currContext = HttpContext.Current;
-            string path = currContext.Server.MapPath(currContext.Request.ApplicationPath + @"\Settings\regInfo.xml");
+            string path = currContext.Server.MapPath(currContext.Request.ApplicationPath.TrimEnd('/') + "/Settings/regInfo.xml");
             try
             {
                 XmlDocument xmldoc = new XmlDocument();

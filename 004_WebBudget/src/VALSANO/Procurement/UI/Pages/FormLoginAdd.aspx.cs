@@ -4,6 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using WebBudget;
 using Allabex.Core.Data;
+using Microsoft.ApplicationBlocks.Data;
 using LanvoNo.Procurement.Util;
 
 namespace VALSANO.Procurement.UI.Pages
@@ -20,7 +21,7 @@ namespace VALSANO.Procurement.UI.Pages
             slBuyer.Attributes["onchange"] = "BuyerChange();";
             ButtonSave.Attributes["onclick"] = "SaveOperator();return false;";
 
-            if (UserID.Current.Name == null) { LoginManager.Login("web_gz_guest", "<GUEST_PASSWORD>", string.Empty); }
+            if (UserID.Current?.Name == null) { LoginManager.Login("web_gz_guest", "<GUEST_PASSWORD>", string.Empty); }
             FillDdlValue();
         }
 
