@@ -149,3 +149,7 @@ UPDATE gzw_users SET status = '0' WHERE link = @cUserLink AND @nMode = 3;
 DELETE FROM gzw_users WHERE link = @cUserLink AND @nMode = 2;
 SET @cRes = (SELECT CASE WHEN @cUserLogin IS NOT NULL THEN (SELECT CAST(max(link) AS varchar(20)) FROM gzw_logins) ELSE 'ok' END)
 GO
+
+-- Sign-in rules (issue 6): a SQL Server login that is not a user of the Budget-KS database.
+INSERT INTO stub_logins VALUES ('nouser', 'nouser');
+GO

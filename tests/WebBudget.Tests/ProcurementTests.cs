@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    [Collection("site")]
+    public class ProcurementTests
+    {
+        private const string LoginAdd = "VALSANO.Procurement.UI.Pages.FormLoginAdd";
+        private readonly SiteFixture site;
+
+        public ProcurementTests(SiteFixture site) { this.site = site; }
+
+        [Fact]
+        public void LoginAddSignsInTheGuestAndListsTheCustomers()
+        {
+            site.NewSession();
+            var html = site.GetText("FormLoginAdd.aspx");
+            Assert.Contains("<option value=\"101\">Администрация района</option>", html);
+            Assert.Contains("<option value=\"201\">Школа № 1</option>", html);
+            Assert.Contains("web_gz_guest login ok", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void LoginAddKeepsTheSignedInUser()
+        {
+            site.SignIn();
+            Assert.Contains("Управление образования", site.GetText("FormLoginAdd.aspx"));
+            Assert.Contains("budget batch: GZW_GET_CORR_TREE @nMode = 1", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void LoginAddAnswersSubordinatesAndAddsTheOperator()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            Assert.Equal("{\"value\":\"Школа № 1{$}201{&}Школа № 2{$}202{&}\"}", site.Ajax(LoginAdd, "IsChange", "{\"link\":102}"));
+            var saved = site.Ajax(LoginAdd, "SaveDoc", "{\"lk\":201,\"login\":\"oper1\",\"pass\":\"p\",\"fio\":\"Иванов\",\"post\":\"\",\"phone\":\"\",\"email\":\"\"}");
+            Assert.Matches("^\\{\"value\":\"\\d+\"\\}$", saved);
+        }
+
+        [Fact]
+        public void RegisteredSupplierGetsItsLoginFromTheAdministrator()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            var saved = site.Ajax("LanvoNo.Procurement.UI.UserRegister", "SavePost",
+                "{\"mode\":1,\"login\":\"romashka\",\"pass\":\"s\",\"fio\":\"\",\"inn\":\"\",\"phone\":\"\",\"fax\":\"\",\"email\":\"\",\"bankacc\":\"\",\"adr\":\"\"," +
+                "\"sname\":\"Ромашка\",\"name\":\"ООО Ромашка\",\"orgPhone\":\"\",\"orgFax\":\"\",\"orgEmail\":\"\",\"orgINN\":\"7701000002\",\"orgKPP\":\"\"," +
+                "\"orgBossFIO\":\"\",\"orgBossPosition\":\"\",\"mailAdrStr\":\"\",\"contactFIO\":\"\",\"contactPosition\":\"\",\"contactPhone\":\"\",\"pravForm\":\"1\",\"doverFIO\":\"\"}");
+            var link = Regex.Match(saved, "^\\{\"value\":\"(\\d+)\"\\}$").Groups[1].Value;
+            Assert.NotEqual("", link);
+
+            site.SignIn("admin", "admin");
+            var card = site.GetText("UserLoginRegInfo.aspx?mode=1&lk=" + link);
+            Assert.Contains(">romashka</td>", card);
+            Assert.Contains("AddLogin(" + link + ");", card);
+            Assert.Equal("{\"value\":\"ok\"}", site.Ajax("LanvoNo.Administration.UserLoginRegInfo", "AddUserAccount", "{\"userlink\":" + link + "}"));
+            card = site.GetText("UserLoginRegInfo.aspx?mode=1&lk=" + link);
+            Assert.Contains("DelLogin(" + link + ");", card);
+            Assert.DoesNotContain("AddLogin(", card);
+        }
+
+        [Fact]
+        public void LoginCardInAdministratorsModeSendsOtherUsersToSignIn()
+        {
+            site.SignIn();
+            Assert.Contains(">postavshik</td>", site.GetText("UserLoginRegInfo.aspx?mode=2&lk=301"));
+            var answer = site.Get("UserLoginRegInfo.aspx?mode=1&lk=301");
+            Assert.EndsWith("/login.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+        }
+    }
+}
