@@ -3,6 +3,10 @@ using Allabex.Core.ServiceHelper.localhost;
 using System.Net;
 using System.Web.Services.Protocols;
 
+// Beside its only caller, Allabex.Reports.WebReports: in the global namespace this CommandArguments
+// would hide Allabex.Core.Data.CommandArguments from every file that imports it.
+namespace Allabex.Reports {
+
 /// <summary>
 /// Аргументы вызова метода сервера
 /// </summary>
@@ -217,4 +221,5 @@ public class SmartServiceHelper
 
         return response;
     }
+}
 }

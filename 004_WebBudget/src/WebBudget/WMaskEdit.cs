@@ -1,19 +1,13 @@
 using System;
 using System.Data;
 using System.Web;
-using Allabex.DBReflector;
 using Microsoft.ApplicationBlocks.Data;
-using ReportProject;
-using Allabex.Budget.DataPrimitivesParser;
-using Allabex.Generic.Controls;
-using Allabex.Generic.Controls.Grid;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using AjaxPro;
 using log4net;
-using conv;
 
 namespace WebBudget
 {
