@@ -72,6 +72,23 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Физическая папка файлов пользователя: TEMP/&lt;база&gt;/USERS/&lt;пользователь&gt;/&lt;папка&gt;;
+        /// создаётся при отсутствии.
+        /// </summary>
+        public string MapUserPhisical(string relativePath)
+        {
+            return Directory(MapUserVirtual(relativePath));
+        }
+
+        /// <summary>
+        /// Та же папка файлов пользователя относительно корня сайта.
+        /// </summary>
+        public string MapUserVirtual(string relativePath)
+        {
+            return string.Format("TEMP/{0}/USERS/{1}/{2}", m_dataBase, m_userName, Normalize(relativePath));
+        }
+
+        /// <summary>
         /// Файл полученных сообщений пользователя.
         /// </summary>
         public string IncomesPath

@@ -28,7 +28,7 @@ namespace App_Code.WebSigner
             this.Settings = settings;
         }
 
-        public List<DataForSign> Get()
+        public virtual List<DataForSign> Get()
         {
             List<DataForSign> dataForSign = new List<DataForSign>();
             DataSet data = null;

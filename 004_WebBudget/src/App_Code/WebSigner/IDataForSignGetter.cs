@@ -1,4 +1,3 @@
-using Allabex.Meta.WebUtils;
 using System.Collections.Generic;
 using System.Web;
 

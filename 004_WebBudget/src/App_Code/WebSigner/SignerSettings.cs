@@ -21,6 +21,8 @@ namespace App_Code.WebSigner
 		public string ServerPath;
 		public string XCryptVersion;
 		public string TspUrl;
+		public string AnalitCode;
+		public string Comment;
 
 		public SignerSettings()
 		{

@@ -72,6 +72,62 @@ namespace Allabex.Meta.DomainObjects.Adapters
             return HtmlReportHelper.GetHtmlCode(arguments, data);
         }
 
+        /// <summary>
+        /// Сохранение подписей. Аргументы: [0] код объекта; [1] подписи - строки (link, подпись,
+        /// подписанный текст, шаблон, уровень, серийный номер сертификата, владелец) значениями
+        /// для текста SQL (Utilities.ToDbAwareString); [2] дополнительные значения подписей
+        /// (LINK, ORDERS, CODE, VALUE). Подписи передаются процедуре dbo.EDS_SAVE через
+        /// dbo.SYS_EDS и dbo.SYS_EDS_VALUES по RID. Возвращает протокол.
+        /// </summary>
+        public HtmlResult Sign(CommandArguments arguments)
+        {
+            var objectCode = (string)Argument(arguments, 0);
+            var signs = (System.Collections.Generic.List<string[]>)Argument(arguments, 1);
+            var values = (DataSet)Argument(arguments, 2);
+            Guid rid = Guid.NewGuid();
+            DataSet data = OnConnection(arguments, connection =>
+            {
+                var result = new DataSet();
+                try
+                {
+                    foreach (string[] sign in signs)
+                    {
+                        string insert = string.Format("INSERT dbo.SYS_EDS (rid, link, sign, text, template, level, serial, cn) VALUES (@rid, {0})", string.Join(", ", sign));
+                        using (var command = new SqlCommand(insert, connection))
+                        {
+                            command.Parameters.AddWithValue("@rid", rid.ToString());
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                    if (values != null && values.Tables.Count > 0)
+                        foreach (DataRow row in values.Tables[0].Rows)
+                            using (var command = new SqlCommand("INSERT dbo.SYS_EDS_VALUES (rid, link, orders, code, value) VALUES (@rid, @link, @orders, @code, @value)", connection))
+                            {
+                                command.Parameters.AddWithValue("@rid", rid.ToString());
+                                command.Parameters.AddWithValue("@link", row["LINK"]);
+                                command.Parameters.AddWithValue("@orders", row["ORDERS"]);
+                                command.Parameters.AddWithValue("@code", row["CODE"]);
+                                command.Parameters.AddWithValue("@value", row["VALUE"]);
+                                command.ExecuteNonQuery();
+                            }
+                    using (SqlCommand command = Procedure(connection, arguments, "dbo.EDS_SAVE",
+                        Parameter("@cDocCode", objectCode),
+                        Parameter("@RID", rid.ToString())))
+                        new SqlDataAdapter(command).Fill(result);
+                }
+                finally
+                {
+                    using (var delete = new SqlCommand("DELETE dbo.SYS_EDS WHERE rid = @rid DELETE dbo.SYS_EDS_VALUES WHERE rid = @rid", connection))
+                    {
+                        delete.Parameters.AddWithValue("@rid", rid.ToString());
+                        delete.ExecuteNonQuery();
+                    }
+                }
+                return result;
+            });
+            return HtmlReportHelper.GetHtmlCode(arguments, data);
+        }
+
         private static void InsertLink(SqlConnection connection, Guid rid, string link)
         {
             int value;
