@@ -77,7 +77,12 @@ class Runner
     {
         CheckLicence(text);
         returned = false;
-        Run(SqlText.Split(SqlText.Tokenize(text)), new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), false);
+        var stmts = SqlText.Split(SqlText.Tokenize(text));
+        // A batch may start with a procedure's name alone: that is a call, as EXEC.
+        var first = stmts.Count > 0 ? SqlText.Sig(stmts[0]) : null;
+        if (first != null && first.Count > 0 && !first[0].IsVar && Program.Procs.ContainsKey(SqlText.ProcKey(SqlText.Flat(first.TakeWhile(x => x.Kind == K.Name || x.Is(".") || (x.Kind == K.Word && !x.IsVar))))))
+            stmts[0].InsertRange(0, new[] { new Tok(K.Word, "EXEC"), new Tok(K.Space, " ") });
+        Run(stmts, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), false);
     }
 
     void Run(List<List<Tok>> stmts, Dictionary<string, object> vars, bool inProc)

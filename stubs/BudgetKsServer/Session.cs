@@ -152,6 +152,9 @@ class Session
     {
         run.NoCount = false;
         try { using (var c = run.Db.CreateCommand()) { c.CommandText = "ROLLBACK"; c.ExecuteNonQuery(); } } catch (Exception) { }
+        var temp = new List<string>(); // #tables go with the connection that made them
+        using (var c = run.Db.CreateCommand()) { c.CommandText = "SELECT name FROM sqlite_temp_master WHERE type = 'table'"; using (var r = c.ExecuteReader()) while (r.Read()) temp.Add(r.GetString(0)); }
+        foreach (var n in temp) using (var c = run.Db.CreateCommand()) { c.CommandText = "DROP TABLE temp.\"" + n + "\""; c.ExecuteNonQuery(); }
         w.EnvChangeBytes(18, new byte[0], new byte[0]);
     }
 

@@ -148,7 +148,14 @@ static class SqlText
         for (int i = 0; i < t.Count; i++)
         {
             var x = t[i]; string u = x.Up; int p = Next(t, i);
-            if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
+            if (x.Kind == K.Word && x.Text.StartsWith("#"))
+            {
+                // #table: a temporary table of the connection
+                int b = i - 1; while (b >= 0 && t[b].Kind == K.Space) b--;
+                x.Text = "\"" + x.Text + "\"";
+                if (Prev(t, i) == "TABLE" && Prev(t, b) == "CREATE") { t.Insert(b, new Tok(K.Word, "TEMP")); i++; }
+            }
+            else if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
             else if (x.Kind == K.Word && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");

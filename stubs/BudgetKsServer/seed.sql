@@ -63,3 +63,27 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- FormChoiceDocCode (issue 7): the documents that a service mode applies to, of which the user
+-- chooses one (EXECUTE_SERVICE_MODES called with the mode code alone answers obj_name, obj_code).
+CREATE TABLE service_mode_objects (mode_code varchar(100) NOT NULL, obj_code varchar(100) NOT NULL, obj_name nvarchar(255) NOT NULL, sort int NOT NULL);
+INSERT INTO service_mode_objects VALUES ('PAY_ORDER_CREATE', 'DOC_PAY_ORDER', 'Платежное поручение', 1);
+INSERT INTO service_mode_objects VALUES ('PAY_ORDER_CREATE', 'DOC_CASH_ORDER', 'Заявка на кассовый расход', 2);
+GO
+
+CREATE PROCEDURE EXECUTE_SERVICE_MODES @cDocCode varchar(100) = NULL, @cModeCode varchar(100), @RID varchar(36) = NULL, @PRID varchar(36) = NULL AS
+SELECT obj_name AS OBJ_NAME, obj_code AS OBJ_CODE FROM service_mode_objects WHERE mode_code = @cModeCode ORDER BY sort
+GO
+
+-- FormExLimitRospis (issue 7): the budget list (роспись) by quarters, and the limit calculation
+-- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent.
+CREATE TABLE br_rospis (link int PRIMARY KEY, account int NOT NULL, item int NOT NULL, quarter int NOT NULL, summa money NOT NULL);
+INSERT INTO br_rospis VALUES (1, 40, 7, 1, 1000.00);
+INSERT INTO br_rospis VALUES (2, 41, 7, 1, 500.00);
+INSERT INTO br_rospis VALUES (3, 40, 8, 2, 800.00);
+GO
+
+CREATE PROCEDURE BR_GEN_LBO @nMode int, @DocPeriod int, @FullRecalc int, @UseChanges int, @Round int, @Percent int, @Date varchar(30), @DateDoc varchar(30), @TableAccounts varchar(30) = NULL, @TableItems varchar(30) = NULL AS
+SELECT 'Лимиты на ' || @Date || ': строк ' || count(*) || ', сумма ' || printf('%.2f', ifnull(sum(summa), 0) * @Percent / 100.0) AS protocol
+FROM br_rospis WHERE quarter = @DocPeriod + 1
+GO

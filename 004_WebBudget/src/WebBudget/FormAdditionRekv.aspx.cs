@@ -8,11 +8,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Xml;
-using AllaBex.WB.BudgetTypes;
 using Infragistics.WebUI.UltraWebGrid;
 using AjaxPro;
-using AllaBex.WB;
-using AllaBex.WB.Controls;
 
 
 
@@ -47,7 +44,7 @@ namespace WebBudget
 			
 			//получаем данные из документа
 			AdditionData ad = new AdditionData(rn);
-			System.Data.DataTable dt = ad.DataSourse;
+			System.Data.DataTable dt = ad.DataSource;
 
 			//Настройки грида
 			uwg.Browser = BrowserLevel.Xml;
@@ -67,7 +64,7 @@ namespace WebBudget
 
 			uwg.Columns.FromKey("CODE").Hidden = true;//08.12.2008 резерв
 			uwg.Columns.FromKey("ALIAS").Hidden = true;
-			uwg.Columns.FromKey("AORDER").Hidden = true;
+			uwg.Columns.FromKey("ORDER").Hidden = true;
 			uwg.Columns.FromKey("PROP").AllowUpdate = AllowUpdate.No;
 			uwg.Font.Size = FontUnit.Point(8);
 			uwg.Font.Name = "Verdana";

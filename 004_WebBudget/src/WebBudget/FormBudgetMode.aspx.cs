@@ -6,9 +6,7 @@ using Newtonsoft.Json;
 using Allabex.Core;
 using Allabex.Core.DomainObjects;
 using Allabex.Core.DomainObjects.Adapters;
-using Allabex.Core.DomainObjects.Extensions;
 using Allabex.Core.Data;
-using Allabex.Core.ExitMessage;
 
 namespace WebBudget
 {

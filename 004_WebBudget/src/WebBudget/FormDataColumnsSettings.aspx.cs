@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Infragistics.WebUI.Shared;
 using Infragistics.WebUI.UltraWebGrid;
-using Repmaker;
 
 namespace WebBudget
 {

@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Xml.Xsl;
 using Infragistics.WebUI.UltraWebGrid.ExcelExport;
 using Infragistics.Excel;
-using WebBudget.Lib;
 
 namespace WebBudget
 {

@@ -1,0 +1,5 @@
+<%@ Page Language="C#" Inherits="WebBudget.FormFindDocument" %>
+<html>
+<body>
+</body>
+</html>
