@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Microsoft.ApplicationBlocks.Data;
 
-using Allabex.Repmaker;
 
 public partial class pda_AccStateList : System.Web.UI.Page
 {

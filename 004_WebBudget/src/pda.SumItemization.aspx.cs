@@ -10,7 +10,6 @@ using Infragistics.WebUI.UltraWebChart;
 using Infragistics.WebUI.UltraWebGrid;
 using System.Drawing;
 using System.Data.SqlTypes;
-using AllaBex.Core;
 
 
 public partial class pda_SumItemization : System.Web.UI.Page 

@@ -155,6 +155,38 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Физическая папка пользователя: TEMP/&lt;база&gt;/USERS/&lt;пользователь&gt;; создаётся при отсутствии.
+        /// </summary>
+        public string UserPhisical
+        {
+            get { return UserDirectory(); }
+        }
+
+        /// <summary>
+        /// Физическая папка в папке пользователя; создаётся при отсутствии.
+        /// </summary>
+        public string MapUserPhisical(string relativePath)
+        {
+            return Directory(MapUserVirtualRelative(relativePath));
+        }
+
+        /// <summary>
+        /// Путь в папке пользователя относительно корня сайта.
+        /// </summary>
+        public string MapUserVirtualRelative(string relativePath)
+        {
+            return string.Format("TEMP/{0}/USERS/{1}/{2}", m_dataBase, m_userName, Normalize(relativePath));
+        }
+
+        /// <summary>
+        /// Путь в общей папке базы данных относительно корня сайта.
+        /// </summary>
+        public string MapCommonVirtual(string relativePath)
+        {
+            return string.Format("TEMP/{0}/{1}", m_dataBase, Normalize(relativePath));
+        }
+
+        /// <summary>
         /// Файл настроек таблицы пользователя: TEMP/&lt;база&gt;/USERS/&lt;пользователь&gt;/GRIDS/&lt;таблица&gt;.&lt;вид&gt;.
         /// </summary>
         private string DesktopDir

@@ -220,6 +220,14 @@ namespace WebBudget
         public ConnectionSettings ConnectionSettings { get; set; }
         public ProjectClass ProjectClass { get; private set; }
 
+        /// <summary>
+        /// Сдвиг даты отчётов из карты относительно текущей даты, дни (настройка ReportFromMapDiffDays).
+        /// </summary>
+        public int ReportFromMapDiffDays
+        {
+            get { return IntSetting("ReportFromMapDiffDays", 0); }
+        }
+
         private static int IntSetting(string name, int defaultValue)
         {
             int value;

@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using ICSharpCode.SharpZipLib.Zip;
 using WebBudget;
 using ReportProject;
+using Logger = ReportProject.Logger;
 
 namespace Allabex.Reports
 {

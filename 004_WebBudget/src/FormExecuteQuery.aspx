@@ -1,0 +1,10 @@
+<%@ Page Language="C#" Inherits="FormExecuteQuery" %>
+<html>
+<body>
+<form id="form1" runat="server">
+<asp:TextBox id="tbQuery" runat="server" />
+<asp:TextBox id="tbQuestion" runat="server" />
+<asp:Button id="btExecute" runat="server" />
+</form>
+</body>
+</html>

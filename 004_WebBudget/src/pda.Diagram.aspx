@@ -1,0 +1,13 @@
+<%@ Page Language="C#" Inherits="pda_Diagram" %>
+<%@ Register Assembly="Infragistics.WebUI" Namespace="Infragistics.WebUI.UltraWebChart" TagPrefix="igchart" %>
+<html>
+<body>
+<form id="form1" runat="server">
+<asp:HyperLink id="hlBack" runat="server" />
+<asp:Label id="lblTitle" runat="server" />
+<asp:PlaceHolder id="ctypes" runat="server" />
+<asp:PlaceHolder id="pers" runat="server" />
+<igchart:UltraChart id="UltraChart1" runat="server" />
+</form>
+</body>
+</html>

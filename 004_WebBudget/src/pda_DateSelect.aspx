@@ -1,0 +1,9 @@
+<%@ Page Language="C#" Inherits="pda_DateSelect" %>
+<html>
+<body>
+<form id="form1" runat="server">
+<asp:Calendar id="Calendar1" runat="server" />
+<input type="hidden" id="Opener" runat="server" />
+</form>
+</body>
+</html>

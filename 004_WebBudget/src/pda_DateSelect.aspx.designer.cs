@@ -1,0 +1,5 @@
+public partial class pda_DateSelect {
+    
+    protected global::System.Web.UI.WebControls.Calendar Calendar1;
+    protected global::System.Web.UI.HtmlControls.HtmlInputHidden Opener;
+}
