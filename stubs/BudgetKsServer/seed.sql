@@ -63,3 +63,107 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- Settings of objects (issue 9: UserSqlDates on pda.AccState, pda.ReportsList and report.aspx):
+-- get_val_1 answers the user's own value of a property, else the common one (users 0).
+CREATE TABLE obj_prop_value (obj_code varchar(64) NOT NULL, prop_code varchar(64) NOT NULL, users int NOT NULL, value nvarchar(255));
+INSERT INTO obj_prop_value VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', 0, '20261201');
+INSERT INTO obj_prop_value VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', 0, '20260101');
+INSERT INTO obj_prop_value VALUES ('NASTR_END_DATE', 'DATE_VALUE', 0, '20261231');
+INSERT INTO obj_prop_value VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', 0, '0');
+GO
+
+CREATE PROCEDURE get_val_1 @obj varchar(64), @prop varchar(64), @userId int = NULL AS
+SELECT value FROM obj_prop_value WHERE obj_code = @obj AND prop_code = @prop AND users IN (ifnull(@userId, 0), 0)
+ORDER BY users DESC LIMIT 1
+GO
+
+-- pda.AccStateList (issue 9): documents of a class listed by LIST (link, name).
+CREATE TABLE list_documents (obj_code varchar(64) NOT NULL, link int NOT NULL, name nvarchar(255) NOT NULL);
+INSERT INTO list_documents VALUES ('DOCUMENTS_ACCSTATE', 101, 'Состояние лицевых счетов');
+INSERT INTO list_documents VALUES ('DOCUMENTS_ACCSTATE', 102, 'Остатки на счетах');
+GO
+
+CREATE PROCEDURE LIST @cObjCode varchar(64), @RID uniqueidentifier = NULL AS
+SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
+GO
+
+-- Dictionary (type=acc) and pda.AccState (issue 9): accounts with their correspondents
+-- (Select_Dict_Account: @nLink 0 = all, else the account; @cSearch = start of the account number).
+CREATE TABLE dict_account (account int NOT NULL, baccount int, corr int NOT NULL, caccount varchar(30) NOT NULL, corr_sname nvarchar(255) NOT NULL, ccorr varchar(12), state int NOT NULL);
+INSERT INTO dict_account VALUES (11, 21, 31, '40204810000000000001', 'Управление образования', '7701000001', 1);
+INSERT INTO dict_account VALUES (12, NULL, 32, '40204810000000000002', 'Управление культуры', NULL, 1);
+INSERT INTO dict_account VALUES (13, 23, 33, '40101810000000000003', 'Закрытый счёт', NULL, 0);
+GO
+
+CREATE PROCEDURE Select_Dict_Account @nMode int, @nLink int, @cCode varchar(30) = NULL, @cSearch nvarchar(255) = '', @cFields nvarchar(4000) = '', @cFrom nvarchar(4000) = '', @cWhere nvarchar(4000) = '', @cInto nvarchar(255) = '', @GroupAccount int = 0, @SumKindCode varchar(30) = NULL AS
+SELECT account AS ACCOUNT, baccount AS BACCOUNT, corr AS CORR, caccount AS CACCOUNT, corr_sname AS CORR_SNAME, ccorr AS CCORR
+FROM dict_account WHERE state = 1 AND (@nLink = 0 OR account = @nLink) AND caccount LIKE @cSearch || '%'
+ORDER BY caccount
+GO
+
+-- pda.AccState (issue 9): the state of the accounts put into Sys_Control_Corr_Acc under a RID
+-- (AccStateShow with @RID: rows up to @cEndDate), and the fields of the table (without @RID).
+CREATE TABLE Sys_Control_Corr_Acc (rid uniqueidentifier NOT NULL, account int, baccount int, corr int);
+CREATE TABLE acc_state (account int NOT NULL, ddate varchar(8) NOT NULL, doc nvarchar(255) NOT NULL, sum_in money NOT NULL, sum_out money NOT NULL);
+INSERT INTO acc_state VALUES (11, '20261110', 'Остаток на начало', 1500.5, 0);
+INSERT INTO acc_state VALUES (11, '20261120', 'Платёжное поручение 7', 0, 250.25);
+INSERT INTO acc_state VALUES (11, '20261215', 'Платёжное поручение 9', 0, 100);
+CREATE TABLE acc_state_fields (orders int NOT NULL, title nvarchar(64) NOT NULL, field_data varchar(32) NOT NULL, input_mask varchar(32));
+INSERT INTO acc_state_fields VALUES (1, 'Отметка', 'checked', NULL);
+INSERT INTO acc_state_fields VALUES (2, 'Документ', 'doc', NULL);
+INSERT INTO acc_state_fields VALUES (3, 'Поступило', 'sum_in', '#,0.00');
+INSERT INTO acc_state_fields VALUES (4, 'Выбыло', 'sum_out', '#,0.00');
+GO
+
+CREATE PROCEDURE AccStateShow @RID uniqueidentifier = NULL, @nLink int = 0, @cEndDate varchar(8) = NULL AS
+SELECT title, field_data, input_mask, doc, sum_in, sum_out FROM (
+  SELECT 0 AS k, orders, title, field_data, input_mask, NULL AS doc, NULL AS sum_in, NULL AS sum_out FROM acc_state_fields WHERE @RID IS NULL
+  UNION ALL
+  SELECT 1, 0, NULL, NULL, NULL, s.doc, s.sum_in, s.sum_out FROM acc_state s JOIN Sys_Control_Corr_Acc x ON x.account = s.account
+  WHERE x.rid = @RID AND s.ddate <= @cEndDate) ORDER BY k, orders
+GO
+
+-- pda.SumItemization (issue 9): the documents behind a sum of the control panel
+-- (D0512884_SELECT_DOCS for panel type 0; exec 0 = not executed, not shown).
+CREATE TABLE d0512884_docs (ddate varchar(8) NOT NULL, baccount int NOT NULL, bcorr int NOT NULL, part int NOT NULL, row int NOT NULL, NUMBER varchar(20), DATE datetime, SUM_CALC money NOT NULL, CORR_SNAME nvarchar(255), CACCOUNT varchar(30), CORR3_SNAME nvarchar(255), CACCOUNT3 varchar(30), "exec" int NOT NULL);
+INSERT INTO d0512884_docs VALUES ('20261201', 0, 0, 1, 1, '15', '2026-12-01 00:00:00', 1200.5, 'Министерство финансов', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20261201', 0, 0, 1, 1, '16', '2026-12-01 00:00:00', 300, 'Министерство финансов', '40201810000000000001', 'Управление культуры', '40204810000000000002', 1);
+INSERT INTO d0512884_docs VALUES ('20261201', 0, 0, 1, 1, '17', '2026-12-01 00:00:00', 999, 'Министерство финансов', '40201810000000000001', 'Управление культуры', '40204810000000000002', 0);
+GO
+
+CREATE PROCEDURE D0512884_SELECT_DOCS @dDate varchar(8), @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int = 0 AS
+SELECT NUMBER, DATE, SUM_CALC, CORR_SNAME, CACCOUNT, CORR3_SNAME, CACCOUNT3, "exec" FROM d0512884_docs
+WHERE ddate = @dDate AND baccount = @nBaccount AND bcorr = @nBCorr AND part = @nPart AND row = @nRow ORDER BY NUMBER
+GO
+
+-- report.aspx (issue 9): objects of the system (s_objects, read also by dbo.obj_id, which the
+-- stand-in rewrites to a lookup here), the report objects and user filters (object_var), their
+-- property values (object_var_values) and records (object_var_records); report 1001 is a
+-- query report (SQUERY_) without settings or filters.
+CREATE TABLE s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+INSERT INTO s_objects VALUES (1, 'SQUERY_PAYMENTS');
+INSERT INTO s_objects VALUES (2, 'SQUERY_FILTER');
+INSERT INTO s_objects VALUES (3, 'SQUERY_OTBOR');
+INSERT INTO s_objects VALUES (4, 'SQUERY_USER_OTBOR');
+INSERT INTO s_objects VALUES (5, 'SQUERY_OTBOR_CHECK');
+INSERT INTO s_objects VALUES (6, 'SQUERY_OTBOR_VALUE');
+INSERT INTO s_objects VALUES (7, 'SQUERY_LINK_TREE');
+INSERT INTO s_objects VALUES (8, 'SQUERY_USER_VARIANT');
+CREATE TABLE object_var (link INTEGER PRIMARY KEY, object int NOT NULL, name nvarchar(255), orders int, users int, link_self int, link_state int);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1001, 1, 'Платежи за период', 1, 0, NULL, NULL);
+CREATE TABLE object_var_values (link_up int NOT NULL, property int NOT NULL, value nvarchar(255), users int);
+CREATE TABLE object_var_records (link_up int NOT NULL, record int NOT NULL);
+GO
+
+-- The objects of a report with the user's filter (obj_code, link, name, orders, link_self,
+-- link_state) and their property values (prop_code, link_up, property, value, users).
+CREATE PROCEDURE m_get_squery_objects @nLink int, @nUser int AS
+SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state
+FROM object_var ov JOIN s_objects s ON s.link = ov.object
+WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+ORDER BY ov.orders;
+SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
+FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
+WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+GO

@@ -1,5 +1,6 @@
 <%@ Page Language="C#" Inherits="pda_AccState" %>
 <html>
+<head runat="server"></head>
 <body>
 <form id="Form1" runat="server">
 <asp:HyperLink id="hlBack" runat="server" />
