@@ -144,6 +144,8 @@ class Runner
                 if (a + 1 < sig.Count && sig[a].IsVar && sig[a + 1].Is("=")) { SelectAssign(sig, a, vars); return; }
                 break;
         }
+        // A procedure called by its name alone (as the first statement of a batch).
+        if (Program.Procs.ContainsKey(SqlText.ProcKey(sig[0].Text))) { Exec(new List<Tok> { sig[0] }.Concat(sig).ToList(), vars, inProc); return; }
         Sqlite(SqlText.Rewrite(st), vars, inProc);
     }
 

@@ -158,6 +158,8 @@ static class SqlText
                 else if (u == "SCOPE_IDENTITY" && empty) repl = "last_insert_rowid()";
                 else if (u == "NEWID" && empty) repl = NewId;
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
+                // A table-valued function without arguments reads the view of its name.
+                if (empty && (Prev(t, i) == "FROM" || Prev(t, i) == "JOIN")) { t.RemoveRange(p, q + 1 - p); continue; }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }

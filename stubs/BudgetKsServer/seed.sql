@@ -63,3 +63,47 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- FormOperationTree (issue 7): the operations tree; a row's children are the rows whose LINK_SELF
+-- is its SORT. web_operation_tree answers the operation found by code first, then the others.
+CREATE TABLE IF NOT EXISTS s_operations (SORT int PRIMARY KEY, LINK_SELF int, NAME nvarchar(254), CODE varchar(254), IMAGE_ID varchar(50));
+INSERT INTO s_operations VALUES (1, NULL, 'Платёжные поручения', 'OPER_PP', 'folder');
+INSERT INTO s_operations VALUES (2, 1, 'Создание платёжного поручения', 'OPER_PP_NEW', NULL);
+INSERT INTO s_operations VALUES (3, 1, 'Отправка платёжных поручений', 'OPER_PP_SEND', 'send');
+INSERT INTO s_operations VALUES (4, 3, 'Подпись', 'OPER_PP_SIGN', NULL);
+GO
+
+CREATE PROCEDURE web_operation_tree @cOper varchar(254) AS
+SELECT SORT, LINK_SELF, NAME, CODE, IMAGE_ID FROM s_operations
+WHERE EXISTS (SELECT 1 FROM s_operations r WHERE r.CODE = @cOper)
+ORDER BY CODE = @cOper DESC, SORT
+GO
+
+-- FormUserInfo (issue 7): the accounts of the signed-in user's correspondent (corr_user_data())
+-- and the counts of documents by status (DOCS_INFO; with @cModeCode the status text of that mode).
+CREATE TABLE IF NOT EXISTS corr_user_accounts (login nvarchar(128), caccount varchar(20), corr_n nvarchar(254), ccorr varchar(12));
+INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000001', 'Управление образования', '7701000001');
+INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000001', 'Управление образования', '7701000001');
+INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000002', 'Управление образования', '7701000001');
+GO
+
+CREATE VIEW IF NOT EXISTS corr_user_data AS SELECT caccount, corr_n, ccorr FROM corr_user_accounts;
+GO
+
+CREATE TABLE IF NOT EXISTS docs_info_rows (mode_code varchar(50), msg nvarchar(254), count int);
+INSERT INTO docs_info_rows VALUES ('NEW', 'Новые', 3);
+INSERT INTO docs_info_rows VALUES ('SENT', 'Отправленные', 12);
+GO
+
+CREATE PROCEDURE DOCS_INFO @cModeCode varchar(50) = '', @cParam1 varchar(254) = '' AS
+SELECT msg, count, mode_code FROM docs_info_rows WHERE @cModeCode = '' OR mode_code = @cModeCode
+GO
+
+-- FormInfoPortalDetailNew (issue 7): the full text of a news item (EDIT of object BLOCK_NEWS).
+CREATE TABLE IF NOT EXISTS block_news (LINK int PRIMARY KEY, MSG nvarchar(254), FULLMSG ntext);
+INSERT INTO block_news VALUES (1, 'Обновление', 'Сервер обновлён до версии 13.1.');
+GO
+
+CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL AS
+SELECT LINK, FULLMSG FROM block_news WHERE @ObjCode = 'BLOCK_NEWS' AND LINK = @Link
+GO

@@ -30,6 +30,27 @@ namespace WebBudget
                 return "[" + NonExistOperation() + "]";
         }
 
+        /// <summary>
+        /// Заполнение дерева uwt узлами операций, начиная с найденной по коду операции строки
+        /// </summary>
+        public static void Fill(string oper, Infragistics.WebUI.UltraWebNavigator.UltraWebTree uwt)
+        {
+            var outcome = DomainProxy<System.Data.DataSet>.ExecuteCommand(new DomainCommand<System.Data.DataSet>(new OperationTreeAdapter().LoadDataSet),CommandArgumentsBuilder.Create(oper));
+            DataTable dt = outcome.Tables[0];
+            uwt.Nodes.Clear();
+            if (dt.Rows.Count > 0)
+                Fill(dt, dt.Rows[0], uwt.Nodes);
+            else
+                uwt.Nodes.Add(new Infragistics.WebUI.UltraWebNavigator.Node { Text = "Операция не найдена" });
+        }
+
+        private static void Fill(DataTable dt, DataRow row, Infragistics.WebUI.UltraWebNavigator.Nodes nodes)
+        {
+            var node = nodes.Add(new Infragistics.WebUI.UltraWebNavigator.Node { Text = System.Web.HttpUtility.HtmlEncode(row["NAME"]), Tag = row["CODE"] });
+            foreach (DataRow child in dt.Select(String.Format("[LINK_SELF]={0}", row["SORT"])))
+                Fill(dt, child, node.Nodes);
+        }
+
         public static string GetJSONData(DataTable dt, DataRow row)
         {
             string ico = String.Format("nav_ic_{0}", OperationTreeAdapter.GetImage(row["IMAGE_ID"].ToString())).ToLower();

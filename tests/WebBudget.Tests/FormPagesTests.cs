@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    [Collection("site")]
+    public class FormPagesTests
+    {
+        private readonly SiteFixture site;
+
+        public FormPagesTests(SiteFixture site) { this.site = site; }
+
+        [Fact]
+        public void OperationTreeNestsTheSubOperationsUnderTheOperationFound()
+        {
+            site.SignIn();
+            var html = Regex.Replace(site.GetText("FormOperationTree.aspx?oper=OPER_PP&rn=1&sc=1&dl=1"), @"\s+", "");
+            Assert.Contains("<li>Платёжныепоручения<ul><li>Созданиеплатёжногопоручения</li><li>Отправкаплатёжныхпоручений<ul><li>Подпись</li></ul></li></ul></li>", html);
+            Assert.Contains("<li>Операцияненайдена</li>", Regex.Replace(site.GetText("FormOperationTree.aspx?oper=NONE&rn=1&sc=1&dl=1"), @"\s+", ""));
+        }
+
+        [Fact]
+        public void UserInfoShowsEachAccountOnceAndTheDocumentCounts()
+        {
+            site.SignIn();
+            var html = site.GetText("FormUserInfo.aspx");
+            Assert.Contains("<span id=\"lbINN\" style=\"font-family:Verdana;font-size:8pt;\"> 7701000001 </span>", html);
+            Assert.Single(Regex.Matches(html, "<td>40204810000000000001</td>"));
+            Assert.Contains("<td>Отправленные</td><td>12</td>", html);
+            Assert.Equal("{\"value\":\"Отправленные\"}", site.Ajax("WebBudget.FormUserInfo", "DocsInfo", "{\"mode\":\"SENT\",\"param\":null}"));
+        }
+
+        [Fact]
+        public void InfoPortalDetailShowsTheNewsTextAndAsksForTheLink()
+        {
+            site.SignIn();
+            var html = site.PostBack("FormInfoPortalDetailNew.aspx", new Dictionary<string, string> { { "link", "1" } }).Content.ReadAsStringAsync().Result;
+            Assert.Contains("<span id=\"lbText\">Сервер обновлён до версии 13.1.</span>", html);
+            var error = site.PostBack("FormInfoPortalDetailNew.aspx", new Dictionary<string, string> { { "link", "" } }).Content.ReadAsStringAsync().Result;
+            Assert.Contains("Пустой параметр link", error);
+        }
+
+        [Fact]
+        public void UserChoiceShowsThePostedButtonsAndQuestion()
+        {
+            site.SignIn();
+            var html = site.PostBack("FormUserChoiseButtonPress.aspx", new Dictionary<string, string>
+            {
+                { "button1", "Да" }, { "button2", "Нет" }, { "headerText", "Сохранить?" },
+            }).Content.ReadAsStringAsync().Result;
+            Assert.Contains("<span id=\"lbMess\">Сохранить?</span>", html);
+            Assert.Contains("value=\"Да\" onclick=\"window.returnValue=1;", html);
+            Assert.Contains("value=\"Нет\" onclick=\"window.returnValue=2;", html);
+        }
+    }
+}
