@@ -107,3 +107,15 @@ GO
 CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL AS
 SELECT LINK, FULLMSG FROM block_news WHERE @ObjCode = 'BLOCK_NEWS' AND LINK = @Link
 GO
+
+-- eod_fin_src_stateGrid (FormStateAnaliticHistory, issue 7): the history of a document's states
+-- (GZW_CHANGE_DOC_MODE @cMode='get'): the document's head, then its changes, LINK first.
+CREATE TABLE IF NOT EXISTS gzw_doc_mode_history (LINK int PRIMARY KEY, DOC_LINK int, DATE_CHANGE datetime, STATE_OLD nvarchar(100), STATE_NEW nvarchar(100), USER_NAME nvarchar(128), NOTE nvarchar(254));
+INSERT INTO gzw_doc_mode_history VALUES (701, 70, '2026-03-02 10:15:00', 'Черновик', 'На согласовании', 'budget', '');
+INSERT INTO gzw_doc_mode_history VALUES (702, 70, '2026-03-03 16:40:00', 'На согласовании', 'Утверждён', 'admin', 'Подписан');
+GO
+
+CREATE PROCEDURE GZW_CHANGE_DOC_MODE @nLink int, @cMode varchar(20) = 'get', @cComment nvarchar(254) = NULL AS
+SELECT DOC_LINK AS LINK, count(*) AS CHANGES FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' GROUP BY DOC_LINK
+SELECT LINK, DATE_CHANGE, STATE_OLD, STATE_NEW, USER_NAME, NOTE FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' ORDER BY LINK
+GO

@@ -53,5 +53,17 @@ namespace WebBudget.Tests
             Assert.Contains("value=\"Да\" onclick=\"window.returnValue=1;", html);
             Assert.Contains("value=\"Нет\" onclick=\"window.returnValue=2;", html);
         }
+
+        [Fact]
+        public void StateHistoryListsTheChangesWithTheirSignatureButtonsAndTitlesOnlyAKnownDocument()
+        {
+            site.SignIn();
+            var html = site.GetText("eod_fin_src_stateGrid.aspx?dl=70&name=%D0%9B%D0%BE%D1%82%201");
+            Assert.Contains("<span id=\"PageTitle\"> Лот 1</span>", html);
+            Assert.Contains("<td>Утверждён</td><td>admin</td><td>Подписан</td>", html);
+            Assert.Contains("onclick=\"GetEcpAnlitCode(702); return false;", html);
+            Assert.DoesNotContain("<td>702</td>", html);
+            Assert.Contains("<span id=\"PageTitle\"></span>", site.GetText("eod_fin_src_stateGrid.aspx?dl=71&name=x"));
+        }
     }
 }

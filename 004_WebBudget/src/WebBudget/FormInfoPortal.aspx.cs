@@ -9,12 +9,7 @@ using System.Data.SqlClient;
 using System.Text;
 
 using Allabex.Core.Repmaker;
-using Allabex.Core.ReportGenerator.Util;
-using Allabex.Core.Common;
-using Allabex.Core.Entity;
 
-using KSClasses;
-using KS_SupportClasses.Interfaces;
 using Microsoft.ApplicationBlocks.Data;
 
 namespace WebBudget

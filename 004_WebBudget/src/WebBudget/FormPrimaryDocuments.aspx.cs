@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Allabex.Core.Entity;
 using Microsoft.ApplicationBlocks.Data;
 using WebBudget.Procurement;
 

@@ -6,11 +6,9 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Allabex.Core.EOD.DomainObjects;
 using Allabex.Core.EOD.Models;
-using Allabex.Core.EOD.DomainObjects.EODContext.QueryServices;
 using Allabex.Core.DomainObjects.DataHelpers;
 using Allabex.Core.DomainObjects;
 using System.Text;
-using Allabex.Core.DomainObjects.Extensions;
 
 using System.IO;
 

@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 using WebBudget;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
-using LanvoNo.Procurement.Util;
 
 namespace WebBudget.Forms
 {
