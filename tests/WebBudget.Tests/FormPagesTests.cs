@@ -65,5 +65,13 @@ namespace WebBudget.Tests
             Assert.DoesNotContain("<td>702</td>", html);
             Assert.Contains("<span id=\"PageTitle\"></span>", site.GetText("eod_fin_src_stateGrid.aspx?dl=71&name=x"));
         }
+
+        [Fact]
+        public void PrimaryDocumentsWithoutAnUploadServiceShowsTheMissingAddress()
+        {
+            site.SignIn();
+            var html = site.GetText("FormPrimaryDocuments.aspx?paths=612f7363616e5f312e706e67");
+            Assert.Contains("Не задан адрес сервиса", html);
+        }
     }
 }

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.ApplicationBlocks.Data;
-using WebBudget.Procurement;
 
 namespace WebBudget
 {

@@ -9,6 +9,6 @@ namespace Allabex.Core.MetaData
     public class TransferFileInfo
     {
         public string FileName { get; set; }
-        public long Length { get; set; }
+        public long Size { get; set; }
     }
 }

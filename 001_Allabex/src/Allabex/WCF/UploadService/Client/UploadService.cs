@@ -55,7 +55,7 @@ namespace Allabex.WCF.UploadService.Client
                 using (var client = new WebClient())
                 {
                     string[] info = client.DownloadString(Url("info", remotePath)).Trim().Split('|');
-                    return new TransferFileInfo { FileName = info[0], Length = info.Length > 1 ? long.Parse(info[1]) : 0 };
+                    return new TransferFileInfo { FileName = info[0], Size = info.Length > 1 ? long.Parse(info[1]) : 0 };
                 }
             }
             catch (WebException ex)
