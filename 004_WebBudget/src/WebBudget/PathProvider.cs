@@ -189,14 +189,6 @@ namespace WebBudget
         }
 
         /// <summary>
-        /// Физическая папка в папке пользователя; создаётся при отсутствии.
-        /// </summary>
-        public string MapUserPhisical(string relativePath)
-        {
-            return Directory(MapUserVirtualRelative(relativePath));
-        }
-
-        /// <summary>
         /// Путь в папке пользователя относительно корня сайта.
         /// </summary>
         public string MapUserVirtualRelative(string relativePath)
