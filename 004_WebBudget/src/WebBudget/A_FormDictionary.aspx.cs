@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Web;
-using WebClientLibrary;
 using System.Text;
 using System.Collections;
 using System.Collections.Specialized;

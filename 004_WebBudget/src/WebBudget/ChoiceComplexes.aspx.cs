@@ -9,7 +9,6 @@ namespace WebBudget
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
-    using Utils = WebBudget.Utils;
     using AjaxPro;
     using Infragistics.WebUI.UltraWebGrid;
 

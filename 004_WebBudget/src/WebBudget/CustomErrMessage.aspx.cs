@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
-using Allabex.Core.Diagnostics.ExceptionAdapters;
 
 namespace WebBudget
 {

@@ -5,7 +5,6 @@ namespace WebBudget
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
-    using Lib;
     using Infragistics.WebUI.UltraWebGrid;
     using Infragistics.WebUI.Shared;
 

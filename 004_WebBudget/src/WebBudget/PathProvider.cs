@@ -56,6 +56,14 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Физический путь корня сайта (без завершающего разделителя).
+        /// </summary>
+        public string PhisicalPath
+        {
+            get { return HttpRuntime.AppDomainAppPath.TrimEnd('\\', '/'); }
+        }
+
+        /// <summary>
         /// Физический путь по пути относительно корня сайта.
         /// </summary>
         public string MapPhisical(string relativePath)

@@ -168,13 +168,17 @@ namespace WebBudget
         /// </summary>
         public bool UseSetUser
         {
-            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["UseSetUser"], "yes"); }
+            get { return m_useSetUser ?? Utils.IsStringsEqual(ConfigurationManager.AppSettings["UseSetUser"], "yes"); }
+            set { m_useSetUser = value; }
         }
+        private bool? m_useSetUser;
 
         public string NameSetUser
         {
-            get { return Name; }
+            get { return m_nameSetUser ?? Name; }
+            set { m_nameSetUser = value; }
         }
+        private string m_nameSetUser;
 
         /// <summary>
         /// Кэширование справочников, схем форм и панелей инструментов (настройки cacheDicts,
