@@ -148,7 +148,8 @@ static class SqlText
         for (int i = 0; i < t.Count; i++)
         {
             var x = t[i]; string u = x.Up; int p = Next(t, i);
-            if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
+            if (x.Kind == K.Word && x.Text.StartsWith("#")) x.Text = "\"" + x.Text + "\"";
+            else if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
             else if (x.Kind == K.Word && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");
@@ -163,6 +164,13 @@ static class SqlText
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
             }
             else if (x.Is("(") && p < t.Count && Hints.Contains(t[p].Up)) { RemoveGroup(t, i); i--; }
+            else if (u == "TABLE" && Prev(t, i) == "CREATE" && p < t.Count && t[p].Text.StartsWith("#"))
+            {
+                // A #table lives with the connection; one made again replaces the old one.
+                x.Text = "TEMP TABLE";
+                int c = i - 1; while (t[c].Kind == K.Space) c--;
+                t[c].Text = "DROP TABLE IF EXISTS temp.\"" + t[p].Text + "\"; " + t[c].Text;
+            }
             else if (u == "@@IDENTITY") x.Text = "last_insert_rowid()";
             else if (u == "@@ROWCOUNT") x.Text = "@__rowcount";
             else if (u == "@@ERROR") x.Text = "0";

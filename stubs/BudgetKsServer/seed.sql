@@ -63,3 +63,28 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- Go.aspx, ChoiceComplexes.aspx (issue 8): object properties of users read by get_val_1
+-- (SettingsAdapter.GetValue1: @userId 0 = the current user) and written by set_val.
+CREATE TABLE obj_prop_values (obj varchar(100) NOT NULL COLLATE NOCASE, prop varchar(100) NOT NULL COLLATE NOCASE, uid int NOT NULL, value nvarchar(4000));
+INSERT INTO obj_prop_values VALUES ('NASTR_USER_COMPLEX_MASK', 'INT_VALUE', 0, '4');
+GO
+
+CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND uid = @userId
+GO
+
+CREATE PROCEDURE set_val @cObj varchar(100), @cProp varchar(100), @nUsers int = 0, @value nvarchar(4000) = NULL AS
+DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND uid = @nUsers
+INSERT INTO obj_prop_values (obj, prop, uid, value) VALUES (@cObj, @cProp, @nUsers, @value)
+GO
+
+-- ControlSVLBO.aspx (issue 8): the control of budget obligations over the links the page puts
+-- into its #table (@nMode 7).
+CREATE TABLE svlbo_control (link int PRIMARY KEY, account varchar(20) NOT NULL, result nvarchar(200) NOT NULL);
+INSERT INTO svlbo_control VALUES (1, '03100643000', 'Лимиты не превышены');
+GO
+
+CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100) AS
+SELECT c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
+GO
