@@ -159,6 +159,24 @@ static class SqlText
                 else if (u == "SCOPE_IDENTITY" && empty) repl = "last_insert_rowid()";
                 else if (u == "NEWID" && empty) repl = NewId;
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
+                ProcDef f;
+                if (Program.Funcs.TryGetValue(x.Text.ToLowerInvariant(), out f))
+                {
+                    int d = 0, e = p;
+                    for (; e < t.Count; e++) { if (t[e].Is("(")) d++; if (t[e].Is(")") && --d == 0) break; }
+                    var args = Commas(t.GetRange(p + 1, e - p - 1));
+                    var call = new List<Tok> { new Tok(K.Punct, "(") };
+                    foreach (var b in f.Body)
+                    {
+                        int k = b.IsVar ? f.Params.FindIndex(a => a.Name.Equals(b.Text, StringComparison.OrdinalIgnoreCase)) : -1;
+                        if (k < 0) { call.Add(new Tok(b.Kind, b.Text)); continue; }
+                        call.Add(new Tok(K.Punct, "("));
+                        call.AddRange(k < args.Count ? args[k] : f.Params[k].Default ?? new List<Tok> { new Tok(K.Word, "NULL") });
+                        call.Add(new Tok(K.Punct, ")"));
+                    }
+                    call.Add(new Tok(K.Punct, ")"));
+                    t.RemoveRange(i, e + 1 - i); t.InsertRange(i, call); i--; continue;
+                }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }

@@ -40,7 +40,7 @@ namespace WebBudget
 			try
 			{
 				schema = FormSchema.GetSchema(objCode);
-				SqlTable = schema.ValueInSchemaProperties("SQL_TABLE_NAME");
+				SqlTable = schema.Property("SQL_TABLE_NAME");
 			}
 			catch(Exception ex)
 			{
@@ -110,7 +110,7 @@ namespace WebBudget
                 {
                     case "summa":
                         {
-                            pvColumn.renderer = "extColumn_moneybox";
+                            pvColumn.crenderer = "extColumn_moneybox";
                             break;
                         }
                 }

@@ -202,7 +202,7 @@ namespace WebBudget
 
             int idRegion = nColor == 10127753 ? 1 : 0;
 
-            string info = map.GetInfo(Convert.ToInt32(ht[nColor.ToString()]), idRegion, nColor);
+            string info = map.GetInfo(Convert.ToInt32(ht[nColor.ToString()]), idRegion);
             WBCache.Set(info, "Info" + nColor);
             WBCache.Set(tStamp, "TimeIn" + nColor);
             return info;

@@ -80,6 +80,14 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Адрес (относительно корня сайта) общей папки файлов базы данных, см. MapCommonPhisical.
+        /// </summary>
+        public string MapCommonVirtual(string relativePath)
+        {
+            return string.Format("TEMP/{0}/{1}", m_dataBase, Normalize(relativePath));
+        }
+
+        /// <summary>
         /// Файл полученных сообщений пользователя.
         /// </summary>
         public string IncomesPath

@@ -213,6 +213,38 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Администратор комплекса (Adm = 1).
+        /// </summary>
+        public bool IsAdmin
+        {
+            get { return Adm == 1; }
+        }
+
+        /// <summary>
+        /// АРМ руководителя (карта) доступен (настройка MapEnabled = "yes"); всплывающая информация
+        /// о районе на карте отключена (DisablePopupInfo = "yes"); сдвиг в днях от текущего
+        /// операционного дня до даты отчетов, открываемых с карты (ReportFromMapDiffDays, по умолчанию 0).
+        /// </summary>
+        public bool MapEnabled
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["MapEnabled"], "yes"); }
+        }
+
+        public bool DisablePopupInfo
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["DisablePopupInfo"], "yes"); }
+        }
+
+        public int ReportFromMapDiffDays
+        {
+            get
+            {
+                int days;
+                return int.TryParse(ConfigurationManager.AppSettings["ReportFromMapDiffDays"], out days) ? days : 0;
+            }
+        }
+
+        /// <summary>
         /// Проверять легальность входа пользователя (настройка DoCheckLegalUser); проверка
         /// выключается только значением "no".
         /// </summary>

@@ -42,6 +42,17 @@ namespace WebBudget
             NO
         }
         /// <summary>
+        /// Скрытое поле с данными для скриптов страницы.
+        /// </summary>
+        public static void CreateHiddenField(string id, object value, System.Web.UI.ControlCollection controls)
+        {
+            System.Web.UI.HtmlControls.HtmlInputHidden hidden = new System.Web.UI.HtmlControls.HtmlInputHidden();
+            hidden.ID = id;
+            hidden.Value = Convert.ToString(value);
+            controls.Add(hidden);
+        }
+
+        /// <summary>
         /// Сравнение двух строк без учета регистра
         /// </summary>
         /// <param name="stringA">строка 1</param>
