@@ -64,19 +64,33 @@ CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cPar
 SELECT 0 AS result, '' AS message
 GO
 
--- Go.aspx, ChoiceComplexes.aspx (issue 8): object properties of users read by get_val_1
--- (SettingsAdapter.GetValue1: @userId 0 = the current user) and written by set_val.
-CREATE TABLE obj_prop_values (obj varchar(100) NOT NULL COLLATE NOCASE, prop varchar(100) NOT NULL COLLATE NOCASE, uid int NOT NULL, value nvarchar(4000));
-INSERT INTO obj_prop_values VALUES ('NASTR_USER_COMPLEX_MASK', 'INT_VALUE', 0, '4');
+-- Go.aspx, ChoiceComplexes.aspx (issue 8): settings of objects, the value of a property of an
+-- object for a user (user_id 0 = the signed-in user's own, -1 = the common value), read by
+-- get_val_1 and the scalar dbo.get_val, written by set_val. (The same table as the
+-- pda.ControlPanel block of issue 8's other half: keep one CREATE TABLE when both are merged.)
+CREATE TABLE obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
+  value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
+GO
+
+INSERT INTO obj_prop_values VALUES ('NASTR_USER_COMPLEX_MASK', 'INT_VALUE', -1, '4');
+INSERT INTO obj_prop_values VALUES ('NASTR_SHOW_COMPLEX_CHOICE', 'CASE_VALUE', -1, '2#Да#Нет');
 GO
 
 CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
-SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND uid = @userId
+SELECT value FROM obj_prop_values WHERE obj = @obj COLLATE NOCASE AND prop = @prop COLLATE NOCASE
+  AND user_id IN (ifnull(@userId, 0), -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+CREATE FUNCTION get_val @cObj varchar(100), @cProp varchar(100), @nUsers int RETURNS nvarchar(4000) AS
+SELECT value FROM obj_prop_values WHERE obj = @cObj COLLATE NOCASE AND prop = @cProp COLLATE NOCASE
+  AND user_id IN (ifnull(@nUsers, 0), -1)
+ORDER BY user_id DESC LIMIT 1
 GO
 
 CREATE PROCEDURE set_val @cObj varchar(100), @cProp varchar(100), @nUsers int = 0, @value nvarchar(4000) = NULL AS
-DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND uid = @nUsers
-INSERT INTO obj_prop_values (obj, prop, uid, value) VALUES (@cObj, @cProp, @nUsers, @value)
+DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND user_id = ifnull(@nUsers, 0);
+INSERT INTO obj_prop_values SELECT @cObj, @cProp, ifnull(@nUsers, 0), @value WHERE @value IS NOT NULL
 GO
 
 -- ControlSVLBO.aspx (issue 8): the control of budget obligations over the links the page puts
