@@ -10,14 +10,11 @@ using Allabex.Core.Logging;
 using Allabex.Core.DomainObjects;
 using Allabex.Core.DomainObjects.Adapters;
 using Allabex.Core.Identifiers;
-using Allabex.Core.Identifiers.EOD;
-using Allabex.Core.Cells;
 using Allabex.Core.MetaData;
 using Allabex.Webservice.Lib;
 using Allabex.Budget.DomainObjects.Adapters;
 using Allabex.Meta.DomainObjects;
 using Allabex.Meta.DomainObjects.Adapters;
-using WebBudget.Models;
 
 namespace WebBudget
 {
@@ -57,7 +54,7 @@ namespace WebBudget
             // attached afterwards.
             AccStateMove list = new AccStateMove(listParameters);
             list.ExtToolBar = 
-                new ExtToolBar(listParameters.ObjectCode, ToolbarAdapter.Visible.dl, 0xFFFF, 0, listParameters.LinkVar);
+                new ExtToolBar(listParameters.ObjectCode, ToolbarAdapter.Visible.dl, 0xFFFF, 0, Utils.IsNumber(listParameters.LinkVar) ? (int?)int.Parse(listParameters.LinkVar) : null);
             // The title depends only on whether cf was given.
             Header.Title = Utils.IsStringEmpty(field) ? "Движение по счету" : "Движение по счету по текущему показателю";
             DocumentListClient docListClient = new DocumentListClient(list);

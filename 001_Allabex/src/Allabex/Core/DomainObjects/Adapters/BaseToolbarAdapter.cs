@@ -20,7 +20,11 @@ namespace Allabex.Core.DomainObjects.Adapters
         public enum Visible
         {
             View,
-            VPARENT
+            VPARENT,
+            /// <summary>
+            /// Панель списка документов.
+            /// </summary>
+            dl = VPARENT
         }
 
         /// <summary>
