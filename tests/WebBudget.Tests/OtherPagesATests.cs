@@ -1,0 +1,91 @@
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    // Pages of 004_WebBudget/src/WebBudget that are not Form* pages (issue 8, first half).
+    [Collection("site")]
+    public class OtherPagesATests
+    {
+        private readonly SiteFixture site;
+
+        public OtherPagesATests(SiteFixture site) { this.site = site; }
+
+        private string Landing(string path) => site.Get(path).RequestMessage.RequestUri.PathAndQuery;
+
+        [Fact]
+        public void GoSignsInAndPassesTheComplexMaskThatChoiceComplexesSaves()
+        {
+            site.NewSession();
+            Assert.Equal("/pda.ControlPanel.aspx?cc=4", Landing("Go.aspx?u=budget&p=budget&r=pda.ControlPanel.aspx"));
+            Assert.Equal("{\"value\":null}", site.Ajax("WebBudget.ChoiceComplexes", "SaveElecteeMask", "{\"maska\":16}"));
+            Assert.Equal("/pda.ControlPanel.aspx?x=1&cc=16", Landing("Go.aspx?u=budget&p=budget&r=pda.ControlPanel.aspx%3Fx%3D1"));
+            Assert.Contains("set_val 'NASTR_SHOW_COMPLEX_CHOICE', 'CASE_VALUE', 0, '2#Да#Нет'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void GoRefusesARedirectToAnotherSite()
+        {
+            site.SignIn();
+            Assert.Contains("Недопустимый адрес перенаправления.", site.GetText("Go.aspx?u=budget&p=budget&r=http://example.com/x"));
+            Assert.Contains("Недопустимый адрес перенаправления.", site.GetText("Go.aspx?u=budget&p=budget&r=//example.com/x"));
+        }
+
+        [Fact]
+        public void ChoiceComplexesListsTheComplexesOnlyThroughTheLicenceModule()
+        {
+            site.SignIn();
+            Assert.Contains("xp_logincomplex", site.GetText("ChoiceComplexes.aspx"));
+        }
+
+        [Fact]
+        public void ControlSvlboShowsTheControlOfItsTempTableLinksEachTime()
+        {
+            site.SignIn();
+            site.GetText("ControlSVLBO.aspx");
+            var html = site.GetText("ControlSVLBO.aspx");
+            Assert.Contains("<td>Лимиты не превышены</td>", html);
+            Assert.DoesNotContain("03100643000", html);
+        }
+
+        [Fact]
+        public void RedirectPagesPassTheirParametersOn()
+        {
+            site.SignIn();
+            Assert.Equal("/A_Navigator.aspx?cc=3", Landing("ChoiceComplex.aspx?cc=3"));
+            Assert.Equal("/DocSave.aspx?rn=5", Landing("DocWait.aspx?rn=5"));
+            Assert.Equal("/redirect.html?addr=reportCreate.aspx&corrMap=1&repGen=2&repNum=3&mode=&nMode=&cShablon=&print=&message1=1",
+                Landing("ChoicePrintVariant.aspx?corrMap=1&repGen=2&repNum=3"));
+        }
+
+        [Fact]
+        public void CallExclNamesTheControlWithoutAVersionFile()
+        {
+            site.SignIn();
+            Assert.Contains("codeBase='OCX/XCrypt10.cab' height='32'", site.GetText("CallExcl.aspx"));
+        }
+
+        [Fact]
+        public void ErrorPageWithoutAnExceptionHidesTheMessage()
+        {
+            site.SignIn();
+            var html = site.GetText("Error.aspx?number=1");
+            Assert.Contains("onclick=\"window.close();return false;\"", html);
+            Assert.DoesNotContain("id=\"lbError\"", html);
+        }
+
+        [Fact]
+        public void FormMapsIsClosedWhileTheMapIsNotEnabled()
+        {
+            site.SignIn();
+            Assert.Contains("Запрещен доступ для работы с 'АРМ руководителя'.", site.GetText("FormMaps.aspx"));
+        }
+
+        [Fact]
+        public void EcpInfoTellsAnObjectWithoutSchemaAndAGridNotInTheCache()
+        {
+            site.SignIn();
+            Assert.Contains("Ошибка при определении SQL_TABLE_NAME объекта [DOC1]", site.GetText("A_FormECPinfo.aspx?stCode=DOC1&links=1,2&rn=7"));
+            Assert.Contains("Ошибка получения объекта класса ExtGridModel из кеша GRID99", site.Ajax("WebBudget.FormECPinfo", "GetGrid", "{\"rn\":\"99\"}"));
+        }
+    }
+}
