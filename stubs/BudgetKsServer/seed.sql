@@ -330,4 +330,41 @@ GO
 CREATE PROCEDURE GZW_CHANGE_DOC_MODE @nLink int, @cMode varchar(20) = 'get', @cComment nvarchar(254) = NULL AS
 SELECT DOC_LINK AS LINK, count(*) AS CHANGES FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' GROUP BY DOC_LINK
 SELECT LINK, DATE_CHANGE, STATE_OLD, STATE_NEW, USER_NAME, NOTE FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' ORDER BY LINK
+-- Go.aspx, ChoiceComplexes.aspx (issue 8): settings of objects, the value of a property of an
+-- object for a user (user_id 0 = the signed-in user's own, -1 = the common value), read by
+-- get_val_1 and the scalar dbo.get_val, written by set_val. (The same table as the
+-- pda.ControlPanel block of issue 8's other half: keep one CREATE TABLE when both are merged.)
+CREATE TABLE obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
+  value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
+GO
+
+INSERT INTO obj_prop_values VALUES ('NASTR_USER_COMPLEX_MASK', 'INT_VALUE', -1, '4');
+INSERT INTO obj_prop_values VALUES ('NASTR_SHOW_COMPLEX_CHOICE', 'CASE_VALUE', -1, '2#Да#Нет');
+GO
+
+CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+SELECT value FROM obj_prop_values WHERE obj = @obj COLLATE NOCASE AND prop = @prop COLLATE NOCASE
+  AND user_id IN (ifnull(@userId, 0), -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+CREATE FUNCTION get_val @cObj varchar(100), @cProp varchar(100), @nUsers int RETURNS nvarchar(4000) AS
+SELECT value FROM obj_prop_values WHERE obj = @cObj COLLATE NOCASE AND prop = @cProp COLLATE NOCASE
+  AND user_id IN (ifnull(@nUsers, 0), -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+CREATE PROCEDURE set_val @cObj varchar(100), @cProp varchar(100), @nUsers int = 0, @value nvarchar(4000) = NULL AS
+DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND user_id = ifnull(@nUsers, 0);
+INSERT INTO obj_prop_values SELECT @cObj, @cProp, ifnull(@nUsers, 0), @value WHERE @value IS NOT NULL
+GO
+
+-- ControlSVLBO.aspx (issue 8): the control of budget obligations over the links the page puts
+-- into its #table (@nMode 7).
+CREATE TABLE svlbo_control (link int PRIMARY KEY, account varchar(20) NOT NULL, result nvarchar(200) NOT NULL);
+INSERT INTO svlbo_control VALUES (1, '03100643000', 'Лимиты не превышены');
+GO
+
+CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100) AS
+SELECT c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
 GO

@@ -182,13 +182,17 @@ namespace WebBudget
         /// </summary>
         public bool UseSetUser
         {
-            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["UseSetUser"], "yes"); }
+            get { return m_useSetUser ?? Utils.IsStringsEqual(ConfigurationManager.AppSettings["UseSetUser"], "yes"); }
+            set { m_useSetUser = value; }
         }
+        private bool? m_useSetUser;
 
         public string NameSetUser
         {
-            get { return Name; }
+            get { return m_nameSetUser ?? Name; }
+            set { m_nameSetUser = value; }
         }
+        private string m_nameSetUser;
 
         /// <summary>
         /// Кэширование справочников, схем форм и панелей инструментов (настройки cacheDicts,
@@ -223,6 +227,30 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// АРМ руководителя (карта) доступен (настройка MapEnabled = "yes"); всплывающая информация
+        /// о районе на карте отключена (DisablePopupInfo = "yes"); сдвиг в днях от текущего
+        /// операционного дня до даты отчетов, открываемых с карты (ReportFromMapDiffDays, по умолчанию 0).
+        /// </summary>
+        public bool MapEnabled
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["MapEnabled"], "yes"); }
+        }
+
+        public bool DisablePopupInfo
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["DisablePopupInfo"], "yes"); }
+        }
+
+        public int ReportFromMapDiffDays
+        {
+            get
+            {
+                int days;
+                return int.TryParse(ConfigurationManager.AppSettings["ReportFromMapDiffDays"], out days) ? days : 0;
+            }
+        }
+
+        /// <summary>
         /// Проверять легальность входа пользователя (настройка DoCheckLegalUser); проверка
         /// выключается только значением "no".
         /// </summary>
@@ -233,14 +261,6 @@ namespace WebBudget
 
         public ConnectionSettings ConnectionSettings { get; set; }
         public ProjectClass ProjectClass { get; private set; }
-
-        /// <summary>
-        /// Сдвиг даты отчётов из карты относительно текущей даты, дни (настройка ReportFromMapDiffDays).
-        /// </summary>
-        public int ReportFromMapDiffDays
-        {
-            get { return IntSetting("ReportFromMapDiffDays", 0); }
-        }
 
         private static int IntSetting(string name, int defaultValue)
         {
