@@ -15,6 +15,7 @@ namespace BudgetKsServer;
 static class Program
 {
     public static readonly Dictionary<string, ProcDef> Procs = new Dictionary<string, ProcDef>();
+    public static readonly Dictionary<string, ProcDef> Funcs = new Dictionary<string, ProcDef>(); // CREATE FUNCTION name @a type, .. AS SELECT expr
     static string dbPath, connString;
     static TextWriter log;
     static readonly object logLock = new object();
@@ -88,11 +89,11 @@ static class Program
             {
                 var sig = SqlText.Sig(SqlText.Tokenize(block));
                 if (sig.Count == 0) continue;
-                if (sig.Count > 2 && sig[0].Is("CREATE") && (sig[1].Is("PROC") || sig[1].Is("PROCEDURE")))
+                if (sig.Count > 2 && sig[0].Is("CREATE") && (sig[1].Is("PROC") || sig[1].Is("PROCEDURE") || sig[1].Is("FUNCTION")))
                 {
                     var p = ProcDef.Parse(block);
                     Runner.CheckLicence(p.Name);
-                    Procs[SqlText.ProcKey(p.Name)] = p;
+                    (sig[1].Is("FUNCTION") ? Funcs : Procs)[SqlText.ProcKey(p.Name)] = p;
                     continue;
                 }
                 using (var cmd = db.CreateCommand()) { cmd.CommandText = block; cmd.ExecuteNonQuery(); }

@@ -144,6 +144,8 @@ class Runner
                 if (a + 1 < sig.Count && sig[a].IsVar && sig[a + 1].Is("=")) { SelectAssign(sig, a, vars); return; }
                 break;
         }
+        // A parameter holding a #table's name stands for that table (the real procedures build such SQL dynamically).
+        st = st.Select(x => x.IsVar && vars.TryGetValue(x.Text, out var v) && v is string n && n.StartsWith("#") ? new Tok(K.Word, n) : x).ToList();
         Sqlite(SqlText.Rewrite(st), vars, inProc);
     }
 

@@ -148,7 +148,14 @@ static class SqlText
         for (int i = 0; i < t.Count; i++)
         {
             var x = t[i]; string u = x.Up; int p = Next(t, i);
-            if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
+            if (x.Kind == K.Word && x.Text.StartsWith("#"))
+            {
+                // #table: a temporary table of the connection
+                int b = i - 1; while (b >= 0 && t[b].Kind == K.Space) b--;
+                x.Text = "\"" + x.Text + "\"";
+                if (Prev(t, i) == "TABLE" && Prev(t, b) == "CREATE") { t.Insert(b, new Tok(K.Word, "TEMP")); i++; }
+            }
+            else if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
             else if (x.Kind == K.Word && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");
@@ -158,6 +165,7 @@ static class SqlText
                 else if (u == "SCOPE_IDENTITY" && empty) repl = "last_insert_rowid()";
                 else if (u == "NEWID" && empty) repl = NewId;
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
+                if (Program.Funcs.TryGetValue(x.Bare.ToLowerInvariant(), out var fn)) { Inline(t, i, p, fn); continue; }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
@@ -177,6 +185,23 @@ static class SqlText
             sb.Append(x.Text); last = x;
         }
         return sb.ToString().Trim();
+    }
+
+    // A seed function call name(args) -> (its SELECT body with each @parameter replaced by (argument)).
+    static void Inline(List<Tok> t, int i, int open, ProcDef fn)
+    {
+        int d = 0, e = open;
+        for (; e < t.Count; e++) { if (t[e].Is("(")) d++; if (t[e].Is(")") && --d == 0) break; }
+        var args = Commas(t.GetRange(open + 1, e - open - 1));
+        var body = new List<Tok> { new Tok(K.Punct, "(") };
+        foreach (var b in fn.Body)
+        {
+            int k = fn.Params.FindIndex(x => b.IsVar && x.Name.Equals(b.Text, StringComparison.OrdinalIgnoreCase));
+            if (k < 0) { body.Add(b); continue; }
+            body.Add(new Tok(K.Punct, "(")); body.AddRange(k < args.Count ? args[k] : fn.Params[k].Default ?? new List<Tok> { new Tok(K.Word, "NULL") }); body.Add(new Tok(K.Punct, ")"));
+        }
+        body.Add(new Tok(K.Punct, ")"));
+        t.RemoveRange(i, e + 1 - i); t.InsertRange(i, body);
     }
 
     // The previous token: upper-cased word, "'" for a string literal.

@@ -63,3 +63,91 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- Printing pages of DocumentPrinting (issue 11): izm_dog, rasshifr_dog, lim_bo, izm_lim_bo.
+-- Object properties read by dbo.get_val(object, property, user): the print procedure of a
+-- document class (PRINT_SELECT_RECORDS_SQL, "[m.TempTable]" stands for the #table of the selected
+-- links), the footer template (NASTR_XL_FOOTER) and the signers' settings.
+CREATE TABLE print_obj_props (obj varchar(100) NOT NULL COLLATE NOCASE, prop varchar(100) NOT NULL COLLATE NOCASE, value nvarchar(4000));
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_DOG', 'PRINT_SELECT_RECORDS_SQL', 'exec print_bo_contracts ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_DOG', 'NASTR_XL_FOOTER', 'Исполнитель USER_DOL USER_FIO, тел. USER_PHONE');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_RASSHIFR_DOG', 'PRINT_SELECT_RECORDS_SQL', 'print_bo_contracts ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_RASSHIFR_DOG', 'NASTR_XL_FOOTER', 'Главный бухгалтер BUH_FIO');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', 'print_lim_bo ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_FOOTER', 'Руководитель BOSS_FIO');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', 'print_lim_bo ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_LIM_BO', 'NASTR_XL_FOOTER', 'Руководитель BOSS_FIO');
+INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_MAKER', 'CHAR_VALUE', 'Петрова А.С.');
+INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_DOL', 'CHAR_VALUE', 'бухгалтер');
+INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_PHONE', 'CHAR_VALUE', '22-33-44');
+INSERT INTO print_obj_props VALUES ('NASTR_REPORT_BUH_NAME', 'CHAR_VALUE', 'Сидорова Е.В.');
+INSERT INTO print_obj_props VALUES ('NASTR_REPORT_BOSS_NAME', 'CHAR_VALUE', 'Кузнецов И.И.');
+GO
+
+-- A function of the seed: CREATE FUNCTION name @a type, .. AS SELECT expr; the stand-in puts its
+-- SELECT in place of each call, with the call's arguments for the parameters.
+CREATE FUNCTION get_val @obj varchar(100), @prop varchar(100), @users int = NULL AS
+SELECT value FROM print_obj_props WHERE obj = @obj AND prop = @prop
+GO
+
+-- Requisites of the institution (G_EOD_PREPARE_TABLES mode 6): name, inn, code_orfk.
+CREATE TABLE print_rekv (name nvarchar(200), inn varchar(12), code_orfk varchar(10));
+INSERT INTO print_rekv VALUES ('Отдел образования', '7701234567', '0101');
+GO
+
+CREATE PROCEDURE G_EOD_PREPARE_TABLES @nMode int, @nParam int = 0 AS
+SELECT name, inn, code_orfk FROM print_rekv WHERE @nMode = 6
+GO
+
+-- Budget obligations on contracts (izm_dog, rasshifr_dog): one row a document link.
+CREATE TABLE print_bo_contracts (link int PRIMARY KEY, number varchar(20), date datetime, corr_name nvarchar(200), code varchar(20),
+  dt_list datetime, num_list varchar(20), period datetime, period1 datetime, note1 nvarchar(200), corr3_name nvarchar(200), ccorr varchar(12),
+  conditions nvarchar(100), sum_list money, summa money, basis nvarchar(200), on_bal int,
+  cdep varchar(3), cdiv varchar(4), ctgt varchar(7), cexp varchar(3), citem varchar(3), num_bo varchar(20), num_bo1 varchar(20), sum_bo money,
+  month_1 money, month_2 money, month_3 money, month_4 money, month_5 money, month_6 money, month_7 money, month_8 money, month_9 money,
+  month_10 money, month_11 money, month_12 money);
+INSERT INTO print_bo_contracts VALUES (501, '17', '2026-03-10 00:00:00', 'Школа № 5', '03101', '2026-03-01 00:00:00', 'Д-45', '2026-12-31 00:00:00', '2026-06-30 00:00:00',
+  'Поставка учебников', 'ООО Книга', '7709876543', 'по факту поставки', 120000, 90000, 'Дополнительное соглашение № 1', 1,
+  '075', '0702', '4219900', '001', '310', 'БО-12', 'БО-12/1', 90000, 0, 0, 30000, 0, 0, 30000, 0, 0, 30000, 0, 0, 0);
+INSERT INTO print_bo_contracts VALUES (502, '18', '2026-03-11 00:00:00', 'Школа № 7', '03102', '2026-03-02 00:00:00', 'Д-46', '2026-12-31 00:00:00', '2026-06-30 00:00:00',
+  'Ремонт кровли', 'ООО Кровля', '7705555555', 'предоплата', 50000, 50000, 'Смета', 1,
+  '075', '0702', '4219900', '001', '225', 'БО-13', 'БО-13/1', 50000, 0, 50000, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+GO
+
+CREATE PROCEDURE print_bo_contracts @cTable varchar(100) AS
+SELECT d.* FROM print_bo_contracts d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- Limits of budget obligations (lim_bo, izm_lim_bo).
+CREATE TABLE print_lim_bo (link int PRIMARY KEY, number varchar(20), date datetime, corr3_name nvarchar(200), caccount3 varchar(20), dep_n nvarchar(200),
+  kbk varchar(20), SUMMA3 money);
+INSERT INTO print_lim_bo VALUES (601, '3', '2026-02-01 00:00:00', 'Школа № 5', '03101', 'Управление образования', '07507024219900001', 250000);
+INSERT INTO print_lim_bo VALUES (602, '4', '2026-02-01 00:00:00', 'Школа № 5', '03101', 'Управление образования', '07507024219900001', NULL);
+GO
+
+CREATE PROCEDURE print_lim_bo @cTable varchar(100) AS
+SELECT d.* FROM print_lim_bo d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- izm_lim_bo: the month of a change of limits, an application column of the document
+-- (REM1_APP.VALUE under the object COLUMN_DOC_7703078_MONTH) naming a period of S_PERIOD.
+CREATE TABLE print_objects (link int PRIMARY KEY, code varchar(100) NOT NULL COLLATE NOCASE);
+INSERT INTO print_objects VALUES (7703078, 'COLUMN_DOC_7703078_MONTH');
+GO
+
+CREATE FUNCTION OBJ_ID @code varchar(100) AS
+SELECT link FROM print_objects WHERE code = @code
+GO
+
+CREATE TABLE REM1_APP (OBJECT int NOT NULL, LINK_UP int NOT NULL, VALUE varchar(100));
+INSERT INTO REM1_APP VALUES (7703078, 601, '3');
+GO
+
+CREATE TABLE S_PERIOD (LINK int PRIMARY KEY, PERIOD nvarchar(20));
+INSERT INTO S_PERIOD VALUES (3, 'март');
+GO
+
+-- CONVERT(type, value [, style]) of the pages' SQL: the value as it is.
+CREATE FUNCTION convert @type varchar(30), @value nvarchar(4000), @style int = NULL AS
+SELECT @value
+GO

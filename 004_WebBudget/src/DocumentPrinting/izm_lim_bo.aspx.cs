@@ -11,7 +11,7 @@ namespace DocumentPrinting
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
     using System.Xml.Xsl;
-    using WebBudget.Lib;
+    using static WebBudget.Lib;
     using System.Web.Mail;
     using System.Xml;
     using System.Data.SqlClient;

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
-using WebBudget.Lib;
+using static WebBudget.Lib;
 using System.Xml;
 using System.Xml.Xsl;
 using System.Text;

@@ -13,13 +13,9 @@ using Microsoft.ApplicationBlocks.Data;
 using Infragistics.WebUI.UltraWebChart;
 
 using System.Web.Configuration;
-using ReportProject;
 using WebBudget;
-using Allabex.CellConvert;
-using Allabex.Repmaker;
 using log4net;
 
-using WebBudget.HelpTools;
 
 namespace PelvaVo
 {

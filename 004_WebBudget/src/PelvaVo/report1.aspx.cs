@@ -7,10 +7,9 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.ApplicationBlocks.Data;
-using ReportProject;
 
 using WebBudget;
-using WebBudget.Lib;
+using static WebBudget.Lib;
 
 using System.IO;
 using System.Data.Odbc;

@@ -1397,5 +1397,29 @@ namespace WebBudget
             SaveTextToFile(PathProvider.Current.ProtocolPathPhis(fileName, true), AddJSScriptsSource(htmlText));
             return PathProvider.Current.ProtocolPathVirtual(fileName);
         }
+
+        /// <summary>
+        /// Выполняет запрос на соединении текущего пользователя; в columnTypes - имя колонки и
+        /// имя её типа для каждой колонки каждой таблицы результата.
+        /// </summary>
+        public static DataSet GetDataTables(string query, Hashtable columnTypes)
+        {
+            DataSet ds = Microsoft.ApplicationBlocks.Data.SqlHelper.ExecuteDataset(UserID.ConnString, CommandType.Text, query, UserID.CmdTimeout, UserID.ConnStartSQL);
+            foreach (DataTable table in ds.Tables)
+                foreach (DataColumn column in table.Columns)
+                    columnTypes[column.ColumnName] = column.DataType.FullName;
+            return ds;
+        }
+
+        /// <summary>
+        /// Добавляет в коллекцию элементов скрытое поле с данным идентификатором и значением.
+        /// </summary>
+        public static void CreateHiddenField(string id, string value, System.Web.UI.ControlCollection controls)
+        {
+            System.Web.UI.HtmlControls.HtmlInputHidden field = new System.Web.UI.HtmlControls.HtmlInputHidden();
+            field.ID = id;
+            field.Value = value;
+            controls.Add(field);
+        }
     }
 }
