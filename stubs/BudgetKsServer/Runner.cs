@@ -144,6 +144,9 @@ class Runner
                 if (a + 1 < sig.Count && sig[a].IsVar && sig[a + 1].Is("=")) { SelectAssign(sig, a, vars); return; }
                 break;
         }
+        // A batch that starts with a procedure's name calls it, as EXEC would.
+        if (!inProc && sig[0].Kind == K.Word && Program.Procs.ContainsKey(SqlText.ProcKey(sig[0].Text)))
+        { sig.Insert(0, new Tok(K.Word, "EXEC")); Exec(sig, vars, inProc); return; }
         // A parameter holding a #table's name stands for that table (the real procedures build such SQL dynamically).
         st = st.Select(x => x.IsVar && vars.TryGetValue(x.Text, out var v) && v is string n && n.StartsWith("#") ? new Tok(K.Word, n) : x).ToList();
         Sqlite(SqlText.Rewrite(st), vars, inProc);

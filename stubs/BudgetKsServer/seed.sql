@@ -151,3 +151,34 @@ GO
 CREATE FUNCTION convert @type varchar(30), @value nvarchar(4000), @style int = NULL AS
 SELECT @value
 GO
+
+-- SETTINGSWORKPERIOD.aspx (issue 11): the year and period the user works in, all periods or one.
+CREATE TABLE rn_view_period (year int NOT NULL, period int NOT NULL, all_periods bit NOT NULL);
+INSERT INTO rn_view_period VALUES (2026, 3, 0);
+GO
+
+CREATE PROCEDURE RN_GET_VIEW_PERIOD @iYear int OUTPUT, @iPeriod int OUTPUT, @bAllPeriod bit OUTPUT AS
+SELECT @iYear = year, @iPeriod = period, @bAllPeriod = all_periods FROM rn_view_period
+GO
+
+CREATE PROCEDURE RN_SET_VIEW_PERIOD @iYear int, @iPeriod int, @bAllPeriod bit AS
+UPDATE rn_view_period SET year = @iYear, period = @iPeriod, all_periods = @bAllPeriod
+GO
+
+-- doc_eod_save.aspx (issue 11): the text of the documents to send (web_eod_form_text over the
+-- #table of the selected links); the page writes it to TEMP/<database>/UNLOADS/<@filename>.
+CREATE TABLE eod_form_text (link int PRIMARY KEY, doc_code varchar(30) NOT NULL, text nvarchar(4000) NOT NULL);
+INSERT INTO eod_form_text VALUES (701, 'DOCUMENTS_BO', 'BO|17|10.03.2026|Школа № 5|90000.00|');
+INSERT INTO eod_form_text VALUES (702, 'DOCUMENTS_BO', 'BO|18|11.03.2026|Школа № 7|50000.00|');
+GO
+
+CREATE PROCEDURE web_eod_form_text @nMode smallint, @cDocCode varchar(30), @cTable varchar(100), @filename varchar(100) OUTPUT AS
+SET @filename = 'EOD_' + @cDocCode + '.txt'
+SELECT group_concat(d.text, char(13) || char(10)) AS text FROM eod_form_text d JOIN @cTable t ON t.link = d.link WHERE d.doc_code = @cDocCode
+RETURN 0
+GO
+
+-- The user's signing key id (none set: the page asks for the password).
+CREATE FUNCTION getUserKeyId @nMode int AS
+SELECT NULL
+GO

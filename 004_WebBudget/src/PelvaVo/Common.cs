@@ -100,6 +100,7 @@ namespace PelvaVo
         {
             SqlConnection cnn = new SqlConnection(connectionString);
 
+            cnn.Open();
             SQLCheckRegistration(cnn);
             SQLCommon.ExecuteNonQuery(cnn, WebBudget.UserID.Current.FlagsScripts);
             return cnn;
