@@ -59,6 +59,40 @@ namespace WebBudget
             get { return Directory("TEMP/" + SubTempFolder) + "/"; }
         }
 
+        /// <summary>
+        /// Физическая папка общих файлов базы данных пользователя.
+        /// </summary>
+        public string CommonPhisical
+        {
+            get { return Directory(string.Format("TEMP/{0}", m_dataBase)); }
+        }
+
+        /// <summary>
+        /// Выгрузки документов: TEMP/&lt;база&gt;/UNLOADS, физический путь и адрес.
+        /// </summary>
+        public string CommonPhisicalUnloads
+        {
+            get { return Directory(CommonVirtualUnloads); }
+        }
+
+        public string CommonVirtualUnloads
+        {
+            get { return string.Format("TEMP/{0}/UNLOADS", m_dataBase); }
+        }
+
+        /// <summary>
+        /// Печатные формы пользователя: папка PRINT в папке пользователя.
+        /// </summary>
+        public string MapUserPhisicalPrint(string relativePath)
+        {
+            return MapUserPhisical("PRINT/" + Normalize(relativePath));
+        }
+
+        public string MapUserVirtualPrint(string relativePath)
+        {
+            return MapUserVirtual("PRINT/" + Normalize(relativePath));
+        }
+
         public string RealServerAddress
         {
             get { return m_realServerAddress; }
