@@ -174,6 +174,7 @@ GO
 CREATE PROCEDURE BR_GEN_LBO @nMode int, @DocPeriod int, @FullRecalc int, @UseChanges int, @Round int, @Percent int, @Date varchar(30), @DateDoc varchar(30), @TableAccounts varchar(30) = NULL, @TableItems varchar(30) = NULL AS
 SELECT 'Лимиты на ' || @Date || ': строк ' || count(*) || ', сумма ' || printf('%.2f', ifnull(sum(summa), 0) * @Percent / 100.0) AS protocol
 FROM br_rospis WHERE quarter = @DocPeriod + 1
+GO
 -- Settings of objects (issue 9: UserSqlDates on pda.AccState, pda.ReportsList and report.aspx):
 -- get_val_1 answers the user's own value of a property, else the common one (users 0).
 CREATE TABLE obj_prop_value (obj_code varchar(64) NOT NULL, prop_code varchar(64) NOT NULL, users int NOT NULL, value nvarchar(255));
@@ -276,6 +277,7 @@ ORDER BY ov.orders;
 SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
 WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+GO
 -- FormOperationTree (issue 7): the operations tree; a row's children are the rows whose LINK_SELF
 -- is its SORT. web_operation_tree answers the operation found by code first, then the others.
 CREATE TABLE IF NOT EXISTS s_operations (SORT int PRIMARY KEY, LINK_SELF int, NAME nvarchar(254), CODE varchar(254), IMAGE_ID varchar(50));
@@ -330,6 +332,7 @@ GO
 CREATE PROCEDURE GZW_CHANGE_DOC_MODE @nLink int, @cMode varchar(20) = 'get', @cComment nvarchar(254) = NULL AS
 SELECT DOC_LINK AS LINK, count(*) AS CHANGES FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' GROUP BY DOC_LINK
 SELECT LINK, DATE_CHANGE, STATE_OLD, STATE_NEW, USER_NAME, NOTE FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' ORDER BY LINK
+GO
 -- Go.aspx, ChoiceComplexes.aspx (issue 8): settings of objects, the value of a property of an
 -- object for a user (user_id 0 = the signed-in user's own, -1 = the common value), read by
 -- get_val_1 and the scalar dbo.get_val, written by set_val. (The same table as the
@@ -367,6 +370,7 @@ GO
 
 CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100) AS
 SELECT c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
+GO
 -- Printing pages of DocumentPrinting (issue 11): izm_dog, rasshifr_dog, lim_bo, izm_lim_bo.
 -- Object properties read by dbo.get_val(object, property, user): the print procedure of a
 -- document class (PRINT_SELECT_RECORDS_SQL, "[m.TempTable]" stands for the #table of the selected
