@@ -63,3 +63,70 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- App_Code/WebSigner (issue 12): the links of a service mode and its parameters (dbo.SYS_LINK and
+-- dbo.sys_values by request id, cleared by SYS_LINK_DELETE and SYS_VALUES_DELETE), the texts that
+-- EXECUTE_SERVICE_MODES answers in mode EDS_GETTEXT (link, text, template, level; then the extra
+-- values link, orders, code, value), the signatures that DocumentAdapter.Sign hands to EDS_SAVE
+-- through SYS_EDS and SYS_EDS_VALUES, and the saved signatures that mode EDS_DELETE removes.
+CREATE TABLE SYS_LINK (link int NOT NULL, rid varchar(36) NOT NULL);
+GO
+
+CREATE TABLE sys_values (rid varchar(36) NOT NULL, code varchar(50) NOT NULL, [varchar] nvarchar(4000) NULL);
+GO
+
+CREATE PROCEDURE SYS_LINK_DELETE @RID varchar(36) AS
+DELETE FROM SYS_LINK WHERE rid = @RID
+GO
+
+CREATE PROCEDURE SYS_VALUES_DELETE @RID varchar(36) AS
+DELETE FROM sys_values WHERE rid = @RID
+GO
+
+CREATE TABLE eds_text (doc_code varchar(50) NOT NULL, link int NOT NULL, text nvarchar(4000) NOT NULL, template int NOT NULL, level int NULL);
+INSERT INTO eds_text VALUES ('DOCUMENTS_PP', 1, 'Платёжное поручение № 15 на сумму 1200.00', 3, 1);
+INSERT INTO eds_text VALUES ('DOCUMENTS_PP', 2, 'Платёжное поручение № 16 на сумму 45.50', 3, NULL);
+GO
+
+CREATE TABLE eds_text_values (doc_code varchar(50) NOT NULL, link int NOT NULL, orders int NOT NULL, code varchar(50) NOT NULL, value nvarchar(255) NULL);
+INSERT INTO eds_text_values VALUES ('DOCUMENTS_PP', 1, 1, 'SUMMA', '1200.00');
+INSERT INTO eds_text_values VALUES ('DOCUMENTS_PP', 1, 2, 'NUM', '15');
+GO
+
+CREATE TABLE SYS_EDS (rid varchar(36) NOT NULL, link int NOT NULL, sign ntext NULL, text ntext NULL, template int NULL, level int NULL, serial varchar(100) NULL, cn nvarchar(255) NULL);
+GO
+
+CREATE TABLE SYS_EDS_VALUES (rid varchar(36) NOT NULL, link int NOT NULL, orders int NOT NULL, code varchar(50) NULL, value nvarchar(255) NULL);
+GO
+
+CREATE TABLE eds_signatures (doc_code varchar(50) NOT NULL, link int NOT NULL, sign ntext NULL, text ntext NULL, template int NULL, level int NULL, serial varchar(100) NULL, cn nvarchar(255) NULL);
+GO
+
+CREATE TABLE eds_signature_values (doc_code varchar(50) NOT NULL, link int NOT NULL, orders int NOT NULL, code varchar(50) NULL, value nvarchar(255) NULL);
+GO
+
+-- Service modes over the links of @RID: EDS_GETTEXT answers the texts (with the analitic code of
+-- sys_values @RID added, when there is one) and their extra values; EDS_DELETE removes the saved
+-- signatures and answers its protocol.
+CREATE PROCEDURE EXECUTE_SERVICE_MODES @cDocCode varchar(50), @cModeCode varchar(50), @RID varchar(36), @PRID varchar(36) = NULL AS
+SELECT t.link AS link, t.text || ifnull((SELECT ' ' || v.[varchar] FROM sys_values v WHERE v.rid = @RID AND v.code = 'ANALIT_CODE'), '') AS text, t.template AS template, t.level AS level
+FROM eds_text t JOIN SYS_LINK l ON l.link = t.link AND l.rid = @RID
+WHERE t.doc_code = @cDocCode AND @cModeCode = 'EDS_GETTEXT' ORDER BY t.link
+SELECT v.link AS link, v.orders AS orders, v.code AS code, v.value AS value
+FROM eds_text_values v JOIN SYS_LINK l ON l.link = v.link AND l.rid = @RID
+WHERE v.doc_code = @cDocCode AND @cModeCode = 'EDS_GETTEXT' ORDER BY v.link, v.orders
+SELECT 'Удаление ЭЦП' AS xmlheader, l.link AS link, (SELECT count(*) FROM eds_signatures s WHERE s.doc_code = @cDocCode AND s.link = l.link) AS deleted
+FROM SYS_LINK l WHERE l.rid = @RID AND @cModeCode = 'EDS_DELETE' ORDER BY l.link
+DELETE FROM eds_signatures WHERE @cModeCode = 'EDS_DELETE' AND doc_code = @cDocCode AND link IN (SELECT link FROM SYS_LINK WHERE rid = @RID)
+GO
+
+-- Saves the signatures of @RID and answers the protocol: link, owner, serial, extra values.
+CREATE PROCEDURE EDS_SAVE @cDocCode varchar(50), @RID varchar(36) AS
+SELECT 'Подписание ЭЦП' AS xmlheader, e.link AS link, e.cn AS cn, e.serial AS serial,
+  (SELECT count(*) FROM SYS_EDS_VALUES v WHERE v.rid = @RID AND v.link = e.link) AS [values]
+FROM SYS_EDS e WHERE e.rid = @RID ORDER BY e.link
+INSERT INTO eds_signatures (doc_code, link, sign, text, template, level, serial, cn)
+SELECT @cDocCode, link, sign, text, template, level, serial, cn FROM SYS_EDS WHERE rid = @RID
+INSERT INTO eds_signature_values (doc_code, link, orders, code, value)
+SELECT @cDocCode, link, orders, code, value FROM SYS_EDS_VALUES WHERE rid = @RID
+GO
