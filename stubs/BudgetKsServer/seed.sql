@@ -130,3 +130,8 @@ SELECT @cDocCode, link, sign, text, template, level, serial, cn FROM SYS_EDS WHE
 INSERT INTO eds_signature_values (doc_code, link, orders, code, value)
 SELECT @cDocCode, link, orders, code, value FROM SYS_EDS_VALUES WHERE rid = @RID
 GO
+
+-- App_Code/WebSigner (issue 12): a document of the images table (SqlTable IMAGES), whose text in
+-- EDS_GETTEXT is the path of its file on the file transfer service (stubs/UploadService).
+INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 3, 'budget/scan.txt', 1, 2);
+GO
