@@ -93,12 +93,67 @@ DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND user_id = if
 INSERT INTO obj_prop_values SELECT @cObj, @cProp, ifnull(@nUsers, 0), @value WHERE @value IS NOT NULL
 GO
 
--- ControlSVLBO.aspx (issue 8): the control of budget obligations over the links the page puts
--- into its #table (@nMode 7).
+-- ControlSVLBO.aspx, A_FormECPinfo.aspx (issue 8): web_temp_collection over the links that the page
+-- puts into its #table: @nMode 7 the control of budget obligations (#iia_temp_link_table), @nMode 4
+-- the signatures of the records of @cObjCode (#temp_link_table), @cTextOut their headers after '&'.
+-- The empty tables of the same names stand for the #table the caller did not make (a #table of the
+-- connection hides them).
+CREATE TABLE "#iia_temp_link_table" (link int);
+CREATE TABLE "#temp_link_table" (link int);
 CREATE TABLE svlbo_control (link int PRIMARY KEY, account varchar(20) NOT NULL, result nvarchar(200) NOT NULL);
 INSERT INTO svlbo_control VALUES (1, '03100643000', 'Лимиты не превышены');
+CREATE TABLE ecp_signatures (obj_code varchar(100) NOT NULL, link int NOT NULL, signer nvarchar(200) NOT NULL, sign_date varchar(10) NOT NULL);
+INSERT INTO ecp_signatures VALUES ('DOC_ECP', 1, 'Иванов И.И.', '12.01.2026');
+INSERT INTO ecp_signatures VALUES ('DOC_ECP', 2, 'Петров П.П.', '13.01.2026');
 GO
 
-CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100) AS
-SELECT c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
+CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100), @cSqlTable varchar(100) = NULL,
+  @cObjCode varchar(100) = NULL, @cTextOut varchar(1000) = NULL OUTPUT AS
+SET @cTextOut = '&Подписал&Дата подписи'
+SELECT t.link AS link, c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
+UNION ALL
+SELECT t.link, e.signer, e.sign_date FROM ecp_signatures e JOIN #temp_link_table t ON t.link = e.link WHERE @nMode = 4 AND e.obj_code = @cObjCode
+ORDER BY 1
+GO
+
+-- A_FormECPinfo.aspx (issue 8): schemas of objects: the fields (WEB_GET_DOC_FIELD_COLUMNS, columns
+-- as DocumentEditSchemaAdapter reads them) and the settings (WEB_GET_DOC_SETTINGS: prop_code, value).
+CREATE TABLE web_doc_fields (doc_code varchar(100) NOT NULL, CLASS_NAME varchar(50), OBJ_CODE varchar(100), FIELD_ALIAS varchar(100),
+  FIELD_KEY varchar(100), FIELD_DATA varchar(100), TITLE nvarchar(200), ASPTYPE varchar(50), VISIBLE varchar(1));
+CREATE TABLE web_doc_settings (obj_code varchar(100) NOT NULL, prop_code varchar(100) NOT NULL, value nvarchar(4000));
+INSERT INTO web_doc_settings VALUES ('DOC_ECP', 'SQL_TABLE_NAME', 'doc_ecp');
+INSERT INTO web_doc_settings VALUES ('DOC_ECP', 'TITLE', 'Документ с подписями');
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
+SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_SETTINGS @cObjCode varchar(200) AS
+SELECT prop_code, value FROM web_doc_settings WHERE obj_code = @cObjCode
+GO
+
+-- GetListPages.aspx (issue 8): the movement on the accounts picked in the account state form
+-- (ACC_STATE_MOVE: @LinkVar the account), one row a document.
+CREATE TABLE acc_state_move (link int PRIMARY KEY, account int NOT NULL, date datetime NOT NULL, note nvarchar(200), summa money);
+INSERT INTO acc_state_move VALUES (1, 7, '2026-01-12 00:00:00', 'Поступление', 1500.00);
+INSERT INTO acc_state_move VALUES (2, 7, '2026-01-13 00:00:00', 'Выплата', -250.50);
+INSERT INTO acc_state_move VALUES (3, 8, '2026-01-13 00:00:00', 'Другой счет', 10.00);
+GO
+
+CREATE PROCEDURE ACC_STATE_MOVE @ObjCode varchar(100), @LinkVar varchar(20) = NULL, @Grp int = 0, @Field varchar(100) = NULL, @RID varchar(100) = NULL AS
+SELECT link, date, note, summa FROM acc_state_move WHERE account = @LinkVar ORDER BY link
+GO
+
+-- GetListPages.aspx (issue 8): the toolbar of the account movement list (WEB_GET_TOOLBAR: the
+-- buttons in order, then the user's access mask on the object).
+CREATE TABLE web_toolbar_buttons (obj_code varchar(100) NOT NULL, ord int NOT NULL, code varchar(100) NOT NULL, parent_code varchar(100),
+  name nvarchar(200) NOT NULL, image varchar(100), plugin varchar(200), style varchar(50), access int, gate_code varchar(100));
+INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 1, 'TB_REFRESH', '', 'Обновить', 'refresh', 'RefreshList()', 'Button', 0, '');
+INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 2, 'TB_EXCEL', '', 'Выгрузить в Excel', 'excel', 'ExportExcel()', 'Button', 1, '');
+GO
+
+CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
+SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
+SELECT 65535 AS access_mask
 GO

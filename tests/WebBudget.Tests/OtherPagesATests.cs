@@ -81,11 +81,26 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void EcpInfoTellsAnObjectWithoutSchemaAndAGridNotInTheCache()
+        public void EcpInfoKeepsTheSignaturesOfTheNumericLinksForGetGrid()
         {
             site.SignIn();
-            Assert.Contains("Ошибка при определении SQL_TABLE_NAME объекта [DOC1]", site.GetText("A_FormECPinfo.aspx?stCode=DOC1&links=1,2&rn=7"));
+            site.GetText("A_FormECPinfo.aspx?stCode=DOC_ECP&links=2,x&rn=71");
+            var grid = site.Ajax("WebBudget.FormECPinfo", "GetGrid", "{\"rn\":\"71\"}");
+            Assert.Contains("\"ArrData\":[[\"Петров П.П.\",\"13.01.2026\"]]", grid);
+            Assert.Contains("\"header\":\"Подписал\"", grid);
             Assert.Contains("Ошибка получения объекта класса ExtGridModel из кеша GRID99", site.Ajax("WebBudget.FormECPinfo", "GetGrid", "{\"rn\":\"99\"}"));
+        }
+
+        [Fact]
+        public void GetListPagesListsTheMovementOnTheAccount()
+        {
+            site.SignIn();
+            var html = site.GetText("GetListPages.aspx?dt=ACC_STATE_MOVE&vl=7&rn=51");
+            Assert.Contains("<title>Движение по счету</title>", html.Replace("\r", "").Replace("\n", "").Replace("\t", ""));
+            Assert.Contains("\"StatusBarText\":\"Количество записей: 2\"", html);
+            Assert.Contains("Обновить", html);
+            Assert.Contains("_varLink =  new Array(\"7\")", html);
+            Assert.Contains("Движение по счету по текущему показателю", site.GetText("GetListPages.aspx?dt=ACC_STATE_MOVE&vl=7&cf=SUMMA&rn=52"));
         }
     }
 }
