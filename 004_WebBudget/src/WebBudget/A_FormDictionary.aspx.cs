@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Web;
+using WebClientLibrary;
 using System.Text;
 using System.Collections;
 using System.Collections.Specialized;
