@@ -35,6 +35,7 @@ namespace WebBudget.Tests
             start.EnvironmentVariables["HTTP_PORT"] = HttpPort.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = FreePort().ToString();
             start.EnvironmentVariables["DB_PORT"] = DbPort.ToString();
+            start.EnvironmentVariables["UPLOAD_PORT"] = FreePort().ToString();
             site = Process.Start(start);
             site.OutputDataReceived += (s, e) => { };
             site.ErrorDataReceived += (s, e) => { };
