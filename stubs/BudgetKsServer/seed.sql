@@ -182,3 +182,27 @@ GO
 CREATE FUNCTION getUserKeyId @nMode int AS
 SELECT NULL
 GO
+
+-- Platezhka.aspx (issue 11): payment orders (DOCUMENTS_0401002) printed from their print
+-- procedure and the print settings of the document class.
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'PRINT_SELECT_RECORDS_SQL', 'print_payment_orders ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_CODE_PL', '0');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_VALUE_PL', '0');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_VIEW_OPER', '01');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_LONG_YEAR', '1');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_PAD_KOP', '1');
+GO
+
+CREATE TABLE print_payment_orders (link int PRIMARY KEY, number varchar(20), date datetime, date_ibank datetime, date_acpt datetime, view_Pl varchar(20),
+  paystatus varchar(2), summa money, ccorr1 varchar(12), cppu1 varchar(9), corr_n1 nvarchar(200), caccount1 varchar(20), bank_n1 nvarchar(200), bic1 varchar(9), ks1 varchar(20),
+  ccorr2 varchar(12), cppu2 varchar(9), corr_n2 nvarchar(200), caccount2 varchar(20), bank_n2 nvarchar(200), bic2 varchar(9), ks2 varchar(20), line_pl varchar(2),
+  paycincome varchar(20), paycate varchar(2), payreason varchar(2), payperiod varchar(10), payincnumb varchar(15), payincdate varchar(10), pay_date datetime, payinctype varchar(2),
+  note1 nvarchar(210));
+INSERT INTO print_payment_orders VALUES (801, '245', '2026-04-15 00:00:00', NULL, NULL, 'электронно', NULL, 1500.5, '7701234567', '770101001', 'Отдел образования', '40204810000000000001',
+  'ГРКЦ ГУ Банка России', '044583001', NULL, '7709876543', '770901001', 'ООО Книга', '40702810400000000002', 'ОАО Банк', '044525225', '30101810400000000225', '6',
+  NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, 'Оплата учебников по договору Д-45 НДС не облагается');
+GO
+
+CREATE PROCEDURE print_payment_orders @cTable varchar(100) AS
+SELECT d.* FROM print_payment_orders d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO

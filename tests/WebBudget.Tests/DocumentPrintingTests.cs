@@ -72,6 +72,19 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void PaymentOrderPrintsTheSumInWordsAndSplitsTheNoteAtVat()
+        {
+            site.SignIn();
+            Directory.CreateDirectory(Site("templates"));
+            File.WriteAllText(Site("templates", "pp.xslt"), "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template match=\"/\">"
+                + "<xsl:for-each select=\"NewDataSet/data\"><p><xsl:value-of select=\"NUMBER\"/>; <xsl:value-of select=\"SUMMA1\"/>; <xsl:value-of select=\"primech\"/>|<xsl:value-of select=\"primech1\"/></p></xsl:for-each></xsl:template></xsl:stylesheet>");
+            var answer = site.Get("Platezhka.aspx?stDoc=DOCUMENTS_0401002&print=801&templ=pp.xslt");
+            Assert.Contains("/PRINT/HTMLREPS/plat/", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("245; Одна тысяча пятьсот рублей пятьдесят копеек; Оплата учебников по договору Д-45 |НДС не облагается",
+                Encoding.Unicode.GetString(answer.Content.ReadAsByteArrayAsync().Result));
+        }
+
+        [Fact]
         public void WorkPeriodShowsAndSavesTheUsersPeriod()
         {
             site.SignIn();
