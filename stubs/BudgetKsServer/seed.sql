@@ -206,3 +206,30 @@ GO
 CREATE PROCEDURE print_payment_orders @cTable varchar(100) AS
 SELECT d.* FROM print_payment_orders d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
 GO
+
+-- documentpr14.aspx (issue 11): a payment request printed on the page (DOCUMENTS_PR14); the
+-- documents (rem1), their lines with budget codes (rem2, rem3, S_KBK, rem2_app: none here, so
+-- the note of budget codes is empty).
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'PRINT_SELECT_RECORDS_SQL', 'print_pr14 ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'NASTR_LONG_YEAR', '1');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'NASTR_PAD_KOP', '1');
+GO
+
+CREATE TABLE rem1 (link int PRIMARY KEY, corr int);
+INSERT INTO rem1 VALUES (901, NULL);
+GO
+
+CREATE TABLE rem2 (link int PRIMARY KEY, link_up int NOT NULL, summa money);
+CREATE TABLE rem3 (link_up int NOT NULL, DEPARTMENT int, DIVISION int, TARGET_ITEM int, EXPEND int, ITEM int, ADD_BK int, INCOME int);
+CREATE TABLE S_KBK (LINK int PRIMARY KEY, code varchar(20));
+CREATE TABLE rem2_app (link_up int NOT NULL, object int NOT NULL, value nvarchar(200));
+GO
+
+CREATE TABLE print_pr14 (link int PRIMARY KEY, number varchar(20), date datetime, summa money, inn varchar(12), cppu varchar(9),
+  caccount2 varchar(20), caccount2l varchar(20), bank2_n nvarchar(200), bank2_city nvarchar(100), bank2_bic varchar(9), bank2_ks varchar(20));
+INSERT INTO print_pr14 VALUES (901, '14', '2026-05-20 00:00:00', 2750.25, '7701234567', '770101001', NULL, '', 'ОАО Банк', 'Москва', '044525225', '30101810400000000225');
+GO
+
+CREATE PROCEDURE print_pr14 @cTable varchar(100) AS
+SELECT d.* FROM print_pr14 d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO

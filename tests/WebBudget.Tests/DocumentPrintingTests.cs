@@ -85,6 +85,15 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void PaymentRequestIsPrintedOnThePage()
+        {
+            site.SignIn();
+            var html = site.GetText("documentpr14.aspx?stDoc=DOCUMENTS_PR14&print=901");
+            Assert.Contains("ПЛАТЕЖНОЕ ПОРУЧЕНИЕ № 14", html);
+            Assert.Contains("Две тысячи семьсот пятьдесят рублей двадцать пять копеек", html);
+        }
+
+        [Fact]
         public void WorkPeriodShowsAndSavesTheUsersPeriod()
         {
             site.SignIn();
