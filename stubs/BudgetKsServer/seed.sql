@@ -233,3 +233,41 @@ GO
 CREATE PROCEDURE print_pr14 @cTable varchar(100) AS
 SELECT d.* FROM print_pr14 d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
 GO
+
+-- Maps.aspx (issue 11): the map of districts (REPORT_SVOD_MAP) and the dictionary of districts it
+-- colours; obj answers an object's link, code, name and class. The map's image is a file of the
+-- site named by MAP_SERVER; each district is painted in its COLOR (R*65536 + G*256 + B).
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+INSERT INTO s_objects VALUES (9100, 'REPORTS');
+INSERT INTO s_objects VALUES (9101, 'REPORT_SVOD_MAP');
+INSERT INTO s_objects VALUES (9102, 'DICTIONARY_RAION');
+GO
+
+CREATE TABLE map_objects (link int PRIMARY KEY, name nvarchar(200) NOT NULL, link_class int NOT NULL);
+INSERT INTO map_objects VALUES (9101, 'Карта районов', 9100);
+INSERT INTO map_objects VALUES (9102, 'Районы', 9100);
+GO
+
+CREATE PROCEDURE obj @cCode varchar(64) AS
+SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode
+GO
+
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', 'DICTIONARY_RAION');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'FIELD_COLOR', 'COLOR');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'GET_MAP_INFO', 'map_raion_info');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'LINKED_OBJECT_CODE', 'REPORT_SVOD');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'MAP_CLIENT', '/images/map_raion.bmp');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'MAP_SERVER', '/images/map_raion.bmp');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'TITLE', 'Карта районов');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'CLOSE_CODE', 'LINK_DOC');
+INSERT INTO print_obj_props VALUES ('DICTIONARY_RAION', 'SELECT_RECORDS_METHOD_SQL', 'select NAME_ORG, COLOR, LINK_DOC from map_raions order by LINK_DOC');
+GO
+
+CREATE TABLE map_raions (LINK_DOC int PRIMARY KEY, NAME_ORG nvarchar(100) NOT NULL, COLOR int NOT NULL, INFO nvarchar(200) NOT NULL);
+INSERT INTO map_raions VALUES (1, 'Северный район', 16711680, 'Северный район: 12 учреждений');
+INSERT INTO map_raions VALUES (2, 'Южный район', 32768, 'Южный район: 7 учреждений');
+GO
+
+CREATE PROCEDURE map_raion_info @varKSiColor int AS
+SELECT INFO FROM map_raions WHERE COLOR = @varKSiColor
+GO
