@@ -16,7 +16,6 @@ using System.Web.Configuration;
 using WebBudget;
 using log4net;
 
-
 namespace PelvaVo
 {
     public class SQLCommon
