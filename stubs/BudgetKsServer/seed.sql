@@ -616,3 +616,92 @@ GO
 -- EDS_GETTEXT is the path of its file on the file transfer service (stubs/UploadService).
 INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 3, 'budget/scan.txt', 1, 2);
 GO
+
+-- Platezhka.aspx (issue 11): payment orders (DOCUMENTS_0401002) printed from their print
+-- procedure and the print settings of the document class.
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'PRINT_SELECT_RECORDS_SQL', 'print_payment_orders ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_CODE_PL', '0');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_VALUE_PL', '0');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_VIEW_OPER', '01');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_LONG_YEAR', '1');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_PAD_KOP', '1');
+GO
+
+CREATE TABLE print_payment_orders (link int PRIMARY KEY, number varchar(20), date datetime, date_ibank datetime, date_acpt datetime, view_Pl varchar(20),
+  paystatus varchar(2), summa money, ccorr1 varchar(12), cppu1 varchar(9), corr_n1 nvarchar(200), caccount1 varchar(20), bank_n1 nvarchar(200), bic1 varchar(9), ks1 varchar(20),
+  ccorr2 varchar(12), cppu2 varchar(9), corr_n2 nvarchar(200), caccount2 varchar(20), bank_n2 nvarchar(200), bic2 varchar(9), ks2 varchar(20), line_pl varchar(2),
+  paycincome varchar(20), paycate varchar(2), payreason varchar(2), payperiod varchar(10), payincnumb varchar(15), payincdate varchar(10), pay_date datetime, payinctype varchar(2),
+  note1 nvarchar(210));
+INSERT INTO print_payment_orders VALUES (801, '245', '2026-04-15 00:00:00', NULL, NULL, 'электронно', NULL, 1500.5, '7701234567', '770101001', 'Отдел образования', '40204810000000000001',
+  'ГРКЦ ГУ Банка России', '044583001', NULL, '7709876543', '770901001', 'ООО Книга', '40702810400000000002', 'ОАО Банк', '044525225', '30101810400000000225', '6',
+  NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, 'Оплата учебников по договору Д-45 НДС не облагается');
+GO
+
+CREATE PROCEDURE print_payment_orders @cTable varchar(100) AS
+SELECT d.* FROM print_payment_orders d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- documentpr14.aspx (issue 11): a payment request printed on the page (DOCUMENTS_PR14); the
+-- documents (rem1), their lines with budget codes (rem2, rem3, S_KBK, rem2_app: none here, so
+-- the note of budget codes is empty).
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'PRINT_SELECT_RECORDS_SQL', 'print_pr14 ''[m.TempTable]''');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'NASTR_LONG_YEAR', '1');
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'NASTR_PAD_KOP', '1');
+GO
+
+CREATE TABLE rem1 (link int PRIMARY KEY, corr int);
+INSERT INTO rem1 VALUES (901, NULL);
+GO
+
+CREATE TABLE rem2 (link int PRIMARY KEY, link_up int NOT NULL, summa money);
+CREATE TABLE rem3 (link_up int NOT NULL, DEPARTMENT int, DIVISION int, TARGET_ITEM int, EXPEND int, ITEM int, ADD_BK int, INCOME int);
+CREATE TABLE S_KBK (LINK int PRIMARY KEY, code varchar(20));
+CREATE TABLE rem2_app (link_up int NOT NULL, object int NOT NULL, value nvarchar(200));
+GO
+
+CREATE TABLE print_pr14 (link int PRIMARY KEY, number varchar(20), date datetime, summa money, inn varchar(12), cppu varchar(9),
+  caccount2 varchar(20), caccount2l varchar(20), bank2_n nvarchar(200), bank2_city nvarchar(100), bank2_bic varchar(9), bank2_ks varchar(20));
+INSERT INTO print_pr14 VALUES (901, '14', '2026-05-20 00:00:00', 2750.25, '7701234567', '770101001', NULL, '', 'ОАО Банк', 'Москва', '044525225', '30101810400000000225');
+GO
+
+CREATE PROCEDURE print_pr14 @cTable varchar(100) AS
+SELECT d.* FROM print_pr14 d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- Maps.aspx (issue 11): the map of districts (REPORT_SVOD_MAP) and the dictionary of districts it
+-- colours; obj answers an object's link, code, name and class. The map's image is a file of the
+-- site named by MAP_SERVER; each district is painted in its COLOR (R*65536 + G*256 + B).
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+INSERT INTO s_objects VALUES (9100, 'REPORTS');
+INSERT INTO s_objects VALUES (9101, 'REPORT_SVOD_MAP');
+INSERT INTO s_objects VALUES (9102, 'DICTIONARY_RAION');
+GO
+
+CREATE TABLE map_objects (link int PRIMARY KEY, name nvarchar(200) NOT NULL, link_class int NOT NULL);
+INSERT INTO map_objects VALUES (9101, 'Карта районов', 9100);
+INSERT INTO map_objects VALUES (9102, 'Районы', 9100);
+GO
+
+CREATE PROCEDURE obj @cCode varchar(64) AS
+SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode
+GO
+
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', 'DICTIONARY_RAION');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'FIELD_COLOR', 'COLOR');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'GET_MAP_INFO', 'map_raion_info');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'LINKED_OBJECT_CODE', 'REPORT_SVOD');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'MAP_CLIENT', '/images/map_raion.bmp');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'MAP_SERVER', '/images/map_raion.bmp');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'TITLE', 'Карта районов');
+INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'CLOSE_CODE', 'LINK_DOC');
+INSERT INTO print_obj_props VALUES ('DICTIONARY_RAION', 'SELECT_RECORDS_METHOD_SQL', 'select NAME_ORG, COLOR, LINK_DOC from map_raions order by LINK_DOC');
+GO
+
+CREATE TABLE map_raions (LINK_DOC int PRIMARY KEY, NAME_ORG nvarchar(100) NOT NULL, COLOR int NOT NULL, INFO nvarchar(200) NOT NULL);
+INSERT INTO map_raions VALUES (1, 'Северный район', 16711680, 'Северный район: 12 учреждений');
+INSERT INTO map_raions VALUES (2, 'Южный район', 32768, 'Южный район: 7 учреждений');
+GO
+
+CREATE PROCEDURE map_raion_info @varKSiColor int AS
+SELECT INFO FROM map_raions WHERE COLOR = @varKSiColor
+GO
