@@ -1421,16 +1421,5 @@ namespace WebBudget
                     columnTypes[column.ColumnName] = column.DataType.FullName;
             return ds;
         }
-
-        /// <summary>
-        /// Добавляет в коллекцию элементов скрытое поле с данным идентификатором и значением.
-        /// </summary>
-        public static void CreateHiddenField(string id, string value, System.Web.UI.ControlCollection controls)
-        {
-            System.Web.UI.HtmlControls.HtmlInputHidden field = new System.Web.UI.HtmlControls.HtmlInputHidden();
-            field.ID = id;
-            field.Value = value;
-            controls.Add(field);
-        }
     }
 }
