@@ -149,6 +149,7 @@ static class SqlText
         {
             var x = t[i]; string u = x.Up; int p = Next(t, i);
             if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
+            else if ((x.Kind == K.Word || x.Kind == K.Name) && At(t, p, "(") && Program.Funcs.ContainsKey(ProcKey(x.Text))) InlineFunction(t, i, p, Program.Funcs[ProcKey(x.Text)]);
             else if (x.Kind == K.Word && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");
@@ -177,6 +178,27 @@ static class SqlText
             sb.Append(x.Text); last = x;
         }
         return sb.ToString().Trim();
+    }
+
+    // A call of a seed function becomes its SELECT in parentheses (a scalar subquery, or a derived
+    // table after FROM), each parameter replaced by its argument or default.
+    static void InlineFunction(List<Tok> t, int i, int open, ProcDef f)
+    {
+        int close = open, d = 0;
+        for (; close < t.Count; close++) { if (t[close].Is("(")) d++; if (t[close].Is(")") && --d == 0) break; }
+        var args = Commas(t.GetRange(open + 1, close - open - 1));
+        var body = new List<Tok> { new Tok(K.Punct, "(") };
+        foreach (var x in f.Body)
+        {
+            int k = x.IsVar ? f.Params.FindIndex(pp => pp.Name.Equals(x.Text, StringComparison.OrdinalIgnoreCase)) : -1;
+            if (k < 0) { body.Add(x); continue; }
+            body.Add(new Tok(K.Punct, "("));
+            body.AddRange(k < args.Count ? args[k] : f.Params[k].Default ?? new List<Tok> { new Tok(K.Word, "NULL") });
+            body.Add(new Tok(K.Punct, ")"));
+        }
+        body.Add(new Tok(K.Punct, ")"));
+        t.RemoveRange(i, close + 1 - i);
+        t.InsertRange(i, body);
     }
 
     // The previous token: upper-cased word, "'" for a string literal.

@@ -153,3 +153,49 @@ GO
 -- Sign-in rules (issue 6): a SQL Server login that is not a user of the Budget-KS database.
 INSERT INTO stub_logins VALUES ('nouser', 'nouser');
 GO
+
+-- Functions (issue 6): a block "CREATE FUNCTION name (@a type, ...) AS SELECT ..." (no RETURNS, no
+-- BEGIN/END) is kept by the stand-in, which puts the SELECT in parentheses in place of each call
+-- name(args), each parameter replaced by its argument: a scalar function is a one-column SELECT,
+-- a table-valued one is read after FROM. Write bodies without the dbo. prefix.
+-- Objects of the complex (dbo.obj_id) and the current user's rights on them (obj_access(0), read by
+-- SettingsAdapter.GetAccess as FormPacketSVDOC reads it; the stand-in gives every user the same).
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(128) NOT NULL COLLATE NOCASE);
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9001, 'COLUMN_DICT_POSTGZ_LOG');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9002, 'DICTIONARY_CORR_POST_GZ');
+CREATE TABLE obj_access_rights (object int PRIMARY KEY, access int NOT NULL);
+INSERT INTO obj_access_rights VALUES (9002, 35);
+GO
+
+CREATE FUNCTION obj_id (@cCode varchar(128)) AS
+SELECT link FROM s_objects WHERE code = @cCode
+GO
+
+CREATE FUNCTION obj_access (@nUser int) AS
+SELECT object, access FROM obj_access_rights
+GO
+
+-- Procurement registration (issue 10): the supplier's login (s_corr_app, column
+-- COLUMN_DICT_POSTGZ_LOG), whether an INN is taken, and whether a supplier has an EDS key.
+CREATE TABLE s_corr_app (link_up int NOT NULL, object int NOT NULL, value nvarchar(255) NULL);
+INSERT INTO s_corr_app VALUES (301, 9001, 'postavshik');
+CREATE TABLE gzw_user_eds (link int PRIMARY KEY);
+GO
+
+CREATE FUNCTION GZW_IS_INN_GZ (@cInn varchar(12)) AS
+SELECT CAST(count(*) AS varchar(1)) FROM gzw_users WHERE inn = @cInn
+GO
+
+CREATE FUNCTION gzw_presence_eds (@nLink int) AS
+SELECT count(*) FROM gzw_user_eds WHERE link = @nLink
+GO
+
+-- Whether a login is a user of the database (@nRes 1 - taken), and the deletion of a supplier
+-- that has no EDS key after registration.
+CREATE PROCEDURE admin_is_user_exists @cLoginName varchar(50), @nRes int OUTPUT AS
+SET @nRes = (SELECT count(*) FROM sysusers WHERE name = @cLoginName)
+GO
+
+CREATE PROCEDURE GZW_USER_DELETE @nLink int AS
+DELETE FROM gzw_users WHERE link = @nLink
+GO

@@ -63,6 +63,32 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void RegistrationChecksTheLoginAmongSuppliersThenDatabaseUsers()
+        {
+            const string register = "LanvoNo.Procurement.UI.UserRegister";
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            Assert.Equal("{\"value\":false}", site.Ajax(register, "IsLoginValid", "{\"val\":\" postavshik \"}"));
+            Assert.Equal("{\"value\":false}", site.Ajax(register, "IsLoginValid", "{\"val\":\"budget\"}"));
+            Assert.Equal("{\"value\":true}", site.Ajax(register, "IsLoginValid", "{\"val\":\"free_login\"}"));
+            Assert.Equal("{\"value\":false}", site.Ajax(register, "IsInnValid", "{\"inn\":\"7701000001\",\"type\":\"1\"}"));
+        }
+
+        [Fact]
+        public void SupplierWithoutASignatureKeyIsDeleted()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            var saved = site.Ajax("LanvoNo.Procurement.UI.UserRegister", "SavePost",
+                "{\"mode\":0,\"login\":\"fizik\",\"pass\":\"s\",\"fio\":\"Сидоров\",\"inn\":\"\",\"phone\":\"\",\"fax\":\"\",\"email\":\"\",\"bankacc\":\"\",\"adr\":\"\"," +
+                "\"sname\":\"\",\"name\":\"\",\"orgPhone\":\"\",\"orgFax\":\"\",\"orgEmail\":\"\",\"orgINN\":\"\",\"orgKPP\":\"\",\"orgBossFIO\":\"\",\"orgBossPosition\":\"\"," +
+                "\"mailAdrStr\":\"\",\"contactFIO\":\"\",\"contactPosition\":\"\",\"contactPhone\":\"\",\"pravForm\":\"\",\"doverFIO\":\"\"}");
+            var link = Regex.Match(saved, "^\\{\"value\":\"(\\d+)\"\\}$").Groups[1].Value;
+            Assert.Equal("{\"value\":\"del\"}", site.Ajax(LoginAdd, "CheckUserSign", "{\"link\":\"" + link + "\"}"));
+            Assert.Contains("GZW_USER_DELETE @nLink = " + link, site.Log("database.log"));
+        }
+
+        [Fact]
         public void LoginCardInAdministratorsModeSendsOtherUsersToSignIn()
         {
             site.SignIn();

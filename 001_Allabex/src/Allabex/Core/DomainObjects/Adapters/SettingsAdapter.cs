@@ -75,9 +75,16 @@ namespace Allabex.Core.DomainObjects.Adapters
         /// </summary>
         public QueryResult GetAccess(CommandArguments arguments)
         {
-            DataSet ds = ExecuteProcedure(arguments, "web_get_obj_access", Parameter("@cObjCode", Argument(arguments, 0)));
-            bool empty = ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0 || ds.Tables[0].Rows[0][0] == DBNull.Value;
-            return new QueryResult(empty ? 0 : Convert.ToInt32(ds.Tables[0].Rows[0][0]), string.Empty);
+            // Права на объекты текущего пользователя - функция obj_access(0), как в FormPacketSVDOC.
+            object access = OnConnection(arguments, connection =>
+            {
+                using (var command = new SqlCommand("select access from obj_access(0) where object = dbo.obj_id(@cObjCode)", connection) { CommandTimeout = arguments.ConnectionSettings.CommandTimeout })
+                {
+                    command.Parameters.Add(Parameter("@cObjCode", Argument(arguments, 0)));
+                    return command.ExecuteScalar();
+                }
+            });
+            return new QueryResult(access == null || access == DBNull.Value ? 0 : Convert.ToInt32(access), string.Empty);
         }
     }
 }
