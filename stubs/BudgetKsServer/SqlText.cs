@@ -149,6 +149,7 @@ static class SqlText
         {
             var x = t[i]; string u = x.Up; int p = Next(t, i);
             if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
+            else if (x.Kind == K.Word && x.Text.StartsWith("#")) x.Text = "temp." + x.Text.TrimStart('#'); // #temp tables
             else if ((x.Kind == K.Word || x.Kind == K.Name) && At(t, p, "(") && Program.Funcs.ContainsKey(ProcKey(x.Text))) InlineFunction(t, i, p, Program.Funcs[ProcKey(x.Text)]);
             else if (x.Kind == K.Word && At(t, p, "("))
             {

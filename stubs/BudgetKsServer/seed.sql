@@ -199,3 +199,17 @@ GO
 CREATE PROCEDURE GZW_USER_DELETE @nLink int AS
 DELETE FROM gzw_users WHERE link = @nLink
 GO
+
+-- Reference settings (issue 6, ObjSettingsAdapter.SaveRefer as UserSettingsRefLogic.SaveRefers):
+-- SET_TFD keeps the records chosen for a property of an object (per user; -1 - common) from the
+-- caller's #TMP_INS_LINKS and #TMP_DEL_LINKS.
+CREATE TABLE obj_prop_records (obj_code varchar(128) NOT NULL, prop_code varchar(128) NOT NULL,
+  uid int NOT NULL, record int NOT NULL);
+GO
+
+CREATE PROCEDURE SET_TFD @cObjCode varchar(128), @cPropCode varchar(128), @cDict varchar(128), @nUser int = NULL AS
+DELETE FROM obj_prop_records WHERE obj_code = @cObjCode AND prop_code = @cPropCode AND uid = ifnull(@nUser, -1)
+  AND record IN (SELECT record FROM #TMP_DEL_LINKS);
+INSERT INTO obj_prop_records (obj_code, prop_code, uid, record)
+SELECT @cObjCode, @cPropCode, ifnull(@nUser, -1), record FROM #TMP_INS_LINKS WHERE record IS NOT NULL
+GO

@@ -71,13 +71,34 @@ namespace Allabex.Meta.DomainObjects.Adapters
         /// </summary>
         public SaveResult SaveRefer(CommandArguments arguments)
         {
-            ExecuteProcedure(arguments, "web_save_refer",
-                Parameter("@cAdd", string.Join(",", (IEnumerable<string>)Argument(arguments, 0))),
-                Parameter("@cDel", string.Join(",", (IEnumerable<string>)Argument(arguments, 1))),
-                Parameter("@cObjCode", Argument(arguments, 2)),
-                Parameter("@cPropCode", Argument(arguments, 3)),
-                Parameter("@cDict", Argument(arguments, 4)),
-                Parameter("@nUser", Argument(arguments, 5)));
+            // Как UserSettingsRefLogic.SaveRefers: записи во временных таблицах #TMP_INS_LINKS и
+            // #TMP_DEL_LINKS, затем SET_TFD в том же пакете; нечисловой код записи - NULL.
+            OnConnection(arguments, connection =>
+            {
+                using (var command = new System.Data.SqlClient.SqlCommand { Connection = connection, CommandTimeout = arguments.ConnectionSettings.CommandTimeout })
+                {
+                    var sql = new System.Text.StringBuilder("create table #TMP_INS_LINKS (record int) create table #TMP_DEL_LINKS (record int)");
+                    string[] tables = { "#TMP_INS_LINKS", "#TMP_DEL_LINKS" };
+                    for (int t = 0; t < tables.Length; t++)
+                    {
+                        int n = 0;
+                        foreach (string link in (IEnumerable<string>)Argument(arguments, t))
+                        {
+                            int record;
+                            string name = string.Format("@r{0}_{1}", t, n++);
+                            sql.AppendFormat(" insert into {0} (record) values ({1})", tables[t], name);
+                            command.Parameters.Add(Parameter(name, int.TryParse(link, out record) ? (object)record : null));
+                        }
+                    }
+                    sql.Append(" execute SET_TFD @cObjCode, @cPropCode, @cDict, @nUser = @nUser");
+                    command.Parameters.Add(Parameter("@cObjCode", Argument(arguments, 2)));
+                    command.Parameters.Add(Parameter("@cPropCode", Argument(arguments, 3)));
+                    command.Parameters.Add(Parameter("@cDict", Argument(arguments, 4)));
+                    command.Parameters.Add(Parameter("@nUser", Argument(arguments, 5)));
+                    command.CommandText = sql.ToString();
+                    return command.ExecuteNonQuery();
+                }
+            });
             return new SaveResult { Code = SaveResult.SAVED, Message = string.Empty };
         }
 
