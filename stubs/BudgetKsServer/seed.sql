@@ -213,3 +213,32 @@ DELETE FROM obj_prop_records WHERE obj_code = @cObjCode AND prop_code = @cPropCo
 INSERT INTO obj_prop_records (obj_code, prop_code, uid, record)
 SELECT @cObjCode, @cPropCode, ifnull(@nUser, -1), record FROM #TMP_INS_LINKS WHERE record IS NOT NULL
 GO
+
+-- Contract passport (issue 10, Form_ContractPassport.aspx): GZW_CONTRACT_INFO_FULL answers one row
+-- of the contract @Link: its card, stage dates, budget-commitment data; KBK and product lists are
+-- lines separated by line feeds.
+CREATE TABLE gzw_contract_info (link int PRIMARY KEY, TODAY varchar(10) NULL, PREDMET nvarchar(255) NULL,
+  NUMBER nvarchar(50) NULL, GRBS nvarchar(255) NULL, POST_NAME nvarchar(255) NULL, POST_INN varchar(12) NULL,
+  RAZMESH nvarchar(255) NULL, FINANS nvarchar(255) NULL, DATE_RAZM datetime NULL, ZAKAZ_NAME nvarchar(255) NULL,
+  ZAKAZ_INN varchar(12) NULL, pzz_num nvarchar(50) NULL, CENA decimal(18,2) NULL,
+  kbk_code nvarchar(1000) NULL, kbk_name nvarchar(1000) NULL, kbk_sum nvarchar(1000) NULL,
+  d_to_cord datetime NULL, d_ret_cord datetime NULL, d_ok_cord datetime NULL, d_to_otv datetime NULL,
+  d_ret_otv datetime NULL, d_ok_otv datetime NULL, d_to_see datetime NULL, d_ret_see datetime NULL,
+  d_ok_see datetime NULL, d_to_fin datetime NULL, d_ret_fin datetime NULL, d_ok_fin datetime NULL,
+  d_to_zad datetime NULL, d_ret_zad datetime NULL, d_ok_zad datetime NULL, d_otrabot datetime NULL,
+  zbp_d_form datetime NULL, zbp_d_grbs datetime NULL, zbp_d_min datetime NULL, zbp_d_vkl datetime NULL,
+  zbp_s_grbs decimal(18,2) NULL, zbp_s_min decimal(18,2) NULL, zbp_sum decimal(18,2) NULL,
+  prod_inc nvarchar(1000) NULL, prod_name nvarchar(1000) NULL, prod_izm nvarchar(1000) NULL, prod_count nvarchar(1000) NULL);
+INSERT INTO gzw_contract_info (link, TODAY, PREDMET, NUMBER, GRBS, POST_NAME, POST_INN, RAZMESH, FINANS, DATE_RAZM,
+  ZAKAZ_NAME, ZAKAZ_INN, pzz_num, CENA, kbk_code, kbk_name, kbk_sum, d_to_cord, d_ok_cord, d_ok_see, d_ok_zad, d_otrabot,
+  zbp_d_form, zbp_s_grbs, zbp_s_min, zbp_sum, prod_inc, prod_name, prod_izm, prod_count)
+VALUES (401, '13.12.2026', 'Поставка учебников', 'К-17/2026', 'Управление образования', 'ООО "Поставщик"', '7701000001',
+  'Открытый аукцион', 'Бюджет района', '2026-03-02 00:00:00', 'Школа № 1', '7702000001', '12', 150000.00,
+  '07020000000', 'Общее образование', '150000.00', '2026-03-10 00:00:00', '2026-03-12 00:00:00', '2026-03-15 00:00:00',
+  '2026-03-20 00:00:00', '2026-06-30 00:00:00', '2026-03-21 00:00:00', 120000.00, 150000.00, 150000.00,
+  '1', 'Учебник', 'шт', '300.0000');
+GO
+
+CREATE PROCEDURE GZW_CONTRACT_INFO_FULL @Link int AS
+SELECT * FROM gzw_contract_info WHERE link = @Link
+GO

@@ -164,7 +164,7 @@ namespace LanvoNo.Procurement.UI
         d_ok_otv.Text = m_FullInfoTable.Rows[0]["d_ok_otv"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_ok_otv"]).ToString("dd.MM.yyyy");
         d_to_see.Text = m_FullInfoTable.Rows[0]["d_to_see"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_to_see"]).ToString("dd.MM.yyyy");
         d_ret_see.Text = m_FullInfoTable.Rows[0]["d_ret_see"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_ret_see"]).ToString("dd.MM.yyyy");
-        d_ok_see.Text = m_FullInfoTable.Rows[0]["d_to_fin"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_to_fin"]).ToString("dd.MM.yyyy");
+        d_ok_see.Text = m_FullInfoTable.Rows[0]["d_ok_see"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_ok_see"]).ToString("dd.MM.yyyy");
         d_to_fin.Text = m_FullInfoTable.Rows[0]["d_to_fin"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_to_fin"]).ToString("dd.MM.yyyy");
         d_ret_fin.Text = m_FullInfoTable.Rows[0]["d_ret_fin"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_ret_fin"]).ToString("dd.MM.yyyy");
         d_ok_fin.Text = m_FullInfoTable.Rows[0]["d_ok_fin"] == DBNull.Value ? "" : ((DateTime)m_FullInfoTable.Rows[0]["d_ok_fin"]).ToString("dd.MM.yyyy");
