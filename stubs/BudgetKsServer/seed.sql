@@ -242,3 +242,9 @@ GO
 CREATE PROCEDURE GZW_CONTRACT_INFO_FULL @Link int AS
 SELECT * FROM gzw_contract_info WHERE link = @Link
 GO
+
+-- The operator's status change of supplier @nLink ('1' problem, '2' registration on, '3' stopped:
+-- UserAdministration.SetOpUserProblem, StartOpUserRegister, StopOpUserRegister).
+CREATE PROCEDURE GZW_OP_USER_ADD @cStatus char(1), @nLink int AS
+UPDATE gzw_users SET status = @cStatus WHERE link = @nLink
+GO
