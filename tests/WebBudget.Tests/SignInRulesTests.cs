@@ -29,6 +29,15 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void AnotherLoginIsNotSignedInOverTheSessionsUser()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            site.Ajax("LanvoNo.Procurement.UI.UserRegister", "SetBaseUrl", "{\"path\":\"http://127.0.0.1/\"}");
+            Assert.DoesNotMatch("#\\d+ guest login", site.Log("database.log"));
+        }
+
+        [Fact]
         public void LoginThatIsNotAUserOfTheDatabaseIsRefused()
         {
             Assert.Contains("Пользователь nouser не зарегистрирован в базе данных Budget-KS.", SignInAnswer("nouser", "nouser"));
