@@ -248,3 +248,14 @@ GO
 CREATE PROCEDURE GZW_OP_USER_ADD @cStatus char(1), @nLink int AS
 UPDATE gzw_users SET status = @cStatus WHERE link = @nLink
 GO
+
+-- Property values of objects (dbo.get_val(object, property, mode)): registration without EDS keys
+-- (NASTR_REG_IS_ECP '0', read by UserRegister.IsECP and FormLoginAdd.IsECP).
+CREATE TABLE obj_prop_values (obj_code varchar(128) NOT NULL COLLATE NOCASE, prop_code varchar(128) NOT NULL COLLATE NOCASE,
+  value nvarchar(1000) NULL);
+INSERT INTO obj_prop_values VALUES ('NASTR_REG_IS_ECP', 'CASE_VALUE', '0');
+GO
+
+CREATE FUNCTION get_val (@cObj varchar(128), @cProp varchar(128), @nMode int = NULL) AS
+SELECT value FROM obj_prop_values WHERE obj_code = @cObj AND prop_code = @cProp
+GO

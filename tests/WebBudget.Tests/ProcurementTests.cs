@@ -36,6 +36,7 @@ namespace WebBudget.Tests
             site.NewSession();
             site.GetText("FormLoginAdd.aspx");
             Assert.Equal("{\"value\":\"Школа № 1{$}201{&}Школа № 2{$}202{&}\"}", site.Ajax(LoginAdd, "IsChange", "{\"link\":102}"));
+            Assert.Equal("{\"value\":false}", site.Ajax(LoginAdd, "IsECP", "{}"));
             var saved = site.Ajax(LoginAdd, "SaveDoc", "{\"lk\":201,\"login\":\"oper1\",\"pass\":\"p\",\"fio\":\"Иванов\",\"post\":\"\",\"phone\":\"\",\"email\":\"\"}");
             Assert.Matches("^\\{\"value\":\"\\d+\"\\}$", saved);
         }
