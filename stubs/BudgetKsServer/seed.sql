@@ -705,3 +705,109 @@ GO
 CREATE PROCEDURE map_raion_info @varKSiColor int AS
 SELECT INFO FROM map_raions WHERE COLOR = @varKSiColor
 GO
+
+-- Functions (issue 6): a block "CREATE FUNCTION name (@a type, ...) AS SELECT ..." (no RETURNS, no
+-- BEGIN/END) is kept by the stand-in, which puts the SELECT in parentheses in place of each call
+-- name(args), each parameter replaced by its argument: a scalar function is a one-column SELECT,
+-- a table-valued one is read after FROM. Write bodies without the dbo. prefix.
+-- Objects of the complex (dbo.obj_id) and the current user's rights on them (obj_access(0), read by
+-- SettingsAdapter.GetAccess as FormPacketSVDOC reads it; the stand-in gives every user the same).
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(128) NOT NULL COLLATE NOCASE);
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9001, 'COLUMN_DICT_POSTGZ_LOG');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9002, 'DICTIONARY_CORR_POST_GZ');
+CREATE TABLE obj_access_rights (object int PRIMARY KEY, access int NOT NULL);
+INSERT INTO obj_access_rights VALUES (9002, 35);
+GO
+
+CREATE FUNCTION obj_id (@cCode varchar(128)) AS
+SELECT link FROM s_objects WHERE code = @cCode
+GO
+
+CREATE FUNCTION obj_access (@nUser int) AS
+SELECT object, access FROM obj_access_rights
+GO
+
+-- Procurement registration (issue 10): the supplier's login (s_corr_app, column
+-- COLUMN_DICT_POSTGZ_LOG), whether an INN is taken, and whether a supplier has an EDS key.
+CREATE TABLE s_corr_app (link_up int NOT NULL, object int NOT NULL, value nvarchar(255) NULL);
+INSERT INTO s_corr_app VALUES (301, 9001, 'postavshik');
+CREATE TABLE gzw_user_eds (link int PRIMARY KEY);
+GO
+
+CREATE FUNCTION GZW_IS_INN_GZ (@cInn varchar(12)) AS
+SELECT CAST(count(*) AS varchar(1)) FROM gzw_users WHERE inn = @cInn
+GO
+
+CREATE FUNCTION gzw_presence_eds (@nLink int) AS
+SELECT count(*) FROM gzw_user_eds WHERE link = @nLink
+GO
+
+-- Whether a login is a user of the database (@nRes 1 - taken), and the deletion of a supplier
+-- that has no EDS key after registration.
+CREATE PROCEDURE admin_is_user_exists @cLoginName varchar(50), @nRes int OUTPUT AS
+SET @nRes = (SELECT count(*) FROM sysusers WHERE name = @cLoginName)
+GO
+
+CREATE PROCEDURE GZW_USER_DELETE @nLink int AS
+DELETE FROM gzw_users WHERE link = @nLink
+GO
+
+-- Reference settings (issue 6, ObjSettingsAdapter.SaveRefer as UserSettingsRefLogic.SaveRefers):
+-- SET_TFD keeps the records chosen for a property of an object (per user; -1 - common) from the
+-- caller's #TMP_INS_LINKS and #TMP_DEL_LINKS.
+CREATE TABLE obj_prop_records (obj_code varchar(128) NOT NULL, prop_code varchar(128) NOT NULL,
+  uid int NOT NULL, record int NOT NULL);
+GO
+
+CREATE PROCEDURE SET_TFD @cObjCode varchar(128), @cPropCode varchar(128), @cDict varchar(128), @nUser int = NULL AS
+DELETE FROM obj_prop_records WHERE obj_code = @cObjCode AND prop_code = @cPropCode AND uid = ifnull(@nUser, -1)
+  AND record IN (SELECT record FROM #TMP_DEL_LINKS);
+INSERT INTO obj_prop_records (obj_code, prop_code, uid, record)
+SELECT @cObjCode, @cPropCode, ifnull(@nUser, -1), record FROM #TMP_INS_LINKS WHERE record IS NOT NULL
+GO
+
+-- Contract passport (issue 10, Form_ContractPassport.aspx): GZW_CONTRACT_INFO_FULL answers one row
+-- of the contract @Link: its card, stage dates, budget-commitment data; KBK and product lists are
+-- lines separated by line feeds.
+CREATE TABLE gzw_contract_info (link int PRIMARY KEY, TODAY varchar(10) NULL, PREDMET nvarchar(255) NULL,
+  NUMBER nvarchar(50) NULL, GRBS nvarchar(255) NULL, POST_NAME nvarchar(255) NULL, POST_INN varchar(12) NULL,
+  RAZMESH nvarchar(255) NULL, FINANS nvarchar(255) NULL, DATE_RAZM datetime NULL, ZAKAZ_NAME nvarchar(255) NULL,
+  ZAKAZ_INN varchar(12) NULL, pzz_num nvarchar(50) NULL, CENA decimal(18,2) NULL,
+  kbk_code nvarchar(1000) NULL, kbk_name nvarchar(1000) NULL, kbk_sum nvarchar(1000) NULL,
+  d_to_cord datetime NULL, d_ret_cord datetime NULL, d_ok_cord datetime NULL, d_to_otv datetime NULL,
+  d_ret_otv datetime NULL, d_ok_otv datetime NULL, d_to_see datetime NULL, d_ret_see datetime NULL,
+  d_ok_see datetime NULL, d_to_fin datetime NULL, d_ret_fin datetime NULL, d_ok_fin datetime NULL,
+  d_to_zad datetime NULL, d_ret_zad datetime NULL, d_ok_zad datetime NULL, d_otrabot datetime NULL,
+  zbp_d_form datetime NULL, zbp_d_grbs datetime NULL, zbp_d_min datetime NULL, zbp_d_vkl datetime NULL,
+  zbp_s_grbs decimal(18,2) NULL, zbp_s_min decimal(18,2) NULL, zbp_sum decimal(18,2) NULL,
+  prod_inc nvarchar(1000) NULL, prod_name nvarchar(1000) NULL, prod_izm nvarchar(1000) NULL, prod_count nvarchar(1000) NULL);
+INSERT INTO gzw_contract_info (link, TODAY, PREDMET, NUMBER, GRBS, POST_NAME, POST_INN, RAZMESH, FINANS, DATE_RAZM,
+  ZAKAZ_NAME, ZAKAZ_INN, pzz_num, CENA, kbk_code, kbk_name, kbk_sum, d_to_cord, d_ok_cord, d_ok_see, d_ok_zad, d_otrabot,
+  zbp_d_form, zbp_s_grbs, zbp_s_min, zbp_sum, prod_inc, prod_name, prod_izm, prod_count)
+VALUES (401, '13.12.2026', 'Поставка учебников', 'К-17/2026', 'Управление образования', 'ООО "Поставщик"', '7701000001',
+  'Открытый аукцион', 'Бюджет района', '2026-03-02 00:00:00', 'Школа № 1', '7702000001', '12', 150000.00,
+  '07020000000', 'Общее образование', '150000.00', '2026-03-10 00:00:00', '2026-03-12 00:00:00', '2026-03-15 00:00:00',
+  '2026-03-20 00:00:00', '2026-06-30 00:00:00', '2026-03-21 00:00:00', 120000.00, 150000.00, 150000.00,
+  '1', 'Учебник', 'шт', '300.0000');
+GO
+
+CREATE PROCEDURE GZW_CONTRACT_INFO_FULL @Link int AS
+SELECT * FROM gzw_contract_info WHERE link = @Link
+GO
+
+-- The operator's status change of supplier @nLink ('1' problem, '2' registration on, '3' stopped:
+-- UserAdministration.SetOpUserProblem, StartOpUserRegister, StopOpUserRegister).
+CREATE PROCEDURE GZW_OP_USER_ADD @cStatus char(1), @nLink int AS
+UPDATE gzw_users SET status = @cStatus WHERE link = @nLink
+GO
+
+-- Property values of objects (dbo.get_val(object, property, mode)): registration without EDS keys
+-- (NASTR_REG_IS_ECP '0', read by UserRegister.IsECP and FormLoginAdd.IsECP).
+CREATE TABLE obj_prop_values (obj_code varchar(128) NOT NULL COLLATE NOCASE, prop_code varchar(128) NOT NULL COLLATE NOCASE,
+  value nvarchar(1000) NULL);
+INSERT INTO obj_prop_values VALUES ('NASTR_REG_IS_ECP', 'CASE_VALUE', '0');
+GO
+
+CREATE FUNCTION get_val (@cObj varchar(128), @cProp varchar(128), @nMode int = NULL) AS
+SELECT value FROM obj_prop_values WHERE obj_code = @cObj AND prop_code = @cProp
+GO
