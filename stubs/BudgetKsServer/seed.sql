@@ -159,9 +159,7 @@ INSERT INTO service_mode_objects VALUES ('PAY_ORDER_CREATE', 'DOC_PAY_ORDER', '�
 INSERT INTO service_mode_objects VALUES ('PAY_ORDER_CREATE', 'DOC_CASH_ORDER', 'Заявка на кассовый расход', 2);
 GO
 
-CREATE PROCEDURE EXECUTE_SERVICE_MODES @cDocCode varchar(100) = NULL, @cModeCode varchar(100), @RID varchar(36) = NULL, @PRID varchar(36) = NULL AS
-SELECT obj_name AS OBJ_NAME, obj_code AS OBJ_CODE FROM service_mode_objects WHERE mode_code = @cModeCode ORDER BY sort
-GO
+-- (EXECUTE_SERVICE_MODES answers these with the signing modes, further on.)
 
 -- FormExLimitRospis (issue 7): the budget list (роспись) by quarters, and the limit calculation
 -- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent.
@@ -177,17 +175,6 @@ FROM br_rospis WHERE quarter = @DocPeriod + 1
 GO
 -- Settings of objects (issue 9: UserSqlDates on pda.AccState, pda.ReportsList and report.aspx):
 -- get_val_1 answers the user's own value of a property, else the common one (users 0).
-CREATE TABLE obj_prop_value (obj_code varchar(64) NOT NULL, prop_code varchar(64) NOT NULL, users int NOT NULL, value nvarchar(255));
-INSERT INTO obj_prop_value VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', 0, '20261201');
-INSERT INTO obj_prop_value VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', 0, '20260101');
-INSERT INTO obj_prop_value VALUES ('NASTR_END_DATE', 'DATE_VALUE', 0, '20261231');
-INSERT INTO obj_prop_value VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', 0, '0');
-GO
-
-CREATE PROCEDURE get_val_1 @obj varchar(64), @prop varchar(64), @userId int = NULL AS
-SELECT value FROM obj_prop_value WHERE obj_code = @obj AND prop_code = @prop AND users IN (ifnull(@userId, 0), 0)
-ORDER BY users DESC LIMIT 1
-GO
 
 -- pda.AccStateList (issue 9): documents of a class listed by LIST (link, name).
 CREATE TABLE list_documents (obj_code varchar(64) NOT NULL, link int NOT NULL, name nvarchar(255) NOT NULL);
@@ -252,7 +239,7 @@ GO
 -- stand-in rewrites to a lookup here), the report objects and user filters (object_var), their
 -- property values (object_var_values) and records (object_var_records); report 1001 is a
 -- query report (SQUERY_) without settings or filters.
-CREATE TABLE s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+CREATE TABLE s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL COLLATE NOCASE);
 INSERT INTO s_objects VALUES (1, 'SQUERY_PAYMENTS');
 INSERT INTO s_objects VALUES (2, 'SQUERY_FILTER');
 INSERT INTO s_objects VALUES (3, 'SQUERY_OTBOR');
@@ -343,6 +330,11 @@ GO
 
 INSERT INTO obj_prop_values VALUES ('NASTR_USER_COMPLEX_MASK', 'INT_VALUE', -1, '4');
 INSERT INTO obj_prop_values VALUES ('NASTR_SHOW_COMPLEX_CHOICE', 'CASE_VALUE', -1, '2#Да#Нет');
+INSERT INTO obj_prop_values VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', -1, '20261201');
+INSERT INTO obj_prop_values VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', -1, '20260101');
+INSERT INTO obj_prop_values VALUES ('NASTR_END_DATE', 'DATE_VALUE', -1, '20261231');
+INSERT INTO obj_prop_values VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', -1, '0');
+INSERT INTO obj_prop_values VALUES ('NASTR_REG_IS_ECP', 'CASE_VALUE', -1, '0');
 GO
 
 CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
@@ -430,27 +422,21 @@ GO
 -- Object properties read by dbo.get_val(object, property, user): the print procedure of a
 -- document class (PRINT_SELECT_RECORDS_SQL, "[m.TempTable]" stands for the #table of the selected
 -- links), the footer template (NASTR_XL_FOOTER) and the signers' settings.
-CREATE TABLE print_obj_props (obj varchar(100) NOT NULL COLLATE NOCASE, prop varchar(100) NOT NULL COLLATE NOCASE, value nvarchar(4000));
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_DOG', 'PRINT_SELECT_RECORDS_SQL', 'exec print_bo_contracts ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_DOG', 'NASTR_XL_FOOTER', 'Исполнитель USER_DOL USER_FIO, тел. USER_PHONE');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_RASSHIFR_DOG', 'PRINT_SELECT_RECORDS_SQL', 'print_bo_contracts ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_RASSHIFR_DOG', 'NASTR_XL_FOOTER', 'Главный бухгалтер BUH_FIO');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', 'print_lim_bo ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_FOOTER', 'Руководитель BOSS_FIO');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', 'print_lim_bo ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_LIM_BO', 'NASTR_XL_FOOTER', 'Руководитель BOSS_FIO');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_MAKER', 'CHAR_VALUE', 'Петрова А.С.');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_DOL', 'CHAR_VALUE', 'бухгалтер');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_PHONE', 'CHAR_VALUE', '22-33-44');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_BUH_NAME', 'CHAR_VALUE', 'Сидорова Е.В.');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_BOSS_NAME', 'CHAR_VALUE', 'Кузнецов И.И.');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_DOG', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_bo_contracts ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_DOG', 'NASTR_XL_FOOTER', -1, 'Исполнитель USER_DOL USER_FIO, тел. USER_PHONE');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_RASSHIFR_DOG', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_bo_contracts ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_RASSHIFR_DOG', 'NASTR_XL_FOOTER', -1, 'Главный бухгалтер BUH_FIO');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_lim_bo ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_FOOTER', -1, 'Руководитель BOSS_FIO');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_lim_bo ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_LIM_BO', 'NASTR_XL_FOOTER', -1, 'Руководитель BOSS_FIO');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_MAKER', 'CHAR_VALUE', -1, 'Петрова А.С.');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_DOL', 'CHAR_VALUE', -1, 'бухгалтер');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_PHONE', 'CHAR_VALUE', -1, '22-33-44');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_BUH_NAME', 'CHAR_VALUE', -1, 'Сидорова Е.В.');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_BOSS_NAME', 'CHAR_VALUE', -1, 'Кузнецов И.И.');
 GO
 
--- A function of the seed: CREATE FUNCTION name @a type, .. AS SELECT expr; the stand-in puts its
--- SELECT in place of each call, with the call's arguments for the parameters.
-CREATE FUNCTION get_val @obj varchar(100), @prop varchar(100), @users int = NULL AS
-SELECT value FROM print_obj_props WHERE obj = @obj AND prop = @prop
-GO
 
 -- Requisites of the institution (G_EOD_PREPARE_TABLES mode 6): name, inn, code_orfk.
 CREATE TABLE print_rekv (name nvarchar(200), inn varchar(12), code_orfk varchar(10));
@@ -493,12 +479,7 @@ GO
 
 -- izm_lim_bo: the month of a change of limits, an application column of the document
 -- (REM1_APP.VALUE under the object COLUMN_DOC_7703078_MONTH) naming a period of S_PERIOD.
-CREATE TABLE print_objects (link int PRIMARY KEY, code varchar(100) NOT NULL COLLATE NOCASE);
-INSERT INTO print_objects VALUES (7703078, 'COLUMN_DOC_7703078_MONTH');
-GO
-
-CREATE FUNCTION OBJ_ID @code varchar(100) AS
-SELECT link FROM print_objects WHERE code = @code
+INSERT INTO s_objects VALUES (7703078, 'COLUMN_DOC_7703078_MONTH');
 GO
 
 CREATE TABLE REM1_APP (OBJECT int NOT NULL, LINK_UP int NOT NULL, VALUE varchar(100));
@@ -589,10 +570,15 @@ GO
 -- Service modes over the links of @RID: EDS_GETTEXT answers the texts (with the analitic code of
 -- sys_values @RID added, when there is one) and their extra values; EDS_DELETE removes the saved
 -- signatures and answers its protocol.
-CREATE PROCEDURE EXECUTE_SERVICE_MODES @cDocCode varchar(50), @cModeCode varchar(50), @RID varchar(36), @PRID varchar(36) = NULL AS
-SELECT t.link AS link, t.text || ifnull((SELECT ' ' || v.[varchar] FROM sys_values v WHERE v.rid = @RID AND v.code = 'ANALIT_CODE'), '') AS text, t.template AS template, t.level AS level
+-- A mode of FormChoiceDocCode answers its documents (OBJ_NAME, OBJ_CODE) in the first result set,
+-- beside the texts of EDS_GETTEXT.
+CREATE PROCEDURE EXECUTE_SERVICE_MODES @cDocCode varchar(50) = NULL, @cModeCode varchar(50), @RID varchar(36) = NULL, @PRID varchar(36) = NULL AS
+SELECT * FROM (SELECT obj_name AS OBJ_NAME, obj_code AS OBJ_CODE, NULL AS link, NULL AS text, NULL AS template, NULL AS level
+FROM service_mode_objects WHERE mode_code = @cModeCode ORDER BY sort)
+UNION ALL
+SELECT * FROM (SELECT NULL AS OBJ_NAME, NULL AS OBJ_CODE, t.link AS link, t.text || ifnull((SELECT ' ' || v.[varchar] FROM sys_values v WHERE v.rid = @RID AND v.code = 'ANALIT_CODE'), '') AS text, t.template AS template, t.level AS level
 FROM eds_text t JOIN SYS_LINK l ON l.link = t.link AND l.rid = @RID
-WHERE t.doc_code = @cDocCode AND @cModeCode = 'EDS_GETTEXT' ORDER BY t.link
+WHERE t.doc_code = @cDocCode AND @cModeCode = 'EDS_GETTEXT' ORDER BY t.link)
 SELECT v.link AS link, v.orders AS orders, v.code AS code, v.value AS value
 FROM eds_text_values v JOIN SYS_LINK l ON l.link = v.link AND l.rid = @RID
 WHERE v.doc_code = @cDocCode AND @cModeCode = 'EDS_GETTEXT' ORDER BY v.link, v.orders
@@ -619,12 +605,12 @@ GO
 
 -- Platezhka.aspx (issue 11): payment orders (DOCUMENTS_0401002) printed from their print
 -- procedure and the print settings of the document class.
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'PRINT_SELECT_RECORDS_SQL', 'print_payment_orders ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_CODE_PL', '0');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_VALUE_PL', '0');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_VIEW_OPER', '01');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_LONG_YEAR', '1');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_PAD_KOP', '1');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_payment_orders ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_CODE_PL', -1, '0');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_VALUE_PL', -1, '0');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_VIEW_OPER', -1, '01');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_LONG_YEAR', -1, '1');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_PAD_KOP', -1, '1');
 GO
 
 CREATE TABLE print_payment_orders (link int PRIMARY KEY, number varchar(20), date datetime, date_ibank datetime, date_acpt datetime, view_Pl varchar(20),
@@ -644,9 +630,9 @@ GO
 -- documentpr14.aspx (issue 11): a payment request printed on the page (DOCUMENTS_PR14); the
 -- documents (rem1), their lines with budget codes (rem2, rem3, S_KBK, rem2_app: none here, so
 -- the note of budget codes is empty).
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'PRINT_SELECT_RECORDS_SQL', 'print_pr14 ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'NASTR_LONG_YEAR', '1');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_PR14', 'NASTR_PAD_KOP', '1');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_PR14', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_pr14 ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_PR14', 'NASTR_LONG_YEAR', -1, '1');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_PR14', 'NASTR_PAD_KOP', -1, '1');
 GO
 
 CREATE TABLE rem1 (link int PRIMARY KEY, corr int);
@@ -686,15 +672,15 @@ CREATE PROCEDURE obj @cCode varchar(64) AS
 SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode
 GO
 
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', 'DICTIONARY_RAION');
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'FIELD_COLOR', 'COLOR');
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'GET_MAP_INFO', 'map_raion_info');
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'LINKED_OBJECT_CODE', 'REPORT_SVOD');
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'MAP_CLIENT', '/images/map_raion.bmp');
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'MAP_SERVER', '/images/map_raion.bmp');
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'TITLE', 'Карта районов');
-INSERT INTO print_obj_props VALUES ('REPORT_SVOD_MAP', 'CLOSE_CODE', 'LINK_DOC');
-INSERT INTO print_obj_props VALUES ('DICTIONARY_RAION', 'SELECT_RECORDS_METHOD_SQL', 'select NAME_ORG, COLOR, LINK_DOC from map_raions order by LINK_DOC');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', -1, 'DICTIONARY_RAION');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'FIELD_COLOR', -1, 'COLOR');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'GET_MAP_INFO', -1, 'map_raion_info');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'LINKED_OBJECT_CODE', -1, 'REPORT_SVOD');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'MAP_CLIENT', -1, '/images/map_raion.bmp');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'MAP_SERVER', -1, '/images/map_raion.bmp');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'TITLE', -1, 'Карта районов');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'CLOSE_CODE', -1, 'LINK_DOC');
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'SELECT_RECORDS_METHOD_SQL', -1, 'select NAME_ORG, COLOR, LINK_DOC from map_raions order by LINK_DOC');
 GO
 
 CREATE TABLE map_raions (LINK_DOC int PRIMARY KEY, NAME_ORG nvarchar(100) NOT NULL, COLOR int NOT NULL, INFO nvarchar(200) NOT NULL);
@@ -803,11 +789,3 @@ GO
 
 -- Property values of objects (dbo.get_val(object, property, mode)): registration without EDS keys
 -- (NASTR_REG_IS_ECP '0', read by UserRegister.IsECP and FormLoginAdd.IsECP).
-CREATE TABLE obj_prop_values (obj_code varchar(128) NOT NULL COLLATE NOCASE, prop_code varchar(128) NOT NULL COLLATE NOCASE,
-  value nvarchar(1000) NULL);
-INSERT INTO obj_prop_values VALUES ('NASTR_REG_IS_ECP', 'CASE_VALUE', '0');
-GO
-
-CREATE FUNCTION get_val (@cObj varchar(128), @cProp varchar(128), @nMode int = NULL) AS
-SELECT value FROM obj_prop_values WHERE obj_code = @cObj AND prop_code = @cProp
-GO
