@@ -50,6 +50,62 @@ namespace WebBudget
             get { return ReplaceInvalidFileNameChars(SystemSettings.Instance.DataBase); }
         }
 
+        /// <summary>
+        /// Физическая папка временных файлов базы данных: TEMP/&lt;база данных&gt;; создаётся при отсутствии.
+        /// </summary>
+        public static string TempFolder
+        {
+            get { return Directory(string.Format("TEMP/{0}", SubTempFolder)); }
+        }
+
+        /// <summary>
+        /// Физическая папка общих файлов базы данных пользователя.
+        /// </summary>
+        public string CommonPhisical
+        {
+            get { return Directory(string.Format("TEMP/{0}", m_dataBase)); }
+        }
+
+        /// <summary>
+        /// Выгрузки документов: TEMP/&lt;база&gt;/UNLOADS, физический путь и адрес.
+        /// </summary>
+        public string CommonPhisicalUnloads
+        {
+            get { return Directory(CommonVirtualUnloads); }
+        }
+
+        public string CommonVirtualUnloads
+        {
+            get { return string.Format("TEMP/{0}/UNLOADS", m_dataBase); }
+        }
+
+        /// <summary>
+        /// Папка пользователя по пути относительно неё: TEMP/&lt;база&gt;/USERS/&lt;пользователь&gt;/&lt;путь&gt;;
+        /// физическая папка создаётся при отсутствии.
+        /// </summary>
+        public string MapUserPhisical(string relativePath)
+        {
+            return Directory(MapUserVirtual(relativePath));
+        }
+
+        public string MapUserVirtual(string relativePath)
+        {
+            return string.Format("TEMP/{0}/USERS/{1}/{2}", m_dataBase, m_userName, Normalize(relativePath));
+        }
+
+        /// <summary>
+        /// Печатные формы пользователя: папка PRINT в папке пользователя.
+        /// </summary>
+        public string MapUserPhisicalPrint(string relativePath)
+        {
+            return MapUserPhisical("PRINT/" + Normalize(relativePath));
+        }
+
+        public string MapUserVirtualPrint(string relativePath)
+        {
+            return MapUserVirtual("PRINT/" + Normalize(relativePath));
+        }
+
         public string RealServerAddress
         {
             get { return m_realServerAddress; }

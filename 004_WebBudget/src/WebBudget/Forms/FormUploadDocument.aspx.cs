@@ -15,6 +15,9 @@ namespace WebBudget.Forms
         private string m_documentCode;
         private string m_documentTitle;
         private List<string> _files = new List<string>();
+        protected FileUpload fileUpload, fileUpload1, fileUpload2;
+        protected Label fUL, fUL1, fUL2, lbInfo;
+        protected Button btUpload;
 
         protected void Page_Load(object sender, EventArgs e)
         {
