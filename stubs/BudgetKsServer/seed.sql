@@ -119,3 +119,11 @@ CREATE PROCEDURE GZW_CHANGE_DOC_MODE @nLink int, @cMode varchar(20) = 'get', @cC
 SELECT DOC_LINK AS LINK, count(*) AS CHANGES FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' GROUP BY DOC_LINK
 SELECT LINK, DATE_CHANGE, STATE_OLD, STATE_NEW, USER_NAME, NOTE FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' ORDER BY LINK
 GO
+
+-- FormMapInpayments.2 (SelectOtrasl, issue 7): the branches of the economy that the inpayments
+-- chart of FormMapInpayments is drawn for (its "otrasl" parameter: ids joined by ';').
+CREATE TABLE IF NOT EXISTS otrasl (id int PRIMARY KEY, name nvarchar(254));
+INSERT INTO otrasl VALUES (1, 'Сельское хозяйство');
+INSERT INTO otrasl VALUES (2, 'Обрабатывающие производства');
+INSERT INTO otrasl VALUES (3, 'Строительство');
+GO

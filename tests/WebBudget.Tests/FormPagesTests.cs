@@ -73,5 +73,14 @@ namespace WebBudget.Tests
             var html = site.GetText("FormPrimaryDocuments.aspx?paths=612f7363616e5f312e706e67");
             Assert.Contains("Не задан адрес сервиса", html);
         }
+
+        [Fact]
+        public void SelectOtraslListsTheBranchesToChooseWithoutTheirIds()
+        {
+            site.SignIn();
+            var html = site.GetText("FormMapInpayments.2.aspx");
+            Assert.Contains("<th>Выбрать</th><th>Наименование</th>", html);
+            Assert.Contains("<td>0</td><td>Строительство</td>", html);
+        }
     }
 }

@@ -223,6 +223,14 @@ namespace WebBudget
             get { return string.Format("TEMP/{0}/USERS/{1}/INCOMES", m_dataBase, m_userName); }
         }
 
+        /// <summary>
+        /// Физическая папка пользователя: TEMP/&lt;база&gt;/USERS/&lt;пользователь&gt;; создаётся при отсутствии.
+        /// </summary>
+        public string UserPhisical
+        {
+            get { return UserDirectory(); }
+        }
+
         private string UserDirectory()
         {
             return Directory(string.Format("TEMP/{0}/USERS/{1}", m_dataBase, m_userName));

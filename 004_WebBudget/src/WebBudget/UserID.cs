@@ -217,6 +217,38 @@ namespace WebBudget
             get { return !Utils.IsStringsEqual(ConfigurationManager.AppSettings["DoCheckLegalUser"], "no"); }
         }
 
+        /// <summary>
+        /// Строка подключения к базе сводной отчётности: это та же база данных пользователя.
+        /// </summary>
+        public string SvodConnectionString
+        {
+            get { return ConnectionString; }
+        }
+
+        /// <summary>
+        /// Скрипт настройки сеанса, выполняемый перед запросами на новом соединении.
+        /// </summary>
+        public string FlagsScripts
+        {
+            get { return ConnStartSQL; }
+        }
+
+        /// <summary>
+        /// Число строк таблицы, сохраняемых одной порцией (настройка CountGridRowsInSaveParcel).
+        /// </summary>
+        public int CountGridRowsInSaveParcel
+        {
+            get { return IntSetting("CountGridRowsInSaveParcel", 100); }
+        }
+
+        /// <summary>
+        /// Физическая папка временных файлов базы данных, с разделителем в конце.
+        /// </summary>
+        public static string TempFolder
+        {
+            get { return PathProvider.TempFolder + "/"; }
+        }
+
         public ConnectionSettings ConnectionSettings { get; set; }
         public ProjectClass ProjectClass { get; private set; }
 
@@ -224,6 +256,14 @@ namespace WebBudget
         {
             int value;
             return int.TryParse(ConfigurationManager.AppSettings[name], out value) ? value : defaultValue;
+        }
+
+        /// <summary>
+        /// Папка временных файлов базы данных относительно корня сайта (для адресов файлов в ней).
+        /// </summary>
+        public static string TempFolderWithoutPath
+        {
+            get { return "TEMP/" + PathProvider.SubTempFolder; }
         }
     }
 }
