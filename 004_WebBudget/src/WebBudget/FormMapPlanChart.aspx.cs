@@ -14,6 +14,7 @@ namespace WebBudget
 {
     public partial class FormMapPlanChart : System.Web.UI.Page
     {
+        protected UltraChart exGraph;
         private MapsPlan mapplan;
         
 
