@@ -291,7 +291,8 @@ namespace Infragistics.WebUI.UltraWebTab
         public ContentPane ContentPane { get; internal set; }
     }
 
-    public class TabsCollection : IEnumerable
+    // An IList, so the page parser can add the tabs that the markup declares.
+    public class TabsCollection : IList
     {
         private readonly UltraWebTab owner;
         private readonly List<Tab> list = new List<Tab>();
@@ -310,8 +311,23 @@ namespace Infragistics.WebUI.UltraWebTab
             tab.ContentPane = new ContentPane(pane);
             list.Add(tab);
         }
+
+        int IList.Add(object value) { Add((Tab)value); return list.Count - 1; }
+        object IList.this[int index] { get => list[index]; set => throw new System.NotSupportedException(); }
+        bool IList.Contains(object value) => list.Contains(value as Tab);
+        int IList.IndexOf(object value) => list.IndexOf(value as Tab);
+        void IList.Insert(int index, object value) => throw new System.NotSupportedException();
+        void IList.Remove(object value) => throw new System.NotSupportedException();
+        void IList.RemoveAt(int index) => throw new System.NotSupportedException();
+        void IList.Clear() => throw new System.NotSupportedException();
+        bool IList.IsFixedSize => false;
+        bool IList.IsReadOnly => false;
+        void ICollection.CopyTo(System.Array array, int index) => ((ICollection)list).CopyTo(array, index);
+        bool ICollection.IsSynchronized => false;
+        object ICollection.SyncRoot => list;
     }
 
+    [ParseChildren(true)]
     public class UltraWebTab : WebControl, INamingContainer
     {
         public UltraWebTab() : base(HtmlTextWriterTag.Div)
@@ -319,7 +335,11 @@ namespace Infragistics.WebUI.UltraWebTab
             Tabs = new TabsCollection(this);
         }
 
+        [PersistenceMode(PersistenceMode.InnerProperty)]
         public TabsCollection Tabs { get; }
+        public string ImageDirectory { get; set; }
+        public string JavaScriptFileName { get; set; }
+        public string JavaScriptFileNameCommon { get; set; }
         public int SelectedTabIndex { get; set; }
 
         // The tabs' texts, then every pane.

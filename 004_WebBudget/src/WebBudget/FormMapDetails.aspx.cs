@@ -17,6 +17,8 @@ namespace WebBudget
 {
 	public partial class FormMapDetails : System.Web.UI.Page
 	{
+		protected Label lbText;
+		protected UltraWebTab uwta;
 	
         protected void Page_Load(object sender, System.EventArgs e)
         {
