@@ -127,3 +127,19 @@ INSERT INTO otrasl VALUES (1, 'Сельское хозяйство');
 INSERT INTO otrasl VALUES (2, 'Обрабатывающие производства');
 INSERT INTO otrasl VALUES (3, 'Строительство');
 GO
+
+-- FormSmartExport (issue 7): export of documents by an exchange protocol (web_eod_export): the
+-- files written (filename, text), then the protocol (xmlheader = its title) of the documents whose
+-- links were passed in @cLinks (comma separated).
+CREATE TABLE IF NOT EXISTS eod_export_docs (obj_code varchar(100), link int, number varchar(50), summa decimal(18,2));
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 11, '101', 1500.00);
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 12, '102', 250.50);
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 13, '103', 99.00);
+GO
+
+CREATE PROCEDURE web_eod_export @cObjCode varchar(100), @cProtocolCode varchar(100), @cLinks varchar(4000), @cComment nvarchar(254) = NULL, @cTarget varchar(254) = NULL AS
+SELECT @cProtocolCode || '.txt' AS filename, group_concat(number || ';' || summa, char(13) || char(10)) AS text
+FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 HAVING count(*) > 0
+SELECT 'Протокол выгрузки (' || @cComment || ')' AS xmlheader, number AS "Номер", 'выгружен' AS "Результат"
+FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 ORDER BY link
+GO

@@ -19,7 +19,20 @@ namespace Allabex.Core.DomainObjects
             Result = result;
         }
 
-        public string HtmlCode { get; set; }
+        private string m_htmlCode;
+
+        /// <summary>
+        /// HTML-код с началом (HtmlHeader) и концом (HtmlFooter), если они заданы.
+        /// </summary>
+        public string HtmlCode
+        {
+            get { return HtmlHeader + m_htmlCode + HtmlFooter; }
+            set { m_htmlCode = value; }
+        }
+
+        public string HtmlHeader { get; set; }
+
+        public string HtmlFooter { get; set; }
 
         /// <summary>
         /// Итог выполнения (резолюция).

@@ -38,9 +38,26 @@ namespace Allabex.Core.DomainObjects.DataHelpers
             return Convert.ToString(data.Tables[0].Rows[0][RESOLUTION]);
         }
 
+        /// <summary>
+        /// Начало HTML-документа протокола (до содержимого).
+        /// </summary>
+        public static void GetHtmlCoverStart(StringBuilder html)
+        {
+            html.Append("<html><head><meta charset='utf-8'><style></style></head><body>");
+        }
+
+        /// <summary>
+        /// Конец HTML-документа протокола (после содержимого).
+        /// </summary>
+        public static void GetHtmlCoverEnd(StringBuilder html)
+        {
+            html.Append("</body></html>");
+        }
+
         private static string BuildHtml(DataSet data)
         {
-            var html = new StringBuilder("<html><head><meta charset='utf-8'><style></style></head><body>");
+            var html = new StringBuilder();
+            GetHtmlCoverStart(html);
             if (data != null)
             {
                 foreach (DataTable table in data.Tables)
@@ -63,7 +80,8 @@ namespace Allabex.Core.DomainObjects.DataHelpers
                     html.Append("</table>");
                 }
             }
-            return html.Append("</body></html>").ToString();
+            GetHtmlCoverEnd(html);
+            return html.ToString();
         }
     }
 }

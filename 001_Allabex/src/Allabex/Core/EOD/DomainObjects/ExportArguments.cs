@@ -28,11 +28,24 @@ namespace Allabex.Core.EOD.DomainObjects
     }
 
     /// <summary>
-    /// Итог выгрузки: HTML-протокол.
+    /// Итог выгрузки: HTML-протокол и выгруженные файлы.
     /// </summary>
     [Serializable]
     public class ExportResult
     {
         public string HtmlLog { get; set; }
+
+        public List<ExportFileDescriptor> ExportFiles { get; set; }
+    }
+
+    /// <summary>
+    /// Выгруженный файл: имя и текст.
+    /// </summary>
+    [Serializable]
+    public class ExportFileDescriptor
+    {
+        public string FileName { get; set; }
+
+        public string Text { get; set; }
     }
 }
