@@ -58,7 +58,7 @@ public partial class FormSmartImport : System.Web.UI.Page
     {
         try
         {
-            string url = WebBudget.App_Code.WebSigner.WebSignerCommon.WriteDataAndReturnPaths(documentCode, "htm", "EOD_PROTOCOL", protocol).Url;
+            string url = App_Code.WebSigner.WebSignerCommon.WriteDataAndReturnPaths(documentCode, "htm", "EOD_PROTOCOL", protocol).Url;
 
             Logger.Info(string.Format("HTML-отображение записано. Возвращаем клиенту URL. [{0}]", url));
 

@@ -7,13 +7,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Xml;
-using Allabex.Core.Common;
-using Allabex.Core.Entity;
-using Allabex.Core.ReportGenerator.Util;
 using Allabex.Core.Repmaker;
-using Allabex.Procurement.Common;
-using KSClasses.Common;
-using KS_SupportClasses;
 using LanvoNo.Procurement.Util;
 
 namespace WebBudget.Forms
