@@ -143,3 +143,11 @@ FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',',
 SELECT 'Протокол выгрузки (' || @cComment || ')' AS xmlheader, number AS "Номер", 'выгружен' AS "Результат"
 FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 ORDER BY link
 GO
+
+-- FormReportGroup (issue 7): the grouping fields of a user's report (object_var_tree: link_up =
+-- the grouping's link, record = the field's object_var, checked 1 = grouped by, orders = place).
+CREATE TABLE IF NOT EXISTS object_var_tree (link INTEGER PRIMARY KEY, link_up int, record int, name nvarchar(254), checked int, orders int);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3001, 'Счёт', 1, 1);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3002, 'КБК', 0, 2);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3003, 'Получатель', 1, 3);
+GO

@@ -82,5 +82,15 @@ namespace WebBudget.Tests
             Assert.Contains("<th>Выбрать</th><th>Наименование</th>", html);
             Assert.Contains("<td>0</td><td>Строительство</td>", html);
         }
+
+        [Fact]
+        public void ReportGroupSavesTheChosenFieldsInTheirNewOrder()
+        {
+            site.SignIn();
+            Assert.Equal("{\"value\":null}", site.Ajax("WebBudget.FormReportGroup", "SaveGroup", "{\"values\":\"Получатель:1|Счёт:0|\",\"link\":\"2001\"}"));
+            var log = site.Log("database.log");
+            Assert.Contains("update object_var_tree set checked=1,orders=1 where name='Получатель' and link_up=2001", log);
+            Assert.Contains("update object_var_tree set checked=0,orders=2 where name='Счёт' and link_up=2001", log);
+        }
     }
 }
