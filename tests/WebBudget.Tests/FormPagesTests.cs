@@ -92,5 +92,20 @@ namespace WebBudget.Tests
             Assert.Contains("update object_var_tree set checked=1,orders=1 where name='Получатель' and link_up=2001", log);
             Assert.Contains("update object_var_tree set checked=0,orders=2 where name='Счёт' and link_up=2001", log);
         }
+
+        [Fact]
+        public void KbkPageIsNeverCached()
+        {
+            site.SignIn();
+            Assert.True(site.Get("FormKBK.aspx").Headers.CacheControl.NoCache);
+        }
+
+        [Fact]
+        public void PlanChartWithoutAMapOfTheSessionDrawsNoData()
+        {
+            site.SignIn();
+            var html = site.GetText("FormMapPlanChart.aspx?tip=0");
+            Assert.Matches("<table>\\s*</table>", html);
+        }
     }
 }
