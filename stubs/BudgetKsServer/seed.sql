@@ -789,3 +789,36 @@ GO
 
 -- Property values of objects (dbo.get_val(object, property, mode)): registration without EDS keys
 -- (NASTR_REG_IS_ECP '0', read by UserRegister.IsECP and FormLoginAdd.IsECP).
+GO
+
+-- FormMapInpayments.2 (SelectOtrasl, issue 7): the branches of the economy that the inpayments
+-- chart of FormMapInpayments is drawn for (its "otrasl" parameter: ids joined by ';').
+CREATE TABLE IF NOT EXISTS otrasl (id int PRIMARY KEY, name nvarchar(254));
+INSERT INTO otrasl VALUES (1, 'Сельское хозяйство');
+INSERT INTO otrasl VALUES (2, 'Обрабатывающие производства');
+INSERT INTO otrasl VALUES (3, 'Строительство');
+GO
+
+-- FormSmartExport (issue 7): export of documents by an exchange protocol (web_eod_export): the
+-- files written (filename, text), then the protocol (xmlheader = its title) of the documents whose
+-- links were passed in @cLinks (comma separated).
+CREATE TABLE IF NOT EXISTS eod_export_docs (obj_code varchar(100), link int, number varchar(50), summa decimal(18,2));
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 11, '101', 1500.00);
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 12, '102', 250.50);
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 13, '103', 99.00);
+GO
+
+CREATE PROCEDURE web_eod_export @cObjCode varchar(100), @cProtocolCode varchar(100), @cLinks varchar(4000), @cComment nvarchar(254) = NULL, @cTarget varchar(254) = NULL AS
+SELECT @cProtocolCode || '.txt' AS filename, group_concat(number || ';' || summa, char(13) || char(10)) AS text
+FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 HAVING count(*) > 0
+SELECT 'Протокол выгрузки (' || @cComment || ')' AS xmlheader, number AS "Номер", 'выгружен' AS "Результат"
+FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 ORDER BY link
+GO
+
+-- FormReportGroup (issue 7): the grouping fields of a user's report (object_var_tree: link_up =
+-- the grouping's link, record = the field's object_var, checked 1 = grouped by, orders = place).
+CREATE TABLE IF NOT EXISTS object_var_tree (link INTEGER PRIMARY KEY, link_up int, record int, name nvarchar(254), checked int, orders int);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3001, 'Счёт', 1, 1);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3002, 'КБК', 0, 2);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3003, 'Получатель', 1, 3);
+GO

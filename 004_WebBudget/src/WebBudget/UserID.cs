@@ -299,5 +299,13 @@ namespace WebBudget
             int value;
             return int.TryParse(ConfigurationManager.AppSettings[name], out value) ? value : defaultValue;
         }
+
+        /// <summary>
+        /// Папка временных файлов базы данных относительно корня сайта (для адресов файлов в ней).
+        /// </summary>
+        public static string TempFolderWithoutPath
+        {
+            get { return "TEMP/" + PathProvider.SubTempFolder; }
+        }
     }
 }
