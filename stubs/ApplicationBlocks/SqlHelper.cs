@@ -5,8 +5,9 @@
 // - object forms: the callers pass a script (UserID.ConnStartSQL or FlagsScripts) after a text
 //   command; each string value is run first on the same connection, then the command. A
 //   SqlParameter value is added as a parameter; other values are refused.
-// - SqlConnection forms: a closed connection is opened, and closed again after the call
-//   (except for ExecuteXmlReader, whose reader needs it open).
+// - SqlConnection forms: a closed connection is opened and left open for the caller, who owns
+//   and disposes it: SqlCommon.NewSqlConnection sets the session's options (SET DATEFORMAT,
+//   SETUSER) and #tables on it with one call and uses them with the next.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -33,9 +34,8 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static DataSet ExecuteDataset(SqlConnection connection, CommandType commandType, string commandText, int commandTimeout)
         {
-            bool opened = OpenIfClosed(connection);
-            try { return Fill(Prepare(connection, commandType, commandText, commandTimeout, (SqlParameter[])null)); }
-            finally { if (opened) connection.Close(); }
+            OpenIfClosed(connection);
+            return Fill(Prepare(connection, commandType, commandText, commandTimeout, (SqlParameter[])null));
         }
 
         // ExecuteNonQuery
@@ -54,9 +54,8 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static int ExecuteNonQuery(SqlConnection connection, CommandType commandType, string commandText, int commandTimeout)
         {
-            bool opened = OpenIfClosed(connection);
-            try { return NonQuery(Prepare(connection, commandType, commandText, commandTimeout, (SqlParameter[])null)); }
-            finally { if (opened) connection.Close(); }
+            OpenIfClosed(connection);
+            return NonQuery(Prepare(connection, commandType, commandText, commandTimeout, (SqlParameter[])null));
         }
 
         // ExecuteScalar
@@ -75,9 +74,8 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static object ExecuteScalar(SqlConnection connection, CommandType commandType, string commandText, int commandTimeout)
         {
-            bool opened = OpenIfClosed(connection);
-            try { return Scalar(Prepare(connection, commandType, commandText, commandTimeout, (SqlParameter[])null)); }
-            finally { if (opened) connection.Close(); }
+            OpenIfClosed(connection);
+            return Scalar(Prepare(connection, commandType, commandText, commandTimeout, (SqlParameter[])null));
         }
 
         // ExecuteReader: the connection closes when the reader is closed.
@@ -122,14 +120,12 @@ namespace Microsoft.ApplicationBlocks.Data
             return connection;
         }
 
-        private static bool OpenIfClosed(SqlConnection connection)
+        private static void OpenIfClosed(SqlConnection connection)
         {
             if (connection == null)
                 throw new ArgumentNullException(nameof(connection));
-            if (connection.State == ConnectionState.Open)
-                return false;
-            connection.Open();
-            return true;
+            if (connection.State != ConnectionState.Open)
+                connection.Open();
         }
 
         private static SqlCommand Prepare(SqlConnection connection, CommandType commandType, string commandText, int commandTimeout, SqlParameter[] commandParameters)

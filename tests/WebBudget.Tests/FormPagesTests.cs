@@ -67,11 +67,13 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void PrimaryDocumentsWithoutAnUploadServiceShowsTheMissingAddress()
+        public void PrimaryDocumentsFetchesTheFileFromTheUploadServiceAndSendsIt()
         {
             site.SignIn();
-            var html = site.GetText("FormPrimaryDocuments.aspx?paths=612f7363616e5f312e706e67");
-            Assert.Contains("Не задан адрес сервиса", html);
+            // paths: "budget/scan.txt" as the page's client script encodes it
+            var answer = site.Get("FormPrimaryDocuments.aspx?paths=6275646765742f7363616e2e747874");
+            Assert.Contains("/UPLOADS_GATE/FROM_SERVICE/", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("Скан платёжного поручения № 17", answer.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
