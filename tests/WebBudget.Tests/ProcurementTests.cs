@@ -64,6 +64,15 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void RegisterPageShowsTheTitleOfItsSettingsAndRefusesALoadWithoutRef()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            Assert.Contains("Регистрация участника размещения заказа", site.GetText("UserRegister.aspx?ref=1"));
+            Assert.Contains("Некорректные параметры загрузки страницы.", site.GetText("UserRegister.aspx"));
+        }
+
+        [Fact]
         public void RegistrationChecksTheLoginAmongSuppliersThenDatabaseUsers()
         {
             const string register = "LanvoNo.Procurement.UI.UserRegister";
