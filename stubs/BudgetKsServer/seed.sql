@@ -87,3 +87,17 @@ CREATE PROCEDURE BR_GEN_LBO @nMode int, @DocPeriod int, @FullRecalc int, @UseCha
 SELECT 'Лимиты на ' || @Date || ': строк ' || count(*) || ', сумма ' || printf('%.2f', ifnull(sum(summa), 0) * @Percent / 100.0) AS protocol
 FROM br_rospis WHERE quarter = @DocPeriod + 1
 GO
+
+-- FormAdditionRekv (issue 7): the extra attributes (дополнительные реквизиты) that documents may
+-- carry. web_get_extra_attr_schema answers the object's properties, its aliases and, third, the
+-- rows of its fields: FIELD_DATA (column of the document data), TITLE, ASPTYPE, CONTROL_DICT_METHOD.
+CREATE TABLE extra_attr_fields (obj_code varchar(100) NOT NULL, field_data varchar(100) NOT NULL, title nvarchar(255) NOT NULL, asptype varchar(50) NOT NULL, control_dict_method nvarchar(1000) NULL);
+INSERT INTO extra_attr_fields VALUES ('documents_extra_attr_edit', 'NOTE_EXTRA', 'Примечание к документу', 'textbox', NULL);
+INSERT INTO extra_attr_fields VALUES ('documents_extra_attr_edit', 'CONTRACT_NUM', 'Номер договора', 'textbox', NULL);
+GO
+
+CREATE PROCEDURE web_get_extra_attr_schema @cObjCode varchar(100) AS
+SELECT @cObjCode AS OBJ_CODE;
+SELECT @cObjCode AS OBJ_CODE, 'EXTRA' AS ALIAS;
+SELECT field_data AS FIELD_DATA, title AS TITLE, asptype AS ASPTYPE, control_dict_method AS CONTROL_DICT_METHOD FROM extra_attr_fields WHERE obj_code = @cObjCode
+GO

@@ -159,5 +159,49 @@ namespace WebBudget.Tests
             Assert.Contains("<span id=\"lbTitle\"></span>", html);
             Assert.Contains("<th>CAPTION</th>", html);
         }
+
+        private const string Column = "{{\"ColumnName\":\"{0}\",\"ColumnOrdinal\":0,\"ColumnSize\":100,\"DataType\":\"System.String\",\"DataTypeName\":\"varchar\",\"NumericPrecision\":0,\"NumericScale\":0,\"ProviderType\":22}}";
+
+        [Fact]
+        public void AdditionRekvListsTheExtraAttributesOfTheDocumentColumns()
+        {
+            site.SignIn();
+            string columns = "[[" + string.Format(Column, "link") + "," + string.Format(Column, "Note_Extra") + "],[" + string.Format(Column, "contract_num") + "]]";
+            var html = site.GetText("FormAdditionRekv.aspx?rn=" + System.Uri.EscapeDataString(columns));
+            Assert.Contains("<td>Примечание к документу</td><td></td><td>textbox</td>", html);
+            Assert.Contains("<td>Номер договора</td>", html);
+            Assert.DoesNotContain("<td>link</td>", html);
+            Assert.Contains("rpc web_get_extra_attr_schema: @cObjCode='documents_extra_attr_edit'", site.Log("database.log"));
+        }
+
+        [Theory]
+        [InlineData("", "нет данных для сохранения")]
+        [InlineData("note_extra%x%Table1%Примечание|", "Не извлечен из кеша document41")]
+        public void AdditionRekvSaveNeedsValuesAndTheDocument(string values, string message)
+        {
+            site.SignIn();
+            Assert.Contains(message, site.Ajax("WebBudget.FormAdditionRekv", "SaveAdditionRekv", "{\"values\":\"" + values + "\",\"rn\":\"41\"}"));
+        }
+
+        [Fact]
+        public void FailDocumentKeepsTheLinksPosted()
+        {
+            site.SignIn();
+            var html = Post("FormFailDocument.aspx", "links=12,13");
+            Assert.Contains("name=\"doclinks\" id=\"doclinks\" value=\"12,13\"", html);
+            Assert.Contains("SaveFailedReasonInDocs();return false;", html);
+        }
+
+        [Theory]
+        [InlineData("", "1", "Не определен текс причины забраковки")]
+        [InlineData("Нет подписи", "", "Не определены линки документов")]
+        [InlineData("Нет подписи", "1,a", "Некорректный линк документа")]
+        public void FailDocumentChecksTheReasonAndTheLinks(string reason, string links, string message)
+        {
+            site.SignIn();
+            var answer = site.Ajax("WebBudget.FormFailDocument", "SaveReasonInDocs", "{\"textReason\":\"" + reason + "\",\"links\":\"" + links + "\"}");
+            Assert.Contains(message, answer);
+            Assert.DoesNotContain("web_temp_collection] @nMode=2, @cText='" + reason, site.Log("database.log"));
+        }
     }
 }
