@@ -15,6 +15,7 @@ namespace BudgetKsServer;
 static class Program
 {
     public static readonly Dictionary<string, ProcDef> Procs = new Dictionary<string, ProcDef>();
+    public static readonly Dictionary<string, ProcDef> Funcs = new Dictionary<string, ProcDef>();
     static string dbPath, connString;
     static TextWriter log;
     static readonly object logLock = new object();
@@ -93,6 +94,13 @@ static class Program
                     var p = ProcDef.Parse(block);
                     Runner.CheckLicence(p.Name);
                     Procs[SqlText.ProcKey(p.Name)] = p;
+                    continue;
+                }
+                if (sig.Count > 2 && sig[0].Is("CREATE") && sig[1].Is("FUNCTION"))
+                {
+                    // a scalar function: CREATE FUNCTION name (@a type, ...) RETURNS type AS SELECT expr ...
+                    var f = ProcDef.Parse(Regex.Replace(block, @"\)\s*RETURNS\s+\w+(\s*\([^)]*\))?", ")", RegexOptions.IgnoreCase));
+                    Funcs[SqlText.ProcKey(f.Name)] = f;
                     continue;
                 }
                 using (var cmd = db.CreateCommand()) { cmd.CommandText = block; cmd.ExecuteNonQuery(); }

@@ -159,6 +159,8 @@ static class SqlText
             else if (x.Kind == K.Word && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");
+                ProcDef fn;
+                if (Program.Funcs.TryGetValue(x.Bare.ToLowerInvariant(), out fn)) { Inline(t, i, p, fn); i--; continue; }
                 string repl = null;
                 if (u == "GETDATE" && empty) repl = "datetime('now','localtime')";
                 else if (u == "GETUTCDATE" && empty) repl = "datetime('now')";
@@ -194,6 +196,26 @@ static class SqlText
     }
 
     static bool Wordish(Tok x) { return x.Kind == K.Word || x.Kind == K.Num || x.Kind == K.Name || x.Kind == K.Str; }
+
+    // A seed function's call becomes the scalar subquery of its body, each parameter given its argument.
+    static void Inline(List<Tok> t, int i, int open, ProcDef fn)
+    {
+        int close = open, d = 0;
+        for (; close < t.Count; close++) { if (t[close].Is("(")) d++; if (t[close].Is(")") && --d == 0) break; }
+        var args = Commas(t.GetRange(open + 1, Math.Min(close, t.Count) - open - 1));
+        var body = new List<Tok> { new Tok(K.Punct, "(") };
+        foreach (var b in fn.Body)
+        {
+            int k = b.IsVar ? fn.Params.FindIndex(x => x.Name.Equals(b.Text, StringComparison.OrdinalIgnoreCase)) : -1;
+            if (k < 0) { body.Add(new Tok(b.Kind, b.Text)); continue; }
+            body.Add(new Tok(K.Punct, "("));
+            body.AddRange(k < args.Count ? args[k] : new List<Tok> { new Tok(K.Word, "NULL") });
+            body.Add(new Tok(K.Punct, ")"));
+        }
+        body.Add(new Tok(K.Punct, ")"));
+        t.RemoveRange(i, Math.Min(close, t.Count - 1) + 1 - i);
+        t.InsertRange(i, body);
+    }
 
     static void RemoveGroup(List<Tok> t, int open)
     {

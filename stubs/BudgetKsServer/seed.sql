@@ -101,3 +101,52 @@ SELECT @cObjCode AS OBJ_CODE;
 SELECT @cObjCode AS OBJ_CODE, 'EXTRA' AS ALIAS;
 SELECT field_data AS FIELD_DATA, title AS TITLE, asptype AS ASPTYPE, control_dict_method AS CONTROL_DICT_METHOD FROM extra_attr_fields WHERE obj_code = @cObjCode
 GO
+
+-- FormDocRelation (issue 7): the objects of the complex and dbo.obj_id (a scalar function: a block
+-- "CREATE FUNCTION name (@a type, ...) RETURNS type AS SELECT expr FROM ..." is inlined by the
+-- stand-in as a subquery wherever name(...) is called).
+CREATE TABLE sys_objects (link int PRIMARY KEY, code varchar(100) NOT NULL COLLATE NOCASE, name nvarchar(255) NOT NULL);
+INSERT INTO sys_objects VALUES (1, 'DOC_PAY_ORDER', 'Платежное поручение');
+INSERT INTO sys_objects VALUES (2, 'DOC_CASH_ORDER', 'Заявка на кассовый расход');
+INSERT INTO sys_objects VALUES (3, 'DOCUMENTS_SYS_EVENTS', 'Системный журнал документов');
+GO
+
+CREATE FUNCTION obj_id (@cCode varchar(100)) RETURNS int AS
+SELECT link FROM sys_objects WHERE code = @cCode
+GO
+
+-- The documents related to a document (web_get_doc_relation): the tree of the document itself
+-- (LINK_SELF NULL) and those made from it; LINK_SELF points at the parent's SORT.
+CREATE TABLE doc_relation (doc_link int NOT NULL, sort int NOT NULL, link_self int NULL, name nvarchar(255) NOT NULL, code varchar(100) NOT NULL, link int NOT NULL, image_id varchar(20) NULL, deleted int NULL);
+INSERT INTO doc_relation VALUES (101, 1, NULL, 'Заявка на кассовый расход № 3 от 10.01.2025', 'DOC_CASH_ORDER', 101, '12', NULL);
+INSERT INTO doc_relation VALUES (101, 2, 1, 'Платежное поручение № 15 от 11.01.2025', 'DOC_PAY_ORDER', 205, '14', NULL);
+INSERT INTO doc_relation VALUES (101, 3, 2, 'Выписка № 2 от 12.01.2025', 'DOC_PAY_ORDER', 310, '14', 1);
+GO
+
+CREATE PROCEDURE web_get_doc_relation @nLink int, @cObjCode varchar(100) AS
+SELECT sort AS SORT, link_self AS LINK_SELF, name AS NAME, code AS CODE, link AS LINK, image_id AS IMAGE_ID, deleted AS DELETED
+FROM doc_relation WHERE doc_link = @nLink ORDER BY sort
+GO
+
+-- The structure of a document (DOC @cLink): its header and its lines, a table each.
+CREATE TABLE doc_struct_head (link int PRIMARY KEY, num varchar(20) NOT NULL, doc_date varchar(10) NOT NULL, summa money NOT NULL);
+INSERT INTO doc_struct_head VALUES (101, '3', '10.01.2025', 1500.00);
+CREATE TABLE doc_struct_lines (link_up int NOT NULL, kbk varchar(30) NOT NULL, summa money NOT NULL);
+INSERT INTO doc_struct_lines VALUES (101, '0102.9900.111', 1000.00);
+INSERT INTO doc_struct_lines VALUES (101, '0102.9900.112', 500.00);
+GO
+
+CREATE PROCEDURE DOC @cLink int AS
+SELECT num AS NUM, doc_date AS DOC_DATE, summa AS SUMMA FROM doc_struct_head WHERE link = @cLink;
+SELECT kbk AS KBK, summa AS SUMMA FROM doc_struct_lines WHERE link_up = @cLink
+GO
+
+-- The system journal of a document (events_get_info_doc): who did what to it, and when.
+CREATE TABLE doc_events (link_doc int NOT NULL, obj int NOT NULL, event_date varchar(20) NOT NULL, user_name nvarchar(128) NOT NULL, event_name nvarchar(255) NOT NULL);
+INSERT INTO doc_events VALUES (101, 2, '10.01.2025 09:15', 'budget', 'Создание');
+INSERT INTO doc_events VALUES (101, 2, '10.01.2025 11:40', 'admin', 'Утверждение');
+GO
+
+CREATE PROCEDURE events_get_info_doc @nLinkDoc int, @nObj int AS
+SELECT event_date AS DATE_EVENT, user_name AS USER_NAME, event_name AS EVENT FROM doc_events WHERE link_doc = @nLinkDoc AND obj = @nObj ORDER BY event_date
+GO

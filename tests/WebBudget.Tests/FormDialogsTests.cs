@@ -203,5 +203,33 @@ namespace WebBudget.Tests
             Assert.Contains(message, answer);
             Assert.DoesNotContain("web_temp_collection] @nMode=2, @cText='" + reason, site.Log("database.log"));
         }
+
+        [Fact]
+        public void DocRelationShowsTheTreeOfRelatedDocuments()
+        {
+            site.SignIn();
+            var html = site.GetText("FormDocRelation.aspx?link=101&code=DOC_CASH_ORDER");
+            Assert.Contains("<span id=\"NameDocumnet\">Заявка на кассовый расход № 3 от 10.01.2025</span>", html);
+            Assert.Matches("Платежное поручение № 15 от 11.01.2025<ul>\\s*<li>Выписка № 2 от 12.01.2025</li>", html);
+            Assert.Contains("name=\"DocLink\" id=\"DocLink\" type=\"hidden\" value=\"101\"", html);
+        }
+
+        [Fact]
+        public void DocRelationPrintsTheStructureTableByTable()
+        {
+            site.SignIn();
+            Assert.Equal("{\"value\":\"|NUM     DOC_DATE     SUMMA     |" + new string('-', 80) + "|3     10.01.2025     1500.0000     ||KBK     SUMMA     |" + new string('-', 80) +
+                "|0102.9900.111     1000.0000     |0102.9900.112     500.0000     |\"}", site.Ajax("WebBudget.FormDocRelation", "GetStructureDocument", "{\"link\":101}"));
+        }
+
+        [Theory]
+        [InlineData("101", "<td>10.01.2025 11:40</td><td>admin</td><td>Утверждение</td>", "@nLinkDoc=101,@nObj=2")]
+        [InlineData("101 or 1=1", "<th>EVENT</th></tr></table>", "@nLinkDoc=NULL,@nObj=2")]
+        public void DocRelationSysJournalTakesOnlyANumberLink(string link, string html, string call)
+        {
+            site.SignIn();
+            Assert.Contains(html, site.Ajax("WebBudget.FormDocRelation", "GetSysJournal", "{\"link\":\"" + link + "\",\"code\":\"DOC_CASH_ORDER\"}"));
+            Assert.Contains("batch: exec dbo.events_get_info_doc " + call, site.Log("database.log"));
+        }
     }
 }

@@ -5,10 +5,55 @@ namespace WebBudget
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Data.SqlClient;
     using System.Text;
+    using System.Web;
+    using Infragistics.WebUI.UltraWebNavigator;
 
     public class DocRelation
     {
+        /// <summary>
+        /// Наименование документа, структура которого построена в текущем запросе (Fill)
+        /// </summary>
+        public static string NameDocument
+        {
+            get { return HttpContext.Current.Items["DocRelation.NameDocument"] as string; }
+            private set { HttpContext.Current.Items["DocRelation.NameDocument"] = value; }
+        }
+
+        /// <summary>
+        /// Заполняет дерево структуры документа: связанные документы (процедура web_get_doc_relation,
+        /// строки SORT, LINK_SELF, NAME, CODE, LINK, IMAGE_ID, DELETED); корень - сам документ
+        /// </summary>
+        public static void Fill(string link, string code, UltraWebTree tree)
+        {
+            SqlCommand command = new SqlCommand("web_get_doc_relation") { CommandType = CommandType.StoredProcedure };
+            int nLink;
+            command.Parameters.AddWithValue("@nLink", int.TryParse(link, out nLink) ? (object)nLink : DBNull.Value);
+            command.Parameters.AddWithValue("@cObjCode", code ?? string.Empty);
+
+            DataTable dtNodes = SqlCommon.ExecuteDataSet(command).Tables[0];
+            tree.Nodes.Clear();
+            NameDocument = string.Empty;
+            foreach (DataRow row in dtNodes.Select("LINK_SELF IS NULL", "SORT"))
+            {
+                if (Utils.IsStringEmpty(NameDocument)) NameDocument = row["NAME"].ToString();
+                tree.Nodes.Add(GetNode(dtNodes, row));
+            }
+        }
+
+        private static Node GetNode(DataTable dt, DataRow row)
+        {
+            Node node = new Node();
+            node.Text = row["NAME"].ToString();
+            node.Tag = string.Format("{0}|{1}", row["CODE"], row["LINK"]);
+            foreach (DataRow child in dt.Select(string.Format("[LINK_SELF]={0}", row["SORT"]), "SORT"))
+            {
+                node.Nodes.Add(GetNode(dt, child));
+            }
+            return node;
+        }
+
         public static string GetJSONDataRoots(DataTable dtNodes)
         {
             string str = string.Empty;
