@@ -15,6 +15,8 @@ namespace BudgetKsServer;
 static class Program
 {
     public static readonly Dictionary<string, ProcDef> Procs = new Dictionary<string, ProcDef>();
+    // Scalar functions of the seed ("CREATE FUNCTION name @a type, ... RETURNS type AS SELECT ..."):
+    // a call is replaced by the body's SELECT as a subquery, the arguments put in for the parameters.
     public static readonly Dictionary<string, ProcDef> Funcs = new Dictionary<string, ProcDef>();
     static string dbPath, connString;
     static TextWriter log;
@@ -98,8 +100,7 @@ static class Program
                 }
                 if (sig.Count > 2 && sig[0].Is("CREATE") && sig[1].Is("FUNCTION"))
                 {
-                    // a scalar function: CREATE FUNCTION name (@a type, ...) RETURNS type AS SELECT expr ...
-                    var f = ProcDef.Parse(Regex.Replace(block, @"\)\s*RETURNS\s+\w+(\s*\([^)]*\))?", ")", RegexOptions.IgnoreCase));
+                    var f = ProcDef.Parse(block);
                     Funcs[SqlText.ProcKey(f.Name)] = f;
                     continue;
                 }

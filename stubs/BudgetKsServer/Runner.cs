@@ -149,6 +149,9 @@ class Runner
                 if (a + 1 < sig.Count && sig[a].IsVar && sig[a + 1].Is("=")) { SelectAssign(sig, a, vars); return; }
                 break;
         }
+        // A batch that starts with a procedure's name calls it, as EXEC would.
+        if (!inProc && sig[0].Kind == K.Word && Program.Procs.ContainsKey(SqlText.ProcKey(sig[0].Text)))
+        { sig.Insert(0, new Tok(K.Word, "EXEC")); Exec(sig, vars, inProc); return; }
         Sqlite(SqlText.Rewrite(st), vars, inProc);
     }
 
@@ -403,6 +406,7 @@ class Runner
                 if (a.Name == null) { if (pos >= p.Params.Count) throw new SqlError(8144, "Procedure or function " + p.Name + " has too many arguments specified."); a.Name = p.Params[pos].Name; }
                 pos++;
                 if (!a.Name.StartsWith("@")) a.Name = "@" + a.Name;
+                a.Name = a.Name.TrimEnd(); // SQL Server ignores trailing spaces of a parameter's name
                 if (!p.Params.Any(x => x.Name.Equals(a.Name, StringComparison.OrdinalIgnoreCase)))
                     throw new SqlError(8145, a.Name + " is not a parameter for procedure " + p.Name + ".");
                 vars[a.Name] = a.Value;

@@ -159,19 +159,45 @@ static class SqlText
             else if (x.Kind == K.Word && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");
-                ProcDef fn;
-                if (Program.Funcs.TryGetValue(x.Bare.ToLowerInvariant(), out fn)) { Inline(t, i, p, fn); i--; continue; }
                 string repl = null;
                 if (u == "GETDATE" && empty) repl = "datetime('now','localtime')";
                 else if (u == "GETUTCDATE" && empty) repl = "datetime('now')";
                 else if (u == "SCOPE_IDENTITY" && empty) repl = "last_insert_rowid()";
                 else if (u == "NEWID" && empty) repl = NewId;
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
+                // A table-valued function without arguments reads the view of its name.
+                if (empty && (Prev(t, i) == "FROM" || Prev(t, i) == "JOIN")) { t.RemoveRange(p, q + 1 - p); continue; }
+                ProcDef f;
+                if (Program.Funcs.TryGetValue(x.Text.ToLowerInvariant(), out f))
+                {
+                    int d = 0, e = p;
+                    for (; e < t.Count; e++) { if (t[e].Is("(")) d++; if (t[e].Is(")") && --d == 0) break; }
+                    var args = Commas(t.GetRange(p + 1, e - p - 1));
+                    var call = new List<Tok> { new Tok(K.Punct, "(") };
+                    foreach (var b in f.Body)
+                    {
+                        int k = b.IsVar ? f.Params.FindIndex(a => a.Name.Equals(b.Text, StringComparison.OrdinalIgnoreCase)) : -1;
+                        if (k < 0) { call.Add(new Tok(b.Kind, b.Text)); continue; }
+                        call.Add(new Tok(K.Punct, "("));
+                        call.AddRange(k < args.Count ? args[k] : f.Params[k].Default ?? new List<Tok> { new Tok(K.Word, "NULL") });
+                        call.Add(new Tok(K.Punct, ")"));
+                    }
+                    call.Add(new Tok(K.Punct, ")"));
+                    t.RemoveRange(i, e + 1 - i); t.InsertRange(i, call); i--; continue;
+                }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
+                else if (u == "OBJ_ID") { x.Text = "(select link from s_objects where code="; t.RemoveAt(p); }
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
             }
             else if (x.Is("(") && p < t.Count && Hints.Contains(t[p].Up)) { RemoveGroup(t, i); i--; }
+            else if (u == "TABLE" && Prev(t, i) == "CREATE" && p < t.Count && t[p].Text.StartsWith("#"))
+            {
+                // A #table lives with the connection; one made again replaces the old one.
+                x.Text = "TEMP TABLE";
+                int c = i - 1; while (t[c].Kind == K.Space) c--;
+                t[c].Text = "DROP TABLE IF EXISTS temp.\"" + t[p].Text + "\"; " + t[c].Text;
+            }
             else if (u == "@@IDENTITY") x.Text = "last_insert_rowid()";
             else if (u == "@@ROWCOUNT") x.Text = "@__rowcount";
             else if (u == "@@ERROR") x.Text = "0";
@@ -196,26 +222,6 @@ static class SqlText
     }
 
     static bool Wordish(Tok x) { return x.Kind == K.Word || x.Kind == K.Num || x.Kind == K.Name || x.Kind == K.Str; }
-
-    // A seed function's call becomes the scalar subquery of its body, each parameter given its argument.
-    static void Inline(List<Tok> t, int i, int open, ProcDef fn)
-    {
-        int close = open, d = 0;
-        for (; close < t.Count; close++) { if (t[close].Is("(")) d++; if (t[close].Is(")") && --d == 0) break; }
-        var args = Commas(t.GetRange(open + 1, Math.Min(close, t.Count) - open - 1));
-        var body = new List<Tok> { new Tok(K.Punct, "(") };
-        foreach (var b in fn.Body)
-        {
-            int k = b.IsVar ? fn.Params.FindIndex(x => x.Name.Equals(b.Text, StringComparison.OrdinalIgnoreCase)) : -1;
-            if (k < 0) { body.Add(new Tok(b.Kind, b.Text)); continue; }
-            body.Add(new Tok(K.Punct, "("));
-            body.AddRange(k < args.Count ? args[k] : new List<Tok> { new Tok(K.Word, "NULL") });
-            body.Add(new Tok(K.Punct, ")"));
-        }
-        body.Add(new Tok(K.Punct, ")"));
-        t.RemoveRange(i, Math.Min(close, t.Count - 1) + 1 - i);
-        t.InsertRange(i, body);
-    }
 
     static void RemoveGroup(List<Tok> t, int open)
     {

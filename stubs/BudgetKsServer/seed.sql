@@ -102,17 +102,17 @@ SELECT @cObjCode AS OBJ_CODE, 'EXTRA' AS ALIAS;
 SELECT field_data AS FIELD_DATA, title AS TITLE, asptype AS ASPTYPE, control_dict_method AS CONTROL_DICT_METHOD FROM extra_attr_fields WHERE obj_code = @cObjCode
 GO
 
--- FormDocRelation (issue 7): the objects of the complex and dbo.obj_id (a scalar function: a block
--- "CREATE FUNCTION name (@a type, ...) RETURNS type AS SELECT expr FROM ..." is inlined by the
--- stand-in as a subquery wherever name(...) is called).
-CREATE TABLE sys_objects (link int PRIMARY KEY, code varchar(100) NOT NULL COLLATE NOCASE, name nvarchar(255) NOT NULL);
-INSERT INTO sys_objects VALUES (1, 'DOC_PAY_ORDER', 'Платежное поручение');
-INSERT INTO sys_objects VALUES (2, 'DOC_CASH_ORDER', 'Заявка на кассовый расход');
-INSERT INTO sys_objects VALUES (3, 'DOCUMENTS_SYS_EVENTS', 'Системный журнал документов');
-GO
-
-CREATE FUNCTION obj_id (@cCode varchar(100)) RETURNS int AS
-SELECT link FROM sys_objects WHERE code = @cCode
+-- FormDocRelation (issue 7): the document objects that dbo.obj_id looks up. obj_id reads s_objects
+-- (issue 9's table) in this stand-in, and print_objects where the seed gives obj_id as a function
+-- over it (issue 11): the rows go into both, each made here if no block before made it.
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+INSERT INTO s_objects VALUES (700101, 'DOC_PAY_ORDER');
+INSERT INTO s_objects VALUES (700102, 'DOC_CASH_ORDER');
+INSERT INTO s_objects VALUES (700103, 'DOCUMENTS_SYS_EVENTS');
+CREATE TABLE IF NOT EXISTS print_objects (link int PRIMARY KEY, code varchar(100) NOT NULL COLLATE NOCASE);
+INSERT INTO print_objects VALUES (700101, 'DOC_PAY_ORDER');
+INSERT INTO print_objects VALUES (700102, 'DOC_CASH_ORDER');
+INSERT INTO print_objects VALUES (700103, 'DOCUMENTS_SYS_EVENTS');
 GO
 
 -- The documents related to a document (web_get_doc_relation): the tree of the document itself
@@ -143,8 +143,8 @@ GO
 
 -- The system journal of a document (events_get_info_doc): who did what to it, and when.
 CREATE TABLE doc_events (link_doc int NOT NULL, obj int NOT NULL, event_date varchar(20) NOT NULL, user_name nvarchar(128) NOT NULL, event_name nvarchar(255) NOT NULL);
-INSERT INTO doc_events VALUES (101, 2, '10.01.2025 09:15', 'budget', 'Создание');
-INSERT INTO doc_events VALUES (101, 2, '10.01.2025 11:40', 'admin', 'Утверждение');
+INSERT INTO doc_events VALUES (101, 700102, '10.01.2025 09:15', 'budget', 'Создание');
+INSERT INTO doc_events VALUES (101, 700102, '10.01.2025 11:40', 'admin', 'Утверждение');
 GO
 
 CREATE PROCEDURE events_get_info_doc @nLinkDoc int, @nObj int AS

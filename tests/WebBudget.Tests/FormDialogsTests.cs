@@ -223,8 +223,8 @@ namespace WebBudget.Tests
         }
 
         [Theory]
-        [InlineData("101", "<td>10.01.2025 11:40</td><td>admin</td><td>Утверждение</td>", "@nLinkDoc=101,@nObj=2")]
-        [InlineData("101 or 1=1", "<th>EVENT</th></tr></table>", "@nLinkDoc=NULL,@nObj=2")]
+        [InlineData("101", "<td>10.01.2025 11:40</td><td>admin</td><td>Утверждение</td>", "@nLinkDoc=101,@nObj=700102")]
+        [InlineData("101 or 1=1", "<th>EVENT</th></tr></table>", "@nLinkDoc=NULL,@nObj=700102")]
         public void DocRelationSysJournalTakesOnlyANumberLink(string link, string html, string call)
         {
             site.SignIn();
