@@ -150,3 +150,68 @@ GO
 CREATE PROCEDURE events_get_info_doc @nLinkDoc int, @nObj int AS
 SELECT event_date AS DATE_EVENT, user_name AS USER_NAME, event_name AS EVENT FROM doc_events WHERE link_doc = @nLinkDoc AND obj = @nObj ORDER BY event_date
 GO
+
+-- FormEdit (issue 7): the edit form of a document, here the news item of BLOCK_NEWS (EDIT as in the
+-- block of FormInfoPortalDetailNew, and taking the @cMode that DocumentAdapter sends), with the schema procedures as in the block of A_FormECPinfo
+-- (issue 8): tables made only where no block before made them, the procedures the same text.
+CREATE TABLE IF NOT EXISTS block_news (LINK int PRIMARY KEY, MSG nvarchar(254), FULLMSG ntext);
+INSERT OR IGNORE INTO block_news VALUES (1, 'Обновление', 'Сервер обновлён до версии 13.1.');
+CREATE TABLE IF NOT EXISTS web_doc_fields (doc_code varchar(100) NOT NULL, CLASS_NAME varchar(50), OBJ_CODE varchar(100), FIELD_ALIAS varchar(100),
+  FIELD_KEY varchar(100), FIELD_DATA varchar(100), TITLE nvarchar(200), ASPTYPE varchar(50), VISIBLE varchar(1));
+INSERT INTO web_doc_fields VALUES ('BLOCK_NEWS', 'TextBox', 'BLOCK_NEWS', '1', 'LINK', 'FULLMSG', 'Текст новости', 'textbox', '3');
+CREATE TABLE IF NOT EXISTS web_doc_settings (obj_code varchar(100) NOT NULL, prop_code varchar(100) NOT NULL, value nvarchar(4000));
+INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'TITLE', 'Новость');
+INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_TABLE_NAME', 'block_news');
+INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_EDIT', 'EDIT');
+GO
+
+CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL AS
+SELECT LINK, FULLMSG FROM block_news WHERE @ObjCode = 'BLOCK_NEWS' AND LINK = @Link
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
+SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
+GO
+
+-- The settings answer, second, the aliases of the object's tables (ObjectAliases): one row a table.
+CREATE TABLE web_doc_aliases (obj_code varchar(100) NOT NULL, calias varchar(100) NOT NULL, orders int NOT NULL, nosynk int, key_field varchar(100), tab_name varchar(100), link_table varchar(100));
+INSERT INTO web_doc_aliases VALUES ('BLOCK_NEWS', 'NEWS', 1, 0, 'LINK', 'block_news', NULL);
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_SETTINGS @cObjCode varchar(200) AS
+SELECT prop_code, value FROM web_doc_settings WHERE obj_code = @cObjCode;
+SELECT calias, orders, nosynk, key_field, tab_name, link_table FROM web_doc_aliases WHERE obj_code = @cObjCode ORDER BY orders
+GO
+
+-- The toolbar of the form (as in the block of GetListPages, issue 8).
+CREATE TABLE IF NOT EXISTS web_toolbar_buttons (obj_code varchar(100) NOT NULL, ord int NOT NULL, code varchar(100) NOT NULL, parent_code varchar(100),
+  name nvarchar(200) NOT NULL, image varchar(100), plugin varchar(200), style varchar(50), access int, gate_code varchar(100));
+INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 1, 'button_save', '', 'Сохранить', 'save', 'SaveDocument()', 'Button', 2, '');
+INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 2, 'button_close', '', 'Закрыть', 'close', 'CloseDocument()', 'Button', 0, '');
+GO
+
+CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
+SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
+SELECT 65535 AS access_mask
+GO
+
+-- FormEdit (issue 7): the user's settings that the form's dates read (get_val_1 and its table as in
+-- the block of Go.aspx, issue 8; the table made only where no block before made it).
+CREATE TABLE IF NOT EXISTS obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
+  value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
+GO
+
+CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+SELECT value FROM obj_prop_values WHERE obj = @obj COLLATE NOCASE AND prop = @prop COLLATE NOCASE
+  AND user_id IN (ifnull(@userId, 0), -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+-- FormEdit (issue 7), mode copytodraft: the draft object of a document's table (WEB_GET_DRAFT_CODE).
+CREATE TABLE web_draft_codes (obj_code varchar(100) NOT NULL, draft_code varchar(100) NOT NULL);
+INSERT INTO web_draft_codes VALUES ('BLOCK_NEWS', 'BLOCK_NEWS_DRAFT');
+GO
+
+CREATE PROCEDURE WEB_GET_DRAFT_CODE @cObjCode varchar(100) AS
+SELECT draft_code FROM web_draft_codes WHERE obj_code = @cObjCode
+GO

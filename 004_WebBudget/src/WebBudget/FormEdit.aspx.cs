@@ -1,8 +1,11 @@
 using Allabex.Core;
 using Allabex.Core.Data;
+using Allabex.Core.DomainObjects;
 using Allabex.Core.DomainObjects.Adapters;
 using Allabex.Core.DomainObjects.DataHelpers;
 using Allabex.Meta.DomainObjects;
+using Allabex.Meta.DomainObjects.Adapters;
+using Allabex.Webservice.Lib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
@@ -84,7 +87,7 @@ namespace WebBudget
         private void InitToolBar()
         {
             int viewCode = Utils.IsStringEmpty(m_document.VarLink) ? 0 : Convert.ToInt32(m_document.VarLink);
-            m_document.ExtToolbar = new ExtToolBar(m_document.Code, ExtToolBar.Visible.OnlyTop, 0, 0, viewCode);
+            m_document.ExtToolbar = new ExtToolBar(m_document.Code, BaseToolbarAdapter.Visible.OnlyTop, 0, 0, viewCode);
             
             // disable save button if document is read-only
             ExtToolBar.ExtItemTB saveButton = m_document.ExtToolbar.extItemsTB.Find(p => p.id_start == "button_save");

@@ -22,6 +22,11 @@ namespace Allabex.Meta.DomainObjects
         public string Stamp { get; set; }
 
         public bool ReadOnly { get; set; }
+
+        /// <summary>
+        /// Протокол доступа к документу (например, кем он занят), если доступ ограничен.
+        /// </summary>
+        public string AccessProtocol { get; set; }
     }
 
     /// <summary>

@@ -20,7 +20,15 @@ namespace Allabex.Core.DomainObjects.Adapters
         public enum Visible
         {
             View,
-            VPARENT
+            VPARENT,
+            /// <summary>
+            /// Панель списка документов.
+            /// </summary>
+            dl = VPARENT,
+            /// <summary>
+            /// Только верхняя панель (форма документа).
+            /// </summary>
+            OnlyTop
         }
 
         /// <summary>

@@ -29,9 +29,19 @@ namespace Allabex.Meta.DomainObjects.Adapters
                 Parameter("@cMode", identifier.FilterData.CMode));
             DataTable first = outcome.Data.Tables.Count > 0 ? outcome.Data.Tables[0] : null;
             outcome.Stamp = first != null && first.Rows.Count > 0 && first.Columns.Contains("stamp") ? Convert.ToString(first.Rows[0]["stamp"]) : string.Empty;
+            outcome.AccessProtocol = first != null && first.Rows.Count > 0 && first.Columns.Contains("access_protocol") ? Convert.ToString(first.Rows[0]["access_protocol"]) : string.Empty;
             if (outcome.Data.Tables.Count > 0 && outcome.Data.Tables[0].Columns.Contains("xmlheader"))
                 outcome.HtmlResult = HtmlReportHelper.GetHtmlCode(arguments, outcome.Data);
             return outcome;
+        }
+
+        /// <summary>
+        /// Код черновика документа (процедура WEB_GET_DRAFT_CODE). Аргументы: код таблицы документа.
+        /// </summary>
+        public string GetDraftCode(CommandArguments arguments)
+        {
+            DataSet ds = ExecuteProcedure(arguments, "WEB_GET_DRAFT_CODE", Parameter("@cObjCode", Argument(arguments, 0)));
+            return ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? Convert.ToString(ds.Tables[0].Rows[0][0]) : null;
         }
 
         /// <summary>
