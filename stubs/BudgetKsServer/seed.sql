@@ -215,3 +215,29 @@ GO
 CREATE PROCEDURE WEB_GET_DRAFT_CODE @cObjCode varchar(100) AS
 SELECT draft_code FROM web_draft_codes WHERE obj_code = @cObjCode
 GO
+
+-- FormDocRelationSysJournal (issue 7): the system journal of a document. Its records come from the
+-- method that the property SELECT_RECORDS_METHOD_SQL of DOCUMENTS_SYS_EVENTS names (dbo.get_val),
+-- called "<method> 9, '<link>', Null, <obj_id of the document's code>"; its columns' titles and
+-- visibility (VISIBLE & 2) from the schema of DOCUMENTS_SYS_EVENTS. dbo.get_val reads the settings
+-- of both blocks that keep them (issue 8's obj_prop_values, issue 11's print_obj_props); the
+-- property goes into both, each table made here if no block before made it.
+CREATE TABLE IF NOT EXISTS print_obj_props (obj varchar(100) NOT NULL COLLATE NOCASE, prop varchar(100) NOT NULL COLLATE NOCASE, value nvarchar(4000));
+INSERT INTO print_obj_props VALUES ('DOCUMENTS_SYS_EVENTS', 'SELECT_RECORDS_METHOD_SQL', 'web_sys_events_records');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_SYS_EVENTS', 'SELECT_RECORDS_METHOD_SQL', -1, 'web_sys_events_records');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'DATE_EVENT', 'Дата события', 'textbox', '3');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'USER_NAME', 'Пользователь', 'textbox', '3');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'EVENT', 'Событие', 'textbox', '3');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'LINK_DOC', 'Документ', 'textbox', '1');
+GO
+
+CREATE FUNCTION get_val @cObj varchar(100), @cProp varchar(100), @nUsers int = NULL AS
+SELECT value FROM (SELECT obj, prop, user_id, value FROM obj_prop_values UNION ALL SELECT obj, prop, -1 AS user_id, value FROM print_obj_props) v
+WHERE v.obj = @cObj COLLATE NOCASE AND v.prop = @cProp COLLATE NOCASE AND v.user_id IN (ifnull(@nUsers, 0), -1)
+ORDER BY v.user_id DESC LIMIT 1
+GO
+
+CREATE PROCEDURE web_sys_events_records @nMode int, @cLink varchar(20), @cFilter varchar(1000) = NULL, @nObj int = NULL AS
+SELECT link_doc AS LINK_DOC, event_date AS DATE_EVENT, user_name AS USER_NAME, event_name AS EVENT FROM doc_events
+WHERE link_doc = @cLink AND obj = @nObj ORDER BY event_date
+GO

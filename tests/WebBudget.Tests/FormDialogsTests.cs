@@ -231,5 +231,16 @@ namespace WebBudget.Tests
             Assert.Contains(html, site.Ajax("WebBudget.FormDocRelation", "GetSysJournal", "{\"link\":\"" + link + "\",\"code\":\"DOC_CASH_ORDER\"}"));
             Assert.Contains("batch: exec dbo.events_get_info_doc " + call, site.Log("database.log"));
         }
+
+        [Fact]
+        public void SysJournalShowsTheEventsUnderTheSchemaTitles()
+        {
+            site.SignIn();
+            var html = site.GetText("FormDocRelationSysJournal.aspx?code=DOC_CASH_ORDER&link=101&rn=5&name=" + System.Uri.EscapeDataString("Журнал"));
+            Assert.Contains("<span id=\"nameD\">Журнал</span>", html);
+            Assert.Matches("<th>Дата события</th><th>Пользователь</th><th>Событие</th>\\s*</tr><tr>\\s*<td>10.01.2025 09:15</td><td>budget</td><td>Создание</td>", html);
+            Assert.DoesNotContain("<th>Документ</th>", html);
+            Assert.Contains("batch: web_sys_events_records 9, '101', Null, 700102", site.Log("database.log"));
+        }
     }
 }
