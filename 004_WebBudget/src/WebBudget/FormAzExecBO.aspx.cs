@@ -14,7 +14,10 @@ using Infragistics.WebUI.UltraWebNavigator;
 using Infragistics.WebUI.UltraWebGrid.ExcelExport;
 using Infragistics.Excel;
 using Infragistics;
+using Ecm.Dal;
+using Ecm.Utility;
 using Allabex.Core;
+using Allabex.Core.ServiceHelper;
 
 namespace WebBudget
 {
