@@ -159,5 +159,88 @@ namespace WebBudget.Tests
             Assert.Contains("<span id=\"lbTitle\"></span>", html);
             Assert.Contains("<th>CAPTION</th>", html);
         }
+
+        private const string Column = "{{\"ColumnName\":\"{0}\",\"ColumnOrdinal\":0,\"ColumnSize\":100,\"DataType\":\"System.String\",\"DataTypeName\":\"varchar\",\"NumericPrecision\":0,\"NumericScale\":0,\"ProviderType\":22}}";
+
+        [Fact]
+        public void AdditionRekvListsTheExtraAttributesOfTheDocumentColumns()
+        {
+            site.SignIn();
+            string columns = "[[" + string.Format(Column, "link") + "," + string.Format(Column, "Note_Extra") + "],[" + string.Format(Column, "contract_num") + "]]";
+            var html = site.GetText("FormAdditionRekv.aspx?rn=" + System.Uri.EscapeDataString(columns));
+            Assert.Contains("<td>Примечание к документу</td><td></td><td>textbox</td>", html);
+            Assert.Contains("<td>Номер договора</td>", html);
+            Assert.DoesNotContain("<td>link</td>", html);
+            Assert.Contains("rpc web_get_extra_attr_schema: @cObjCode='documents_extra_attr_edit'", site.Log("database.log"));
+        }
+
+        [Theory]
+        [InlineData("", "нет данных для сохранения")]
+        [InlineData("note_extra%x%Table1%Примечание|", "Не извлечен из кеша document41")]
+        public void AdditionRekvSaveNeedsValuesAndTheDocument(string values, string message)
+        {
+            site.SignIn();
+            Assert.Contains(message, site.Ajax("WebBudget.FormAdditionRekv", "SaveAdditionRekv", "{\"values\":\"" + values + "\",\"rn\":\"41\"}"));
+        }
+
+        [Fact]
+        public void FailDocumentKeepsTheLinksPosted()
+        {
+            site.SignIn();
+            var html = Post("FormFailDocument.aspx", "links=12,13");
+            Assert.Contains("name=\"doclinks\" id=\"doclinks\" value=\"12,13\"", html);
+            Assert.Contains("SaveFailedReasonInDocs();return false;", html);
+        }
+
+        [Theory]
+        [InlineData("", "1", "Не определен текс причины забраковки")]
+        [InlineData("Нет подписи", "", "Не определены линки документов")]
+        [InlineData("Нет подписи", "1,a", "Некорректный линк документа")]
+        public void FailDocumentChecksTheReasonAndTheLinks(string reason, string links, string message)
+        {
+            site.SignIn();
+            var answer = site.Ajax("WebBudget.FormFailDocument", "SaveReasonInDocs", "{\"textReason\":\"" + reason + "\",\"links\":\"" + links + "\"}");
+            Assert.Contains(message, answer);
+            Assert.DoesNotContain("web_temp_collection] @nMode=2, @cText='" + reason, site.Log("database.log"));
+        }
+
+        [Fact]
+        public void DocRelationShowsTheTreeOfRelatedDocuments()
+        {
+            site.SignIn();
+            var html = site.GetText("FormDocRelation.aspx?link=101&code=DOC_CASH_ORDER");
+            Assert.Contains("<span id=\"NameDocumnet\">Заявка на кассовый расход № 3 от 10.01.2025</span>", html);
+            Assert.Matches("Платежное поручение № 15 от 11.01.2025<ul>\\s*<li>Выписка № 2 от 12.01.2025</li>", html);
+            Assert.Contains("name=\"DocLink\" id=\"DocLink\" type=\"hidden\" value=\"101\"", html);
+        }
+
+        [Fact]
+        public void DocRelationPrintsTheStructureTableByTable()
+        {
+            site.SignIn();
+            Assert.Equal("{\"value\":\"|NUM     DOC_DATE     SUMMA     |" + new string('-', 80) + "|3     10.01.2025     1500.0000     ||KBK     SUMMA     |" + new string('-', 80) +
+                "|0102.9900.111     1000.0000     |0102.9900.112     500.0000     |\"}", site.Ajax("WebBudget.FormDocRelation", "GetStructureDocument", "{\"link\":101}"));
+        }
+
+        [Theory]
+        [InlineData("101", "<td>10.01.2025 11:40</td><td>admin</td><td>Утверждение</td>", "@nLinkDoc=101,@nObj=700102")]
+        [InlineData("101 or 1=1", "<th>EVENT</th></tr></table>", "@nLinkDoc=NULL,@nObj=700102")]
+        public void DocRelationSysJournalTakesOnlyANumberLink(string link, string html, string call)
+        {
+            site.SignIn();
+            Assert.Contains(html, site.Ajax("WebBudget.FormDocRelation", "GetSysJournal", "{\"link\":\"" + link + "\",\"code\":\"DOC_CASH_ORDER\"}"));
+            Assert.Contains("batch: exec dbo.events_get_info_doc " + call, site.Log("database.log"));
+        }
+
+        [Fact]
+        public void SysJournalShowsTheEventsUnderTheSchemaTitles()
+        {
+            site.SignIn();
+            var html = site.GetText("FormDocRelationSysJournal.aspx?code=DOC_CASH_ORDER&link=101&rn=5&name=" + System.Uri.EscapeDataString("Журнал"));
+            Assert.Contains("<span id=\"nameD\">Журнал</span>", html);
+            Assert.Matches("<th>Дата события</th><th>Пользователь</th><th>Событие</th>\\s*</tr><tr>\\s*<td>10.01.2025 09:15</td><td>budget</td><td>Создание</td>", html);
+            Assert.DoesNotContain("<th>Документ</th>", html);
+            Assert.Contains("batch: web_sys_events_records 9, '101', Null, 700102", site.Log("database.log"));
+        }
     }
 }

@@ -24,7 +24,11 @@ namespace Allabex.Core.DomainObjects.Adapters
             /// <summary>
             /// Панель списка документов.
             /// </summary>
-            dl = VPARENT
+            dl = VPARENT,
+            /// <summary>
+            /// Только верхняя панель (форма документа).
+            /// </summary>
+            OnlyTop
         }
 
         /// <summary>
