@@ -44,6 +44,7 @@ static class Program
         connString = "Data Source=" + dbPath + ";Version=3";
         AppDomain.CurrentDomain.ProcessExit += (s, e) => Cleanup();
         Console.CancelKeyPress += (s, e) => Cleanup();
+        SqliteFunction.RegisterFunction(typeof(ConvertFunction));
         try { LoadSeed(seed); }
         catch (Exception e) { Console.Error.WriteLine("seed " + seed + ": " + e.Message); Cleanup(); return 1; }
         var listener = new TcpListener(IPAddress.Loopback, port);
@@ -110,5 +111,23 @@ static class Program
             var v = cmd.ExecuteScalar();
             return v != null && !(v is DBNull) && (string)v == password;
         }
+    }
+}
+
+// T-SQL CONVERT(type, value [, style]) (the type is passed quoted by SqlText.Rewrite): a date as
+// 'YYYY-MM-DD HH:MM:SS' for the datetime types, as yyyymmdd for style 112; other values as they are.
+[SqliteFunction(Name = "convert", Arguments = -1, FuncType = FunctionType.Scalar)]
+class ConvertFunction : SqliteFunction
+{
+    public override object Invoke(object[] args)
+    {
+        if (args.Length < 2 || args[1] == null || args[1] is DBNull) return null;
+        DateTime d;
+        string s = Convert.ToString(args[1], System.Globalization.CultureInfo.InvariantCulture);
+        bool date = DateTime.TryParseExact(s, new[] { "yyyyMMdd", "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.FFF" },
+            System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out d);
+        if (date && args.Length > 2 && Convert.ToString(args[2]) == "112") return d.ToString("yyyyMMdd");
+        if (date && Convert.ToString(args[0]).StartsWith("datetime", StringComparison.OrdinalIgnoreCase)) return d.ToString("yyyy-MM-dd HH:mm:ss");
+        return args[1];
     }
 }

@@ -160,6 +160,7 @@ static class SqlText
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
+                else if (u == "CONVERT" && q < t.Count && t[q].Kind == K.Word) t[q] = new Tok(K.Str, "'" + t[q].Text + "'");
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
             }
             else if (x.Is("(") && p < t.Count && Hints.Contains(t[p].Up)) { RemoveGroup(t, i); i--; }

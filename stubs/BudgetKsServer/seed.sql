@@ -63,3 +63,59 @@ GO
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 SELECT 0 AS result, '' AS message
 GO
+
+-- pda.ControlPanel (issue 8): the navigator's nodes (gate) and their tree (t_gate): the report
+-- groups under 'АРМ руководителя PDA' are its children without an object.
+CREATE TABLE gate (link int PRIMARY KEY, name nvarchar(255) NOT NULL, object nvarchar(128) NULL);
+INSERT INTO gate VALUES (100, 'АРМ руководителя PDA', NULL);
+INSERT INTO gate VALUES (101, 'Исполнение бюджета', NULL);
+INSERT INTO gate VALUES (102, 'Остатки на счетах', NULL);
+INSERT INTO gate VALUES (103, 'Справка', 'HELP');
+CREATE TABLE t_gate (parent_id int NOT NULL, child_id int NOT NULL);
+INSERT INTO t_gate VALUES (100, 101);
+INSERT INTO t_gate VALUES (100, 102);
+INSERT INTO t_gate VALUES (100, 103);
+GO
+
+-- pda.ControlPanel: the daily figures of the account (document 0512884), one row a date.
+CREATE TABLE d0512884 (link int PRIMARY KEY, date datetime NOT NULL, cbaccount varchar(20) NOT NULL,
+  baccount int NOT NULL, bcorr int NOT NULL, s_f_in1 money, s_f_out1 money, s_inctgt1 money,
+  s_incoth1 money, s_exp1 money, s_incu1 money, s_ofr1 money, s_in1 money, s_inc1 money,
+  s_a_exp1 money, s_a_exp money, s_out1 money);
+INSERT INTO d0512884 VALUES (1, '2026-01-12 00:00:00', '40201810000000000001', 7, 0, 1000000000, 1100000000,
+  200000000, 50000000, 150000000, 0, 0, 1000000000, 250000000, 150000000, 150000000, 1100000000);
+INSERT INTO d0512884 VALUES (2, '2026-01-13 00:00:00', '40201810000000000001', 7, 0, 1100000000, 1050000000,
+  150000000, 50000000, 250000000, 0, 0, 1100000000, 200000000, 250000000, 250000000, 1050000000);
+GO
+
+-- The figures: @nMode 0 the rows of the period (the stand-in does not apply @cWhere_Add, a dynamic
+-- where clause), @nMode 1 the row @nLink.
+CREATE PROCEDURE D0512884_SELECT @nMode int = 0, @nLink int = 0, @cWhere_Add varchar(2000) = NULL AS
+SELECT * FROM d0512884 WHERE @nMode = 0 OR link = @nLink
+GO
+
+-- Settings of objects (issue 8, pda.ControlPanel and the UserSettings pages): the value of a
+-- property of an object for a user (user_id 0 = the signed-in user's own, -1 = the common value),
+-- read by get_val_1, written by set_val and g_adm_change_property (a NULL value resets it).
+CREATE TABLE obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
+  value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
+INSERT INTO obj_prop_values VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', -1, '20260113');
+INSERT INTO obj_prop_values VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', -1, '20260101');
+INSERT INTO obj_prop_values VALUES ('NASTR_END_DATE', 'DATE_VALUE', -1, '20261231');
+INSERT INTO obj_prop_values VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', -1, '0');
+INSERT INTO obj_prop_values VALUES ('NASTR_SHOW_DOC_SPISOK', 'CASE_VALUE', -1, '1');
+GO
+
+CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND user_id IN (ifnull(@userId, 0), -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+CREATE PROCEDURE set_val @obj varchar(100), @prop varchar(100), @userId int = 0, @value nvarchar(4000) = NULL AS
+DELETE FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND user_id = ifnull(@userId, 0);
+INSERT INTO obj_prop_values SELECT @obj, @prop, ifnull(@userId, 0), @value WHERE @value IS NOT NULL
+GO
+
+CREATE PROCEDURE g_adm_change_property @obj varchar(100), @prop varchar(100), @value nvarchar(4000) = NULL, @userId int = 0 AS
+EXEC set_val @obj, @prop, @userId, @value
+GO
