@@ -50,6 +50,14 @@ namespace WebBudget
             get { return ReplaceInvalidFileNameChars(SystemSettings.Instance.DataBase); }
         }
 
+        /// <summary>
+        /// Физическая папка временных файлов приложения: TEMP/&lt;папка&gt; (без "\\" в конце).
+        /// </summary>
+        public static string TempFolder
+        {
+            get { return Path.Combine(HttpRuntime.AppDomainAppPath, "TEMP", SubTempFolder); }
+        }
+
         public string RealServerAddress
         {
             get { return m_realServerAddress; }

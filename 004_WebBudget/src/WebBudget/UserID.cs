@@ -154,6 +154,14 @@ namespace WebBudget
         public int Adm { get; private set; }
 
         /// <summary>
+        /// Признак администратора настроек (@Adm процедуры admin_Obj_Prop_Value): 1 - администратор.
+        /// </summary>
+        public int UserNastrAdm
+        {
+            get { return Adm; }
+        }
+
+        /// <summary>
         /// Версия базы данных Бюджет-КС.
         /// </summary>
         public string DBVersion { get; private set; }

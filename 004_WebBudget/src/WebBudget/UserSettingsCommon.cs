@@ -10,7 +10,6 @@ using Infragistics.WebUI.UltraWebNavigator;
 using Infragistics.WebUI.UltraWebToolbar;
 using Infragistics.WebUI.Shared;
 using Infragistics.WebUI.UltraWebGrid;
-using Allabex.Common;
 namespace WebBudget{
   /// <summary>
   /// Класс, реализующий общие функции работы с настройками текущего пользователя

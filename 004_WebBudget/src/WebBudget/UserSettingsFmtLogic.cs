@@ -3,8 +3,6 @@ using System.Data;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
-using Allabex.WCF.Common.Classes;
-using Allabex.WCF.Common.Functions;
 
 namespace WebBudget
 {

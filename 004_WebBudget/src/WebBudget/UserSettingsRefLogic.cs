@@ -5,7 +5,6 @@ using Infragistics.WebUI.UltraWebGrid;
 using System.Data;
 using System.Collections.Generic;
 using System.Web.UI.WebControls;
-using Allabex.Common;
 
 namespace WebBudget {
   /// <summary>
