@@ -12,7 +12,6 @@ using Infragistics.WebUI.UltraWebGrid;
 using Infragistics.WebUI.UltraWebToolbar;
 using Infragistics.WebUI.WebCombo;
 using Infragistics.WebUI.WebDataInput;
-using Allabex.CellConvert;
 using Allabex.Core.Functions;
 
 namespace WebBudget
