@@ -23,6 +23,7 @@ class Runner
     public SqliteConnection Db;
     public TdsWriter W;
     public bool NoCount;
+    public string Login;
     long rowCount;
     int lastDone = -1;
     bool returned; object returnValue;
@@ -162,6 +163,7 @@ class Runner
             if (!t.IsVar || !seen.Add(t.Text)) continue;
             object v;
             if (t.Text.Equals("@__rowcount", StringComparison.OrdinalIgnoreCase)) v = rowCount;
+            else if (t.Text.Equals("@__login", StringComparison.OrdinalIgnoreCase)) v = Login;
             else { Need(vars, t.Text); v = vars[t.Text]; }
             cmd.Parameters.Add(new SqliteParameter(t.Text, v ?? DBNull.Value));
         }

@@ -132,6 +132,7 @@ class Session
             return false;
         }
         run.Db = Program.Open();
+        run.Login = user;
         Log("login ok (database '" + db + "', app '" + field(48) + "')");
         if ((tds >> 24) < 0x72 || (tds >> 24) > 0x74) tds = 0x74000004;
         w.EnvChange(1, db, "master");

@@ -157,6 +157,7 @@ static class SqlText
                 else if (u == "GETUTCDATE" && empty) repl = "datetime('now')";
                 else if (u == "SCOPE_IDENTITY" && empty) repl = "last_insert_rowid()";
                 else if (u == "NEWID" && empty) repl = NewId;
+                else if ((u == "SUSER_SNAME" || u == "USER_NAME") && empty) repl = "@__login";
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";

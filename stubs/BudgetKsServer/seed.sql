@@ -119,3 +119,24 @@ GO
 CREATE PROCEDURE g_adm_change_property @obj varchar(100), @prop varchar(100), @value nvarchar(4000) = NULL, @userId int = 0 AS
 EXEC set_val @obj, @prop, @userId, @value
 GO
+
+-- UserSettingsRekvizit (issue 8): the users' own details (full name, post, phone), read by
+-- admin_users_groups 'get_users_fio' (@nUserId 0 = the signed-in login, SUSER_SNAME()) and
+-- written by admin_edit_user.
+CREATE TABLE users_fio (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, fio nvarchar(250) NULL,
+  post nvarchar(250) NULL, phone nvarchar(50) NULL);
+INSERT INTO users_fio VALUES ('budget', 'Иванова Мария Петровна', 'Главный бухгалтер', '22-33-44');
+INSERT INTO users_fio VALUES ('admin', 'Петров Сергей Иванович', 'Администратор', '22-33-45');
+GO
+
+CREATE PROCEDURE admin_users_groups @cMode varchar(50), @nUserId int = 0 AS
+SELECT fio AS FIO, post AS POST, phone AS PHONE FROM users_fio
+WHERE @cMode = 'get_users_fio'
+  AND login = (CASE WHEN ifnull(@nUserId, 0) = 0 THEN SUSER_SNAME() ELSE (SELECT name FROM sysusers WHERE uid = @nUserId) END)
+GO
+
+CREATE PROCEDURE admin_edit_user @cLoginName nvarchar(128), @Who int = 0, @Fio nvarchar(250) = NULL,
+  @Post nvarchar(250) = NULL, @Phone nvarchar(50) = NULL AS
+DELETE FROM users_fio WHERE login = @cLoginName;
+INSERT INTO users_fio VALUES (@cLoginName, @Fio, @Post, @Phone)
+GO

@@ -58,6 +58,14 @@ namespace WebBudget
             get { return Path.Combine(HttpRuntime.AppDomainAppPath, "TEMP", SubTempFolder); }
         }
 
+        /// <summary>
+        /// Папка временных файлов приложения относительно корня сайта (для ссылок): TEMP/&lt;папка&gt;.
+        /// </summary>
+        public static string TempFolderWithoutPath
+        {
+            get { return "TEMP/" + SubTempFolder; }
+        }
+
         public string RealServerAddress
         {
             get { return m_realServerAddress; }
@@ -150,6 +158,25 @@ namespace WebBudget
         public string ProtocolPathPhis(string fileName, bool common)
         {
             return Path.Combine(Directory(common ? PROTOCOLS : string.Format("{0}/{1}", PROTOCOLS, m_dataBase)), fileName);
+        }
+
+        /// <summary>
+        /// Физическая папка печатных форм пользователя: TEMP/&lt;база&gt;/USERS/&lt;пользователь&gt;/PRINT/&lt;путь&gt;;
+        /// создаётся при отсутствии.
+        /// </summary>
+        public string MapUserPhisicalPrint(string relativePath)
+        {
+            return Directory(UserPrintDir(relativePath));
+        }
+
+        public string MapUserVirtualPrint(string relativePath)
+        {
+            return UserPrintDir(relativePath);
+        }
+
+        private string UserPrintDir(string relativePath)
+        {
+            return string.Format("TEMP/{0}/USERS/{1}/PRINT/{2}", m_dataBase, m_userName, Normalize(relativePath));
         }
 
         public string IconProtocolPathPhis(string iconName)

@@ -10,9 +10,7 @@ using System.Xml.XPath;
 using Encoding = System.Text.Encoding;
 using System.Text;
 
-using Allabex.Core.Repmaker; using AllaBex.CSIS;
-using Allabex.Core.Repmaker.DbComponents;
-using Allabex.Core.Repmaker.Objects;
+using Allabex.Core.Repmaker;
 
 namespace WebBudget
 {

@@ -2,7 +2,7 @@ namespace WebBudget
 {
     using Infragistics.WebUI.UltraWebGrid;
     using Allabex.Core.Functions;
-    using Lib;
+    using static Lib;
     using System;
     using System.Data;
     using System.Data.SqlClient;

@@ -72,7 +72,7 @@ namespace WebBudget
             int ntp1 = stype1.Length;
             for(int i = 1; i < ntp1; i++)
             {
-               Control field = ControlWrap.CreateControl(WebForm1, "radiobutton", "Text=" + stype1[i] + "; Width=200; GroupName = Nastr");
+               Control field = (Control)ControlWrap.CreateControl(WebForm1, "radiobutton", "Text=" + stype1[i] + "; Width=200; GroupName = Nastr");
                if(i == ntype1 && !this.IsPostBack)
                {
                   ((RadioButton)field).Checked = true;
@@ -82,13 +82,13 @@ namespace WebBudget
          }
          if(cDataType == "BIT_VALUE")
          {
-            Control field = ControlWrap.CreateControl(WebForm1, "radiobutton", "ID = c1; Text=Да; Width=200; GroupName = Nastr");
+            Control field = (Control)ControlWrap.CreateControl(WebForm1, "radiobutton", "ID = c1; Text=Да; Width=200; GroupName = Nastr");
             if(Stri == "1" && !this.IsPostBack)
             {
                ((RadioButton)field).Checked = true;
             }
             ControlWrap.CreateControl(WebForm1, "label", "Text=<br>");
-            field = ControlWrap.CreateControl(WebForm1, "radiobutton", "ID = c2; Text=Нет; Width=200; GroupName = Nastr");
+            field = (Control)ControlWrap.CreateControl(WebForm1, "radiobutton", "ID = c2; Text=Нет; Width=200; GroupName = Nastr");
             if(Stri == "0" && !this.IsPostBack)
             {
                ((RadioButton)field).Checked = true;
@@ -104,7 +104,7 @@ namespace WebBudget
             int ntp1 = stype1.Length;
             for(int i = 1; i < ntp1; i++)
             {
-               Control field = ControlWrap.CreateControl(WebForm1, "checkbox", "Text=" + stype1[i] + "; Width=200; GroupName = Nastr");
+               Control field = (Control)ControlWrap.CreateControl(WebForm1, "checkbox", "Text=" + stype1[i] + "; Width=200; GroupName = Nastr");
                if(bittest(ntype1, ntp1 - i) && !this.IsPostBack)
                {
                   ((CheckBox)field).Checked = true;
@@ -114,14 +114,14 @@ namespace WebBudget
          }
          if(cDataType == "CHAR_VALUE" || cDataType == "NUMERIC_VALUE" || cDataType == "INT_VALUE")
          {
-            Control field = ControlWrap.CreateControl(WebForm1, "textbox", "Width=200");
+            Control field = (Control)ControlWrap.CreateControl(WebForm1, "textbox", "Width=200");
             if(!this.IsPostBack)
             {
                ((TextBox)field).Text = Stri;
             }
          }
 
-         Control bt = ControlWrap.CreateControl(WebForm1, "Button", "Width=100; Text=Сохранить");
+         Control bt = (Control)ControlWrap.CreateControl(WebForm1, "Button", "Width=100; Text=Сохранить");
          ((Button)bt).Click += new System.EventHandler(this.WebForm1_Click);
          cn.Close();
       }

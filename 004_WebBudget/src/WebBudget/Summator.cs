@@ -17,6 +17,11 @@ namespace WebBudget
     [Allabex.Core.Serialization.SerializationFormat(Allabex.Core.Serialization.SerializationFormat.Binary)]
     public class Summator
     {
+        /// <summary>
+        /// Режим колонки в ColumnsMode: 2 - группировка (ключ), 1 - детализация (значение).
+        /// </summary>
+        public enum INFOMODE { VALUECOM = 1, KEYCOM = 2 }
+
         #region тело
         private DataTable m_summatorTable;
         private DataTable m_startTable;

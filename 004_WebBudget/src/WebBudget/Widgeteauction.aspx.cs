@@ -10,9 +10,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Data.SqlClient;
 using Microsoft.ApplicationBlocks.Data;
 
-using Allabex.Core.Repmaker; using AllaBex.CSIS;
-using Allabex.Core.Repmaker.DbComponents;
-using Allabex.Core.Repmaker.Objects;
+using Allabex.Core.Repmaker;
 
 
 

@@ -10,7 +10,7 @@ using System.Web.UI.HtmlControls;
 using System.Xml;
 using System.Xml.Xsl;
 using System.IO;
-using WebBudget.Lib;
+using static WebBudget.Lib;
 
 namespace WebBudget.DocumentPrinting
 {

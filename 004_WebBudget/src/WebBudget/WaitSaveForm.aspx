@@ -1,0 +1,5 @@
+<%@ Page Language="C#" Inherits="WebBudget.WaitSaveForm" %>
+<html>
+<body>
+</body>
+</html>
