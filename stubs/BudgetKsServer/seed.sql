@@ -140,3 +140,33 @@ CREATE PROCEDURE admin_edit_user @cLoginName nvarchar(128), @Who int = 0, @Fio n
 DELETE FROM users_fio WHERE login = @cLoginName;
 INSERT INTO users_fio VALUES (@cLoginName, @Fio, @Post, @Phone)
 GO
+
+-- pda.ControlPanel1 (issue 8): the daily figures of the budget (document 0531775), one row a date,
+-- listed by LIST and read one by one by EDIT (the documents of other objects are not kept here).
+CREATE TABLE d0531775 (link int PRIMARY KEY, date datetime NOT NULL, baccount int NOT NULL, bcorr int NOT NULL,
+  G_F_IN1 money, G_M_IN1 money, G_INC1 money, G_S_INC1 money, G_EXP1 money, G_S_EXP1 money,
+  G_S_LIM1 money, G_O_LIM1 money, G_F_OUT1 money, G_M_OUT1 money);
+INSERT INTO d0531775 VALUES (11, '2026-01-12 00:00:00', 7, 0, 2000000000, 1500000000, 300000000, 100000000,
+  200000000, 50000000, 400000000, 100000000, 2100000000, 1600000000);
+INSERT INTO d0531775 VALUES (12, '2026-01-13 00:00:00', 7, 0, 2100000000, 1600000000, 250000000, 100000000,
+  350000000, 75000000, 400000000, 90000000, 2000000000, 1550000000);
+GO
+
+CREATE PROCEDURE LIST @cObjCode varchar(100) AS
+SELECT * FROM d0531775 WHERE @cObjCode = 'DOCUMENTS_0531775'
+GO
+
+CREATE PROCEDURE EDIT @Link int, @ObjCode varchar(100) AS
+SELECT * FROM d0531775 WHERE @ObjCode = 'DOCUMENTS_0531775' AND link = @Link
+GO
+
+-- Widgeteauction (issue 8): the auctions widget: the title, then the auctions counted by state.
+CREATE TABLE gzw_auction_counts (state nvarchar(100) NOT NULL, cnt int NOT NULL);
+INSERT INTO gzw_auction_counts VALUES ('Объявлено', 4);
+INSERT INTO gzw_auction_counts VALUES ('Завершено', 9);
+GO
+
+CREATE PROCEDURE GZW_GET_AUCTION_COUNT_WIDGET AS
+SELECT 'Электронные аукционы' AS TITLE;
+SELECT state AS STATE, cnt AS CNT FROM gzw_auction_counts ORDER BY cnt
+GO

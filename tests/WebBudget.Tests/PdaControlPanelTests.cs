@@ -44,6 +44,17 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void BudgetPanelShowsTheLastListedDateAgainstTheDayBefore()
+        {
+            site.SignIn();
+            var html = site.GetText("pda.ControlPanel1.aspx");
+            Assert.Contains("<span id=\"LabelToDate\">13.01.2026</span>", html);
+            Assert.Contains("<span id=\"lbl_G_F_IN1\" style=\"color:Green;\">2\u00a0100,00</span>", html);
+            Assert.Contains("<span id=\"lbl_G_O_LIM1\" style=\"color:Red;\">90,00</span>", html);
+            Assert.Contains("<span id=\"lbl_G_S_LIM1\" style=\"color:Black;\">400,00</span>", html);
+        }
+
+        [Fact]
         public void WrongDateGoesToTheMessagePage()
         {
             site.SignIn();
