@@ -95,29 +95,47 @@ SELECT * FROM d0512884 WHERE @nMode = 0 OR link = @nLink
 GO
 
 -- Settings of objects (issue 8, pda.ControlPanel and the UserSettings pages): the value of a
--- property of an object for a user (user_id 0 = the signed-in user's own, -1 = the common value),
--- read by get_val_1, written by set_val and g_adm_change_property (a NULL value resets it).
+-- property of an object for a user (user_id the uid of sysusers, -1 the common value; a call with
+-- user 0 means the signed-in user), read by get_val_1, written by set_val and g_adm_change_property
+-- (a NULL value resets it).
 CREATE TABLE obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
   value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
 INSERT INTO obj_prop_values VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', -1, '20260113');
 INSERT INTO obj_prop_values VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', -1, '20260101');
 INSERT INTO obj_prop_values VALUES ('NASTR_END_DATE', 'DATE_VALUE', -1, '20261231');
 INSERT INTO obj_prop_values VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', -1, '0');
-INSERT INTO obj_prop_values VALUES ('NASTR_SHOW_DOC_SPISOK', 'CASE_VALUE', -1, '1');
+INSERT INTO obj_prop_values VALUES ('NASTR_SHOW_DOC_SPISOK', 'CASE_VALUE', -1,
+  '1#Текущий месяц#Неделя#Произвольный период#Без ограничения#Текущий квартал#Текущий год');
+INSERT INTO obj_prop_values VALUES ('NASTR_LIST_RECORDS_COUNT', 'INT_VALUE', -1, '500');
+INSERT INTO obj_prop_values VALUES ('NASTR_SERVER_REPORT_MODE', 'CASE_VALUE', -1, '2#HTML#Excel');
 GO
 
 CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
-SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND user_id IN (ifnull(@userId, 0), -1)
+SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop
+  AND user_id IN (CASE WHEN ifnull(@userId, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @userId END, -1)
 ORDER BY user_id DESC LIMIT 1
 GO
 
 CREATE PROCEDURE set_val @obj varchar(100), @prop varchar(100), @userId int = 0, @value nvarchar(4000) = NULL AS
-DELETE FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND user_id = ifnull(@userId, 0);
-INSERT INTO obj_prop_values SELECT @obj, @prop, ifnull(@userId, 0), @value WHERE @value IS NOT NULL
+DECLARE @nUser int = CASE WHEN ifnull(@userId, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @userId END;
+DELETE FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND user_id = @nUser;
+INSERT INTO obj_prop_values SELECT @obj, @prop, @nUser, @value WHERE @value IS NOT NULL
 GO
 
 CREATE PROCEDURE g_adm_change_property @obj varchar(100), @prop varchar(100), @value nvarchar(4000) = NULL, @userId int = 0 AS
 EXEC set_val @obj, @prop, @userId, @value
+GO
+
+-- The functions dbo.get_val(obj, prop, user) and dbo.get_val_rec_user(obj, prop, user): the same
+-- value (user NULL = the common value); the stand-in runs a procedure in place of a function.
+CREATE PROCEDURE get_val @obj varchar(100), @prop varchar(100), @userId int = NULL AS
+SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop
+  AND user_id IN (CASE WHEN @userId = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE ifnull(@userId, -1) END, -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+CREATE PROCEDURE get_val_rec_user @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+EXEC get_val_1 @obj, @prop, @userId
 GO
 
 -- UserSettingsRekvizit (issue 8): the users' own details (full name, post, phone), read by
@@ -152,7 +170,7 @@ INSERT INTO d0531775 VALUES (12, '2026-01-13 00:00:00', 7, 0, 2100000000, 160000
   350000000, 75000000, 400000000, 90000000, 2000000000, 1550000000);
 GO
 
-CREATE PROCEDURE LIST @cObjCode varchar(100) AS
+CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL AS
 SELECT * FROM d0531775 WHERE @cObjCode = 'DOCUMENTS_0531775'
 GO
 
@@ -169,4 +187,13 @@ GO
 CREATE PROCEDURE GZW_GET_AUCTION_COUNT_WIDGET AS
 SELECT 'Электронные аукционы' AS TITLE;
 SELECT state AS STATE, cnt AS CNT FROM gzw_auction_counts ORDER BY cnt
+GO
+
+-- UserSettings (issue 8): the correspondent of the signed-in user (dbo.corr_user_data(), a function).
+CREATE TABLE user_corr (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, corr int NOT NULL);
+INSERT INTO user_corr VALUES ('budget', 25);
+GO
+
+CREATE PROCEDURE corr_user_data AS
+SELECT corr AS CORR FROM user_corr WHERE login = SUSER_SNAME()
 GO

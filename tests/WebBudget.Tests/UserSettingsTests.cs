@@ -10,6 +10,32 @@ namespace WebBudget.Tests
         public UserSettingsTests(SiteFixture site) { this.site = site; }
 
         [Fact]
+        public void SettingsPageShowsTheStoredDatesPeriodsAndReportMode()
+        {
+            site.SignIn();
+            var html = site.GetText("UserSettings.aspx");
+            Assert.Contains("<option selected=\"selected\" value=\"1\">Текущий месяц</option>", html);
+            Assert.Contains("<input name=\"wdcBegin1\" type=\"text\" value=\"01.01.2026\"", html);
+            Assert.Contains("<option selected=\"selected\" value=\"Excel\">Excel</option>", html);
+            Assert.Contains("name=\"corr\" id=\"corr\" value=\"25\"", html);
+        }
+
+        [Fact]
+        public void SaveDatesStoresTheUsersOwnSettingsOnly()
+        {
+            site.SignIn("admin", "admin");
+            var answer = site.Ajax("WebBudget.UserSettings", "SaveDates", "{\"current\":\"12.01.2026\",\"begin\":\"01.01.2026\",\"end\":\"31.01.2026\",\"cdyd\":false,\"period\":\"3\",\"docNum\":\"100\",\"lAccount\":\"\",\"oldlAccount\":\"\",\"repGenFormat\":\"HTML\"}");
+            Assert.Equal("{\"value\":\"12.01.2026 [01.01.2026-31.01.2026]\"}", answer);
+            site.SignIn("admin", "admin");
+            var html = site.GetText("UserSettings.aspx");
+            Assert.Contains("<option selected=\"selected\" value=\"3\">Произвольный период</option>", html);
+            Assert.Contains("value=\"100\" name=\"tbDocNum\"", html);
+            Assert.Contains("<option selected=\"selected\" value=\"HTML\">HTML</option>", html);
+            site.SignIn();
+            Assert.Contains("value=\"500\" name=\"tbDocNum\"", site.GetText("UserSettings.aspx"));
+        }
+
+        [Fact]
         public void RekvizitShowsTheSignedInUsersOwnDetails()
         {
             site.SignIn();
