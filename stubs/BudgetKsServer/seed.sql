@@ -197,3 +197,16 @@ GO
 CREATE PROCEDURE corr_user_data AS
 SELECT corr AS CORR FROM user_corr WHERE login = SUSER_SNAME()
 GO
+
+-- widget_chart3 (issue 8): the widgets of the portal (wi_show): the widget's title, then its points.
+CREATE TABLE wi_widgets (code varchar(50) PRIMARY KEY, title nvarchar(250) NOT NULL);
+INSERT INTO wi_widgets VALUES ('WI_EXEC', 'Исполнение по месяцам');
+CREATE TABLE wi_widget_points (code varchar(50) NOT NULL, ord int NOT NULL, name nvarchar(100) NOT NULL, value money NOT NULL);
+INSERT INTO wi_widget_points VALUES ('WI_EXEC', 1, 'Январь', 1250.5);
+INSERT INTO wi_widget_points VALUES ('WI_EXEC', 2, 'Февраль', 980);
+GO
+
+CREATE PROCEDURE wi_show @Code varchar(50), @Link varchar(50) = NULL AS
+SELECT title AS TITLE FROM wi_widgets WHERE code = @Code;
+SELECT name AS NAME, value AS VALUE FROM wi_widget_points WHERE code = @Code ORDER BY ord
+GO

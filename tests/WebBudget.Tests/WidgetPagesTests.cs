@@ -19,6 +19,15 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void ChartWidgetHandsItsSeriesToTheScriptWithLowerCaseColumns()
+        {
+            site.SignIn();
+            var html = site.GetText("widget_chart3.aspx?c=WI_EXEC");
+            Assert.Contains("[[[\"System.String\",\"name\"],[\"System.Decimal\",\"value\"]],[[\"Январь\",1250.5000],[\"Февраль\",980.0000]]]", html);
+            Assert.StartsWith("Отсутствуют данные.", site.GetText("widget_chart3.aspx?c=NONE"));
+        }
+
+        [Fact]
         public void SummatorWithoutItsCachedParametersShowsTheMessage()
         {
             site.SignIn();
