@@ -64,6 +64,17 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void TotalsSetForPrintingArePrintedAsATableWithTheLastColumnRight()
+        {
+            site.SignIn();
+            site.GetText("UserSettingsRefEditUtils.aspx");
+            Assert.Equal("{\"value\":null}", site.Ajax("WebBudget.UserSettingsRefEditUtils", "SetTotalPrintParams", "{\"allTotalData\":[\"Счет#_#Сумма\",\"40201#_#1<2\"]}"));
+            var html = site.GetText("UserSettingsPrintForm.aspx");
+            Assert.Contains("<th align=\"center\">Счет</th><th align=\"center\">Сумма</th>", html);
+            Assert.Contains("<td align=\"left\">40201</td><td align=\"right\">1&lt;2</td>", html);
+        }
+
+        [Fact]
         public void RefEditWithoutItsParametersMarksTheReferError()
         {
             site.SignIn();
