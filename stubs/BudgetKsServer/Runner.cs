@@ -23,6 +23,7 @@ class Runner
     public SqliteConnection Db;
     public TdsWriter W;
     public bool NoCount;
+    public string Login;
     long rowCount;
     int lastDone = -1;
     bool returned; object returnValue;
@@ -147,6 +148,13 @@ class Runner
                 int a = 1;
                 if (a < sig.Count && sig[a].Is("DISTINCT")) a++;
                 if (a + 1 < sig.Count && sig[a].IsVar && sig[a + 1].Is("=")) { SelectAssign(sig, a, vars); return; }
+                // SELECT f(args) / SELECT * FROM f(args): a seed procedure of the same name stands for the user function.
+                var fn = Regex.Match(SqlText.Flat(SqlText.StripPrefixes(st)), @"^SELECT (?:\* FROM )?(\w+) ?\((.*)\) ?;?$", RegexOptions.IgnoreCase);
+                if (fn.Success && Program.Procs.ContainsKey(SqlText.ProcKey(fn.Groups[1].Value)))
+                {
+                    Exec(SqlText.Sig(SqlText.Tokenize("EXEC " + fn.Groups[1].Value + " " + fn.Groups[2].Value)), vars, inProc);
+                    return;
+                }
                 break;
         }
         // A batch that starts with a procedure's name calls it, as EXEC would.
@@ -172,6 +180,7 @@ class Runner
             if (!t.IsVar || !seen.Add(t.Text)) continue;
             object v;
             if (t.Text.Equals("@__rowcount", StringComparison.OrdinalIgnoreCase)) v = rowCount;
+            else if (t.Text.Equals("@__login", StringComparison.OrdinalIgnoreCase)) v = Login;
             else { Need(vars, t.Text); v = vars[t.Text]; }
             cmd.Parameters.Add(new SqliteParameter(t.Text, v ?? DBNull.Value));
         }

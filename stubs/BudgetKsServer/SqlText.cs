@@ -170,6 +170,7 @@ static class SqlText
                 else if (u == "GETUTCDATE" && empty) repl = "datetime('now')";
                 else if (u == "SCOPE_IDENTITY" && empty) repl = "last_insert_rowid()";
                 else if (u == "NEWID" && empty) repl = NewId;
+                else if ((u == "SUSER_SNAME" || u == "USER_NAME") && empty) repl = "@__login";
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
                 // A table-valued function without arguments reads the view of its name.
                 if (empty && (Prev(t, i) == "FROM" || Prev(t, i) == "JOIN")) { t.RemoveRange(p, q + 1 - p); continue; }
@@ -194,6 +195,7 @@ static class SqlText
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
                 else if (u == "OBJ_ID") { x.Text = "(select link from s_objects where code="; t.RemoveAt(p); }
+                else if (u == "CONVERT" && q < t.Count && t[q].Kind == K.Word) t[q] = new Tok(K.Str, "'" + t[q].Text + "'");
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
             }
             else if (x.Is("(") && p < t.Count && Hints.Contains(t[p].Up)) { RemoveGroup(t, i); i--; }

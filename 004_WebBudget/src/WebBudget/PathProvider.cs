@@ -93,6 +93,14 @@ namespace WebBudget
             return MapUserVirtual("PRINT/" + Normalize(relativePath));
         }
 
+        /// <summary>
+        /// Папка временных файлов приложения относительно корня сайта (для ссылок): TEMP/&lt;папка&gt;.
+        /// </summary>
+        public static string TempFolderWithoutPath
+        {
+            get { return "TEMP/" + SubTempFolder; }
+        }
+
         public string RealServerAddress
         {
             get { return m_realServerAddress; }
@@ -211,6 +219,7 @@ namespace WebBudget
         {
             return Path.Combine(Directory(common ? PROTOCOLS : string.Format("{0}/{1}", PROTOCOLS, m_dataBase)), fileName);
         }
+
 
         public string IconProtocolPathPhis(string iconName)
         {

@@ -168,6 +168,14 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Признак администратора настроек (@Adm процедуры admin_Obj_Prop_Value): 1 - администратор.
+        /// </summary>
+        public int UserNastrAdm
+        {
+            get { return Adm; }
+        }
+
+        /// <summary>
         /// Версия базы данных Бюджет-КС.
         /// </summary>
         public string DBVersion { get; private set; }
