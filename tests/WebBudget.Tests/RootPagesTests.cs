@@ -115,6 +115,14 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void DiagramOfAnUnknownTypeStopsBeforeTheChart()
+        {
+            var html = site.GetText("pda.Diagram.aspx?date=2026-12-01&per=7D&type=xx");
+            Assert.Contains("href=\"pda.ControlPanel.aspx\"", html);
+            Assert.DoesNotContain("per_link", html);
+        }
+
+        [Fact]
         public void SettingsExportWithoutAnExportedFileAnswers500()
         {
             Assert.Equal(500, (int)site.Get("UserSettingsExport.aspx").StatusCode);
