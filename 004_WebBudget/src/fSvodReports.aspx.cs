@@ -9,12 +9,10 @@ using System.Web.SessionState;
 using WebBudget;
 using Infragistics.WebUI.UltraWebGrid;
 using Infragistics.WebUI.UltraWebTab;
-using Allabex.Core.ExcelUtility;
 using System.Xml.Xsl;
 using System.Xml;
 using Infragistics.WebUI.UltraWebGrid.ExcelExport;
 using Infragistics.WebUI.WebDataInput;
-using Allabex.ReportCore.Common;
 using Infragistics.Excel;
 
 public partial class FormSelectedReports : System.Web.UI.Page

@@ -167,3 +167,14 @@ SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
 WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 GO
+
+-- FormSelectedReports (fSvodReports, issue 9): the names of the objects, and the sums a summary
+-- report of a document class adds up (get_sumnumstr: '' = the report is not supported).
+ALTER TABLE s_objects ADD COLUMN name nvarchar(255);
+INSERT INTO s_objects (link, code, name) VALUES (20, 'DOCUMENTS_0512884', 'Сводный отчёт о поступлениях');
+CREATE TABLE svod_sumnumstr (object int NOT NULL, sumnumstr varchar(255) NOT NULL);
+GO
+
+CREATE PROCEDURE get_sumnumstr @cObject varchar(20) AS
+SELECT ifnull((SELECT sumnumstr FROM svod_sumnumstr WHERE object = @cObject), '')
+GO

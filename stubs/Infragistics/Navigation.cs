@@ -321,6 +321,10 @@ namespace Infragistics.WebUI.UltraWebTab
 
         public TabsCollection Tabs { get; }
         public int SelectedTabIndex { get; set; }
+        public string ImageDirectory { get; set; }
+        public string JavaScriptFileName { get; set; }
+        public string JavaScriptFileNameCommon { get; set; }
+        public Style DefaultTabStyle { get; } = new Style();
 
         // The tabs' texts, then every pane.
         protected override void RenderContents(HtmlTextWriter writer)

@@ -123,6 +123,14 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void SummaryReportTellsItIsNotSupportedWithoutSums()
+        {
+            var html = site.GetText("FormSelectedReports.aspx?corr=31&mode=1&beginP=20261101&endP=20261130&name=x&object=20");
+            Assert.Contains("Сводный отчёт о поступлениях", html);
+            Assert.Contains("Этот отчет не поддерживается в текущей версии", html);
+        }
+
+        [Fact]
         public void SettingsExportWithoutAnExportedFileAnswers500()
         {
             Assert.Equal(500, (int)site.Get("UserSettingsExport.aspx").StatusCode);
