@@ -77,7 +77,12 @@ class Runner
     {
         CheckLicence(text);
         returned = false;
-        Run(SqlText.Split(SqlText.Tokenize(text)), new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), false);
+        var stmts = SqlText.Split(SqlText.Tokenize(text));
+        // A batch may start with a procedure's name alone: that is a call, as EXEC.
+        var first = stmts.Count > 0 ? SqlText.Sig(stmts[0]) : null;
+        if (first != null && first.Count > 0 && !first[0].IsVar && Program.Procs.ContainsKey(SqlText.ProcKey(SqlText.Flat(first.TakeWhile(x => x.Kind == K.Name || x.Is(".") || (x.Kind == K.Word && !x.IsVar))))))
+            stmts[0].InsertRange(0, new[] { new Tok(K.Word, "EXEC"), new Tok(K.Space, " ") });
+        Run(stmts, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), false);
     }
 
     void Run(List<List<Tok>> stmts, Dictionary<string, object> vars, bool inProc)
@@ -144,6 +149,11 @@ class Runner
                 if (a + 1 < sig.Count && sig[a].IsVar && sig[a + 1].Is("=")) { SelectAssign(sig, a, vars); return; }
                 break;
         }
+        // A batch that starts with a procedure's name calls it, as EXEC would.
+        if (!inProc && sig[0].Kind == K.Word && Program.Procs.ContainsKey(SqlText.ProcKey(sig[0].Text)))
+        { sig.Insert(0, new Tok(K.Word, "EXEC")); Exec(sig, vars, inProc); return; }
+        // A parameter holding a #table's name stands for that table (the real procedures build such SQL dynamically).
+        st = st.Select(x => x.IsVar && vars.TryGetValue(x.Text, out var v) && v is string n && n.StartsWith("#") ? new Tok(K.Word, n) : x).ToList();
         Sqlite(SqlText.Rewrite(st), vars, inProc);
     }
 
@@ -398,6 +408,7 @@ class Runner
                 if (a.Name == null) { if (pos >= p.Params.Count) throw new SqlError(8144, "Procedure or function " + p.Name + " has too many arguments specified."); a.Name = p.Params[pos].Name; }
                 pos++;
                 if (!a.Name.StartsWith("@")) a.Name = "@" + a.Name;
+                a.Name = a.Name.TrimEnd(); // SQL Server ignores trailing spaces of a parameter's name
                 if (!p.Params.Any(x => x.Name.Equals(a.Name, StringComparison.OrdinalIgnoreCase)))
                     throw new SqlError(8145, a.Name + " is not a parameter for procedure " + p.Name + ".");
                 vars[a.Name] = a.Value;

@@ -50,9 +50,60 @@ namespace WebBudget
             get { return ReplaceInvalidFileNameChars(SystemSettings.Instance.DataBase); }
         }
 
+        /// <summary>
+        /// Физическая папка временных файлов базы данных из настроек (TEMP/&lt;база&gt;/), с разделителем
+        /// в конце; создаётся при отсутствии.
+        /// </summary>
+        public static string TempFolder
+        {
+            get { return Directory("TEMP/" + SubTempFolder) + "/"; }
+        }
+
+        /// <summary>
+        /// Физическая папка общих файлов базы данных пользователя.
+        /// </summary>
+        public string CommonPhisical
+        {
+            get { return Directory(string.Format("TEMP/{0}", m_dataBase)); }
+        }
+
+        /// <summary>
+        /// Выгрузки документов: TEMP/&lt;база&gt;/UNLOADS, физический путь и адрес.
+        /// </summary>
+        public string CommonPhisicalUnloads
+        {
+            get { return Directory(CommonVirtualUnloads); }
+        }
+
+        public string CommonVirtualUnloads
+        {
+            get { return string.Format("TEMP/{0}/UNLOADS", m_dataBase); }
+        }
+
+        /// <summary>
+        /// Печатные формы пользователя: папка PRINT в папке пользователя.
+        /// </summary>
+        public string MapUserPhisicalPrint(string relativePath)
+        {
+            return MapUserPhisical("PRINT/" + Normalize(relativePath));
+        }
+
+        public string MapUserVirtualPrint(string relativePath)
+        {
+            return MapUserVirtual("PRINT/" + Normalize(relativePath));
+        }
+
         public string RealServerAddress
         {
             get { return m_realServerAddress; }
+        }
+
+        /// <summary>
+        /// Физический путь корня сайта (без завершающего разделителя).
+        /// </summary>
+        public string PhisicalPath
+        {
+            get { return HttpRuntime.AppDomainAppPath.TrimEnd('\\', '/'); }
         }
 
         /// <summary>
@@ -69,6 +120,23 @@ namespace WebBudget
         public string MapCommonPhisical(string relativePath)
         {
             return Directory(string.Format("TEMP/{0}/{1}", m_dataBase, Normalize(relativePath)));
+        }
+
+        /// <summary>
+        /// Физическая папка файлов пользователя: TEMP/&lt;база&gt;/USERS/&lt;пользователь&gt;/&lt;папка&gt;;
+        /// создаётся при отсутствии.
+        /// </summary>
+        public string MapUserPhisical(string relativePath)
+        {
+            return Directory(MapUserVirtual(relativePath));
+        }
+
+        /// <summary>
+        /// Та же папка файлов пользователя относительно корня сайта.
+        /// </summary>
+        public string MapUserVirtual(string relativePath)
+        {
+            return string.Format("TEMP/{0}/USERS/{1}/{2}", m_dataBase, m_userName, Normalize(relativePath));
         }
 
         /// <summary>
@@ -160,14 +228,6 @@ namespace WebBudget
         public string UserPhisical
         {
             get { return UserDirectory(); }
-        }
-
-        /// <summary>
-        /// Физическая папка в папке пользователя; создаётся при отсутствии.
-        /// </summary>
-        public string MapUserPhisical(string relativePath)
-        {
-            return Directory(MapUserVirtualRelative(relativePath));
         }
 
         /// <summary>

@@ -144,6 +144,15 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Строка подключения общедоступных страниц (регистрация, вход гостя): они входят в комплекс
+        /// гостем, если в сеансе ещё никто не вошёл, и работают под пользователем сеанса.
+        /// </summary>
+        public string GuestConnectionString
+        {
+            get { return ConnectionString; }
+        }
+
+        /// <summary>
         /// Идентификатор пользователя базы данных (sysusers.uid).
         /// </summary>
         public int UID { get; private set; }
@@ -152,6 +161,11 @@ namespace WebBudget
         /// Признак администратора комплекса (1 - администратор).
         /// </summary>
         public int Adm { get; private set; }
+
+        public bool IsAdmin
+        {
+            get { return Adm == 1; }
+        }
 
         /// <summary>
         /// Версия базы данных Бюджет-КС.
@@ -168,13 +182,17 @@ namespace WebBudget
         /// </summary>
         public bool UseSetUser
         {
-            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["UseSetUser"], "yes"); }
+            get { return m_useSetUser ?? Utils.IsStringsEqual(ConfigurationManager.AppSettings["UseSetUser"], "yes"); }
+            set { m_useSetUser = value; }
         }
+        private bool? m_useSetUser;
 
         public string NameSetUser
         {
-            get { return Name; }
+            get { return m_nameSetUser ?? Name; }
+            set { m_nameSetUser = value; }
         }
+        private string m_nameSetUser;
 
         /// <summary>
         /// Кэширование справочников, схем форм и панелей инструментов (настройки cacheDicts,
@@ -209,6 +227,30 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// АРМ руководителя (карта) доступен (настройка MapEnabled = "yes"); всплывающая информация
+        /// о районе на карте отключена (DisablePopupInfo = "yes"); сдвиг в днях от текущего
+        /// операционного дня до даты отчетов, открываемых с карты (ReportFromMapDiffDays, по умолчанию 0).
+        /// </summary>
+        public bool MapEnabled
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["MapEnabled"], "yes"); }
+        }
+
+        public bool DisablePopupInfo
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["DisablePopupInfo"], "yes"); }
+        }
+
+        public int ReportFromMapDiffDays
+        {
+            get
+            {
+                int days;
+                return int.TryParse(ConfigurationManager.AppSettings["ReportFromMapDiffDays"], out days) ? days : 0;
+            }
+        }
+
+        /// <summary>
         /// Проверять легальность входа пользователя (настройка DoCheckLegalUser); проверка
         /// выключается только значением "no".
         /// </summary>
@@ -217,16 +259,40 @@ namespace WebBudget
             get { return !Utils.IsStringsEqual(ConfigurationManager.AppSettings["DoCheckLegalUser"], "no"); }
         }
 
-        public ConnectionSettings ConnectionSettings { get; set; }
-        public ProjectClass ProjectClass { get; private set; }
+        /// <summary>
+        /// Строка подключения к базе сводной отчётности: это та же база данных пользователя.
+        /// </summary>
+        public string SvodConnectionString
+        {
+            get { return ConnectionString; }
+        }
 
         /// <summary>
-        /// Сдвиг даты отчётов из карты относительно текущей даты, дни (настройка ReportFromMapDiffDays).
+        /// Скрипт настройки сеанса, выполняемый перед запросами на новом соединении.
         /// </summary>
-        public int ReportFromMapDiffDays
+        public string FlagsScripts
         {
-            get { return IntSetting("ReportFromMapDiffDays", 0); }
+            get { return ConnStartSQL; }
         }
+
+        /// <summary>
+        /// Число строк таблицы, сохраняемых одной порцией (настройка CountGridRowsInSaveParcel).
+        /// </summary>
+        public int CountGridRowsInSaveParcel
+        {
+            get { return IntSetting("CountGridRowsInSaveParcel", 100); }
+        }
+
+        /// <summary>
+        /// Физическая папка временных файлов базы данных, с разделителем в конце.
+        /// </summary>
+        public static string TempFolder
+        {
+            get { return PathProvider.TempFolder + "/"; }
+        }
+
+        public ConnectionSettings ConnectionSettings { get; set; }
+        public ProjectClass ProjectClass { get; private set; }
 
         private static int IntSetting(string name, int defaultValue)
         {
