@@ -8,7 +8,6 @@ using Infragistics.WebUI.UltraWebNavigator;
 
 
 
-using Allabex.Repmaker;
 
 namespace Allabex.Reports
 {
