@@ -194,7 +194,6 @@ static class SqlText
                 }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
-                else if (u == "OBJ_ID") { x.Text = "(select link from s_objects where code="; t.RemoveAt(p); }
                 else if (u == "CONVERT" && q < t.Count && t[q].Kind == K.Word) t[q] = new Tok(K.Str, "'" + t[q].Text + "'");
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
             }

@@ -1112,3 +1112,15 @@ CREATE PROCEDURE wi_show @Code varchar(50), @Link varchar(50) = NULL AS
 SELECT title AS TITLE FROM wi_widgets WHERE code = @Code;
 SELECT name AS NAME, value AS VALUE FROM wi_widget_points WHERE code = @Code ORDER BY ord
 GO
+
+
+-- FormSelectedReports (fSvodReports, issue 9): the names of the objects, and the sums a summary
+-- report of a document class adds up (get_sumnumstr: '' = the report is not supported).
+ALTER TABLE s_objects ADD COLUMN name nvarchar(255);
+INSERT INTO s_objects (link, code, name) VALUES (20, 'DOCUMENTS_0512884', 'Сводный отчёт о поступлениях');
+CREATE TABLE svod_sumnumstr (object int NOT NULL, sumnumstr varchar(255) NOT NULL);
+GO
+
+CREATE PROCEDURE get_sumnumstr @cObject varchar(20) AS
+SELECT ifnull((SELECT sumnumstr FROM svod_sumnumstr WHERE object = @cObject), '')
+GO

@@ -341,6 +341,7 @@ namespace Infragistics.WebUI.UltraWebTab
         public string JavaScriptFileName { get; set; }
         public string JavaScriptFileNameCommon { get; set; }
         public int SelectedTabIndex { get; set; }
+        public Style DefaultTabStyle { get; } = new Style();
 
         // The tabs' texts, then every pane.
         protected override void RenderContents(HtmlTextWriter writer)
