@@ -88,10 +88,23 @@ class Runner
 
     void Run(List<List<Tok>> stmts, Dictionary<string, object> vars, bool inProc)
     {
+        bool skip = false;
         foreach (var st in stmts)
         {
             if (returned) return;
             if (cancelled) throw new SqlError(3617, "Query cancelled by an attention.");
+            if (skip) { skip = false; continue; }
+            var sig = SqlText.Sig(st);
+            // IF <condition>: the one statement after it runs only when the condition holds.
+            if (sig[0].Is("IF"))
+            {
+                var test = SqlText.Tokenize("CASE WHEN 1 THEN 1 ELSE 0 END");
+                int w = test.FindIndex(x => x.Is("WHEN"));
+                test.RemoveRange(w + 1, 2);
+                test.InsertRange(w + 1, new[] { new Tok(K.Space, " ") }.Concat(st.Skip(st.IndexOf(sig[0]) + 1)).Concat(new[] { new Tok(K.Space, " ") }));
+                skip = !Equals(Convert.ToString(Eval(test, vars)), "1");
+                continue;
+            }
             Statement(st, vars, inProc);
         }
     }
@@ -140,7 +153,6 @@ class Runner
             case "USE":
             case "PRINT":
                 return;
-            case "IF":
             case "WHILE":
             case "GOTO":
                 throw new SqlError(50000, k0 + " is not supported by the stand-in: " + SqlText.Flat(st));

@@ -12,7 +12,8 @@
 --     CREATE PROCEDURE name @a int, @b nvarchar(50) = NULL, @c int OUTPUT AS
 --     <statements that SQLite can run after the server's rewrites, using @a @b @c>
 --   Statements may be SELECT/INSERT/UPDATE/DELETE, DECLARE @v type [= expr], SET @v = expr,
---   SELECT @v = expr FROM ..., EXEC other_procedure ..., RETURN expr. No IF/WHILE: keep bodies straight.
+--   SELECT @v = expr FROM ..., EXEC other_procedure ..., RETURN expr, and IF <condition> before
+--   one statement, which then runs only when the condition holds. No WHILE, ELSE or BEGIN ... END.
 --   The call's parameters are bound by name; OUTPUT parameters are answered with their last value,
 --   RETURN gives the return value (0 when none).
 -- The licence procedures of master (xp_checkkey01, xp_logindbconnect, xp_logindbdisconnect) are
@@ -303,10 +304,6 @@ GO
 -- FormInfoPortalDetailNew (issue 7): the full text of a news item (EDIT of object BLOCK_NEWS).
 CREATE TABLE IF NOT EXISTS block_news (LINK int PRIMARY KEY, MSG nvarchar(254), FULLMSG ntext);
 INSERT INTO block_news VALUES (1, 'Обновление', 'Сервер обновлён до версии 13.1.');
-GO
-
-CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL AS
-SELECT LINK, FULLMSG FROM block_news WHERE @ObjCode = 'BLOCK_NEWS' AND LINK = @Link
 GO
 
 -- eod_fin_src_stateGrid (FormStateAnaliticHistory, issue 7): the history of a document's states
@@ -900,10 +897,6 @@ INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_TABLE_NAME', 'block_news
 INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_EDIT', 'EDIT');
 GO
 
-CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL AS
-SELECT LINK, FULLMSG FROM block_news WHERE @ObjCode = 'BLOCK_NEWS' AND LINK = @Link
-GO
-
 CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
 SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
 GO
@@ -1076,8 +1069,13 @@ CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL AS
 SELECT * FROM d0531775 WHERE @cObjCode = 'DOCUMENTS_0531775'
 GO
 
-CREATE PROCEDURE EDIT @Link int, @ObjCode varchar(100) AS
-SELECT * FROM d0531775 WHERE @ObjCode = 'DOCUMENTS_0531775' AND link = @Link
+-- EDIT answers the record of the object's table: the news item of BLOCK_NEWS (FormInfoPortalDetailNew,
+-- FormEdit) or the document DOCUMENTS_0531775.
+CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL AS
+IF @ObjCode = 'BLOCK_NEWS'
+SELECT LINK, FULLMSG FROM block_news WHERE LINK = @Link
+IF @ObjCode = 'DOCUMENTS_0531775'
+SELECT * FROM d0531775 WHERE link = @Link
 GO
 
 -- Widgeteauction (issue 8): the auctions widget: the title, then the auctions counted by state.
