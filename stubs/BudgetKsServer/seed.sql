@@ -76,7 +76,10 @@ SELECT obj_name AS OBJ_NAME, obj_code AS OBJ_CODE FROM service_mode_objects WHER
 GO
 
 -- FormExLimitRospis (issue 7): the budget list (роспись) by quarters, and the limit calculation
--- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent.
+-- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent, over the accounts
+-- the page put into #temptable1 (all when it put none). The empty table of that name stands for the
+-- #table the page did not make (a #table of the connection hides it).
+CREATE TABLE "#temptable1" (link int);
 CREATE TABLE br_rospis (link int PRIMARY KEY, account int NOT NULL, item int NOT NULL, quarter int NOT NULL, summa money NOT NULL);
 INSERT INTO br_rospis VALUES (1, 40, 7, 1, 1000.00);
 INSERT INTO br_rospis VALUES (2, 41, 7, 1, 500.00);
@@ -85,7 +88,7 @@ GO
 
 CREATE PROCEDURE BR_GEN_LBO @nMode int, @DocPeriod int, @FullRecalc int, @UseChanges int, @Round int, @Percent int, @Date varchar(30), @DateDoc varchar(30), @TableAccounts varchar(30) = NULL, @TableItems varchar(30) = NULL AS
 SELECT 'Лимиты на ' || @Date || ': строк ' || count(*) || ', сумма ' || printf('%.2f', ifnull(sum(summa), 0) * @Percent / 100.0) AS protocol
-FROM br_rospis WHERE quarter = @DocPeriod + 1
+FROM br_rospis WHERE quarter = @DocPeriod + 1 AND (NOT EXISTS (SELECT 1 FROM #temptable1) OR account IN (SELECT link FROM #temptable1))
 GO
 
 -- FormAdditionRekv (issue 7): the extra attributes (дополнительные реквизиты) that documents may

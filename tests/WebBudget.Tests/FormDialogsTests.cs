@@ -130,6 +130,16 @@ namespace WebBudget.Tests
             Assert.Contains("сумма 800.00", ExecLimits(1, 100, ""));
         }
 
+        [Theory]
+        [InlineData("\"40\",\"\"", "строк 1, сумма 500.00")]
+        [InlineData("\"40\",\"41\"", "строк 1, сумма 500.00")]
+        [InlineData("\"41\"", "строк 2, сумма 750.00")]
+        public void ExLimitRospisTakesTheAccountsButTheLast(string accounts, string protocol)
+        {
+            site.SignIn();
+            Assert.Contains(protocol, ExecLimits(0, 50, accounts));
+        }
+
         [Fact]
         public void ExLimitRospisRefusesALinkThatIsNotANumber()
         {

@@ -142,6 +142,7 @@ namespace WebBudget
     public static SqlConnection NewSqlConnection(string connectionString)
       {
         SqlConnection sqlConnection = new SqlConnection(connectionString);
+        sqlConnection.Open();
         SQLCheckRegistration(sqlConnection);
 
         string sql = UserID.Current.UseSetUser
