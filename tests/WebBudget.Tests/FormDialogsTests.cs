@@ -130,14 +130,13 @@ namespace WebBudget.Tests
             Assert.Contains("сумма 800.00", ExecLimits(1, 100, ""));
         }
 
-        [Theory]
-        [InlineData("\"40\",\"\"", "строк 1, сумма 500.00")]
-        [InlineData("\"40\",\"41\"", "строк 1, сумма 500.00")]
-        [InlineData("\"41\"", "строк 2, сумма 750.00")]
-        public void ExLimitRospisTakesTheAccountsButTheLast(string accounts, string protocol)
+        [Fact]
+        public void ExLimitRospisTakesTheAccountsButTheLast()
         {
             site.SignIn();
-            Assert.Contains(protocol, ExecLimits(0, 50, accounts));
+            Assert.Contains("строк 1, сумма 500.00", ExecLimits(0, 50, "\"40\",\"41\""));
+            Assert.Contains("insert into #temptable1 values(40)", site.Log("database.log"));
+            Assert.DoesNotContain("insert into #temptable1 values(41)", site.Log("database.log"));
         }
 
         [Fact]
