@@ -244,3 +244,17 @@ CREATE PROCEDURE web_sys_events_records @nMode int, @cLink varchar(20), @cFilter
 SELECT link_doc AS LINK_DOC, event_date AS DATE_EVENT, user_name AS USER_NAME, event_name AS EVENT FROM doc_events
 WHERE link_doc = @cLink AND obj = @nObj ORDER BY event_date
 GO
+
+-- FormFailDocument (issue 7): web_temp_collection @nMode=2 rejects the documents whose links the
+-- page put into its #temptable, with the reason @cText, and answers the protocol. (The same
+-- procedure as the block of ControlSVLBO/A_FormECPinfo, issue 8, keeps its other modes: one body
+-- for both when merged.) The empty table of that name stands for the #table the caller did not make.
+CREATE TABLE IF NOT EXISTS "#temptable" (link int);
+CREATE TABLE doc_fail_reasons (link int NOT NULL, reason nvarchar(1000) NOT NULL);
+GO
+
+CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100), @cSqlTable varchar(100) = NULL,
+  @cObjCode varchar(100) = NULL, @cTextOut varchar(1000) = NULL OUTPUT, @cText varchar(1000) = NULL AS
+INSERT INTO doc_fail_reasons SELECT link, @cText FROM #temptable WHERE @nMode = 2;
+SELECT link AS LINK, 'Забракован: ' || @cText AS RESULT FROM #temptable WHERE @nMode = 2 ORDER BY link
+GO

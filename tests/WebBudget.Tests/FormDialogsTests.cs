@@ -201,6 +201,15 @@ namespace WebBudget.Tests
             Assert.Contains("SaveFailedReasonInDocs();return false;", html);
         }
 
+        [Fact]
+        public void FailDocumentRejectsEachLinkWithTheReason()
+        {
+            site.SignIn();
+            var answer = site.Ajax("WebBudget.FormFailDocument", "SaveReasonInDocs", "{\"textReason\":\"Нет подписи\",\"links\":\"12,,13,\"}");
+            Assert.Contains("<tr><td>12</td><td>Забракован: Нет подписи</td></tr><tr><td>13</td><td>Забракован: Нет подписи</td></tr></table>", answer);
+            Assert.Contains("@nMode=2, @cTable='#temptable', @cText='Нет подписи'", site.Log("database.log"));
+        }
+
         [Theory]
         [InlineData("", "1", "Не определен текс причины забраковки")]
         [InlineData("Нет подписи", "", "Не определены линки документов")]
