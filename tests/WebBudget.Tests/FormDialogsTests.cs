@@ -131,6 +131,15 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void ExLimitRospisTakesTheAccountsButTheLast()
+        {
+            site.SignIn();
+            Assert.Contains("строк 1, сумма 500.00", ExecLimits(0, 50, "\"40\",\"41\""));
+            Assert.Contains("insert into #temptable1 values(40)", site.Log("database.log"));
+            Assert.DoesNotContain("insert into #temptable1 values(41)", site.Log("database.log"));
+        }
+
+        [Fact]
         public void ExLimitRospisRefusesALinkThatIsNotANumber()
         {
             site.SignIn();
@@ -190,6 +199,15 @@ namespace WebBudget.Tests
             var html = Post("FormFailDocument.aspx", "links=12,13");
             Assert.Contains("name=\"doclinks\" id=\"doclinks\" value=\"12,13\"", html);
             Assert.Contains("SaveFailedReasonInDocs();return false;", html);
+        }
+
+        [Fact]
+        public void FailDocumentRejectsEachLinkWithTheReason()
+        {
+            site.SignIn();
+            var answer = site.Ajax("WebBudget.FormFailDocument", "SaveReasonInDocs", "{\"textReason\":\"Нет подписи\",\"links\":\"12,,13,\"}");
+            Assert.Contains("<tr><td>12</td><td>Забракован: Нет подписи</td></tr><tr><td>13</td><td>Забракован: Нет подписи</td></tr></table>", answer);
+            Assert.Contains("@nMode=2, @cTable='#temptable', @cText='Нет подписи'", site.Log("database.log"));
         }
 
         [Theory]
