@@ -163,7 +163,10 @@ GO
 -- (EXECUTE_SERVICE_MODES answers these with the signing modes, further on.)
 
 -- FormExLimitRospis (issue 7): the budget list (роспись) by quarters, and the limit calculation
--- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent.
+-- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent, over the accounts
+-- the page put into #temptable1 (all when it put none). The empty table of that name stands for the
+-- #table the page did not make (a #table of the connection hides it).
+CREATE TABLE "#temptable1" (link int);
 CREATE TABLE br_rospis (link int PRIMARY KEY, account int NOT NULL, item int NOT NULL, quarter int NOT NULL, summa money NOT NULL);
 INSERT INTO br_rospis VALUES (1, 40, 7, 1, 1000.00);
 INSERT INTO br_rospis VALUES (2, 41, 7, 1, 500.00);
@@ -172,10 +175,9 @@ GO
 
 CREATE PROCEDURE BR_GEN_LBO @nMode int, @DocPeriod int, @FullRecalc int, @UseChanges int, @Round int, @Percent int, @Date varchar(30), @DateDoc varchar(30), @TableAccounts varchar(30) = NULL, @TableItems varchar(30) = NULL AS
 SELECT 'Лимиты на ' || @Date || ': строк ' || count(*) || ', сумма ' || printf('%.2f', ifnull(sum(summa), 0) * @Percent / 100.0) AS protocol
-FROM br_rospis WHERE quarter = @DocPeriod + 1
+FROM br_rospis WHERE quarter = @DocPeriod + 1 AND (NOT EXISTS (SELECT 1 FROM #temptable1) OR account IN (SELECT link FROM #temptable1))
 GO
--- Settings of objects (issue 9: UserSqlDates on pda.AccState, pda.ReportsList and report.aspx):
--- get_val_1 answers the user's own value of a property, else the common one (users 0).
+
 
 -- pda.AccStateList (issue 9): documents of a class listed by LIST (link, name).
 CREATE TABLE list_documents (obj_code varchar(64) NOT NULL, link int NOT NULL, name nvarchar(255) NOT NULL);
@@ -365,13 +367,26 @@ INSERT INTO ecp_signatures VALUES ('DOC_ECP', 1, 'Иванов И.И.', '12.01.2
 INSERT INTO ecp_signatures VALUES ('DOC_ECP', 2, 'Петров П.П.', '13.01.2026');
 GO
 
+-- FormFailDocument (issue 7): @nMode=2 rejects the documents whose links the page put into its
+-- #temptable, with the reason @cText, and answers the protocol. The empty table of that name stands
+-- for the #table the caller did not make.
+CREATE TABLE IF NOT EXISTS "#temptable" (link int);
+CREATE TABLE doc_fail_reasons (link int NOT NULL, reason nvarchar(1000) NOT NULL);
+GO
+
 CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100), @cSqlTable varchar(100) = NULL,
-  @cObjCode varchar(100) = NULL, @cTextOut varchar(1000) = NULL OUTPUT AS
+  @cObjCode varchar(100) = NULL, @cTextOut varchar(1000) = NULL OUTPUT, @cText varchar(1000) = NULL AS
+IF @nMode IN (4, 7)
 SET @cTextOut = '&Подписал&Дата подписи'
+IF @nMode IN (4, 7)
 SELECT t.link AS link, c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
 UNION ALL
 SELECT t.link, e.signer, e.sign_date FROM ecp_signatures e JOIN #temp_link_table t ON t.link = e.link WHERE @nMode = 4 AND e.obj_code = @cObjCode
 ORDER BY 1
+IF @nMode = 2
+INSERT INTO doc_fail_reasons SELECT link, @cText FROM #temptable
+IF @nMode = 2
+SELECT link AS LINK, 'Забракован: ' || @cText AS RESULT FROM #temptable ORDER BY link
 GO
 
 -- A_FormECPinfo.aspx (issue 8): schemas of objects: the fields (WEB_GET_DOC_FIELD_COLUMNS, columns

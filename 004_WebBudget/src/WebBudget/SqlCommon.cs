@@ -142,7 +142,6 @@ namespace WebBudget
     public static SqlConnection NewSqlConnection(string connectionString)
       {
         SqlConnection sqlConnection = new SqlConnection(connectionString);
-        sqlConnection.Open();
         SQLCheckRegistration(sqlConnection);
 
         string sql = UserID.Current.UseSetUser
