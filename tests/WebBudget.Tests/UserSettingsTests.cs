@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -33,6 +34,18 @@ namespace WebBudget.Tests
             Assert.Contains("<option selected=\"selected\" value=\"HTML\">HTML</option>", html);
             site.SignIn();
             Assert.Contains("value=\"500\" name=\"tbDocNum\"", site.GetText("UserSettings.aspx"));
+        }
+
+        [Fact]
+        public void SettingsTreeAnswersTheChildrenOfTheRootAndOfAFolderNode()
+        {
+            site.SignIn();
+            var root = site.PostBack("UserSettingsMain.aspx?action=tree&oc=DOCUMENTS_0531775", new Dictionary<string, string> { { "node", "root" } });
+            Assert.Equal("[{\"id\":\"NASTR_DATES,DOCUMENTS_0531775\",\"text\":\"Даты\",\"leaf\":false,\"iconCls\":\"nav_ic_folder\"},"
+                + "{\"id\":\"NASTR_LIST_RECORDS_COUNT,DOCUMENTS_0531775\",\"text\":\"Записей в реестре\",\"leaf\":true,\"iconCls\":\"nav_ic_document\"}]",
+                root.Content.ReadAsStringAsync().Result);
+            var folder = site.PostBack("UserSettingsMain.aspx?action=tree&oc=OTHER", new Dictionary<string, string> { { "node", "NASTR_DATES,DOCUMENTS_0531775" } });
+            Assert.Contains("\"id\":\"NASTR_RASH_DATE,DOCUMENTS_0531775\"", folder.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using ExtData;
 using System.Text;
 
 namespace WebBudget
@@ -328,7 +327,7 @@ namespace WebBudget
             }
 
             DocumentList dl = new DocumentList(lpm);
-            dl.ExtToolBar = new ExtToolBar(dl.ListParams.ObjectCode, Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.TOOLBAR, 65535, 0, lpm.LinkVar);
+            dl.ExtToolBar = new ExtToolBar(dl.ListParams.ObjectCode, Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.TOOLBAR, 65535, 0, Utils.IsStringEmpty(lpm.LinkVar) ? (int?)null : Convert.ToInt32(lpm.LinkVar));
             DocumentListClient docClient = new DocumentListClient(dl);
             
             ClientScript.RegisterArrayDeclaration("_dlModel", UtilsConvert.ConvertJsonNS(docClient));

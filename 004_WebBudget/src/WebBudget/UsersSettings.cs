@@ -336,6 +336,24 @@ namespace WebBudget
             return (ds.Tables.Count > 0) ? ds.Tables[0].Rows[0]["VALUE"].ToString() : string.Empty;
         }
 
+        /// <summary>
+        /// Узлы дерева настроек объекта для дерева ExtJS: дочерние узлы узла node (пусто - корень).
+        /// id узла - "код,код объекта": по нему страница узнаёт объект раскрываемого узла.
+        /// </summary>
+        public static string GetJSONObjNastrTree(string codeObj, string node) {
+            System.Data.SqlClient.SqlCommand command = new System.Data.SqlClient.SqlCommand("exec web_get_obj_nastr_tree @cObjCode, @cNode");
+            command.Parameters.AddWithValue("@cObjCode", codeObj ?? "");
+            command.Parameters.AddWithValue("@cNode", node ?? "");
+            DataTable dt = SqlCommon.ExecuteDataSet(command).Tables[0];
+            List<object> nodes = new List<object>();
+            foreach (DataRow row in dt.Rows) {
+                bool leaf = !Utils.IsStringsEqual(row["childrens"], 1);
+                nodes.Add(new { id = string.Format("{0},{1}", row["code"], row["obj_code"]), text = row["name"].ToString(), leaf = leaf,
+                    iconCls = leaf ? "nav_ic_document" : "nav_ic_folder" });
+            }
+            return Newtonsoft.Json.JsonConvert.SerializeObject(nodes);
+        } // GetJSONObjNastrTree
+
         public static string GetObjPropValue(string codeObj, string prop, int uid) {
             return GetObjPropValue(codeObj, prop, uid, true);
         } // GetObjPropValue

@@ -20,7 +20,8 @@ namespace Allabex.Core.DomainObjects.Adapters
         public enum Visible
         {
             View,
-            VPARENT
+            VPARENT,
+            TOOLBAR
         }
 
         /// <summary>

@@ -1,0 +1,9 @@
+<%@ Page Language="C#" Inherits="WebBudget.widget" %>
+<html>
+<body>
+<form id="form1" runat="server">
+<div id="wi_title" runat="server"></div>
+<table id="table" runat="server"></table>
+</form>
+</body>
+</html>
