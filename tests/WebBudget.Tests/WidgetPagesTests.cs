@@ -27,6 +27,17 @@ namespace WebBudget.Tests
             Assert.StartsWith("Отсутствуют данные.", site.GetText("widget_chart3.aspx?c=NONE"));
         }
 
+        [Theory]
+        [InlineData("ProxyNavigator.aspx", "Пустое значение gateLink")]
+        [InlineData("ProxyNavigator.aspx?link=x1", "Некорректное значение gateLink")]
+        public void ProxyNavigatorTellsAMissingOrWrongGateLink(string path, string message)
+        {
+            site.SignIn();
+            var answer = site.Get(path);
+            Assert.EndsWith("/FormError.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains(message, answer.Content.ReadAsStringAsync().Result);
+        }
+
         [Fact]
         public void SummatorWithoutItsCachedParametersShowsTheMessage()
         {

@@ -92,6 +92,14 @@ namespace WebBudget
             return DomainProxy<DocumentSettingsOutcome>.ExecuteCommand(new DomainCommand<DocumentSettingsOutcome>(new DocumentSettingsAdapter().LoadOutcome), commandArguments);
         }
 
+        /// <summary>
+        /// Значение свойства схемы (см. Property)
+        /// </summary>
+        public string ValueInSchemaProperties(string propertyName)
+        {
+            return Property(propertyName);
+        }
+
         public string Property(string propertyName)
         {
             if (Settings.Properties[propertyName] != null)

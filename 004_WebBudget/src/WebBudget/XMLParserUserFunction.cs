@@ -379,6 +379,36 @@ namespace WebBudget
             return settings;
         }
 
+        #region PseudoFunctions
+
+        /// <summary>
+        /// Строка функций по XML-строке с метками параметров (#parameterstart#, #parameterseparator#,
+        /// #parameterend#) и разделителем ";HacksSeparatorFunction();": вызывающий разбирает её сам
+        /// </summary>
+        public static string PseudoFunctions(string xmlString)
+        {
+            Functions functions = FunctionsByXMLstring(xmlString);
+            if (functions == null)
+                return string.Empty;
+
+            StringBuilder sbFunctions = new StringBuilder();
+            for (int i = 0; i < functions.Items.Length; i++)
+            {
+                sbFunctions.AppendFormat("{0};HacksSeparatorFunction();", FunctionStringWithSeparators(functions.Items[i], string.Empty, string.Empty));
+            }
+            return sbFunctions.ToString();
+        }
+
+        /// <summary>
+        /// JS-строка функций по XML-строке
+        /// </summary>
+        public static string JSFunctionsFromXML(string xmlString)
+        {
+            return FunctionsStringJS(xmlString);
+        }
+
+        #endregion
+
         #region FunctionsByXMLstring
 
         /// <summary>
