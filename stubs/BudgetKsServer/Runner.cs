@@ -143,8 +143,8 @@ class Runner
                 int a = 1;
                 if (a < sig.Count && sig[a].Is("DISTINCT")) a++;
                 if (a + 1 < sig.Count && sig[a].IsVar && sig[a + 1].Is("=")) { SelectAssign(sig, a, vars); return; }
-                // SELECT f(args) / SELECT * FROM f(args): a seed procedure of the same name stands for the user function.
-                var fn = Regex.Match(SqlText.Flat(SqlText.StripPrefixes(st)), @"^SELECT (?:\* FROM )?(\w+) ?\((.*)\) ?;?$", RegexOptions.IgnoreCase);
+                // SELECT f(args) [AS name] / SELECT * FROM f(args): a seed procedure of the same name stands for the user function.
+                var fn = Regex.Match(SqlText.Flat(SqlText.StripPrefixes(st)), @"^SELECT (?:\* FROM )?(\w+) ?\((.*)\) ?(?:AS \w+ ?)?;?$", RegexOptions.IgnoreCase);
                 if (fn.Success && Program.Procs.ContainsKey(SqlText.ProcKey(fn.Groups[1].Value)))
                 {
                     Exec(SqlText.Sig(SqlText.Tokenize("EXEC " + fn.Groups[1].Value + " " + fn.Groups[2].Value)), vars, inProc);

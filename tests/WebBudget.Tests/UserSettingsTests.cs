@@ -88,6 +88,14 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void FormatExportWithoutAnOpenFormatEditorAnswersTheExportError()
+        {
+            site.SignIn();
+            site.GetText("UserSettingsFmtEditExport.aspx");
+            Assert.Equal("{\"value\":\"$EXPORT_ERROR$\"}", site.Ajax("WebBudget.UserSettingsFmtEditExport", "ExportFmtPrim", "{\"exportParams\":[\"1\"]}"));
+        }
+
+        [Fact]
         public void RefEditWithoutItsParametersMarksTheReferError()
         {
             site.SignIn();
