@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -33,6 +34,18 @@ namespace WebBudget.Tests
             Assert.Contains("<option selected=\"selected\" value=\"HTML\">HTML</option>", html);
             site.SignIn();
             Assert.Contains("value=\"500\" name=\"tbDocNum\"", site.GetText("UserSettings.aspx"));
+        }
+
+        [Fact]
+        public void SettingsTreeAnswersTheChildrenOfTheRootAndOfAFolderNode()
+        {
+            site.SignIn();
+            var root = site.PostBack("UserSettingsMain.aspx?action=tree&oc=DOCUMENTS_0531775", new Dictionary<string, string> { { "node", "root" } });
+            Assert.Equal("[{\"id\":\"NASTR_DATES,DOCUMENTS_0531775\",\"text\":\"Даты\",\"leaf\":false,\"iconCls\":\"nav_ic_folder\"},"
+                + "{\"id\":\"NASTR_LIST_RECORDS_COUNT,DOCUMENTS_0531775\",\"text\":\"Записей в реестре\",\"leaf\":true,\"iconCls\":\"nav_ic_document\"}]",
+                root.Content.ReadAsStringAsync().Result);
+            var folder = site.PostBack("UserSettingsMain.aspx?action=tree&oc=OTHER", new Dictionary<string, string> { { "node", "NASTR_DATES,DOCUMENTS_0531775" } });
+            Assert.Contains("\"id\":\"NASTR_RASH_DATE,DOCUMENTS_0531775\"", folder.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
@@ -72,6 +85,14 @@ namespace WebBudget.Tests
             var html = site.GetText("UserSettingsPrintForm.aspx");
             Assert.Contains("<th align=\"center\">Счет</th><th align=\"center\">Сумма</th>", html);
             Assert.Contains("<td align=\"left\">40201</td><td align=\"right\">1&lt;2</td>", html);
+        }
+
+        [Fact]
+        public void FormatExportWithoutAnOpenFormatEditorAnswersTheExportError()
+        {
+            site.SignIn();
+            site.GetText("UserSettingsFmtEditExport.aspx");
+            Assert.Equal("{\"value\":\"$EXPORT_ERROR$\"}", site.Ajax("WebBudget.UserSettingsFmtEditExport", "ExportFmtPrim", "{\"exportParams\":[\"1\"]}"));
         }
 
         [Fact]

@@ -28,7 +28,8 @@ namespace Allabex.Core.DomainObjects.Adapters
             /// <summary>
             /// Только верхняя панель (форма документа).
             /// </summary>
-            OnlyTop
+            OnlyTop,
+            TOOLBAR
         }
 
         /// <summary>
