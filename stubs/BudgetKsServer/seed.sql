@@ -1152,16 +1152,3 @@ SELECT code, obj_code, name, childrens FROM obj_nastr_tree WHERE obj_code = @cOb
 ORDER BY childrens DESC, name
 GO
 
--- UserSettingsMain (issue 8): the tree of an object's settings (web_get_obj_nastr_tree): the child
--- nodes of @cNode ('' = the root), childrens 1 = a folder.
-CREATE TABLE obj_nastr_tree (obj_code varchar(100) NOT NULL, code varchar(100) NOT NULL, parent varchar(100) NOT NULL,
-  name nvarchar(250) NOT NULL, childrens int NOT NULL);
-INSERT INTO obj_nastr_tree VALUES ('DOCUMENTS_0531775', 'NASTR_DATES', '', 'Даты', 1);
-INSERT INTO obj_nastr_tree VALUES ('DOCUMENTS_0531775', 'NASTR_RASH_DATE', 'NASTR_DATES', 'Расчетная дата', 0);
-INSERT INTO obj_nastr_tree VALUES ('DOCUMENTS_0531775', 'NASTR_LIST_RECORDS_COUNT', '', 'Записей в реестре', 0);
-GO
-
-CREATE PROCEDURE web_get_obj_nastr_tree @cObjCode varchar(100), @cNode varchar(100) = '' AS
-SELECT code, obj_code, name, childrens FROM obj_nastr_tree WHERE obj_code = @cObjCode AND parent = ifnull(@cNode, '')
-ORDER BY childrens DESC, name
-GO
