@@ -822,3 +822,24 @@ INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (200
 INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3002, 'КБК', 0, 2);
 INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3003, 'Получатель', 1, 3);
 GO
+
+-- FormReceive, FormShowParsedDocument (issue 7): the control and acceptance of a Minfin package
+-- that doc_eod_load.aspx parsed into #PP/#PPST. SIMPLEEOD @isShowList 1 lists the package's
+-- payment orders (link first) with the title and column captions in @Text ('&'-separated); with
+-- the chosen links (#links, named in @TableLinks or @TableEodLinks) it answers the protocol of
+-- the accepted ones. The empty "#links" stands for the #table when the caller made none.
+CREATE TABLE "#links" (link int);
+GO
+
+CREATE PROCEDURE SIMPLEEOD @ObjCode varchar(100), @isShowList int = 0, @Text varchar(8000) = NULL OUTPUT,
+  @TableLinks varchar(50) = NULL, @TableEodLinks varchar(50) = NULL AS
+SET @Text = 'Платежные поручения пакета&Номер&Дата&Сумма&Получатель'
+SELECT link, NUM_PP, DATE_PP, SUM_PP, NAME_RCP FROM #PP WHERE @isShowList = 1 ORDER BY link
+SELECT p.link, p.NUM_PP, p.SUM_PP, 'Принят' AS RESULT FROM #PP p JOIN #links l ON l.link = p.link WHERE @isShowList = 0 ORDER BY p.link
+GO
+
+-- FormReceive, FormShowParsedDocument (issue 7): FormData.Load(code, "-1", "0") calls EDIT with
+-- @cMode as well (the same body as above, which it replaces; a new document reads no row).
+CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL AS
+SELECT LINK, FULLMSG FROM block_news WHERE @ObjCode = 'BLOCK_NEWS' AND LINK = @Link
+GO

@@ -60,6 +60,14 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Папка временных файлов приложения относительно корня сайта (для ссылок): TEMP/&lt;папка&gt;.
+        /// </summary>
+        public static string TempFolderWithoutPath
+        {
+            get { return "TEMP/" + SubTempFolder; }
+        }
+
+        /// <summary>
         /// Физическая папка общих файлов базы данных пользователя.
         /// </summary>
         public string CommonPhisical

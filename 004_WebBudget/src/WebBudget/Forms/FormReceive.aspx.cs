@@ -11,7 +11,6 @@ using Allabex.WCF.UploadService.Client;
 using System.IO;
 using System.Collections.Specialized;
 using log4net;
-using Allabex.CellConvert;
 
 namespace WebBudget.Forms
 {
