@@ -7,7 +7,8 @@ namespace WebBudget.Tests
     /// <summary>
     /// App_Code/WebSigner. No page or [AjaxMethod] of the project creates a WebSigner, so each test
     /// puts a probe page into the running site that calls the built classes in a signed-in request,
-    /// as a signing page would, and reads what it writes.
+    /// as a signing page would, and reads what it writes. WebSignerCommon's protocol is written by
+    /// FormShowParsedDocument's AcceptDocuments (FormReceiveTests).
     /// </summary>
     [Collection("site")]
     public class WebSignerTests
@@ -80,17 +81,6 @@ namespace WebBudget.Tests
             Assert.Contains("Не передан получатель данных dataGetter", answer);
             Assert.Contains("Не передан links", answer);
             Assert.Contains("Ошибка получения WebSigner из кэша (k1)", answer);
-        }
-
-        [Fact]
-        public void ProtocolIsWrittenOnlyInsideItsFolder()
-        {
-            var answer = Probe(
-                "var p = WebSignerCommon.WriteDataAndReturnPaths(\"DOC\", \"htm\", \"EOD_PROTOCOL\", \"протокол\", false);\n" +
-                "Out(p.Url + \"|\" + Text(p.Url));\n" +
-                "try { WebSignerCommon.WriteDataAndReturnPaths(new PathAndUrl { FilePath = Server.MapPath(\"TEMP\"), Url = \"TEMP\" }, @\"..\\x.htm\", \"x\"); } catch (Exception ex) { Out(ex.Message); }");
-            Assert.Contains("TEMP/Budget-KS/USERS/budget/EOD_PROTOCOL/DOC.htm|протокол", answer);
-            Assert.Contains(@"Файл ..\x.htm находится вне каталога", answer);
         }
     }
 }
