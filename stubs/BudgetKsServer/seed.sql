@@ -827,15 +827,22 @@ GO
 -- that doc_eod_load.aspx parsed into #PP/#PPST. SIMPLEEOD @isShowList 1 lists the package's
 -- payment orders (link first) with the title and column captions in @Text ('&'-separated); with
 -- the chosen links (#links, named in @TableLinks or @TableEodLinks) it answers the protocol of
--- the accepted ones. The empty "#links" stands for the #table when the caller made none.
+-- the accepted ones. A package of financing orders (#RF, from FormUploadDocument through
+-- ParsePackage) is listed and accepted the same way. The empty "#links", "#PP" and "#RF" stand for
+-- the #tables the caller did not make.
 CREATE TABLE "#links" (link int);
+CREATE TABLE "#PP" (link int, NUM_PP varchar(100), DATE_PP varchar(100), SUM_PP decimal(17, 2), NAME_RCP varchar(260));
+CREATE TABLE "#RF" (link int, NOM_RSTR varchar(100), DATE_RSTR varchar(100), SUM_TTL decimal(17, 2), NAME_RBS varchar(512));
+INSERT INTO obj_prop_values VALUES ('PROTOCOLS_EOD_1H_RF_IN', 'NASTR_CHAR_TRANSLATE', -1, '0-8,11-12,14-31' || char(13) || char(10) || '96=39');
 GO
 
 CREATE PROCEDURE SIMPLEEOD @ObjCode varchar(100), @isShowList int = 0, @Text varchar(8000) = NULL OUTPUT,
   @TableLinks varchar(50) = NULL, @TableEodLinks varchar(50) = NULL AS
-SET @Text = 'Платежные поручения пакета&Номер&Дата&Сумма&Получатель'
-SELECT link, NUM_PP, DATE_PP, SUM_PP, NAME_RCP FROM #PP WHERE @isShowList = 1 ORDER BY link
-SELECT p.link, p.NUM_PP, p.SUM_PP, 'Принят' AS RESULT FROM #PP p JOIN #links l ON l.link = p.link WHERE @isShowList = 0 ORDER BY p.link
+SET @Text = 'Документы пакета&Номер&Дата&Сумма&Корреспондент'
+SELECT link, NUM_PP, DATE_PP, SUM_PP, NAME_RCP FROM #PP WHERE @isShowList = 1
+UNION ALL SELECT link, NOM_RSTR, DATE_RSTR, SUM_TTL, NAME_RBS FROM #RF WHERE @isShowList = 1 ORDER BY 1
+SELECT p.link, p.NUM_PP, p.SUM_PP, 'Принят' AS RESULT FROM #PP p JOIN #links l ON l.link = p.link WHERE @isShowList = 0
+UNION ALL SELECT r.link, r.NOM_RSTR, r.SUM_TTL, 'Принят' FROM #RF r JOIN #links l ON l.link = r.link WHERE @isShowList = 0 ORDER BY 1
 GO
 
 -- FormReceive, FormShowParsedDocument (issue 7): FormData.Load(code, "-1", "0") calls EDIT with

@@ -43,7 +43,8 @@ namespace WebBudget.Forms
 				throw new Exception("Не задан идентификатор посылки.");
 			}
 
-			string filename = WBCache.Get(packageID) as string;
+			List<string> files = WBCache.Get(packageID) as List<string>;
+			string filename = files == null || files.Count == 0 ? null : files[0];
 
 			if (Utils.IsStringEmpty(filename))
 			{
