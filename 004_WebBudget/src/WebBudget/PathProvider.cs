@@ -101,14 +101,6 @@ namespace WebBudget
             return MapUserVirtual("PRINT/" + Normalize(relativePath));
         }
 
-        /// <summary>
-        /// Папка временных файлов приложения относительно корня сайта (для ссылок): TEMP/&lt;папка&gt;.
-        /// </summary>
-        public static string TempFolderWithoutPath
-        {
-            get { return "TEMP/" + SubTempFolder; }
-        }
-
         public string RealServerAddress
         {
             get { return m_realServerAddress; }
