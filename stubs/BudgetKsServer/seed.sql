@@ -185,9 +185,7 @@ INSERT INTO list_documents VALUES ('DOCUMENTS_ACCSTATE', 101, 'Состояни�
 INSERT INTO list_documents VALUES ('DOCUMENTS_ACCSTATE', 102, 'Остатки на счетах');
 GO
 
-CREATE PROCEDURE LIST @cObjCode varchar(64), @RID uniqueidentifier = NULL AS
-SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
-GO
+-- (LIST answers these; its body serves the other lists too, further on.)
 
 -- Dictionary (type=acc) and pda.AccState (issue 9): accounts with their correspondents
 -- (Select_Dict_Account: @nLink 0 = all, else the account; @cSearch = start of the account number).
@@ -336,22 +334,7 @@ INSERT INTO obj_prop_values VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', -1, '
 INSERT INTO obj_prop_values VALUES ('NASTR_REG_IS_ECP', 'CASE_VALUE', -1, '0');
 GO
 
-CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
-SELECT value FROM obj_prop_values WHERE obj = @obj COLLATE NOCASE AND prop = @prop COLLATE NOCASE
-  AND user_id IN (ifnull(@userId, 0), -1)
-ORDER BY user_id DESC LIMIT 1
-GO
-
-CREATE FUNCTION get_val @cObj varchar(100), @cProp varchar(100), @nUsers int RETURNS nvarchar(4000) AS
-SELECT value FROM obj_prop_values WHERE obj = @cObj COLLATE NOCASE AND prop = @cProp COLLATE NOCASE
-  AND user_id IN (ifnull(@nUsers, 0), -1)
-ORDER BY user_id DESC LIMIT 1
-GO
-
-CREATE PROCEDURE set_val @cObj varchar(100), @cProp varchar(100), @nUsers int = 0, @value nvarchar(4000) = NULL AS
-DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND user_id = ifnull(@nUsers, 0);
-INSERT INTO obj_prop_values SELECT @cObj, @cProp, ifnull(@nUsers, 0), @value WHERE @value IS NOT NULL
-GO
+-- (get_val_1, dbo.get_val and set_val over this table are further on.)
 
 -- ControlSVLBO.aspx, A_FormECPinfo.aspx (issue 8): web_temp_collection over the links that the page
 -- puts into its #table: @nMode 7 the control of budget obligations (#iia_temp_link_table), @nMode 4
@@ -400,10 +383,6 @@ GO
 
 CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
 SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
-GO
-
-CREATE PROCEDURE WEB_GET_DOC_SETTINGS @cObjCode varchar(200) AS
-SELECT prop_code, value FROM web_doc_settings WHERE obj_code = @cObjCode
 GO
 
 -- GetListPages.aspx (issue 8): the movement on the accounts picked in the account state form
@@ -912,10 +891,6 @@ INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_TABLE_NAME', 'block_news
 INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_EDIT', 'EDIT');
 GO
 
-CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
-SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
-GO
-
 -- The settings answer, second, the aliases of the object's tables (ObjectAliases): one row a table.
 CREATE TABLE web_doc_aliases (obj_code varchar(100) NOT NULL, calias varchar(100) NOT NULL, orders int NOT NULL, nosynk int, key_field varchar(100), tab_name varchar(100), link_table varchar(100));
 INSERT INTO web_doc_aliases VALUES ('BLOCK_NEWS', 'NEWS', 1, 0, 'LINK', 'block_news', NULL);
@@ -933,21 +908,11 @@ INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 1, 'button_save', '', 'С�
 INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 2, 'button_close', '', 'Закрыть', 'close', 'CloseDocument()', 'Button', 0, '');
 GO
 
-CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
-SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
-SELECT 65535 AS access_mask
-GO
 
 -- FormEdit (issue 7): the user's settings that the form's dates read (get_val_1 and its table as in
 -- the block of Go.aspx, issue 8; the table made only where no block before made it).
 CREATE TABLE IF NOT EXISTS obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
   value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
-GO
-
-CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
-SELECT value FROM obj_prop_values WHERE obj = @obj COLLATE NOCASE AND prop = @prop COLLATE NOCASE
-  AND user_id IN (ifnull(@userId, 0), -1)
-ORDER BY user_id DESC LIMIT 1
 GO
 
 -- FormEdit (issue 7), mode copytodraft: the draft object of a document's table (WEB_GET_DRAFT_CODE).
@@ -1021,15 +986,15 @@ INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_SERVER_REPORT_MODE', 'CASE
 GO
 
 CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
-SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop
+SELECT value FROM obj_prop_values WHERE obj = @obj COLLATE NOCASE AND prop = @prop COLLATE NOCASE
   AND user_id IN (CASE WHEN ifnull(@userId, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @userId END, -1)
 ORDER BY user_id DESC LIMIT 1
 GO
 
-CREATE PROCEDURE set_val @obj varchar(100), @prop varchar(100), @userId int = 0, @value nvarchar(4000) = NULL AS
-DECLARE @nUser int = CASE WHEN ifnull(@userId, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @userId END;
-DELETE FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND user_id = @nUser;
-INSERT INTO obj_prop_values SELECT @obj, @prop, @nUser, @value WHERE @value IS NOT NULL
+CREATE PROCEDURE set_val @cObj varchar(100), @cProp varchar(100), @nUsers int = 0, @value nvarchar(4000) = NULL AS
+DECLARE @nUser int = CASE WHEN ifnull(@nUsers, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @nUsers END;
+DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND user_id = @nUser;
+INSERT INTO obj_prop_values SELECT @cObj, @cProp, @nUser, @value WHERE @value IS NOT NULL
 GO
 
 CREATE PROCEDURE g_adm_change_property @obj varchar(100), @prop varchar(100), @value nvarchar(4000) = NULL, @userId int = 0 AS
@@ -1037,10 +1002,10 @@ EXEC set_val @obj, @prop, @userId, @value
 GO
 
 -- The functions dbo.get_val(obj, prop, user) and dbo.get_val_rec_user(obj, prop, user): the same
--- value (user NULL = the common value); the stand-in runs a procedure in place of a function.
-CREATE PROCEDURE get_val @obj varchar(100), @prop varchar(100), @userId int = NULL AS
-SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop
-  AND user_id IN (CASE WHEN @userId = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE ifnull(@userId, -1) END, -1)
+-- value (user NULL = the common value); the stand-in runs a procedure in place of get_val_rec_user.
+CREATE FUNCTION get_val @cObj varchar(100), @cProp varchar(100), @nUsers int = NULL AS
+SELECT value FROM obj_prop_values WHERE obj = @cObj COLLATE NOCASE AND prop = @cProp COLLATE NOCASE
+  AND user_id IN (CASE WHEN @nUsers = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE ifnull(@nUsers, -1) END, -1)
 ORDER BY user_id DESC LIMIT 1
 GO
 
@@ -1080,8 +1045,13 @@ INSERT INTO d0531775 VALUES (12, '2026-01-13 00:00:00', 7, 0, 2100000000, 160000
   350000000, 75000000, 400000000, 90000000, 2000000000, 1550000000);
 GO
 
-CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL AS
-SELECT * FROM d0531775 WHERE @cObjCode = 'DOCUMENTS_0531775'
+-- LIST answers the records of a list: the documents DOCUMENTS_0531775, else the documents of the
+-- class in list_documents (pda.AccStateList).
+CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RID varchar(50) = NULL, @PRID varchar(50) = NULL AS
+IF @cObjCode = 'DOCUMENTS_0531775'
+SELECT * FROM d0531775
+IF @cObjCode <> 'DOCUMENTS_0531775'
+SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
 
 -- EDIT answers the record of the object's table: the news item of BLOCK_NEWS (FormInfoPortalDetailNew,
