@@ -205,9 +205,9 @@ GO
 -- (AccStateShow with @RID: rows up to @cEndDate), and the fields of the table (without @RID).
 CREATE TABLE Sys_Control_Corr_Acc (rid uniqueidentifier NOT NULL, account int, baccount int, corr int);
 CREATE TABLE acc_state (account int NOT NULL, ddate varchar(8) NOT NULL, doc nvarchar(255) NOT NULL, sum_in money NOT NULL, sum_out money NOT NULL);
-INSERT INTO acc_state VALUES (11, '20261110', 'Остаток на начало', 1500.5, 0);
-INSERT INTO acc_state VALUES (11, '20261120', 'Платёжное поручение 7', 0, 250.25);
-INSERT INTO acc_state VALUES (11, '20261215', 'Платёжное поручение 9', 0, 100);
+INSERT INTO acc_state VALUES (11, '20260105', 'Остаток на начало', 1500.5, 0);
+INSERT INTO acc_state VALUES (11, '20260110', 'Платёжное поручение 7', 0, 250.25);
+INSERT INTO acc_state VALUES (11, '20260120', 'Платёжное поручение 9', 0, 100);
 CREATE TABLE acc_state_fields (orders int NOT NULL, title nvarchar(64) NOT NULL, field_data varchar(32) NOT NULL, input_mask varchar(32));
 INSERT INTO acc_state_fields VALUES (1, 'Отметка', 'checked', NULL);
 INSERT INTO acc_state_fields VALUES (2, 'Документ', 'doc', NULL);
@@ -289,7 +289,6 @@ INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000001', 'Упр
 INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000002', 'Управление образования', '7701000001');
 GO
 
-CREATE VIEW IF NOT EXISTS corr_user_data AS SELECT caccount, corr_n, ccorr FROM corr_user_accounts;
 GO
 
 CREATE TABLE IF NOT EXISTS docs_info_rows (mode_code varchar(50), msg nvarchar(254), count int);
@@ -1074,13 +1073,15 @@ SELECT 'Электронные аукционы' AS TITLE;
 SELECT state AS STATE, cnt AS CNT FROM gzw_auction_counts ORDER BY cnt
 GO
 
--- UserSettings (issue 8): the correspondent of the signed-in user (dbo.corr_user_data(), a function).
+-- UserSettings, FormUserInfo (issues 8, 7): the correspondent of the signed-in user and its accounts
+-- (dbo.corr_user_data(), a function).
 CREATE TABLE user_corr (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, corr int NOT NULL);
 INSERT INTO user_corr VALUES ('budget', 25);
 GO
 
 CREATE PROCEDURE corr_user_data AS
-SELECT corr AS CORR FROM user_corr WHERE login = SUSER_SNAME()
+SELECT c.corr AS CORR, a.caccount, a.corr_n, a.ccorr FROM user_corr c LEFT JOIN corr_user_accounts a ON a.login = c.login
+WHERE c.login = SUSER_SNAME()
 GO
 
 -- widget_chart3 (issue 8): the widgets of the portal (wi_show): the widget's title, then its points.

@@ -58,7 +58,7 @@ namespace WebBudget.Tests
             Assert.Contains("/TEMP/Budget-KS/USERS/budget/PRINT/HTMLREPS/lim_bo/", path);
             var text = Encoding.Unicode.GetString(answer.Content.ReadAsByteArrayAsync().Result);
             // The empty sum of 602 counts as 0 in the total.
-            Assert.Contains("Школа № 5; 250000.0000; ; Руководитель Кузнецов И.И.", text);
+            Assert.Contains("Школа № 5; 250000,0000; ; Руководитель Кузнецов И.И.", text);
             Assert.True(File.Exists(Site(WebUtility.UrlDecode(path).TrimStart('/').Split('/'))));
         }
 

@@ -236,8 +236,8 @@ namespace WebBudget.Tests
         public void DocRelationPrintsTheStructureTableByTable()
         {
             site.SignIn();
-            Assert.Equal("{\"value\":\"|NUM     DOC_DATE     SUMMA     |" + new string('-', 80) + "|3     10.01.2025     1500.0000     ||KBK     SUMMA     |" + new string('-', 80) +
-                "|0102.9900.111     1000.0000     |0102.9900.112     500.0000     |\"}", site.Ajax("WebBudget.FormDocRelation", "GetStructureDocument", "{\"link\":101}"));
+            Assert.Equal("{\"value\":\"|NUM     DOC_DATE     SUMMA     |" + new string('-', 80) + "|3     10.01.2025     1500,0000     ||KBK     SUMMA     |" + new string('-', 80) +
+                "|0102.9900.111     1000,0000     |0102.9900.112     500,0000     |\"}", site.Ajax("WebBudget.FormDocRelation", "GetStructureDocument", "{\"link\":101}"));
         }
 
         [Theory]

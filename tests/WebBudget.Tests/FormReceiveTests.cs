@@ -51,10 +51,10 @@ namespace WebBudget.Tests
                 "HEAD|2005.08|001|1|\r\nPP|" + first + "|\r\nPP|" + string.Join("|", pp) + "|\r\n");
             var page = loaded.Content.ReadAsStringAsync().Result;
             Assert.Contains("\tДокументы пакета", page);
-            Assert.Contains("<TD><input type='checkbox' name ='option_1' id ='option_1' checked/></TD><TD>15</TD><TD>2026-01-12</TD><TD>1200.00</TD><TD>ООО Ромашка</TD>", page);
+            Assert.Contains("<TD><input type='checkbox' name ='option_1' id ='option_1' checked/></TD><TD>15</TD><TD>2026-01-12</TD><TD>1200,00</TD><TD>ООО Ромашка</TD>", page);
             var answer = site.Ajax("WebBudget.Forms.FormReceive", "AcceptDocuments", "{\"links\":\",1,\",\"packageID\":\"" + PackageID(loaded) + "\",\"documentCode\":\"DOCUMENTS_PP\"}");
             Assert.Matches("^\\{\"value\":\"TEMP/Budget-KS/\\d+\\.html\"\\}$", answer);
-            Assert.Contains("<tr><td>1</td><td>15</td><td>1200.00</td><td>Принят</td></tr></table>", Protocol(answer));
+            Assert.Contains("<tr><td>1</td><td>15</td><td>1200,00</td><td>Принят</td></tr></table>", Protocol(answer));
             Assert.Contains("rpc SIMPLEEOD: @ObjCode='DOCUMENTS_PP', @TableEodLinks='#links'", site.Log("database.log"));
         }
 
@@ -65,11 +65,11 @@ namespace WebBudget.Tests
                 "FK|2007.07|001|\r\nFROM|002|Управление образования|0100|УФК|\r\nRF|7|2026-02-01|1|1|001|Финуправление|40201|Бюджет|2500\u000100.00|||||||||002|Управление образования|0100|03100|\r\n");
             var page = site.GetText("FormShowParsedDocument.aspx?documentCode=DOCUMENTS_RF&packageID=" + PackageID(uploaded));
             Assert.Contains("Принимаемый файл: <b>15.RF1</b>", page);
-            Assert.Contains("value = '1' checked /></TD><TD>7</TD><TD>2026-02-01</TD><TD>250000.00</TD><TD>Управление образования</TD>", page);
+            Assert.Contains("value = '1' checked /></TD><TD>7</TD><TD>2026-02-01</TD><TD>250000,00</TD><TD>Управление образования</TD>", page);
             string links = Regex.Match(page, "name=\"m_links\" id=\"m_links\" value=\"([^\"]*)\"").Groups[1].Value;
             var answer = site.Ajax("WebBudget.Forms.FormShowParsedDocument", "AcceptDocuments", "{\"links\":\"" + links + "\",\"packageID\":\"" + PackageID(uploaded) + "\",\"documentCode\":\"DOCUMENTS_RF\",\"format\":\"True\"}");
             Assert.Matches("^\\{\"value\":\"TEMP/Budget-KS/USERS/budget/EOD_PROTOCOL/\\d{8}_\\d{6}_DOCUMENTS_RF\\.htm\"\\}$", answer);
-            Assert.Contains("<tr><td>1</td><td>7</td><td>250000.00</td><td>Принят</td></tr>", Protocol(answer));
+            Assert.Contains("<tr><td>1</td><td>7</td><td>250000,00</td><td>Принят</td></tr>", Protocol(answer));
         }
 
         [Fact]

@@ -105,7 +105,7 @@ namespace WebBudget.Tests
             var html = site.GetText("Form_ContractPassport.aspx?link=K401");
             Assert.Contains("<span id=\"ContractCustomer\">Школа № 1 ИНН:7702000001</span>", html);
             Assert.Contains("<span id=\"d_ok_see\">15.03.2026</span>", html);
-            Assert.Contains("<span id=\"resultsum\">30000.00</span>", html);
+            Assert.Contains("<span id=\"resultsum\">30000,00</span>", html);
         }
 
         [Fact]

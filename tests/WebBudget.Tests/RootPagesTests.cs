@@ -26,8 +26,8 @@ namespace WebBudget.Tests
         {
             var html = site.GetText("pda.AccState.aspx?varn=101&v=11,x,31");
             Assert.Contains("Управление образования", html);
-            Assert.Contains("<td style=\"text-align:right\">1,500.50</td>", html);
-            Assert.Contains("<td style=\"text-align:right\">250.25</td>", html);
+            Assert.Contains("<td style=\"text-align:right\">1\u00a0500,50</td>", html);
+            Assert.Contains("<td style=\"text-align:right\">250,25</td>", html);
             Assert.DoesNotContain("Платёжное поручение 9", html);
             Assert.DoesNotContain("Отметка", html);
             Assert.Contains("<script>var varn=101;</script>", html);
@@ -53,13 +53,13 @@ namespace WebBudget.Tests
         [Fact]
         public void SumItemizationTotalsTheExecutedDocumentsAndMarksADifferentSum()
         {
-            var html = site.GetText("pda.SumItemization.aspx?date=2026-12-01&baccount=0&bcorr=0&part=1&row=1&cmp=1500.5");
+            var html = site.GetText("pda.SumItemization.aspx?date=01.12.2026&baccount=0&bcorr=0&part=1&row=1&cmp=1500,5");
             Assert.Contains("Сумма доходов за день (субсидии и субвенции).", html);
-            Assert.Contains(">1,500.50<", html);
-            Assert.DoesNotContain("999.00", html);
+            Assert.Contains(">1\u00a0500,50<", html);
+            Assert.DoesNotContain("999,00", html);
             Assert.DoesNotContain("Номер", html);
-            html = site.GetText("pda.SumItemization.aspx?date=2026-12-01&baccount=0&bcorr=0&part=1&row=1&cmp=1");
-            Assert.Contains("<font color='red'>1,500.50</font>", html);
+            html = site.GetText("pda.SumItemization.aspx?date=01.12.2026&baccount=0&bcorr=0&part=1&row=1&cmp=1");
+            Assert.Contains("<font color='red'>1\u00a0500,50</font>", html);
         }
 
         [Fact]
@@ -111,7 +111,7 @@ namespace WebBudget.Tests
             var day = (new DateTime(2026, 12, 7) - new DateTime(2000, 1, 1)).Days.ToString();
             var answer = site.PostBack("pda_DateSelect.aspx?initial=2026-12-05&opener=temptest.aspx",
                 new Dictionary<string, string> { { "__EVENTTARGET", "Calendar1" }, { "__EVENTARGUMENT", day } });
-            Assert.Equal("?date=12/07/2026", answer.RequestMessage.RequestUri.Query);
+            Assert.Equal("?date=07.12.2026", answer.RequestMessage.RequestUri.Query);
         }
 
         [Fact]
