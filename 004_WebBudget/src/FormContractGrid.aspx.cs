@@ -104,7 +104,7 @@ public partial class FormContractGrid : System.Web.UI.Page
       {
         column.header = "сумма";
         column.editable = true;
-        column.renderer = "extColumn_moneybox";
+        column.crenderer = "extColumn_moneybox";
         column.editor = "extColumn_moneybox";
         
       }

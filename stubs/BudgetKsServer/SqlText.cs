@@ -153,10 +153,16 @@ static class SqlText
                 // #table: a temporary table of the connection
                 int b = i - 1; while (b >= 0 && t[b].Kind == K.Space) b--;
                 x.Text = "\"" + x.Text + "\"";
-                if (Prev(t, i) == "TABLE" && Prev(t, b) == "CREATE") { t.Insert(b, new Tok(K.Word, "TEMP")); i++; }
+                if (Prev(t, i) == "TABLE" && Prev(t, b) == "CREATE")
+                {
+                    // one made again replaces the old one
+                    int c = b - 1; while (c >= 0 && t[c].Kind == K.Space) c--;
+                    t.Insert(b, new Tok(K.Word, "TEMP")); i++;
+                    t[c].Text = "DROP TABLE IF EXISTS temp." + x.Text + "; " + t[c].Text;
+                }
             }
             else if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
-            else if (x.Kind == K.Word && At(t, p, "("))
+            else if ((x.Kind == K.Word || (x.Kind == K.Name && Program.Funcs.ContainsKey(x.Bare.ToLowerInvariant()))) && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");
                 string repl = null;
@@ -164,11 +170,12 @@ static class SqlText
                 else if (u == "GETUTCDATE" && empty) repl = "datetime('now')";
                 else if (u == "SCOPE_IDENTITY" && empty) repl = "last_insert_rowid()";
                 else if (u == "NEWID" && empty) repl = NewId;
+                else if ((u == "SUSER_SNAME" || u == "USER_NAME") && empty) repl = "@__login";
                 if (repl != null) { t.RemoveRange(i, q + 1 - i); t.Insert(i, new Tok(K.Word, repl)); continue; }
                 // A table-valued function without arguments reads the view of its name.
                 if (empty && (Prev(t, i) == "FROM" || Prev(t, i) == "JOIN")) { t.RemoveRange(p, q + 1 - p); continue; }
                 ProcDef f;
-                if (Program.Funcs.TryGetValue(x.Text.ToLowerInvariant(), out f))
+                if (Program.Funcs.TryGetValue(x.Bare.ToLowerInvariant(), out f))
                 {
                     int d = 0, e = p;
                     for (; e < t.Count; e++) { if (t[e].Is("(")) d++; if (t[e].Is(")") && --d == 0) break; }
@@ -187,16 +194,10 @@ static class SqlText
                 }
                 if (u == "ISNULL") x.Text = "ifnull";
                 else if (u == "LEN") x.Text = "length";
+                else if (u == "CONVERT" && q < t.Count && t[q].Kind == K.Word) t[q] = new Tok(K.Str, "'" + t[q].Text + "'");
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
             }
             else if (x.Is("(") && p < t.Count && Hints.Contains(t[p].Up)) { RemoveGroup(t, i); i--; }
-            else if (u == "TABLE" && Prev(t, i) == "CREATE" && p < t.Count && t[p].Text.StartsWith("#"))
-            {
-                // A #table lives with the connection; one made again replaces the old one.
-                x.Text = "TEMP TABLE";
-                int c = i - 1; while (t[c].Kind == K.Space) c--;
-                t[c].Text = "DROP TABLE IF EXISTS temp.\"" + t[p].Text + "\"; " + t[c].Text;
-            }
             else if (u == "@@IDENTITY") x.Text = "last_insert_rowid()";
             else if (u == "@@ROWCOUNT") x.Text = "@__rowcount";
             else if (u == "@@ERROR") x.Text = "0";

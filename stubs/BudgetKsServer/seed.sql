@@ -498,3 +498,77 @@ GO
 CREATE FUNCTION OBJ_ID @code varchar(100) AS
 SELECT link FROM (SELECT link FROM s_objects WHERE code = @code UNION ALL SELECT link FROM print_objects WHERE code = @code) LIMIT 1
 GO
+
+-- FormContractGrid, FormDemandFailureGrid, FormQualityDemandGrid (issue 9): nested grids of a
+-- procurement document; saving is closed when an analytic of the credit document (Object_Credit
+-- under DICTIONARY_ANALITIC) is among the read-only records of the user (Get_Val_Rec_User).
+INSERT INTO s_objects (link, code, name) VALUES (30, 'DICTIONARY_ANALITIC', 'Аналитические признаки');
+INSERT INTO s_objects (link, code, name) VALUES (31, 'REF_GZW_EQ_PARAM', 'Типы параметров эквивалентности');
+CREATE TABLE Credit_Doc (link int PRIMARY KEY);
+INSERT INTO Credit_Doc VALUES (501);
+INSERT INTO Credit_Doc VALUES (502);
+CREATE TABLE Object_Credit (link_up int NOT NULL, object_dict int NOT NULL, req int NOT NULL);
+INSERT INTO Object_Credit VALUES (501, 30, 7);
+INSERT INTO Object_Credit VALUES (502, 30, 8);
+CREATE TABLE obj_prop_records (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL, record int NOT NULL);
+INSERT INTO obj_prop_records VALUES ('DICTIONARY_ANALITIC', 'NASTR_ANALITIC_READONLY', -1, 7);
+CREATE TABLE gzw_contract_months (link INTEGER PRIMARY KEY, link_up int NOT NULL, year int NOT NULL, num int NOT NULL, month varchar(20) NOT NULL, summa money, comment varchar(1024));
+INSERT INTO gzw_contract_months VALUES (1, 502, 2026, 1, 'январь', 1000.5, 'аванс');
+INSERT INTO gzw_contract_months VALUES (2, 502, 2026, 2, 'февраль', 250, NULL);
+CREATE TABLE gzw_dict_failure (link int PRIMARY KEY, name nvarchar(255) NOT NULL);
+INSERT INTO gzw_dict_failure VALUES (1, 'Нет средств');
+INSERT INTO gzw_dict_failure VALUES (2, 'Не соответствует плану');
+CREATE TABLE gzw_demand_failure (link INTEGER PRIMARY KEY, link_up int NOT NULL, fail int NOT NULL, comment varchar(1000));
+INSERT INTO gzw_demand_failure VALUES (1, 502, 2, 'нет в плане закупок');
+CREATE TABLE gzw_quality_demand (link INTEGER PRIMARY KEY, link_up int NOT NULL, number varchar(20), name varchar(500));
+INSERT INTO gzw_quality_demand VALUES (1, 502, '1', 'ГОСТ 9142-90');
+CREATE TABLE gzw_equivalence_param (link INTEGER PRIMARY KEY, link_up int NOT NULL, number varchar(20), name varchar(500), type int, value varchar(1000), izm int);
+INSERT INTO gzw_equivalence_param VALUES (1, 502, '1', 'Плотность', 1, '1,2', 0);
+CREATE TABLE s_note (link int PRIMARY KEY, object int NOT NULL, value nvarchar(255));
+INSERT INTO s_note VALUES (1, 31, 'Числовой');
+INSERT INTO s_note VALUES (2, 31, 'Текстовый');
+GO
+
+-- The records of a property of an object for a user (0 = the signed-in user's own, -1 = common).
+CREATE FUNCTION Get_Val_Rec_User @obj varchar(100), @prop varchar(100), @users int = 0 AS
+SELECT record FROM obj_prop_records WHERE obj = @obj AND prop = @prop AND user_id IN (ifnull(@users, 0), -1)
+GO
+
+CREATE PROCEDURE GZW_SELECT_CONTRACT_NESTED_GRID @nLink int = NULL, @nLink_up int, @nYear int AS
+SELECT link AS _link, num AS _num, month, summa, comment FROM gzw_contract_months
+WHERE link_up = @nLink_up AND year = @nYear ORDER BY num
+GO
+
+-- Saving puts the rows of #grid1 in place of the document's months of the year; @nRes 0 = saved.
+CREATE PROCEDURE GZW_SAVE_CONTRACT_NESTED_GRID @nLink int = NULL, @nLink_up int, @year int, @nRes int OUTPUT AS
+DELETE FROM gzw_contract_months WHERE link_up = @nLink_up AND year = @year;
+INSERT INTO gzw_contract_months (link_up, year, num, month, summa, comment) SELECT @nLink_up, @year, num, month, summa, comment FROM #grid1;
+SET @nRes = 0
+GO
+
+CREATE PROCEDURE GZW_SELECT_NESTED_GRID_DEMAND_FAILURE @nLink int = NULL, @nLink_up int AS
+SELECT link AS _link, fail, comment FROM gzw_demand_failure WHERE link_up = @nLink_up ORDER BY link
+GO
+
+CREATE PROCEDURE GZW_SELECT_DICT_FAILURE AS
+SELECT link, name FROM gzw_dict_failure ORDER BY link
+GO
+
+CREATE PROCEDURE GZW_SAVE_NESTED_GRID_DEMAND_FAILURE @nLink int = NULL, @nLink_up int, @nRes int OUTPUT AS
+DELETE FROM gzw_demand_failure WHERE link_up = @nLink_up;
+INSERT INTO gzw_demand_failure (link_up, fail, comment) SELECT @nLink_up, fail, comment FROM #grid;
+SET @nRes = 0
+GO
+
+CREATE PROCEDURE GZW_SELECT_NESTED_GRID @nLink int = NULL, @nLink_up int AS
+SELECT link AS _link, number, name FROM gzw_quality_demand WHERE link_up = @nLink_up ORDER BY link;
+SELECT link AS _link, number, name, type, value, izm FROM gzw_equivalence_param WHERE link_up = @nLink_up ORDER BY link
+GO
+
+CREATE PROCEDURE GZW_SAVE_NESTED_GRID @nLink int = NULL, @nLink_up int, @nRes int OUTPUT AS
+DELETE FROM gzw_quality_demand WHERE link_up = @nLink_up;
+INSERT INTO gzw_quality_demand (link_up, number, name) SELECT @nLink_up, number, name FROM #grid1;
+DELETE FROM gzw_equivalence_param WHERE link_up = @nLink_up;
+INSERT INTO gzw_equivalence_param (link_up, number, name, type, value, izm) SELECT @nLink_up, number, name, type, value, izm FROM #grid2;
+SET @nRes = 0
+GO
