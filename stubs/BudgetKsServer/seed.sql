@@ -159,9 +159,7 @@ INSERT INTO service_mode_objects VALUES ('PAY_ORDER_CREATE', 'DOC_PAY_ORDER', '�
 INSERT INTO service_mode_objects VALUES ('PAY_ORDER_CREATE', 'DOC_CASH_ORDER', 'Заявка на кассовый расход', 2);
 GO
 
-CREATE PROCEDURE EXECUTE_SERVICE_MODES @cDocCode varchar(100) = NULL, @cModeCode varchar(100), @RID varchar(36) = NULL, @PRID varchar(36) = NULL AS
-SELECT obj_name AS OBJ_NAME, obj_code AS OBJ_CODE FROM service_mode_objects WHERE mode_code = @cModeCode ORDER BY sort
-GO
+-- (EXECUTE_SERVICE_MODES answers these with the signing modes, further on.)
 
 -- FormExLimitRospis (issue 7): the budget list (роспись) by quarters, and the limit calculation
 -- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent.
@@ -175,6 +173,9 @@ CREATE PROCEDURE BR_GEN_LBO @nMode int, @DocPeriod int, @FullRecalc int, @UseCha
 SELECT 'Лимиты на ' || @Date || ': строк ' || count(*) || ', сумма ' || printf('%.2f', ifnull(sum(summa), 0) * @Percent / 100.0) AS protocol
 FROM br_rospis WHERE quarter = @DocPeriod + 1
 GO
+-- Settings of objects (issue 9: UserSqlDates on pda.AccState, pda.ReportsList and report.aspx):
+-- get_val_1 answers the user's own value of a property, else the common one (users 0).
+
 -- pda.AccStateList (issue 9): documents of a class listed by LIST (link, name).
 CREATE TABLE list_documents (obj_code varchar(64) NOT NULL, link int NOT NULL, name nvarchar(255) NOT NULL);
 INSERT INTO list_documents VALUES ('DOCUMENTS_ACCSTATE', 101, 'Состояние лицевых счетов');
@@ -203,8 +204,8 @@ GO
 -- (AccStateShow with @RID: rows up to @cEndDate), and the fields of the table (without @RID).
 CREATE TABLE Sys_Control_Corr_Acc (rid uniqueidentifier NOT NULL, account int, baccount int, corr int);
 CREATE TABLE acc_state (account int NOT NULL, ddate varchar(8) NOT NULL, doc nvarchar(255) NOT NULL, sum_in money NOT NULL, sum_out money NOT NULL);
-INSERT INTO acc_state VALUES (11, '20261110', 'Остаток на начало', 1500.5, 0);
-INSERT INTO acc_state VALUES (11, '20261120', 'Платёжное поручение 7', 0, 250.25);
+INSERT INTO acc_state VALUES (11, '20251110', 'Остаток на начало', 1500.5, 0);
+INSERT INTO acc_state VALUES (11, '20251120', 'Платёжное поручение 7', 0, 250.25);
 INSERT INTO acc_state VALUES (11, '20261215', 'Платёжное поручение 9', 0, 100);
 CREATE TABLE acc_state_fields (orders int NOT NULL, title nvarchar(64) NOT NULL, field_data varchar(32) NOT NULL, input_mask varchar(32));
 INSERT INTO acc_state_fields VALUES (1, 'Отметка', 'checked', NULL);
@@ -234,10 +235,11 @@ SELECT NUMBER, DATE, SUM_CALC, CORR_SNAME, CACCOUNT, CORR3_SNAME, CACCOUNT3, "ex
 WHERE ddate = @dDate AND baccount = @nBaccount AND bcorr = @nBCorr AND part = @nPart AND row = @nRow ORDER BY NUMBER
 GO
 
--- report.aspx (issue 9): objects of the system (s_objects, read also by dbo.obj_id), the report
--- objects and user filters (object_var), their property values (object_var_values) and records
--- (object_var_records); report 1001 is a query report (SQUERY_) without settings or filters.
-CREATE TABLE s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+-- report.aspx (issue 9): objects of the system (s_objects, read also by dbo.obj_id, which the
+-- stand-in rewrites to a lookup here), the report objects and user filters (object_var), their
+-- property values (object_var_values) and records (object_var_records); report 1001 is a
+-- query report (SQUERY_) without settings or filters.
+CREATE TABLE s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL COLLATE NOCASE);
 INSERT INTO s_objects VALUES (1, 'SQUERY_PAYMENTS');
 INSERT INTO s_objects VALUES (2, 'SQUERY_FILTER');
 INSERT INTO s_objects VALUES (3, 'SQUERY_OTBOR');
@@ -328,6 +330,11 @@ GO
 
 INSERT INTO obj_prop_values VALUES ('NASTR_USER_COMPLEX_MASK', 'INT_VALUE', -1, '4');
 INSERT INTO obj_prop_values VALUES ('NASTR_SHOW_COMPLEX_CHOICE', 'CASE_VALUE', -1, '2#Да#Нет');
+INSERT INTO obj_prop_values VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', -1, '20261201');
+INSERT INTO obj_prop_values VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', -1, '20260101');
+INSERT INTO obj_prop_values VALUES ('NASTR_END_DATE', 'DATE_VALUE', -1, '20261231');
+INSERT INTO obj_prop_values VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', -1, '0');
+INSERT INTO obj_prop_values VALUES ('NASTR_REG_IS_ECP', 'CASE_VALUE', -1, '0');
 GO
 
 CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
@@ -347,40 +354,89 @@ DELETE FROM obj_prop_values WHERE obj = @cObj AND prop = @cProp AND user_id = if
 INSERT INTO obj_prop_values SELECT @cObj, @cProp, ifnull(@nUsers, 0), @value WHERE @value IS NOT NULL
 GO
 
--- ControlSVLBO.aspx (issue 8): the control of budget obligations over the links the page puts
--- into its #table (@nMode 7).
+-- ControlSVLBO.aspx, A_FormECPinfo.aspx (issue 8): web_temp_collection over the links that the page
+-- puts into its #table: @nMode 7 the control of budget obligations (#iia_temp_link_table), @nMode 4
+-- the signatures of the records of @cObjCode (#temp_link_table), @cTextOut their headers after '&'.
+-- The empty tables of the same names stand for the #table the caller did not make (a #table of the
+-- connection hides them).
+CREATE TABLE "#iia_temp_link_table" (link int);
+CREATE TABLE "#temp_link_table" (link int);
 CREATE TABLE svlbo_control (link int PRIMARY KEY, account varchar(20) NOT NULL, result nvarchar(200) NOT NULL);
 INSERT INTO svlbo_control VALUES (1, '03100643000', 'Лимиты не превышены');
+CREATE TABLE ecp_signatures (obj_code varchar(100) NOT NULL, link int NOT NULL, signer nvarchar(200) NOT NULL, sign_date varchar(10) NOT NULL);
+INSERT INTO ecp_signatures VALUES ('DOC_ECP', 1, 'Иванов И.И.', '12.01.2026');
+INSERT INTO ecp_signatures VALUES ('DOC_ECP', 2, 'Петров П.П.', '13.01.2026');
 GO
 
-CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100) AS
-SELECT c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
+CREATE PROCEDURE web_temp_collection @nMode int, @cTable varchar(100), @cSqlTable varchar(100) = NULL,
+  @cObjCode varchar(100) = NULL, @cTextOut varchar(1000) = NULL OUTPUT AS
+SET @cTextOut = '&Подписал&Дата подписи'
+SELECT t.link AS link, c.account AS ACCOUNT, c.result AS RESULT FROM svlbo_control c JOIN #iia_temp_link_table t ON t.link = c.link WHERE @nMode = 7
+UNION ALL
+SELECT t.link, e.signer, e.sign_date FROM ecp_signatures e JOIN #temp_link_table t ON t.link = e.link WHERE @nMode = 4 AND e.obj_code = @cObjCode
+ORDER BY 1
+GO
+
+-- A_FormECPinfo.aspx (issue 8): schemas of objects: the fields (WEB_GET_DOC_FIELD_COLUMNS, columns
+-- as DocumentEditSchemaAdapter reads them) and the settings (WEB_GET_DOC_SETTINGS: prop_code, value).
+CREATE TABLE web_doc_fields (doc_code varchar(100) NOT NULL, CLASS_NAME varchar(50), OBJ_CODE varchar(100), FIELD_ALIAS varchar(100),
+  FIELD_KEY varchar(100), FIELD_DATA varchar(100), TITLE nvarchar(200), ASPTYPE varchar(50), VISIBLE varchar(1));
+CREATE TABLE web_doc_settings (obj_code varchar(100) NOT NULL, prop_code varchar(100) NOT NULL, value nvarchar(4000));
+INSERT INTO web_doc_settings VALUES ('DOC_ECP', 'SQL_TABLE_NAME', 'doc_ecp');
+INSERT INTO web_doc_settings VALUES ('DOC_ECP', 'TITLE', 'Документ с подписями');
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
+SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_SETTINGS @cObjCode varchar(200) AS
+SELECT prop_code, value FROM web_doc_settings WHERE obj_code = @cObjCode
+GO
+
+-- GetListPages.aspx (issue 8): the movement on the accounts picked in the account state form
+-- (ACC_STATE_MOVE: @LinkVar the account), one row a document.
+CREATE TABLE acc_state_move (link int PRIMARY KEY, account int NOT NULL, date datetime NOT NULL, note nvarchar(200), summa money);
+INSERT INTO acc_state_move VALUES (1, 7, '2026-01-12 00:00:00', 'Поступление', 1500.00);
+INSERT INTO acc_state_move VALUES (2, 7, '2026-01-13 00:00:00', 'Выплата', -250.50);
+INSERT INTO acc_state_move VALUES (3, 8, '2026-01-13 00:00:00', 'Другой счет', 10.00);
+GO
+
+CREATE PROCEDURE ACC_STATE_MOVE @ObjCode varchar(100), @LinkVar varchar(20) = NULL, @Grp int = 0, @Field varchar(100) = NULL, @RID varchar(100) = NULL AS
+SELECT link, date, note, summa FROM acc_state_move WHERE account = @LinkVar ORDER BY link
+GO
+
+-- GetListPages.aspx (issue 8): the toolbar of the account movement list (WEB_GET_TOOLBAR: the
+-- buttons in order, then the user's access mask on the object).
+CREATE TABLE web_toolbar_buttons (obj_code varchar(100) NOT NULL, ord int NOT NULL, code varchar(100) NOT NULL, parent_code varchar(100),
+  name nvarchar(200) NOT NULL, image varchar(100), plugin varchar(200), style varchar(50), access int, gate_code varchar(100));
+INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 1, 'TB_REFRESH', '', 'Обновить', 'refresh', 'RefreshList()', 'Button', 0, '');
+INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 2, 'TB_EXCEL', '', 'Выгрузить в Excel', 'excel', 'ExportExcel()', 'Button', 1, '');
+GO
+
+CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
+SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
+SELECT 65535 AS access_mask
 GO
 -- Printing pages of DocumentPrinting (issue 11): izm_dog, rasshifr_dog, lim_bo, izm_lim_bo.
 -- Object properties read by dbo.get_val(object, property, user): the print procedure of a
 -- document class (PRINT_SELECT_RECORDS_SQL, "[m.TempTable]" stands for the #table of the selected
 -- links), the footer template (NASTR_XL_FOOTER) and the signers' settings.
-CREATE TABLE print_obj_props (obj varchar(100) NOT NULL COLLATE NOCASE, prop varchar(100) NOT NULL COLLATE NOCASE, value nvarchar(4000));
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_DOG', 'PRINT_SELECT_RECORDS_SQL', 'exec print_bo_contracts ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_DOG', 'NASTR_XL_FOOTER', 'Исполнитель USER_DOL USER_FIO, тел. USER_PHONE');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_RASSHIFR_DOG', 'PRINT_SELECT_RECORDS_SQL', 'print_bo_contracts ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_RASSHIFR_DOG', 'NASTR_XL_FOOTER', 'Главный бухгалтер BUH_FIO');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', 'print_lim_bo ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_FOOTER', 'Руководитель BOSS_FIO');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', 'print_lim_bo ''[m.TempTable]''');
-INSERT INTO print_obj_props VALUES ('DOCUMENTS_IZM_LIM_BO', 'NASTR_XL_FOOTER', 'Руководитель BOSS_FIO');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_MAKER', 'CHAR_VALUE', 'Петрова А.С.');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_DOL', 'CHAR_VALUE', 'бухгалтер');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_USER_PHONE', 'CHAR_VALUE', '22-33-44');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_BUH_NAME', 'CHAR_VALUE', 'Сидорова Е.В.');
-INSERT INTO print_obj_props VALUES ('NASTR_REPORT_BOSS_NAME', 'CHAR_VALUE', 'Кузнецов И.И.');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_DOG', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_bo_contracts ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_DOG', 'NASTR_XL_FOOTER', -1, 'Исполнитель USER_DOL USER_FIO, тел. USER_PHONE');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_RASSHIFR_DOG', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_bo_contracts ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_RASSHIFR_DOG', 'NASTR_XL_FOOTER', -1, 'Главный бухгалтер BUH_FIO');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_lim_bo ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_FOOTER', -1, 'Руководитель BOSS_FIO');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_lim_bo ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_LIM_BO', 'NASTR_XL_FOOTER', -1, 'Руководитель BOSS_FIO');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_MAKER', 'CHAR_VALUE', -1, 'Петрова А.С.');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_DOL', 'CHAR_VALUE', -1, 'бухгалтер');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_PHONE', 'CHAR_VALUE', -1, '22-33-44');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_BUH_NAME', 'CHAR_VALUE', -1, 'Сидорова Е.В.');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_BOSS_NAME', 'CHAR_VALUE', -1, 'Кузнецов И.И.');
 GO
 
--- A function of the seed: CREATE FUNCTION name @a type, .. AS SELECT expr; the stand-in puts its
--- SELECT in place of each call, with the call's arguments for the parameters.
-CREATE FUNCTION get_val @obj varchar(100), @prop varchar(100), @users int = NULL AS
-SELECT value FROM print_obj_props WHERE obj = @obj AND prop = @prop
-GO
 
 -- Requisites of the institution (G_EOD_PREPARE_TABLES mode 6): name, inn, code_orfk.
 CREATE TABLE print_rekv (name nvarchar(200), inn varchar(12), code_orfk varchar(10));
@@ -423,12 +479,7 @@ GO
 
 -- izm_lim_bo: the month of a change of limits, an application column of the document
 -- (REM1_APP.VALUE under the object COLUMN_DOC_7703078_MONTH) naming a period of S_PERIOD.
-CREATE TABLE print_objects (link int PRIMARY KEY, code varchar(100) NOT NULL COLLATE NOCASE);
-INSERT INTO print_objects VALUES (7703078, 'COLUMN_DOC_7703078_MONTH');
-GO
-
-CREATE FUNCTION OBJ_ID @code varchar(100) AS
-SELECT link FROM print_objects WHERE code = @code
+INSERT INTO s_objects VALUES (7703078, 'COLUMN_DOC_7703078_MONTH');
 GO
 
 CREATE TABLE REM1_APP (OBJECT int NOT NULL, LINK_UP int NOT NULL, VALUE varchar(100));
@@ -475,6 +526,594 @@ CREATE FUNCTION getUserKeyId @nMode int AS
 SELECT NULL
 GO
 
+-- App_Code/WebSigner (issue 12): the links of a service mode and its parameters (dbo.SYS_LINK and
+-- dbo.sys_values by request id, cleared by SYS_LINK_DELETE and SYS_VALUES_DELETE), the texts that
+-- EXECUTE_SERVICE_MODES answers in mode EDS_GETTEXT (link, text, template, level; then the extra
+-- values link, orders, code, value), the signatures that DocumentAdapter.Sign hands to EDS_SAVE
+-- through SYS_EDS and SYS_EDS_VALUES, and the saved signatures that mode EDS_DELETE removes.
+CREATE TABLE SYS_LINK (link int NOT NULL, rid varchar(36) NOT NULL);
+GO
+
+CREATE TABLE sys_values (rid varchar(36) NOT NULL, code varchar(50) NOT NULL, [varchar] nvarchar(4000) NULL);
+GO
+
+CREATE PROCEDURE SYS_LINK_DELETE @RID varchar(36) AS
+DELETE FROM SYS_LINK WHERE rid = @RID
+GO
+
+CREATE PROCEDURE SYS_VALUES_DELETE @RID varchar(36) AS
+DELETE FROM sys_values WHERE rid = @RID
+GO
+
+CREATE TABLE eds_text (doc_code varchar(50) NOT NULL, link int NOT NULL, text nvarchar(4000) NOT NULL, template int NOT NULL, level int NULL);
+INSERT INTO eds_text VALUES ('DOCUMENTS_PP', 1, 'Платёжное поручение № 15 на сумму 1200.00', 3, 1);
+INSERT INTO eds_text VALUES ('DOCUMENTS_PP', 2, 'Платёжное поручение № 16 на сумму 45.50', 3, NULL);
+GO
+
+CREATE TABLE eds_text_values (doc_code varchar(50) NOT NULL, link int NOT NULL, orders int NOT NULL, code varchar(50) NOT NULL, value nvarchar(255) NULL);
+INSERT INTO eds_text_values VALUES ('DOCUMENTS_PP', 1, 1, 'SUMMA', '1200.00');
+INSERT INTO eds_text_values VALUES ('DOCUMENTS_PP', 1, 2, 'NUM', '15');
+GO
+
+CREATE TABLE SYS_EDS (rid varchar(36) NOT NULL, link int NOT NULL, sign ntext NULL, text ntext NULL, template int NULL, level int NULL, serial varchar(100) NULL, cn nvarchar(255) NULL);
+GO
+
+CREATE TABLE SYS_EDS_VALUES (rid varchar(36) NOT NULL, link int NOT NULL, orders int NOT NULL, code varchar(50) NULL, value nvarchar(255) NULL);
+GO
+
+CREATE TABLE eds_signatures (doc_code varchar(50) NOT NULL, link int NOT NULL, sign ntext NULL, text ntext NULL, template int NULL, level int NULL, serial varchar(100) NULL, cn nvarchar(255) NULL);
+GO
+
+CREATE TABLE eds_signature_values (doc_code varchar(50) NOT NULL, link int NOT NULL, orders int NOT NULL, code varchar(50) NULL, value nvarchar(255) NULL);
+GO
+
+-- Service modes over the links of @RID: EDS_GETTEXT answers the texts (with the analitic code of
+-- sys_values @RID added, when there is one) and their extra values; EDS_DELETE removes the saved
+-- signatures and answers its protocol.
+-- A mode of FormChoiceDocCode answers its documents (OBJ_NAME, OBJ_CODE) in the first result set,
+-- beside the texts of EDS_GETTEXT.
+CREATE PROCEDURE EXECUTE_SERVICE_MODES @cDocCode varchar(50) = NULL, @cModeCode varchar(50), @RID varchar(36) = NULL, @PRID varchar(36) = NULL AS
+SELECT * FROM (SELECT obj_name AS OBJ_NAME, obj_code AS OBJ_CODE, NULL AS link, NULL AS text, NULL AS template, NULL AS level
+FROM service_mode_objects WHERE mode_code = @cModeCode ORDER BY sort)
+UNION ALL
+SELECT * FROM (SELECT NULL AS OBJ_NAME, NULL AS OBJ_CODE, t.link AS link, t.text || ifnull((SELECT ' ' || v.[varchar] FROM sys_values v WHERE v.rid = @RID AND v.code = 'ANALIT_CODE'), '') AS text, t.template AS template, t.level AS level
+FROM eds_text t JOIN SYS_LINK l ON l.link = t.link AND l.rid = @RID
+WHERE t.doc_code = @cDocCode AND @cModeCode = 'EDS_GETTEXT' ORDER BY t.link)
+SELECT v.link AS link, v.orders AS orders, v.code AS code, v.value AS value
+FROM eds_text_values v JOIN SYS_LINK l ON l.link = v.link AND l.rid = @RID
+WHERE v.doc_code = @cDocCode AND @cModeCode = 'EDS_GETTEXT' ORDER BY v.link, v.orders
+SELECT 'Удаление ЭЦП' AS xmlheader, l.link AS link, (SELECT count(*) FROM eds_signatures s WHERE s.doc_code = @cDocCode AND s.link = l.link) AS deleted
+FROM SYS_LINK l WHERE l.rid = @RID AND @cModeCode = 'EDS_DELETE' ORDER BY l.link
+DELETE FROM eds_signatures WHERE @cModeCode = 'EDS_DELETE' AND doc_code = @cDocCode AND link IN (SELECT link FROM SYS_LINK WHERE rid = @RID)
+GO
+
+-- Saves the signatures of @RID and answers the protocol: link, owner, serial, extra values.
+CREATE PROCEDURE EDS_SAVE @cDocCode varchar(50), @RID varchar(36) AS
+SELECT 'Подписание ЭЦП' AS xmlheader, e.link AS link, e.cn AS cn, e.serial AS serial,
+  (SELECT count(*) FROM SYS_EDS_VALUES v WHERE v.rid = @RID AND v.link = e.link) AS [values]
+FROM SYS_EDS e WHERE e.rid = @RID ORDER BY e.link
+INSERT INTO eds_signatures (doc_code, link, sign, text, template, level, serial, cn)
+SELECT @cDocCode, link, sign, text, template, level, serial, cn FROM SYS_EDS WHERE rid = @RID
+INSERT INTO eds_signature_values (doc_code, link, orders, code, value)
+SELECT @cDocCode, link, orders, code, value FROM SYS_EDS_VALUES WHERE rid = @RID
+GO
+
+-- App_Code/WebSigner (issue 12): a document of the images table (SqlTable IMAGES), whose text in
+-- EDS_GETTEXT is the path of its file on the file transfer service (stubs/UploadService).
+INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 3, 'budget/scan.txt', 1, 2);
+GO
+
+-- Platezhka.aspx (issue 11): payment orders (DOCUMENTS_0401002) printed from their print
+-- procedure and the print settings of the document class.
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_payment_orders ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_CODE_PL', -1, '0');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_VALUE_PL', -1, '0');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_VIEW_OPER', -1, '01');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_LONG_YEAR', -1, '1');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_PAD_KOP', -1, '1');
+GO
+
+CREATE TABLE print_payment_orders (link int PRIMARY KEY, number varchar(20), date datetime, date_ibank datetime, date_acpt datetime, view_Pl varchar(20),
+  paystatus varchar(2), summa money, ccorr1 varchar(12), cppu1 varchar(9), corr_n1 nvarchar(200), caccount1 varchar(20), bank_n1 nvarchar(200), bic1 varchar(9), ks1 varchar(20),
+  ccorr2 varchar(12), cppu2 varchar(9), corr_n2 nvarchar(200), caccount2 varchar(20), bank_n2 nvarchar(200), bic2 varchar(9), ks2 varchar(20), line_pl varchar(2),
+  paycincome varchar(20), paycate varchar(2), payreason varchar(2), payperiod varchar(10), payincnumb varchar(15), payincdate varchar(10), pay_date datetime, payinctype varchar(2),
+  note1 nvarchar(210));
+INSERT INTO print_payment_orders VALUES (801, '245', '2026-04-15 00:00:00', NULL, NULL, 'электронно', NULL, 1500.5, '7701234567', '770101001', 'Отдел образования', '40204810000000000001',
+  'ГРКЦ ГУ Банка России', '044583001', NULL, '7709876543', '770901001', 'ООО Книга', '40702810400000000002', 'ОАО Банк', '044525225', '30101810400000000225', '6',
+  NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, 'Оплата учебников по договору Д-45 НДС не облагается');
+GO
+
+CREATE PROCEDURE print_payment_orders @cTable varchar(100) AS
+SELECT d.* FROM print_payment_orders d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- documentpr14.aspx (issue 11): a payment request printed on the page (DOCUMENTS_PR14); the
+-- documents (rem1), their lines with budget codes (rem2, rem3, S_KBK, rem2_app: none here, so
+-- the note of budget codes is empty).
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_PR14', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_pr14 ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_PR14', 'NASTR_LONG_YEAR', -1, '1');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_PR14', 'NASTR_PAD_KOP', -1, '1');
+GO
+
+CREATE TABLE rem1 (link int PRIMARY KEY, corr int);
+INSERT INTO rem1 VALUES (901, NULL);
+GO
+
+CREATE TABLE rem2 (link int PRIMARY KEY, link_up int NOT NULL, summa money);
+CREATE TABLE rem3 (link_up int NOT NULL, DEPARTMENT int, DIVISION int, TARGET_ITEM int, EXPEND int, ITEM int, ADD_BK int, INCOME int);
+CREATE TABLE S_KBK (LINK int PRIMARY KEY, code varchar(20));
+CREATE TABLE rem2_app (link_up int NOT NULL, object int NOT NULL, value nvarchar(200));
+GO
+
+CREATE TABLE print_pr14 (link int PRIMARY KEY, number varchar(20), date datetime, summa money, inn varchar(12), cppu varchar(9),
+  caccount2 varchar(20), caccount2l varchar(20), bank2_n nvarchar(200), bank2_city nvarchar(100), bank2_bic varchar(9), bank2_ks varchar(20));
+INSERT INTO print_pr14 VALUES (901, '14', '2026-05-20 00:00:00', 2750.25, '7701234567', '770101001', NULL, '', 'ОАО Банк', 'Москва', '044525225', '30101810400000000225');
+GO
+
+CREATE PROCEDURE print_pr14 @cTable varchar(100) AS
+SELECT d.* FROM print_pr14 d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- Maps.aspx (issue 11): the map of districts (REPORT_SVOD_MAP) and the dictionary of districts it
+-- colours; obj answers an object's link, code, name and class. The map's image is a file of the
+-- site named by MAP_SERVER; each district is painted in its COLOR (R*65536 + G*256 + B).
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+INSERT INTO s_objects VALUES (9100, 'REPORTS');
+INSERT INTO s_objects VALUES (9101, 'REPORT_SVOD_MAP');
+INSERT INTO s_objects VALUES (9102, 'DICTIONARY_RAION');
+GO
+
+CREATE TABLE map_objects (link int PRIMARY KEY, name nvarchar(200) NOT NULL, link_class int NOT NULL);
+INSERT INTO map_objects VALUES (9101, 'Карта районов', 9100);
+INSERT INTO map_objects VALUES (9102, 'Районы', 9100);
+GO
+
+CREATE PROCEDURE obj @cCode varchar(64) AS
+SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode
+GO
+
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', -1, 'DICTIONARY_RAION');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'FIELD_COLOR', -1, 'COLOR');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'GET_MAP_INFO', -1, 'map_raion_info');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'LINKED_OBJECT_CODE', -1, 'REPORT_SVOD');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'MAP_CLIENT', -1, '/images/map_raion.bmp');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'MAP_SERVER', -1, '/images/map_raion.bmp');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'TITLE', -1, 'Карта районов');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'CLOSE_CODE', -1, 'LINK_DOC');
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'SELECT_RECORDS_METHOD_SQL', -1, 'select NAME_ORG, COLOR, LINK_DOC from map_raions order by LINK_DOC');
+GO
+
+CREATE TABLE map_raions (LINK_DOC int PRIMARY KEY, NAME_ORG nvarchar(100) NOT NULL, COLOR int NOT NULL, INFO nvarchar(200) NOT NULL);
+INSERT INTO map_raions VALUES (1, 'Северный район', 16711680, 'Северный район: 12 учреждений');
+INSERT INTO map_raions VALUES (2, 'Южный район', 32768, 'Южный район: 7 учреждений');
+GO
+
+CREATE PROCEDURE map_raion_info @varKSiColor int AS
+SELECT INFO FROM map_raions WHERE COLOR = @varKSiColor
+GO
+
+-- Functions (issue 6): a block "CREATE FUNCTION name (@a type, ...) AS SELECT ..." (no RETURNS, no
+-- BEGIN/END) is kept by the stand-in, which puts the SELECT in parentheses in place of each call
+-- name(args), each parameter replaced by its argument: a scalar function is a one-column SELECT,
+-- a table-valued one is read after FROM. Write bodies without the dbo. prefix.
+-- Objects of the complex (dbo.obj_id) and the current user's rights on them (obj_access(0), read by
+-- SettingsAdapter.GetAccess as FormPacketSVDOC reads it; the stand-in gives every user the same).
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(128) NOT NULL COLLATE NOCASE);
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9001, 'COLUMN_DICT_POSTGZ_LOG');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9002, 'DICTIONARY_CORR_POST_GZ');
+CREATE TABLE obj_access_rights (object int PRIMARY KEY, access int NOT NULL);
+INSERT INTO obj_access_rights VALUES (9002, 35);
+GO
+
+CREATE FUNCTION obj_id (@cCode varchar(128)) AS
+SELECT link FROM s_objects WHERE code = @cCode
+GO
+
+CREATE FUNCTION obj_access (@nUser int) AS
+SELECT object, access FROM obj_access_rights
+GO
+
+-- Procurement registration (issue 10): the supplier's login (s_corr_app, column
+-- COLUMN_DICT_POSTGZ_LOG), whether an INN is taken, and whether a supplier has an EDS key.
+CREATE TABLE s_corr_app (link_up int NOT NULL, object int NOT NULL, value nvarchar(255) NULL);
+INSERT INTO s_corr_app VALUES (301, 9001, 'postavshik');
+CREATE TABLE gzw_user_eds (link int PRIMARY KEY);
+GO
+
+CREATE FUNCTION GZW_IS_INN_GZ (@cInn varchar(12)) AS
+SELECT CAST(count(*) AS varchar(1)) FROM gzw_users WHERE inn = @cInn
+GO
+
+CREATE FUNCTION gzw_presence_eds (@nLink int) AS
+SELECT count(*) FROM gzw_user_eds WHERE link = @nLink
+GO
+
+-- Whether a login is a user of the database (@nRes 1 - taken), and the deletion of a supplier
+-- that has no EDS key after registration.
+CREATE PROCEDURE admin_is_user_exists @cLoginName varchar(50), @nRes int OUTPUT AS
+SET @nRes = (SELECT count(*) FROM sysusers WHERE name = @cLoginName)
+GO
+
+CREATE PROCEDURE GZW_USER_DELETE @nLink int AS
+DELETE FROM gzw_users WHERE link = @nLink
+GO
+
+-- Reference settings (issue 6, ObjSettingsAdapter.SaveRefer as UserSettingsRefLogic.SaveRefers):
+-- SET_TFD keeps the records chosen for a property of an object (per user; -1 - common) from the
+-- caller's #TMP_INS_LINKS and #TMP_DEL_LINKS.
+CREATE TABLE obj_prop_records (obj_code varchar(128) NOT NULL, prop_code varchar(128) NOT NULL,
+  uid int NOT NULL, record int NOT NULL);
+GO
+
+CREATE PROCEDURE SET_TFD @cObjCode varchar(128), @cPropCode varchar(128), @cDict varchar(128), @nUser int = NULL AS
+DELETE FROM obj_prop_records WHERE obj_code = @cObjCode AND prop_code = @cPropCode AND uid = ifnull(@nUser, -1)
+  AND record IN (SELECT record FROM #TMP_DEL_LINKS);
+INSERT INTO obj_prop_records (obj_code, prop_code, uid, record)
+SELECT @cObjCode, @cPropCode, ifnull(@nUser, -1), record FROM #TMP_INS_LINKS WHERE record IS NOT NULL
+GO
+
+-- Contract passport (issue 10, Form_ContractPassport.aspx): GZW_CONTRACT_INFO_FULL answers one row
+-- of the contract @Link: its card, stage dates, budget-commitment data; KBK and product lists are
+-- lines separated by line feeds.
+CREATE TABLE gzw_contract_info (link int PRIMARY KEY, TODAY varchar(10) NULL, PREDMET nvarchar(255) NULL,
+  NUMBER nvarchar(50) NULL, GRBS nvarchar(255) NULL, POST_NAME nvarchar(255) NULL, POST_INN varchar(12) NULL,
+  RAZMESH nvarchar(255) NULL, FINANS nvarchar(255) NULL, DATE_RAZM datetime NULL, ZAKAZ_NAME nvarchar(255) NULL,
+  ZAKAZ_INN varchar(12) NULL, pzz_num nvarchar(50) NULL, CENA decimal(18,2) NULL,
+  kbk_code nvarchar(1000) NULL, kbk_name nvarchar(1000) NULL, kbk_sum nvarchar(1000) NULL,
+  d_to_cord datetime NULL, d_ret_cord datetime NULL, d_ok_cord datetime NULL, d_to_otv datetime NULL,
+  d_ret_otv datetime NULL, d_ok_otv datetime NULL, d_to_see datetime NULL, d_ret_see datetime NULL,
+  d_ok_see datetime NULL, d_to_fin datetime NULL, d_ret_fin datetime NULL, d_ok_fin datetime NULL,
+  d_to_zad datetime NULL, d_ret_zad datetime NULL, d_ok_zad datetime NULL, d_otrabot datetime NULL,
+  zbp_d_form datetime NULL, zbp_d_grbs datetime NULL, zbp_d_min datetime NULL, zbp_d_vkl datetime NULL,
+  zbp_s_grbs decimal(18,2) NULL, zbp_s_min decimal(18,2) NULL, zbp_sum decimal(18,2) NULL,
+  prod_inc nvarchar(1000) NULL, prod_name nvarchar(1000) NULL, prod_izm nvarchar(1000) NULL, prod_count nvarchar(1000) NULL);
+INSERT INTO gzw_contract_info (link, TODAY, PREDMET, NUMBER, GRBS, POST_NAME, POST_INN, RAZMESH, FINANS, DATE_RAZM,
+  ZAKAZ_NAME, ZAKAZ_INN, pzz_num, CENA, kbk_code, kbk_name, kbk_sum, d_to_cord, d_ok_cord, d_ok_see, d_ok_zad, d_otrabot,
+  zbp_d_form, zbp_s_grbs, zbp_s_min, zbp_sum, prod_inc, prod_name, prod_izm, prod_count)
+VALUES (401, '13.12.2026', 'Поставка учебников', 'К-17/2026', 'Управление образования', 'ООО "Поставщик"', '7701000001',
+  'Открытый аукцион', 'Бюджет района', '2026-03-02 00:00:00', 'Школа № 1', '7702000001', '12', 150000.00,
+  '07020000000', 'Общее образование', '150000.00', '2026-03-10 00:00:00', '2026-03-12 00:00:00', '2026-03-15 00:00:00',
+  '2026-03-20 00:00:00', '2026-06-30 00:00:00', '2026-03-21 00:00:00', 120000.00, 150000.00, 150000.00,
+  '1', 'Учебник', 'шт', '300.0000');
+GO
+
+CREATE PROCEDURE GZW_CONTRACT_INFO_FULL @Link int AS
+SELECT * FROM gzw_contract_info WHERE link = @Link
+GO
+
+-- The operator's status change of supplier @nLink ('1' problem, '2' registration on, '3' stopped:
+-- UserAdministration.SetOpUserProblem, StartOpUserRegister, StopOpUserRegister).
+CREATE PROCEDURE GZW_OP_USER_ADD @cStatus char(1), @nLink int AS
+UPDATE gzw_users SET status = @cStatus WHERE link = @nLink
+GO
+
+-- Property values of objects (dbo.get_val(object, property, mode)): registration without EDS keys
+-- (NASTR_REG_IS_ECP '0', read by UserRegister.IsECP and FormLoginAdd.IsECP).
+GO
+
+-- FormMapInpayments.2 (SelectOtrasl, issue 7): the branches of the economy that the inpayments
+-- chart of FormMapInpayments is drawn for (its "otrasl" parameter: ids joined by ';').
+CREATE TABLE IF NOT EXISTS otrasl (id int PRIMARY KEY, name nvarchar(254));
+INSERT INTO otrasl VALUES (1, 'Сельское хозяйство');
+INSERT INTO otrasl VALUES (2, 'Обрабатывающие производства');
+INSERT INTO otrasl VALUES (3, 'Строительство');
+GO
+
+-- FormSmartExport (issue 7): export of documents by an exchange protocol (web_eod_export): the
+-- files written (filename, text), then the protocol (xmlheader = its title) of the documents whose
+-- links were passed in @cLinks (comma separated).
+CREATE TABLE IF NOT EXISTS eod_export_docs (obj_code varchar(100), link int, number varchar(50), summa decimal(18,2));
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 11, '101', 1500.00);
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 12, '102', 250.50);
+INSERT INTO eod_export_docs VALUES ('DOCUMENTS_PP', 13, '103', 99.00);
+GO
+
+CREATE PROCEDURE web_eod_export @cObjCode varchar(100), @cProtocolCode varchar(100), @cLinks varchar(4000), @cComment nvarchar(254) = NULL, @cTarget varchar(254) = NULL AS
+SELECT @cProtocolCode || '.txt' AS filename, group_concat(number || ';' || summa, char(13) || char(10)) AS text
+FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 HAVING count(*) > 0
+SELECT 'Протокол выгрузки (' || @cComment || ')' AS xmlheader, number AS "Номер", 'выгружен' AS "Результат"
+FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 ORDER BY link
+GO
+
+-- FormReportGroup (issue 7): the grouping fields of a user's report (object_var_tree: link_up =
+-- the grouping's link, record = the field's object_var, checked 1 = grouped by, orders = place).
+CREATE TABLE IF NOT EXISTS object_var_tree (link INTEGER PRIMARY KEY, link_up int, record int, name nvarchar(254), checked int, orders int);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3001, 'Счёт', 1, 1);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3002, 'КБК', 0, 2);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3003, 'Получатель', 1, 3);
+GO
+
+-- FormAdditionRekv (issue 7): the extra attributes (дополнительные реквизиты) that documents may
+-- carry. web_get_extra_attr_schema answers the object's properties, its aliases and, third, the
+-- rows of its fields: FIELD_DATA (column of the document data), TITLE, ASPTYPE, CONTROL_DICT_METHOD.
+CREATE TABLE extra_attr_fields (obj_code varchar(100) NOT NULL, field_data varchar(100) NOT NULL, title nvarchar(255) NOT NULL, asptype varchar(50) NOT NULL, control_dict_method nvarchar(1000) NULL);
+INSERT INTO extra_attr_fields VALUES ('documents_extra_attr_edit', 'NOTE_EXTRA', 'Примечание к документу', 'textbox', NULL);
+INSERT INTO extra_attr_fields VALUES ('documents_extra_attr_edit', 'CONTRACT_NUM', 'Номер договора', 'textbox', NULL);
+GO
+
+CREATE PROCEDURE web_get_extra_attr_schema @cObjCode varchar(100) AS
+SELECT @cObjCode AS OBJ_CODE;
+SELECT @cObjCode AS OBJ_CODE, 'EXTRA' AS ALIAS;
+SELECT field_data AS FIELD_DATA, title AS TITLE, asptype AS ASPTYPE, control_dict_method AS CONTROL_DICT_METHOD FROM extra_attr_fields WHERE obj_code = @cObjCode
+GO
+
+-- FormDocRelation (issue 7): the document objects that dbo.obj_id looks up. obj_id reads s_objects
+-- (issue 9's table) in this stand-in, and print_objects where the seed gives obj_id as a function
+-- over it (issue 11): the rows go into both, each made here if no block before made it.
+CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
+INSERT INTO s_objects VALUES (700101, 'DOC_PAY_ORDER');
+INSERT INTO s_objects VALUES (700102, 'DOC_CASH_ORDER');
+INSERT INTO s_objects VALUES (700103, 'DOCUMENTS_SYS_EVENTS');
+CREATE TABLE IF NOT EXISTS print_objects (link int PRIMARY KEY, code varchar(100) NOT NULL COLLATE NOCASE);
+INSERT INTO print_objects VALUES (700101, 'DOC_PAY_ORDER');
+INSERT INTO print_objects VALUES (700102, 'DOC_CASH_ORDER');
+INSERT INTO print_objects VALUES (700103, 'DOCUMENTS_SYS_EVENTS');
+GO
+
+-- The documents related to a document (web_get_doc_relation): the tree of the document itself
+-- (LINK_SELF NULL) and those made from it; LINK_SELF points at the parent's SORT.
+CREATE TABLE doc_relation (doc_link int NOT NULL, sort int NOT NULL, link_self int NULL, name nvarchar(255) NOT NULL, code varchar(100) NOT NULL, link int NOT NULL, image_id varchar(20) NULL, deleted int NULL);
+INSERT INTO doc_relation VALUES (101, 1, NULL, 'Заявка на кассовый расход № 3 от 10.01.2025', 'DOC_CASH_ORDER', 101, '12', NULL);
+INSERT INTO doc_relation VALUES (101, 2, 1, 'Платежное поручение № 15 от 11.01.2025', 'DOC_PAY_ORDER', 205, '14', NULL);
+INSERT INTO doc_relation VALUES (101, 3, 2, 'Выписка № 2 от 12.01.2025', 'DOC_PAY_ORDER', 310, '14', 1);
+GO
+
+CREATE PROCEDURE web_get_doc_relation @nLink int, @cObjCode varchar(100) AS
+SELECT sort AS SORT, link_self AS LINK_SELF, name AS NAME, code AS CODE, link AS LINK, image_id AS IMAGE_ID, deleted AS DELETED
+FROM doc_relation WHERE doc_link = @nLink ORDER BY sort
+GO
+
+-- The structure of a document (DOC @cLink): its header and its lines, a table each.
+CREATE TABLE doc_struct_head (link int PRIMARY KEY, num varchar(20) NOT NULL, doc_date varchar(10) NOT NULL, summa money NOT NULL);
+INSERT INTO doc_struct_head VALUES (101, '3', '10.01.2025', 1500.00);
+CREATE TABLE doc_struct_lines (link_up int NOT NULL, kbk varchar(30) NOT NULL, summa money NOT NULL);
+INSERT INTO doc_struct_lines VALUES (101, '0102.9900.111', 1000.00);
+INSERT INTO doc_struct_lines VALUES (101, '0102.9900.112', 500.00);
+GO
+
+CREATE PROCEDURE DOC @cLink int AS
+SELECT num AS NUM, doc_date AS DOC_DATE, summa AS SUMMA FROM doc_struct_head WHERE link = @cLink;
+SELECT kbk AS KBK, summa AS SUMMA FROM doc_struct_lines WHERE link_up = @cLink
+GO
+
+-- The system journal of a document (events_get_info_doc): who did what to it, and when.
+CREATE TABLE doc_events (link_doc int NOT NULL, obj int NOT NULL, event_date varchar(20) NOT NULL, user_name nvarchar(128) NOT NULL, event_name nvarchar(255) NOT NULL);
+INSERT INTO doc_events VALUES (101, 700102, '10.01.2025 09:15', 'budget', 'Создание');
+INSERT INTO doc_events VALUES (101, 700102, '10.01.2025 11:40', 'admin', 'Утверждение');
+GO
+
+CREATE PROCEDURE events_get_info_doc @nLinkDoc int, @nObj int AS
+SELECT event_date AS DATE_EVENT, user_name AS USER_NAME, event_name AS EVENT FROM doc_events WHERE link_doc = @nLinkDoc AND obj = @nObj ORDER BY event_date
+GO
+
+-- FormEdit (issue 7): the edit form of a document, here the news item of BLOCK_NEWS (EDIT as in the
+-- block of FormInfoPortalDetailNew, and taking the @cMode that DocumentAdapter sends), with the schema procedures as in the block of A_FormECPinfo
+-- (issue 8): tables made only where no block before made them, the procedures the same text.
+CREATE TABLE IF NOT EXISTS block_news (LINK int PRIMARY KEY, MSG nvarchar(254), FULLMSG ntext);
+INSERT OR IGNORE INTO block_news VALUES (1, 'Обновление', 'Сервер обновлён до версии 13.1.');
+CREATE TABLE IF NOT EXISTS web_doc_fields (doc_code varchar(100) NOT NULL, CLASS_NAME varchar(50), OBJ_CODE varchar(100), FIELD_ALIAS varchar(100),
+  FIELD_KEY varchar(100), FIELD_DATA varchar(100), TITLE nvarchar(200), ASPTYPE varchar(50), VISIBLE varchar(1));
+INSERT INTO web_doc_fields VALUES ('BLOCK_NEWS', 'TextBox', 'BLOCK_NEWS', '1', 'LINK', 'FULLMSG', 'Текст новости', 'textbox', '3');
+CREATE TABLE IF NOT EXISTS web_doc_settings (obj_code varchar(100) NOT NULL, prop_code varchar(100) NOT NULL, value nvarchar(4000));
+INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'TITLE', 'Новость');
+INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_TABLE_NAME', 'block_news');
+INSERT INTO web_doc_settings VALUES ('BLOCK_NEWS', 'SQL_EDIT', 'EDIT');
+GO
+
+CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL AS
+SELECT LINK, FULLMSG FROM block_news WHERE @ObjCode = 'BLOCK_NEWS' AND LINK = @Link
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
+SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
+GO
+
+-- The settings answer, second, the aliases of the object's tables (ObjectAliases): one row a table.
+CREATE TABLE web_doc_aliases (obj_code varchar(100) NOT NULL, calias varchar(100) NOT NULL, orders int NOT NULL, nosynk int, key_field varchar(100), tab_name varchar(100), link_table varchar(100));
+INSERT INTO web_doc_aliases VALUES ('BLOCK_NEWS', 'NEWS', 1, 0, 'LINK', 'block_news', NULL);
+GO
+
+CREATE PROCEDURE WEB_GET_DOC_SETTINGS @cObjCode varchar(200) AS
+SELECT prop_code, value FROM web_doc_settings WHERE obj_code = @cObjCode;
+SELECT calias, orders, nosynk, key_field, tab_name, link_table FROM web_doc_aliases WHERE obj_code = @cObjCode ORDER BY orders
+GO
+
+-- The toolbar of the form (as in the block of GetListPages, issue 8).
+CREATE TABLE IF NOT EXISTS web_toolbar_buttons (obj_code varchar(100) NOT NULL, ord int NOT NULL, code varchar(100) NOT NULL, parent_code varchar(100),
+  name nvarchar(200) NOT NULL, image varchar(100), plugin varchar(200), style varchar(50), access int, gate_code varchar(100));
+INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 1, 'button_save', '', 'Сохранить', 'save', 'SaveDocument()', 'Button', 2, '');
+INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 2, 'button_close', '', 'Закрыть', 'close', 'CloseDocument()', 'Button', 0, '');
+GO
+
+CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
+SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
+SELECT 65535 AS access_mask
+GO
+
+-- FormEdit (issue 7): the user's settings that the form's dates read (get_val_1 and its table as in
+-- the block of Go.aspx, issue 8; the table made only where no block before made it).
+CREATE TABLE IF NOT EXISTS obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
+  value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
+GO
+
+CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+SELECT value FROM obj_prop_values WHERE obj = @obj COLLATE NOCASE AND prop = @prop COLLATE NOCASE
+  AND user_id IN (ifnull(@userId, 0), -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+-- FormEdit (issue 7), mode copytodraft: the draft object of a document's table (WEB_GET_DRAFT_CODE).
+CREATE TABLE web_draft_codes (obj_code varchar(100) NOT NULL, draft_code varchar(100) NOT NULL);
+INSERT INTO web_draft_codes VALUES ('BLOCK_NEWS', 'BLOCK_NEWS_DRAFT');
+GO
+
+CREATE PROCEDURE WEB_GET_DRAFT_CODE @cObjCode varchar(100) AS
+SELECT draft_code FROM web_draft_codes WHERE obj_code = @cObjCode
+GO
+
+-- FormDocRelationSysJournal (issue 7): the system journal of a document. Its records come from the
+-- method that the property SELECT_RECORDS_METHOD_SQL of DOCUMENTS_SYS_EVENTS names (dbo.get_val),
+-- called "<method> 9, '<link>', Null, <obj_id of the document's code>"; its columns' titles and
+-- visibility (VISIBLE & 2) from the schema of DOCUMENTS_SYS_EVENTS. dbo.get_val reads the settings
+-- of obj_prop_values.
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_SYS_EVENTS', 'SELECT_RECORDS_METHOD_SQL', -1, 'web_sys_events_records');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'DATE_EVENT', 'Дата события', 'textbox', '3');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'USER_NAME', 'Пользователь', 'textbox', '3');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'EVENT', 'Событие', 'textbox', '3');
+INSERT INTO web_doc_fields VALUES ('DOCUMENTS_SYS_EVENTS', 'TextBox', 'DOCUMENTS_SYS_EVENTS', '1', 'LINK', 'LINK_DOC', 'Документ', 'textbox', '1');
+GO
+
+CREATE PROCEDURE web_sys_events_records @nMode int, @cLink varchar(20), @cFilter varchar(1000) = NULL, @nObj int = NULL AS
+SELECT link_doc AS LINK_DOC, event_date AS DATE_EVENT, user_name AS USER_NAME, event_name AS EVENT FROM doc_events
+WHERE link_doc = @cLink AND obj = @nObj ORDER BY event_date
+GO
+
+-- pda.ControlPanel (issue 8): the navigator's nodes (gate) and their tree (t_gate): the report
+-- groups under 'АРМ руководителя PDA' are its children without an object.
+CREATE TABLE gate (link int PRIMARY KEY, name nvarchar(255) NOT NULL, object nvarchar(128) NULL);
+INSERT INTO gate VALUES (100, 'АРМ руководителя PDA', NULL);
+INSERT INTO gate VALUES (101, 'Исполнение бюджета', NULL);
+INSERT INTO gate VALUES (102, 'Остатки на счетах', NULL);
+INSERT INTO gate VALUES (103, 'Справка', 'HELP');
+CREATE TABLE t_gate (parent_id int NOT NULL, child_id int NOT NULL);
+INSERT INTO t_gate VALUES (100, 101);
+INSERT INTO t_gate VALUES (100, 102);
+INSERT INTO t_gate VALUES (100, 103);
+GO
+
+-- pda.ControlPanel: the daily figures of the account (document 0512884), one row a date.
+CREATE TABLE d0512884 (link int PRIMARY KEY, date datetime NOT NULL, cbaccount varchar(20) NOT NULL,
+  baccount int NOT NULL, bcorr int NOT NULL, s_f_in1 money, s_f_out1 money, s_inctgt1 money,
+  s_incoth1 money, s_exp1 money, s_incu1 money, s_ofr1 money, s_in1 money, s_inc1 money,
+  s_a_exp1 money, s_a_exp money, s_out1 money);
+INSERT INTO d0512884 VALUES (1, '2026-01-12 00:00:00', '40201810000000000001', 7, 0, 1000000000, 1100000000,
+  200000000, 50000000, 150000000, 0, 0, 1000000000, 250000000, 150000000, 150000000, 1100000000);
+INSERT INTO d0512884 VALUES (2, '2026-01-13 00:00:00', '40201810000000000001', 7, 0, 1100000000, 1050000000,
+  150000000, 50000000, 250000000, 0, 0, 1100000000, 200000000, 250000000, 250000000, 1050000000);
+GO
+
+-- The figures: @nMode 0 the rows of the period (the stand-in does not apply @cWhere_Add, a dynamic
+-- where clause), @nMode 1 the row @nLink.
+CREATE PROCEDURE D0512884_SELECT @nMode int = 0, @nLink int = 0, @cWhere_Add varchar(2000) = NULL AS
+SELECT * FROM d0512884 WHERE @nMode = 0 OR link = @nLink
+GO
+
+-- Settings of objects (issue 8, pda.ControlPanel and the UserSettings pages): the value of a
+-- property of an object for a user (user_id the uid of sysusers, -1 the common value; a call with
+-- user 0 means the signed-in user), read by get_val_1, written by set_val and g_adm_change_property
+-- (a NULL value resets it); the table is made by the block of Go.aspx.
+INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', -1, '20260113');
+INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', -1, '20260101');
+INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_END_DATE', 'DATE_VALUE', -1, '20261231');
+INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_RASH_CHANGE_DATE', 'BIT_VALUE', -1, '0');
+INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_SHOW_DOC_SPISOK', 'CASE_VALUE', -1,
+  '1#Текущий месяц#Неделя#Произвольный период#Без ограничения#Текущий квартал#Текущий год');
+INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_LIST_RECORDS_COUNT', 'INT_VALUE', -1, '500');
+INSERT OR REPLACE INTO obj_prop_values VALUES ('NASTR_SERVER_REPORT_MODE', 'CASE_VALUE', -1, '2#HTML#Excel');
+GO
+
+CREATE PROCEDURE get_val_1 @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop
+  AND user_id IN (CASE WHEN ifnull(@userId, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @userId END, -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+CREATE PROCEDURE set_val @obj varchar(100), @prop varchar(100), @userId int = 0, @value nvarchar(4000) = NULL AS
+DECLARE @nUser int = CASE WHEN ifnull(@userId, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @userId END;
+DELETE FROM obj_prop_values WHERE obj = @obj AND prop = @prop AND user_id = @nUser;
+INSERT INTO obj_prop_values SELECT @obj, @prop, @nUser, @value WHERE @value IS NOT NULL
+GO
+
+CREATE PROCEDURE g_adm_change_property @obj varchar(100), @prop varchar(100), @value nvarchar(4000) = NULL, @userId int = 0 AS
+EXEC set_val @obj, @prop, @userId, @value
+GO
+
+-- The functions dbo.get_val(obj, prop, user) and dbo.get_val_rec_user(obj, prop, user): the same
+-- value (user NULL = the common value); the stand-in runs a procedure in place of a function.
+CREATE PROCEDURE get_val @obj varchar(100), @prop varchar(100), @userId int = NULL AS
+SELECT value FROM obj_prop_values WHERE obj = @obj AND prop = @prop
+  AND user_id IN (CASE WHEN @userId = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE ifnull(@userId, -1) END, -1)
+ORDER BY user_id DESC LIMIT 1
+GO
+
+CREATE PROCEDURE get_val_rec_user @obj varchar(100), @prop varchar(100), @userId int = 0 AS
+EXEC get_val_1 @obj, @prop, @userId
+GO
+
+-- UserSettingsRekvizit (issue 8): the users' own details (full name, post, phone), read by
+-- admin_users_groups 'get_users_fio' (@nUserId 0 = the signed-in login, SUSER_SNAME()) and
+-- written by admin_edit_user.
+CREATE TABLE users_fio (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, fio nvarchar(250) NULL,
+  post nvarchar(250) NULL, phone nvarchar(50) NULL);
+INSERT INTO users_fio VALUES ('budget', 'Иванова Мария Петровна', 'Главный бухгалтер', '22-33-44');
+INSERT INTO users_fio VALUES ('admin', 'Петров Сергей Иванович', 'Администратор', '22-33-45');
+GO
+
+CREATE PROCEDURE admin_users_groups @cMode varchar(50), @nUserId int = 0 AS
+SELECT fio AS FIO, post AS POST, phone AS PHONE FROM users_fio
+WHERE @cMode = 'get_users_fio'
+  AND login = (CASE WHEN ifnull(@nUserId, 0) = 0 THEN SUSER_SNAME() ELSE (SELECT name FROM sysusers WHERE uid = @nUserId) END)
+GO
+
+CREATE PROCEDURE admin_edit_user @cLoginName nvarchar(128), @Who int = 0, @Fio nvarchar(250) = NULL,
+  @Post nvarchar(250) = NULL, @Phone nvarchar(50) = NULL AS
+DELETE FROM users_fio WHERE login = @cLoginName;
+INSERT INTO users_fio VALUES (@cLoginName, @Fio, @Post, @Phone)
+GO
+
+-- pda.ControlPanel1 (issue 8): the daily figures of the budget (document 0531775), one row a date,
+-- listed by LIST and read one by one by EDIT (the documents of other objects are not kept here).
+CREATE TABLE d0531775 (link int PRIMARY KEY, date datetime NOT NULL, baccount int NOT NULL, bcorr int NOT NULL,
+  G_F_IN1 money, G_M_IN1 money, G_INC1 money, G_S_INC1 money, G_EXP1 money, G_S_EXP1 money,
+  G_S_LIM1 money, G_O_LIM1 money, G_F_OUT1 money, G_M_OUT1 money);
+INSERT INTO d0531775 VALUES (11, '2026-01-12 00:00:00', 7, 0, 2000000000, 1500000000, 300000000, 100000000,
+  200000000, 50000000, 400000000, 100000000, 2100000000, 1600000000);
+INSERT INTO d0531775 VALUES (12, '2026-01-13 00:00:00', 7, 0, 2100000000, 1600000000, 250000000, 100000000,
+  350000000, 75000000, 400000000, 90000000, 2000000000, 1550000000);
+GO
+
+CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL AS
+SELECT * FROM d0531775 WHERE @cObjCode = 'DOCUMENTS_0531775'
+GO
+
+CREATE PROCEDURE EDIT @Link int, @ObjCode varchar(100) AS
+SELECT * FROM d0531775 WHERE @ObjCode = 'DOCUMENTS_0531775' AND link = @Link
+GO
+
+-- Widgeteauction (issue 8): the auctions widget: the title, then the auctions counted by state.
+CREATE TABLE gzw_auction_counts (state nvarchar(100) NOT NULL, cnt int NOT NULL);
+INSERT INTO gzw_auction_counts VALUES ('Объявлено', 4);
+INSERT INTO gzw_auction_counts VALUES ('Завершено', 9);
+GO
+
+CREATE PROCEDURE GZW_GET_AUCTION_COUNT_WIDGET AS
+SELECT 'Электронные аукционы' AS TITLE;
+SELECT state AS STATE, cnt AS CNT FROM gzw_auction_counts ORDER BY cnt
+GO
+
+-- UserSettings (issue 8): the correspondent of the signed-in user (dbo.corr_user_data(), a function).
+CREATE TABLE user_corr (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, corr int NOT NULL);
+INSERT INTO user_corr VALUES ('budget', 25);
+GO
+
+CREATE PROCEDURE corr_user_data AS
+SELECT corr AS CORR FROM user_corr WHERE login = SUSER_SNAME()
+GO
+
+-- widget_chart3 (issue 8): the widgets of the portal (wi_show): the widget's title, then its points.
+CREATE TABLE wi_widgets (code varchar(50) PRIMARY KEY, title nvarchar(250) NOT NULL);
+INSERT INTO wi_widgets VALUES ('WI_EXEC', 'Исполнение по месяцам');
+CREATE TABLE wi_widget_points (code varchar(50) NOT NULL, ord int NOT NULL, name nvarchar(100) NOT NULL, value money NOT NULL);
+INSERT INTO wi_widget_points VALUES ('WI_EXEC', 1, 'Январь', 1250.5);
+INSERT INTO wi_widget_points VALUES ('WI_EXEC', 2, 'Февраль', 980);
+GO
+
+CREATE PROCEDURE wi_show @Code varchar(50), @Link varchar(50) = NULL AS
+SELECT title AS TITLE FROM wi_widgets WHERE code = @Code;
+SELECT name AS NAME, value AS VALUE FROM wi_widget_points WHERE code = @Code ORDER BY ord
+GO
+
+
 -- FormSelectedReports (fSvodReports, issue 9): the names of the objects, and the sums a summary
 -- report of a document class adds up (get_sumnumstr: '' = the report is not supported).
 ALTER TABLE s_objects ADD COLUMN name nvarchar(255);
@@ -484,19 +1123,6 @@ GO
 
 CREATE PROCEDURE get_sumnumstr @cObject varchar(20) AS
 SELECT ifnull((SELECT sumnumstr FROM svod_sumnumstr WHERE object = @cObject), '')
-GO
-
--- Settings that UserSqlDates reads on pda.AccState, pda.ReportsList and report.aspx (issue 9):
--- the calculation date and the period, common values.
-INSERT OR IGNORE INTO obj_prop_values VALUES ('NASTR_RASH_DATE', 'DATE_VALUE', -1, '20261201');
-INSERT OR IGNORE INTO obj_prop_values VALUES ('NASTR_BEGIN_DATE', 'DATE_VALUE', -1, '20260101');
-INSERT OR IGNORE INTO obj_prop_values VALUES ('NASTR_END_DATE', 'DATE_VALUE', -1, '20261231');
-GO
-
--- dbo.obj_id over both object tables: s_objects (report.aspx, issue 9) and print_objects (the
--- printing pages); the same object code stands in one of them.
-CREATE FUNCTION OBJ_ID @code varchar(100) AS
-SELECT link FROM (SELECT link FROM s_objects WHERE code = @code UNION ALL SELECT link FROM print_objects WHERE code = @code) LIMIT 1
 GO
 
 -- FormContractGrid, FormDemandFailureGrid, FormQualityDemandGrid (issue 9): nested grids of a
@@ -510,8 +1136,7 @@ INSERT INTO Credit_Doc VALUES (502);
 CREATE TABLE Object_Credit (link_up int NOT NULL, object_dict int NOT NULL, req int NOT NULL);
 INSERT INTO Object_Credit VALUES (501, 30, 7);
 INSERT INTO Object_Credit VALUES (502, 30, 8);
-CREATE TABLE obj_prop_records (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL, record int NOT NULL);
-INSERT INTO obj_prop_records VALUES ('DICTIONARY_ANALITIC', 'NASTR_ANALITIC_READONLY', -1, 7);
+INSERT INTO obj_prop_records (obj_code, prop_code, uid, record) VALUES ('DICTIONARY_ANALITIC', 'NASTR_ANALITIC_READONLY', -1, 7);
 CREATE TABLE gzw_contract_months (link INTEGER PRIMARY KEY, link_up int NOT NULL, year int NOT NULL, num int NOT NULL, month varchar(20) NOT NULL, summa money, comment varchar(1024));
 INSERT INTO gzw_contract_months VALUES (1, 502, 2026, 1, 'январь', 1000.5, 'аванс');
 INSERT INTO gzw_contract_months VALUES (2, 502, 2026, 2, 'февраль', 250, NULL);
@@ -529,9 +1154,10 @@ INSERT INTO s_note VALUES (1, 31, 'Числовой');
 INSERT INTO s_note VALUES (2, 31, 'Текстовый');
 GO
 
--- The records of a property of an object for a user (0 = the signed-in user's own, -1 = common).
+-- The records of a property of an object for a user (0 = the signed-in user's own, -1 = common),
+-- kept in obj_prop_records (issue 6's table).
 CREATE FUNCTION Get_Val_Rec_User @obj varchar(100), @prop varchar(100), @users int = 0 AS
-SELECT record FROM obj_prop_records WHERE obj = @obj AND prop = @prop AND user_id IN (ifnull(@users, 0), -1)
+SELECT record FROM obj_prop_records WHERE obj_code = @obj AND prop_code = @prop AND uid IN (ifnull(@users, 0), -1)
 GO
 
 CREATE PROCEDURE GZW_SELECT_CONTRACT_NESTED_GRID @nLink int = NULL, @nLink_up int, @nYear int AS
@@ -571,4 +1197,16 @@ INSERT INTO gzw_quality_demand (link_up, number, name) SELECT @nLink_up, number,
 DELETE FROM gzw_equivalence_param WHERE link_up = @nLink_up;
 INSERT INTO gzw_equivalence_param (link_up, number, name, type, value, izm) SELECT @nLink_up, number, name, type, value, izm FROM #grid2;
 SET @nRes = 0
+GO
+
+-- LIST over both blocks that define it: the documents of list_documents (pda.AccStateList, issue 9)
+-- and the d0531775 documents (the control panel's diagram, issue 8); the columns of the other
+-- block's rows are NULL.
+CREATE PROCEDURE LIST @cObjCode varchar(100), @RID uniqueidentifier = NULL, @cDocCode varchar(100) = NULL AS
+SELECT link, name, NULL AS date, NULL AS baccount, NULL AS bcorr, NULL AS G_F_IN1, NULL AS G_M_IN1, NULL AS G_INC1,
+  NULL AS G_S_INC1, NULL AS G_EXP1, NULL AS G_S_EXP1, NULL AS G_S_LIM1, NULL AS G_O_LIM1, NULL AS G_F_OUT1, NULL AS G_M_OUT1
+FROM list_documents WHERE obj_code = @cObjCode
+UNION ALL
+SELECT link, NULL, date, baccount, bcorr, G_F_IN1, G_M_IN1, G_INC1, G_S_INC1, G_EXP1, G_S_EXP1, G_S_LIM1, G_O_LIM1, G_F_OUT1, G_M_OUT1
+FROM d0531775 WHERE @cObjCode = 'DOCUMENTS_0531775'
 GO

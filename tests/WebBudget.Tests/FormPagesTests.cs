@@ -67,11 +67,47 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void PrimaryDocumentsWithoutAnUploadServiceShowsTheMissingAddress()
+        public void PrimaryDocumentsFetchesTheFileFromTheUploadServiceAndSendsIt()
         {
             site.SignIn();
-            var html = site.GetText("FormPrimaryDocuments.aspx?paths=612f7363616e5f312e706e67");
-            Assert.Contains("Не задан адрес сервиса", html);
+            // paths: "budget/scan.txt" as the page's client script encodes it
+            var answer = site.Get("FormPrimaryDocuments.aspx?paths=6275646765742f7363616e2e747874");
+            Assert.Contains("/UPLOADS_GATE/FROM_SERVICE/", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("Скан платёжного поручения № 17", answer.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void SelectOtraslListsTheBranchesToChooseWithoutTheirIds()
+        {
+            site.SignIn();
+            var html = site.GetText("FormMapInpayments.2.aspx");
+            Assert.Contains("<th>Выбрать</th><th>Наименование</th>", html);
+            Assert.Contains("<td>0</td><td>Строительство</td>", html);
+        }
+
+        [Fact]
+        public void ReportGroupSavesTheChosenFieldsInTheirNewOrder()
+        {
+            site.SignIn();
+            Assert.Equal("{\"value\":null}", site.Ajax("WebBudget.FormReportGroup", "SaveGroup", "{\"values\":\"Получатель:1|Счёт:0|\",\"link\":\"2001\"}"));
+            var log = site.Log("database.log");
+            Assert.Contains("update object_var_tree set checked=1,orders=1 where name='Получатель' and link_up=2001", log);
+            Assert.Contains("update object_var_tree set checked=0,orders=2 where name='Счёт' and link_up=2001", log);
+        }
+
+        [Fact]
+        public void KbkPageIsNeverCached()
+        {
+            site.SignIn();
+            Assert.True(site.Get("FormKBK.aspx").Headers.CacheControl.NoCache);
+        }
+
+        [Fact]
+        public void PlanChartWithoutAMapOfTheSessionDrawsNoData()
+        {
+            site.SignIn();
+            var html = site.GetText("FormMapPlanChart.aspx?tip=0");
+            Assert.Matches("<table>\\s*</table>", html);
         }
     }
 }

@@ -36,6 +36,7 @@ namespace WebBudget.Tests
             site.NewSession();
             site.GetText("FormLoginAdd.aspx");
             Assert.Equal("{\"value\":\"Школа № 1{$}201{&}Школа № 2{$}202{&}\"}", site.Ajax(LoginAdd, "IsChange", "{\"link\":102}"));
+            Assert.Equal("{\"value\":false}", site.Ajax(LoginAdd, "IsECP", "{}"));
             var saved = site.Ajax(LoginAdd, "SaveDoc", "{\"lk\":201,\"login\":\"oper1\",\"pass\":\"p\",\"fio\":\"Иванов\",\"post\":\"\",\"phone\":\"\",\"email\":\"\"}");
             Assert.Matches("^\\{\"value\":\"\\d+\"\\}$", saved);
         }
@@ -60,6 +61,51 @@ namespace WebBudget.Tests
             card = site.GetText("UserLoginRegInfo.aspx?mode=1&lk=" + link);
             Assert.Contains("DelLogin(" + link + ");", card);
             Assert.DoesNotContain("AddLogin(", card);
+        }
+
+        [Fact]
+        public void RegisterPageShowsTheTitleOfItsSettingsAndRefusesALoadWithoutRef()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            Assert.Contains("Регистрация участника размещения заказа", site.GetText("UserRegister.aspx?ref=1"));
+            Assert.Contains("Некорректные параметры загрузки страницы.", site.GetText("UserRegister.aspx"));
+        }
+
+        [Fact]
+        public void RegistrationChecksTheLoginAmongSuppliersThenDatabaseUsers()
+        {
+            const string register = "LanvoNo.Procurement.UI.UserRegister";
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            Assert.Equal("{\"value\":false}", site.Ajax(register, "IsLoginValid", "{\"val\":\" postavshik \"}"));
+            Assert.Equal("{\"value\":false}", site.Ajax(register, "IsLoginValid", "{\"val\":\"budget\"}"));
+            Assert.Equal("{\"value\":true}", site.Ajax(register, "IsLoginValid", "{\"val\":\"free_login\"}"));
+            Assert.Equal("{\"value\":false}", site.Ajax(register, "IsInnValid", "{\"inn\":\"7701000001\",\"type\":\"1\"}"));
+        }
+
+        [Fact]
+        public void SupplierWithoutASignatureKeyIsDeleted()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            var saved = site.Ajax("LanvoNo.Procurement.UI.UserRegister", "SavePost",
+                "{\"mode\":0,\"login\":\"fizik\",\"pass\":\"s\",\"fio\":\"Сидоров\",\"inn\":\"\",\"phone\":\"\",\"fax\":\"\",\"email\":\"\",\"bankacc\":\"\",\"adr\":\"\"," +
+                "\"sname\":\"\",\"name\":\"\",\"orgPhone\":\"\",\"orgFax\":\"\",\"orgEmail\":\"\",\"orgINN\":\"\",\"orgKPP\":\"\",\"orgBossFIO\":\"\",\"orgBossPosition\":\"\"," +
+                "\"mailAdrStr\":\"\",\"contactFIO\":\"\",\"contactPosition\":\"\",\"contactPhone\":\"\",\"pravForm\":\"\",\"doverFIO\":\"\"}");
+            var link = Regex.Match(saved, "^\\{\"value\":\"(\\d+)\"\\}$").Groups[1].Value;
+            Assert.Equal("{\"value\":\"del\"}", site.Ajax(LoginAdd, "CheckUserSign", "{\"link\":\"" + link + "\"}"));
+            Assert.Contains("GZW_USER_DELETE @nLink = " + link, site.Log("database.log"));
+        }
+
+        [Fact]
+        public void ContractPassportShowsTheContractAndTheCommitmentDifference()
+        {
+            site.SignIn();
+            var html = site.GetText("Form_ContractPassport.aspx?link=K401");
+            Assert.Contains("<span id=\"ContractCustomer\">Школа № 1 ИНН:7702000001</span>", html);
+            Assert.Contains("<span id=\"d_ok_see\">15.03.2026</span>", html);
+            Assert.Contains("<span id=\"resultsum\">30000.00</span>", html);
         }
 
         [Fact]

@@ -26,8 +26,8 @@ namespace WebBudget.Tests
         {
             var html = site.GetText("pda.AccState.aspx?varn=101&v=11,x,31");
             Assert.Contains("Управление образования", html);
-            Assert.Contains("<td style=\"text-align:right\">1,500.50</td>", html);
-            Assert.Contains("<td style=\"text-align:right\">250.25</td>", html);
+            Assert.Contains("<td style=\"text-align:right\">1\u00a0500,50</td>", html);
+            Assert.Contains("<td style=\"text-align:right\">250,25</td>", html);
             Assert.DoesNotContain("Платёжное поручение 9", html);
             Assert.DoesNotContain("Отметка", html);
             Assert.Contains("<script>var varn=101;</script>", html);
@@ -53,13 +53,13 @@ namespace WebBudget.Tests
         [Fact]
         public void SumItemizationTotalsTheExecutedDocumentsAndMarksADifferentSum()
         {
-            var html = site.GetText("pda.SumItemization.aspx?date=2026-12-01&baccount=0&bcorr=0&part=1&row=1&cmp=1500.5");
+            var html = site.GetText("pda.SumItemization.aspx?date=2026-12-01&baccount=0&bcorr=0&part=1&row=1&cmp=1500%2C5");
             Assert.Contains("Сумма доходов за день (субсидии и субвенции).", html);
-            Assert.Contains(">1,500.50<", html);
-            Assert.DoesNotContain("999.00", html);
+            Assert.Contains(">1\u00a0500,50<", html);
+            Assert.DoesNotContain("999,00", html);
             Assert.DoesNotContain("Номер", html);
             html = site.GetText("pda.SumItemization.aspx?date=2026-12-01&baccount=0&bcorr=0&part=1&row=1&cmp=1");
-            Assert.Contains("<font color='red'>1,500.50</font>", html);
+            Assert.Contains("<font color='red'>1\u00a0500,50</font>", html);
         }
 
         [Fact]
@@ -111,7 +111,7 @@ namespace WebBudget.Tests
             var day = (new DateTime(2026, 12, 7) - new DateTime(2000, 1, 1)).Days.ToString();
             var answer = site.PostBack("pda_DateSelect.aspx?initial=2026-12-05&opener=temptest.aspx",
                 new Dictionary<string, string> { { "__EVENTTARGET", "Calendar1" }, { "__EVENTARGUMENT", day } });
-            Assert.Equal("?date=12/07/2026", answer.RequestMessage.RequestUri.Query);
+            Assert.Equal("?date=07.12.2026", answer.RequestMessage.RequestUri.Query);
         }
 
         [Fact]
@@ -128,6 +128,42 @@ namespace WebBudget.Tests
             var html = site.GetText("FormSelectedReports.aspx?corr=31&mode=1&beginP=20261101&endP=20261130&name=x&object=20");
             Assert.Contains("Сводный отчёт о поступлениях", html);
             Assert.Contains("Этот отчет не поддерживается в текущей версии", html);
+        }
+
+        [Fact]
+        public void ContractGridShowsTheMonthsAndClosesSavingForAReadOnlyAnalytic()
+        {
+            var html = site.GetText("FormContractGrid.aspx?link=0&link_up=502&year=2026");
+            Assert.Contains("'month':'январь','summa':1000.5000,'comment':'аванс'", html);
+            Assert.Contains("\"enabled\":true,\"tooltip\":\"Сохранить\"", html);
+            html = site.GetText("FormContractGrid.aspx?link=0&link_up=501&year=2026");
+            Assert.Contains("\"enabled\":false,\"tooltip\":\"Сохранить\"", html);
+        }
+
+        [Fact]
+        public void ContractGridSavesTheRowsInPlaceOfTheYearsMonths()
+        {
+            var rows = "[{\\\"_link\\\":\\\"0\\\",\\\"_num\\\":\\\"3\\\",\\\"month\\\":\\\"март\\\",\\\"summa\\\":\\\"10,5\\\"}]";
+            Assert.Equal("{\"value\":\"0^\"}", site.Ajax("FormContractGrid", "SaveDataToBase", "{\"data\":\"" + rows + "\",\"link_up\":503,\"link\":0,\"year\":2026}"));
+            Assert.Contains("{'total':1, 'rows':[{'_link':'3','_num':'3','month':'март','summa':10.5000,'comment':''} ]}", site.GetText("FormContractGrid.aspx?link=0&link_up=503&year=2026"));
+        }
+
+        [Fact]
+        public void DemandFailureGridOffersTheReasonsAndTellsAnEmptySave()
+        {
+            var html = site.GetText("FormDemandFailureGrid.aspx?link=0&link_up=502");
+            Assert.Contains("{'_link':'1','fail':'2','comment':'нет в плане закупок'}", html);
+            Assert.Contains("Нет средств", html);
+            Assert.Equal("{\"value\":\"0^Кликните, чтобы изменить данные^\"}", site.Ajax("FormDemandFailureGrid", "SaveDataToBase", "{\"data\":\"[]\",\"link_up\":504,\"link\":0}"));
+        }
+
+        [Fact]
+        public void QualityDemandGridShowsTheDemandsAndTheEquivalenceParameters()
+        {
+            var html = site.GetText("FormQualityDemandGrid.aspx?link=0&link_up=502");
+            Assert.Contains("{'_link':'1','number':'1','name':'ГОСТ 9142-90'}", html);
+            Assert.Contains("'name':'Плотность','type':'1','value':'1,2','izm':'0'", html);
+            Assert.Contains("Числовой", html);
         }
 
         [Fact]

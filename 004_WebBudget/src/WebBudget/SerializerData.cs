@@ -1,5 +1,6 @@
 using System.Data;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 
 namespace WebBudget
 {
@@ -33,6 +34,36 @@ namespace WebBudget
             DataSet data = new DataSet();
             data.ReadXml(stream, XmlReadMode.ReadSchema);
             return data;
+        }
+
+        private static string DataPath(string key)
+        {
+            string folder = Path.Combine(PathProvider.TempFolder, "SERIALIZED");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, PathProvider.ReplaceInvalidFileNameChars(key) + ".bin");
+        }
+
+        /// <summary>
+        /// Сохранить данные (которые нельзя сериализовать вместе с объектом) в файл временной
+        /// папки под ключом.
+        /// </summary>
+        public static void SerializeData(string key, object data)
+        {
+            using (FileStream fs = File.Create(DataPath(key)))
+            {
+                new BinaryFormatter().Serialize(fs, data);
+            }
+        }
+
+        /// <summary>
+        /// Прочитать данные, сохранённые под ключом
+        /// </summary>
+        public static object DeserializeData(string key)
+        {
+            using (FileStream fs = File.OpenRead(DataPath(key)))
+            {
+                return new BinaryFormatter().Deserialize(fs);
+            }
         }
     }
 }

@@ -168,6 +168,14 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Признак администратора настроек (@Adm процедуры admin_Obj_Prop_Value): 1 - администратор.
+        /// </summary>
+        public int UserNastrAdm
+        {
+            get { return Adm; }
+        }
+
+        /// <summary>
         /// Версия базы данных Бюджет-КС.
         /// </summary>
         public string DBVersion { get; private set; }
@@ -298,6 +306,14 @@ namespace WebBudget
         {
             int value;
             return int.TryParse(ConfigurationManager.AppSettings[name], out value) ? value : defaultValue;
+        }
+
+        /// <summary>
+        /// Папка временных файлов базы данных относительно корня сайта (для адресов файлов в ней).
+        /// </summary>
+        public static string TempFolderWithoutPath
+        {
+            get { return "TEMP/" + PathProvider.SubTempFolder; }
         }
     }
 }
