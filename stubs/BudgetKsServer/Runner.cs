@@ -102,6 +102,7 @@ class Runner
         string k1 = sig.Count > 1 ? sig[1].Up : "";
         switch (k0)
         {
+            case "SETUSER": // impersonation: the stand-in answers every user from the same data
             case "SET":
                 if (sig.Count > 2 && sig[1].IsVar && sig[2].Is("="))
                 {

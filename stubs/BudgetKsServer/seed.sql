@@ -822,3 +822,78 @@ INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (200
 INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3002, 'КБК', 0, 2);
 INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3003, 'Получатель', 1, 3);
 GO
+
+-- Navigator.aspx, A_Navigator.aspx (issue 8): the navigator's tree (procedure Navigator: the nodes
+-- under @nRel_id, NULL - the top level; one level a call), the main menu's toolbars, the user's
+-- correspondent and accounts (web_get_user_corr_data for a login, dbo.CORR_USER_DATA() for the
+-- signed-in user: the stand-in knows no signed-in user, so it answers all the rows), the unread
+-- messages (web_get_messages_info: type 1 when one of them is the administrator's), the groups of
+-- users (users_groups, user_name(uid)), the title of the project and the type and period of the
+-- limits of budget obligations (dbo.LBOType(), dbo.LBOPeriod()).
+CREATE TABLE navigator_tree (rel_id int PRIMARY KEY, rel_up int NULL, ord int NOT NULL, name nvarchar(254) NOT NULL,
+  is_fold int NOT NULL, image_n varchar(50), expand int NOT NULL, link varchar(50), node_type varchar(20), link_var varchar(20), obj_code varchar(100));
+INSERT INTO navigator_tree VALUES (1, NULL, 1, 'Документы', 1, 'FOLDER', 1, '100', 'F', '', '');
+INSERT INTO navigator_tree VALUES (2, NULL, 2, 'Справочники', 1, 'FOLDER', 0, '200', 'F', '', '');
+INSERT INTO navigator_tree VALUES (3, 1, 1, 'Платежные поручения', 0, 'DOC', 0, '101', 'D', '5', 'DOCUMENTS_PP');
+INSERT INTO navigator_tree VALUES (4, 1, 2, 'Заявка ''на расход''', 0, 'DOC', 0, '102', 'D', '', 'DOCUMENTS_ZR');
+GO
+
+CREATE PROCEDURE Navigator @nRel_id int = NULL, @nCut int = NULL, @nLevelRet int = NULL, @nCID int = NULL AS
+SELECT rel_id AS REL_ID, name AS NAME, is_fold AS IS_FOLD, image_n AS IMAGE_N, expand AS EXPAND, link AS LINK,
+  node_type AS NODE_TYPE, link_var AS LINK_VAR, obj_code AS OBJ_CODE
+FROM navigator_tree WHERE ifnull(rel_up, 0) = ifnull(@nRel_id, 0) ORDER BY ord
+GO
+
+INSERT INTO web_toolbar_buttons VALUES ('MAIN_MENU', 1, 'MM_DOCS', '', 'Документы', 'docs', 'ShowDocs()', 'Button', 0, '');
+INSERT INTO web_toolbar_buttons VALUES ('MAIN_MENU', 2, 'MM_EXIT', '', 'Выход', 'exit', 'LogOut()', 'Button', 0, '');
+INSERT INTO web_toolbar_buttons VALUES ('MAIN_MENU_WEB', 1, 'MMW_EXIT', '', 'Выход из комплекса', 'exit', 'LogOut()', 'Button', 0, '');
+GO
+
+-- dbo.CORR_USER_DATA() reads the view corr_user_data of FormUserInfo's block: made again here over
+-- the same rows with the login, the account (ACCOUNT) and the default account's mark (DEFAULT).
+CREATE TABLE corr_user_account_links (caccount varchar(20) PRIMARY KEY, account varchar(20), is_default int NOT NULL);
+INSERT INTO corr_user_account_links VALUES ('40204810000000000001', '3001001', 0);
+INSERT INTO corr_user_account_links VALUES ('40204810000000000002', '3001002', 1);
+DROP VIEW corr_user_data;
+CREATE VIEW corr_user_data AS SELECT a.caccount AS caccount, a.corr_n AS corr_n, a.ccorr AS ccorr, a.login AS login,
+  l.account AS ACCOUNT, ifnull(l.is_default, 0) AS [DEFAULT]
+FROM corr_user_accounts a LEFT JOIN corr_user_account_links l ON l.caccount = a.caccount;
+GO
+
+CREATE PROCEDURE web_get_user_corr_data @cUserName varchar(128), @bAllAccounts bit = 1 AS
+SELECT ACCOUNT, caccount AS CACCOUNT, ccorr AS CCORR, corr_n AS CORR_N, [DEFAULT] FROM corr_user_data
+WHERE login = @cUserName AND (@bAllAccounts = 1 OR [DEFAULT] = 1)
+GO
+
+CREATE TABLE web_messages (id int PRIMARY KEY, msg_type int NOT NULL, theme nvarchar(254), is_read int NOT NULL);
+INSERT INTO web_messages VALUES (1, 0, 'Обновление комплекса', 0);
+INSERT INTO web_messages VALUES (2, 1, 'Закрытие дня', 0);
+INSERT INTO web_messages VALUES (3, 0, 'Прочитанное', 1);
+GO
+
+CREATE PROCEDURE web_get_messages_info AS
+SELECT ifnull(max(msg_type), 0) AS msg_type, count(*) AS msg_count FROM web_messages WHERE is_read = 0
+GO
+
+CREATE TABLE users_groups (users int NOT NULL, groups int NOT NULL);
+INSERT INTO users_groups VALUES (6, 20);
+INSERT INTO users_groups VALUES (5, 20);
+GO
+
+CREATE FUNCTION user_name (@nUid int) AS
+SELECT name FROM sysusers WHERE uid = @nUid
+GO
+
+INSERT INTO obj_prop_values VALUES ('PROJECT', 'TITLE_WEB', -1, 'Бюджет-WEB');
+INSERT INTO obj_prop_values VALUES ('NASTR_PM_AGENT_INTERVAL', 'INT_VALUE', -1, '60');
+INSERT INTO obj_prop_values VALUES ('NASTR_LBO_TYPE', 'CASE_VALUE', -1, '1');
+INSERT INTO obj_prop_values VALUES ('NASTR_LBO_PERIOD', 'CASE_VALUE', -1, '2026');
+GO
+
+CREATE FUNCTION LBOType () AS
+SELECT value FROM obj_prop_values WHERE obj = 'NASTR_LBO_TYPE' AND prop = 'CASE_VALUE'
+GO
+
+CREATE FUNCTION LBOPeriod () AS
+SELECT value FROM obj_prop_values WHERE obj = 'NASTR_LBO_PERIOD' AND prop = 'CASE_VALUE'
+GO

@@ -8,6 +8,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using AjaxPro;
+using Allabex.Core.DomainObjects.Adapters;
 
 namespace WebBudget
 {
@@ -48,8 +49,8 @@ namespace WebBudget
 			Header.Title = string.Format("{0} ({1}) :: ({2})", hs, 
 				"12.02.0026", UserID.Current.Name);
 
-			ExtToolBar.MODE mode = (ExtToolBar.MODE)
-				(UserID.Current.MapEnabled ? (int)ExtToolBar.MODE.WITH_MAPS : (int)ExtToolBar.MODE.NO_MAPS);
+			BaseToolbarAdapter.Visible mode = (BaseToolbarAdapter.Visible)
+				(UserID.Current.MapEnabled ? (int)BaseToolbarAdapter.Visible.WITH_MAPS : (int)BaseToolbarAdapter.Visible.NO_MAPS);
 
 			ExtToolBar etb = new ExtToolBar("MAIN_MENU_WEB", mode);
 

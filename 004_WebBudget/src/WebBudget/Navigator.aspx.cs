@@ -1,4 +1,3 @@
-using Allabex.Cell;
 using Allabex.Core;
 using Allabex.Core.Data;
 using Allabex.Core.DomainObjects;
@@ -7,7 +6,6 @@ using Allabex.Core.DomainObjects.MessageManager;
 using Allabex.Core.DomainObjects.Nodes;
 using Allabex.Meta.DomainObjects;
 using Allabex.Meta.DomainObjects.Adapters;
-using Allabex.Meta.Report;
 using Allabex.Webservice.Lib;
 using Newtonsoft.Json;
 using System;
@@ -50,7 +48,7 @@ namespace WebBudget
             Header.Title = string.Format("{2} ({0}) :: ({1})", "13.1.1.6515", UserID.Current.Name, UserID.Current.ComplexName);
 
 			//устанавливаем тулбар
-			ExtToolBar extTB = new ExtToolBar("MAIN_MENU", ExtToolBar.Visible.Yes);
+			ExtToolBar extTB = new ExtToolBar("MAIN_MENU", BaseToolbarAdapter.Visible.Yes);
 
 			UserSqlDates usd = UserSqlDates.Instance;
 			ClientScript.RegisterArrayDeclaration("_dc", JsonConvert.SerializeObject(Request.QueryString["d"]));

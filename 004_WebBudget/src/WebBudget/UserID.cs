@@ -251,6 +251,14 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Название комплекса (настройка ComplexName).
+        /// </summary>
+        public string ComplexName
+        {
+            get { return ConfigurationManager.AppSettings["ComplexName"]; }
+        }
+
+        /// <summary>
         /// Проверять легальность входа пользователя (настройка DoCheckLegalUser); проверка
         /// выключается только значением "no".
         /// </summary>

@@ -22,9 +22,18 @@ namespace Allabex.Core.DomainObjects.Adapters
             View,
             VPARENT,
             /// <summary>
+            /// Главное меню с картой (АРМ руководителя) и без нее.
+            /// </summary>
+            WITH_MAPS,
+            NO_MAPS,
+            /// <summary>
             /// Панель списка документов.
             /// </summary>
-            dl = VPARENT
+            dl = VPARENT,
+            /// <summary>
+            /// Панель показывается (главное меню навигатора).
+            /// </summary>
+            Yes = View
         }
 
         /// <summary>

@@ -52,5 +52,17 @@ namespace Allabex.Core.DomainObjects.Adapters
             }
             return new MessageUpdateResult { Messages = messages };
         }
+
+        /// <summary>
+        /// Тип и количество непрочитанных сообщений пользователя (процедура web_get_messages_info:
+        /// msg_type, msg_count); нет строки - информационных сообщений нет.
+        /// </summary>
+        public MessageDBInfo GetDBInfo(CommandArguments arguments)
+        {
+            DataSet ds = ExecuteProcedure(arguments, "web_get_messages_info");
+            if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0) return new MessageDBInfo();
+            DataRow row = ds.Tables[0].Rows[0];
+            return new MessageDBInfo { Type = Convert.ToInt32(row["msg_type"]), Count = Convert.ToInt32(row["msg_count"]) };
+        }
     }
 }
