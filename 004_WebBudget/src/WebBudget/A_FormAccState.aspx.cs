@@ -7,6 +7,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Web.SessionState;
 using AjaxPro;
+using Allabex.Core.DomainObjects.Adapters;
 
 namespace WebBudget
 {
@@ -32,10 +33,10 @@ namespace WebBudget
 			
 			//DOC
 			Document doc = new Document(Fd_objectType, Fd_classification, Fd_methodology, rn);
-			doc.extToolBar = new ExtToolBar(Fd_objectType, ExtToolBar.MODE.EDIT);
+			doc.ExtToolbar = new ExtToolBar(Fd_objectType, BaseToolbarAdapter.Visible.View);
 			doc.Data = list.Data;
 			doc.Schema = list.Schema;
-			doc.Schema.Properties.Name = Utils.IsStringEmpty(viewName) ? doc.Schema.Properties.Name : Uri.UnescapeDataString(viewName);
+			doc.Schema.Settings.Properties["TITLE"] = Utils.IsStringEmpty(viewName) ? doc.Schema.Settings.Title : Uri.UnescapeDataString(viewName);
 
 			list.Document = doc;
 			list.DocumentModel = doc.GetDocumentModel();
@@ -45,7 +46,7 @@ namespace WebBudget
 
 			ClientScript.RegisterArrayDeclaration("documentModel", JavaScriptSerializer.Serialize(list.DocumentModel));
 
-			pageTitle.Text = doc.Schema.Properties.Name;
+			pageTitle.Text = doc.Schema.Settings.Title;
 		}
 
 		#region Web Form Designer generated code
