@@ -22,14 +22,23 @@ namespace Allabex.Core.DomainObjects.Adapters
             View,
             VPARENT,
             /// <summary>
-            /// Панель списка документов.
+            /// Главное меню с картой (АРМ руководителя) и без нее.
             /// </summary>
-            dl = VPARENT,
+            WITH_MAPS,
+            NO_MAPS,
             /// <summary>
             /// Только верхняя панель (форма документа).
             /// </summary>
             OnlyTop,
-            TOOLBAR
+            TOOLBAR,
+            /// <summary>
+            /// Панель списка документов.
+            /// </summary>
+            dl = VPARENT,
+            /// <summary>
+            /// Панель показывается (главное меню навигатора).
+            /// </summary>
+            Yes = View
         }
 
         /// <summary>
