@@ -1,0 +1,68 @@
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    [Collection("site")]
+    public class OperEditTests
+    {
+        private readonly SiteFixture site;
+        private const string OperEdit = "OPER_EDIT.aspx?dc=DOCUMENTS_0531775&pc=OPERATION_AUTOMAT";
+
+        public OperEditTests(SiteFixture site) { this.site = site; }
+
+        [Fact]
+        public void FmtPrimBuildsItsToolbarAndHidesTheOtherPanels()
+        {
+            site.SignIn();
+            var html = site.GetText("FMT_PRIM.aspx");
+            Assert.Contains("id=\"uwt_BUTTON_DELETE\" title=\"Удалить поле\"", html);
+            Assert.Contains("<div id=\"Panel2\" style=\"display:none;\">", html);
+            Assert.Contains("onclick=\"InvertFlag(128);\"", html);
+        }
+
+        [Fact]
+        public void OperEditShowsTheOperationsInOrderWithTheirNamesAndTheDocumentsVariables()
+        {
+            site.SignIn();
+            var html = site.GetText(OperEdit);
+            Assert.Contains("</IMG>1 - 7 Зачисление доходов</li><li><IMG src='images/skin/Operation.ico'></IMG>2 - 8 Кассовый расход</li>", html);
+            Assert.Contains("<option value=\"9112\">Дата</option>", html);
+            Assert.Contains("id=\"hiddenFormat\" type=\"hidden\" value=\"MSG(name)@link\"", html);
+            Assert.Contains("id=\"hiddenAdmin\" type=\"hidden\" value=\"False\"", html);
+        }
+
+        [Fact]
+        public void OperEditOffersTheSqlGenerationToTheSystemAdministratorOnly()
+        {
+            site.SignIn("admin", "admin");
+            var html = site.GetText(OperEdit);
+            Assert.Contains("id=\"hiddenAdmin\" type=\"hidden\" value=\"True\"", html);
+            Assert.Contains("id=\"sqlGenButton\"", html);
+        }
+
+        [Fact]
+        public void OperEditWithoutAKnownAutomatShowsTheBuildError()
+        {
+            site.SignIn();
+            var html = site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0531775&pc=OTHER");
+            Assert.Contains("value=\"$_ERROR_$@Ошибка построения автомата\"", html);
+        }
+
+        [Fact]
+        public void GetConditionTypeAnswersTheSourceTypeThenTheSourceOrTheError()
+        {
+            site.SignIn();
+            site.GetText(OperEdit);
+            Assert.Equal("{\"value\":\"FIELD@SUMMA\"}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetConditionType", "{\"elemLink\":\"501\"}"));
+            Assert.Equal("{\"value\":\"$GET_CONDTYPE_ERROR$\"}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetConditionType", "{\"elemLink\":\"999\"}"));
+        }
+
+        [Fact]
+        public void GetConditionValueAnswersTheOperationsCodeAndName()
+        {
+            site.SignIn();
+            site.GetText(OperEdit);
+            Assert.Equal("{\"value\":[\"8\",\"Кассовый расход\"]}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetConditionValue", "{\"closeData\":\"8\"}"));
+        }
+    }
+}
