@@ -64,5 +64,14 @@ namespace WebBudget.Tests
             site.GetText(OperEdit);
             Assert.Equal("{\"value\":[\"8\",\"Кассовый расход\"]}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetConditionValue", "{\"closeData\":\"8\"}"));
         }
+
+        [Fact]
+        public void SaveAutomatValueStoresTheDocumentsSettingWithItsQuotesDoubled()
+        {
+            site.SignIn();
+            site.GetText(OperEdit);
+            Assert.Equal("{\"value\":true}", site.Ajax("WebBudget.UserSettingsOperEdit", "SaveAutomatValue", "{\"automatValue\":\"1@7;2@'8'\"}"));
+            Assert.Contains("g_adm_change_property 'DOCUMENTS_0531775','OPERATION_AUTOMAT','1@7;2@''8''', NULL", site.Log("database.log"));
+        }
     }
 }

@@ -185,6 +185,7 @@ namespace WebBudget
                 WBCache.Set(fUrl + "/temp/operation_export/" + UserID.Current.Name, "UrlOper");
                 WBCache.Set(fileControl, "FileControlOper");
                 WBCache.Set(operPropCode, "operPropCode");
+                WBCache.Set(documentCode, "documentCode");
             }
             catch (Exception ex)
             {
