@@ -145,6 +145,10 @@ static class SqlText
     public static string Rewrite(List<Tok> src)
     {
         var t = StripPrefixes(src);
+        // SELECT .. INTO #table ..: CREATE TABLE #table AS SELECT .. (made a temporary table below)
+        int into = t.FindIndex(x => x.Is("INTO")), tn = Next(t, into);
+        if (into > 0 && t.First(x => x.Kind != K.Space).Is("SELECT") && tn < t.Count && t[tn].Text.StartsWith("#"))
+        { var tt = t[tn]; t.RemoveRange(into, tn + 1 - into); t.InsertRange(0, new[] { new Tok(K.Word, "CREATE"), new Tok(K.Space, " "), new Tok(K.Word, "TABLE"), new Tok(K.Space, " "), tt, new Tok(K.Space, " "), new Tok(K.Word, "AS"), new Tok(K.Space, " ") }); }
         for (int i = 0; i < t.Count; i++)
         {
             var x = t[i]; string u = x.Up; int p = Next(t, i);

@@ -1289,14 +1289,20 @@ SELECT value FROM obj_prop_values WHERE obj = 'NASTR_LBO_PERIOD' AND prop = 'CAS
 GO
 
 -- OPER_EDIT (issue 8): the automaton of operations (AUTOMAT_OPER) of a document: the automata
--- that exist (OBJ_CLASS_ID_M('AUTOMAT_CLASS')), names of objects (OBJ_NAME, s_objects.name), the dictionary of
--- operations (AUTOMAT_DICTIONARY, listed by LIST: CLOSE_CODE link, MSG_SEL_ONE shows name), the
--- automaton's variables of the document (object_var of AUTO_FIELD_OPER bound by t_obj_var),
--- the users' rights (g_admin_users_groups 1: ADM_SYS) and p_get_automat_objects: the operations
--- (LINK, ORDERS, OPER), their conditions (LINK, LINK_SELF) and the conditions' properties.
+-- that exist (OBJ_CLASS_ID_M('AUTOMAT_CLASS')), names of objects (OBJ_NAME, s_objects.name), the
+-- dictionary of operations (AUTOMAT_DICTIONARY, listed by LIST: CLOSE_CODE link, MSG_SEL_ONE shows
+-- name), the automaton's variables of the document (object_var of AUTO_FIELD_OPER bound by
+-- t_obj_var), the users' rights (g_admin_users_groups 1: ADM_SYS) and p_get_automat_objects: the
+-- operations (object_var of AUTOMAT_OPER bound to the document by t_obj_var, the operation's code
+-- in object_var_records: LINK, ORDERS, OPER), their conditions (LINK, LINK_SELF; none here) and
+-- the properties of both (object_var_values). m_del_step deletes the rows of a table whose links
+-- are in a #table; object_id answers whether a #table exists.
 INSERT INTO s_objects (link, code, name) VALUES (9181, 'AUTOMAT_OPER', 'Автомат операций');
 INSERT INTO s_objects (link, code, name) VALUES (9182, 'DOCUMENTS_0531775', 'Ежедневные показатели бюджета');
 INSERT INTO s_objects (link, code, name) VALUES (9183, 'AUTO_FIELD_OPER', 'Переменные автомата операций');
+INSERT INTO s_objects (link, code, name) VALUES (9184, 'AUTO_FIELD_SOURCE_TYPE', 'Тип источника');
+INSERT INTO s_objects (link, code, name) VALUES (9185, 'AUTO_FIELD_SOURCE', 'Источник');
+INSERT INTO s_objects (link, code, name) VALUES (9186, 'DOCUMENTS_0503151', 'Кассовые выплаты');
 CREATE TABLE obj_class_members (class varchar(128) NOT NULL, code varchar(128) NOT NULL);
 INSERT INTO obj_class_members VALUES ('AUTOMAT_CLASS', 'AUTOMAT_OPER');
 INSERT OR IGNORE INTO obj_prop_values VALUES ('AUTOMAT_OPER', 'AUTOMAT_DICTIONARY', -1, 'DICTIONARY_OPERATIONS');
@@ -1306,15 +1312,23 @@ INSERT INTO list_documents VALUES ('DICTIONARY_OPERATIONS', 7, 'Зачислен
 INSERT INTO list_documents VALUES ('DICTIONARY_OPERATIONS', 8, 'Кассовый расход');
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (9111, 9183, 'Сумма', 1, 0, NULL, NULL);
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (9112, 9183, 'Дата', 2, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (9121, 9181, NULL, 2, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (9122, 9181, NULL, 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (9123, 9181, NULL, 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (9124, 9181, NULL, 2, 0, NULL, NULL);
+INSERT INTO object_var_records VALUES (9121, 8);
+INSERT INTO object_var_records VALUES (9122, 7);
+INSERT INTO object_var_records VALUES (9123, 7);
+INSERT INTO object_var_records VALUES (9124, 8);
+INSERT INTO object_var_values VALUES (9121, 9184, 'FIELD', 0);
+INSERT INTO object_var_values VALUES (9121, 9185, 'SUMMA', 0);
 CREATE TABLE t_obj_var (object int NOT NULL, object_var int NOT NULL);
 INSERT INTO t_obj_var VALUES (9182, 9111);
 INSERT INTO t_obj_var VALUES (9182, 9112);
-CREATE TABLE automat_opers (automat varchar(128) NOT NULL, doc varchar(128) NOT NULL, link int PRIMARY KEY, orders int NOT NULL, oper int NOT NULL);
-INSERT INTO automat_opers VALUES ('AUTOMAT_OPER', 'DOCUMENTS_0531775', 501, 2, 8);
-INSERT INTO automat_opers VALUES ('AUTOMAT_OPER', 'DOCUMENTS_0531775', 502, 1, 7);
-CREATE TABLE automat_props (link_up int NOT NULL, prop_code varchar(64) NOT NULL, prop_value nvarchar(255) NULL);
-INSERT INTO automat_props VALUES (501, 'AUTO_FIELD_SOURCE_TYPE', 'FIELD');
-INSERT INTO automat_props VALUES (501, 'AUTO_FIELD_SOURCE', 'SUMMA');
+INSERT INTO t_obj_var VALUES (9182, 9121);
+INSERT INTO t_obj_var VALUES (9182, 9122);
+INSERT INTO t_obj_var VALUES (9186, 9123);
+INSERT INTO t_obj_var VALUES (9186, 9124);
 GO
 
 CREATE FUNCTION OBJ_CLASS_ID_M (@cClass varchar(128)) AS
@@ -1325,12 +1339,24 @@ CREATE FUNCTION OBJ_NAME (@nLink int) AS
 SELECT name FROM s_objects WHERE link = @nLink
 GO
 
+CREATE FUNCTION object_id (@cName varchar(128)) AS
+SELECT name FROM sqlite_temp_master WHERE name = replace(@cName, 'tempdb..', '')
+GO
+
 CREATE PROCEDURE g_admin_users_groups @nFlagCode int, @cParam varchar(128) = NULL AS
 SELECT u.name AS NAME, ifnull(i.adm, 0) AS ADM_SYS FROM sysusers u LEFT JOIN web_user_info i ON i.uid = u.uid
 GO
 
 CREATE PROCEDURE p_get_automat_objects @cAutomat varchar(128), @cDoc varchar(128) AS
-SELECT link AS LINK, orders AS ORDERS, oper AS OPER FROM automat_opers WHERE automat = @cAutomat AND doc = @cDoc;
-SELECT link AS LINK, link AS LINK_SELF FROM automat_opers WHERE 0 = 1;
-SELECT p.link_up, p.prop_code, p.prop_value FROM automat_props p JOIN automat_opers o ON o.link = p.link_up WHERE o.automat = @cAutomat AND o.doc = @cDoc
+SELECT ov.link AS LINK, ov.orders AS ORDERS, r.record AS OPER FROM object_var ov
+  JOIN object_var_records r ON r.link_up = ov.link JOIN t_obj_var d ON d.object_var = ov.link
+WHERE ov.object = (SELECT link FROM s_objects WHERE code = @cAutomat) AND d.object = (SELECT link FROM s_objects WHERE code = @cDoc);
+SELECT link AS LINK, link_self AS LINK_SELF FROM object_var WHERE 0 = 1;
+SELECT v.link_up, s.code AS prop_code, v.value AS prop_value FROM object_var_values v
+  JOIN s_objects s ON s.link = v.property JOIN t_obj_var d ON d.object_var = v.link_up
+WHERE d.object = (SELECT link FROM s_objects WHERE code = @cDoc)
+GO
+
+CREATE PROCEDURE m_del_step @cTable varchar(128), @cField varchar(128), @cTempTable varchar(128) AS
+DELETE FROM object_var WHERE @cTable = 'object_var' AND link IN (SELECT Link FROM @cTempTable)
 GO

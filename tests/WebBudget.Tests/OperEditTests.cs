@@ -53,7 +53,7 @@ namespace WebBudget.Tests
         {
             site.SignIn();
             site.GetText(OperEdit);
-            Assert.Equal("{\"value\":\"FIELD@SUMMA\"}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetConditionType", "{\"elemLink\":\"501\"}"));
+            Assert.Equal("{\"value\":\"FIELD@SUMMA\"}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetConditionType", "{\"elemLink\":\"9121\"}"));
             Assert.Equal("{\"value\":\"$GET_CONDTYPE_ERROR$\"}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetConditionType", "{\"elemLink\":\"999\"}"));
         }
 
@@ -72,6 +72,17 @@ namespace WebBudget.Tests
             site.GetText(OperEdit);
             Assert.Equal("{\"value\":true}", site.Ajax("WebBudget.UserSettingsOperEdit", "SaveAutomatValue", "{\"automatValue\":\"1@7;2@'8'\"}"));
             Assert.Contains("g_adm_change_property 'DOCUMENTS_0531775','OPERATION_AUTOMAT','1@7;2@''8''', NULL", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void OperationDeleteRemovesTheOperationAndMovesTheLaterOnesUp()
+        {
+            site.SignIn();
+            site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0503151&pc=OPERATION_AUTOMAT");
+            Assert.Equal("{\"value\":true}", site.Ajax("WebBudget.UserSettingsOperEdit", "OperationDelete", "{\"opLink\":\"9123\",\"opOrder\":\"1\"}"));
+            var html = site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0503151&pc=OPERATION_AUTOMAT");
+            Assert.Contains("<li><IMG src='images/skin/Operation.ico'></IMG>1 - 8 Кассовый расход</li>\n", html);
+            Assert.DoesNotContain("Зачисление доходов</li>", html);
         }
     }
 }
