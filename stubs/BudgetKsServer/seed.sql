@@ -1295,7 +1295,7 @@ GO
 -- t_obj_var), the users' rights (g_admin_users_groups 1: ADM_SYS) and p_get_automat_objects: the
 -- operations (object_var of AUTOMAT_OPER bound to the document by t_obj_var, the operation's code
 -- in object_var_records: LINK, ORDERS, OPER), their conditions (LINK, LINK_SELF; none here) and
--- the properties of both (object_var_values). m_del_step deletes the rows of a table whose links
+-- the properties of both (object_var_values) and their chosen records. m_del_step deletes the rows of a table whose links
 -- are in a #table; object_id answers whether a #table exists.
 INSERT INTO s_objects (link, code, name) VALUES (9181, 'AUTOMAT_OPER', 'Автомат операций');
 INSERT INTO s_objects (link, code, name) VALUES (9182, 'DOCUMENTS_0531775', 'Ежедневные показатели бюджета');
@@ -1354,6 +1354,8 @@ WHERE ov.object = (SELECT link FROM s_objects WHERE code = @cAutomat) AND d.obje
 SELECT link AS LINK, link_self AS LINK_SELF FROM object_var WHERE 0 = 1;
 SELECT v.link_up, s.code AS prop_code, v.value AS prop_value FROM object_var_values v
   JOIN s_objects s ON s.link = v.property JOIN t_obj_var d ON d.object_var = v.link_up
+WHERE d.object = (SELECT link FROM s_objects WHERE code = @cDoc);
+SELECT r.link_up AS LINK_UP, r.record AS RECORD FROM object_var_records r JOIN t_obj_var d ON d.object_var = r.link_up
 WHERE d.object = (SELECT link FROM s_objects WHERE code = @cDoc)
 GO
 

@@ -84,5 +84,14 @@ namespace WebBudget.Tests
             Assert.Contains("<li><IMG src='images/skin/Operation.ico'></IMG>1 - 8 Кассовый расход</li>\n", html);
             Assert.DoesNotContain("Зачисление доходов</li>", html);
         }
+
+        [Fact]
+        public void GetOperCheckedCodesAnswersTheRecordsChosenUnderAnElement()
+        {
+            site.SignIn();
+            site.GetText(OperEdit);
+            Assert.Equal("{\"value\":[\"8\"]}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetOperCheckedCodes", "{\"link\":\"9121\"}"));
+            Assert.Equal("{\"value\":[]}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetOperCheckedCodes", "{\"link\":\"999\"}"));
+        }
     }
 }
