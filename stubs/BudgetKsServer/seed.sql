@@ -1287,3 +1287,18 @@ GO
 CREATE FUNCTION LBOPeriod () AS
 SELECT value FROM obj_prop_values WHERE obj = 'NASTR_LBO_PERIOD' AND prop = 'CASE_VALUE'
 GO
+
+-- A_FormAjaxes (j2, issue 8): TestDictionaryInput checks a value typed into a document's field
+-- against the dictionary the field calls: the field of document DOC_AJAX_TEST (FIELD_KEY set for
+-- CORR, none for NOTE), the dictionary DICT_AJAX_CORR (OPEN_CODE link, CLOSE_CODE name) whose
+-- records LIST answers from list_documents.
+INSERT INTO web_doc_fields VALUES ('DOC_AJAX_TEST', 'TextBox', 'CORR', 'CORR', 'LINK', 'CORR', 'Корреспондент', 'textbox', '3');
+INSERT INTO web_doc_fields VALUES ('DOC_AJAX_TEST', 'TextBox', 'NOTE', 'NOTE', NULL, 'NOTE', 'Примечание', 'textbox', '3');
+INSERT INTO web_doc_settings VALUES ('DOC_AJAX_TEST', 'TITLE', 'Документ');
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_CORR', 'TITLE', 'Корреспонденты');
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_CORR', 'OPEN_CODE', 'link');
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_CORR', 'CLOSE_CODE', 'name');
+INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 501, 'УФК по Томской области');
+INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 502, 'Администрация района');
+INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 5021, 'Финансовое управление');
+GO
