@@ -1055,6 +1055,8 @@ IF @ObjCode = 'BLOCK_NEWS'
 SELECT LINK, FULLMSG FROM block_news WHERE LINK = @Link
 IF @ObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775 WHERE link = @Link
+IF @ObjCode = 'DICTIONARY_DOC_BK_LIST'
+SELECT b.link, b.bk, b.summa FROM dict_doc_bk b JOIN SYS_LINK s ON s.link = b.link WHERE s.rid = @RID ORDER BY b.link
 GO
 
 -- Widgeteauction (issue 8): the auctions widget: the title, then the auctions counted by state.
@@ -1301,4 +1303,23 @@ INSERT INTO web_doc_settings VALUES ('DICT_AJAX_CORR', 'CLOSE_CODE', 'name');
 INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 501, 'УФК по Томской области');
 INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 502, 'Администрация района');
 INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 5021, 'Финансовое управление');
+GO
+
+-- A_FormDictionary (j2, issue 8): the dictionary's columns (titles of DICT_AJAX_CORR), the budget
+-- classification lines that EDIT answers for the links chosen in an MBT dictionary
+-- (DICTIONARY_DOC_BK_LIST, links in SYS_LINK under the call's RID) and the values of a document's
+-- common execution mode (DOC_ALL_MODE_EXEC: @cMode the mode, @nLink the record, NULL - the first).
+INSERT INTO web_doc_fields VALUES ('DICT_AJAX_CORR', 'TextBox', 'LINK', 'LINK', NULL, 'LINK', 'Код', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('DICT_AJAX_CORR', 'TextBox', 'NAME', 'NAME', NULL, 'NAME', 'Наименование', 'textbox', '1');
+CREATE TABLE dict_doc_bk (link int PRIMARY KEY, bk varchar(20) NOT NULL, summa money NOT NULL);
+INSERT INTO dict_doc_bk VALUES (71, '90101021100', 1500.50);
+INSERT INTO dict_doc_bk VALUES (72, '90101022200', 300);
+INSERT INTO dict_doc_bk VALUES (73, '90101023300', 42);
+CREATE TABLE doc_all_mode_values (obj_code varchar(100) NOT NULL, mode varchar(100) NOT NULL, link int NOT NULL, code varchar(50), name nvarchar(255));
+INSERT INTO doc_all_mode_values VALUES ('DOC_AJAX_TEST', 'DOC_ALL_MODE_EXEC', 7, 'EXEC', 'Исполнение');
+INSERT INTO doc_all_mode_values VALUES ('DOC_AJAX_TEST', 'DOC_ALL_MODE_EXEC', 8, 'PLAN', 'План');
+GO
+
+CREATE PROCEDURE DOC_ALL_MODE_EXEC @nLink int = NULL, @cObjCode varchar(100), @cMode varchar(100), @RID varchar(50) = NULL AS
+SELECT code, name FROM doc_all_mode_values WHERE obj_code = @cObjCode AND mode = @cMode AND (link = @nLink OR @nLink IS NULL) ORDER BY link
 GO

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Web;
-using WebClientLibrary;
 using System.Text;
 using System.Collections;
 using System.Collections.Specialized;
@@ -213,7 +212,7 @@ namespace WebBudget
                     // All four client modes share the SYSVALUES parameter set. The three lines
                     // below map otborsv, binddsdict and binddsdictrows to OTBORSV, so only
                     // "sysvalues" keeps MODE.SYSVALUES.
-                    dp.Mode = DictionaryParametrs.MODE.SYSVALUES;
+                    dp.Mode = DictionaryParametrs.MODE.SYS_VALUES;
                     dp.Mode = mode == "otborsv" ? DictionaryParametrs.MODE.OTBORSV : dp.Mode;
                     dp.Mode = mode == "binddsdict" ? DictionaryParametrs.MODE.OTBORSV : dp.Mode;
                     dp.Mode = mode == "binddsdictrows" ? DictionaryParametrs.MODE.OTBORSV : dp.Mode;
@@ -368,13 +367,13 @@ namespace WebBudget
                 //для колонок даты форматируем ячейки грида и правим расположение заголовков.
                 if (dataView.Table.Columns[dataIndex].DataType == typeof(DateTime))
                 {
-                    extColumn.renderer = "extColumn_datetime";
+                    extColumn.crenderer = "extColumn_datetime";
                     extColumn.format = "d.m.Y";
                     extColumn.align = "right";
                 }
                 if (dataView.Table.Columns[dataIndex].DataType == typeof(decimal))
                 {
-                    extColumn.renderer = "extColumn_moneybox";
+                    extColumn.crenderer = "extColumn_moneybox";
                     extColumn.align = "right";
                 }
 
@@ -393,7 +392,7 @@ namespace WebBudget
                 {
                     extColumn.width = 30;
                     extColumn.header = "M";
-                    extColumn.renderer = "extColumn_checkbox";
+                    extColumn.crenderer = "extColumn_checkbox";
                     extColumn.align = "center";
                     extColumn.editable = true;
                 }
@@ -412,7 +411,7 @@ namespace WebBudget
 
             // Saved grid settings are applied after the headers and renderers, so a stored layout
             // takes precedence over the defaults set above.
-            extGridModel.SetColumnsSettings(ExtJSPattern.ExtGridModel.GetGridSettings(sViewNameForGrid), GridSettings.MODE.XML);
+            extGridModel.SetColumnsSettings(ExtJSPattern.ExtGridModel.GetColumnsSettings(sViewNameForGrid), GridSettings.MODE.XML, null);
 
             return extGridModel;
         }

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Text;
 using System.Data.SqlClient;
 
 namespace WebBudget
@@ -21,6 +22,95 @@ namespace WebBudget
 				DataSet ds = SqlCommon.ExecuteDataSet(connection, command);
 				return ds.Tables.Count == 0 ? null : ds.Tables[0];
 			}
+		}
+
+		/// <summary>
+		/// Загрузить записи справочника в кеш (заново, если справочник не кешируется или обновляется).
+		/// </summary>
+		public static void PrepareDictionary(DictionaryParametrs dictionaryParametrs)
+		{
+			if (dictionaryParametrs.Caching && dictionaryParametrs.Status != DictionaryParametrs.STATUS.REFRESH && WBCache.Get(CacheKey(dictionaryParametrs.DictionaryCode)) != null)
+				return;
+			WBCache.Set(LoadDictionary(dictionaryParametrs), CacheKey(dictionaryParametrs.DictionaryCode));
+		}
+
+		/// <summary>
+		/// Записи справочника из кеша (загружаются при первом обращении).
+		/// </summary>
+		public static DataTable DictionarySource(DictionaryParametrs dictionaryParametrs)
+		{
+			if (WBCache.Get(CacheKey(dictionaryParametrs.DictionaryCode)) == null)
+				PrepareDictionary(dictionaryParametrs);
+			return WBCache.Get(CacheKey(dictionaryParametrs.DictionaryCode)) as DataTable;
+		}
+
+		public static DataTable DictionarySource(string dictionaryCode)
+		{
+			return DictionarySource(DictionaryParametrs.Current(dictionaryCode));
+		}
+
+		/// <summary>
+		/// Записи справочника с отбором (SqlFilterString) и сортировкой (SqlSortString).
+		/// </summary>
+		public static DataView DictionaryFilteredSource(DictionaryParametrs dictionaryParametrs)
+		{
+			DataTable records = DictionarySource(dictionaryParametrs);
+			return records == null ? null : new DataView(records, dictionaryParametrs.SqlFilterString, dictionaryParametrs.SqlSortString, DataViewRowState.CurrentRows);
+		}
+
+		/// <summary>
+		/// Сортировка: сохраненная пользователем, иначе по открытому коду.
+		/// </summary>
+		public static void Sort(DictionaryParametrs dictionaryParametrs)
+		{
+			string sortSettings = dictionaryParametrs.SortSettings;
+			dictionaryParametrs.SqlSortString = !Utils.IsStringEmpty(sortSettings) ? sortSettings
+				: Utils.IsStringEmpty(dictionaryParametrs.OpenCode) ? "" : string.Format("[{0}]", dictionaryParametrs.OpenCode);
+		}
+
+		/// <summary>
+		/// Отбор записей справочника по условию клиента (проверяется на записях до сохранения).
+		/// </summary>
+		public static void FilterDictionary(DictionaryParametrs dictionaryParametrs, string filter)
+		{
+			new DataView(DictionarySource(dictionaryParametrs), filter, "", DataViewRowState.CurrentRows);
+			dictionaryParametrs.SqlFilterString = filter;
+			dictionaryParametrs.Save();
+		}
+
+		/// <summary>
+		/// Быстрый поиск: записи, в одном из полей которых встречается текст (пустой текст снимает отбор).
+		/// </summary>
+		public static void FastFind(DictionaryParametrs dictionaryParametrs, string searchText)
+		{
+			StringBuilder filter = new StringBuilder();
+			if (!Utils.IsStringEmpty(searchText))
+			{
+				string text = searchText.Replace("'", "''").Replace("[", "[[]").Replace("*", "[*]").Replace("%", "[%]");
+				foreach (DataColumn column in DictionarySource(dictionaryParametrs).Columns)
+					filter.AppendFormat("{0}Convert([{1}], 'System.String') LIKE '%{2}%'", filter.Length == 0 ? "" : " OR ", column.ColumnName, text);
+			}
+			dictionaryParametrs.SqlFilterString = filter.ToString();
+			dictionaryParametrs.Save();
+		}
+
+		/// <summary>
+		/// Отбор документов (FINDDOC): записи объекта поиска по условию InDocFilterCondition.
+		/// </summary>
+		public static DataSet LoadDocFilteredFromDataBase(DictionaryParametrs dictionaryParametrs)
+		{
+			DataSet ds = new DataSet();
+			DataTable records = LoadDictionary(dictionaryParametrs);
+			if (records == null)
+				return ds;
+			DataView view = new DataView(records, dictionaryParametrs.InDocFilterCondition, "", DataViewRowState.CurrentRows);
+			ds.Tables.Add(view.ToTable());
+			return ds;
+		}
+
+		private static string CacheKey(string dictionaryCode)
+		{
+			return "DD_" + dictionaryCode;
 		}
 	}
 }

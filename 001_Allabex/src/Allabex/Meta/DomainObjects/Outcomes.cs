@@ -77,6 +77,11 @@ namespace Allabex.Meta.DomainObjects
             get { return Property("TITLE"); }
         }
 
+        public string Name
+        {
+            get { return Title; }
+        }
+
         /// <summary>
         /// Колонка ключа записи в списке.
         /// </summary>
