@@ -13,6 +13,16 @@ namespace WebBudget.Tests
         private string Landing(string path) => site.Get(path).RequestMessage.RequestUri.PathAndQuery;
 
         [Fact]
+        public void BudgetClassificationFormRegistersItsMethodsAndTheEditForms()
+        {
+            site.SignIn();
+            var html = site.GetText("A_FormBK.aspx");
+            Assert.Contains("ajaxpro/WebBudget.A_FormBK,WebBudget.ashx", html);
+            Assert.Contains("ajaxpro/WebBudget.FormEdit,WebBudget.ashx", html);
+            Assert.Contains("ajaxpro/WebBudget.A_FormAjaxes,WebBudget.ashx", html);
+        }
+
+        [Fact]
         public void GoSignsInAndPassesTheComplexMaskThatChoiceComplexesSaves()
         {
             site.NewSession();
