@@ -88,7 +88,7 @@ class Runner
 
     void Run(List<List<Tok>> stmts, Dictionary<string, object> vars, bool inProc)
     {
-        bool skip = false;
+        bool skip = false, held = false;
         foreach (var st in stmts)
         {
             if (returned) return;
@@ -102,9 +102,11 @@ class Runner
                 int w = test.FindIndex(x => x.Is("WHEN"));
                 test.RemoveRange(w + 1, 2);
                 test.InsertRange(w + 1, new[] { new Tok(K.Space, " ") }.Concat(st.Skip(st.IndexOf(sig[0]) + 1)).Concat(new[] { new Tok(K.Space, " ") }));
-                skip = !Equals(Convert.ToString(Eval(test, vars)), "1");
+                skip = !(held = Equals(Convert.ToString(Eval(test, vars)), "1"));
                 continue;
             }
+            // ELSE: the one statement after it runs only when the preceding IF's condition did not hold.
+            if (sig[0].Is("ELSE")) { skip = held; continue; }
             Statement(st, vars, inProc);
         }
     }

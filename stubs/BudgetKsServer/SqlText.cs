@@ -97,6 +97,7 @@ static class SqlText
                 else if (depth == 0 && k0 != null)
                 {
                     if (w == "END") split = true;
+                    else if (w == "ELSE") split = cases == 0;
                     else if (Starts.Contains(w)) split = !(w == "IF" && (prev == "TABLE" || prev == "INDEX" || prev == "VIEW" || prev == "TRIGGER"));
                     else if (w == "UPDATE") split = prev != "ON" && prev != "FOR" && prev != "OF";
                     else if (w == "SET") { if (k0 == "UPDATE" && !sawSet) sawSet = true; else split = true; }

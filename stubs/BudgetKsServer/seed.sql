@@ -13,7 +13,8 @@
 --     <statements that SQLite can run after the server's rewrites, using @a @b @c>
 --   Statements may be SELECT/INSERT/UPDATE/DELETE, DECLARE @v type [= expr], SET @v = expr,
 --   SELECT @v = expr FROM ..., EXEC other_procedure ..., RETURN expr, and IF <condition> before
---   one statement, which then runs only when the condition holds. No WHILE, ELSE or BEGIN ... END.
+--   one statement, which then runs only when the condition holds (ELSE before one statement runs
+--   it when the preceding IF's condition did not hold). No WHILE or BEGIN ... END.
 --   The call's parameters are bound by name; OUTPUT parameters are answered with their last value,
 --   RETURN gives the return value (0 when none).
 -- The licence procedures of master (xp_checkkey01, xp_logindbconnect, xp_logindbdisconnect) are
@@ -1397,4 +1398,58 @@ GO
 
 CREATE PROCEDURE DOC_ALL_MODE_EXEC @nLink int = NULL, @cObjCode varchar(100), @cMode varchar(100), @RID varchar(50) = NULL AS
 SELECT code, name FROM doc_all_mode_values WHERE obj_code = @cObjCode AND mode = @cMode AND (link = @nLink OR @nLink IS NULL) ORDER BY link
+GO
+
+-- pda.ReportsList (k2, issue 9): the reports of a group of the navigator: gate nodes under the
+-- group (t_gate) that point at a user's variant of a query report (object_var of
+-- SQUERY_USER_VARIANT, gate.object_var). The menu of map reports (getmapmenuforEdit) is not a
+-- procedure of this database: sysobjects has no such row, OBJECTPROPERTY reads its type. The
+-- reckoning date of the query goes to the user's setting (user_id of the login).
+ALTER TABLE gate ADD COLUMN object_var int NULL;
+INSERT INTO gate (link, name, object, object_var) VALUES (110, 'Отчеты PDA', NULL, NULL);
+INSERT INTO gate (link, name, object, object_var) VALUES (111, 'Доходы за день', NULL, 1111);
+INSERT INTO gate (link, name, object, object_var) VALUES (112, 'Диаграмма остатков', NULL, 1112);
+INSERT INTO t_gate VALUES (110, 111);
+INSERT INTO t_gate VALUES (110, 112);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1111, 8, 'Доходы бюджета за день', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1112, 8, 'Диаграмма остатков на счетах бюджета по дням и месяцам года', 2, 0, NULL, NULL);
+CREATE TABLE sysobjects (id int PRIMARY KEY, name nvarchar(128) NOT NULL, xtype char(2) NOT NULL);
+GO
+
+CREATE FUNCTION OBJECTPROPERTY (@nId int, @cProperty varchar(128)) AS
+SELECT CASE WHEN @cProperty = 'IsProcedure' AND xtype = 'P' THEN 1 ELSE 0 END FROM sysobjects WHERE id = @nId
+GO
+
+CREATE FUNCTION user_id (@cName nvarchar(128)) AS
+SELECT uid FROM sysusers WHERE name = @cName
+GO
+
+-- FormAnalitics (k2, issue 9): the analytic signs of the documents chosen (links in a #table):
+-- the sign's link (NOTE), its name (CNOTE), checked 0 on none of them, 1 on all, 2 on some; the class of a document object (dbo.obj_class_code)
+-- chooses DOC_ANALITIC_SELECT or, for the budget classes, DOC_ANALITIC_SELECT_CREDIT.
+CREATE TABLE obj_classes (code varchar(128) PRIMARY KEY, class varchar(128) NOT NULL);
+INSERT INTO obj_classes VALUES ('DOCUMENTS_0531775', 'DOCUMENT_CLASS');
+INSERT INTO obj_classes VALUES ('DOCUMENTS_CREDIT_DOG', 'DOCUMENT_CREDIT_CLASS');
+CREATE TABLE analitic_signs (link int PRIMARY KEY, name nvarchar(255) NOT NULL);
+INSERT INTO analitic_signs VALUES (1, 'Срочный');
+INSERT INTO analitic_signs VALUES (2, 'На контроле');
+CREATE TABLE doc_analitic (doc_link int NOT NULL, sign int NOT NULL);
+INSERT INTO doc_analitic VALUES (901, 1);
+INSERT INTO doc_analitic VALUES (902, 1);
+INSERT INTO doc_analitic VALUES (901, 2);
+GO
+
+CREATE FUNCTION obj_class_code (@cCode varchar(128)) AS
+SELECT class FROM obj_classes WHERE code = @cCode
+GO
+
+CREATE PROCEDURE DOC_ANALITIC_SELECT @cTable varchar(128), @cDocCode varchar(128) AS
+SELECT s.link AS NOTE, CASE (SELECT count(*) FROM doc_analitic a WHERE a.sign = s.link AND a.doc_link IN (SELECT LINK FROM @cTable))
+  WHEN 0 THEN 0 WHEN (SELECT count(*) FROM @cTable) THEN 1 ELSE 2 END AS checked, s.name AS CNOTE
+FROM analitic_signs s ORDER BY s.link
+GO
+
+-- The signs of credit and budget documents: none are kept in this stand-in.
+CREATE PROCEDURE DOC_ANALITIC_SELECT_CREDIT @cTable varchar(128), @cDocCode varchar(128) AS
+SELECT s.link AS NOTE, 0 AS checked, s.name AS CNOTE FROM analitic_signs s WHERE 0 = 1
 GO

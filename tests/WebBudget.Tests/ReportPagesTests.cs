@@ -1,0 +1,50 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    [Collection("site")]
+    public class ReportPagesTests
+    {
+        private readonly SiteFixture site;
+
+        public ReportPagesTests(SiteFixture site) { this.site = site; }
+
+        [Fact]
+        public void ReportsListShowsTheGroupsQueryVariantsWithTheirIcons()
+        {
+            site.SignIn();
+            var html = site.GetText("pda.ReportsList.aspx?date=13.01.2026&link=110");
+            Assert.Contains("<a href='pda.CustomReport.aspx?date=13.01.2026&link=1111' style='display:block;text-align:center;width:100px;height:120px'><img src='images/pda/money.png'><br />Доходы бюджета за день</a>", html);
+            Assert.Contains("link=1112' style='display:block;text-align:center;width:100px;height:120px'><img src='images/pda/chart.png'><br />Диаграмма остатков на счетах бюджета по дням и мес...</a></span></div>", html);
+        }
+
+        [Fact]
+        public void AnaliticsShowsASignRowEachForAPlainDocumentAndNoneForACredit()
+        {
+            site.SignIn();
+            var plain = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_0531775&links=901,902,");
+            Assert.Equal(3, Regex.Matches(plain, "<tr>").Count);
+            Assert.DoesNotContain("id=\"SetButton\" disabled", plain);
+            var credit = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_CREDIT_DOG&links=901");
+            Assert.Contains("disabled=\"disabled\"", credit);
+            Assert.Contains("EXEC DOC_ANALITIC_SELECT_CREDIT #TEMP_SELECT_ANALITIC, 'DOCUMENTS_CREDIT_DOG'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void AnaliticsWithoutDocumentsSaysSo()
+        {
+            site.SignIn();
+            Assert.Contains("value=\"Не выбраны документы для простановки признаков\"", site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_0531775"));
+        }
+
+        [Fact]
+        public void DiagramChartsTheChosenFigureOfEachDayOfThePeriod()
+        {
+            site.SignIn();
+            var html = site.GetText("pda.Diagram.aspx?date=13.01.2026&per=7D&type=s_f_in1&ct=0");
+            Assert.Matches(@"<th>12\.01\.2026</th><th>13\.01\.2026</th><th>Label</th>\s*</tr><tr>\s*<td>1000000000</td><td>1100000000</td><td>Остаток на начало дня</td>", html);
+            Assert.Contains("<span class='per_curr'>7D</span>", html);
+        }
+    }
+}
