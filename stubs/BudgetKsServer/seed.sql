@@ -1453,3 +1453,10 @@ GO
 CREATE PROCEDURE DOC_ANALITIC_SELECT_CREDIT @cTable varchar(128), @cDocCode varchar(128) AS
 SELECT s.link AS NOTE, 0 AS checked, s.name AS CNOTE FROM analitic_signs s WHERE 0 = 1
 GO
+
+-- FormAnalitics.SaveSigns: the signs checked (1) are set on every document chosen, those
+-- unchecked (0) taken off them, those left in the middle (2) stay as they are.
+CREATE PROCEDURE DOC_ANALITIC_SAVE @cTable varchar(128), @cDocCode varchar(128), @cChecks varchar(128) AS
+DELETE FROM doc_analitic WHERE doc_link IN (SELECT LINK FROM @cTable) AND sign IN (SELECT NOTE FROM @cChecks WHERE checked <> 2);
+INSERT INTO doc_analitic SELECT l.LINK, c.NOTE FROM @cTable l, @cChecks c WHERE c.checked = 1
+GO

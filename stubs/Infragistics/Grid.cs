@@ -299,6 +299,9 @@ namespace Infragistics.WebUI.UltraWebGrid
                     continue;
                 shown++;
                 writer.RenderBeginTag(HtmlTextWriterTag.Tr);
+                // Rows added by hand to a grid without columns show the cells their caller filled.
+                if (Columns.Count == 0)
+                    foreach (UltraGridCell cell in row.Cells) { writer.RenderBeginTag(HtmlTextWriterTag.Td); writer.Write(Convert.ToString(cell.Value, CultureInfo.CurrentCulture)); writer.RenderEndTag(); }
                 foreach (UltraGridColumn c in Columns)
                     if (!c.Hidden)
                     {

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -20,15 +19,26 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void AnaliticsShowsASignRowEachForAPlainDocumentAndNoneForACredit()
+        public void AnaliticsShowsEachSignCheckedOnAllSomeOrNoneOfTheDocuments()
         {
             site.SignIn();
             var plain = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_0531775&links=901,902,");
-            Assert.Equal(3, Regex.Matches(plain, "<tr>").Count);
-            Assert.DoesNotContain("id=\"SetButton\" disabled", plain);
+            Assert.Contains("src='images/FormAnalitics/checked.gif' onclick=\"CheckClick('Image0', 0)\"></td><td>1</td><td>1</td><td>Срочный</td>", plain);
+            Assert.Contains("src='images/FormAnalitics/middle.gif' onclick=\"CheckClick('Image1', 1)\"></td><td>2</td><td>2</td><td>На контроле</td>", plain);
             var credit = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_CREDIT_DOG&links=901");
-            Assert.Contains("disabled=\"disabled\"", credit);
-            Assert.Contains("EXEC DOC_ANALITIC_SELECT_CREDIT #TEMP_SELECT_ANALITIC, 'DOCUMENTS_CREDIT_DOG'", site.Log("database.log"));
+            Assert.DoesNotContain("<td>", credit);
+            Assert.Contains("onclick=\"SetSigns();return false;\" disabled=\"disabled\" id=\"SetButton\"", credit);
+        }
+
+        [Fact]
+        public void AnaliticsSaveSetsTheCheckedSignsOnTheDocumentsAndTakesOffTheUnchecked()
+        {
+            site.SignIn();
+            site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_0531775&links=903,904");
+            Assert.Equal("{\"value\":true}", site.Ajax("FormAnalitics", "SaveSigns", "{\"data\":[\"1;1\",\"0;2\"]}"));
+            var html = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_0531775&links=903,904");
+            Assert.Contains("checked.gif' onclick=\"CheckClick('Image0', 0)\">", html);
+            Assert.Contains("unchecked.gif' onclick=\"CheckClick('Image1', 1)\">", html);
         }
 
         [Fact]
