@@ -1049,14 +1049,21 @@ SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
 
 -- EDIT answers the record of the object's table: the news item of BLOCK_NEWS (FormInfoPortalDetailNew,
--- FormEdit) or the document DOCUMENTS_0531775.
-CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL AS
+-- FormEdit) or the document DOCUMENTS_0531775; for DOCUMENTS_ACCSTATE (FormAccState) the columns of
+-- its grid, the rows of acc_state and the accounts of @Link and of those picked under @RID.
+CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL, @DocCode varchar(100) = NULL AS
 IF @ObjCode = 'BLOCK_NEWS'
 SELECT LINK, FULLMSG FROM block_news WHERE LINK = @Link
 IF @ObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775 WHERE link = @Link
 IF @ObjCode = 'DICTIONARY_DOC_BK_LIST'
 SELECT b.link, b.bk, b.summa FROM dict_doc_bk b JOIN SYS_LINK s ON s.link = b.link WHERE s.rid = @RID ORDER BY b.link
+IF @ObjCode = 'DOCUMENTS_ACCSTATE'
+SELECT field_data, field_data AS field_value, 'textbox' AS asptype, '0' AS editable, title FROM acc_state_fields WHERE field_data <> 'checked' ORDER BY orders
+IF @ObjCode = 'DOCUMENTS_ACCSTATE'
+SELECT s.doc, s.sum_in, s.sum_out FROM acc_state s WHERE s.account = @Link OR s.account IN (SELECT account FROM Sys_Control_Corr_Acc WHERE rid = @RID) ORDER BY s.ddate
+IF @ObjCode = 'DOCUMENTS_ACCSTATE'
+SELECT strftime('%d.%m.%Y', 'now') AS date, NULL AS date1, caccount, corr_sname AS corr_name, account, baccount, corr, corr_sname FROM dict_account WHERE account = @Link OR account IN (SELECT account FROM Sys_Control_Corr_Acc WHERE rid = @RID) ORDER BY caccount
 GO
 
 -- Widgeteauction (issue 8): the auctions widget: the title, then the auctions counted by state.
@@ -1397,4 +1404,13 @@ GO
 
 CREATE PROCEDURE DOC_ALL_MODE_EXEC @nLink int = NULL, @cObjCode varchar(100), @cMode varchar(100), @RID varchar(50) = NULL AS
 SELECT code, name FROM doc_all_mode_values WHERE obj_code = @cObjCode AND mode = @cMode AND (link = @nLink OR @nLink IS NULL) ORDER BY link
+GO
+
+-- FormAccState (issue 8): the accounts picked under a RID are dropped once EDIT of DOCUMENTS_ACCSTATE
+-- has read them (its columns, the rows of acc_state, the accounts of dict_account: see EDIT).
+INSERT INTO web_doc_settings VALUES ('DOCUMENTS_ACCSTATE', 'TITLE', 'Состояние лицевых счетов');
+GO
+
+CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
+DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
 GO

@@ -12,7 +12,20 @@ namespace WebBudget
     public DataSet Values
     {
       get { return m_values ?? (DocEditOutcome == null ? null : DocEditOutcome.Data); }
-      set { m_values = value; }
+      set
+      {
+        m_values = value;
+        // Данные без результата редактирования (таблица 0 - псевдонимы, далее таблицы по порядку
+        // псевдонимов): результат получает копию каждой таблицы, добавленной после псевдонимов
+        if (value == null || DocEditOutcome != null) return;
+        DocEditOutcome = new Allabex.Meta.DomainObjects.DocumentEditOutcome { Data = new DataSet() };
+        DocEditIdentifier = DocEditIdentifier ?? new Allabex.Meta.DomainObjects.OutcomeIdentifiers.DocumentEditIdentifier();
+        value.Tables.CollectionChanged += (sender, e) =>
+        {
+          if (e.Action == System.ComponentModel.CollectionChangeAction.Add && value.Tables.IndexOf((DataTable)e.Element) > 0)
+            DocEditOutcome.Data.Tables.Add(((DataTable)e.Element).Copy());
+        };
+      }
     }
 
     /// <summary>

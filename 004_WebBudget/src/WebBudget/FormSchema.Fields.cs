@@ -92,10 +92,16 @@ namespace WebBudget
             command.Parameters.AddWithValue("@prop_list", properties);
             command.Parameters.AddWithValue("@cClass", string.Empty);
             command.Parameters.AddWithValue("@cWhere", where);
+            DataSet fields;
             using (SqlConnection connection = SqlCommon.NewSqlConnection(connString))
             {
-                return SqlCommon.ExecuteDataSet(connection, command);
+                fields = SqlCommon.ExecuteDataSet(connection, command);
             }
+            // Колонки, которых нет в ответе, добавляются пустыми: таблица имеет все колонки SchemaDataTableShablon
+            foreach (DataColumn column in SchemaDataTableShablon.Columns)
+                if (fields.Tables.Count > 0 && !fields.Tables[0].Columns.Contains(column.ColumnName))
+                    fields.Tables[0].Columns.Add(column.ColumnName);
+            return fields;
         }
     }
 }

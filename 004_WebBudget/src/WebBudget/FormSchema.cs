@@ -19,7 +19,24 @@ namespace WebBudget
     {
         public string Code { get; set; }
 
-        public OrderedDictionary Controls { get; set; }
+        private OrderedDictionary controls;
+
+        /// <summary>
+        /// Элементы схемы; у схемы из строк полей (GetSchema) строятся по EditFields при первом обращении.
+        /// </summary>
+        public OrderedDictionary Controls
+        {
+            get
+            {
+                if (controls == null && EditFields != null)
+                {
+                    controls = new OrderedDictionary();
+                    AddControls(controls, EditFields);
+                }
+                return controls;
+            }
+            set { controls = value; }
+        }
 
         public DocumentSettingsOutcome Settings { get; set; }
                
