@@ -141,6 +141,7 @@ namespace WebBudget
 			hdrTB.Columns.Add("link");
 			hdrTB.Rows.Add(sourceDS.Tables[2].Rows.Count == 0 ?
 					new string[] {CustomDateTime.ConvertToDMYP(UserSqlDates.Instance.Current, CustomDateTime.DF.YMD),
+						"",
 						"Отобрано: 0",
 						"",
 						link
