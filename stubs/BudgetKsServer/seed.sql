@@ -1406,8 +1406,9 @@ CREATE PROCEDURE DOC_ALL_MODE_EXEC @nLink int = NULL, @cObjCode varchar(100), @c
 SELECT code, name FROM doc_all_mode_values WHERE obj_code = @cObjCode AND mode = @cMode AND (link = @nLink OR @nLink IS NULL) ORDER BY link
 GO
 
--- FormAccState (issue 8): the accounts picked under a RID are dropped once EDIT of DOCUMENTS_ACCSTATE
--- has read them (its columns, the rows of acc_state, the accounts of dict_account: see EDIT).
+-- FormAccState (issue 8): the title of DOCUMENTS_ACCSTATE, whose data EDIT answers (its columns, the rows
+-- of acc_state, the accounts of dict_account), and Sys_Control_Corr_Acc_Delete, which drops the accounts
+-- picked under a RID once EDIT has read them.
 INSERT INTO web_doc_settings VALUES ('DOCUMENTS_ACCSTATE', 'TITLE', 'Состояние лицевых счетов');
 GO
 
