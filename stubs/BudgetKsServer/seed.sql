@@ -1477,3 +1477,19 @@ GO
 CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
 DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
 GO
+
+-- A_FormBK.aspx (GetModel): the fields of the three parts of the budget classification form
+-- (web_get_bk_schema: one table a part, rows as DocumentEditSchemaAdapter reads them).
+CREATE TABLE web_bk_schema (part int NOT NULL, OBJ_CODE varchar(100) NOT NULL, CLASS_NAME varchar(50), FIELD_ALIAS varchar(100),
+  FIELD_KEY varchar(100), FIELD_DATA varchar(100), TITLE nvarchar(200), ASPTYPE varchar(50), VISIBLE varchar(1),
+  ATTRIBUTES nvarchar(4000), ORDERS int, COPY_METHOD varchar(200));
+INSERT INTO web_bk_schema VALUES (1, 'KBK', 'FIELD_CLASS', '2', 'LINK_KBK', 'KBK', 'КБК', 'gc_textbox', '1', NULL, 1, NULL);
+INSERT INTO web_bk_schema VALUES (2, 'KOSGU', 'FIELD_CLASS', '2', 'LINK_KOSGU', NULL, 'КОСГУ', 'gc_textbox', '1', NULL, 2, NULL);
+INSERT INTO web_bk_schema VALUES (3, 'DT_CT', 'FIELD_CLASS', '2', NULL, 'DT_CT', 'Дебет/кредит', 'gc_textbox', '1', NULL, 3, NULL);
+GO
+
+CREATE PROCEDURE web_get_bk_schema AS
+SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE, ATTRIBUTES, ORDERS, COPY_METHOD FROM web_bk_schema WHERE part = 1;
+SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE, ATTRIBUTES, ORDERS, COPY_METHOD FROM web_bk_schema WHERE part = 2;
+SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE, ATTRIBUTES, ORDERS, COPY_METHOD FROM web_bk_schema WHERE part = 3
+GO
