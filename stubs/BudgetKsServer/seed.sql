@@ -1477,3 +1477,8 @@ GO
 CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
 DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
 GO
+
+-- FormSign.aspx (issue 12): the table of the images document, by which the page signs its files
+-- and sends their signatures through the file transfer service.
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IMG', 'SQL_TABLE_NAME', -1, 'IMAGES');
+GO

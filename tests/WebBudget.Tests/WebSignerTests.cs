@@ -1,14 +1,14 @@
 using System;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebBudget.Tests
 {
     /// <summary>
-    /// App_Code/WebSigner. No page or [AjaxMethod] of the project creates a WebSigner, so each test
-    /// puts a probe page into the running site that calls the built classes in a signed-in request,
-    /// as a signing page would, and reads what it writes. WebSignerCommon's protocol is written by
-    /// FormShowParsedDocument's AcceptDocuments (FormReceiveTests).
+    /// FormSign.aspx, the page that builds App_Code/WebSigner from its query and keeps it in the
+    /// session, and its AjaxMethods that the client's script calls with the page's sessionId.
     /// </summary>
     [Collection("site")]
     public class WebSignerTests
@@ -17,70 +17,97 @@ namespace WebBudget.Tests
 
         public WebSignerTests(SiteFixture site) { this.site = site; }
 
-        private string Probe(string code)
+        /// Opens FormSign signed in and answers the sessionId that the page hands to the script.
+        private string Open(string query, bool signIn = true)
         {
-            string name = "probe_" + Guid.NewGuid().ToString("N") + ".aspx";
-            File.WriteAllText(Path.Combine(site.RunDir, "site", name),
-                "<%@ Page Language=\"C#\" EnableSessionState=\"True\" %>\n<%@ Import Namespace=\"App_Code.WebSigner\" %>\n" +
-                "<%@ Import Namespace=\"System.Collections.Generic\" %>\n<script runat=\"server\">\n" +
-                "void Out(object o) { Response.Write(o + \"\\n\"); }\n" +
-                "string Text(string url) { return System.IO.File.ReadAllText(Server.MapPath(url), System.Text.Encoding.GetEncoding(1251)); }\n" +
-                "protected void Page_Load(object s, EventArgs e) { Response.ContentType = \"text/plain\";\n" +
-                "try {\n" + code + "\n} catch (Exception ex) { Out(\"ERR \" + ex.Message); } }\n</script>\n");
-            site.SignIn();
-            return site.GetText(name);
+            if (signIn) site.SignIn();
+            var page = site.GetText("FormSign.aspx?" + query);
+            Assert.Contains("<span id=\"lbObj\"><object id='XCrypt' height='1' width='1' type='application/x-xcrypt'></object></span>", page);
+            return Regex.Match(page, "name=\"sessionId\" id=\"sessionId\" value=\"([^\"]*)\"").Groups[1].Value;
         }
 
-        private const string Signer =
-            "var st = new SignerSettings { ObjCode = \"DOCUMENTS_PP\", Links = \"1,2\", SqlTable = \"DOCS\", AnalitCode = \"KOD'7\", Comment = \"к\" };\n";
+        private string Call(string method, string arguments) => site.Ajax("WebBudget.FormSign", method, arguments);
+
+        private static string Text(string base64) => Encoding.GetEncoding(1251).GetString(Convert.FromBase64String(base64));
+
+        private string Protocol(string answer) =>
+            Encoding.GetEncoding(1251).GetString(site.Get(Regex.Match(answer, "\"value\":\"([^\"]*)\"").Groups[1].Value).Content.ReadAsByteArrayAsync().Result);
+
+        /// The items of GetDataForSign as the client hands them back, signed with the given certificate.
+        private static string Signed(string data, string serial, string subject) =>
+            data.Substring(9, data.Length - 10).Replace("\"Signature\":null,\"Serial\":null,\"SubjectX500\":null",
+                "\"Signature\":\"SIG\",\"Serial\":\"" + serial + "\",\"SubjectX500\":\"" + subject + "\"");
 
         [Fact]
-        public void SignerReadsTheTextsSavesTheSignaturesAndDeletesThem()
+        public void FormSignGivesTheTextsSavesTheSignaturesAndDeletesThem()
         {
-            var answer = Probe(Signer +
-                "WebBudget.WBCache.Set(new WebSigner(st, new DataForSignGetterFromServer(st), new SignatureSaverServer(st.ObjCode, st.Links)), Session.SessionID);\n" +
-                "var w = WebSigner.GetSigner(Session.SessionID); var d = w.GetDataForSign();\n" +
-                "foreach (var x in d) { Out(x.Link + \"|\" + System.Text.Encoding.GetEncoding(1251).GetString(Convert.FromBase64String(x.Data)) + \"|\" + (x.DataValues == null ? 0 : x.DataValues.Count));\n" +
-                "  x.Signature = \"SIG\"; x.Serial = \"01AB\"; x.SubjectX500 = \"CN=Иванов И'И, O=Минфин\"; }\n" +
-                "Out(Text(w.Sign(d))); Out(Text(w.Delete()));");
-            Assert.Contains("1|Платёжное поручение № 15 на сумму 1200.00|2", answer);
-            Assert.Contains("2|Платёжное поручение № 16 на сумму 45.50|0", answer);
-            Assert.Contains("<h3>Подписание ЭЦП</h3>", answer);
-            Assert.Contains("<tr><td>1</td><td>Иванов И&#39;И</td><td>01AB</td><td>2</td></tr>", answer);
-            Assert.Contains("<h3>Удаление ЭЦП</h3><table border='1'><tr><th>link</th><th>deleted</th></tr><tr><td>1</td><td>1</td></tr>", answer);
+            var sessionId = Open("mode=SIGN&objcode=DOCUMENTS_PP&links=1,2");
+            var data = Call("GetDataForSign", "{\"sessionId\":\"" + sessionId + "\"}");
+            var texts = Regex.Matches(data, "\"Link\":(\\d+),\"Data\":\"([^\"]*)\"");
+            Assert.Equal("1|Платёжное поручение № 15 на сумму 1200.00", texts[0].Groups[1].Value + "|" + Text(texts[0].Groups[2].Value));
+            Assert.Contains("\"DataValues\":[{\"Orders\":1,\"Code\":\"SUMMA\",\"Value\":\"1200.00\"},{\"Orders\":2,\"Code\":\"NUM\",\"Value\":\"15\"}]", data);
+            Assert.Equal("2|Платёжное поручение № 16 на сумму 45.50", texts[1].Groups[1].Value + "|" + Text(texts[1].Groups[2].Value));
+
+            var signed = Call("Sign", "{\"sessionId\":\"" + sessionId + "\",\"d\":" + Signed(data, "01AB", "CN=Иванов И'И, O=Минфин") + "}");
+            Assert.Matches("^\\{\"value\":\"TEMP/Budget-KS/USERS/budget/SIGN_PROTOCOL/\\d{8}_\\d{6}_DOCUMENTS_PP\\.htm\"\\}$", signed);
+            Assert.Contains("<h3>Подписание ЭЦП</h3><table border='1'><tr><th>link</th><th>cn</th><th>serial</th><th>values</th></tr><tr><td>1</td><td>Иванов И&#39;И</td><td>01AB</td><td>2</td></tr>", Protocol(signed));
             Assert.Contains("rpc dbo.EDS_SAVE: @cDocCode='DOCUMENTS_PP'", site.Log("database.log"));
+
+            var deleted = Call("Delete", "{\"sessionId\":\"" + sessionId + "\"}");
+            Assert.Contains("SIGNDELETE_PROTOCOL/", deleted);
+            Assert.Contains("<h3>Удаление ЭЦП</h3><table border='1'><tr><th>link</th><th>deleted</th></tr><tr><td>1</td><td>1</td></tr>", Protocol(deleted));
         }
 
         [Fact]
-        public void AnaliticGetterHandsTheAnaliticCodeToTheServiceMode()
+        public void AnaliticSignHandsTheAnaliticCodeToTheServiceMode()
         {
-            var answer = Probe(Signer +
-                "foreach (var x in new DataForAnaliticSignGetterFromServer(st).Get())\n" +
-                "  Out(x.Link + \"|\" + System.Text.Encoding.GetEncoding(1251).GetString(Convert.FromBase64String(x.Data)) + \"|\" + x.AnalitCode);");
-            Assert.Contains("1|Платёжное поручение № 15 на сумму 1200.00 KOD'7|KOD'7", answer);
+            var sessionId = Open("mode=ANALITSIGN&objcode=DOCUMENTS_PP&links=1&analitcode=KOD%277&comment=%D0%BA");
+            var data = Call("GetDataForSign", "{\"sessionId\":\"" + sessionId + "\"}");
+            Assert.Equal("Платёжное поручение № 15 на сумму 1200.00 KOD'7", Text(Regex.Match(data, "\"Data\":\"([^\"]*)\"").Groups[1].Value));
+            Assert.Contains("\"AnalitCode\":\"KOD'7\",\"Comment\":\"к\"", data);
             Assert.Contains("'ANALIT_CODE','KOD''7'", site.Log("database.log"));
         }
 
         [Fact]
-        public void ClientFilesGiveOneItemALinkWithItsOwnId()
+        public void SignatureOfAnImageGoesThroughTheUploadService()
         {
-            var answer = Probe(
-                "var d = new WebSigner(new SignerSettings(), new DataForSignGetterFromClientFiles(new Dictionary<int, string> { { 5, @\"C:\\a.pdf\" }, { 9, @\"\\\\srv\\b.pdf\" } }), new SignatureSaverServer(\"X\", \"5\")).GetDataForSign();\n" +
-                "Out(d.Count + \"|\" + d[0].Link + \"|\" + d[1].Link + \"|\" + (d[0].Id != d[1].Id));");
-            Assert.Contains("2|5|9|True", answer);
+            var sessionId = Open("mode=SIGN&objcode=DOCUMENTS_IMG&links=3");
+            var data = Call("GetDataForSign", "{\"sessionId\":\"" + sessionId + "\"}");
+            Assert.Contains("/UPLOADS_GATE/FROM_SERVICE/", data);
+            var signed = Call("Sign", "{\"sessionId\":\"" + sessionId + "\",\"d\":" + Signed(data, "02", "CN=Петров") + "}");
+            Assert.Contains("<tr><td>3</td><td>Петров</td><td>02</td><td>0</td></tr>", Protocol(signed));
+            Assert.Contains("POST /upload?user=budget&name=scan.txt.sig", site.Log("upload.log"));
+            Assert.Equal("SIG", File.ReadAllText(Path.Combine(site.RunDir, "uploads", "budget", "scan.txt.sig")));
+            Assert.Contains("VALUES (@rid, 3, N'budget/scan.txt.sig'", site.Log("database.log"));
         }
 
         [Fact]
-        public void MissingPartsAndForeignCacheEntriesAreRefused()
+        public void ClientFilesOfTheCacheEntryGiveOneItemALink()
         {
-            var answer = Probe(
-                "try { new WebSigner(new SignerSettings(), null, new SignatureSaverServer(\"X\", \"1\")); } catch (Exception ex) { Out(ex.Message); }\n" +
-                "try { new SignatureSaverServer(\"X\", \"\"); } catch (Exception ex) { Out(ex.Message); }\n" +
-                "WebBudget.WBCache.Set(\"text\", \"k1\");\n" +
-                "try { WebSigner.GetSigner(\"k1\"); } catch (Exception ex) { Out(ex.Message); }");
-            Assert.Contains("Не передан получатель данных dataGetter", answer);
-            Assert.Contains("Не передан links", answer);
-            Assert.Contains("Ошибка получения WebSigner из кэша (k1)", answer);
+            // The entry that FormPrimaryEdit puts into the session before it opens FormSign.
+            site.SignIn();
+            string key = Guid.NewGuid().ToString(), probe = "probe_" + Guid.NewGuid().ToString("N") + ".aspx";
+            File.WriteAllText(Path.Combine(site.RunDir, "site", probe), "<%@ Page Language=\"C#\" EnableSessionState=\"True\" %>\n" +
+                "<script runat=\"server\">protected void Page_Load(object s, EventArgs e) { WebBudget.WBCache.Set(new System.Collections.Generic.Dictionary<int, string> " +
+                "{ { 5, @\"C:\\a.pdf\" }, { 9, @\"\\\\srv\\b.pdf\" } }, \"" + key + "\"); }</script>\n");
+            site.GetText(probe);
+            var sessionId = Open("mode=SIGN&objcode=DOCUMENTS_PP&links=5,9&dataSessionId=" + key, false);
+            var data = Call("GetDataForSign", "{\"sessionId\":\"" + sessionId + "\"}");
+            var ids = Regex.Matches(data, "\"Id\":\"([^\"]*)\",\"Link\":(\\d+),\"Data\":null");
+            Assert.Equal("5|9", ids[0].Groups[2].Value + "|" + ids[1].Groups[2].Value);
+            Assert.NotEqual(ids[0].Groups[1].Value, ids[1].Groups[1].Value);
+            Assert.Equal("{\"value\":\"\"}", Call("GetReport", "{\"sessionId\":\"" + sessionId + "\"}"));
+        }
+
+        [Fact]
+        public void MissingPartsAndUnknownSessionsAreRefused()
+        {
+            site.SignIn();
+            Assert.Contains("Не передан links", site.GetText("FormSign.aspx?mode=SIGN&objcode=DOCUMENTS_PP"));
+            Assert.Contains("Не передан data", site.GetText("FormSign.aspx?mode=SIGN&objcode=DOCUMENTS_PP&links=5&dataSessionId=lost"));
+            Assert.Contains("Не передан идентификатор кэша sessionId", Call("GetDataForSign", "{\"sessionId\":\"\"}"));
+            Assert.Contains("Ошибка получения WebSigner из кэша (k1)", Call("Delete", "{\"sessionId\":\"k1\"}"));
+            Assert.Contains("Не передан d", Call("Sign", "{\"sessionId\":\"" + Open("mode=SIGN&objcode=DOCUMENTS_PP&links=1", false) + "\"}"));
         }
     }
 }
