@@ -1493,3 +1493,8 @@ SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE,
 SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE, ATTRIBUTES, ORDERS, COPY_METHOD FROM web_bk_schema WHERE part = 2;
 SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE, ATTRIBUTES, ORDERS, COPY_METHOD FROM web_bk_schema WHERE part = 3
 GO
+
+-- FormSign.aspx (issue 12): the table of the images document, by which the page signs its files
+-- and sends their signatures through the file transfer service.
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IMG', 'SQL_TABLE_NAME', -1, 'IMAGES');
+GO
