@@ -211,8 +211,8 @@ public partial class pda_CustomReport : System.Web.UI.Page
         System.Data.SqlClient.SqlConnection con = WebBudget.SqlCommon.NewSqlConnection();
         Allabex.Repmaker.Repmaker r = new Allabex.Repmaker.Repmaker();
 
-        DataTable repNastr = WebBudget.NewLib.getRepNastr(link.ToString(), con);
-        String templName = WebBudget.NewLib.CalcTemplName(repNum, "0", program_revison, repNastr, con);
+        DataTable repNastr = WebBudget.NewLib.getRepNastr(link.ToString(), "0", "", "", "", "", "", "");
+        String templName = WebBudget.NewLib.CalcTemplName(repNum, "0", program_revison, repNastr);
 
         DataSet templ = new DataSet();
         try

@@ -10,8 +10,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Infragistics.WebUI.UltraWebGrid;
 using WebBudget;
-using WebGrid = WebBudget.WebGrid;
-using GridExport = WebBudget.GridExport;
 using Allabex.CellConvert;
 using Allabex.Core.Repmaker.Cache;
 
@@ -110,7 +108,7 @@ public class ReportUtils
 
         Allabex.Reports.ReportControls repCtrl = new Allabex.Reports.ReportControls(
                 dst,
-                WebBudget.UserID.Current.UID,
+                WebBudget.UserID.Current.UID.ToString(),
                 dates.Begin,
                 dates.End,
                 dates.Current
@@ -192,7 +190,7 @@ public class ReportUtils
                     // text.
                     foreach (DataRow r in ds.Tables[0].Rows)
                     {
-                        if ((r["users"] != System.DBNull.Value) && (r["users"].ToString().Trim() == UserID.Current.UID))
+                        if ((r["users"] != System.DBNull.Value) && (r["users"].ToString().Trim() == UserID.Current.UID.ToString()))
                         {
                             variant = r["link"].ToString();
                         }
@@ -375,7 +373,7 @@ public class ReportUtils
     /// <returns></returns>
     private static string createUserFilter1(string repNum)
     {
-        string userId = WebBudget.UserID.Current.UID;
+        string userId = WebBudget.UserID.Current.UID.ToString();
 
         string filter_code = SqlCommon.ExecuteScalar("select link from s_objects where code='SQUERY_FILTER'");
         // The new filter gets orders 1. The next query takes the highest orders for this user, so
@@ -419,7 +417,7 @@ public class ReportUtils
     /// <returns>DataSet с таблицами.</returns>
     private static DataSet Exec_m_get_squery_objects(string repNum)
     {
-        string userId = WebBudget.UserID.Current.UID;
+        string userId = WebBudget.UserID.Current.UID.ToString();
         string q = "exec M_GET_SQUERY_OBJECTS " + repNum + "," + userId;
         DataSet ds = SqlCommon.ExecuteDataSet(q);
         ds.Tables[0].TableName = "obj";

@@ -107,6 +107,20 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Отчёты генератора: папка REPGEN пользователя (для Excel - REPGEN/EXCEL), физический путь и
+        /// адрес относительно корня сайта.
+        /// </summary>
+        public string MapPhisicalRepGen(bool excel)
+        {
+            return MapUserPhisical(excel ? "REPGEN/EXCEL" : "REPGEN");
+        }
+
+        public string MapVirtualRepGen(bool excel)
+        {
+            return MapUserVirtual(excel ? "REPGEN/EXCEL" : "REPGEN");
+        }
+
+        /// <summary>
         /// Физический путь корня сайта (без завершающего разделителя).
         /// </summary>
         public string PhisicalPath

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Web;
 using Allabex.Core;
 using Allabex.Core.Data;
@@ -305,6 +306,27 @@ namespace WebBudget
         public static string TempFolder
         {
             get { return PathProvider.TempFolder + "/"; }
+        }
+
+        /// <summary>
+        /// Папка шаблонов отчётов (настройка ReportDir; относительный путь - от корня сайта).
+        /// </summary>
+        public string ReportDir
+        {
+            get { return SiteFolder("ReportDir"); }
+        }
+
+        /// <summary>
+        /// Папка шаблонов сводной отчётности (настройка SvodReportDir).
+        /// </summary>
+        public string SvodReportDir
+        {
+            get { return SiteFolder("SvodReportDir"); }
+        }
+
+        private static string SiteFolder(string name)
+        {
+            return Path.Combine(HttpRuntime.AppDomainAppPath, ConfigurationManager.AppSettings[name] ?? string.Empty);
         }
 
         public ConnectionSettings ConnectionSettings { get; set; }
