@@ -1477,3 +1477,62 @@ GO
 CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
 DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
 GO
+
+-- pda.CustomReport and report1 (repmaker): the report generator's pages. pda.CustomReport runs a
+-- user's variant of a query report (m_exec_squery_var with the date in @cParams): the variants of
+-- pda.ReportsList belong to the report 1110, whose template (NASTR_XL_SHABLON, a file of the site's
+-- REPORTS) the generator fills with the rows and the print settings (m_get_print_nastr); a row of
+-- TYPE_D draws a chart instead. Templates kept in the database (m_get_shabl_prop): none here, so the
+-- procedure answers no result set and the file is read. report1 prints a summary form: the
+-- generator's format (rn_get_print_generator: 3 HTML, 1 Excel, 2 OpenOffice, 0 the client macro
+-- route), its template (rn_get_name_shablon), its rows (RN_PRINT_SVOD mode 1, without zero sums on
+-- @nDelEmpty 1) and head (mode 0).
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9501, 'SQUERY_PDA_REPORTS');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9601, 'SVOD_FORM1');
+INSERT INTO map_objects VALUES (9601, 'Сводная форма 1', 9100);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1110, 9501, 'Отчеты PDA', 1, 0, NULL, NULL);
+UPDATE object_var SET link_self = 1110 WHERE link IN (1111, 1112);
+INSERT OR REPLACE INTO obj_prop_values VALUES ('SQUERY_PDA_REPORTS', 'NASTR_XL_SHABLON', -1, 'pda_pay');
+CREATE TABLE print_nastr (var int NULL, obj varchar(100) NULL, nastr varchar(100) NOT NULL, value nvarchar(255) NULL);
+INSERT INTO print_nastr VALUES (1111, NULL, 'REPORT_HEAD', 'Поступления доходов в бюджет');
+CREATE TABLE pda_income (dt varchar(8) NOT NULL, name nvarchar(100) NOT NULL, summa money NOT NULL);
+INSERT INTO pda_income VALUES ('20260113', 'Налог на доходы физических лиц', 152340.5);
+INSERT INTO pda_income VALUES ('20260113', 'Земельный налог', 4120);
+INSERT INTO pda_income VALUES ('20260114', 'Земельный налог', 870);
+CREATE TABLE shabl_rows (shabl varchar(100) NOT NULL, n int NOT NULL, A nvarchar(255) NULL, B nvarchar(255) NULL);
+CREATE TABLE svod_print (link bigint PRIMARY KEY, generator varchar(10) NOT NULL, shablon varchar(100) NOT NULL,
+  org_name nvarchar(255) NOT NULL, period nvarchar(50) NOT NULL);
+INSERT INTO svod_print VALUES (3001, '3', 'svod_form1.xlt', 'Финансовое управление', 'январь 2026');
+INSERT INTO svod_print VALUES (3002, '1', 'svod_form1.xlt', 'Финансовое управление', 'февраль 2026');
+INSERT INTO svod_print VALUES (3003, '2', 'svod_form1.xlt', 'Финансовое управление', 'март 2026');
+CREATE TABLE svod_rows (link bigint NOT NULL, kod varchar(10) NOT NULL, name nvarchar(255) NOT NULL, summa money NOT NULL);
+INSERT INTO svod_rows VALUES (3001, '010', 'Доходы', 156460.5);
+INSERT INTO svod_rows VALUES (3001, '020', 'Расходы', 0);
+INSERT INTO svod_rows VALUES (3002, '010', 'Доходы', 870);
+GO
+
+CREATE PROCEDURE m_get_print_nastr @cObj varchar(100) = NULL, @nVar int = NULL AS
+SELECT nastr, value FROM print_nastr WHERE var = @nVar OR obj = @cObj
+GO
+
+CREATE PROCEDURE m_exec_squery_var @nVar int, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL, @cParams nvarchar(4000) = NULL AS
+IF @nVar = 1111 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '@dDate=''' || dt || '''' ORDER BY summa DESC
+IF @nVar = 1112 SELECT 'ColumnChart' AS TYPE_D, 'Остатки на счетах' AS TITLE_D, '40' AS SIZE_D, 1250000 AS "Январь", 980000 AS "Февраль", 0 AS "Март"
+GO
+
+CREATE PROCEDURE m_get_shabl_prop @Shabl varchar(100) AS
+IF EXISTS (SELECT 1 FROM shabl_rows WHERE shabl = @Shabl) SELECT A, B FROM shabl_rows WHERE shabl = @Shabl ORDER BY n
+GO
+
+CREATE FUNCTION rn_get_print_generator @nLink bigint AS
+SELECT generator FROM svod_print WHERE link = @nLink
+GO
+
+CREATE FUNCTION rn_get_name_shablon @nLink bigint AS
+SELECT shablon FROM svod_print WHERE link = @nLink
+GO
+
+CREATE PROCEDURE RN_PRINT_SVOD @nLink bigint, @nDelEmpty int, @nMode int, @nPage int AS
+IF @nMode = 1 SELECT kod AS KOD, name AS NAME, summa AS SUMMA FROM svod_rows WHERE link = @nLink AND (@nDelEmpty = 0 OR summa <> 0) ORDER BY kod
+IF @nMode = 0 SELECT org_name AS ORG_NAME, period AS PERIOD FROM svod_print WHERE link = @nLink
+GO

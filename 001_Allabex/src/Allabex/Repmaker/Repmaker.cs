@@ -169,10 +169,11 @@ namespace Allabex.Repmaker
             {
                 if (excel)
                 {
-                    w.WriteStartElement("Workbook", ss);
-                    w.WriteStartElement("Worksheet", ss);
+                    w.WriteStartElement("", "Workbook", ss);
+                    w.WriteAttributeString("xmlns", "ss", null, ss);
+                    w.WriteStartElement("", "Worksheet", ss);
                     w.WriteAttributeString("ss", "Name", ss, sheet);
-                    w.WriteStartElement("Table", ss);
+                    w.WriteStartElement("", "Table", ss);
                 }
                 else
                 {
@@ -188,15 +189,15 @@ namespace Allabex.Repmaker
                 }
                 foreach (object[] row in rows)
                 {
-                    w.WriteStartElement(excel ? "Row" : "table-row", excel ? ss : table);
+                    w.WriteStartElement(excel ? "" : "table", excel ? "Row" : "table-row", excel ? ss : table);
                     foreach (object cell in row)
                     {
                         bool number = IsNumber(cell);
                         string text = number ? Convert.ToString(cell, CultureInfo.InvariantCulture) : Format(cell);
                         if (excel)
                         {
-                            w.WriteStartElement("Cell", ss);
-                            w.WriteStartElement("Data", ss);
+                            w.WriteStartElement("", "Cell", ss);
+                            w.WriteStartElement("", "Data", ss);
                             w.WriteAttributeString("ss", "Type", ss, number ? "Number" : "String");
                             w.WriteString(text);
                             w.WriteEndElement();

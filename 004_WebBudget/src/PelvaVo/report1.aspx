@@ -1,0 +1,5 @@
+<%@ Page Language="C#" Inherits="PelvaVo.Report1" %>
+<html>
+<body>
+</body>
+</html>
