@@ -77,7 +77,7 @@ public class ReportUtils
     /// <param name="link">Код отчёта</param>
     /// <param name="variant">Вариант отчёта</param>
     /// <returns>ReportControls</returns>
-    [AjaxPro.AjaxMethod()]
+    [AjaxPro.AjaxMethod(AjaxPro.HttpSessionStateRequirement.ReadWrite)]
     public static Allabex.Reports.ReportControls getReportControls(string link, string variant)
     {
         // Both arguments are concatenated into SQL, so a non-numeric report code or variant gets

@@ -48,6 +48,7 @@ static class Program
         AppDomain.CurrentDomain.ProcessExit += (s, e) => Cleanup();
         Console.CancelKeyPress += (s, e) => Cleanup();
         SqliteFunction.RegisterFunction(typeof(ConvertFunction));
+        SqliteFunction.RegisterFunction(typeof(LeftFunction));
         try { LoadSeed(seed); }
         catch (Exception e) { Console.Error.WriteLine("seed " + seed + ": " + e.Message); Cleanup(); return 1; }
         var listener = new TcpListener(IPAddress.Loopback, port);
@@ -120,6 +121,19 @@ static class Program
             var v = cmd.ExecuteScalar();
             return v != null && !(v is DBNull) && (string)v == password;
         }
+    }
+}
+
+// T-SQL LEFT(text, n) (SqlText.Rewrite renames it, LEFT being a keyword of SQLite): the first n characters.
+[SqliteFunction(Name = "tsql_left", Arguments = 2, FuncType = FunctionType.Scalar)]
+class LeftFunction : SqliteFunction
+{
+    public override object Invoke(object[] args)
+    {
+        if (args[0] == null || args[0] is DBNull) return null;
+        string s = Convert.ToString(args[0]);
+        int n = Convert.ToInt32(args[1]);
+        return s.Length > n ? s.Substring(0, n) : s;
     }
 }
 

@@ -257,9 +257,10 @@ CREATE TABLE object_var_records (link_up int NOT NULL, record int NOT NULL);
 GO
 
 -- The objects of a report with the user's filter (obj_code, link, name, orders, link_self,
--- link_state) and their property values (prop_code, link_up, property, value, users).
+-- link_state, users, class_code: the class of the object's code) and their property values (prop_code, link_up, property, value, users).
 CREATE PROCEDURE m_get_squery_objects @nLink int, @nUser int AS
-SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state
+SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state, ov.users,
+  (SELECT class FROM obj_classes WHERE code = s.code) AS class_code
 FROM object_var ov JOIN s_objects s ON s.link = ov.object
 WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 ORDER BY ov.orders;
@@ -1499,6 +1500,9 @@ CREATE TABLE pda_income (dt varchar(8) NOT NULL, name nvarchar(100) NOT NULL, su
 INSERT INTO pda_income VALUES ('20260113', 'Налог на доходы физических лиц', 152340.5);
 INSERT INTO pda_income VALUES ('20260113', 'Земельный налог', 4120);
 INSERT INTO pda_income VALUES ('20260114', 'Земельный налог', 870);
+-- ReportUtils.getReportControls: the names of the users of variants (s_users); no rows, as SQLite's
+-- UPDATE ... FROM does not tie the code's alias to the table it updates.
+CREATE TABLE s_users (uid int PRIMARY KEY, name nvarchar(128) NULL, loginame nvarchar(128) NULL);
 CREATE TABLE shabl_rows (shabl varchar(100) NOT NULL, n int NOT NULL, A nvarchar(255) NULL, B nvarchar(255) NULL);
 CREATE TABLE svod_print (link bigint PRIMARY KEY, generator varchar(10) NOT NULL, shablon varchar(100) NOT NULL,
   org_name nvarchar(255) NOT NULL, period nvarchar(50) NOT NULL);
