@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    [Collection("site")]
+    public class RepmakerTests
+    {
+        private readonly SiteFixture site;
+
+        public RepmakerTests(SiteFixture site) { this.site = site; }
+
+        /// <summary>A session signed in at pda.LogIn.aspx by a browser whose name the pda pages read from a cookie.</summary>
+        private HttpClient SignInWithBrowserCookie()
+        {
+            var cookies = new CookieContainer();
+            cookies.Add(new System.Uri(site.BaseUrl), new Cookie("Browser", "Mozilla/5.0"));
+            var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies });
+            var login = client.GetStringAsync(site.BaseUrl + "pda.LogIn.aspx").Result;
+            var fields = new Dictionary<string, string> { { "tbUser", "budget" }, { "tbPassword", "budget" }, { "btOk", "OK" } };
+            fields["__VIEWSTATE"] = WebUtility.HtmlDecode(Regex.Match(login, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value);
+            client.PostAsync(site.BaseUrl + "pda.LogIn.aspx", new FormUrlEncodedContent(fields)).Wait();
+            return client;
+        }
+
+        [Fact]
+        public void CustomReportFillsTheTemplateWithTheRowsOfTheDay()
+        {
+            using (var client = SignInWithBrowserCookie())
+            {
+                var answer = client.GetAsync(site.BaseUrl + "pda.CustomReport.aspx?date=13.01.2026&link=1111").Result;
+                Assert.Matches("/TEMP/Budget-KS/USERS/budget/REPGEN/pda_pay_\\d+\\.html$", answer.RequestMessage.RequestUri.AbsolutePath);
+                var html = answer.Content.ReadAsStringAsync().Result;
+                Assert.Contains("<title>Доходы бюджета за день</title>", html);
+                Assert.Contains("<tr><td>Поступления доходов в бюджет</td><td></td></tr><tr><td>Доход</td><td>Сумма</td></tr>"
+                    + "<tr><td>Налог на доходы физических лиц</td><td align=\"right\">152340,5000</td></tr>"
+                    + "<tr><td>Земельный налог</td><td align=\"right\">4120,0000</td></tr></table>", html);
+            }
+        }
+
+        [Fact]
+        public void CustomReportSaysSoOnADayWithoutRows()
+        {
+            using (var client = SignInWithBrowserCookie())
+                Assert.Contains("<span id=\"lblTitle\">Доходы бюджета за день</span>\nНет данных",
+                    client.GetStringAsync(site.BaseUrl + "pda.CustomReport.aspx?date=01.02.2026&link=1111").Result);
+        }
+
+        [Fact]
+        public void Report1WritesTheSummaryFormWithoutZeroRowsInTheGeneratorsFormat()
+        {
+            site.SignIn();
+            foreach (var v in new[] { "link\",\"varVal\":\"3002", "code\",\"varVal\":\"SVOD_FORM1", "delEmptyRow\",\"varVal\":\"1" })
+                Assert.Equal("{\"value\":0}", site.Ajax("PelvaVo.Maps", "SaveToSession", "{\"varName\":\"" + v + "\"}"));
+            var answer = site.Get("report1.aspx");
+            Assert.Matches("/temp/report/excel/svod_form1_\\d+\\.xls$", answer.RequestMessage.RequestUri.AbsolutePath);
+            var book = answer.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<Data ss:Type=\"String\">Период: февраль 2026</Data>", book);
+            Assert.Contains("<Data ss:Type=\"Number\">870.0000</Data>", book);
+            Assert.DoesNotContain("Расходы", book);
+        }
+
+        [Fact]
+        public void GetReportControlsAnswersTheControlsOfTheReport()
+        {
+            site.SignIn();
+            Assert.Equal("{\"value\":{\"m_link\":0,\"m_obj_code\":null,\"m_code\":null,\"m_title\":\"\",\"m_activeVariant\":\"\",\"m_type\":false,"
+                + "\"m_union\":false,\"m_useVariant\":false,\"m_userFilter\":\"\"}}", site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"1001\",\"variant\":\"\"}"));
+            Assert.Equal("{\"value\":null}", site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"1001;\",\"variant\":\"\"}"));
+        }
+
+        [Fact]
+        public void GeneratorRepeatsTheDataRowsAndCellConvertReadsTheBookBack()
+        {
+            var template = new DataSet();
+            var t = template.Tables.Add("Лист");
+            t.Columns.Add("A"); t.Columns.Add("B");
+            t.Rows.Add("[HEAD] на [DAY]", null);
+            t.Rows.Add("[NAME]", "[SUM]");
+            var data = new DataSet();
+            var d = data.Tables.Add();
+            d.Columns.Add("NAME"); d.Columns.Add("SUM", typeof(decimal));
+            d.Rows.Add("первый", 1.5m); d.Rows.Add("второй", 2m);
+            var settings = new DataTable();
+            settings.Columns.Add("nastr"); settings.Columns.Add("value");
+            settings.Rows.Add("HEAD", "Отчёт"); settings.Rows.Add("DAY", "13.01.2026");
+            var maker = new Allabex.Repmaker.Repmaker { reportType = 1 };
+            string dir = Path.Combine(Path.GetTempPath(), "repmaker-" + System.Guid.NewGuid().ToString("N"));
+            var files = maker.ReportGenerate(template, data, settings, dir, "rep/", "t.xlt");
+            var book = new Allabex.CellConvert.CellConvert().ConvertToDataSet(Assert.Single(files));
+            Assert.Equal(new[] { "Отчёт на 13.01.2026|", "первый|1.5", "второй|2" },
+                book.Tables["Лист"].Rows.Cast<DataRow>().Select(r => r[0] + "|" + r[1]));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void GeneratorAnswersAnErrorCodeForAnEmptyTemplate()
+        {
+            var maker = new Allabex.Repmaker.Repmaker();
+            Assert.Equal(new[] { "#1" }, maker.ReportGenerate(new DataSet(), new DataSet(), null, Path.GetTempPath(), "", "t.xlt"));
+            Assert.Equal("Шаблон отчёта не найден или пуст", maker.getErrorMessage("#1"));
+        }
+
+        [Fact]
+        public void CellConvertCountsTheErrorsOfAFileThatIsNoBook()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "не книга");
+            var convert = new Allabex.CellConvert.CellConvert();
+            Assert.Null(convert.ConvertToDataSet(file));
+            Assert.Equal(1, convert.ErrorsCount);
+            Assert.Contains("не является книгой XML", convert.Errors);
+            File.Delete(file);
+        }
+    }
+}
