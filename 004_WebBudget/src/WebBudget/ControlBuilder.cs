@@ -87,7 +87,7 @@ namespace WebBudget
                             break;
                         case "dropdownlist":
                         case "combobox":
-                            control = new WCombo(dataRow);
+                            control = new WComboBox(dataRow);
                             break;
                         case "webtextbox":
                         case "webtextedit":

@@ -16,7 +16,7 @@ namespace WebBudget
     /// Describes one form control for the client, built from its control schema and, when given,
     /// the document's data schema.
     /// </summary>
-    public class ControlTemplate
+    public partial class ControlTemplate
     {
         public SerializableDictionary<string, string> Attributes { get; set; }
         public SerializableDictionary<string, string> LabelAttributes { get; set; }
@@ -48,6 +48,7 @@ namespace WebBudget
         public ControlSchema2 ControlSchema { get; set; }
         public ControlTemplate(DataRow row)
         {
+            InitByRow(row);
         }
         /// <summary>
         /// Either data-schema or parent object code becomes null when formData or its identifier is

@@ -25,6 +25,16 @@ namespace WebBudget
 		}
 
 		/// <summary>
+		/// Записи справочника, отобранные условием клиента (ClientFilter); без условия - все.
+		/// </summary>
+		public static DataTable FilterRecords(DictionaryParametrs dictionaryParametrs, DataTable records)
+		{
+			if (records == null || Utils.IsStringEmpty(dictionaryParametrs.ClientFilter))
+				return records;
+			return new DataView(records, dictionaryParametrs.ClientFilter, "", DataViewRowState.CurrentRows).ToTable();
+		}
+
+		/// <summary>
 		/// Загрузить записи справочника в кеш (заново, если справочник не кешируется или обновляется).
 		/// </summary>
 		public static void PrepareDictionary(DictionaryParametrs dictionaryParametrs)

@@ -131,7 +131,7 @@ namespace WebBudget
             // общее форматирование таблицы
 
             string script3 = gridSchema.ValueInSchemaProperties("GRID_SETTINGS");
-            UwgWrapper.SetGridSettings(this.uwg, script3, GridSettings.MODE.XML);
+            UwgWrapper.SetGridSettings(this.uwg, script3, GridSettings.MODE.XML, 1);
             uwg.Width = Unit.Percentage(100);
 
             Logger.Info("Закончена настройка отображения таблицы состояния ЛС исполнения БО");
@@ -256,7 +256,7 @@ namespace WebBudget
             ClientScript.RegisterHiddenField("m_documentCode", this.m_documentCode);            // код формы
             ClientScript.RegisterHiddenField("m_randomNumber", this.m_randomNumber);            // Уникальное имя формы
             ClientScript.RegisterHiddenField("m_documentLink", this.m_documentLink != "0" ? this.m_documentLink : "-1");            // бланк заказа
-            ClientScript.RegisterHiddenField("m_SumAttributes", m_document.SumAttributes);
+            ClientScript.RegisterHiddenField("m_SumAttributes", string.Join("|", m_document.SumAttributes.ToArray()));
             ClientScript.RegisterHiddenField("functionOpenFormEdit", m_jsOpenFunction);
             ClientScript.RegisterHiddenField("m_documentMode", this.m_documentMode);              // режим формы
 
@@ -615,7 +615,7 @@ namespace WebBudget
             try
             {
                 // XML строка
-                string val = GridSettings.XMLSettings(columnNames, columnWidths, columnVisibles);
+                string val = GridSettings.XMLSettings(columnNames, columnWidths, columnVisibles, "");
 
                 if (Utils.IsStringsEqual(val, "ERROR"))
                 {

@@ -20,6 +20,16 @@ namespace WebBudget
 		
 
 		/// <summary>
+		/// Высота формы
+		/// </summary>
+		public string FormHeight { get; set; }
+
+		/// <summary>
+		/// Ширина формы
+		/// </summary>
+		public string FormWidth { get; set; }
+
+		/// <summary>
 		/// Список связок
 		/// </summary>
 		private ArrayList m_documentGridsList;

@@ -82,6 +82,16 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Новое значение свойства схемы объекта objectCode (в базу его пишет вызывающий).
+        /// </summary>
+        public static void SaveSchemaProperty(string objectCode, FormSchema schema, string propertyName, string value)
+        {
+            if (schema == null || schema.Settings == null)
+                throw new Exception(string.Format("Не определена схема объекта [{0}]", objectCode));
+            schema.Settings.Properties[propertyName] = value;
+        }
+
+        /// <summary>
         /// Поля объекта (процедура WEB_GET_DOC_FIELD_COLUMNS) с отбором where.
         /// </summary>
         private static DataSet LoadFields(string connString, string objectCode, string where)

@@ -18,5 +18,8 @@ namespace WebBudget {
 		DocumentModel GetDocumentModel();
 		void CacheData();
 		void CorrectDocumentStamValue();
+		void Draw(System.Web.UI.Control container);
+		void Fill();
+		void SaveNoGridOneControl(string objCode, string text, object value);
 	}
 }

@@ -16,7 +16,7 @@ namespace WebBudget
     /// Reads control attributes stored as XML strings and gives them out as objects or as strings
     /// for the client.
     /// </summary>
-    public class ControlAttributes
+    public partial class ControlAttributes
     {
         /// <summary>
         /// Обрабатывает XML строку и выдавет необходимый атрибут, записанный в CTRL 

@@ -586,6 +586,30 @@ namespace WebBudget
       Data = new DataSet();
       FieldsSQLInfo = new FieldsSQLInfo();
     }
+
+    /// <summary>Типы полей (имя поля - тип)</summary>
+    public System.Collections.Hashtable FieldTypes
+    {
+      get
+      {
+        var types = new System.Collections.Hashtable();
+        foreach (FieldSQLInfo info in FieldsSQLInfo.listFieldsInfo)
+          types[info.Name] = info.Type;
+        return types;
+      }
+    }
+
+    /// <summary>Размеры полей (имя поля - размер)</summary>
+    public System.Collections.Hashtable FieldSizes
+    {
+      get
+      {
+        var sizes = new System.Collections.Hashtable();
+        foreach (FieldSQLInfo info in FieldsSQLInfo.listFieldsInfo)
+          sizes[info.Name] = info.Size;
+        return sizes;
+      }
+    }
   }
 
 }

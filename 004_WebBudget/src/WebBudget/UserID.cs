@@ -222,6 +222,14 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Подпись образа первичного документа при его сохранении (настройка SignPrimaryImageOnSave = "yes").
+        /// </summary>
+        public bool SignPrimaryImageOnSave
+        {
+            get { return Utils.IsStringsEqual(ConfigurationManager.AppSettings["SignPrimaryImageOnSave"], "yes"); }
+        }
+
+        /// <summary>
         /// Разбор КБК в пакетах (настройка KBKEnabled = "yes") и его новый режим (KBKNewMode = "yes").
         /// </summary>
         public bool KBKEnabled

@@ -7,7 +7,7 @@ using Allabex.Core.DomainObjects;
 
 namespace WebBudget
 {
-    public class WGrid
+    public partial class WGrid : ControlTemplate
     {
         /// <summary>
         /// Возвращает текущие настройки грида

@@ -12,5 +12,10 @@ namespace WebBudget
 	public class WGridColumn : ControlTemplate
 	{
 		public WGridColumn(DataRow dataRow): base(dataRow) {}
+
+		/// <summary>
+		/// Колонку рисует её таблица (WGrid)
+		/// </summary>
+		public override void Draw(Control container) {}
 	}
 }

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Infragistics.WebUI.WebCombo;
 using Infragistics.WebUI.UltraWebGrid;
 using Allabex.WCF.Common.Functions;
-using Allabex.WCF.Common.Classes;
 
 namespace WebBudget
 {

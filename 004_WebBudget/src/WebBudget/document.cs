@@ -17,7 +17,7 @@ namespace WebBudget
     /// Edit form of one document: the schema is built in the constructor, the data loads lazily on
     /// first access to Data, and GetDocumentModel packs both for the browser client.
     /// </summary>
-    public class Document
+    public partial class Document
     {
         public String Code { get; set; }
         public String RefCode { get; set; }
@@ -84,7 +84,7 @@ namespace WebBudget
 			RefCode = refCode;
 			// Mode is lower-cased here, but GetSchema receives the raw mode argument, so the
 			// schema lookup keeps the caller's casing.
-			Mode = mode.ToLower();
+			Mode = (mode ?? string.Empty).ToLower();
 			RandomNumber = randomNumber;
 			SumAttributes = new List<string>();
 			VarLink = varLink;

@@ -68,6 +68,10 @@ namespace Allabex.Meta.DomainObjects
             Properties = new Hashtable(StringComparer.OrdinalIgnoreCase);
         }
 
+        /// <summary>
+        /// Код объекта настроек.
+        /// </summary>
+        public string Code { get; set; }
         public Hashtable Properties { get; set; }
         public ObjectAliases ObjectAliases { get; set; }
         public ChildObjects ChildObjects { get; set; }

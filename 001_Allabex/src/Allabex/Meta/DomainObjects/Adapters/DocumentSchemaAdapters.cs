@@ -221,7 +221,7 @@ namespace Allabex.Meta.DomainObjects.Adapters
         {
             var identifier = (DocumentSchemaIdentifier)((LoadCommandArguments)arguments).Identifier;
             DataSet ds = ExecuteProcedure(arguments, "WEB_GET_DOC_SETTINGS", Parameter("@cObjCode", identifier.ObjectCode));
-            var outcome = new DocumentSettingsOutcome();
+            var outcome = new DocumentSettingsOutcome { Code = identifier.ObjectCode };
             if (ds.Tables.Count > 0)
                 foreach (DataRow row in ds.Tables[0].Rows)
                     outcome.Properties[DocumentEditSchemaAdapter.Text(row, "prop_code")] = DocumentEditSchemaAdapter.Text(row, "value");
