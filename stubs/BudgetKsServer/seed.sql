@@ -1050,7 +1050,8 @@ SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
 
 -- EDIT answers the record of the object's table: the news item of BLOCK_NEWS (FormInfoPortalDetailNew,
--- FormEdit) or the document DOCUMENTS_0531775; for DOCUMENTS_ACCSTATE (FormAccState) the columns of
+-- FormEdit) or the document DOCUMENTS_0531775 (the forms of FormAzAccState, FormCreateDocument and
+-- FormPrimaryEdit: their block at the end); for DOCUMENTS_ACCSTATE (FormAccState) the columns of
 -- its grid, the rows of acc_state and the accounts of @Link and of those picked under @RID.
 CREATE PROCEDURE EDIT @ObjCode varchar(254), @Link int, @RID varchar(50) = NULL, @cMode varchar(100) = NULL, @DocCode varchar(100) = NULL AS
 IF @ObjCode = 'BLOCK_NEWS'
@@ -1063,6 +1064,16 @@ IF @ObjCode = 'DOCUMENTS_ACCSTATE'
 SELECT field_data, field_data AS field_value, 'textbox' AS asptype, '0' AS editable, title FROM acc_state_fields WHERE field_data <> 'checked' ORDER BY orders
 IF @ObjCode = 'DOCUMENTS_ACCSTATE'
 SELECT s.doc, s.sum_in, s.sum_out FROM acc_state s WHERE s.account = @Link OR s.account IN (SELECT account FROM Sys_Control_Corr_Acc WHERE rid = @RID) ORDER BY s.ddate
+IF @ObjCode = 'DOCUMENT_ACC_STATE'
+SELECT account, caccount, corr, corr_name, date, draft FROM acc_state_bo_params
+IF @ObjCode = 'DOCUMENT_ACC_STATE'
+SELECT doc, sum_in, sum_out FROM acc_state WHERE 0 = 1
+IF @ObjCode = 'DOCUMENT_SV_ROSPIS_CREATE'
+SELECT link, year, name FROM sv_rospis WHERE link = @Link
+IF @ObjCode = 'PRIMARY_DOC'
+SELECT link, number, date, note, file_path, file_name FROM primary_docs WHERE link = @Link
+IF @ObjCode = 'PRIMARY_DOC_DRAFT'
+SELECT link, number, date, note, file_path, file_name FROM primary_docs WHERE link = @Link
 IF @ObjCode = 'DOCUMENTS_ACCSTATE'
 SELECT strftime('%d.%m.%Y', 'now') AS date, NULL AS date1, caccount, corr_sname AS corr_name, account, baccount, corr, corr_sname FROM dict_account WHERE account = @Link OR account IN (SELECT account FROM Sys_Control_Corr_Acc WHERE rid = @RID) ORDER BY caccount
 GO
@@ -1476,4 +1487,82 @@ GO
 
 CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
 DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
+GO
+
+-- FormAzAccState, FormCreateDocument, FormPrimaryEdit: forms of server controls built from the rows
+-- of their fields (web_doc_fields), their settings and table aliases; their records are answered by
+-- EDIT (branches DOCUMENT_ACC_STATE, DOCUMENT_SV_ROSPIS_CREATE, PRIMARY_DOC, PRIMARY_DOC_DRAFT).
+-- DOCUMENT_ACC_STATE: the account, correspondent, date and draft flag of the state of an account;
+-- its SAVE_OBJECT_METHOD_SQL reads them from #acc_state_params and answers the code of the grid's
+-- schema, then the rows of the account.
+CREATE TABLE acc_state_bo_params (account int, caccount varchar(30), corr int, corr_name nvarchar(255), date varchar(10), draft varchar(1));
+INSERT INTO acc_state_bo_params VALUES (NULL, '', NULL, '', '', '0');
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_ACC_STATE', 'TITLE', 'Состояние лицевого счета исполнения БО');
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_ACC_STATE', 'SQL_EDIT', 'EDIT');
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_ACC_STATE', 'SAVE_OBJECT_METHOD_SQL', 'exec ACC_STATE_BO');
+INSERT INTO web_doc_aliases VALUES ('DOCUMENT_ACC_STATE', 'ACC_STATE_PARAMS', 1, 0, NULL, 'acc_state_bo_params', NULL);
+INSERT INTO web_doc_aliases VALUES ('DOCUMENT_ACC_STATE', 'ACC_STATE_ROWS', 2, 0, NULL, 'acc_state', NULL);
+INSERT INTO web_doc_fields VALUES ('DOCUMENT_ACC_STATE', 'FIELD', 'COLUMN_DOC_ACC_STATE_ACCOUNT', '1', 'account', 'caccount', 'Лицевой счет', 'webtextbox', '1');
+INSERT INTO web_doc_fields VALUES ('DOCUMENT_ACC_STATE', 'FIELD', 'COLUMN_DOC_ACC_STATE_CORR', '1', 'corr', 'corr_name', 'Корреспондент', 'webtextbox', '1');
+INSERT INTO web_doc_fields VALUES ('DOCUMENT_ACC_STATE', 'FIELD', 'COLUMN_DOC_ACC_STATE_DATE', '1', NULL, 'date', 'Дата', 'webdatechooser', '1');
+INSERT INTO web_doc_fields VALUES ('DOCUMENT_ACC_STATE', 'FIELD', 'COLUMN_DOC_ACC_STATE_DRAFT', '1', NULL, 'draft', 'Проект', 'checkbox', '1');
+INSERT INTO web_doc_fields VALUES ('DOCUMENT_ACC_STATE', 'BUTTON', 'COLUMN_DOC_ACC_STATE_BUTTON', NULL, NULL, NULL, 'Сформировать', 'button', '1');
+INSERT INTO web_toolbar_buttons VALUES ('DOCUMENT_ACC_STATE', 1, 'TB_EXCEL', '', 'Выгрузить в Excel', 'excel', 'ExportExcel()', 'Button', 0, '');
+INSERT INTO web_doc_settings VALUES ('ACC_STATE_BO_GRID', 'TITLE', 'Движение по лицевому счету');
+INSERT INTO web_doc_settings VALUES ('ACC_STATE_BO_GRID', 'GRID_SETTINGS', '<g ps=""><c n="doc" w="200" v="1" o="1" t="Документ" /><c n="sum_in" w="100" v="1" o="2" t="Поступило" /><c n="sum_out" w="100" v="1" o="3" t="Выбыло" /></g>');
+INSERT INTO web_doc_fields VALUES ('ACC_STATE_BO_GRID', 'COLUMN', 'ACC_STATE_BO_DOC', '2', NULL, 'doc', 'Документ', 'gc_textbox', '1');
+INSERT INTO web_doc_fields VALUES ('ACC_STATE_BO_GRID', 'COLUMN', 'ACC_STATE_BO_SUM_IN', '2', NULL, 'sum_in', 'Поступило', 'gc_moneybox', '1');
+INSERT INTO web_doc_fields VALUES ('ACC_STATE_BO_GRID', 'COLUMN', 'ACC_STATE_BO_SUM_OUT', '2', NULL, 'sum_out', 'Выбыло', 'gc_moneybox', '1');
+GO
+
+CREATE PROCEDURE ACC_STATE_BO AS
+SELECT 'ACC_STATE_BO_GRID' AS grid_code;
+SELECT s.doc, s.sum_in, s.sum_out FROM acc_state s WHERE s.account = (SELECT account FROM #acc_state_params) ORDER BY s.ddate
+GO
+
+-- DOCUMENT_SV_ROSPIS_CREATE: the consolidated budget list that EXECUTE_SQL_OBJECTS creates (its
+-- link and name answered).
+CREATE TABLE sv_rospis (link INTEGER PRIMARY KEY, year int NOT NULL, name nvarchar(255) NOT NULL);
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_SV_ROSPIS_CREATE', 'TITLE', 'Создание сводной росписи');
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_SV_ROSPIS_CREATE', 'SQL_EDIT', 'EDIT');
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_SV_ROSPIS_CREATE', 'EXECUTE_SQL_OBJECTS', 'CREATE_SV_ROSPIS @nYear = 2026');
+INSERT INTO web_doc_aliases VALUES ('DOCUMENT_SV_ROSPIS_CREATE', 'SV_ROSPIS', 1, 0, 'link', 'sv_rospis', NULL);
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_NO_EDIT', 'TITLE', 'Документ без режима редактирования');
+GO
+
+CREATE PROCEDURE CREATE_SV_ROSPIS @nYear int AS
+INSERT INTO sv_rospis (year, name) VALUES (@nYear, 'Сводная роспись на ' || @nYear || ' год');
+SELECT link, name FROM sv_rospis WHERE link = SCOPE_IDENTITY()
+GO
+
+-- PRIMARY_DOC: a primary document with its image file (path and name); SAVE_DOC saves the record of
+-- #primary_doc and answers its link, which the page hands on for signing. PRIMARY_DOC_DRAFT is
+-- saved from #primary_draft with no link answered.
+CREATE TABLE primary_docs (link int PRIMARY KEY, number varchar(20), date datetime, note nvarchar(255), file_path nvarchar(255), file_name nvarchar(255));
+INSERT INTO primary_docs VALUES (1, '17', '2026-03-02 00:00:00', 'Счет на оплату', 'TEMP/primary/schet17.pdf', 'schet17.pdf');
+INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC', 'TITLE', 'Первичный документ');
+INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC', 'SQL_EDIT', 'EDIT');
+INSERT INTO web_doc_aliases VALUES ('PRIMARY_DOC', 'PRIMARY_DOC', 1, 0, 'link', 'primary_docs', NULL);
+INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC', 'FIELD', 'PRIMARY_NUMBER', '1', NULL, 'number', 'Номер', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC', 'FIELD', 'PRIMARY_NOTE', '1', NULL, 'note', 'Содержание', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC', 'FIELD', 'PRIMARY_FILE', '1', 'file_path', 'file_name', 'Образ документа', 'webfilechooser', '1');
+INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC_DRAFT', 'TITLE', 'Черновик первичного документа');
+INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC_DRAFT', 'SQL_EDIT', 'EDIT');
+INSERT INTO web_doc_aliases VALUES ('PRIMARY_DOC_DRAFT', 'PRIMARY_DRAFT', 1, 0, 'link', 'primary_docs', NULL);
+INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC_DRAFT', 'FIELD', 'PRIMARY_DRAFT_NOTE', '1', NULL, 'note', 'Содержание', 'textbox', '1');
+GO
+
+CREATE PROCEDURE SAVE_DOC @cObjCode varchar(100) AS
+IF @cObjCode = 'PRIMARY_DOC'
+UPDATE primary_docs SET number = (SELECT number FROM #primary_doc), note = (SELECT note FROM #primary_doc), file_path = (SELECT file_path FROM #primary_doc), file_name = (SELECT file_name FROM #primary_doc) WHERE link = (SELECT link FROM #primary_doc);
+IF @cObjCode = 'PRIMARY_DOC'
+SELECT p.link FROM primary_docs p WHERE p.link = (SELECT link FROM #primary_doc);
+IF @cObjCode = 'PRIMARY_DOC_DRAFT'
+UPDATE primary_docs SET note = (SELECT note FROM #primary_draft) WHERE link = (SELECT link FROM #primary_draft)
+GO
+
+-- FormAzAccState.SaveGridSettings: the grid settings of the user (obj_prop_values, user_id 0).
+CREATE PROCEDURE set_val_grid_settings @ObjCode varchar(100), @PropCode varchar(100), @Value nvarchar(4000) AS
+DELETE FROM obj_prop_values WHERE obj = @ObjCode AND prop = @PropCode AND user_id = 0;
+INSERT INTO obj_prop_values VALUES (@ObjCode, @PropCode, 0, @Value)
 GO

@@ -10,14 +10,23 @@ namespace WebBudget
     /// </summary>
     public partial class Document : IForm
     {
+        private FormSchema m_fieldsSchema;
         private FormControls m_formControls;
+
+        /// <summary>
+        /// Схема объекта строками полей и свойствами (по ней строятся элементы формы)
+        /// </summary>
+        FormSchema IForm.Schema
+        {
+            get { return m_fieldsSchema ?? (m_fieldsSchema = FormSchema.GetSchema(Code)); }
+        }
 
         FormControls IForm.Controls
         {
             get
             {
                 if (m_formControls == null)
-                    m_formControls = FormControls.GetControls(FormSchema.GetSchema(Code).EditFields, this);
+                    m_formControls = FormControls.GetControls(((IForm)this).Schema.EditFields, this);
                 return m_formControls;
             }
         }

@@ -419,7 +419,7 @@ namespace WebBudget
             // запись схемы грида
             WBCache.Set(gridSchema, "AccState_gridSchema");
             // запись данных из грида
-            m_document.Data.Values = Utils.DataTableReplaceInDS(m_document.Data.Values, dt, 2);
+            m_document.Data.Values = Utils.DataTableReplaceInDS(m_document.Data.Values, dt, 1);
 
             if (!fieldsTypes.ContainsKey("checked"))
             {
@@ -449,7 +449,7 @@ namespace WebBudget
             // заполнение
             StringCollection sqlSectorCreate = m_document.Data.SQLScriptsCreate;
             // шапка формы
-            StringCollection sqlSectorInsert = m_document.Data.SQLScriptsInsertForOneTable(m_document.Data.Values.Tables[1]);
+            StringCollection sqlSectorInsert = m_document.Data.SQLScriptsInsertForOneTable(m_document.Data.Values.Tables[0]);
 
             try
             {
@@ -607,7 +607,7 @@ namespace WebBudget
         /// <param name="columnNames">Список имен колонок</param>
         /// <param name="columnWidths">Список ширин</param>
         /// <param name="columnVisibles">Список видимости колонок</param>
-        [AjaxPro.AjaxMethod(AjaxPro.HttpSessionStateRequirement.None)]
+        [AjaxPro.AjaxMethod(AjaxPro.HttpSessionStateRequirement.Read)]
         public static void SaveGridSettings(ArrayList columnNames, ArrayList columnWidths, ArrayList columnVisibles)
         {
             Logger.Info("AJAX :: Сохранение настроек таблицы справочника.");

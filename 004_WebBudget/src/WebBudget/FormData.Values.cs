@@ -17,6 +17,8 @@ namespace WebBudget
         m_values = value;
         // Данные без результата редактирования (таблица 0 - псевдонимы, далее таблицы по порядку
         // псевдонимов): результат получает копию каждой таблицы, добавленной после псевдонимов
+        // Данные с результатом редактирования заменяют его таблицы (CurrentTable читает их)
+        if (value != null && DocEditOutcome != null) DocEditOutcome.Data = value;
         if (value == null || DocEditOutcome != null) return;
         DocEditOutcome = new Allabex.Meta.DomainObjects.DocumentEditOutcome { Data = new DataSet() };
         DocEditIdentifier = DocEditIdentifier ?? new Allabex.Meta.DomainObjects.OutcomeIdentifiers.DocumentEditIdentifier();
