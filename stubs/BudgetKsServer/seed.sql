@@ -382,7 +382,9 @@ INSERT INTO web_doc_settings VALUES ('DOC_ECP', 'TITLE', 'Документ с п
 GO
 
 CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
-SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
+SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE,
+  (SELECT m.method FROM web_doc_field_methods m WHERE m.doc_code = f.doc_code AND m.obj_code = f.OBJ_CODE) AS CONTROL_DICT_METHOD
+FROM web_doc_fields f WHERE doc_code = @obj_code
 GO
 
 -- GetListPages.aspx (issue 8): the movement on the accounts picked in the account state form
@@ -1071,9 +1073,9 @@ SELECT doc, sum_in, sum_out FROM acc_state WHERE 0 = 1
 IF @ObjCode = 'DOCUMENT_SV_ROSPIS_CREATE'
 SELECT link, year, name FROM sv_rospis WHERE link = @Link
 IF @ObjCode = 'PRIMARY_DOC'
-SELECT link, number, date, note, file_path, file_name FROM primary_docs WHERE link = @Link
+SELECT link, number, date, note, kind, file_path, file_name FROM primary_docs WHERE link = @Link
 IF @ObjCode = 'PRIMARY_DOC_DRAFT'
-SELECT link, number, date, note, file_path, file_name FROM primary_docs WHERE link = @Link
+SELECT link, number, date, note, kind, file_path, file_name FROM primary_docs WHERE link = @Link
 IF @ObjCode = 'DOCUMENTS_ACCSTATE'
 SELECT strftime('%d.%m.%Y', 'now') AS date, NULL AS date1, caccount, corr_sname AS corr_name, account, baccount, corr, corr_sname FROM dict_account WHERE account = @Link OR account IN (SELECT account FROM Sys_Control_Corr_Acc WHERE rid = @RID) ORDER BY caccount
 GO
@@ -1490,7 +1492,8 @@ DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
 GO
 
 -- FormAzAccState, FormCreateDocument, FormPrimaryEdit: forms of server controls built from the rows
--- of their fields (web_doc_fields), their settings and table aliases; their records are answered by
+-- of their fields (web_doc_fields; the dictionary method of a field in web_doc_field_methods, which
+-- WEB_GET_DOC_FIELD_COLUMNS answers as CONTROL_DICT_METHOD), their settings and table aliases; their records are answered by
 -- EDIT (branches DOCUMENT_ACC_STATE, DOCUMENT_SV_ROSPIS_CREATE, PRIMARY_DOC, PRIMARY_DOC_DRAFT).
 -- DOCUMENT_ACC_STATE: the account, correspondent, date and draft flag of the state of an account;
 -- its SAVE_OBJECT_METHOD_SQL reads them from #acc_state_params and answers the code of the grid's
@@ -1538,13 +1541,16 @@ GO
 -- PRIMARY_DOC: a primary document with its image file (path and name); SAVE_DOC saves the record of
 -- #primary_doc and answers its link, which the page hands on for signing. PRIMARY_DOC_DRAFT is
 -- saved from #primary_draft with no link answered.
-CREATE TABLE primary_docs (link int PRIMARY KEY, number varchar(20), date datetime, note nvarchar(255), file_path nvarchar(255), file_name nvarchar(255));
-INSERT INTO primary_docs VALUES (1, '17', '2026-03-02 00:00:00', 'Счет на оплату', 'TEMP/primary/schet17.pdf', 'schet17.pdf');
+CREATE TABLE primary_docs (link int PRIMARY KEY, number varchar(20), date datetime, note nvarchar(255), kind varchar(10), file_path nvarchar(255), file_name nvarchar(255));
+INSERT INTO primary_docs VALUES (1, '17', '2026-03-02 00:00:00', 'Счет на оплату', '2', 'TEMP/primary/schet17.pdf', 'schet17.pdf');
 INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC', 'TITLE', 'Первичный документ');
 INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC', 'SQL_EDIT', 'EDIT');
 INSERT INTO web_doc_aliases VALUES ('PRIMARY_DOC', 'PRIMARY_DOC', 1, 0, 'link', 'primary_docs', NULL);
 INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC', 'FIELD', 'PRIMARY_NUMBER', '1', NULL, 'number', 'Номер', 'textbox', '1');
 INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC', 'FIELD', 'PRIMARY_NOTE', '1', NULL, 'note', 'Содержание', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC', 'FIELD', 'PRIMARY_KIND', '1', NULL, 'kind', 'Вид документа', 'combobox', '1');
+CREATE TABLE web_doc_field_methods (doc_code varchar(100) NOT NULL, obj_code varchar(100) NOT NULL, method nvarchar(4000) NOT NULL);
+INSERT INTO web_doc_field_methods VALUES ('PRIMARY_DOC', 'PRIMARY_KIND', '<Functions><Function Name="getdictarray"><Param Name="cValues" Type="string"><Value>Счет#1@Акт#2@Накладная#3</Value></Param></Function></Functions>');
 INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC', 'FIELD', 'PRIMARY_FILE', '1', 'file_path', 'file_name', 'Образ документа', 'webfilechooser', '1');
 INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC_DRAFT', 'TITLE', 'Черновик первичного документа');
 INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC_DRAFT', 'SQL_EDIT', 'EDIT');
@@ -1554,7 +1560,7 @@ GO
 
 CREATE PROCEDURE SAVE_DOC @cObjCode varchar(100) AS
 IF @cObjCode = 'PRIMARY_DOC'
-UPDATE primary_docs SET number = (SELECT number FROM #primary_doc), note = (SELECT note FROM #primary_doc), file_path = (SELECT file_path FROM #primary_doc), file_name = (SELECT file_name FROM #primary_doc) WHERE link = (SELECT link FROM #primary_doc);
+UPDATE primary_docs SET number = (SELECT number FROM #primary_doc), note = (SELECT note FROM #primary_doc), kind = (SELECT kind FROM #primary_doc), file_path = (SELECT file_path FROM #primary_doc), file_name = (SELECT file_name FROM #primary_doc) WHERE link = (SELECT link FROM #primary_doc);
 IF @cObjCode = 'PRIMARY_DOC'
 SELECT p.link FROM primary_docs p WHERE p.link = (SELECT link FROM #primary_doc);
 IF @cObjCode = 'PRIMARY_DOC_DRAFT'
