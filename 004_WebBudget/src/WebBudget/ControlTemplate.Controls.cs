@@ -108,7 +108,8 @@ namespace WebBudget
             if (ThisControl == null)
                 ThisControl = CreateThisControl();
             ThisControl.ID = ControlNameFieldData;
-            if (ThisControl is TextBox || ThisControl is ListControl || ThisControl is WebControl && !(ThisControl is Button) && !(ThisControl is Label) && !(ThisControl is CheckBox) && !(ThisControl is Panel))
+            // Поле ввода подписывается заголовком; кнопка, надпись, флажок и панель несут его сами
+            if (ThisControl is WebControl && !(ThisControl is Button) && !(ThisControl is Label) && !(ThisControl is CheckBox) && !(ThisControl is Panel))
                 container.Controls.Add(new Label { ID = "lbl_" + ControlNameFieldData, Text = Title, AssociatedControlID = ControlNameFieldData });
             container.Controls.Add(ThisControl);
             if (!Utils.IsStringEmpty(FieldKey) && m_keyField == null)

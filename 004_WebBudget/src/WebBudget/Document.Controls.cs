@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Web.UI;
 
@@ -51,11 +52,13 @@ namespace WebBudget
         }
 
         /// <summary>
-        /// Ключи новых записей документа (отрицательные UID)
+        /// Штамп документа, полученный при чтении, в колонку stamp первой таблицы данных
         /// </summary>
         void IForm.CorrectDocumentStamValue()
         {
-            FormData.CorrectKeyFieldsValues(Data);
+            DataTable first = Data.Values.Tables.Count == 0 ? null : Data.Values.Tables[0];
+            if (first != null && first.Rows.Count > 0 && first.Columns.Contains("stamp"))
+                FormData.SetValueToDataRow(first.Rows[0], "stamp", Data.DocEditOutcome.Stamp);
         }
 
         /// <summary>
