@@ -1040,12 +1040,15 @@ INSERT INTO d0531775 VALUES (12, '2026-01-13 00:00:00', 7, 0, 2100000000, 160000
   350000000, 75000000, 400000000, 90000000, 2000000000, 1550000000);
 GO
 
--- LIST answers the records of a list: the documents DOCUMENTS_0531775, else the documents of the
+-- LIST answers the records of a list: the documents DOCUMENTS_0531775, the primary documents of the
+-- document @cDocCode (DOCUMENT_MODE_PRIMARY_IMAGE, A_FormPrimaryList), else the documents of the
 -- class in list_documents (pda.AccStateList).
 CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RID varchar(50) = NULL, @PRID varchar(50) = NULL AS
 IF @cObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775
-IF @cObjCode <> 'DOCUMENTS_0531775'
+IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE'
+SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_docs WHERE doc_code = @cDocCode ORDER BY LINK
+IF @cObjCode NOT IN ('DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE')
 SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
 
@@ -1476,4 +1479,13 @@ GO
 
 CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
 DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
+GO
+
+-- A_FormPrimaryList (forms2): the title of the primary documents' list and the primary documents
+-- of a document class that LIST answers: a document (LINK_SELF empty) and the files under it.
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_MODE_PRIMARY_IMAGE', 'TITLE', 'Первичные документы');
+CREATE TABLE primary_docs (doc_code varchar(100) NOT NULL, LINK int PRIMARY KEY, NAME nvarchar(200), IMAGE varchar(50), LINK_SELF int,
+  OBJ_CODE varchar(100), FILENAME nvarchar(260), PATH nvarchar(260), BFLAGS int, NOTE nvarchar(200));
+INSERT INTO primary_docs VALUES ('PP', 31, 'Платёжное поручение № 17', 'PP', NULL, 'DOCUMENTS_PP', NULL, NULL, 1, NULL);
+INSERT INTO primary_docs VALUES ('PP', 32, 'Скан', 'JPG', 31, 'PRIMARY_FILE', 'scan.jpg', 'budget\scan.jpg', 0, 'Первая страница');
 GO

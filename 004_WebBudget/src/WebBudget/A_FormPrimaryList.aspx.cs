@@ -4,12 +4,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.SessionState;
 using AjaxPro;
 using Microsoft.ApplicationBlocks.Data;
-using Allabex.DKBudget;
-using Allabex.DKBudget.Core;
-using Allabex.DKBudget.Server;
-using Allabex.Primary.Client;
-using Allabex.DKBudget.Client.Entities;
-using Allabex.DKBudget.Primary;
+using Allabex.Core.DomainObjects.Adapters;
 
 namespace WebBudget
 {
@@ -28,7 +23,7 @@ namespace WebBudget
             Utility.RegisterTypeForAjax(typeof(A_FormPrimaryList));
             // A_FormDocList is registered too so the browser script can call its Ajax methods from
             // this page.
-            Utility.RegisterTypeForAjax(typeof(A_FormDocList));
+            Utility.RegisterTypeForAjax(typeof(FormDocList));
 
             string roleName = Request.QueryString["rn"];
             string documentCode = Request.QueryString["documentCode"];
@@ -39,11 +34,11 @@ namespace WebBudget
 
             PrimaryList DocListObject = new PrimaryList(link, roleName, documentCode, mode);
             // The toolbar needs the list's properties, so it is built after the list.
-            DocListObject.ExtToolBar = new ExtToolBar(DocListObject.Properties.Code, ExtToolBar.MODE.LIST, 0xFFFF, 0);
+            DocListObject.ExtToolBar = new ExtToolBar(DocListObject.ListParams.ObjectCode, BaseToolbarAdapter.Visible.dl, 0xFFFF, 0);
 
-            Header.Title = DocListObject.Schema.ValueInSchemaProperties("TITLE");
+            Header.Title = DocListObject.Schema.Property("TITLE");
 
-            RegisterArrayDeclaration("_dlData", PrimaryList.GetJSONData(DocListObject.Source));
+            RegisterArrayDeclaration("_dlData", DocListObject.GetJSONTreeData());
 
             RegisterArrayDeclaration("_dlModel", JavaScriptSerializer.Serialize(new DocumentListClient(DocListObject)));
             

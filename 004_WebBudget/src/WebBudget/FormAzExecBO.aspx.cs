@@ -14,8 +14,6 @@ using Infragistics.WebUI.UltraWebNavigator;
 using Infragistics.WebUI.UltraWebGrid.ExcelExport;
 using Infragistics.Excel;
 using Infragistics;
-using Ecm.Dal;
-using Ecm.Utility;
 using Allabex.Core;
 using Allabex.Core.ServiceHelper;
 

@@ -29,6 +29,11 @@ namespace WebBudget
     }
 
     /// <summary>
+    /// Номер формы документа (скрытое поле nFormDoc протокола контроля).
+    /// </summary>
+    public int nFormDoc { get; set; }
+
+    /// <summary>
     /// Сведения о полях запроса, по которому получены данные.
     /// </summary>
     public FieldsSQLInfo FieldsSQLInfo { get; set; }

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
-using Repmaker;
 using Infragistics.WebUI.UltraWebGrid;
 
 namespace WebBudget

@@ -76,6 +76,23 @@ namespace WebBudget
     {
         public PrimaryList(ListParameters lp): base(lp) { }
 
+        /// <summary>
+        /// Список первичных документов по ссылкам link (через _szp_) для документа callerCode.
+        /// </summary>
+        public PrimaryList(string link, string cacheID, string callerCode, string mode)
+            : base(new ListParameters
+            {
+                ObjectCode = "DOCUMENT_MODE_PRIMARY_IMAGE",
+                Links = link.Replace("_szp_", ","),
+                CacheID = cacheID,
+                ModeList = ListParameters.MODELIST.PRIMARY,
+                CallerCode = callerCode,
+                ParamNames = "@ModeCode",
+                ParamValues = mode == "primrellist" ? "getRelDocTree" : "getListDocTree",
+                RemoveUnusedColumns = false,
+                IsTree = true
+            }) { }
+
 
         public override string GetJSONTreeData()
         {
