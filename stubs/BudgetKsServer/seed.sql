@@ -1489,3 +1489,22 @@ CREATE TABLE primary_docs (doc_code varchar(100) NOT NULL, LINK int PRIMARY KEY,
 INSERT INTO primary_docs VALUES ('PP', 31, 'Платёжное поручение № 17', 'PP', NULL, 'DOCUMENTS_PP', NULL, NULL, 1, NULL);
 INSERT INTO primary_docs VALUES ('PP', 32, 'Скан', 'JPG', 31, 'PRIMARY_FILE', 'scan.jpg', 'budget\scan.jpg', 0, 'Первая страница');
 GO
+
+-- FormAzExecBO (forms2): the form BO_EXEC, its account field and the columns of its grid, the query
+-- of the state (SELECT_RECORDS_METHOD_SQL, [<field>.value] stands for the value chosen) and the
+-- execution of the budget obligations of an account, one row a contract.
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_ACCOUNT', '1', 'ACCOUNT', 'CACCOUNT', 'Лицевой счёт', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_DOG', '1', '', 'DOG_NUM', 'Договор', 'gc_textbox', '1');
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_SUMMA', '1', '', 'SUMMA', 'Сумма договора', 'gc_moneybox', '1');
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_PAID', '1', '', 'PAID', 'Исполнено', 'gc_moneybox', '1');
+INSERT INTO web_doc_settings VALUES ('BO_EXEC', 'TITLE', 'Исполнение бюджетных обязательств');
+INSERT INTO obj_prop_values VALUES ('BO_EXEC', 'SELECT_RECORDS_METHOD_SQL', -1, 'exec BO_EXEC_STATE [col_bo_exec_account.value]');
+CREATE TABLE bo_exec (link int PRIMARY KEY, account int NOT NULL, CACCOUNT varchar(20), CORR_NAME nvarchar(200), DOG_NUM nvarchar(50), SUMMA money, PAID money);
+INSERT INTO bo_exec VALUES (1, 7, '03000000001', 'ООО Ромашка', '12/26', 10000.00, 2500.50);
+INSERT INTO bo_exec VALUES (2, 7, '03000000001', 'ООО Ромашка', '15/26', 3000.00, 0.00);
+INSERT INTO bo_exec VALUES (3, 8, '03000000002', 'АО Лютик', '1/26', 500.00, 500.00);
+GO
+
+CREATE PROCEDURE BO_EXEC_STATE @nAccount int AS
+SELECT CACCOUNT, CORR_NAME, DOG_NUM, SUMMA, PAID FROM bo_exec WHERE account = @nAccount ORDER BY link
+GO

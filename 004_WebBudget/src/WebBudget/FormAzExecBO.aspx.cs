@@ -21,7 +21,7 @@ namespace WebBudget
 {
   public class FormAzExecBO : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
   {
-    private Document m_document;
+    private IForm m_document;
     private string m_code = "BO_EXEC";
     private DataTable m_queryInfo;
     private DataTable m_schemaObj;    

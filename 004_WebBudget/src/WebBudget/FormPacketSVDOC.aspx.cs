@@ -23,7 +23,7 @@ namespace WebBudget
         protected Infragistics.WebUI.UltraWebGrid.UltraWebGrid uwg1;
         protected System.Web.UI.HtmlControls.HtmlForm Form1;
         string stCode;
-		Document document;
+		IForm document;
 	
 		protected void Page_Load(object sender, System.EventArgs e)
 		{

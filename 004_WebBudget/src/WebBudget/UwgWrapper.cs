@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.Web.UI.WebControls;
 using Infragistics.WebUI.UltraWebGrid;
 
@@ -25,6 +27,38 @@ namespace WebBudget
                     col.HeaderText = gs.columnTitle(name);
             }
             return Utils.IsStringEmpty(gs.gridTitle) ? "Страница" + page : gs.gridTitle;
+        }
+
+        /// <summary>
+        /// Применяет к таблице настройки пользователя из свойства propertyName объекта objectCode
+        /// (без сохранённых настроек таблица остаётся как есть).
+        /// </summary>
+        public static void SetGridSettings(UltraWebGrid grid, string objectCode, string propertyName)
+        {
+            string settings = SqlCommon.GetUserObjectPropertyValue(objectCode, propertyName);
+            if (!Utils.IsStringEmpty(settings))
+                SetGridSettings(grid, settings, GridSettings.MODE.XML, 1);
+        }
+
+        /// <summary>
+        /// Сохраняет ширину и видимость колонок таблицы в свойстве propertyName объекта objectCode
+        /// (настройки пользователя); таблица без колонок ничего не сохраняет.
+        /// </summary>
+        public static void SaveGridSettings(UltraWebGrid grid, UserID user, string objectCode, string propertyName)
+        {
+            if (grid.Columns.Count == 0) return;
+            ArrayList names = new ArrayList(), widths = new ArrayList(), visibles = new ArrayList();
+            foreach (UltraGridColumn col in grid.Columns)
+            {
+                names.Add(col.Key.ToLower());
+                widths.Add((int)col.Width.Value);
+                visibles.Add(col.Hidden ? "0" : "1");
+            }
+            string val = GridSettings.XMLSettings(names, widths, visibles, "");
+            if (Utils.IsStringsEqual(val, "ERROR"))
+                throw new Exception("Ошибка формирования XML-строки настройки таблицы");
+            SqlCommon.SetObjectPropertyValue(objectCode, propertyName, val);
+            Logger.Info(string.Format("Настройки таблицы [{0}] пользователя [{1}] сохранены [{2}]", objectCode, user.Name, val));
         }
 
         /// <summary>

@@ -17,5 +17,14 @@ namespace WebBudget
 		/// Колонку рисует её таблица (WGrid)
 		/// </summary>
 		public override void Draw(Control container) {}
+
+		/// <summary>
+		/// Скрывает контрол колонки на странице (виджет поиска по колонке)
+		/// </summary>
+		public void HideExtraControls()
+		{
+			if (ThisControl != null)
+				ThisControl.Visible = false;
+		}
 	}
 }
