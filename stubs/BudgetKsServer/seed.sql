@@ -373,7 +373,8 @@ SELECT link AS LINK, 'Забракован: ' || @cText AS RESULT FROM #temptabl
 GO
 
 -- A_FormECPinfo.aspx (issue 8): schemas of objects: the fields (WEB_GET_DOC_FIELD_COLUMNS, columns
--- as DocumentEditSchemaAdapter reads them) and the settings (WEB_GET_DOC_SETTINGS: prop_code, value).
+-- as DocumentEditSchemaAdapter reads them, with the dictionary method of a field from
+-- web_doc_field_methods, forms2) and the settings (WEB_GET_DOC_SETTINGS: prop_code, value).
 CREATE TABLE web_doc_fields (doc_code varchar(100) NOT NULL, CLASS_NAME varchar(50), OBJ_CODE varchar(100), FIELD_ALIAS varchar(100),
   FIELD_KEY varchar(100), FIELD_DATA varchar(100), TITLE nvarchar(200), ASPTYPE varchar(50), VISIBLE varchar(1));
 CREATE TABLE web_doc_settings (obj_code varchar(100) NOT NULL, prop_code varchar(100) NOT NULL, value nvarchar(4000));
@@ -382,7 +383,8 @@ INSERT INTO web_doc_settings VALUES ('DOC_ECP', 'TITLE', 'Документ с п
 GO
 
 CREATE PROCEDURE WEB_GET_DOC_FIELD_COLUMNS @obj_code varchar(200), @prop_list varchar(2000) = NULL, @cClass varchar(100) = NULL, @cWhere varchar(2000) = NULL AS
-SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE FROM web_doc_fields WHERE doc_code = @obj_code
+SELECT f.CLASS_NAME, f.OBJ_CODE, f.FIELD_ALIAS, f.FIELD_KEY, f.FIELD_DATA, f.TITLE, f.ASPTYPE, f.VISIBLE, m.CONTROL_DICT_METHOD FROM web_doc_fields f
+  LEFT JOIN web_doc_field_methods m ON m.doc_code = f.doc_code AND m.OBJ_CODE = f.OBJ_CODE WHERE f.doc_code = @obj_code
 GO
 
 -- GetListPages.aspx (issue 8): the movement on the accounts picked in the account state form
@@ -1507,4 +1509,34 @@ GO
 
 CREATE PROCEDURE BO_EXEC_STATE @nAccount int AS
 SELECT CACCOUNT, CORR_NAME, DOG_NUM, SUMMA, PAID FROM bo_exec WHERE account = @nAccount ORDER BY link
+GO
+
+-- FormPacketSVDOC (forms2): the form FORM_PACKET_SVDOC (kind of documents, period, account, the
+-- documents to take, the columns of the answer), the rights on the summary documents of both kinds
+-- (FORM_D7700248 may be made, FORM_D7703077 not), and the query making the packet
+-- (SELECT_RECORDS_METHOD_SQL: [ctable] the #table, [btypedocs] the kinds taken, bit 1 documents,
+-- bit 2 other documents) over the documents of the accounts.
+INSERT INTO s_objects (link, code) VALUES (9401, 'FORM_D7700248');
+INSERT INTO s_objects (link, code) VALUES (9402, 'FORM_D7703077');
+INSERT INTO obj_access_rights VALUES (9401, 3);
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_DOCUMENTS', '1', '', 'DOCUMENTS', 'Вид документов', 'combobox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_PERIOD', '1', '', 'PERIOD', 'Период', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_ACCOUNT', '1', '', 'ACCOUNT', 'Лицевой счёт', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_FROM_DOCS', '1', '', 'FROM_DOCS', 'По документам', 'checkbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_FROM_TDOCS', '1', '', 'FROM_TDOCS', 'По прочим документам', 'checkbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_CACCOUNT', '1', '', 'CACCOUNT', 'Счёт', 'gc_textbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_DOCS', '1', '', 'DOCS', 'Документов в пакете', 'gc_numeric', '1');
+CREATE TABLE web_doc_field_methods (doc_code varchar(100) NOT NULL, OBJ_CODE varchar(100) NOT NULL, CONTROL_DICT_METHOD nvarchar(2000));
+INSERT INTO web_doc_field_methods VALUES ('FORM_PACKET_SVDOC', 'COL_FPSVDOC_DOCUMENTS',
+  '<Functions><Function Name="GetDictArray"><Param Name="values" Type="string"><Value>''Документы#1@Прочие документы#2''</Value></Param></Function></Functions>');
+INSERT INTO obj_prop_values VALUES ('FORM_PACKET_SVDOC', 'SELECT_RECORDS_METHOD_SQL', -1, 'exec SVDOC_PACKET [ctable], [col_fpsvdoc_account.value], [btypedocs]');
+CREATE TABLE svdoc_docs (link int PRIMARY KEY, account int NOT NULL, kind int NOT NULL, CACCOUNT varchar(20));
+INSERT INTO svdoc_docs VALUES (1, 7, 1, '03000000001');
+INSERT INTO svdoc_docs VALUES (2, 7, 1, '03000000001');
+INSERT INTO svdoc_docs VALUES (3, 7, 2, '03000000001');
+INSERT INTO svdoc_docs VALUES (4, 8, 1, '03000000002');
+GO
+
+CREATE PROCEDURE SVDOC_PACKET @cTable varchar(100), @nAccount int, @bTypeDocs int AS
+SELECT CACCOUNT, COUNT(*) AS DOCS FROM svdoc_docs WHERE account = @nAccount AND (kind & @bTypeDocs) <> 0 GROUP BY CACCOUNT
 GO
