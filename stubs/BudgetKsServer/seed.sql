@@ -1540,3 +1540,16 @@ GO
 CREATE PROCEDURE SVDOC_PACKET @cTable varchar(100), @nAccount int, @bTypeDocs int AS
 SELECT CACCOUNT, COUNT(*) AS DOCS FROM svdoc_docs WHERE account = @nAccount AND (kind & @bTypeDocs) <> 0 GROUP BY CACCOUNT
 GO
+
+-- FormDictionaryTabs, FormDictKBKselect (forms2): the dictionary of budget classification codes
+-- DICTIONARY_BK (records by LIST: link, name; its fields: the columns shown and a field of the
+-- extra tab) and its name.
+INSERT INTO web_doc_settings VALUES ('DICTIONARY_BK', 'TITLE', 'Бюджетная классификация');
+INSERT INTO web_doc_settings VALUES ('DICTIONARY_BK', 'CLOSE_CODE', 'LINK');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_BK', 'control_class', 'COL_DICT_BK_LINK', '1', '', 'LINK', 'Код', 'gc_numeric', '1');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_BK', 'control_class', 'COL_DICT_BK_NAME', '1', '', 'NAME', 'Наименование', 'gc_textbox', '1');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_BK', 'control_class', 'COL_DICT_BK_SUMMA', '1', '', 'SUMMA', 'Сумма', 'textbox', '1');
+INSERT INTO list_documents VALUES ('DICTIONARY_BK', 211, '0104 Функционирование правительства');
+INSERT INTO list_documents VALUES ('DICTIONARY_BK', 212, '0412 Другие вопросы экономики');
+INSERT INTO list_documents VALUES ('DICTIONARY_BK', 213, '0709 Другие вопросы образования');
+GO

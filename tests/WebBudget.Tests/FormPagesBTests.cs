@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -8,6 +9,9 @@ namespace WebBudget.Tests
         private readonly SiteFixture site;
 
         public FormPagesBTests(SiteFixture site) { this.site = site; }
+
+        private string PostBack(string path, Dictionary<string, string> values) =>
+            site.PostBack(path, values).Content.ReadAsStringAsync().Result;
 
         [Fact]
         public void PrimaryListShowsItsTitleAndTheFilesUnderTheirDocument()
@@ -26,6 +30,66 @@ namespace WebBudget.Tests
             var html = site.GetText("FormSave.aspx?rn=5&new=1");
             Assert.Contains("<span id=\"lbProtocol\">Ошибка!!! Не извлечен из кеша document5</span>", html);
             Assert.DoesNotContain("id=\"btSave\"", html);
+        }
+
+        [Fact]
+        public void ExecutionOfObligationsListsTheContractsOfTheAccountAndOffersTheWorkbook()
+        {
+            site.SignIn();
+            var html = PostBack("FormAzExecBO.aspx", new Dictionary<string, string> { { "c1_account", "7" }, { "btCount", "" } });
+            Assert.Contains("<th>Договор</th><th>Сумма договора</th><th>Исполнено</th>", html);
+            Assert.Contains("<td>12/26</td><td align=\"right\">    10 000,00</td><td align=\"right\">    2 500,50</td>", html);
+            Assert.Contains("value=\"Скачать отчет в *.XLS формате (Excel)\"", html);
+            Assert.Contains("exec bo_exec_state 7", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void ExecutionOfObligationsAsksForTheAccountFirst()
+        {
+            site.SignIn();
+            var html = PostBack("FormAzExecBO.aspx", new Dictionary<string, string> { { "c1_account", "" }, { "btCount", "" } });
+            Assert.Contains("value=\"Ошибка составления запроса для получения информации. Пожалуйста, проверьте корректность введенных параметров.\"", html);
+        }
+
+        [Fact]
+        public void PacketCountsTheDocumentsOfTheKindsTakenWhereTheUserHasTheRight()
+        {
+            site.SignIn();
+            var html = PostBack("FormPacketSVDOC.aspx?r=form_packet_svdoc&d=1", new Dictionary<string, string>
+            {
+                { "c1_account", "7" }, { "c1_from_docs", "on" }, { "c1_from_tdocs", "on" }, { "btPacket", "" },
+            });
+            Assert.Contains("<option selected=\"selected\" value=\"1\">Документы</option>", html);
+            Assert.Contains("<th>Счёт</th><th>Документов в пакете</th>", html);
+            Assert.Contains("<td>03000000001</td><td>3</td>", html);
+            Assert.Contains("<span id=\"lbText\">Нет доступа на формирование</span>", site.GetText("FormPacketSVDOC.aspx?r=form_packet_svdoc&d=2"));
+        }
+
+        [Fact]
+        public void DictionaryTabsShowTheRecordsTheirCountAndTheExtraFields()
+        {
+            site.SignIn();
+            var html = site.GetText("FormDictionaryTabs.aspx?dictionaryCode=DICTIONARY_BK&valuesDFL=&value=null");
+            Assert.Contains("Справочник [Бюджетная классификация]", html);
+            Assert.Contains("<span id=\"lbTotalCountRecords\">].  Всего записей: 3</span>", html);
+            Assert.Contains("<th>Код</th><th>Наименование</th>", html);
+            Assert.Contains("<td>212</td><td>0412 Другие вопросы экономики</td>", html);
+            Assert.Contains("name=\"ObjFieldDatas\" id=\"ObjFieldDatas\" value=\"c1_summa\"", html);
+            Assert.Contains("Не задан код справочника", site.GetText("FormDictionaryTabs.aspx?valuesDFL="));
+        }
+
+        [Fact]
+        public void KbkSelectPutsTheCurrentCodeFirstAndCountsIt()
+        {
+            site.SignIn();
+            var html = site.Post("FormDictKBKselect.aspx", new Dictionary<string, string>
+            {
+                { "mode", "1" }, { "dictCode", "DICTIONARY_BK" }, { "docCode", "PP" },
+                { "allDataCurrBKvalue", "01|02|03|04|05|06|07|0104|0000000|000|244|226|00|000|a|b|c|d|e|f|g" },
+            }).Content.ReadAsStringAsync().Result;
+            Assert.Contains("<span id=\"lbTotalCountRecords\">.  Всего записей: 4</span>", html);
+            Assert.Contains("name=\"hihColumnNames\" id=\"hihColumnNames\" value=\"link|name|CODE|\"", html);
+            Assert.DoesNotContain("id=\"pnControls\"", html);
         }
     }
 }

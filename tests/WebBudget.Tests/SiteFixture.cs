@@ -82,6 +82,10 @@ namespace WebBudget.Tests
             return client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(fields)).Result;
         }
 
+        /// <summary>Posts the given fields alone, as another page's form posting to this one.</summary>
+        public HttpResponseMessage Post(string path, IDictionary<string, string> values) =>
+            client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(values)).Result;
+
         /// <summary>Signs in through pda.LogIn.aspx in a new session, with a login of the seed.</summary>
         public void SignIn(string user = "budget", string password = "budget")
         {

@@ -118,6 +118,24 @@ namespace WebBudget
 			return ds;
 		}
 
+		/// <summary>
+		/// Число записей справочника (с отбором пользователя).
+		/// </summary>
+		public static int TotalCountRecords(string dictionaryCode)
+		{
+			DataView records = DictionaryFilteredSource(DictionaryParametrs.Current(dictionaryCode));
+			return records == null ? 0 : records.Count;
+		}
+
+		/// <summary>
+		/// Число страниц справочника по 20 записей (страница таблицы справочника); без записей - одна.
+		/// </summary>
+		public static string GetPagesCount(string dictionaryCode)
+		{
+			int count = TotalCountRecords(dictionaryCode);
+			return (count == 0 ? 1 : (count + 19) / 20).ToString();
+		}
+
 		private static string CacheKey(string dictionaryCode)
 		{
 			return "DD_" + dictionaryCode;

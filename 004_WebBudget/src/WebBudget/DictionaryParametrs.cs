@@ -333,6 +333,10 @@ namespace WebBudget
             set { m_InKBKselect_Postfix = value; }
         }
 
+        public string InKBKselect_cDictSums { get; set; }
+
+        public string InKBKselect_cColSums { get; set; }
+
         public string InKBKselect_useSums
         {
             get { return m_InKBKselect_useSums; }
@@ -937,6 +941,25 @@ namespace WebBudget
                    UserID.Current.Name, DictionaryCode);
                 if (m_sortSettings != null)
                     Utils.SaveTextToFile(FileName, m_sortSettings);
+            }
+        }
+
+        /// <summary>
+        /// Настройки таблицы справочника пользователя (файл рядом с настройками сортировки)
+        /// </summary>
+        public string GridSettings
+        {
+            get
+            {
+                if (m_gridSettings != null)
+                {
+                    return m_gridSettings;
+                }
+                string FileName = string.Format("{0}/grid_{1}_{2}",
+                    PathProvider.Current.MapCommonPhisical("CACHES/LAYOUTS/DICTIONARY"),
+                    UserID.Current.Name, DictionaryCode);
+                m_gridSettings = Utils.GetTextFromFile(FileName);
+                return (m_gridSettings);
             }
         }
 

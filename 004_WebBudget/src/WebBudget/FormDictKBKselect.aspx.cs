@@ -135,7 +135,7 @@ namespace WebBudget
       Logger.Info("Вызов окна справочника.");
       this.Page.Response.Cache.SetCacheability(System.Web.HttpCacheability.NoCache);
       //регистрируем для Ajax Pro
-      AjaxPro.Utility.RegisterTypeForAjax(typeof(FormDictionary));
+      AjaxPro.Utility.RegisterTypeForAjax(typeof(A_FormDictionary));
       AjaxPro.Utility.RegisterTypeForAjax(typeof(FormEdit));
       //инициализируем параметры справочника
       InitSettings();
@@ -261,8 +261,8 @@ namespace WebBudget
         this.pnControls.Style.Value = "position:absolute; top:22px; width:100%; height:100%;";
         this.btExecute.Attributes["onclick"] = "ExecuteKBKselect(); return false;";
         this.InitControlsDictionary();
-        this.RegisterHiddenField("m_SumAttributes", m_document.SumAttributes);
-        this.RegisterHiddenField("ObjFieldDatas", Document.ControlIDs(m_document.Controls));
+        this.RegisterHiddenField("m_SumAttributes", string.Join("|", m_document.SumAttributes.ToArray()));
+        this.RegisterHiddenField("ObjFieldDatas", Document.ControlIDs(((IForm)m_document).Controls));
         return;
       }
       //прочие случаи - выбор по табам
@@ -274,8 +274,8 @@ namespace WebBudget
         this.btExecute.Attributes["onclick"] = "ExecuteKBKselect(); return false;";
         this.pnGrid.Style.Value = "position:absolute; top:33px; width:100%; height:95%;";
         this.pnControls.Style.Value = "position:absolute; top:33px; width:100%; height:95%;";
-        this.RegisterHiddenField("m_SumAttributes", m_document.SumAttributes);
-        this.RegisterHiddenField("ObjFieldDatas", Document.ControlIDs(m_document.Controls));
+        this.RegisterHiddenField("m_SumAttributes", string.Join("|", m_document.SumAttributes.ToArray()));
+        this.RegisterHiddenField("ObjFieldDatas", Document.ControlIDs(((IForm)m_document).Controls));
       }
       #endregion
 

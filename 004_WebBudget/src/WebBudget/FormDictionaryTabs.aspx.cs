@@ -222,7 +222,7 @@ namespace WebBudget
             // All three page types are registered so the client script can call their AjaxPro
             // methods from this dialog.
             AjaxPro.Utility.RegisterTypeForAjax(typeof(FormDictionaryTabs));
-            AjaxPro.Utility.RegisterTypeForAjax(typeof(FormDictionary));
+            AjaxPro.Utility.RegisterTypeForAjax(typeof(A_FormDictionary));
             AjaxPro.Utility.RegisterTypeForAjax(typeof(FormEdit));
 
             InitSettings();
@@ -315,10 +315,10 @@ namespace WebBudget
             pnControls.Style.Value = "width:100%; height:100%; position:relative";
 
             ClientScript.RegisterHiddenField("m_documentCode", m_dictionaryParametrs.DictionaryCode);
-            ClientScript.RegisterHiddenField("m_SumAttributes", m_document.SumAttributes);
+            ClientScript.RegisterHiddenField("m_SumAttributes", string.Join("|", m_document.SumAttributes.ToArray()));
             // Hands the client the IDs of the rendered controls so Execute() can collect their
             // values.
-            ClientScript.RegisterHiddenField("ObjFieldDatas", Document.ControlIDs(m_document.Controls));
+            ClientScript.RegisterHiddenField("ObjFieldDatas", Document.ControlIDs(((IForm)m_document).Controls));
         }
 
         private void InitUWGdictionary()

@@ -30,14 +30,21 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Применяет к колонкам таблицы настройки, если они есть (без настроек таблица остаётся как есть).
+        /// </summary>
+        public static void SetGridSettings(UltraWebGrid grid, string settings, GridSettings.MODE mode)
+        {
+            if (!Utils.IsStringEmpty(settings))
+                SetGridSettings(grid, settings, mode, 1);
+        }
+
+        /// <summary>
         /// Применяет к таблице настройки пользователя из свойства propertyName объекта objectCode
         /// (без сохранённых настроек таблица остаётся как есть).
         /// </summary>
         public static void SetGridSettings(UltraWebGrid grid, string objectCode, string propertyName)
         {
-            string settings = SqlCommon.GetUserObjectPropertyValue(objectCode, propertyName);
-            if (!Utils.IsStringEmpty(settings))
-                SetGridSettings(grid, settings, GridSettings.MODE.XML, 1);
+            SetGridSettings(grid, SqlCommon.GetUserObjectPropertyValue(objectCode, propertyName), GridSettings.MODE.XML);
         }
 
         /// <summary>
