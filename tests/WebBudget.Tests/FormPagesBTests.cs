@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -41,6 +43,19 @@ namespace WebBudget.Tests
             Assert.Contains("<td>12/26</td><td align=\"right\">    10 000,00</td><td align=\"right\">    2 500,50</td>", html);
             Assert.Contains("value=\"Скачать отчет в *.XLS формате (Excel)\"", html);
             Assert.Contains("exec bo_exec_state 7", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void ExecutionOfObligationsSavesTheUsersColumnsWhenOneIsMoved()
+        {
+            site.SignIn();
+            var html = PostBack("FormAzExecBO.aspx", new Dictionary<string, string> { { "c1_account", "7" }, { "btCount", "" } });
+            site.Post("FormAzExecBO.aspx", new Dictionary<string, string>
+            {
+                { "__VIEWSTATE", WebUtility.HtmlDecode(Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) },
+                { "__EVENTTARGET", "uwg1" }, { "__EVENTARGUMENT", "ColumnMove:paid:0" }, { "c1_account", "7" },
+            });
+            Assert.Contains("exec set_val 'BO_EXEC', 'GRID_SETTINGS_EDIT', 0, '<?xml version=\"1.0\" encoding=\"utf-16\"?><g ps=\"\"><c n=\"paid\" w=\"0\" v=\"1\" o=\"1\" /><c n=\"dog_num\"", site.Log("database.log"));
         }
 
         [Fact]
