@@ -1043,12 +1043,15 @@ INSERT INTO d0531775 VALUES (12, '2026-01-13 00:00:00', 7, 0, 2100000000, 160000
   350000000, 75000000, 400000000, 90000000, 2000000000, 1550000000);
 GO
 
--- LIST answers the records of a list: the documents DOCUMENTS_0531775, else the documents of the
+-- LIST answers the records of a list: the documents DOCUMENTS_0531775, the primary documents of the
+-- document @cDocCode (DOCUMENT_MODE_PRIMARY_IMAGE, A_FormPrimaryList), else the documents of the
 -- class in list_documents (pda.AccStateList).
 CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RID varchar(50) = NULL, @PRID varchar(50) = NULL AS
 IF @cObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775
-IF @cObjCode <> 'DOCUMENTS_0531775'
+IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE'
+SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_list_docs WHERE doc_code = @cDocCode ORDER BY LINK
+IF @cObjCode NOT IN ('DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE')
 SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
 
@@ -1655,4 +1658,74 @@ GO
 CREATE PROCEDURE set_val_grid_settings @ObjCode varchar(100), @PropCode varchar(100), @Value nvarchar(4000) AS
 DELETE FROM obj_prop_values WHERE obj = @ObjCode AND prop = @PropCode AND user_id = 0;
 INSERT INTO obj_prop_values VALUES (@ObjCode, @PropCode, 0, @Value)
+GO
+
+-- A_FormPrimaryList (forms2): the title of the primary documents' list and the primary documents
+-- of a document class that LIST answers: a document (LINK_SELF empty) and the files under it.
+INSERT INTO web_doc_settings VALUES ('DOCUMENT_MODE_PRIMARY_IMAGE', 'TITLE', 'Первичные документы');
+CREATE TABLE primary_list_docs (doc_code varchar(100) NOT NULL, LINK int PRIMARY KEY, NAME nvarchar(200), IMAGE varchar(50), LINK_SELF int,
+  OBJ_CODE varchar(100), FILENAME nvarchar(260), PATH nvarchar(260), BFLAGS int, NOTE nvarchar(200));
+INSERT INTO primary_list_docs VALUES ('PP', 31, 'Платёжное поручение № 17', 'PP', NULL, 'DOCUMENTS_PP', NULL, NULL, 1, NULL);
+INSERT INTO primary_list_docs VALUES ('PP', 32, 'Скан', 'JPG', 31, 'PRIMARY_FILE', 'scan.jpg', 'budget\scan.jpg', 0, 'Первая страница');
+GO
+
+-- FormAzExecBO (forms2): the form BO_EXEC, its account field and the columns of its grid, the query
+-- of the state (SELECT_RECORDS_METHOD_SQL, [<field>.value] stands for the value chosen) and the
+-- execution of the budget obligations of an account, one row a contract.
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_ACCOUNT', '1', 'ACCOUNT', 'CACCOUNT', 'Лицевой счёт', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_DOG', '1', '', 'DOG_NUM', 'Договор', 'gc_textbox', '1');
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_SUMMA', '1', '', 'SUMMA', 'Сумма договора', 'gc_moneybox', '1');
+INSERT INTO web_doc_fields VALUES ('BO_EXEC', 'control_class', 'COL_BO_EXEC_PAID', '1', '', 'PAID', 'Исполнено', 'gc_moneybox', '1');
+INSERT INTO web_doc_settings VALUES ('BO_EXEC', 'TITLE', 'Исполнение бюджетных обязательств');
+INSERT INTO obj_prop_values VALUES ('BO_EXEC', 'SELECT_RECORDS_METHOD_SQL', -1, 'exec BO_EXEC_STATE [col_bo_exec_account.value]');
+CREATE TABLE bo_exec (link int PRIMARY KEY, account int NOT NULL, CACCOUNT varchar(20), CORR_NAME nvarchar(200), DOG_NUM nvarchar(50), SUMMA money, PAID money);
+INSERT INTO bo_exec VALUES (1, 7, '03000000001', 'ООО Ромашка', '12/26', 10000.00, 2500.50);
+INSERT INTO bo_exec VALUES (2, 7, '03000000001', 'ООО Ромашка', '15/26', 3000.00, 0.00);
+INSERT INTO bo_exec VALUES (3, 8, '03000000002', 'АО Лютик', '1/26', 500.00, 500.00);
+GO
+
+CREATE PROCEDURE BO_EXEC_STATE @nAccount int AS
+SELECT CACCOUNT, CORR_NAME, DOG_NUM, SUMMA, PAID FROM bo_exec WHERE account = @nAccount ORDER BY link
+GO
+
+-- FormPacketSVDOC (forms2): the form FORM_PACKET_SVDOC (kind of documents with its list of kinds,
+-- period, account, the documents to take, the columns of the answer), the rights on the summary documents of both kinds
+-- (FORM_D7700248 may be made, FORM_D7703077 not), and the query making the packet
+-- (SELECT_RECORDS_METHOD_SQL: [ctable] the #table, [btypedocs] the kinds taken, bit 1 documents,
+-- bit 2 other documents) over the documents of the accounts.
+INSERT INTO s_objects (link, code) VALUES (9401, 'FORM_D7700248');
+INSERT INTO s_objects (link, code) VALUES (9402, 'FORM_D7703077');
+INSERT INTO obj_access_rights VALUES (9401, 3);
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_DOCUMENTS', '1', '', 'DOCUMENTS', 'Вид документов', 'combobox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_PERIOD', '1', '', 'PERIOD', 'Период', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_ACCOUNT', '1', '', 'ACCOUNT', 'Лицевой счёт', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_FROM_DOCS', '1', '', 'FROM_DOCS', 'По документам', 'checkbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_FROM_TDOCS', '1', '', 'FROM_TDOCS', 'По прочим документам', 'checkbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_CACCOUNT', '1', '', 'CACCOUNT', 'Счёт', 'gc_textbox', '1');
+INSERT INTO web_doc_fields VALUES ('FORM_PACKET_SVDOC', 'control_class', 'COL_FPSVDOC_DOCS', '1', '', 'DOCS', 'Документов в пакете', 'gc_numeric', '1');
+INSERT INTO web_doc_field_methods VALUES ('FORM_PACKET_SVDOC', 'COL_FPSVDOC_DOCUMENTS',
+  '<Functions><Function Name="GetDictArray"><Param Name="values" Type="string"><Value>''Документы#1@Прочие документы#2''</Value></Param></Function></Functions>');
+INSERT INTO obj_prop_values VALUES ('FORM_PACKET_SVDOC', 'SELECT_RECORDS_METHOD_SQL', -1, 'exec SVDOC_PACKET [ctable], [col_fpsvdoc_account.value], [btypedocs]');
+CREATE TABLE svdoc_docs (link int PRIMARY KEY, account int NOT NULL, kind int NOT NULL, CACCOUNT varchar(20));
+INSERT INTO svdoc_docs VALUES (1, 7, 1, '03000000001');
+INSERT INTO svdoc_docs VALUES (2, 7, 1, '03000000001');
+INSERT INTO svdoc_docs VALUES (3, 7, 2, '03000000001');
+INSERT INTO svdoc_docs VALUES (4, 8, 1, '03000000002');
+GO
+
+CREATE PROCEDURE SVDOC_PACKET @cTable varchar(100), @nAccount int, @bTypeDocs int AS
+SELECT CACCOUNT, COUNT(*) AS DOCS FROM svdoc_docs WHERE account = @nAccount AND (kind & @bTypeDocs) <> 0 GROUP BY CACCOUNT
+GO
+
+-- FormDictionaryTabs, FormDictKBKselect (forms2): the dictionary of budget classification codes
+-- DICTIONARY_BK (records by LIST: link, name; its fields: the columns shown and a field of the
+-- extra tab) and its name.
+INSERT INTO web_doc_settings VALUES ('DICTIONARY_BK', 'TITLE', 'Бюджетная классификация');
+INSERT INTO web_doc_settings VALUES ('DICTIONARY_BK', 'CLOSE_CODE', 'LINK');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_BK', 'control_class', 'COL_DICT_BK_LINK', '1', '', 'LINK', 'Код', 'gc_numeric', '1');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_BK', 'control_class', 'COL_DICT_BK_NAME', '1', '', 'NAME', 'Наименование', 'gc_textbox', '1');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_BK', 'control_class', 'COL_DICT_BK_SUMMA', '1', '', 'SUMMA', 'Сумма', 'textbox', '1');
+INSERT INTO list_documents VALUES ('DICTIONARY_BK', 211, '0104 Функционирование правительства');
+INSERT INTO list_documents VALUES ('DICTIONARY_BK', 212, '0412 Другие вопросы экономики');
+INSERT INTO list_documents VALUES ('DICTIONARY_BK', 213, '0709 Другие вопросы образования');
 GO
