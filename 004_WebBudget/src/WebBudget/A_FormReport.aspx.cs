@@ -1677,7 +1677,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
             EC = CM.ByName("checked");
 
             EC = CM.MoveExtColumn("checked", 0);
-            EC.renderer = "extColumn_checkbox";
+            EC.crenderer = "extColumn_checkbox";
             EC.aspType = "checkbox";
             EC.editable = true;
             EC.header = "M";
@@ -1807,21 +1807,21 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         {
             string squeryCode = getSqueryCode(code, ref link);
             ReportControls rc = WBCache.Get("reportControl" + link) as ReportControls;
-            ExtToolBar.MODE myMode;
+            Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible myMode;
             if (type == null)
             {
                 if (rc.UseVariant())
                 {
-                    myMode = ExtToolBar.MODE.REP_VARIANT;
+                    myMode = Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.REP_VARIANT;
                 }
                 else
                 {
-                    myMode = ExtToolBar.MODE.REPORT;
+                    myMode = Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.REPORT;
                 }
             }
             else
             {
-                myMode = ExtToolBar.MODE.SF_DOC;
+                myMode = Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.SF_DOC;
             }
 
             if (squeryCode == "SQUERY_USER_VARIANT") { squeryCode = "SQUERY_USER"; }

@@ -54,7 +54,7 @@ namespace WebBudget
                             throw new AuthorizationException(string.Format("Пользователь {0} не зарегистрирован в базе данных {1}.", name, database),
                                 AuthorizationExceptionType.LoginFailed, null);
                         DataRow row = info.Rows[0];
-                        UID = Convert.ToInt32(row["uid"]);
+                        UID = Convert.ToString(row["uid"]);
                         Adm = row["adm"] == DBNull.Value ? 0 : Convert.ToInt32(row["adm"]);
                         ControlPanelType = row["control_panel_type"] == DBNull.Value ? 0 : Convert.ToInt32(row["control_panel_type"]);
                         DBVersion = Convert.ToString(row["db_version"]);
@@ -155,7 +155,7 @@ namespace WebBudget
         /// <summary>
         /// Идентификатор пользователя базы данных (sysusers.uid).
         /// </summary>
-        public int UID { get; private set; }
+        public string UID { get; private set; }
 
         /// <summary>
         /// Признак администратора комплекса (1 - администратор).

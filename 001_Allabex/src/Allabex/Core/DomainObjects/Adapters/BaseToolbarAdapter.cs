@@ -32,6 +32,12 @@ namespace Allabex.Core.DomainObjects.Adapters
             OnlyTop,
             TOOLBAR,
             /// <summary>
+            /// Панель формы отчета: отчет, отчет с вариантами, отчет из документа.
+            /// </summary>
+            REPORT,
+            REP_VARIANT,
+            SF_DOC,
+            /// <summary>
             /// Панель списка документов.
             /// </summary>
             dl = VPARENT,
