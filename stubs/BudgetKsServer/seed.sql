@@ -256,12 +256,13 @@ CREATE TABLE object_var_values (link_up int NOT NULL, property int NOT NULL, val
 CREATE TABLE object_var_records (link_up int NOT NULL, record int NOT NULL);
 GO
 
--- The objects of a report with the user's filter (obj_code, link, name, orders, link_self,
--- link_state) and their property values (prop_code, link_up, property, value, users).
+-- The report and its objects with the user's filter (obj_code, class_code of obj_classes, code,
+-- link, name, orders, link_self, link_state, users) and their property values (prop_code, link_up,
+-- property, value, users).
 CREATE PROCEDURE m_get_squery_objects @nLink int, @nUser int AS
-SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state
-FROM object_var ov JOIN s_objects s ON s.link = ov.object
-WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+SELECT s.code AS obj_code, c.class AS class_code, s.code AS code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state, ov.users
+FROM object_var ov JOIN s_objects s ON s.link = ov.object LEFT JOIN obj_classes c ON c.code = s.code
+WHERE ov.link = @nLink OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 ORDER BY ov.orders;
 SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
@@ -1476,4 +1477,91 @@ GO
 
 CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
 DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
+GO
+
+-- ReportsList, NewDiagram, UserManagerViewForm and A_FormReport (reppages): the reports of the
+-- navigator's node 'АРМ руководителя PDA' that point at a user's variant of a query report (a gate
+-- node with an object, so no group of pda.ControlPanel); the menu of map reports (getmapmenuforEdit:
+-- the report's JS call and name; mapmenu.path the report's file) and the color of the user's map
+-- (select_dict_color). NewDiagram reads the figures of D0512884_SELECT above.
+INSERT INTO gate (link, name, object, object_var) VALUES (120, 'Остатки на счетах бюджета', 'SQUERY_USER_VARIANT', 1120);
+INSERT INTO t_gate VALUES (100, 120);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1120, 8, 'Остатки на счетах бюджета', 3, 0, NULL, NULL);
+CREATE TABLE mapmenu (jsfunc varchar(254) NOT NULL, note nvarchar(254) NOT NULL, path varchar(254) NOT NULL);
+INSERT INTO mapmenu VALUES ('OpenReportFromOtherServer(''INPAY_MAP'',[corr])', 'Поступления по районам', 'inpay_map.xls');
+INSERT INTO obj_prop_values VALUES ('NASTR_ADE_POSTPROCESS', 'CHAR_VALUE', -1, 'exec ade_save_prort(''\\ade\reports\'')');
+GO
+
+CREATE PROCEDURE getmapmenuforEdit AS
+SELECT jsfunc AS jsFunc, note FROM mapmenu
+GO
+
+CREATE PROCEDURE select_dict_color AS
+SELECT 3 AS color
+GO
+
+-- UserManagerViewForm: a supplier's registration card (GZW_USER_GET: gzw_users with the details of
+-- gzw_user_reg; DOC of a person is "series/number/date/issued by") and GZW_USER_REGISTER: the login
+-- given (@cLoginName) with its password, or a new password (@cPassword) with the mode of its change
+-- (@nMode, kept with its date); a change answers res 'ok' and the login, or that there is no such user.
+INSERT INTO gzw_users VALUES (310, 'stroysnab', 'e10adc3949ba59abbe56e057f20f883e', 'Юридическое лицо', 'ООО "Стройснаб"', '7702000002', '2');
+CREATE TABLE gzw_user_reg (link int PRIMARY KEY, doc nvarchar(255), oksm_code varchar(10), oksm_name nvarchar(100),
+  adr nvarchar(255), mail_adr nvarchar(255), pwd_mode int, pwd_value varchar(64), change_pwd_mode int, change_pwd_date datetime,
+  regtime datetime, sign ntext, key_ip varchar(50), owners_info nvarchar(255), phone varchar(50), fax varchar(50), email varchar(100),
+  pravform nvarchar(100), sname nvarchar(255), gos_state nvarchar(100), cppu varchar(9), boss_fio nvarchar(255), boss_posn nvarchar(255),
+  boss_phone varchar(50), cont_fio nvarchar(255), cont_posn nvarchar(255), cont_phone varchar(50), bank nvarchar(255), account varchar(20));
+INSERT INTO gzw_user_reg VALUES (310, 'Устав', '643', 'Россия', 'г. Москва, ул. Строителей, 5', 'г. Москва, а/я 12', 1, 'stroy2026',
+  NULL, NULL, '2026-03-10 09:30:00', '', '127.0.0.1', 'Иванов И.И. - 100%', '495-111-22-33', '495-111-22-34', 'info@stroysnab.ru',
+  'ООО', 'Стройснаб', 'Не является', '770201001', 'Иванов Иван Иванович', 'Директор', '495-111-22-35', 'Петров П.П.', 'Менеджер',
+  '495-111-22-36', 'ПАО Банк', '40702810000000000001');
+GO
+
+CREATE PROCEDURE GZW_USER_GET @nLink int AS
+SELECT u.name AS NAME, r.doc AS DOC, r.oksm_code AS OKSM_CODE, r.oksm_name AS OKSM_NAME, r.adr AS ADR, u.login AS LOGIN,
+  r.pwd_mode AS PWD_MODE, r.pwd_value AS PWD_VALUE, r.change_pwd_mode AS CHANGE_PWD_MODE, r.change_pwd_date AS CHANGE_PWD_DATE,
+  u.password AS PWD, r.regtime AS REGTIME, r.mail_adr AS MAIL_ADR, r.sign AS SIGN, r.key_ip AS KEY_IP, r.owners_info AS OWNERS_INFO,
+  u.inn AS INN, r.phone AS PHONE, r.fax AS FAX, r.email AS EMAIL, r.pravform AS PRAVFORM, r.sname AS SNAME, r.gos_state AS GOS_STATE,
+  r.cppu AS CPPU, r.boss_fio AS BOSS_FIO, r.boss_posn AS BOSS_POSN, r.boss_phone AS BOSS_PHONE, r.cont_fio AS CONT_FIO,
+  r.cont_posn AS CONT_POSN, r.cont_phone AS CONT_PHONE, r.bank AS BANK, r.account AS ACCOUNT
+FROM gzw_users u LEFT JOIN gzw_user_reg r ON r.link = u.link WHERE u.link = @nLink
+GO
+
+CREATE PROCEDURE GZW_USER_REGISTER @nLink int, @cLoginName nvarchar(128) = NULL, @cPassword varchar(64) = NULL,
+  @nMode int = NULL, @cPasswordOld varchar(64) = NULL, @cPasswordHash varchar(64) = NULL, @sign ntext = NULL,
+  @cSignString ntext = NULL, @cSignInfo ntext = NULL AS
+UPDATE gzw_users SET login = ifnull(@cLoginName, login), password = @cPassword, status = CASE WHEN @cLoginName IS NULL THEN status ELSE '2' END WHERE link = @nLink;
+UPDATE gzw_user_reg SET change_pwd_mode = @nMode, change_pwd_date = getdate() WHERE link = @nLink AND @nMode IS NOT NULL;
+SELECT CASE WHEN count(*) = 0 THEN 'Пользователь не найден' ELSE 'ok' END AS res, max(login) AS login FROM gzw_users WHERE link = @nLink AND @nMode IS NOT NULL
+GO
+
+-- A_FormReport: the users' names (s_users: the variants' list shows "name (login)") and the T-SQL
+-- LEFT(text, n) of its SQL.
+CREATE TABLE IF NOT EXISTS s_users (uid int PRIMARY KEY, name nvarchar(128), loginame nvarchar(128));
+INSERT OR IGNORE INTO s_users VALUES (5, 'Бюджетов Б.Б.', 'budget');
+INSERT OR IGNORE INTO s_users VALUES (6, '', 'admin');
+GO
+
+CREATE FUNCTION LEFT (@cText nvarchar(4000), @nLen int) AS
+SELECT substr(@cText, 1, @nLen)
+GO
+
+-- A_FormReport: the payments report (1001) is a query report of the new type (SQUERY_CLASS), grouped
+-- (SQUERY_GROUP 1005) by the fields of its tree (object_var_tree: the field's record and its code,
+-- property SQUERY_FIELD_CODE read through dbo.PROP_ID).
+INSERT INTO obj_classes VALUES ('SQUERY_PAYMENTS', 'SQUERY_CLASS');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9501, 'SQUERY_GROUP');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9502, 'SQUERY_FIELD_CODE');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9503, 'SQUERY_FIELD');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1005, 9501, 'Группировка платежей', 1, 0, 1001, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1006, 9503, 'Плательщик', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1007, 9503, 'Получатель', 2, 0, NULL, NULL);
+INSERT INTO object_var_values VALUES (1006, 9502, 'PAYER', 0);
+INSERT INTO object_var_values VALUES (1007, 9502, 'RECIPIENT', 0);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1005, 1006, 'Плательщик', 1, 1);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1005, 1007, 'Получатель', 0, 2);
+INSERT INTO web_toolbar_buttons VALUES ('SQUERY_PAYMENTS', 1, 'TB_CREATE_REPORT', '', 'Сформировать отчет', 'report', 'CreateReport()', 'Button', 0, '');
+GO
+
+CREATE FUNCTION PROP_ID (@cCode varchar(128)) AS
+SELECT link FROM s_objects WHERE code = @cCode
 GO

@@ -300,10 +300,10 @@ namespace Infragistics.WebUI.UltraWebChart
             writer.RenderEndTag();
         }
 
-        // The text that a "LABEL" renderer of LabelHash gives for a row's first column.
+        // The text that a "LABEL" renderer of LabelHash gives for a row's first column, where it holds text.
         private string Label(int row, int column)
         {
-            if (column != 0 || LabelHash == null || !(LabelHash["LABEL"] is Infragistics.UltraChart.Resources.IRenderLabel renderer))
+            if (column != 0 || table.Columns[0].DataType != typeof(string) || LabelHash == null || !(LabelHash["LABEL"] is Infragistics.UltraChart.Resources.IRenderLabel renderer))
                 return null;
             return renderer.ToString(new Hashtable { { "DATA_ROW", row }, { "DATA_COLUMN", column } });
         }

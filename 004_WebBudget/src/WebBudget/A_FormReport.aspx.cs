@@ -92,7 +92,7 @@ namespace WebBudget
             // Группа иерархических отборов
             if (rc.Trees().Length > 0)
             {
-                if (sb.Length > 0 && sb[sb.Length-1] != ',') { sb.Append(","); }
+                if (sb.Length > 1 && sb[sb.Length-1] != ',') { sb.Append(","); }
                 sb.Append("{'text' : 'Группа иерархических отборов', 'id' : 'tree', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'tree','expanded':true, 'children' :[");
                 int i = 0;
 
@@ -114,7 +114,7 @@ namespace WebBudget
             // Группировка и сортировка
             if (rc.Groups().Length > 0)
             {
-                if (sb.Length > 0 && sb[sb.Length-1] != ',') { sb.Append(","); }
+                if (sb.Length > 1 && sb[sb.Length-1] != ',') { sb.Append(","); }
                 sb.Append("{'text' : 'Группировка и сортировка', 'id' : 'group', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'group','expanded':true, 'children' :[");
                 
                 if (rc.Groups().Length > 0)
@@ -140,7 +140,7 @@ namespace WebBudget
             // Группа отборов
             if (rc.Otbors().Length > 0)
             {
-                if (sb.Length > 0 && sb[sb.Length-1] != ',') { sb.Append(","); }
+                if (sb.Length > 1 && sb[sb.Length-1] != ',') { sb.Append(","); }
                 sb.Append("{'text' : 'Группа отборов', 'id' : 'otbor', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'otbor','expanded':true, 'children' :[");
 
                 int i = 0;
@@ -162,7 +162,7 @@ namespace WebBudget
             }
 
             // Дополнительные настройки
-            if (sb.Length > 0 && sb[sb.Length - 1] != ',') { sb.Append(","); }
+            if (sb.Length > 1 && sb[sb.Length - 1] != ',') { sb.Append(","); }
             sb.Append("{'text' : 'Дополнительные настройки', 'id' : 'addNastr', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'addNastr','expanded':true, 'children' :[");
             sb.Append("{'text' : 'Формат генерируемого отчета', 'id' : 'repGenFormat', 'leaf' : true,'x_nodetype':'addNastr','iconCls':'nav_ic_settings'}");
             sb.Append("]}");
