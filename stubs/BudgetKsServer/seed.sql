@@ -1505,6 +1505,7 @@ GO
 -- given (@cLoginName) with its password, or a new password (@cPassword) with the mode of its change
 -- (@nMode, kept with its date); a change answers res 'ok' and the login, or that there is no such user.
 INSERT INTO gzw_users VALUES (310, 'stroysnab', 'e10adc3949ba59abbe56e057f20f883e', 'Юридическое лицо', 'ООО "Стройснаб"', '7702000002', '2');
+INSERT INTO gzw_users VALUES (311, NULL, NULL, 'Физическое лицо', 'Сидоров Сидор Сидорович', '770300000003', '1');
 CREATE TABLE gzw_user_reg (link int PRIMARY KEY, doc nvarchar(255), oksm_code varchar(10), oksm_name nvarchar(100),
   adr nvarchar(255), mail_adr nvarchar(255), pwd_mode int, pwd_value varchar(64), change_pwd_mode int, change_pwd_date datetime,
   regtime datetime, sign ntext, key_ip varchar(50), owners_info nvarchar(255), phone varchar(50), fax varchar(50), email varchar(100),

@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace WebBudget.Tests
+{
+    // ReportsList, NewDiagram, UserManagerViewForm and A_FormReport with their AjaxMethods.
+    [Collection("site")]
+    public class ReportListPagesTests
+    {
+        private readonly SiteFixture site;
+
+        public ReportListPagesTests(SiteFixture site) { this.site = site; site.SignIn(); }
+
+        [Fact]
+        public void ReportsListLinksTheVariantsUnderTheManagersNodeAndTheMapReports()
+        {
+            var html = site.GetText("ReportsList.aspx?date=13.01.2026");
+            Assert.Contains("<li><a href=\"pda.CustomReport.aspx?date=13.01.2026&amp;link=1120\">Остатки на счетах бюджета</a></li>", html);
+            Assert.Contains("<li><a target=\"blank\">Поступления по районам</a></li></ul>", html);
+        }
+
+        [Fact]
+        public void GetPathLooksUpTheMapReportsFileUnderTheUsersColorAndAnswersNothingWhereItIsMissing()
+        {
+            Assert.Equal("{\"value\":\"\"}", site.Ajax("WebBudget.ReportsList", "GetPath", "{\"reportCode\":\"INPAY_MAP\",\"corr\":-1}"));
+            Assert.Contains("select path from mapmenu where JSFunc='OpenReportFromOtherServer(''INPAY_MAP'',[corr])'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void NewDiagramChartsTheFiguresOfEachDayOfTheYearAndOfTheMonthChosen()
+        {
+            var html = site.GetText("NewDiagram.aspx?date=13.01.2026");
+            Assert.Matches(@"<th>12\.01\.2026</th><th>13\.01\.2026</th><th>Label</th>\s*</tr><tr>\s*<td>1000000000</td><td>1100000000</td><td>Остаток на начало дня</td>", html);
+            Assert.Contains("set @dDateBegin = convert(datetime,'13.01.2025')", site.Log("database.log"));
+            site.PostBack("NewDiagram.aspx?date=13.01.2026", new Dictionary<string, string> { { "DropDownList1", "Месяц" }, { "Button1", "" } });
+            Assert.Contains("set @dDateBegin = convert(datetime,'13.12.2025')", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void UserCardShowsTheRegistrationDataOfALegalEntity()
+        {
+            var html = site.GetText("UserManagerViewForm.aspx?nlink=310&type=2&status=2");
+            Assert.Contains("<b style='color:RED'>ООО \"Стройснаб\"</b>", html);
+            Assert.Matches("<tr id=\"sost\">\\s*<td></td><td>Учетная запись заведена</td>", html);
+            Assert.Matches("<tr id=\"kpp\">\\s*<td></td><td>770201001</td>", html);
+            Assert.DoesNotContain("id=\"pasport\"", html);
+        }
+
+        [Fact]
+        public void ChangingThePasswordRegistersItHiddenFromItsOwnerAndShowsWhen()
+        {
+            var answer = site.PostBack("UserManagerViewForm.aspx?nlink=310&type=2&status=2", new Dictionary<string, string> { { "btnChangePwd", "" } });
+            Assert.Contains("window.opener.document.formUserManager.submit();", answer.Content.ReadAsStringAsync().Result);
+            Assert.Contains("GZW_USER_REGISTER: @nLink='310', @nMode='1'", site.Log("database.log"));
+            Assert.Contains("<span id=\"pwdChangeInfo\">", site.GetText("UserManagerViewForm.aspx?nlink=310&type=2&status=2"));
+        }
+
+        [Fact]
+        public void ChangeUserRegInfoAnswersTheRegistersResult()
+        {
+            site.GetText("UserManagerViewForm.aspx?nlink=311&type=0&status=1");
+            Assert.Equal("{\"value\":\"ok\"}", site.Ajax("UserManagerViewForm", "ChangeUserRegInfo", "{\"userLink\":\"311\",\"pwd\":\"secret\"}"));
+            Assert.Equal("{\"value\":\"Пользователь не найден\"}", site.Ajax("UserManagerViewForm", "ChangeUserRegInfo", "{\"userLink\":\"399\",\"pwd\":\"secret\"}"));
+        }
+
+        [Fact]
+        public void OnlyAnAdministratorGivesALogin()
+        {
+            Assert.Equal("{\"value\":\"Операция заблокирована! Пожалуйста, пройдите повторную авторизацию\"}",
+                site.Ajax("UserManagerViewForm", "AddUserAccount", "{\"login\":\"sidorov\",\"userpwd\":\"1\",\"userlink\":\"311\"}"));
+            site.SignIn("admin", "admin");
+            Assert.Equal("{\"value\":\"ok\"}", site.Ajax("UserManagerViewForm", "AddUserAccount", "{\"login\":\"sidorov\",\"userpwd\":\"1\",\"userlink\":\"311\"}"));
+            Assert.Contains("<td></td><td>sidorov</td>", site.GetText("UserManagerViewForm.aspx?nlink=311&type=0&status=2"));
+        }
+
+        [Fact]
+        public void ReportFormShowsTheReportsTreeAndToolbar()
+        {
+            var html = site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1001");
+            Assert.Contains("<span id=\"lblTitle\">Платежи за период</span>", html);
+            Assert.Contains("value=\"[{&#39;text&#39; : &#39;Группировка и сортировка&#39;", html);
+            Assert.Contains("&#39;text&#39; : &#39;Группировка платежей&#39;, &#39;id&#39; : &#39;GROUP1005&#39;", html);
+            Assert.Contains("\"tooltip\":\"Сформировать отчет\"", html);
+        }
+
+        [Fact]
+        public void GroupGridListsTheFieldsOfTheGroupingWithTheirCodes()
+        {
+            Assert.Contains("\"ArrData\":[[1,\"Плательщик\",\"PAYER\",1],[0,\"Получатель\",\"RECIPIENT\",2]]",
+                site.Ajax("WebBudget.A_FormReport", "getGroupGrid", "{\"link\":1005}"));
+        }
+
+        [Fact]
+        public void ReportFormOfAnOldQuerySaysItIsOutdated()
+        {
+            Assert.Contains("alert('Данный отчет устарел и не поддерживается в Бюджет Веб.')", site.GetText("A_FormReport.aspx?code=QUERY_OLD&link=1001"));
+        }
+    }
+}
