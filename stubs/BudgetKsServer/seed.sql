@@ -1566,3 +1566,21 @@ GO
 CREATE FUNCTION PROP_ID (@cCode varchar(128)) AS
 SELECT link FROM s_objects WHERE code = @cCode
 GO
+
+-- A_FormReport's variants: report 1010 (a query report of the same class), the users may make
+-- variants (NASTR_REPORT_EDIT_VARIANT); IsvSqueryCreateVariant makes a user's variant of a report
+-- (@nRes its link) and DEL_STEP deletes the rows of a table whose links are in a #table.
+-- UserManagerViewForm.IsECP: the signature check is off (NASTR_USE_EDS).
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1010, 1, 'Поступления за период', 2, 0, NULL, NULL);
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_EDIT_VARIANT', 'BIT_VALUE', -1, '1');
+INSERT INTO obj_prop_values VALUES ('NASTR_USE_EDS', 'CASE_VALUE', -1, '0');
+GO
+
+CREATE PROCEDURE IsvSqueryCreateVariant @nMode int, @nLink int, @nUser int, @cName nvarchar(254) = NULL, @nVariant int = NULL, @nRes int = NULL OUTPUT AS
+INSERT INTO object_var (object, name, orders, users, link_self) SELECT link, ifnull(@cName, 'Вариант'), 1, @nUser, @nLink FROM s_objects WHERE code = 'SQUERY_USER_VARIANT';
+SET @nRes = last_insert_rowid()
+GO
+
+CREATE PROCEDURE DEL_STEP @cTable varchar(128), @cField varchar(128), @cTempTable varchar(128) AS
+DELETE FROM object_var WHERE @cTable = 'OBJECT_VAR' COLLATE NOCASE AND link IN (SELECT LINK FROM @cTempTable)
+GO

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -94,6 +95,25 @@ namespace WebBudget.Tests
         public void ReportFormOfAnOldQuerySaysItIsOutdated()
         {
             Assert.Contains("alert('Данный отчет устарел и не поддерживается в Бюджет Веб.')", site.GetText("A_FormReport.aspx?code=QUERY_OLD&link=1001"));
+        }
+
+        [Fact]
+        public void UsersVariantOfAReportIsListedUntilDeleted()
+        {
+            site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1010");
+            site.Ajax("WebBudget.A_FormReport", "saveReportParam", "{\"checks\":\"\",\"texts\":\"\",\"options\":\"\",\"otVals\":\"\",\"oldOpts\":\"\",\"tree\":\"\",\"treeNames\":\"\",\"combo\":\"\",\"group\":\"\",\"otLinks\":\"\",\"otAdd\":\"\",\"otbors\":\"\",\"repGenFormat\":0}");
+            var variant = Regex.Match(site.Ajax("WebBudget.A_FormReport", "createNewVariant", "{\"name\":\"Мой вариант\",\"link\":\"1010\",\"corrMap\":\"\"}"), "\"value\":\"(\\d+)\"").Groups[1].Value;
+            Assert.Contains("var rvar =  new Array([{\"m_link\":\"" + variant + "\",\"m_name\":\"Мой вариант\",\"m_user\":\"Бюджетов Б.Б. (budget)\"}]);",
+                site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1010"));
+            site.Ajax("WebBudget.A_FormReport", "deleteVariant", "{\"link\":\"" + variant + "\",\"corrMap\":\"\"}");
+            site.SignIn();
+            Assert.Contains("var rvar =  new Array([]);", site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1010"));
+        }
+
+        [Fact]
+        public void IsEcpAnswersTheSignatureCheckIsOff()
+        {
+            Assert.Equal("{\"value\":false}", site.Ajax("UserManagerViewForm", "IsECP", "{}"));
         }
     }
 }
