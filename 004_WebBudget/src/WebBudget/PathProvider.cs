@@ -148,6 +148,19 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Папка сформированных отчетов пользователя (книги Excel - в подпапке EXCEL).
+        /// </summary>
+        public string UserRepGenPhisical(bool excel)
+        {
+            return Directory(UserRepGenVirtual(excel));
+        }
+
+        public string UserRepGenVirtual(bool excel)
+        {
+            return MapUserVirtual(excel ? "REPGEN/EXCEL" : "REPGEN");
+        }
+
+        /// <summary>
         /// Файл полученных сообщений пользователя.
         /// </summary>
         public string IncomesPath

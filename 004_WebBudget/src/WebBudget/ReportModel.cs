@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Web;
 using Allabex.ReportProject;
-using ExtToolBar;
+using static WebBudget.ExtToolBar;
 using ExtJSPattern;
 using Allabex.Meta.DomainObjects;
-using Allabex.Meta.Services;
 
 namespace WebBudget
 {

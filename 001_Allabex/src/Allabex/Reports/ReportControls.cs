@@ -29,11 +29,11 @@ namespace Allabex.Reports
 		string					m_dateEnd;
 		string					m_dateCalc;
 
-		ArrayList				m_commonControls = new ArrayList();
-        ArrayList				m_otbors = new ArrayList();
-		ArrayList				m_groups = new ArrayList();
-		ArrayList				m_trees = new ArrayList();
-		ArrayList				m_variants = new ArrayList();
+		protected ArrayList				m_commonControls = new ArrayList();
+        protected ArrayList				m_otbors = new ArrayList();
+		protected ArrayList				m_groups = new ArrayList();
+		protected ArrayList				m_trees = new ArrayList();
+		protected ArrayList				m_variants = new ArrayList();
 
 		public ReportControls(DataSet reportSettings, string user, string dateBegin, string dateEnd, string dateCalc)
 		{

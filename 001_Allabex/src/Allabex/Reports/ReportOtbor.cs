@@ -69,7 +69,7 @@ namespace Allabex.Reports
         {
             if (otbor == null || otborProperties == null || otborProperties.Length == 0)
             {
-                ReportProject.Logger.Error("Данные по контролу отчета незаполнены!");
+                global::ReportProject.Logger.Error("Данные по контролу отчета незаполнены!");
                 return;
             }
             

@@ -20,6 +20,10 @@ namespace Allabex.Reports
 			set{m_enabled = value;}
 		}
 
+		protected ReportsGroup()
+		{
+		}
+
 		/// <summary>
 		/// A null row leaves an unfilled group with fill false. By default the selected grouping is
 		/// the group itself.

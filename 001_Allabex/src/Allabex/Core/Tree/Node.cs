@@ -11,6 +11,8 @@ namespace Allabex.Core.Tree
         INode<T> Previous { get; }
         bool HasChild { get; }
         NodeChildren<T> DirectChildren { get; }
+        bool IsRoot { get; }
+        bool IsLast { get; }
     }
 
     /// <summary>
@@ -52,6 +54,23 @@ namespace Allabex.Core.Tree
 
         public T Data { get; private set; }
         public INode<T> Previous { get; private set; }
+        public Node<T> Parent { get; private set; }
+
+        /// <summary>
+        /// Узел - корень дерева (без родителя).
+        /// </summary>
+        public bool IsRoot
+        {
+            get { return Parent == null; }
+        }
+
+        /// <summary>
+        /// Узел - последний из потомков своего родителя.
+        /// </summary>
+        public bool IsLast
+        {
+            get { return Parent == null || Parent.m_children.Last == this; }
+        }
 
         public bool HasChild
         {
@@ -68,7 +87,7 @@ namespace Allabex.Core.Tree
         /// </summary>
         public Node<T> AddChild(T data)
         {
-            var child = new Node<T>(data) { Previous = m_children.Last };
+            var child = new Node<T>(data) { Previous = m_children.Last, Parent = this };
             m_children.Add(child);
             return child;
         }

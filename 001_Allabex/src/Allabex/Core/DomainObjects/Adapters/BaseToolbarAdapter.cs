@@ -32,6 +32,10 @@ namespace Allabex.Core.DomainObjects.Adapters
             OnlyTop,
             TOOLBAR,
             /// <summary>
+            /// Панель формы редактирования (форма отчета).
+            /// </summary>
+            Edit,
+            /// <summary>
             /// Панель списка документов.
             /// </summary>
             dl = VPARENT,

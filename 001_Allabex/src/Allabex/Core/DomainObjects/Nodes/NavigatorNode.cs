@@ -27,5 +27,10 @@ namespace Allabex.Core.DomainObjects.Nodes
         /// </summary>
         public string Code { get; set; }
         public UINodeStyle NodeStyle { get; set; }
+
+        /// <summary>
+        /// Узел отмечен (иерархический отбор отчета): 1.
+        /// </summary>
+        public int Access { get; set; }
     }
 }

@@ -23,6 +23,13 @@ namespace Allabex.Core.DomainObjects.Nodes
     public interface INavigationItem
     {
         UINodeStyle NodeStyle { get; }
+        string Code { get; }
+        string Name { get; }
+
+        /// <summary>
+        /// Доступ к пункту (1 - отмечен/доступен).
+        /// </summary>
+        int Access { get; }
     }
 
     /// <summary>
@@ -32,6 +39,12 @@ namespace Allabex.Core.DomainObjects.Nodes
     {
         public string OriginalCode { get; set; }
         public string GateCode { get; set; }
+
+        public string Code
+        {
+            get { return OriginalCode; }
+        }
+
         public string Name { get; set; }
         public string Image { get; set; }
 

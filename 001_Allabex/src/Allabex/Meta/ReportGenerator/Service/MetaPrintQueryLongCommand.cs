@@ -14,5 +14,13 @@ namespace Allabex.Meta.ReportGenerator.Service
         {
             return new List<string> { "13.1" };
         }
+
+        /// <summary>
+        /// Формирует отчет по заданию печати (аргументы - печатная форма и ReportOutcome).
+        /// </summary>
+        public object ReportGenerate(Allabex.Core.Data.CommandArguments arguments)
+        {
+            return new Allabex.Meta.DomainObjects.Adapters.PrintAdapter().LoadReport(arguments);
+        }
     }
 }
