@@ -1,6 +1,6 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="WebBudget.FormReport" %>
+<%@ Page Language="C#" Inherits="WebBudget.FormReport" %>
 <html>
-<head runat="server"><title></title></head>
+<head><title></title></head>
 <body>
 <form id="Form1" runat="server">
 </form>
