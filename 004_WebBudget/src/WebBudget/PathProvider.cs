@@ -78,6 +78,14 @@ namespace WebBudget
         /// <summary>
         /// Выгрузки документов: TEMP/&lt;база&gt;/UNLOADS, физический путь и адрес.
         /// </summary>
+        /// <summary>
+        /// Общая папка базы относительно корня сайта: TEMP/&lt;база&gt;.
+        /// </summary>
+        public string CommonVirtual
+        {
+            get { return string.Format("TEMP/{0}", m_dataBase); }
+        }
+
         public string CommonPhisicalUnloads
         {
             get { return Directory(CommonVirtualUnloads); }
@@ -166,12 +174,12 @@ namespace WebBudget
         /// </summary>
         public string UserRepGenPhisical(bool excel)
         {
-            return Directory(UserRepGenVirtual(excel));
+            return MapPhisicalRepGen(excel);
         }
 
         public string UserRepGenVirtual(bool excel)
         {
-            return MapUserVirtual(excel ? "REPGEN/EXCEL" : "REPGEN");
+            return MapVirtualRepGen(excel);
         }
 
         /// <summary>

@@ -308,6 +308,34 @@ namespace WebBudget
             get { return PathProvider.TempFolder + "/"; }
         }
 
+        private int? m_exportDBFmethod;
+
+        /// <summary>
+        /// Способ выгрузки данных отчёта (настройка ExportDBFmethod, по умолчанию 1; 5 - генератор
+        /// отчётов через адаптер печати).
+        /// </summary>
+        public int ExportDBFmethod
+        {
+            get { return m_exportDBFmethod ?? (int.TryParse(ConfigurationManager.AppSettings["ExportDBFmethod"], out int method) ? method : 1); }
+            set { m_exportDBFmethod = value; }
+        }
+
+        /// <summary>
+        /// Упаковщик файлов отчёта для Excel-клиента (настройка PackMethod: zip или arj).
+        /// </summary>
+        public string PackMethod
+        {
+            get { return ConfigurationManager.AppSettings["PackMethod"] ?? "zip"; }
+        }
+
+        /// <summary>
+        /// Версия генератора отчётов.
+        /// </summary>
+        public string ReportDllVersion
+        {
+            get { return typeof(Allabex.Core.ReportGenerator.Generator).Assembly.GetName().Version.ToString(); }
+        }
+
         /// <summary>
         /// Папка шаблонов отчётов (настройка ReportDir; относительный путь - от корня сайта).
         /// </summary>

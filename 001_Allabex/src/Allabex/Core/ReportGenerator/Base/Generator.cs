@@ -11,8 +11,10 @@ using Allabex.Meta.DomainObjects;
 namespace Allabex.Core.ReportGenerator.Base
 {
     /// <summary>
-    /// Генератор файла отчета: выводит таблицу данных по шаблону в файл HTML или в книгу Excel
-    /// (XML Spreadsheet 2003) в каталоге формирования.
+    /// Генератор файла отчета в каталоге формирования. Шаблон списка (таблицы header и columns)
+    /// выводится таблицей в файл HTML или в книгу Excel (XML Spreadsheet 2003); шаблон-книга
+    /// (CellConvert) заполняется данными генератором Repmaker: Excel - книга, Word - HTML; PDF не
+    /// формируется.
     /// </summary>
     public class Generator
     {
@@ -30,6 +32,8 @@ namespace Allabex.Core.ReportGenerator.Base
         {
             DataTable header = template.Template == null ? null : template.Template.Tables["header"];
             DataTable columns = template.Template == null ? null : template.Template.Tables["columns"];
+            if (columns == null)
+                return Fill(data, template, format, generatePath, webPath, out outFiles);
             string title = header != null && header.Rows.Count > 0 ? Convert.ToString(header.Rows[0]["header"]) : string.Empty;
             string footer = header != null && header.Rows.Count > 0 ? Convert.ToString(header.Rows[0]["footer"]) : string.Empty;
             return Write(data.Tables.Count > 0 ? data.Tables[0] : new DataTable(), columns, title, footer, format, generatePath, out outFiles);
@@ -40,6 +44,24 @@ namespace Allabex.Core.ReportGenerator.Base
             DataSet data = task.ReportData.PrintDataSets.Data;
             return Write(data != null && data.Tables.Count > 0 ? data.Tables[0] : new DataTable(), null, task.ReportBaseParameters.Title, string.Empty,
                 task.ReportBaseParameters.ReportFormat, generatePath, out outFiles);
+        }
+
+        private GenerateStatusEnum Fill(DataSet data, TemplateClass template, ReportFormatEnum format, string generatePath, string webPath, out List<string> outFiles)
+        {
+            outFiles = new List<string>();
+            if (format == ReportFormatEnum.PDF)
+            {
+                Protocol.Add("Формат PDF не поддерживается генератором отчетов.");
+                return GenerateStatusEnum.Error;
+            }
+            var maker = new Allabex.Repmaker.Repmaker { reportType = format == ReportFormatEnum.Html || format == ReportFormatEnum.Word2007 ? 4 : 1 };
+            List<string> files = maker.ReportGenerate(template.Template, data, m_nastr, generatePath, webPath, template.TemplateFile ?? "report");
+            foreach (string line in maker.protocol.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
+                Protocol.Add(line);
+            if (files.Count == 1 && files[0].StartsWith("#"))
+                return GenerateStatusEnum.Error;
+            outFiles.AddRange(files);
+            return GenerateStatusEnum.SUCCESSFUL;
         }
 
         private GenerateStatusEnum Write(DataTable data, DataTable columns, string title, string footer, ReportFormatEnum format, string generatePath, out List<string> outFiles)

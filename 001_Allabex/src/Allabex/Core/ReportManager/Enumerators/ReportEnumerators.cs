@@ -1,12 +1,18 @@
 namespace Allabex.Core.ReportManager.Enumerators
 {
     /// <summary>
-    /// Формат файла отчета (настройка NASTR_SERVER_REPORT_MODE: 0 - HTML, 1 - Excel).
+    /// Формат файла отчета (настройка NASTR_SERVER_REPORT_MODE: 0 - HTML, 1 - Excel). Excel1997 -
+    /// книга Excel (XML Spreadsheet), Excel2007 - она же, Word2007 - документ HTML для Word; PDF не
+    /// формируется.
     /// </summary>
     public enum ReportFormatEnum
     {
         Html = 0,
-        Excel = 1
+        Excel = 1,
+        Excel1997 = Excel,
+        Excel2007 = 2,
+        Word2007 = 3,
+        PDF = 5
     }
 
     /// <summary>
@@ -18,7 +24,13 @@ namespace Allabex.Core.ReportManager.Enumerators
         SUCCESSFUL,
         WARNING,
         ERROR,
-        EXCEPTION
+        EXCEPTION,
+        /// <summary>
+        /// Файлы сформированы с ошибками заполнения шаблона.
+        /// </summary>
+        GenerationErrors,
+        None = NONE,
+        Error = ERROR
     }
 
     /// <summary>
