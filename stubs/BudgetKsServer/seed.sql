@@ -256,13 +256,15 @@ CREATE TABLE object_var_values (link_up int NOT NULL, property int NOT NULL, val
 CREATE TABLE object_var_records (link_up int NOT NULL, record int NOT NULL);
 GO
 
--- The report and its objects with the user's filter (obj_code, class_code of obj_classes, code,
--- link, name, orders, link_self, link_state, users) and their property values (prop_code, link_up,
--- property, value, users).
+-- The objects of a report with the user's filter (obj_code, link, name, orders, link_self,
+-- link_state, users, class_code: the class of the object's code, code) and their property values
+-- (prop_code, link_up, property, value, users); the report itself too where its object has a class.
 CREATE PROCEDURE m_get_squery_objects @nLink int, @nUser int AS
-SELECT s.code AS obj_code, c.class AS class_code, s.code AS code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state, ov.users
-FROM object_var ov JOIN s_objects s ON s.link = ov.object LEFT JOIN obj_classes c ON c.code = s.code
-WHERE ov.link = @nLink OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state, ov.users,
+  (SELECT class FROM obj_classes WHERE code = s.code) AS class_code, s.code AS code
+FROM object_var ov JOIN s_objects s ON s.link = ov.object
+WHERE (ov.link = @nLink AND EXISTS (SELECT 1 FROM obj_classes WHERE code = s.code))
+  OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 ORDER BY ov.orders;
 SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
@@ -1535,45 +1537,33 @@ UPDATE gzw_user_reg SET change_pwd_mode = @nMode, change_pwd_date = getdate() WH
 SELECT CASE WHEN count(*) = 0 THEN 'Пользователь не найден' ELSE 'ok' END AS res, max(login) AS login FROM gzw_users WHERE link = @nLink AND @nMode IS NOT NULL
 GO
 
--- A_FormReport: the users' names (s_users: the variants' list shows "name (login)") and the T-SQL
--- LEFT(text, n) of its SQL.
-CREATE TABLE IF NOT EXISTS s_users (uid int PRIMARY KEY, name nvarchar(128), loginame nvarchar(128));
-INSERT OR IGNORE INTO s_users VALUES (5, 'Бюджетов Б.Б.', 'budget');
-INSERT OR IGNORE INTO s_users VALUES (6, '', 'admin');
-GO
-
-CREATE FUNCTION LEFT (@cText nvarchar(4000), @nLen int) AS
-SELECT substr(@cText, 1, @nLen)
-GO
-
--- A_FormReport: the payments report (1001) is a query report of the new type (SQUERY_CLASS), grouped
--- (SQUERY_GROUP 1005) by the fields of its tree (object_var_tree: the field's record and its code,
--- property SQUERY_FIELD_CODE read through dbo.PROP_ID).
-INSERT INTO obj_classes VALUES ('SQUERY_PAYMENTS', 'SQUERY_CLASS');
-INSERT OR IGNORE INTO s_objects (link, code) VALUES (9501, 'SQUERY_GROUP');
-INSERT OR IGNORE INTO s_objects (link, code) VALUES (9502, 'SQUERY_FIELD_CODE');
-INSERT OR IGNORE INTO s_objects (link, code) VALUES (9503, 'SQUERY_FIELD');
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1005, 9501, 'Группировка платежей', 1, 0, 1001, NULL);
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1006, 9503, 'Плательщик', 1, 0, NULL, NULL);
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1007, 9503, 'Получатель', 2, 0, NULL, NULL);
-INSERT INTO object_var_values VALUES (1006, 9502, 'PAYER', 0);
-INSERT INTO object_var_values VALUES (1007, 9502, 'RECIPIENT', 0);
-INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1005, 1006, 'Плательщик', 1, 1);
-INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1005, 1007, 'Получатель', 0, 2);
-INSERT INTO web_toolbar_buttons VALUES ('SQUERY_PAYMENTS', 1, 'TB_CREATE_REPORT', '', 'Сформировать отчет', 'report', 'CreateReport()', 'Button', 0, '');
+-- A_FormReport: the incomes report (1020) is a query report of the new type (its object's class
+-- SQUERY_CLASS), grouped (SQUERY_GROUP 1021) by the fields of its tree (object_var_tree: the field's
+-- record and its code, property SQUERY_FIELD_CODE read through dbo.PROP_ID); report 1030 of the same
+-- object for the users' variants (NASTR_REPORT_EDIT_VARIANT). IsvSqueryCreateVariant makes a user's
+-- variant of a report (@nRes its link), DEL_STEP deletes the rows of a table whose links are in a
+-- #table. UserManagerViewForm.IsECP: the signature check is off (NASTR_USE_EDS).
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9610, 'SQUERY_INCOMES');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9611, 'SQUERY_GROUP');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9612, 'SQUERY_FIELD_CODE');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9613, 'SQUERY_FIELD');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOMES', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1020, 9610, 'Доходы за период', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1021, 9611, 'Группировка доходов', 1, 0, 1020, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1022, 9613, 'Плательщик', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1023, 9613, 'Получатель', 2, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1030, 9610, 'Поступления за период', 2, 0, NULL, NULL);
+INSERT INTO object_var_values VALUES (1022, 9612, 'PAYER', 0);
+INSERT INTO object_var_values VALUES (1023, 9612, 'RECIPIENT', 0);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1021, 1022, 'Плательщик', 1, 1);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1021, 1023, 'Получатель', 0, 2);
+INSERT INTO web_toolbar_buttons VALUES ('SQUERY_INCOMES', 1, 'TB_CREATE_REPORT', '', 'Сформировать отчет', 'report', 'CreateReport()', 'Button', 0, '');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_EDIT_VARIANT', 'BIT_VALUE', -1, '1');
+INSERT INTO obj_prop_values VALUES ('NASTR_USE_EDS', 'CASE_VALUE', -1, '0');
 GO
 
 CREATE FUNCTION PROP_ID (@cCode varchar(128)) AS
 SELECT link FROM s_objects WHERE code = @cCode
-GO
-
--- A_FormReport's variants: report 1010 (a query report of the same class), the users may make
--- variants (NASTR_REPORT_EDIT_VARIANT); IsvSqueryCreateVariant makes a user's variant of a report
--- (@nRes its link) and DEL_STEP deletes the rows of a table whose links are in a #table.
--- UserManagerViewForm.IsECP: the signature check is off (NASTR_USE_EDS).
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1010, 1, 'Поступления за период', 2, 0, NULL, NULL);
-INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_EDIT_VARIANT', 'BIT_VALUE', -1, '1');
-INSERT INTO obj_prop_values VALUES ('NASTR_USE_EDS', 'CASE_VALUE', -1, '0');
 GO
 
 CREATE PROCEDURE IsvSqueryCreateVariant @nMode int, @nLink int, @nUser int, @cName nvarchar(254) = NULL, @nVariant int = NULL, @nRes int = NULL OUTPUT AS
@@ -1583,4 +1573,105 @@ GO
 
 CREATE PROCEDURE DEL_STEP @cTable varchar(128), @cField varchar(128), @cTempTable varchar(128) AS
 DELETE FROM object_var WHERE @cTable = 'OBJECT_VAR' COLLATE NOCASE AND link IN (SELECT LINK FROM @cTempTable)
+GO
+
+-- FormReport.aspx (report model, Allabex.Meta.DomainObjects.Adapters.ReportAdapter): report 1101
+-- of SQUERY_PAYMENTS with its objects under link_self = 1101, read through m_get_squery_objects:
+-- settings (SQUERY_NASTR), a system setting (SQUERY_SYS_NASTR), a filter (SQUERY_OTBOR) and a
+-- grouping (SQUERY_GROUP); property SQUERY_KEY is the code, SQUERY_NASTR_CONTROL the control
+-- type, SQUERY_OTBOR_VALUE the value; toolbar SQUERY_TOOLBAR_OBJECT of the report form.
+INSERT INTO s_objects (link, code) VALUES (9301, 'SQUERY_NASTR');
+INSERT INTO s_objects (link, code) VALUES (9302, 'SQUERY_SYS_NASTR');
+INSERT INTO s_objects (link, code) VALUES (9303, 'SQUERY_KEY');
+INSERT INTO s_objects (link, code) VALUES (9304, 'SQUERY_NASTR_CONTROL');
+INSERT INTO s_objects (link, code) VALUES (9305, 'SQUERY_GROUP');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1101, 1, 'Остатки на счетах', 2, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1102, 9301, 'Дата начала', 1, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1103, 9301, 'Дата окончания', 2, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1104, 9302, 'Максимальный период', 3, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1105, 3, 'Счета', 4, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1106, 9305, 'Группировка по счетам', 5, 0, 1101, NULL);
+INSERT INTO object_var_values VALUES (1102, 9303, 'ddate1', 0);
+INSERT INTO object_var_values VALUES (1102, 9304, 'DATEBOX', 0);
+INSERT INTO object_var_values VALUES (1102, 6, '01.01.2026', 0);
+INSERT INTO object_var_values VALUES (1103, 9303, 'ddate2', 0);
+INSERT INTO object_var_values VALUES (1103, 9304, 'DATEBOX', 0);
+INSERT INTO object_var_values VALUES (1103, 6, '31.01.2026', 0);
+INSERT INTO object_var_values VALUES (1104, 9303, 'SQUERY_MAX_PERIOD', 0);
+INSERT INTO object_var_values VALUES (1104, 9304, 'TEXTBOX', 0);
+INSERT INTO object_var_values VALUES (1104, 6, '92', 0);
+INSERT INTO object_var_values VALUES (1105, 9303, 'account', 0);
+INSERT INTO object_var_values VALUES (1105, 5, '1', 0);
+INSERT INTO object_var_values VALUES (1105, 6, '40201', 0);
+INSERT INTO web_toolbar_buttons VALUES ('SQUERY_TOOLBAR_OBJECT', 1, 'TB_REPORT_RUN', '', 'Сформировать', 'print', 'ReportRun()', 'Button', 0, '');
+GO
+
+-- The report (link, name, obj_code), its active variant (none), and whether the user is an
+-- administrator (web_user_info.adm); without a link, the report object of the code.
+CREATE PROCEDURE web_report_info @cObjCode varchar(100), @nLink int = NULL, @nUser int = 0 AS
+SELECT ov.link, ov.name, s.code AS obj_code, NULL AS variant, '' AS variant_name, COALESCE((SELECT adm FROM web_user_info WHERE uid = @nUser), 0) AS is_admin
+FROM object_var ov JOIN s_objects s ON s.link = ov.object
+WHERE ov.link = @nLink OR (@nLink IS NULL AND s.code = @cObjCode AND ov.link_self IS NULL)
+GO
+
+-- pda.CustomReport and report1 (repmaker): the report generator's pages. pda.CustomReport runs a
+-- user's variant of a query report (m_exec_squery_var with the date in @cParams): the variants of
+-- pda.ReportsList belong to the report 1110, whose template (NASTR_XL_SHABLON, a file of the site's
+-- REPORTS) the generator fills with the rows and the print settings (m_get_print_nastr); a row of
+-- TYPE_D draws a chart instead. Templates kept in the database (m_get_shabl_prop): none here, so the
+-- procedure answers no result set and the file is read. report1 prints a summary form: the
+-- generator's format (rn_get_print_generator: 3 HTML, 1 Excel, 2 OpenOffice, 0 the client macro
+-- route), its template (rn_get_name_shablon), its rows (RN_PRINT_SVOD mode 1, without zero sums on
+-- @nDelEmpty 1) and head (mode 0).
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9501, 'SQUERY_PDA_REPORTS');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9601, 'SVOD_FORM1');
+INSERT INTO map_objects VALUES (9601, 'Сводная форма 1', 9100);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1110, 9501, 'Отчеты PDA', 1, 0, NULL, NULL);
+UPDATE object_var SET link_self = 1110 WHERE link IN (1111, 1112);
+INSERT OR REPLACE INTO obj_prop_values VALUES ('SQUERY_PDA_REPORTS', 'NASTR_XL_SHABLON', -1, 'pda_pay');
+CREATE TABLE print_nastr (var int NULL, obj varchar(100) NULL, nastr varchar(100) NOT NULL, value nvarchar(255) NULL);
+INSERT INTO print_nastr VALUES (1111, NULL, 'REPORT_HEAD', 'Поступления доходов в бюджет');
+CREATE TABLE pda_income (dt varchar(8) NOT NULL, name nvarchar(100) NOT NULL, summa money NOT NULL);
+INSERT INTO pda_income VALUES ('20260113', 'Налог на доходы физических лиц', 152340.5);
+INSERT INTO pda_income VALUES ('20260113', 'Земельный налог', 4120);
+INSERT INTO pda_income VALUES ('20260114', 'Земельный налог', 870);
+-- ReportUtils.getReportControls: the names of the users of variants (s_users); no rows, as SQLite's
+-- UPDATE ... FROM does not tie the code's alias to the table it updates.
+CREATE TABLE s_users (uid int PRIMARY KEY, name nvarchar(128) NULL, loginame nvarchar(128) NULL);
+CREATE TABLE shabl_rows (shabl varchar(100) NOT NULL, n int NOT NULL, A nvarchar(255) NULL, B nvarchar(255) NULL);
+CREATE TABLE svod_print (link bigint PRIMARY KEY, generator varchar(10) NOT NULL, shablon varchar(100) NOT NULL,
+  org_name nvarchar(255) NOT NULL, period nvarchar(50) NOT NULL);
+INSERT INTO svod_print VALUES (3001, '3', 'svod_form1.xlt', 'Финансовое управление', 'январь 2026');
+INSERT INTO svod_print VALUES (3002, '1', 'svod_form1.xlt', 'Финансовое управление', 'февраль 2026');
+INSERT INTO svod_print VALUES (3003, '2', 'svod_form1.xlt', 'Финансовое управление', 'март 2026');
+CREATE TABLE svod_rows (link bigint NOT NULL, kod varchar(10) NOT NULL, name nvarchar(255) NOT NULL, summa money NOT NULL);
+INSERT INTO svod_rows VALUES (3001, '010', 'Доходы', 156460.5);
+INSERT INTO svod_rows VALUES (3001, '020', 'Расходы', 0);
+INSERT INTO svod_rows VALUES (3002, '010', 'Доходы', 870);
+GO
+
+CREATE PROCEDURE m_get_print_nastr @cObj varchar(100) = NULL, @nVar int = NULL AS
+SELECT nastr, value FROM print_nastr WHERE var = @nVar OR obj = @cObj
+GO
+
+CREATE PROCEDURE m_exec_squery_var @nVar int, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL, @cParams nvarchar(4000) = NULL AS
+IF @nVar = 1111 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '@dDate=''' || dt || '''' ORDER BY summa DESC
+IF @nVar = 1112 SELECT 'ColumnChart' AS TYPE_D, 'Остатки на счетах' AS TITLE_D, '40' AS SIZE_D, 1250000 AS "Январь", 980000 AS "Февраль", 0 AS "Март"
+GO
+
+CREATE PROCEDURE m_get_shabl_prop @Shabl varchar(100) AS
+IF EXISTS (SELECT 1 FROM shabl_rows WHERE shabl = @Shabl) SELECT A, B FROM shabl_rows WHERE shabl = @Shabl ORDER BY n
+GO
+
+CREATE FUNCTION rn_get_print_generator @nLink bigint AS
+SELECT generator FROM svod_print WHERE link = @nLink
+GO
+
+CREATE FUNCTION rn_get_name_shablon @nLink bigint AS
+SELECT shablon FROM svod_print WHERE link = @nLink
+GO
+
+CREATE PROCEDURE RN_PRINT_SVOD @nLink bigint, @nDelEmpty int, @nMode int, @nPage int AS
+IF @nMode = 1 SELECT kod AS KOD, name AS NAME, summa AS SUMMA FROM svod_rows WHERE link = @nLink AND (@nDelEmpty = 0 OR summa <> 0) ORDER BY kod
+IF @nMode = 0 SELECT org_name AS ORG_NAME, period AS PERIOD FROM svod_print WHERE link = @nLink
 GO

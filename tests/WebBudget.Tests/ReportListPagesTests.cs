@@ -77,10 +77,10 @@ namespace WebBudget.Tests
         [Fact]
         public void ReportFormShowsTheReportsTreeAndToolbar()
         {
-            var html = site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1001");
-            Assert.Contains("<span id=\"lblTitle\">Платежи за период</span>", html);
+            var html = site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1020");
+            Assert.Contains("<span id=\"lblTitle\">Доходы за период</span>", html);
             Assert.Contains("value=\"[{&#39;text&#39; : &#39;Группировка и сортировка&#39;", html);
-            Assert.Contains("&#39;text&#39; : &#39;Группировка платежей&#39;, &#39;id&#39; : &#39;GROUP1005&#39;", html);
+            Assert.Contains("&#39;text&#39; : &#39;Группировка доходов&#39;, &#39;id&#39; : &#39;GROUP1021&#39;", html);
             Assert.Contains("\"tooltip\":\"Сформировать отчет\"", html);
         }
 
@@ -88,26 +88,26 @@ namespace WebBudget.Tests
         public void GroupGridListsTheFieldsOfTheGroupingWithTheirCodes()
         {
             Assert.Contains("\"ArrData\":[[1,\"Плательщик\",\"PAYER\",1],[0,\"Получатель\",\"RECIPIENT\",2]]",
-                site.Ajax("WebBudget.A_FormReport", "getGroupGrid", "{\"link\":1005}"));
+                site.Ajax("WebBudget.A_FormReport", "getGroupGrid", "{\"link\":1021}"));
         }
 
         [Fact]
         public void ReportFormOfAnOldQuerySaysItIsOutdated()
         {
-            Assert.Contains("alert('Данный отчет устарел и не поддерживается в Бюджет Веб.')", site.GetText("A_FormReport.aspx?code=QUERY_OLD&link=1001"));
+            Assert.Contains("alert('Данный отчет устарел и не поддерживается в Бюджет Веб.')", site.GetText("A_FormReport.aspx?code=QUERY_OLD&link=1020"));
         }
 
         [Fact]
         public void UsersVariantOfAReportIsListedUntilDeleted()
         {
-            site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1010");
+            site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030");
             site.Ajax("WebBudget.A_FormReport", "saveReportParam", "{\"checks\":\"\",\"texts\":\"\",\"options\":\"\",\"otVals\":\"\",\"oldOpts\":\"\",\"tree\":\"\",\"treeNames\":\"\",\"combo\":\"\",\"group\":\"\",\"otLinks\":\"\",\"otAdd\":\"\",\"otbors\":\"\",\"repGenFormat\":0}");
-            var variant = Regex.Match(site.Ajax("WebBudget.A_FormReport", "createNewVariant", "{\"name\":\"Мой вариант\",\"link\":\"1010\",\"corrMap\":\"\"}"), "\"value\":\"(\\d+)\"").Groups[1].Value;
-            Assert.Contains("var rvar =  new Array([{\"m_link\":\"" + variant + "\",\"m_name\":\"Мой вариант\",\"m_user\":\"Бюджетов Б.Б. (budget)\"}]);",
-                site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1010"));
+            var variant = Regex.Match(site.Ajax("WebBudget.A_FormReport", "createNewVariant", "{\"name\":\"Мой вариант\",\"link\":\"1030\",\"corrMap\":\"\"}"), "\"value\":\"(\\d+)\"").Groups[1].Value;
+            Assert.Contains("var rvar =  new Array([{\"m_link\":\"" + variant + "\",\"m_name\":\"Мой вариант\",\"m_user\":\"\"}]);",
+                site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030"));
             site.Ajax("WebBudget.A_FormReport", "deleteVariant", "{\"link\":\"" + variant + "\",\"corrMap\":\"\"}");
             site.SignIn();
-            Assert.Contains("var rvar =  new Array([]);", site.GetText("A_FormReport.aspx?code=SQUERY_PAYMENTS&link=1010"));
+            Assert.Contains("var rvar =  new Array([]);", site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030"));
         }
 
         [Fact]

@@ -78,6 +78,14 @@ namespace WebBudget
         /// <summary>
         /// Выгрузки документов: TEMP/&lt;база&gt;/UNLOADS, физический путь и адрес.
         /// </summary>
+        /// <summary>
+        /// Общая папка базы относительно корня сайта: TEMP/&lt;база&gt;.
+        /// </summary>
+        public string CommonVirtual
+        {
+            get { return string.Format("TEMP/{0}", m_dataBase); }
+        }
+
         public string CommonPhisicalUnloads
         {
             get { return Directory(CommonVirtualUnloads); }
@@ -104,6 +112,20 @@ namespace WebBudget
         public string RealServerAddress
         {
             get { return m_realServerAddress; }
+        }
+
+        /// <summary>
+        /// Отчёты генератора: папка REPGEN пользователя (для Excel - REPGEN/EXCEL), физический путь и
+        /// адрес относительно корня сайта.
+        /// </summary>
+        public string MapPhisicalRepGen(bool excel)
+        {
+            return MapUserPhisical(excel ? "REPGEN/EXCEL" : "REPGEN");
+        }
+
+        public string MapVirtualRepGen(bool excel)
+        {
+            return MapUserVirtual(excel ? "REPGEN/EXCEL" : "REPGEN");
         }
 
         /// <summary>
@@ -145,6 +167,19 @@ namespace WebBudget
         public string MapUserVirtual(string relativePath)
         {
             return string.Format("TEMP/{0}/USERS/{1}/{2}", m_dataBase, m_userName, Normalize(relativePath));
+        }
+
+        /// <summary>
+        /// Папка сформированных отчетов пользователя (книги Excel - в подпапке EXCEL).
+        /// </summary>
+        public string UserRepGenPhisical(bool excel)
+        {
+            return MapPhisicalRepGen(excel);
+        }
+
+        public string UserRepGenVirtual(bool excel)
+        {
+            return MapVirtualRepGen(excel);
         }
 
         /// <summary>

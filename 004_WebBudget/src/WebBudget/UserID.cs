@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Web;
 using Allabex.Core;
 using Allabex.Core.Data;
@@ -54,7 +55,7 @@ namespace WebBudget
                             throw new AuthorizationException(string.Format("Пользователь {0} не зарегистрирован в базе данных {1}.", name, database),
                                 AuthorizationExceptionType.LoginFailed, null);
                         DataRow row = info.Rows[0];
-                        UID = Convert.ToString(row["uid"]);
+                        UID = Convert.ToInt32(row["uid"]);
                         Adm = row["adm"] == DBNull.Value ? 0 : Convert.ToInt32(row["adm"]);
                         ControlPanelType = row["control_panel_type"] == DBNull.Value ? 0 : Convert.ToInt32(row["control_panel_type"]);
                         DBVersion = Convert.ToString(row["db_version"]);
@@ -155,7 +156,7 @@ namespace WebBudget
         /// <summary>
         /// Идентификатор пользователя базы данных (sysusers.uid).
         /// </summary>
-        public string UID { get; private set; }
+        public int UID { get; private set; }
 
         /// <summary>
         /// Признак администратора комплекса (1 - администратор).
@@ -305,6 +306,55 @@ namespace WebBudget
         public static string TempFolder
         {
             get { return PathProvider.TempFolder + "/"; }
+        }
+
+        private int? m_exportDBFmethod;
+
+        /// <summary>
+        /// Способ выгрузки данных отчёта (настройка ExportDBFmethod, по умолчанию 1; 5 - генератор
+        /// отчётов через адаптер печати).
+        /// </summary>
+        public int ExportDBFmethod
+        {
+            get { return m_exportDBFmethod ?? (int.TryParse(ConfigurationManager.AppSettings["ExportDBFmethod"], out int method) ? method : 1); }
+            set { m_exportDBFmethod = value; }
+        }
+
+        /// <summary>
+        /// Упаковщик файлов отчёта для Excel-клиента (настройка PackMethod: zip или arj).
+        /// </summary>
+        public string PackMethod
+        {
+            get { return ConfigurationManager.AppSettings["PackMethod"] ?? "zip"; }
+        }
+
+        /// <summary>
+        /// Версия генератора отчётов.
+        /// </summary>
+        public string ReportDllVersion
+        {
+            get { return typeof(Allabex.Core.ReportGenerator.Generator).Assembly.GetName().Version.ToString(); }
+        }
+
+        /// <summary>
+        /// Папка шаблонов отчётов (настройка ReportDir; относительный путь - от корня сайта).
+        /// </summary>
+        public string ReportDir
+        {
+            get { return SiteFolder("ReportDir"); }
+        }
+
+        /// <summary>
+        /// Папка шаблонов сводной отчётности (настройка SvodReportDir).
+        /// </summary>
+        public string SvodReportDir
+        {
+            get { return SiteFolder("SvodReportDir"); }
+        }
+
+        private static string SiteFolder(string name)
+        {
+            return Path.Combine(HttpRuntime.AppDomainAppPath, ConfigurationManager.AppSettings[name] ?? string.Empty);
         }
 
         public ConnectionSettings ConnectionSettings { get; set; }

@@ -32,6 +32,10 @@ namespace Allabex.Core.DomainObjects.Adapters
             OnlyTop,
             TOOLBAR,
             /// <summary>
+            /// Панель формы редактирования (форма отчета).
+            /// </summary>
+            Edit,
+            /// <summary>
             /// Панель формы отчета: отчет, отчет с вариантами, отчет из документа.
             /// </summary>
             REPORT,
