@@ -257,12 +257,14 @@ CREATE TABLE object_var_records (link_up int NOT NULL, record int NOT NULL);
 GO
 
 -- The objects of a report with the user's filter (obj_code, link, name, orders, link_self,
--- link_state, users, class_code: the class of the object's code) and their property values (prop_code, link_up, property, value, users).
+-- link_state, users, class_code: the class of the object's code, code) and their property values
+-- (prop_code, link_up, property, value, users); the report itself too where its object has a class.
 CREATE PROCEDURE m_get_squery_objects @nLink int, @nUser int AS
 SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state, ov.users,
-  (SELECT class FROM obj_classes WHERE code = s.code) AS class_code
+  (SELECT class FROM obj_classes WHERE code = s.code) AS class_code, s.code AS code
 FROM object_var ov JOIN s_objects s ON s.link = ov.object
-WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+WHERE (ov.link = @nLink AND EXISTS (SELECT 1 FROM obj_classes WHERE code = s.code))
+  OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 ORDER BY ov.orders;
 SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
@@ -1514,6 +1516,139 @@ GO
 -- FormSign.aspx (issue 12): the table of the images document, by which the page signs its files
 -- and sends their signatures through the file transfer service.
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IMG', 'SQL_TABLE_NAME', -1, 'IMAGES');
+GO
+
+-- ReportsList, NewDiagram, UserManagerViewForm and A_FormReport (reppages): the reports of the
+-- navigator's node 'АРМ руководителя PDA' that point at a user's variant of a query report (a gate
+-- node with an object, so no group of pda.ControlPanel); the menu of map reports (getmapmenuforEdit:
+-- the report's JS call and name; mapmenu.path the report's file) and the color of the user's map
+-- (select_dict_color). NewDiagram reads the figures of D0512884_SELECT above.
+INSERT INTO gate (link, name, object, object_var) VALUES (120, 'Остатки на счетах бюджета', 'SQUERY_USER_VARIANT', 1120);
+INSERT INTO t_gate VALUES (100, 120);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1120, 8, 'Остатки на счетах бюджета', 3, 0, NULL, NULL);
+CREATE TABLE mapmenu (jsfunc varchar(254) NOT NULL, note nvarchar(254) NOT NULL, path varchar(254) NOT NULL);
+INSERT INTO mapmenu VALUES ('OpenReportFromOtherServer(''INPAY_MAP'',[corr])', 'Поступления по районам', 'inpay_map.xls');
+INSERT INTO obj_prop_values VALUES ('NASTR_ADE_POSTPROCESS', 'CHAR_VALUE', -1, 'exec ade_save_prort(''\\ade\reports\'')');
+GO
+
+CREATE PROCEDURE getmapmenuforEdit AS
+SELECT jsfunc AS jsFunc, note FROM mapmenu
+GO
+
+CREATE PROCEDURE select_dict_color AS
+SELECT 3 AS color
+GO
+
+-- UserManagerViewForm: a supplier's registration card (GZW_USER_GET: gzw_users with the details of
+-- gzw_user_reg; DOC of a person is "series/number/date/issued by") and GZW_USER_REGISTER: the login
+-- given (@cLoginName) with its password, or a new password (@cPassword) with the mode of its change
+-- (@nMode, kept with its date); a change answers res 'ok' and the login, or that there is no such user.
+INSERT INTO gzw_users VALUES (310, 'stroysnab', 'e10adc3949ba59abbe56e057f20f883e', 'Юридическое лицо', 'ООО "Стройснаб"', '7702000002', '2');
+INSERT INTO gzw_users VALUES (311, NULL, NULL, 'Физическое лицо', 'Сидоров Сидор Сидорович', '770300000003', '1');
+CREATE TABLE gzw_user_reg (link int PRIMARY KEY, doc nvarchar(255), oksm_code varchar(10), oksm_name nvarchar(100),
+  adr nvarchar(255), mail_adr nvarchar(255), pwd_mode int, pwd_value varchar(64), change_pwd_mode int, change_pwd_date datetime,
+  regtime datetime, sign ntext, key_ip varchar(50), owners_info nvarchar(255), phone varchar(50), fax varchar(50), email varchar(100),
+  pravform nvarchar(100), sname nvarchar(255), gos_state nvarchar(100), cppu varchar(9), boss_fio nvarchar(255), boss_posn nvarchar(255),
+  boss_phone varchar(50), cont_fio nvarchar(255), cont_posn nvarchar(255), cont_phone varchar(50), bank nvarchar(255), account varchar(20));
+INSERT INTO gzw_user_reg VALUES (310, 'Устав', '643', 'Россия', 'г. Москва, ул. Строителей, 5', 'г. Москва, а/я 12', 1, 'stroy2026',
+  NULL, NULL, '2026-03-10 09:30:00', '', '127.0.0.1', 'Иванов И.И. - 100%', '495-111-22-33', '495-111-22-34', 'info@stroysnab.ru',
+  'ООО', 'Стройснаб', 'Не является', '770201001', 'Иванов Иван Иванович', 'Директор', '495-111-22-35', 'Петров П.П.', 'Менеджер',
+  '495-111-22-36', 'ПАО Банк', '40702810000000000001');
+GO
+
+CREATE PROCEDURE GZW_USER_GET @nLink int AS
+SELECT u.name AS NAME, r.doc AS DOC, r.oksm_code AS OKSM_CODE, r.oksm_name AS OKSM_NAME, r.adr AS ADR, u.login AS LOGIN,
+  r.pwd_mode AS PWD_MODE, r.pwd_value AS PWD_VALUE, r.change_pwd_mode AS CHANGE_PWD_MODE, r.change_pwd_date AS CHANGE_PWD_DATE,
+  u.password AS PWD, r.regtime AS REGTIME, r.mail_adr AS MAIL_ADR, r.sign AS SIGN, r.key_ip AS KEY_IP, r.owners_info AS OWNERS_INFO,
+  u.inn AS INN, r.phone AS PHONE, r.fax AS FAX, r.email AS EMAIL, r.pravform AS PRAVFORM, r.sname AS SNAME, r.gos_state AS GOS_STATE,
+  r.cppu AS CPPU, r.boss_fio AS BOSS_FIO, r.boss_posn AS BOSS_POSN, r.boss_phone AS BOSS_PHONE, r.cont_fio AS CONT_FIO,
+  r.cont_posn AS CONT_POSN, r.cont_phone AS CONT_PHONE, r.bank AS BANK, r.account AS ACCOUNT
+FROM gzw_users u LEFT JOIN gzw_user_reg r ON r.link = u.link WHERE u.link = @nLink
+GO
+
+CREATE PROCEDURE GZW_USER_REGISTER @nLink int, @cLoginName nvarchar(128) = NULL, @cPassword varchar(64) = NULL,
+  @nMode int = NULL, @cPasswordOld varchar(64) = NULL, @cPasswordHash varchar(64) = NULL, @sign ntext = NULL,
+  @cSignString ntext = NULL, @cSignInfo ntext = NULL AS
+UPDATE gzw_users SET login = ifnull(@cLoginName, login), password = @cPassword, status = CASE WHEN @cLoginName IS NULL THEN status ELSE '2' END WHERE link = @nLink;
+UPDATE gzw_user_reg SET change_pwd_mode = @nMode, change_pwd_date = getdate() WHERE link = @nLink AND @nMode IS NOT NULL;
+SELECT CASE WHEN count(*) = 0 THEN 'Пользователь не найден' ELSE 'ok' END AS res, max(login) AS login FROM gzw_users WHERE link = @nLink AND @nMode IS NOT NULL
+GO
+
+-- A_FormReport: the incomes report (1020) is a query report of the new type (its object's class
+-- SQUERY_CLASS), grouped (SQUERY_GROUP 1021) by the fields of its tree (object_var_tree: the field's
+-- record and its code, property SQUERY_FIELD_CODE read through dbo.PROP_ID); report 1030 of the same
+-- object for the users' variants (NASTR_REPORT_EDIT_VARIANT). IsvSqueryCreateVariant makes a user's
+-- variant of a report (@nRes its link), DEL_STEP deletes the rows of a table whose links are in a
+-- #table. UserManagerViewForm.IsECP: the signature check is off (NASTR_USE_EDS).
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9610, 'SQUERY_INCOMES');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9611, 'SQUERY_GROUP');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9612, 'SQUERY_FIELD_CODE');
+INSERT OR IGNORE INTO s_objects (link, code) VALUES (9613, 'SQUERY_FIELD');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOMES', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1020, 9610, 'Доходы за период', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1021, 9611, 'Группировка доходов', 1, 0, 1020, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1022, 9613, 'Плательщик', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1023, 9613, 'Получатель', 2, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1030, 9610, 'Поступления за период', 2, 0, NULL, NULL);
+INSERT INTO object_var_values VALUES (1022, 9612, 'PAYER', 0);
+INSERT INTO object_var_values VALUES (1023, 9612, 'RECIPIENT', 0);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1021, 1022, 'Плательщик', 1, 1);
+INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (1021, 1023, 'Получатель', 0, 2);
+INSERT INTO web_toolbar_buttons VALUES ('SQUERY_INCOMES', 1, 'TB_CREATE_REPORT', '', 'Сформировать отчет', 'report', 'CreateReport()', 'Button', 0, '');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_EDIT_VARIANT', 'BIT_VALUE', -1, '1');
+INSERT INTO obj_prop_values VALUES ('NASTR_USE_EDS', 'CASE_VALUE', -1, '0');
+GO
+
+CREATE FUNCTION PROP_ID (@cCode varchar(128)) AS
+SELECT link FROM s_objects WHERE code = @cCode
+GO
+
+CREATE PROCEDURE IsvSqueryCreateVariant @nMode int, @nLink int, @nUser int, @cName nvarchar(254) = NULL, @nVariant int = NULL, @nRes int = NULL OUTPUT AS
+INSERT INTO object_var (object, name, orders, users, link_self) SELECT link, ifnull(@cName, 'Вариант'), 1, @nUser, @nLink FROM s_objects WHERE code = 'SQUERY_USER_VARIANT';
+SET @nRes = last_insert_rowid()
+GO
+
+CREATE PROCEDURE DEL_STEP @cTable varchar(128), @cField varchar(128), @cTempTable varchar(128) AS
+DELETE FROM object_var WHERE @cTable = 'OBJECT_VAR' COLLATE NOCASE AND link IN (SELECT LINK FROM @cTempTable)
+GO
+
+-- FormReport.aspx (report model, Allabex.Meta.DomainObjects.Adapters.ReportAdapter): report 1101
+-- of SQUERY_PAYMENTS with its objects under link_self = 1101, read through m_get_squery_objects:
+-- settings (SQUERY_NASTR), a system setting (SQUERY_SYS_NASTR), a filter (SQUERY_OTBOR) and a
+-- grouping (SQUERY_GROUP); property SQUERY_KEY is the code, SQUERY_NASTR_CONTROL the control
+-- type, SQUERY_OTBOR_VALUE the value; toolbar SQUERY_TOOLBAR_OBJECT of the report form.
+INSERT INTO s_objects (link, code) VALUES (9301, 'SQUERY_NASTR');
+INSERT INTO s_objects (link, code) VALUES (9302, 'SQUERY_SYS_NASTR');
+INSERT INTO s_objects (link, code) VALUES (9303, 'SQUERY_KEY');
+INSERT INTO s_objects (link, code) VALUES (9304, 'SQUERY_NASTR_CONTROL');
+INSERT INTO s_objects (link, code) VALUES (9305, 'SQUERY_GROUP');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1101, 1, 'Остатки на счетах', 2, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1102, 9301, 'Дата начала', 1, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1103, 9301, 'Дата окончания', 2, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1104, 9302, 'Максимальный период', 3, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1105, 3, 'Счета', 4, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1106, 9305, 'Группировка по счетам', 5, 0, 1101, NULL);
+INSERT INTO object_var_values VALUES (1102, 9303, 'ddate1', 0);
+INSERT INTO object_var_values VALUES (1102, 9304, 'DATEBOX', 0);
+INSERT INTO object_var_values VALUES (1102, 6, '01.01.2026', 0);
+INSERT INTO object_var_values VALUES (1103, 9303, 'ddate2', 0);
+INSERT INTO object_var_values VALUES (1103, 9304, 'DATEBOX', 0);
+INSERT INTO object_var_values VALUES (1103, 6, '31.01.2026', 0);
+INSERT INTO object_var_values VALUES (1104, 9303, 'SQUERY_MAX_PERIOD', 0);
+INSERT INTO object_var_values VALUES (1104, 9304, 'TEXTBOX', 0);
+INSERT INTO object_var_values VALUES (1104, 6, '92', 0);
+INSERT INTO object_var_values VALUES (1105, 9303, 'account', 0);
+INSERT INTO object_var_values VALUES (1105, 5, '1', 0);
+INSERT INTO object_var_values VALUES (1105, 6, '40201', 0);
+INSERT INTO web_toolbar_buttons VALUES ('SQUERY_TOOLBAR_OBJECT', 1, 'TB_REPORT_RUN', '', 'Сформировать', 'print', 'ReportRun()', 'Button', 0, '');
+GO
+
+-- The report (link, name, obj_code), its active variant (none), and whether the user is an
+-- administrator (web_user_info.adm); without a link, the report object of the code.
+CREATE PROCEDURE web_report_info @cObjCode varchar(100), @nLink int = NULL, @nUser int = 0 AS
+SELECT ov.link, ov.name, s.code AS obj_code, NULL AS variant, '' AS variant_name, COALESCE((SELECT adm FROM web_user_info WHERE uid = @nUser), 0) AS is_admin
+FROM object_var ov JOIN s_objects s ON s.link = ov.object
+WHERE ov.link = @nLink OR (@nLink IS NULL AND s.code = @cObjCode AND ov.link_self IS NULL)
 GO
 
 -- pda.CustomReport and report1 (repmaker): the report generator's pages. pda.CustomReport runs a

@@ -92,7 +92,7 @@ namespace WebBudget
             // Группа иерархических отборов
             if (rc.Trees().Length > 0)
             {
-                if (sb.Length > 0 && sb[sb.Length-1] != ',') { sb.Append(","); }
+                if (sb.Length > 1 && sb[sb.Length-1] != ',') { sb.Append(","); }
                 sb.Append("{'text' : 'Группа иерархических отборов', 'id' : 'tree', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'tree','expanded':true, 'children' :[");
                 int i = 0;
 
@@ -114,7 +114,7 @@ namespace WebBudget
             // Группировка и сортировка
             if (rc.Groups().Length > 0)
             {
-                if (sb.Length > 0 && sb[sb.Length-1] != ',') { sb.Append(","); }
+                if (sb.Length > 1 && sb[sb.Length-1] != ',') { sb.Append(","); }
                 sb.Append("{'text' : 'Группировка и сортировка', 'id' : 'group', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'group','expanded':true, 'children' :[");
                 
                 if (rc.Groups().Length > 0)
@@ -140,7 +140,7 @@ namespace WebBudget
             // Группа отборов
             if (rc.Otbors().Length > 0)
             {
-                if (sb.Length > 0 && sb[sb.Length-1] != ',') { sb.Append(","); }
+                if (sb.Length > 1 && sb[sb.Length-1] != ',') { sb.Append(","); }
                 sb.Append("{'text' : 'Группа отборов', 'id' : 'otbor', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'otbor','expanded':true, 'children' :[");
 
                 int i = 0;
@@ -162,7 +162,7 @@ namespace WebBudget
             }
 
             // Дополнительные настройки
-            if (sb.Length > 0 && sb[sb.Length - 1] != ',') { sb.Append(","); }
+            if (sb.Length > 1 && sb[sb.Length - 1] != ',') { sb.Append(","); }
             sb.Append("{'text' : 'Дополнительные настройки', 'id' : 'addNastr', 'leaf' : false,'iconCls':'nav_ic_folder','x_nodetype':'addNastr','expanded':true, 'children' :[");
             sb.Append("{'text' : 'Формат генерируемого отчета', 'id' : 'repGenFormat', 'leaf' : true,'x_nodetype':'addNastr','iconCls':'nav_ic_settings'}");
             sb.Append("]}");
@@ -184,7 +184,7 @@ namespace WebBudget
 
             if (variant != null && Request.QueryString["changeVar"] == "1")
             {
-                saveVariant(variant, UserID.Current.UID, link);
+                saveVariant(variant, UserID.Current.UID.ToString(), link);
                 saveNastrs(link);
             }
 
@@ -360,7 +360,7 @@ namespace WebBudget
                 }
             }
 
-            rc.ApplyVariant(dss, UserID.Current.UID);
+            rc.ApplyVariant(dss, UserID.Current.UID.ToString());
 
             WBCache.Set(rc, "reportControl" + rc.Link());
         }
@@ -389,7 +389,7 @@ namespace WebBudget
 
             UserSqlDates dbWorkDates = UserSqlDates.Instance;
 
-            ReportControls rc = new ReportControls(myDS, UserID.Current.UID, dbWorkDates.Begin, dbWorkDates.End, dbWorkDates.Current);
+            ReportControls rc = new ReportControls(myDS, UserID.Current.UID.ToString(), dbWorkDates.Begin, dbWorkDates.End, dbWorkDates.Current);
 
             rc.SetUserValue(myDS);
 
@@ -477,7 +477,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                     {
                         foreach (DataRow dr in spisokVar.Tables[0].Rows)
                         {
-                            if (dr["users"] != DBNull.Value && dr["users"].ToString().Trim() == UserID.Current.UID)
+                            if (dr["users"] != DBNull.Value && dr["users"].ToString().Trim() == UserID.Current.UID.ToString())
                             {
                                 variant = dr["link"].ToString();
                             }
@@ -987,7 +987,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         /// <returns></returns>
         private static DataSet Exec_m_get_squery_objects(string repNum)
         {
-            string user_uid = UserID.Current.UID;
+            string user_uid = UserID.Current.UID.ToString();
             string mySQL = "exec m_get_squery_objects " + repNum + "," + user_uid;
             DataSet myDS = SqlCommon.ExecuteDataSet(mySQL);
             myDS.Tables[0].TableName = "obj";
@@ -1053,7 +1053,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         /// </summary>
         /// <returns></returns>
         private string getOtbors() {
-			string user_uid = UserID.Current.UID;
+			string user_uid = UserID.Current.UID.ToString();
 			string query = string.Format("select top 1 link from object_var where link_self={0} and users={1} and object=dbo.obj_id('QUERY_OTBORS') order by orders desc"
 				, rc.Link(), user_uid);
 
@@ -1077,7 +1077,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         /// <param name="repNum"></param>
         /// <returns></returns>
 		private static string createUserFilter(string repNum) {
-			string user_uid = UserID.Current.UID;
+			string user_uid = UserID.Current.UID.ToString();
 
 			string queryGetFilterID = "select link from s_objects where code='QUERY_OTBORS'";
 			string obj = SqlCommon.ExecuteScalar(queryGetFilterID);
@@ -1181,7 +1181,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
         private static string createUserFilter1(string repNum)
         {
-            string user_uid = UserID.Current.UID;
+            string user_uid = UserID.Current.UID.ToString();
 
             string queryGetFilterID = "select link from s_objects where code='SQUERY_FILTER'";
             string obj = SqlCommon.ExecuteScalar(queryGetFilterID);
@@ -1226,7 +1226,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
         private static void createUserOtborsForVariants(string repNum, string variant)
         {
-            string user_uid = UserID.Current.UID;
+            string user_uid = UserID.Current.UID.ToString();
 
             DataSet ds = SqlCommon.ExecuteDataSet(string.Format("select * from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", repNum));
             string objOtbor = SqlCommon.ExecuteScalar("select link from s_objects where code='SQUERY_USER_OTBOR'");
@@ -1559,7 +1559,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
                             if (rcc.Enabled)
                             {
-                                saveControl(rcc.SelectedLink(), curVal, UserID.Current.UID);
+                                saveControl(rcc.SelectedLink(), curVal, UserID.Current.UID.ToString());
                             }
                         }
                         #endregion
@@ -1677,7 +1677,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
             EC = CM.ByName("checked");
 
             EC = CM.MoveExtColumn("checked", 0);
-            EC.renderer = "extColumn_checkbox";
+            EC.crenderer = "extColumn_checkbox";
             EC.aspType = "checkbox";
             EC.editable = true;
             EC.header = "M";
@@ -1782,7 +1782,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                     return res;
                 }
 
-                saveVariant(res, UserID.Current.UID, link);
+                saveVariant(res, UserID.Current.UID.ToString(), link);
                 saveNastrs(link);
             }
             return res;
@@ -1807,21 +1807,21 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         {
             string squeryCode = getSqueryCode(code, ref link);
             ReportControls rc = WBCache.Get("reportControl" + link) as ReportControls;
-            ExtToolBar.MODE myMode;
+            Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible myMode;
             if (type == null)
             {
                 if (rc.UseVariant())
                 {
-                    myMode = ExtToolBar.MODE.REP_VARIANT;
+                    myMode = Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.REP_VARIANT;
                 }
                 else
                 {
-                    myMode = ExtToolBar.MODE.REPORT;
+                    myMode = Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.REPORT;
                 }
             }
             else
             {
-                myMode = ExtToolBar.MODE.SF_DOC;
+                myMode = Allabex.Core.DomainObjects.Adapters.BaseToolbarAdapter.Visible.SF_DOC;
             }
 
             if (squeryCode == "SQUERY_USER_VARIANT") { squeryCode = "SQUERY_USER"; }
