@@ -56,7 +56,7 @@ namespace WebBudget
         /// </summary>
         void IForm.CorrectDocumentStamValue()
         {
-            DataTable first = Data.Values.Tables.Count == 0 ? null : Data.Values.Tables[0];
+            DataTable first = Data.Values.Tables.Count < 2 ? null : Data.Values.Tables[1];
             if (first != null && first.Rows.Count > 0 && first.Columns.Contains("stamp"))
                 FormData.SetValueToDataRow(first.Rows[0], "stamp", Data.DocEditOutcome.Stamp);
         }

@@ -419,7 +419,7 @@ namespace WebBudget
             // запись схемы грида
             WBCache.Set(gridSchema, "AccState_gridSchema");
             // запись данных из грида
-            m_document.Data.Values = Utils.DataTableReplaceInDS(m_document.Data.Values, dt, 1);
+            m_document.Data.Values = Utils.DataTableReplaceInDS(m_document.Data.Values, dt, 2);
 
             if (!fieldsTypes.ContainsKey("checked"))
             {
@@ -449,7 +449,7 @@ namespace WebBudget
             // заполнение
             StringCollection sqlSectorCreate = m_document.Data.SQLScriptsCreate;
             // шапка формы
-            StringCollection sqlSectorInsert = m_document.Data.SQLScriptsInsertForOneTable(m_document.Data.Values.Tables[0]);
+            StringCollection sqlSectorInsert = m_document.Data.SQLScriptsInsertForOneTable(m_document.Data.Values.Tables[1]);
 
             try
             {

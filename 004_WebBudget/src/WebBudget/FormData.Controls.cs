@@ -37,9 +37,10 @@ namespace WebBudget
       {
         var scripts = new StringCollection();
         if (ObjectAliases == null) return scripts;
+        DataSet values = Values;
         foreach (ObjectAliases.Alias alias in ObjectAliases.Aliases) {
-          if (alias.Order < 1 || alias.Order > Values.Tables.Count) continue;
-          foreach (string script in SQLScriptsInsertForOneTable(Values.Tables[alias.Order - 1], alias.Name))
+          if (alias.Order < 1 || alias.Order >= values.Tables.Count) continue;
+          foreach (string script in SQLScriptsInsertForOneTable(values.Tables[alias.Order], alias.Name))
             scripts.Add(script);
         }
         return scripts;

@@ -7,19 +7,44 @@ namespace WebBudget
     private DataSet m_values;
 
     /// <summary>
-    /// Таблицы данных документа (по умолчанию - данные, полученные для редактирования).
+    /// Таблицы данных документа: таблица 0 - псевдонимы, далее таблицы данных по порядку псевдонимов.
     /// </summary>
     public DataSet Values
     {
-      get { return m_values ?? (DocEditOutcome == null ? null : DocEditOutcome.Data); }
+      get
+      {
+        if (m_values != null || DocEditOutcome == null || DocEditOutcome.Data == null) return m_values;
+        // Набор собирается из данных редактирования (копии их таблиц): значение, записанное в строку
+        // таблицы набора, записывается и в ту же строку таблицы данных редактирования
+        var values = new DataSet();
+        values.Tables.Add(AliasTable == null ? new DataTable("alias") : AliasTable.Copy());
+        foreach (DataTable table in DocEditOutcome.Data.Tables)
+        {
+          DataTable source = table, copy = table.Copy();
+          copy.ColumnChanged += (sender, e) =>
+          {
+            int index = copy.Rows.IndexOf(e.Row);
+            if (index >= 0 && index < source.Rows.Count) source.Rows[index][e.Column.ColumnName] = e.ProposedValue;
+          };
+          values.Tables.Add(copy);
+        }
+        return values;
+      }
       set
       {
+        // При данных редактирования таблицы набора после псевдонимов заменяют их таблицы (CurrentTable читает их)
+        if (value != null && DocEditOutcome != null)
+        {
+          var data = new DataSet();
+          for (int i = 1; i < value.Tables.Count; i++) data.Tables.Add(value.Tables[i].Copy());
+          DocEditOutcome.Data = data;
+          m_values = null;
+          return;
+        }
         m_values = value;
-        // Данные без результата редактирования (таблица 0 - псевдонимы, далее таблицы по порядку
-        // псевдонимов): результат получает копию каждой таблицы, добавленной после псевдонимов
-        // Данные с результатом редактирования заменяют его таблицы (CurrentTable читает их)
-        if (value != null && DocEditOutcome != null) DocEditOutcome.Data = value;
-        if (value == null || DocEditOutcome != null) return;
+        // Набор без данных редактирования хранится, а результат получает копию каждой таблицы,
+        // добавленной в него после псевдонимов
+        if (value == null) return;
         DocEditOutcome = new Allabex.Meta.DomainObjects.DocumentEditOutcome { Data = new DataSet() };
         DocEditIdentifier = DocEditIdentifier ?? new Allabex.Meta.DomainObjects.OutcomeIdentifiers.DocumentEditIdentifier();
         value.Tables.CollectionChanged += (sender, e) =>
