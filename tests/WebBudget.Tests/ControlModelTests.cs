@@ -107,20 +107,6 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void PrimaryEditSavesAndGoesOnToSign()
-        {
-            site.SignIn();
-            var answer = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=1&rn=52", new Dictionary<string, string>
-            {
-                { "c1_number", "17" }, { "c1_note", "Счет на оплату (испр.)" }, { "c1_kind", "2" }, { "btSaveD", "" },
-            });
-            Assert.Matches("/FormSign\\.aspx\\?mode=SIGN&objcode=PRIMARY_DOC&links=1&dataSessionId=[0-9a-f-]{36}$",
-                answer.RequestMessage.RequestUri.PathAndQuery);
-            Assert.Contains("insert into #primary_doc ([link], [number], [date], [note], [kind], [file_path], [file_name]) values (1, '17', '20260302 00:00:00', 'Счет на оплату (испр.)', '2', 'TEMP/primary/schet17.pdf', 'schet17.pdf')",
-                site.Log("database.log"));
-        }
-
-        [Fact]
         public void PrimaryEditSavedWithoutLinkSaysNotSigned()
         {
             site.SignIn();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -21,7 +22,11 @@ namespace WebBudget.Tests
         private string Open(string query, bool signIn = true)
         {
             if (signIn) site.SignIn();
-            var page = site.GetText("FormSign.aspx?" + query);
+            return SessionId(site.GetText("FormSign.aspx?" + query));
+        }
+
+        private static string SessionId(string page)
+        {
             Assert.Contains("<span id=\"lbObj\"><object id='XCrypt' height='1' width='1' type='application/x-xcrypt'></object></span>", page);
             return Regex.Match(page, "name=\"sessionId\" id=\"sessionId\" value=\"([^\"]*)\"").Groups[1].Value;
         }
@@ -82,20 +87,21 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void ClientFilesOfTheCacheEntryGiveOneItemALink()
+        public void PrimaryDocumentSavedGoesOnToSignItsFile()
         {
-            // The entry that FormPrimaryEdit puts into the session before it opens FormSign.
+            // FormPrimaryEdit saves the document and puts its file under the saved link into the cache for FormSign.
             site.SignIn();
-            string key = Guid.NewGuid().ToString(), probe = "probe_" + Guid.NewGuid().ToString("N") + ".aspx";
-            File.WriteAllText(Path.Combine(site.RunDir, "site", probe), "<%@ Page Language=\"C#\" EnableSessionState=\"True\" %>\n" +
-                "<script runat=\"server\">protected void Page_Load(object s, EventArgs e) { WebBudget.WBCache.Set(new System.Collections.Generic.Dictionary<int, string> " +
-                "{ { 5, @\"C:\\a.pdf\" }, { 9, @\"\\\\srv\\b.pdf\" } }, \"" + key + "\"); }</script>\n");
-            site.GetText(probe);
-            var sessionId = Open("mode=SIGN&objcode=DOCUMENTS_PP&links=5,9&dataSessionId=" + key, false);
+            var answer = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=1&rn=52", new Dictionary<string, string>
+            {
+                { "c1_number", "17" }, { "c1_note", "Счет на оплату (испр.)" }, { "c1_kind", "2" }, { "btSaveD", "" },
+            });
+            Assert.Matches("/FormSign\\.aspx\\?mode=SIGN&objcode=PRIMARY_DOC&links=1&dataSessionId=[0-9a-f-]{36}$",
+                answer.RequestMessage.RequestUri.PathAndQuery);
+            Assert.Contains("insert into #primary_doc ([link], [number], [date], [note], [kind], [file_path], [file_name]) values (1, '17', '20260302 00:00:00', 'Счет на оплату (испр.)', '2', 'TEMP/primary/schet17.pdf', 'schet17.pdf')",
+                site.Log("database.log"));
+            var sessionId = SessionId(answer.Content.ReadAsStringAsync().Result);
             var data = Call("GetDataForSign", "{\"sessionId\":\"" + sessionId + "\"}");
-            var ids = Regex.Matches(data, "\"Id\":\"([^\"]*)\",\"Link\":(\\d+),\"Data\":null");
-            Assert.Equal("5|9", ids[0].Groups[2].Value + "|" + ids[1].Groups[2].Value);
-            Assert.NotEqual(ids[0].Groups[1].Value, ids[1].Groups[1].Value);
+            Assert.Matches("^\\{\"value\":\\[\\{\"Id\":\"[0-9a-f-]{36}\",\"Link\":1,\"Data\":null,[^{}]*\\}\\]\\}$", data);
             Assert.Equal("{\"value\":\"\"}", Call("GetReport", "{\"sessionId\":\"" + sessionId + "\"}"));
         }
 
