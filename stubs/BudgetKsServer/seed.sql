@@ -1516,6 +1516,8 @@ CREATE PROCEDURE web_report_info @cObjCode varchar(100), @nLink int = NULL, @nUs
 SELECT ov.link, ov.name, s.code AS obj_code, NULL AS variant, '' AS variant_name, COALESCE((SELECT adm FROM web_user_info WHERE uid = @nUser), 0) AS is_admin
 FROM object_var ov JOIN s_objects s ON s.link = ov.object
 WHERE ov.link = @nLink OR (@nLink IS NULL AND s.code = @cObjCode AND ov.link_self IS NULL)
+GO
+
 -- pda.CustomReport and report1 (repmaker): the report generator's pages. pda.CustomReport runs a
 -- user's variant of a query report (m_exec_squery_var with the date in @cParams): the variants of
 -- pda.ReportsList belong to the report 1110, whose template (NASTR_XL_SHABLON, a file of the site's
@@ -1576,4 +1578,12 @@ GO
 CREATE PROCEDURE RN_PRINT_SVOD @nLink bigint, @nDelEmpty int, @nMode int, @nPage int AS
 IF @nMode = 1 SELECT kod AS KOD, name AS NAME, summa AS SUMMA FROM svod_rows WHERE link = @nLink AND (@nDelEmpty = 0 OR summa <> 0) ORDER BY kod
 IF @nMode = 0 SELECT org_name AS ORG_NAME, period AS PERIOD FROM svod_print WHERE link = @nLink
+GO
+
+-- ReportCreate.aspx (report model): printing the documents DOCUMENTS_LIM_BO (print_lim_bo above)
+-- through the report generator: the title (TITLE), the template lim_bo_rep of the site's REPORTS
+-- (NASTR_XL_SHABLON) and the print setting REPORT_HEAD (m_get_print_nastr by object).
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'TITLE', -1, 'Лимиты бюджетных обязательств');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_SHABLON', -1, 'lim_bo_rep');
+INSERT INTO print_nastr VALUES (NULL, 'DOCUMENTS_LIM_BO', 'REPORT_HEAD', 'Лимиты бюджетных обязательств на 2026 год');
 GO
