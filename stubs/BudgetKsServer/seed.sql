@@ -1479,45 +1479,6 @@ CREATE PROCEDURE Sys_Control_Corr_Acc_Delete @RID varchar(50) AS
 DELETE FROM Sys_Control_Corr_Acc WHERE rid = @RID
 GO
 
--- FormReport.aspx (report model, Allabex.Meta.DomainObjects.Adapters.ReportAdapter): report 1101
--- of SQUERY_PAYMENTS with its objects under link_self = 1101, read through m_get_squery_objects:
--- settings (SQUERY_NASTR), a system setting (SQUERY_SYS_NASTR), a filter (SQUERY_OTBOR) and a
--- grouping (SQUERY_GROUP); property SQUERY_KEY is the code, SQUERY_NASTR_CONTROL the control
--- type, SQUERY_OTBOR_VALUE the value; toolbar SQUERY_TOOLBAR_OBJECT of the report form.
-INSERT INTO s_objects (link, code) VALUES (9301, 'SQUERY_NASTR');
-INSERT INTO s_objects (link, code) VALUES (9302, 'SQUERY_SYS_NASTR');
-INSERT INTO s_objects (link, code) VALUES (9303, 'SQUERY_KEY');
-INSERT INTO s_objects (link, code) VALUES (9304, 'SQUERY_NASTR_CONTROL');
-INSERT INTO s_objects (link, code) VALUES (9305, 'SQUERY_GROUP');
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1101, 1, 'Остатки на счетах', 2, 0, NULL, NULL);
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1102, 9301, 'Дата начала', 1, 0, 1101, NULL);
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1103, 9301, 'Дата окончания', 2, 0, 1101, NULL);
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1104, 9302, 'Максимальный период', 3, 0, 1101, NULL);
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1105, 3, 'Счета', 4, 0, 1101, NULL);
-INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1106, 9305, 'Группировка по счетам', 5, 0, 1101, NULL);
-INSERT INTO object_var_values VALUES (1102, 9303, 'ddate1', 0);
-INSERT INTO object_var_values VALUES (1102, 9304, 'DATEBOX', 0);
-INSERT INTO object_var_values VALUES (1102, 6, '01.01.2026', 0);
-INSERT INTO object_var_values VALUES (1103, 9303, 'ddate2', 0);
-INSERT INTO object_var_values VALUES (1103, 9304, 'DATEBOX', 0);
-INSERT INTO object_var_values VALUES (1103, 6, '31.01.2026', 0);
-INSERT INTO object_var_values VALUES (1104, 9303, 'SQUERY_MAX_PERIOD', 0);
-INSERT INTO object_var_values VALUES (1104, 9304, 'TEXTBOX', 0);
-INSERT INTO object_var_values VALUES (1104, 6, '92', 0);
-INSERT INTO object_var_values VALUES (1105, 9303, 'account', 0);
-INSERT INTO object_var_values VALUES (1105, 5, '1', 0);
-INSERT INTO object_var_values VALUES (1105, 6, '40201', 0);
-INSERT INTO web_toolbar_buttons VALUES ('SQUERY_TOOLBAR_OBJECT', 1, 'TB_REPORT_RUN', '', 'Сформировать', 'print', 'ReportRun()', 'Button', 0, '');
-GO
-
--- The report (link, name, obj_code), its active variant (none), and whether the user is an
--- administrator (web_user_info.adm); without a link, the report object of the code.
-CREATE PROCEDURE web_report_info @cObjCode varchar(100), @nLink int = NULL, @nUser int = 0 AS
-SELECT ov.link, ov.name, s.code AS obj_code, NULL AS variant, '' AS variant_name, COALESCE((SELECT adm FROM web_user_info WHERE uid = @nUser), 0) AS is_admin
-FROM object_var ov JOIN s_objects s ON s.link = ov.object
-WHERE ov.link = @nLink OR (@nLink IS NULL AND s.code = @cObjCode AND ov.link_self IS NULL)
-GO
-
 -- pda.CustomReport and report1 (repmaker): the report generator's pages. pda.CustomReport runs a
 -- user's variant of a query report (m_exec_squery_var with the date in @cParams): the variants of
 -- pda.ReportsList belong to the report 1110, whose template (NASTR_XL_SHABLON, a file of the site's
@@ -1580,10 +1541,50 @@ IF @nMode = 1 SELECT kod AS KOD, name AS NAME, summa AS SUMMA FROM svod_rows WHE
 IF @nMode = 0 SELECT org_name AS ORG_NAME, period AS PERIOD FROM svod_print WHERE link = @nLink
 GO
 
--- ReportCreate.aspx (report model): printing the documents DOCUMENTS_LIM_BO (print_lim_bo above)
+-- FormReport.aspx and ReportCreate.aspx (report model). FormReport (Allabex.Meta.DomainObjects.Adapters.ReportAdapter): report 1101
+-- of SQUERY_PAYMENTS with its objects under link_self = 1101, read through m_get_squery_objects:
+-- settings (SQUERY_NASTR), a system setting (SQUERY_SYS_NASTR), a filter (SQUERY_OTBOR) and a
+-- grouping (SQUERY_GROUP); property SQUERY_KEY is the code, SQUERY_NASTR_CONTROL the control
+-- type, SQUERY_OTBOR_VALUE the value; toolbar SQUERY_TOOLBAR_OBJECT of the report form.
+INSERT INTO s_objects (link, code) VALUES (9301, 'SQUERY_NASTR');
+INSERT INTO s_objects (link, code) VALUES (9302, 'SQUERY_SYS_NASTR');
+INSERT INTO s_objects (link, code) VALUES (9303, 'SQUERY_KEY');
+INSERT INTO s_objects (link, code) VALUES (9304, 'SQUERY_NASTR_CONTROL');
+INSERT INTO s_objects (link, code) VALUES (9305, 'SQUERY_GROUP');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1101, 1, 'Остатки на счетах', 2, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1102, 9301, 'Дата начала', 1, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1103, 9301, 'Дата окончания', 2, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1104, 9302, 'Максимальный период', 3, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1105, 3, 'Счета', 4, 0, 1101, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1106, 9305, 'Группировка по счетам', 5, 0, 1101, NULL);
+INSERT INTO object_var_values VALUES (1102, 9303, 'ddate1', 0);
+INSERT INTO object_var_values VALUES (1102, 9304, 'DATEBOX', 0);
+INSERT INTO object_var_values VALUES (1102, 6, '01.01.2026', 0);
+INSERT INTO object_var_values VALUES (1103, 9303, 'ddate2', 0);
+INSERT INTO object_var_values VALUES (1103, 9304, 'DATEBOX', 0);
+INSERT INTO object_var_values VALUES (1103, 6, '31.01.2026', 0);
+INSERT INTO object_var_values VALUES (1104, 9303, 'SQUERY_MAX_PERIOD', 0);
+INSERT INTO object_var_values VALUES (1104, 9304, 'TEXTBOX', 0);
+INSERT INTO object_var_values VALUES (1104, 6, '92', 0);
+INSERT INTO object_var_values VALUES (1105, 9303, 'account', 0);
+INSERT INTO object_var_values VALUES (1105, 5, '1', 0);
+INSERT INTO object_var_values VALUES (1105, 6, '40201', 0);
+INSERT INTO web_toolbar_buttons VALUES ('SQUERY_TOOLBAR_OBJECT', 1, 'TB_REPORT_RUN', '', 'Сформировать', 'print', 'ReportRun()', 'Button', 0, '');
+GO
+
+-- The report (link, name, obj_code), its active variant (none), and whether the user is an
+-- administrator (web_user_info.adm); without a link, the report object of the code.
+CREATE PROCEDURE web_report_info @cObjCode varchar(100), @nLink int = NULL, @nUser int = 0 AS
+SELECT ov.link, ov.name, s.code AS obj_code, NULL AS variant, '' AS variant_name, COALESCE((SELECT adm FROM web_user_info WHERE uid = @nUser), 0) AS is_admin
+FROM object_var ov JOIN s_objects s ON s.link = ov.object
+WHERE ov.link = @nLink OR (@nLink IS NULL AND s.code = @cObjCode AND ov.link_self IS NULL)
+GO
+
+-- ReportCreate: printing the documents DOCUMENTS_LIM_BO (print_lim_bo above)
 -- through the report generator: the title (TITLE), the template lim_bo_rep of the site's REPORTS
 -- (NASTR_XL_SHABLON) and the print setting REPORT_HEAD (m_get_print_nastr by object).
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'TITLE', -1, 'Лимиты бюджетных обязательств');
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_SHABLON', -1, 'lim_bo_rep');
 INSERT INTO print_nastr VALUES (NULL, 'DOCUMENTS_LIM_BO', 'REPORT_HEAD', 'Лимиты бюджетных обязательств на 2026 год');
 GO
+
