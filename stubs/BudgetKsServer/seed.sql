@@ -1541,7 +1541,8 @@ IF @nMode = 1 SELECT kod AS KOD, name AS NAME, summa AS SUMMA FROM svod_rows WHE
 IF @nMode = 0 SELECT org_name AS ORG_NAME, period AS PERIOD FROM svod_print WHERE link = @nLink
 GO
 
--- FormReport.aspx and ReportCreate.aspx (report model). FormReport (Allabex.Meta.DomainObjects.Adapters.ReportAdapter): report 1101
+-- FormReport.aspx and ReportCreate.aspx (report model).
+-- FormReport (Allabex.Meta.DomainObjects.Adapters.ReportAdapter): report 1101
 -- of SQUERY_PAYMENTS with its objects under link_self = 1101, read through m_get_squery_objects:
 -- settings (SQUERY_NASTR), a system setting (SQUERY_SYS_NASTR), a filter (SQUERY_OTBOR) and a
 -- grouping (SQUERY_GROUP); property SQUERY_KEY is the code, SQUERY_NASTR_CONTROL the control

@@ -40,5 +40,36 @@ namespace WebBudget.Tests
             Assert.Contains("txt=", answer.RequestMessage.RequestUri.Query);
             Assert.Contains(" SQUERY_PAYMENTS ", System.Uri.UnescapeDataString(answer.RequestMessage.RequestUri.Query));
         }
+
+        [Fact]
+        public void ReportCreatePrintsTheDocumentsOnTheTemplateIntoAWorkbook()
+        {
+            site.SignIn();
+            var html = site.GetText("ReportCreate.aspx?repNum=DOCUMENTS_LIM_BO&print=601,602&repType=1");
+            Assert.Contains("<span id=\"LbNameRep\">Лимиты бюджетных обязательств</span>", html);
+            Assert.Contains("style=\"color:Green;\">Файлы сформированы", html);
+            var file = System.Text.RegularExpressions.Regex.Match(html, "<a href=(TEMP/[^ ]+/REPGEN/EXCEL/lim_bo_rep_\\d+\\.xls) id='repVP'").Groups[1].Value;
+            var book = site.GetText(file);
+            Assert.Contains("<Data ss:Type=\"String\">Лимиты бюджетных обязательств на 2026 год</Data>", book);
+            Assert.Contains("<Data ss:Type=\"Number\">250000.0000</Data>", book);
+        }
+
+        [Fact]
+        public void ReportCreateInPdfTellsTheGeneratorsError()
+        {
+            site.SignIn();
+            var html = site.GetText("ReportCreate.aspx?repNum=DOCUMENTS_LIM_BO&print=601&repType=5");
+            Assert.Contains("style=\"color:Red;\">Ошибка при вызове генератора отчетов.</span>", html);
+            Assert.Contains("Формат PDF не поддерживается генератором отчетов.", html);
+        }
+
+        [Fact]
+        public void ReportCreateOfDocumentsWithoutRowsSaysTheDocumentIsEmpty()
+        {
+            site.SignIn();
+            var answer = site.Get("ReportCreate.aspx?repNum=DOCUMENTS_LIM_BO&print=999&repType=1");
+            Assert.EndsWith("/Message.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("alert('Документ пуст.')", answer.Content.ReadAsStringAsync().Result);
+        }
     }
 }
