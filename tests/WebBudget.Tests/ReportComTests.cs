@@ -12,7 +12,8 @@ using Xunit;
 namespace WebBudget.Tests
 {
     /// Points ReportMakerCOM's registry settings at a copy of the print manager stand-in
-    /// (stubs/PrintManager) on a free port of 127.0.0.1; ReportMakerCOM starts it itself.
+    /// (stubs/PrintManager) on a free port of 127.0.0.1 and starts it; the copy that ReportMakerCOM
+    /// starts for each report (Mono shares no named mutex) finds the port taken and exits.
     public sealed class PrintManagerFixture : IDisposable
     {
         public string LogPath { get; }
@@ -37,6 +38,11 @@ namespace WebBudget.Tests
                 ks.SetValue("RM_PORT", port.ToString());
                 ks.DeleteValue("RM_IP", false);
             }
+            // The manager runs before the first report, as on a desk where it was started earlier:
+            // ReportMakerCOM waits only 2 s for one it starts itself.
+            Process.Start(managerPath).Dispose();
+            for (int i = 0; i < 300 && !(File.Exists(LogPath) && File.ReadAllText(LogPath).Contains("процесс ")); i++)
+                Thread.Sleep(100);
         }
 
         /// Waits for the command numbered number (from 1) in the stand-in's log and returns it.
