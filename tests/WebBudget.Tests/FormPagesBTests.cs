@@ -50,11 +50,13 @@ namespace WebBudget.Tests
         {
             site.SignIn();
             var html = PostBack("FormAzExecBO.aspx", new Dictionary<string, string> { { "c1_account", "7" }, { "btCount", "" } });
-            site.Post("FormAzExecBO.aspx", new Dictionary<string, string>
+            html = site.Post("FormAzExecBO.aspx", new Dictionary<string, string>
             {
                 { "__VIEWSTATE", WebUtility.HtmlDecode(Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) },
                 { "__EVENTTARGET", "uwg1" }, { "__EVENTARGUMENT", "ColumnMove:paid:0" }, { "c1_account", "7" },
-            });
+            }).Content.ReadAsStringAsync().Result;
+            Assert.Contains("<th>Исполнено</th><th>Договор</th><th>Сумма договора</th>", html);
+            Assert.Contains("<td>    2 500,50</td><td>12/26</td><td>    10 000,00</td>", html);
             Assert.Contains("exec set_val 'BO_EXEC', 'GRID_SETTINGS_EDIT', 0, '<?xml version=\"1.0\" encoding=\"utf-16\"?><g ps=\"\"><c n=\"paid\" w=\"0\" v=\"1\" o=\"1\" /><c n=\"dog_num\"", site.Log("database.log"));
         }
 
