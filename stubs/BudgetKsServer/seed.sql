@@ -1873,3 +1873,28 @@ INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'NASTR_XL_SHABLON', -1, 
 INSERT INTO print_nastr VALUES (NULL, 'DOCUMENTS_LIM_BO', 'REPORT_HEAD', 'Лимиты бюджетных обязательств на 2026 год');
 GO
 
+
+-- ReportCreate.aspx (mode=1, a query report) over ReportUtils.getReportControls: report 1040 of
+-- SQUERY_PAY_REGISTER (class SQUERY_CLASS, so m_get_squery_objects answers the report's own row)
+-- with one setting (SQUERY_NASTR 1041: its code SQUERY_NASTR_CODE, control SQUERY_NASTR_OBJECT,
+-- default SQUERY_NASTR_VALUE of no user, saved for the user when SQUERY_NASTR_SAVE is 1), its
+-- template (NASTR_XL_SHABLON, a file of the site's REPORTS) and its query m_exec_squery: the
+-- incomes of the day given in the parameters (@cParams: '''YYYYMMDD''').
+INSERT INTO s_objects (link, code) VALUES (9701, 'SQUERY_PAY_REGISTER');
+INSERT INTO s_objects (link, code) VALUES (9702, 'SQUERY_NASTR_CODE');
+INSERT INTO s_objects (link, code) VALUES (9703, 'SQUERY_NASTR_OBJECT');
+INSERT INTO s_objects (link, code) VALUES (9704, 'SQUERY_NASTR_VALUE');
+INSERT INTO s_objects (link, code) VALUES (9705, 'SQUERY_NASTR_SAVE');
+INSERT INTO obj_classes VALUES ('SQUERY_PAY_REGISTER', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1040, 9701, 'Реестр поступлений за день', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1041, 9301, 'Дата', 1, 0, 1040, NULL);
+INSERT INTO object_var_values VALUES (1041, 9702, '@dDate', NULL);
+INSERT INTO object_var_values VALUES (1041, 9703, 'DATEBOX', NULL);
+INSERT INTO object_var_values VALUES (1041, 9704, '13.01.2026', NULL);
+INSERT INTO object_var_values VALUES (1041, 9705, '1', NULL);
+INSERT INTO obj_prop_values VALUES ('SQUERY_PAY_REGISTER', 'NASTR_XL_SHABLON', -1, 'pay_register');
+GO
+
+CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
+IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
