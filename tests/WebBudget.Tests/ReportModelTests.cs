@@ -71,5 +71,33 @@ namespace WebBudget.Tests
             Assert.EndsWith("/Message.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
             Assert.Contains("alert('Документ пуст.')", answer.Content.ReadAsStringAsync().Result);
         }
+
+        [Fact]
+        public void ReportCreateRunsTheQueryReportOnTheUsersDateIntoAWorkbook()
+        {
+            site.SignIn();
+            Assert.Contains("\"m_link\":1040,", site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"1040\",\"variant\":\"\"}"));
+            site.Ajax("WebBudget.A_FormReport", "saveReportParam", Choices("dDate*13.01.2026$", "", "", ""));
+            var html = site.GetText("ReportCreate.aspx?repNum=1040&mode=1&repType=1");
+            Assert.Contains("<span id=\"LbNameRep\">Реестр поступлений за день</span>", html);
+            var file = System.Text.RegularExpressions.Regex.Match(html, "<a href=(TEMP/[^ ]+/REPGEN/EXCEL/pay_register_\\d+\\.xls) id='repVP'").Groups[1].Value;
+            var book = site.GetText(file);
+            Assert.Contains("<Data ss:Type=\"String\">Реестр поступлений за 13.01.2026</Data>", book);
+            Assert.Contains("<Data ss:Type=\"Number\">4120.0000</Data>", book);
+            Assert.DoesNotContain("870.0000", book);
+        }
+
+        [Fact]
+        public void ReportCreateWithAFilterOfNoVariantSaysTheVariantDoesNotFitTheReport()
+        {
+            site.SignIn();
+            site.Ajax("WebBudget.A_FormReport", "saveReportParam", Choices("dDate*13.01.2026$", "x=1$", "1$", "DICT|0$"));
+            var answer = site.Get("ReportCreate.aspx?repNum=1040&mode=1&repType=1");
+            Assert.EndsWith("/Message.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("alert('Вариант не соответствует отчету.')", answer.Content.ReadAsStringAsync().Result);
+        }
+
+        private static string Choices(string texts, string otVals, string otLinks, string otAdd) =>
+            "{\"checks\":\"\",\"texts\":\"" + texts + "\",\"options\":\"\",\"otVals\":\"" + otVals + "\",\"oldOpts\":\"\",\"tree\":\"\",\"treeNames\":\"\",\"combo\":\"\",\"group\":\"\",\"otLinks\":\"" + otLinks + "\",\"otAdd\":\"" + otAdd + "\",\"otbors\":\"\",\"repGenFormat\":0}";
     }
 }
