@@ -23,7 +23,6 @@ namespace Allabex.ReportProject
             m_trees = trees;
             m_groups = groups;
             m_variants = variants;
-            VariantRelations = variantRelations;
             SaveUser = saveUser;
             m_link = link;
             m_obj_code = objCode;
@@ -48,7 +47,6 @@ namespace Allabex.ReportProject
         /// Краткая форма: сохраненные настройки, иерархии, группировки и запросы не показываются.
         /// </summary>
         public bool ShotForm { get; set; }
-        public ArrayList VariantRelations { get; private set; }
 
         public new string Title
         {
@@ -69,11 +67,6 @@ namespace Allabex.ReportProject
         public Array Squerys()
         {
             return m_squerys.ToArray(typeof(ReportSquery));
-        }
-
-        public void AddSquery(ReportSquery squery)
-        {
-            m_squerys.Add(squery);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Allabex.Core.ReportManager
 {
     /// <summary>
     /// Шаблон отчета-списка: таблица "header" (code, header, footer, total, grouping) и таблица
-    /// "columns" (name, caption, width, align, type); при группировке - данные группировки.
+    /// "columns" (name, caption, width, align, type).
     /// </summary>
     [Serializable]
     public class TemplateClass
@@ -14,12 +14,10 @@ namespace Allabex.Core.ReportManager
         {
             Template = template;
             TemplateFile = templateFile;
-            GroupData = groupData;
         }
 
         public DataSet Template { get; private set; }
         public string TemplateFile { get; private set; }
-        public DataSet GroupData { get; private set; }
 
         /// <summary>
         /// Шаблон использует группировку (header.grouping = 1).

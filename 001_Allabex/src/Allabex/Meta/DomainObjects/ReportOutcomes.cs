@@ -59,7 +59,6 @@ namespace Allabex.Meta.DomainObjects
     public class ReportBaseParameters
     {
         public string Title { get; set; }
-        public string Template { get; set; }
         public ReportFormatEnum ReportFormat { get; set; }
     }
 

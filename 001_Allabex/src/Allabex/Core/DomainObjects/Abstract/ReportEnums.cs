@@ -20,8 +20,7 @@ namespace Allabex.Core.DomainObjects.Abstract
         /// </summary>
         public enum OperationMode
         {
-            Data,
-            Template
+            Data
         }
 
         /// <summary>

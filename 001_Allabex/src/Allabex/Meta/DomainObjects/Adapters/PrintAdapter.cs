@@ -43,7 +43,6 @@ namespace Allabex.Meta.DomainObjects.Adapters
                 outcome.TaskArguments.InputProtocol.Add(string.Format("Для объекта {0} не выбран шаблон печати.", outcome.Code));
                 return;
             }
-            outcome.TaskArguments.ReportBaseParameters.Template = Convert.ToString(rows[0]["shablon"]);
             outcome.TaskArguments.ReportBaseParameters.Title = Convert.ToString(rows[0]["obj_name"]);
         }
 

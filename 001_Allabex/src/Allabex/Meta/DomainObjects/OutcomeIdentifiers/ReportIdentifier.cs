@@ -17,13 +17,11 @@ namespace Allabex.Meta.DomainObjects.OutcomeIdentifiers
         public ReportIdentifier(string objCode, string code, int? link, int? variantLink)
         {
             ObjCode = objCode;
-            Code = code;
             Link = link;
             VariantLink = variantLink;
         }
 
         public string ObjCode { get; set; }
-        public string Code { get; set; }
         public int? Link { get; set; }
         public int? VariantLink { get; set; }
         public int UserID { get; set; }
