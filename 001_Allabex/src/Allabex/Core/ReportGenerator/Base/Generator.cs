@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
-using System.Net;
-using System.Text;
 using Allabex.Core.ReportManager;
 using Allabex.Core.ReportManager.Enumerators;
 using Allabex.Meta.DomainObjects;
@@ -11,9 +8,9 @@ using Allabex.Meta.DomainObjects;
 namespace Allabex.Core.ReportGenerator.Base
 {
     /// <summary>
-    /// Генератор файла отчета в каталоге формирования. Шаблон списка (таблицы header и columns)
-    /// выводится таблицей в файл HTML или в книгу Excel (XML Spreadsheet 2003); шаблон-книга
-    /// (CellConvert) заполняется данными генератором Repmaker: Excel - книга, Word - HTML; PDF не
+    /// Генератор файла отчета в каталоге формирования. Файл пишет генератор Repmaker: шаблон списка
+    /// (таблицы header и columns) выводится таблицей в файл HTML или в книгу Excel (XML Spreadsheet
+    /// 2003); шаблон-книга (CellConvert) заполняется данными: Excel - книга, Word - HTML; PDF не
     /// формируется.
     /// </summary>
     public class Generator
@@ -54,16 +51,13 @@ namespace Allabex.Core.ReportGenerator.Base
                 Protocol.Add("Формат PDF не поддерживается генератором отчетов.");
                 return GenerateStatusEnum.Error;
             }
-            var maker = new Allabex.Repmaker.Repmaker { reportType = format == ReportFormatEnum.Html || format == ReportFormatEnum.Word2007 ? 4 : 1 };
-            List<string> files = maker.ReportGenerate(template.Template, data, m_nastr, generatePath, webPath, template.TemplateFile ?? "report");
-            foreach (string line in maker.protocol.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
-                Protocol.Add(line);
-            if (files.Count == 1 && files[0].StartsWith("#"))
-                return GenerateStatusEnum.Error;
-            outFiles.AddRange(files);
-            return GenerateStatusEnum.SUCCESSFUL;
+            int reportType = format == ReportFormatEnum.Html || format == ReportFormatEnum.Word2007 ? 4 : 1;
+            return Make(template.Template, data, reportType, template.TemplateFile ?? "report", generatePath, webPath, null, outFiles);
         }
 
+        /// <summary>
+        /// Шаблон списка для генератора: заголовок, подписи столбцов, строка полей данных, подвал.
+        /// </summary>
         private GenerateStatusEnum Write(DataTable data, DataTable columns, string title, string footer, ReportFormatEnum format, string generatePath, out List<string> outFiles)
         {
             outFiles = new List<string>();
@@ -85,41 +79,38 @@ namespace Allabex.Core.ReportGenerator.Base
             if (data.Rows.Count == 0)
                 Protocol.Add("Нет данных для отчета.");
 
-            Directory.CreateDirectory(generatePath);
-            string file = Path.Combine(generatePath, string.Format("report_{0:yyyyMMdd_HHmmss}_{1}.{2}", DateTime.Now, Guid.NewGuid().ToString("N").Substring(0, 8), format == ReportFormatEnum.Excel ? "xls" : "html"));
-            var text = new StringBuilder();
-            if (format == ReportFormatEnum.Excel)
-            {
-                text.Append("<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet ss:Name=\"Отчет\"><Table>");
-                if (!string.IsNullOrEmpty(title)) text.AppendFormat("<Row><Cell><Data ss:Type=\"String\">{0}</Data></Cell></Row>", WebUtility.HtmlEncode(title));
-                text.Append("<Row>");
-                foreach (string caption in captions) text.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", WebUtility.HtmlEncode(caption));
-                text.Append("</Row>");
-                foreach (DataRow row in data.Rows)
-                {
-                    text.Append("<Row>");
-                    foreach (string name in names) text.AppendFormat("<Cell><Data ss:Type=\"String\">{0}</Data></Cell>", WebUtility.HtmlEncode(Convert.ToString(row[name])));
-                    text.Append("</Row>");
-                }
-                if (!string.IsNullOrEmpty(footer)) text.AppendFormat("<Row><Cell><Data ss:Type=\"String\">{0}</Data></Cell></Row>", WebUtility.HtmlEncode(footer));
-                text.Append("</Table></Worksheet></Workbook>");
-            }
-            else
-            {
-                text.AppendFormat("<html><head><meta charset=\"utf-8\"><title>{0}</title></head><body><h3>{0}</h3><table border=\"1\"><tr>", WebUtility.HtmlEncode(title));
-                foreach (string caption in captions) text.AppendFormat("<th>{0}</th>", WebUtility.HtmlEncode(caption));
-                text.Append("</tr>");
-                foreach (DataRow row in data.Rows)
-                {
-                    text.Append("<tr>");
-                    foreach (string name in names) text.AppendFormat("<td>{0}</td>", WebUtility.HtmlEncode(Convert.ToString(row[name])));
-                    text.Append("</tr>");
-                }
-                text.AppendFormat("</table><p>{0}</p></body></html>", WebUtility.HtmlEncode(footer));
-            }
-            File.WriteAllText(file, text.ToString(), Encoding.UTF8);
-            outFiles.Add(file);
-            return data.Rows.Count == 0 ? GenerateStatusEnum.WARNING : GenerateStatusEnum.SUCCESSFUL;
+            var sheet = new DataTable("Отчет");
+            for (int i = 0; i < Math.Max(1, names.Count); i++)
+                sheet.Columns.Add();
+            if (!string.IsNullOrEmpty(title))
+                sheet.Rows.Add(title);
+            sheet.Rows.Add(captions.ToArray());
+            if (names.Count > 0)
+                sheet.Rows.Add(names.ConvertAll(name => "[" + name + "]").ToArray());
+            if (!string.IsNullOrEmpty(footer))
+                sheet.Rows.Add(footer);
+            var template = new DataSet();
+            template.Tables.Add(sheet);
+            var values = new DataSet();
+            values.Tables.Add(data.Copy());
+
+            GenerateStatusEnum status = Make(template, values, format == ReportFormatEnum.Excel ? 1 : 4, "report", generatePath, null, title, outFiles);
+            return status == GenerateStatusEnum.SUCCESSFUL && data.Rows.Count == 0 ? GenerateStatusEnum.WARNING : status;
+        }
+
+        /// <summary>Файл отчета генератором Repmaker (reportType: 1 - Excel, 4 - HTML).</summary>
+        private GenerateStatusEnum Make(DataSet template, DataSet data, int reportType, string templateName, string generatePath, string webPath, string title, List<string> outFiles)
+        {
+            var maker = new Allabex.Repmaker.Repmaker { reportType = reportType };
+            if (title != null)
+                maker.HTML_settings.DocumentTitle = title;
+            List<string> files = maker.ReportGenerate(template, data, m_nastr, generatePath, webPath, templateName);
+            foreach (string line in maker.protocol.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
+                Protocol.Add(line);
+            if (files.Count == 1 && files[0].StartsWith("#"))
+                return GenerateStatusEnum.Error;
+            outFiles.AddRange(files);
+            return GenerateStatusEnum.SUCCESSFUL;
         }
     }
 }
