@@ -108,7 +108,7 @@ public class ReportUtils
 
         Allabex.Reports.ReportControls repCtrl = new Allabex.Reports.ReportControls(
                 dst,
-                WebBudget.UserID.Current.UID.ToString(),
+                WebBudget.UserID.Current.UID,
                 dates.Begin,
                 dates.End,
                 dates.Current
@@ -190,7 +190,7 @@ public class ReportUtils
                     // text.
                     foreach (DataRow r in ds.Tables[0].Rows)
                     {
-                        if ((r["users"] != System.DBNull.Value) && (r["users"].ToString().Trim() == UserID.Current.UID.ToString()))
+                        if ((r["users"] != System.DBNull.Value) && (r["users"].ToString().Trim() == UserID.Current.UID))
                         {
                             variant = r["link"].ToString();
                         }
@@ -373,7 +373,7 @@ public class ReportUtils
     /// <returns></returns>
     private static string createUserFilter1(string repNum)
     {
-        string userId = WebBudget.UserID.Current.UID.ToString();
+        string userId = WebBudget.UserID.Current.UID;
 
         string filter_code = SqlCommon.ExecuteScalar("select link from s_objects where code='SQUERY_FILTER'");
         // The new filter gets orders 1. The next query takes the highest orders for this user, so
@@ -417,7 +417,7 @@ public class ReportUtils
     /// <returns>DataSet с таблицами.</returns>
     private static DataSet Exec_m_get_squery_objects(string repNum)
     {
-        string userId = WebBudget.UserID.Current.UID.ToString();
+        string userId = WebBudget.UserID.Current.UID;
         string q = "exec M_GET_SQUERY_OBJECTS " + repNum + "," + userId;
         DataSet ds = SqlCommon.ExecuteDataSet(q);
         ds.Tables[0].TableName = "obj";

@@ -219,7 +219,7 @@ namespace ReportMaker
 			// ReSharper disable StringLiteralTypo
 			// ReSharper disable StringIndexOfIsCultureSpecific.1
             WebBudget.UserID mUser = WebBudget.UserID.Current;
-            string sUser = mUser.UID.ToString();
+            string sUser = mUser.UID;
             string sp1;
 			
 			// tp true runs the SQUERY_ procedure, and false runs the QUERY_ procedure. Both take
@@ -760,7 +760,7 @@ namespace ReportMaker
         /// </remarks>
 		private string createUserFilter(WebBudget.UserID cid)
 		{
-			string sUser = WebBudget.UserID.Current.UID.ToString();
+			string sUser = WebBudget.UserID.Current.UID;
             string object_id1 = WebBudget.SqlCommon.ExecuteScalar("select link from s_objects where code='QUERY_OTBORS'"); //ПОЛУЧАЕТ ссылку на объект  QUERY_OTBORS
 			// The template is the QUERY_FILTER of the report. Its selections are copied for the
 			// current user.
@@ -1734,7 +1734,7 @@ namespace ReportMaker
         /// <returns>Ссылка на созданный пользовательский фильтр</returns>
         private string createUserFilter1(WebBudget.UserID cid)
 		{
-			string sUser = WebBudget.UserID.Current.UID.ToString();
+			string sUser = WebBudget.UserID.Current.UID;
             string object_id1 = WebBudget.SqlCommon.ExecuteScalar("select link from s_objects where code='SQUERY_FILTER'");
 			// A new SQUERY_FILTER for the user is inserted with orders 1. The highest orders row
 			// is then read back.
@@ -1818,7 +1818,7 @@ namespace ReportMaker
 		private string getOtbors1()
 		{
 			WebBudget.UserID cid = WebBudget.UserID.Current;
-			string sUser = WebBudget.UserID.Current.UID.ToString();
+			string sUser = WebBudget.UserID.Current.UID;
             string object_code = WebBudget.SqlCommon.ExecuteScalar(string.Format("select code from s_objects where link=(select object from object_var where link={0})", repNum));
 			object object_var_id1 = WebBudget.SqlCommon.ExecuteScalar(string.Format("select top 1 link from object_var where link_self={0} and users={1} and object=dbo.obj_id('SQUERY_FILTER') order by orders desc",
 				repNum,sUser));
@@ -1855,7 +1855,7 @@ namespace ReportMaker
 			// ReSharper restore ReplaceWithStringIndexOf
 			WebBudget.UserID cid = WebBudget.UserID.Current;
 
-            string sUser = cid.UID.ToString();
+            string sUser = cid.UID;
 
             string userFilter = string.Format("select top 1 link from object_var where link_self={0} and users={1} and object=dbo.obj_id('QUERY_OTBORS') order by orders desc", repNum, sUser);
             object LinkUserFilter = WebBudget.SqlCommon.ExecuteScalar(userFilter);
@@ -2117,7 +2117,7 @@ namespace ReportMaker
 								// chosen variant, so createVariant preselects it on the next
 								// build.
 								if ((drObjVar["link_up"].ToString() == repNum) && (drObjVar["prop_code"].ToString() == "SQUERY_USER_VARIANT")
-									&& (drObjVar["users"].ToString() == WebBudget.UserID.Current.UID.ToString()))
+									&& (drObjVar["users"].ToString() == WebBudget.UserID.Current.UID))
 								drObjVar["value"] = dl.SelectedValue;
 							}
 						}

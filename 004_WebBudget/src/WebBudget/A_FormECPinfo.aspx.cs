@@ -40,7 +40,7 @@ namespace WebBudget
 			try
 			{
 				schema = FormSchema.GetSchema(objCode);
-				SqlTable = schema.Property("SQL_TABLE_NAME");
+				SqlTable = schema.ValueInSchemaProperties("SQL_TABLE_NAME");
 			}
 			catch(Exception ex)
 			{

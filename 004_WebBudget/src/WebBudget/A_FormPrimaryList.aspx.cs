@@ -36,7 +36,7 @@ namespace WebBudget
             // The toolbar needs the list's properties, so it is built after the list.
             DocListObject.ExtToolBar = new ExtToolBar(DocListObject.ListParams.ObjectCode, BaseToolbarAdapter.Visible.dl, 0xFFFF, 0);
 
-            Header.Title = DocListObject.Schema.Property("TITLE");
+            Header.Title = DocListObject.Schema.ValueInSchemaProperties("TITLE");
 
             RegisterArrayDeclaration("_dlData", DocListObject.GetJSONTreeData());
 

@@ -184,7 +184,7 @@ namespace WebBudget
 
             if (variant != null && Request.QueryString["changeVar"] == "1")
             {
-                saveVariant(variant, UserID.Current.UID.ToString(), link);
+                saveVariant(variant, UserID.Current.UID, link);
                 saveNastrs(link);
             }
 
@@ -360,7 +360,7 @@ namespace WebBudget
                 }
             }
 
-            rc.ApplyVariant(dss, UserID.Current.UID.ToString());
+            rc.ApplyVariant(dss, UserID.Current.UID);
 
             WBCache.Set(rc, "reportControl" + rc.Link());
         }
@@ -389,7 +389,7 @@ namespace WebBudget
 
             UserSqlDates dbWorkDates = UserSqlDates.Instance;
 
-            ReportControls rc = new ReportControls(myDS, UserID.Current.UID.ToString(), dbWorkDates.Begin, dbWorkDates.End, dbWorkDates.Current);
+            ReportControls rc = new ReportControls(myDS, UserID.Current.UID, dbWorkDates.Begin, dbWorkDates.End, dbWorkDates.Current);
 
             rc.SetUserValue(myDS);
 
@@ -477,7 +477,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                     {
                         foreach (DataRow dr in spisokVar.Tables[0].Rows)
                         {
-                            if (dr["users"] != DBNull.Value && dr["users"].ToString().Trim() == UserID.Current.UID.ToString())
+                            if (dr["users"] != DBNull.Value && dr["users"].ToString().Trim() == UserID.Current.UID)
                             {
                                 variant = dr["link"].ToString();
                             }
@@ -987,7 +987,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         /// <returns></returns>
         private static DataSet Exec_m_get_squery_objects(string repNum)
         {
-            string user_uid = UserID.Current.UID.ToString();
+            string user_uid = UserID.Current.UID;
             string mySQL = "exec m_get_squery_objects " + repNum + "," + user_uid;
             DataSet myDS = SqlCommon.ExecuteDataSet(mySQL);
             myDS.Tables[0].TableName = "obj";
@@ -1053,7 +1053,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         /// </summary>
         /// <returns></returns>
         private string getOtbors() {
-			string user_uid = UserID.Current.UID.ToString();
+			string user_uid = UserID.Current.UID;
 			string query = string.Format("select top 1 link from object_var where link_self={0} and users={1} and object=dbo.obj_id('QUERY_OTBORS') order by orders desc"
 				, rc.Link(), user_uid);
 
@@ -1077,7 +1077,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         /// <param name="repNum"></param>
         /// <returns></returns>
 		private static string createUserFilter(string repNum) {
-			string user_uid = UserID.Current.UID.ToString();
+			string user_uid = UserID.Current.UID;
 
 			string queryGetFilterID = "select link from s_objects where code='QUERY_OTBORS'";
 			string obj = SqlCommon.ExecuteScalar(queryGetFilterID);
@@ -1181,7 +1181,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
         private static string createUserFilter1(string repNum)
         {
-            string user_uid = UserID.Current.UID.ToString();
+            string user_uid = UserID.Current.UID;
 
             string queryGetFilterID = "select link from s_objects where code='SQUERY_FILTER'";
             string obj = SqlCommon.ExecuteScalar(queryGetFilterID);
@@ -1226,7 +1226,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
         private static void createUserOtborsForVariants(string repNum, string variant)
         {
-            string user_uid = UserID.Current.UID.ToString();
+            string user_uid = UserID.Current.UID;
 
             DataSet ds = SqlCommon.ExecuteDataSet(string.Format("select * from object_var where link_self={0} and object=(select link from s_objects where code='SQUERY_OTBOR') order by name", repNum));
             string objOtbor = SqlCommon.ExecuteScalar("select link from s_objects where code='SQUERY_USER_OTBOR'");
@@ -1559,7 +1559,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
                             if (rcc.Enabled)
                             {
-                                saveControl(rcc.SelectedLink(), curVal, UserID.Current.UID.ToString());
+                                saveControl(rcc.SelectedLink(), curVal, UserID.Current.UID);
                             }
                         }
                         #endregion
@@ -1782,7 +1782,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                     return res;
                 }
 
-                saveVariant(res, UserID.Current.UID.ToString(), link);
+                saveVariant(res, UserID.Current.UID, link);
                 saveNastrs(link);
             }
             return res;

@@ -426,7 +426,7 @@ namespace WebBudget
                 //сохраняем варианты пользователя
                 if (rc.UseVariant())
                 {
-                    saveVariant(rc.getActiveVariant(), UserID.Current.UID.ToString(), repNum);
+                    saveVariant(rc.getActiveVariant(), UserID.Current.UID, repNum);
                 }
                 string[] mas;
                 if (options != "")
@@ -483,7 +483,7 @@ namespace WebBudget
                             //SaveSettings
                             if (rcc.Save())
                             {
-                                saveControl(rcc.SelectedLink(), val, UserID.Current.UID.ToString());
+                                saveControl(rcc.SelectedLink(), val, UserID.Current.UID);
                             }
                             rcc.Value = val;
                         }
@@ -641,7 +641,7 @@ namespace WebBudget
 
         private void saveTree(string tree, ReportTree rt)
         {
-            string user = UserID.Current.UID.ToString();
+            string user = UserID.Current.UID;
             string link;
             string linkState;
             string linkObj;
@@ -899,7 +899,7 @@ namespace WebBudget
             ds.Tables.Add(newDs.Tables[0].Copy());
             ds.Tables[ds.Tables.Count - 1].TableName = "nastr";
 
-            ExportDBF xl = new ExportDBF(UserID.Current.UID.ToString(), repNum, checks, texts, options, ds, siteURL, Session.SessionID, otVals, treeNames, combo, group, mode, PathProvider.TempFolder, UserID.Current.ReportDir, PathProvider.TempFolderWithoutPath, UserID.Current.ExportDBFmethod, c_dataCount);
+            ExportDBF xl = new ExportDBF(UserID.Current.UID, repNum, checks, texts, options, ds, siteURL, Session.SessionID, otVals, treeNames, combo, group, mode, PathProvider.TempFolder, UserID.Current.ReportDir, PathProvider.TempFolderWithoutPath, UserID.Current.ExportDBFmethod, c_dataCount);
 
 
             string ret = xl.createReport(templName, newModName, UserID.Current.PackMethod.ToLower(), dsShabl, UserID.Current.PackMethod, newDs);
@@ -1427,7 +1427,7 @@ namespace WebBudget
                 {
 
                     tableNum = 0;
-                    ExportDBF xl = new ExportDBF(UserID.Current.UID.ToString(), repNum, checks, texts, options, null, UserID.Current.RealServerAddress, Session.SessionID, otVals, treeNames, combo, group, "1", PathProvider.TempFolder, UserID.Current.ReportDir, PathProvider.TempFolderWithoutPath, UserID.Current.ExportDBFmethod, c_dataCount);
+                    ExportDBF xl = new ExportDBF(UserID.Current.UID, repNum, checks, texts, options, null, UserID.Current.RealServerAddress, Session.SessionID, otVals, treeNames, combo, group, "1", PathProvider.TempFolder, UserID.Current.ReportDir, PathProvider.TempFolderWithoutPath, UserID.Current.ExportDBFmethod, c_dataCount);
                     while (sqlReader.FieldCount > 0)
                     {
                         IMyDBF dbf = new MyDBFClass();

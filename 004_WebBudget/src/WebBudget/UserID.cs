@@ -55,7 +55,7 @@ namespace WebBudget
                             throw new AuthorizationException(string.Format("Пользователь {0} не зарегистрирован в базе данных {1}.", name, database),
                                 AuthorizationExceptionType.LoginFailed, null);
                         DataRow row = info.Rows[0];
-                        UID = Convert.ToInt32(row["uid"]);
+                        UID = Convert.ToString(row["uid"]);
                         Adm = row["adm"] == DBNull.Value ? 0 : Convert.ToInt32(row["adm"]);
                         ControlPanelType = row["control_panel_type"] == DBNull.Value ? 0 : Convert.ToInt32(row["control_panel_type"]);
                         DBVersion = Convert.ToString(row["db_version"]);
@@ -82,14 +82,22 @@ namespace WebBudget
         }
 
         /// <summary>
-        /// Текущий пользователь сессии; вне запроса и до входа - null.
+        /// Посетитель, ещё не вошедший в комплекс: имя пользователя не задано.
+        /// </summary>
+        private UserID()
+        {
+            CommandTimeout = IntSetting("CommandTimeout", 600);
+        }
+
+        /// <summary>
+        /// Текущий пользователь сессии; до входа - посетитель без имени, вне запроса - null.
         /// </summary>
         public static UserID Current
         {
             get
             {
                 var context = HttpContext.Current;
-                return context == null || context.Session == null ? null : context.Session[SESSION_KEY] as UserID;
+                return context == null || context.Session == null ? null : context.Session[SESSION_KEY] as UserID ?? new UserID();
             }
             set { HttpContext.Current.Session[SESSION_KEY] = value; }
         }
@@ -156,7 +164,7 @@ namespace WebBudget
         /// <summary>
         /// Идентификатор пользователя базы данных (sysusers.uid).
         /// </summary>
-        public int UID { get; private set; }
+        public string UID { get; private set; }
 
         /// <summary>
         /// Признак администратора комплекса (1 - администратор).

@@ -193,14 +193,14 @@ namespace WebBudget
             // mask decides.
             model.AccessMaskOnEdit = (this.ExtToolbar == null) || ((this.ExtToolbar.tbAccessMask & ToolbarAccessMask.Edit) != ToolbarAccessMask.None);
 
-            Attr attrs = ControlAttributes.GetControlAttributes(Schema.Property("ATTRIBUTES"));
+            Attr attrs = Meta.DomainObjects.Adapters.DocumentEditSchemaAdapter.ExtractAttributes(Schema.Property("ATTRIBUTES"));
             AttrProperties attrProps = new AttrProperties();
             // ExtractAttributes is called a second time here to read Form; a null Form falls back
             // to an empty property set on the next line.
             if (attrs != null)
-                attrProps = ControlAttributes.GetControlAttributes(Schema.Property("ATTRIBUTES")).Form;
+                attrProps = Meta.DomainObjects.Adapters.DocumentEditSchemaAdapter.ExtractAttributes(Schema.Property("ATTRIBUTES")).Form;
             if (attrProps == null) attrProps = new AttrProperties();
-            foreach (AttrProperty prop in attrProps.Props) model.Attributes[prop.name] = prop.Value;
+            Meta.DomainObjects.Adapters.DocumentEditSchemaAdapter.ParseAttributes(model.Attributes, attrProps.Props);
 			model.ClientIdentifier = new ClientDocumentEditIdentifier()
 			{
 				Link = Link,

@@ -69,7 +69,7 @@ namespace LanvoNo.Procurement.UI
       AjaxPro.Utility.RegisterTypeForAjax(typeof(LanvoNo.Procurement.UI.UserRegister));
       SetRegInfo();
       InitForm();
-      if (WebBudget.UserID.Current?.Name == null)
+      if (WebBudget.UserID.Current.Name == null)
       {
         LoginManager.Login("web_gz_guest", "GUEST_PASSWORD", "");
       }

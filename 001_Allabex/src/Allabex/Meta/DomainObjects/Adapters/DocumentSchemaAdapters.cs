@@ -1,5 +1,6 @@
 using Allabex.Core.Data;
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Xml;
@@ -80,6 +81,23 @@ namespace Allabex.Meta.DomainObjects.Adapters
     /// </summary>
     public class DocumentEditSchemaAdapter : BaseDocumentSchemaAdapter
     {
+        /// <summary>
+        /// Атрибуты из XML строки свойства ATTRIBUTES; для пустой строки - null.
+        /// </summary>
+        public static WebBudget.Attr ExtractAttributes(string xmlString)
+        {
+            return WebBudget.ControlAttributes.GetControlAttributes(xmlString);
+        }
+
+        /// <summary>
+        /// Переносит свойства (тег &lt;prop&gt;) в словарь атрибутов: имя свойства - ключ.
+        /// </summary>
+        public static void ParseAttributes(IDictionary<string, string> attributes, WebBudget.AttrProperty[] props)
+        {
+            foreach (WebBudget.AttrProperty prop in props)
+                attributes[prop.name] = prop.Value;
+        }
+
         /// <summary>
         /// Аргументы: LoadCommandArguments с DocumentSchemaIdentifier.
         /// </summary>

@@ -30,6 +30,7 @@ namespace Allabex.Meta.DomainObjects.Adapters
         public ReportOutcome LoadOutcome(CommandArguments arguments)
         {
             var identifier = (ReportIdentifier)((LoadCommandArguments)arguments).Identifier;
+            int? user = int.TryParse(identifier.UserID, out int uid) ? uid : (int?)null;
             DataSet info = ExecuteProcedure(arguments, "web_report_info",
                 Parameter("@cObjCode", identifier.ObjCode), Parameter("@nLink", identifier.Link), Parameter("@nUser", identifier.UserID));
             if (info.Tables.Count == 0 || info.Tables[0].Rows.Count == 0)
@@ -63,14 +64,14 @@ namespace Allabex.Meta.DomainObjects.Adapters
                         break;
                     case "SQUERY_SYS_NASTR":
                         sys.Add(new ReportSystemControls(rowLink, name, code, orders, Prop(props, rowLink, "SQUERY_NASTR_CONTROL"),
-                            Prop(props, rowLink, "SQUERY_NASTR_SOURCE"), value, rowLink, false, true, false, identifier.UserID));
+                            Prop(props, rowLink, "SQUERY_NASTR_SOURCE"), value, rowLink, false, true, false, user));
                         break;
                     case "SQUERY_OTBOR":
                         bool check = Prop(props, rowLink, "SQUERY_OTBOR_CHECK") == "1";
                         otbors.Add(new ReportOtbor(rowLink, false, value, value, 0, false, false, check, check, code, orders) { Name = name, BaseCheck = check });
                         break;
                     case "SQUERY_TREE":
-                        trees.Add(new ReportTree(rowLink, row["link_state"] == DBNull.Value ? 0 : Convert.ToInt32(row["link_state"]), code, name, orders, 0, null, rowLink, value, identifier.UserID, false, true));
+                        trees.Add(new ReportTree(rowLink, row["link_state"] == DBNull.Value ? 0 : Convert.ToInt32(row["link_state"]), code, name, orders, 0, null, rowLink, value, user, false, true));
                         outcome.HierarchicalTrees[name] = new NavigationTreeOutcome { Tree = new Tree<INavigationItem>(new Node<INavigationItem>(null)) };
                         break;
                     case "SQUERY_GROUP":

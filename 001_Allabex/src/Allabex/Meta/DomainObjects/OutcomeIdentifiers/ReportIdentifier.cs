@@ -24,7 +24,7 @@ namespace Allabex.Meta.DomainObjects.OutcomeIdentifiers
         public string ObjCode { get; set; }
         public int? Link { get; set; }
         public int? VariantLink { get; set; }
-        public int UserID { get; set; }
+        public string UserID { get; set; }
         public BusinessPeriodOutcome BusinessPeriod { get; set; }
         public string BaseDocumentClass { get; set; }
         public string ToolbarCode { get; set; }

@@ -21,7 +21,7 @@ namespace VALSANO.Procurement.UI.Pages
             slBuyer.Attributes["onchange"] = "BuyerChange();";
             ButtonSave.Attributes["onclick"] = "SaveOperator();return false;";
 
-            if (UserID.Current?.Name == null) { LoginManager.Login("web_gz_guest", "<GUEST_PASSWORD>", string.Empty); }
+            if (UserID.Current.Name == null) { LoginManager.Login("web_gz_guest", "<GUEST_PASSWORD>", string.Empty); }
             FillDdlValue();
         }
 
