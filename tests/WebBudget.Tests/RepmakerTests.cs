@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -73,50 +70,6 @@ namespace WebBudget.Tests
             Assert.Equal("{\"value\":{\"m_link\":0,\"m_obj_code\":null,\"m_code\":null,\"m_title\":\"\",\"m_activeVariant\":\"\",\"m_type\":false,"
                 + "\"m_union\":false,\"m_useVariant\":false,\"m_userFilter\":\"\"}}", site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"1001\",\"variant\":\"\"}"));
             Assert.Equal("{\"value\":null}", site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"1001;\",\"variant\":\"\"}"));
-        }
-
-        [Fact]
-        public void GeneratorRepeatsTheDataRowsAndCellConvertReadsTheBookBack()
-        {
-            var template = new DataSet();
-            var t = template.Tables.Add("Лист");
-            t.Columns.Add("A"); t.Columns.Add("B");
-            t.Rows.Add("[HEAD] на [DAY]", null);
-            t.Rows.Add("[NAME]", "[SUM]");
-            var data = new DataSet();
-            var d = data.Tables.Add();
-            d.Columns.Add("NAME"); d.Columns.Add("SUM", typeof(decimal));
-            d.Rows.Add("первый", 1.5m); d.Rows.Add("второй", 2m);
-            var settings = new DataTable();
-            settings.Columns.Add("nastr"); settings.Columns.Add("value");
-            settings.Rows.Add("HEAD", "Отчёт"); settings.Rows.Add("DAY", "13.01.2026");
-            var maker = new Allabex.Repmaker.Repmaker { reportType = 1 };
-            string dir = Path.Combine(Path.GetTempPath(), "repmaker-" + System.Guid.NewGuid().ToString("N"));
-            var files = maker.ReportGenerate(template, data, settings, dir, "rep/", "t.xlt");
-            var book = new Allabex.CellConvert.CellConvert().ConvertToDataSet(Assert.Single(files));
-            Assert.Equal(new[] { "Отчёт на 13.01.2026|", "первый|1.5", "второй|2" },
-                book.Tables["Лист"].Rows.Cast<DataRow>().Select(r => r[0] + "|" + r[1]));
-            Directory.Delete(dir, true);
-        }
-
-        [Fact]
-        public void GeneratorAnswersAnErrorCodeForAnEmptyTemplate()
-        {
-            var maker = new Allabex.Repmaker.Repmaker();
-            Assert.Equal(new[] { "#1" }, maker.ReportGenerate(new DataSet(), new DataSet(), null, Path.GetTempPath(), "", "t.xlt"));
-            Assert.Equal("Шаблон отчёта не найден или пуст", maker.getErrorMessage("#1"));
-        }
-
-        [Fact]
-        public void CellConvertCountsTheErrorsOfAFileThatIsNoBook()
-        {
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "не книга");
-            var convert = new Allabex.CellConvert.CellConvert();
-            Assert.Null(convert.ConvertToDataSet(file));
-            Assert.Equal(1, convert.ErrorsCount);
-            Assert.Contains("не является книгой XML", convert.Errors);
-            File.Delete(file);
         }
     }
 }

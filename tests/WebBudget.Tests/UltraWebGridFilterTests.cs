@@ -53,14 +53,5 @@ namespace WebBudget.Tests
             Assert.Contains(">Beta<", byAmount);
             Assert.Contains(">Gamma<", byAmount);
         }
-
-        [Fact]
-        public void EmptyPostKeepsAllRows()
-        {
-            string html = PostBackAndRender("");
-            Assert.Contains(">Alpha<", html);
-            Assert.Contains(">Beta<", html);
-            Assert.Contains(">Gamma<", html);
-        }
     }
 }

@@ -1,6 +1,6 @@
 namespace LanvoNo.Procurement.Data {
 	/// <summary>
-	/// Numeric values are explicit and start at 1, so members keep their values if reordered.
+	/// Numeric values are explicit, so members keep their values if reordered; the methods start at 1, Empty (0) is none chosen.
 	/// </summary>
 	public enum ProcurementMethod {
 		Empty = 0,
