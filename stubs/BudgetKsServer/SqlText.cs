@@ -150,9 +150,13 @@ static class SqlText
         int into = t.FindIndex(x => x.Is("INTO")), tn = Next(t, into);
         if (into > 0 && t.First(x => x.Kind != K.Space).Is("SELECT") && tn < t.Count && t[tn].Text.StartsWith("#"))
         { var tt = t[tn]; t.RemoveRange(into, tn + 1 - into); t.InsertRange(0, new[] { new Tok(K.Word, "CREATE"), new Tok(K.Space, " "), new Tok(K.Word, "TABLE"), new Tok(K.Space, " "), tt, new Tok(K.Space, " "), new Tok(K.Word, "AS"), new Tok(K.Space, " ") }); }
+        string verb = t.Count > 0 ? t.First(x => x.Kind != K.Space).Up : "";
         for (int i = 0; i < t.Count; i++)
         {
             var x = t[i]; string u = x.Up; int p = Next(t, i);
+            // a decimal/money column keeps its fractions: REAL storage, the declared type stays for TDS
+            if ((verb == "CREATE" || verb == "ALTER") && x.Kind == K.Word && (u == "DECIMAL" || u == "NUMERIC" || u == "MONEY" || u == "SMALLMONEY")
+                && Prev(t, i) != "(" && Prev(t, i) != "," && Prev(t, i) != "TABLE") x.Text += " real";
             if (x.Kind == K.Word && x.Text.StartsWith("#"))
             {
                 // #table: a temporary table of the connection

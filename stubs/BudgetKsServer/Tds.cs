@@ -178,6 +178,7 @@ class TdsType
         decl = decl.Trim().ToLowerInvariant();
         int p = decl.IndexOf('(');
         string b = (p >= 0 ? decl.Substring(0, p) : decl).Trim();
+        if (b.EndsWith(" real")) b = b.Substring(0, b.Length - 5).TrimEnd(); // decimal/money stored as REAL
         switch (b)
         {
             case "int": case "integer": return new TdsType(TKind.Int, 4);

@@ -1068,6 +1068,8 @@ IF @ObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775 WHERE link = @Link
 IF @ObjCode = 'DICTIONARY_DOC_BK_LIST'
 SELECT b.link, b.bk, b.summa FROM dict_doc_bk b JOIN SYS_LINK s ON s.link = b.link WHERE s.rid = @RID ORDER BY b.link
+IF @ObjCode = 'DICTIONARY_BK'
+SELECT link, name, 0 AS summa FROM list_documents WHERE obj_code = 'DICTIONARY_BK' AND link = @Link
 IF @ObjCode = 'DOCUMENTS_ACCSTATE'
 SELECT field_data, field_data AS field_value, 'textbox' AS asptype, '0' AS editable, title FROM acc_state_fields WHERE field_data <> 'checked' ORDER BY orders
 IF @ObjCode = 'DOCUMENTS_ACCSTATE'
@@ -1897,4 +1899,34 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
+
+-- dictionaries and exchange (issue 19): the dictionary of economic classification codes DICT_KOSGU
+-- (LIST: link the close code, name the open code as text), the users listed by the dictionary's
+-- user mode (web_get_users_list: login and full name), the edit mode of DICTIONARY_BK (its choice
+-- form kbkselect), the budget obligations read by the BK form (SELECT_DOC_7700281_CHANGES: the
+-- obligation of the link in @cWhere 'r2.link=N', with the number @cNum_BO when one is given) and the
+-- columns of the account movement list (ACC_STATE_MOVE: the list of an account's variant, 'ACC_STATE_MOVE <account>').
+INSERT INTO web_doc_settings VALUES ('DICT_KOSGU', 'TITLE', 'КОСГУ');
+INSERT INTO web_doc_settings VALUES ('DICT_KOSGU', 'OPEN_CODE', 'name');
+INSERT INTO web_doc_settings VALUES ('DICT_KOSGU', 'CLOSE_CODE', 'link');
+INSERT INTO web_doc_fields VALUES ('DICT_KOSGU', 'TextBox', 'NAME', 'NAME', NULL, 'NAME', 'Код и наименование', 'textbox', '1');
+INSERT INTO list_documents VALUES ('DICT_KOSGU', 19001, '211 Заработная плата');
+INSERT INTO list_documents VALUES ('DICT_KOSGU', 19002, '213 Начисления на выплаты по оплате труда');
+INSERT INTO list_documents VALUES ('DICT_KOSGU', 19003, '226 Прочие работы, услуги');
+INSERT INTO web_doc_settings VALUES ('DICTIONARY_BK', 'SQL_EDIT', 'EDIT');
+INSERT INTO web_doc_fields SELECT 'ACC_STATE_MOVE ' || a.account, 'TextBox', f.code, f.code, NULL, f.code, f.title, 'textbox', '1'
+FROM (SELECT DISTINCT account FROM acc_state_move) a, (SELECT 1 AS ord, 'DATE' AS code, 'Дата' AS title UNION SELECT 2, 'NOTE', 'Примечание' UNION SELECT 3, 'SUMMA', 'Сумма') f ORDER BY a.account, f.ord;
+CREATE TABLE doc_7700281 (link int PRIMARY KEY, num_bo nvarchar(50) NOT NULL, date_bo datetime NOT NULL, summa money NOT NULL, corr3 int NULL, account3 int NULL);
+INSERT INTO doc_7700281 VALUES (19015, 'БО-15', '2026-03-01 00:00:00', 125000.75, 31, 11);
+INSERT INTO doc_7700281 VALUES (19016, 'БО-16', '2026-03-02 00:00:00', 4800, 32, 12);
+GO
+
+CREATE PROCEDURE web_get_users_list AS
+SELECT u.name AS NAME, f.fio AS FIO FROM sysusers u LEFT JOIN users_fio f ON f.login = u.name WHERE u.uid > 1 ORDER BY u.name
+GO
+
+CREATE PROCEDURE SELECT_DOC_7700281_CHANGES @nEditMode int, @nContractLink int, @cDate varchar(10), @cNum_BO nvarchar(50), @cFields nvarchar(4000) = '', @cFrom nvarchar(4000) = '', @cWhere nvarchar(4000) = '' AS
+SELECT link AS LINK, num_bo AS NUM_BO, date_bo AS DATE_BO, summa AS SUMMA, corr3 AS CORR3, account3 AS ACCOUNT3 FROM doc_7700281
+WHERE (@cWhere = 'r2.link=' || link OR @cWhere LIKE 'r2.link=' || link || ' %') AND (ifnull(@cNum_BO, '') = '' OR num_bo = @cNum_BO)
 GO

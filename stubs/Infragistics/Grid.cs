@@ -538,7 +538,8 @@ namespace Infragistics.WebUI.UltraWebGrid
             }
         }
         public UltraGridColumn this[string key] => FromKey(key);
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        // Over a copy: a column may be moved while the columns are walked (col.Move in a foreach).
+        public IEnumerator GetEnumerator() => list.ToArray().GetEnumerator();
 
         public UltraGridColumn FromKey(string key)
         {

@@ -11,12 +11,17 @@ namespace WebBudget
 	{
 		/// <summary>
 		/// Записи справочника (процедура dbo.LIST); вызывающий объект передаётся в @cDocCode.
+		/// Список пользователей (GETUSERLIST) - процедура dbo.web_get_users_list (NAME, FIO).
 		/// </summary>
 		public static DataTable LoadDictionary(DictionaryParametrs dictionaryParametrs)
 		{
-			SqlCommand command = new SqlCommand("dbo.LIST") { CommandType = CommandType.StoredProcedure };
-			command.Parameters.AddWithValue("@cObjCode", dictionaryParametrs.DictionaryCode);
-			command.Parameters.AddWithValue("@cDocCode", Utils.IsStringEmpty(dictionaryParametrs.CallerCode) ? dictionaryParametrs.DictionaryCode : dictionaryParametrs.CallerCode);
+			SqlCommand command = new SqlCommand("dbo.web_get_users_list") { CommandType = CommandType.StoredProcedure };
+			if (dictionaryParametrs.Mode != DictionaryParametrs.MODE.GETUSERLIST)
+			{
+				command.CommandText = "dbo.LIST";
+				command.Parameters.AddWithValue("@cObjCode", dictionaryParametrs.DictionaryCode);
+				command.Parameters.AddWithValue("@cDocCode", Utils.IsStringEmpty(dictionaryParametrs.CallerCode) ? dictionaryParametrs.DictionaryCode : dictionaryParametrs.CallerCode);
+			}
 			using (SqlConnection connection = SqlCommon.NewSqlConnection(Utils.IsStringEmpty(dictionaryParametrs.ConnString) ? UserID.ConnString : dictionaryParametrs.ConnString))
 			{
 				DataSet ds = SqlCommon.ExecuteDataSet(connection, command);
@@ -36,22 +41,31 @@ namespace WebBudget
 
 		/// <summary>
 		/// Загрузить записи справочника в кеш (заново, если справочник не кешируется или обновляется).
+		/// Справочник с множественным выбором получает колонку "checked": отмечены записи, закрытый код
+		/// которых есть в SelectedLinks.
 		/// </summary>
 		public static void PrepareDictionary(DictionaryParametrs dictionaryParametrs)
 		{
-			if (dictionaryParametrs.Caching && dictionaryParametrs.Status != DictionaryParametrs.STATUS.REFRESH && WBCache.Get(CacheKey(dictionaryParametrs.DictionaryCode)) != null)
+			if (!dictionaryParametrs.Caching || dictionaryParametrs.Status == DictionaryParametrs.STATUS.REFRESH || WBCache.Get(CacheKey(dictionaryParametrs)) == null)
+				WBCache.Set(LoadDictionary(dictionaryParametrs), CacheKey(dictionaryParametrs));
+			DataTable records = WBCache.Get(CacheKey(dictionaryParametrs)) as DataTable;
+			if (records == null || !dictionaryParametrs.IsMultiSelect || !records.Columns.Contains(dictionaryParametrs.CloseCode))
 				return;
-			WBCache.Set(LoadDictionary(dictionaryParametrs), CacheKey(dictionaryParametrs.DictionaryCode));
+			if (!records.Columns.Contains("checked"))
+				records.Columns.Add("checked", typeof(bool));
+			string links = "," + (dictionaryParametrs.SelectedLinks ?? "").Replace(" ", "") + ",";
+			foreach (DataRow row in records.Rows)
+				row["checked"] = links.Contains("," + row[dictionaryParametrs.CloseCode] + ",");
 		}
 
 		/// <summary>
-		/// Записи справочника из кеша (загружаются при первом обращении).
+		/// Записи справочника из кеша (загружаются при первом обращении), отобранные условием клиента.
 		/// </summary>
 		public static DataTable DictionarySource(DictionaryParametrs dictionaryParametrs)
 		{
-			if (WBCache.Get(CacheKey(dictionaryParametrs.DictionaryCode)) == null)
+			if (WBCache.Get(CacheKey(dictionaryParametrs)) == null)
 				PrepareDictionary(dictionaryParametrs);
-			return WBCache.Get(CacheKey(dictionaryParametrs.DictionaryCode)) as DataTable;
+			return FilterRecords(dictionaryParametrs, WBCache.Get(CacheKey(dictionaryParametrs)) as DataTable);
 		}
 
 		public static DataTable DictionarySource(string dictionaryCode)
@@ -60,7 +74,7 @@ namespace WebBudget
 		}
 
 		/// <summary>
-		/// Записи справочника с отбором (SqlFilterString) и сортировкой (SqlSortString).
+		/// Записи справочника с отбором клиента (ClientFilter) и пользователя (SqlFilterString), с сортировкой (SqlSortString).
 		/// </summary>
 		public static DataView DictionaryFilteredSource(DictionaryParametrs dictionaryParametrs)
 		{
@@ -136,9 +150,9 @@ namespace WebBudget
 			return (count == 0 ? 1 : (count + 19) / 20).ToString();
 		}
 
-		private static string CacheKey(string dictionaryCode)
+		private static string CacheKey(DictionaryParametrs dictionaryParametrs)
 		{
-			return "DD_" + dictionaryCode;
+			return "DD_" + dictionaryParametrs.DictionaryCode + (dictionaryParametrs.Mode == DictionaryParametrs.MODE.GETUSERLIST ? "_USERS" : "");
 		}
 	}
 }
