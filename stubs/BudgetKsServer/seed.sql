@@ -1930,3 +1930,23 @@ CREATE PROCEDURE SELECT_DOC_7700281_CHANGES @nEditMode int, @nContractLink int, 
 SELECT link AS LINK, num_bo AS NUM_BO, date_bo AS DATE_BO, summa AS SUMMA, corr3 AS CORR3, account3 AS ACCOUNT3 FROM doc_7700281
 WHERE (@cWhere = 'r2.link=' || link OR @cWhere LIKE 'r2.link=' || link || ' %') AND (ifnull(@cNum_BO, '') = '' OR num_bo = @cNum_BO)
 GO
+
+-- dictionaries and exchange (issue 19): the lots of an XML file (FormImportXml: #prod_table, one
+-- column a tag of <prod>) added as rows to the chosen procurement plans (GZW_ADD_ROWS_IN_PLAN,
+-- @cLinks the plans) or imported as documents (GZW_IMPORT_DOC); @cRes 'ok' or the reason.
+CREATE TABLE gzw_plans (link int PRIMARY KEY, name nvarchar(255) NOT NULL);
+INSERT INTO gzw_plans VALUES (19012, 'План закупок школы № 3 на 2026 год');
+INSERT INTO gzw_plans VALUES (19013, 'План закупок школы № 5 на 2026 год');
+CREATE TABLE gzw_plan_rows (link INTEGER PRIMARY KEY, plan int NOT NULL, name nvarchar(255) NULL, summa money NULL);
+CREATE TABLE gzw_import_docs (link INTEGER PRIMARY KEY, name nvarchar(255) NULL, summa money NULL);
+GO
+
+CREATE PROCEDURE GZW_ADD_ROWS_IN_PLAN @cProdTable varchar(100), @cRes varchar(8000) OUTPUT, @cLinks varchar(8000) = NULL AS
+INSERT INTO gzw_plan_rows (plan, name, summa) SELECT p.link, t.name, t.summa FROM gzw_plans p, @cProdTable t WHERE ',' || @cLinks || ',' LIKE '%,' || p.link || ',%' ORDER BY p.link;
+SET @cRes = CASE WHEN @@ROWCOUNT = 0 THEN 'Не выбраны планы закупок для добавления строк.' ELSE 'ok' END
+GO
+
+CREATE PROCEDURE GZW_IMPORT_DOC @cProdTable varchar(100), @cRes varchar(8000) OUTPUT, @cLinks varchar(8000) = NULL AS
+INSERT INTO gzw_import_docs (name, summa) SELECT name, summa FROM @cProdTable;
+SET @cRes = CASE WHEN @@ROWCOUNT = 0 THEN 'В файле нет лотов.' ELSE 'ok' END
+GO

@@ -129,8 +129,8 @@ namespace WebBudget.Forms
             var name = names[names.GetUpperBound(0)];
             var newFolder = name.Substring(0, name.IndexOf("."));
             var absPath = PathProvider.Current.MapUserPhisical(string.Format(@"{0}\{1}\{2}", "UPLOAD", Session.SessionID, newFolder));
-            var fileName = string.Format(@"{0}\{1}", absPath, name);
-            var baseDir = Path.GetFullPath(absPath).TrimEnd('\\') + @"\";
+            var fileName = Path.Combine(absPath, name);
+            var baseDir = Path.GetFullPath(absPath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             if (!Path.GetFullPath(fileName).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
             {
                 lbInfo.Text = "Ошибка приема документа.";
