@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -47,6 +48,30 @@ public partial class FormSmartImport : System.Web.UI.Page
             Logger.Error("Не задан идентификатор посылки.");
             throw new Exception("Не задан идентификатор посылки.");
         }
+    }
+
+    /// <summary>
+    /// "Умный импорт" файлов посылки, которые FormUploadDocument положил в кеш под packageID.
+    /// Возвращает URL протокола импорта.
+    /// </summary>
+    [AjaxPro.AjaxMethod(AjaxPro.HttpSessionStateRequirement.ReadWrite)]
+    public string Import(string documentCode, string packageID)
+    {
+        try
+        {
+            if (Utils.IsStringEmpty(packageID))
+                throw new Exception("Не задан идентификатор посылки.");
+            List<string> files = WBCache.Get(packageID) as List<string>;
+            if (files == null)
+                throw new Exception(string.Format("Не найдены файлы посылки [{0}].", packageID));
+            sm = new SmartImport(documentCode, "", files);
+            sm.Import();
+        }
+        catch (Exception ex)
+        {
+            throw ErrorManager.ErrorAJAX(ex, "Ошибка импорта документов посылки.");
+        }
+        return SaveProtocolAndReturnUrl(documentCode, sm.HtmlCode);
     }
 
     /// <summary>
