@@ -1966,3 +1966,47 @@ FROM (SELECT line, substr(line, instr(line, '|') + 1) AS r1 FROM (WITH RECURSIVE
   UNION ALL SELECT substr(rest, 1, instr(rest, char(10)) - 1), substr(rest, instr(rest, char(10)) + 1) FROM l WHERE rest <> '') SELECT line FROM l WHERE line LIKE '%|%|%'));
 SELECT 'Протокол импорта документов' AS xmlheader, num AS [Номер], printf('%.2f', summa) AS [Сумма], name AS [Получатель], 'Принят' AS [Результат] FROM eod_import_docs WHERE link > @nLast ORDER BY link
 GO
+
+-- dictionaries and exchange (issue 19): the signing routes of doc_eod_save.aspx: the signing
+-- algorithm (NASTR_ALGO_CRYPT: the chosen number before '#'), the texts to sign of the links under
+-- @RID (SIGNGETTEXT over eds_text; DOCUMENTS_IMG keeps its files on the upload service), the
+-- signatures posted back (web_sign_DocsSign: @xmlLinks <Links><Link Link=".." Signature=".."/>..),
+-- their removal (DOC_SIGN_DELETE) and the data of a DBF package (web_eod_save: the list of the
+-- package's tables, then the rows of each, for the links of @xmlconfig <Links><Link Link=".."/>..).
+INSERT INTO obj_prop_values VALUES ('NASTR_ALGO_CRYPT', 'CASE_VALUE', -1, '1#ГОСТ Р 34.10-2012#RSA');
+INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 19031, 'budget/scan.txt', 1, NULL);
+INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 19032, 'budget/scan19.txt', 1, NULL);
+CREATE TABLE eod_save_bo (link int PRIMARY KEY, num nvarchar(20) NOT NULL, ddate varchar(10) NOT NULL, name nvarchar(100) NOT NULL, summa money NOT NULL);
+INSERT INTO eod_save_bo VALUES (701, '17', '10.03.2026', 'Школа № 5', 90000.00);
+INSERT INTO eod_save_bo VALUES (702, '18', '11.03.2026', 'Школа № 7', 50000.00);
+GO
+
+CREATE PROCEDURE SIGNGETTEXT @ObjCode varchar(100), @RID varchar(36), @Mode varchar(20) = 'SIGN', @isSlimClient int = 0 AS
+SELECT t.link AS link, t.text AS text FROM eds_text t JOIN SYS_LINK l ON l.link = t.link AND l.rid = @RID WHERE t.doc_code = @ObjCode ORDER BY t.link
+GO
+
+CREATE PROCEDURE web_sign_DocsSign @cDocCode varchar(100), @xmlLinks ntext, @out varchar(100) OUTPUT AS
+SELECT CAST(substr(item, 7, instr(substr(item, 7), '"') - 1) AS int) AS link, substr(sig, 1, instr(sig, '"') - 1) AS sign INTO #sign_links
+FROM (SELECT item, substr(item, instr(item, 'Signature="') + 11) AS sig FROM (WITH RECURSIVE x(item, rest) AS (SELECT NULL, @xmlLinks
+  UNION ALL SELECT substr(rest, instr(rest, '<Link ') + 6, instr(substr(rest, instr(rest, '<Link ') + 6), '>') - 1), substr(rest, instr(rest, '<Link ') + 6) FROM x WHERE instr(rest, '<Link ') > 0)
+  SELECT item FROM x WHERE item IS NOT NULL));
+INSERT INTO eds_signatures (doc_code, link, sign) SELECT @cDocCode, link, sign FROM #sign_links WHERE sign <> '';
+SET @out = (SELECT count(*) FROM #sign_links WHERE sign <> '');
+SELECT 'Подписание документов' AS xmlheader, link AS [Документ], CASE WHEN sign <> '' THEN 'Подписан' ELSE 'Нет подписи' END AS [Результат] FROM #sign_links ORDER BY link
+GO
+
+CREATE PROCEDURE DOC_SIGN_DELETE @ObjCode varchar(100), @RID varchar(36) AS
+SELECT 'Удаление подписей' AS xmlheader, l.link AS [Документ], (SELECT count(*) FROM eds_signatures s WHERE s.doc_code = @ObjCode AND s.link = l.link) AS [Удалено подписей]
+FROM SYS_LINK l WHERE l.rid = @RID ORDER BY l.link;
+DELETE FROM eds_signatures WHERE doc_code = @ObjCode AND link IN (SELECT link FROM SYS_LINK WHERE rid = @RID)
+GO
+
+CREATE PROCEDURE web_eod_save @cTable varchar(100), @cDocCode varchar(100), @xmlconfig ntext, @filenameload varchar(100) OUTPUT, @filenameserver varchar(100) OUTPUT, @pathtosave varchar(500) OUTPUT, @emailserver varchar(100) OUTPUT AS
+SET @filenameload = 'BO' || strftime('%d%m', 'now');
+SET @filenameserver = (SELECT value FROM obj_prop_values WHERE obj = 'NASTR_EOD_FILENAME' AND prop = 'CHAR_VALUE');
+SET @pathtosave = (SELECT value FROM obj_prop_values WHERE obj = 'NASTR_EOD_PATH' AND prop = 'CHAR_VALUE');
+SET @emailserver = (SELECT value FROM obj_prop_values WHERE obj = 'NASTR_EOD_EMAIL' AND prop = 'CHAR_VALUE');
+SELECT '[BO]' AS name WHERE @cDocCode = 'DOCUMENTS_BO';
+SELECT b.num AS NUM, b.ddate AS DDATE, b.name AS NAME, b.summa AS SUMMA FROM eod_save_bo b
+WHERE @cDocCode = 'DOCUMENTS_BO' AND @xmlconfig LIKE '%<Link Link="' || b.link || '"%' ORDER BY b.link
+GO
