@@ -1068,6 +1068,8 @@ IF @ObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775 WHERE link = @Link
 IF @ObjCode = 'DICTIONARY_DOC_BK_LIST'
 SELECT b.link, b.bk, b.summa FROM dict_doc_bk b JOIN SYS_LINK s ON s.link = b.link WHERE s.rid = @RID ORDER BY b.link
+IF @ObjCode = 'DICTIONARY_BK'
+SELECT link, name, 0 AS summa FROM list_documents WHERE obj_code = 'DICTIONARY_BK' AND link = @Link
 IF @ObjCode = 'DOCUMENTS_ACCSTATE'
 SELECT field_data, field_data AS field_value, 'textbox' AS asptype, '0' AS editable, title FROM acc_state_fields WHERE field_data <> 'checked' ORDER BY orders
 IF @ObjCode = 'DOCUMENTS_ACCSTATE'
@@ -1897,4 +1899,114 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
+
+-- dictionaries and exchange (issue 19): the dictionary of economic classification codes DICT_KOSGU
+-- (LIST: link the close code, name the open code as text), the users listed by the dictionary's
+-- user mode (web_get_users_list: login and full name), the edit mode of DICTIONARY_BK (its choice
+-- form kbkselect), the budget obligations read by the BK form (SELECT_DOC_7700281_CHANGES: the
+-- obligation of the link in @cWhere 'r2.link=N', with the number @cNum_BO when one is given) and the
+-- columns of the account movement list (ACC_STATE_MOVE: the list of an account's variant, 'ACC_STATE_MOVE <account>').
+INSERT INTO web_doc_settings VALUES ('DICT_KOSGU', 'TITLE', 'КОСГУ');
+INSERT INTO web_doc_settings VALUES ('DICT_KOSGU', 'OPEN_CODE', 'name');
+INSERT INTO web_doc_settings VALUES ('DICT_KOSGU', 'CLOSE_CODE', 'link');
+INSERT INTO web_doc_fields VALUES ('DICT_KOSGU', 'TextBox', 'NAME', 'NAME', NULL, 'NAME', 'Код и наименование', 'textbox', '1');
+INSERT INTO list_documents VALUES ('DICT_KOSGU', 19001, '211 Заработная плата');
+INSERT INTO list_documents VALUES ('DICT_KOSGU', 19002, '213 Начисления на выплаты по оплате труда');
+INSERT INTO list_documents VALUES ('DICT_KOSGU', 19003, '226 Прочие работы, услуги');
+INSERT INTO web_doc_settings VALUES ('DICTIONARY_BK', 'SQL_EDIT', 'EDIT');
+INSERT INTO web_doc_fields SELECT 'ACC_STATE_MOVE ' || a.account, 'TextBox', f.code, f.code, NULL, f.code, f.title, 'textbox', '1'
+FROM (SELECT DISTINCT account FROM acc_state_move) a, (SELECT 1 AS ord, 'DATE' AS code, 'Дата' AS title UNION SELECT 2, 'NOTE', 'Примечание' UNION SELECT 3, 'SUMMA', 'Сумма') f ORDER BY a.account, f.ord;
+CREATE TABLE doc_7700281 (link int PRIMARY KEY, num_bo nvarchar(50) NOT NULL, date_bo datetime NOT NULL, summa money NOT NULL, corr3 int NULL, account3 int NULL);
+INSERT INTO doc_7700281 VALUES (19015, 'БО-15', '2026-03-01 00:00:00', 125000.75, 31, 11);
+INSERT INTO doc_7700281 VALUES (19016, 'БО-16', '2026-03-02 00:00:00', 4800, 32, 12);
+GO
+
+CREATE PROCEDURE web_get_users_list AS
+SELECT u.name AS NAME, f.fio AS FIO FROM sysusers u LEFT JOIN users_fio f ON f.login = u.name WHERE u.uid > 1 ORDER BY u.name
+GO
+
+CREATE PROCEDURE SELECT_DOC_7700281_CHANGES @nEditMode int, @nContractLink int, @cDate varchar(10), @cNum_BO nvarchar(50), @cFields nvarchar(4000) = '', @cFrom nvarchar(4000) = '', @cWhere nvarchar(4000) = '' AS
+SELECT link AS LINK, num_bo AS NUM_BO, date_bo AS DATE_BO, summa AS SUMMA, corr3 AS CORR3, account3 AS ACCOUNT3 FROM doc_7700281
+WHERE (@cWhere = 'r2.link=' || link OR @cWhere LIKE 'r2.link=' || link || ' %') AND (ifnull(@cNum_BO, '') = '' OR num_bo = @cNum_BO)
+GO
+
+-- dictionaries and exchange (issue 19): the lots of an XML file (FormImportXml: #prod_table, one
+-- column a tag of <prod>) added as rows to the chosen procurement plans (GZW_ADD_ROWS_IN_PLAN,
+-- @cLinks the plans) or imported as documents (GZW_IMPORT_DOC); @cRes 'ok' or the reason.
+CREATE TABLE gzw_plans (link int PRIMARY KEY, name nvarchar(255) NOT NULL);
+INSERT INTO gzw_plans VALUES (19012, 'План закупок школы № 3 на 2026 год');
+INSERT INTO gzw_plans VALUES (19013, 'План закупок школы № 5 на 2026 год');
+CREATE TABLE gzw_plan_rows (link INTEGER PRIMARY KEY, plan int NOT NULL, name nvarchar(255) NULL, summa money NULL);
+CREATE TABLE gzw_import_docs (link INTEGER PRIMARY KEY, name nvarchar(255) NULL, summa money NULL);
+GO
+
+CREATE PROCEDURE GZW_ADD_ROWS_IN_PLAN @cProdTable varchar(100), @cRes varchar(8000) OUTPUT, @cLinks varchar(8000) = NULL AS
+INSERT INTO gzw_plan_rows (plan, name, summa) SELECT p.link, t.name, t.summa FROM gzw_plans p, @cProdTable t WHERE ',' || @cLinks || ',' LIKE '%,' || p.link || ',%' ORDER BY p.link;
+SET @cRes = CASE WHEN @@ROWCOUNT = 0 THEN 'Не выбраны планы закупок для добавления строк.' ELSE 'ok' END
+GO
+
+CREATE PROCEDURE GZW_IMPORT_DOC @cProdTable varchar(100), @cRes varchar(8000) OUTPUT, @cLinks varchar(8000) = NULL AS
+INSERT INTO gzw_import_docs (name, summa) SELECT name, summa FROM @cProdTable;
+SET @cRes = CASE WHEN @@ROWCOUNT = 0 THEN 'В файле нет лотов.' ELSE 'ok' END
+GO
+
+-- dictionaries and exchange (issue 19): the "smart import" of a package's files (FormSmartImport
+-- through ImportService): web_eod_import takes one file (@bContent, text lines
+-- 'номер|сумма|получатель'), adds its documents to eod_import_docs under the object @cObjCode and
+-- answers the protocol (xmlheader, one row a document).
+CREATE TABLE eod_import_docs (link INTEGER PRIMARY KEY, obj_code varchar(100) NOT NULL, file_name nvarchar(255) NOT NULL, num nvarchar(50) NOT NULL, summa money NULL, name nvarchar(255) NULL);
+GO
+
+CREATE PROCEDURE web_eod_import @cObjCode varchar(100), @cProtocolCode varchar(100) = NULL, @cFileName nvarchar(255), @bContent varbinary(8000), @bArchive int = 0, @bDirect int = 1 AS
+DECLARE @nLast int = (SELECT ifnull(max(link), 0) FROM eod_import_docs);
+INSERT INTO eod_import_docs (obj_code, file_name, num, summa, name)
+SELECT @cObjCode, @cFileName, substr(line, 1, instr(line, '|') - 1), substr(r1, 1, instr(r1, '|') - 1), substr(r1, instr(r1, '|') + 1)
+FROM (SELECT line, substr(line, instr(line, '|') + 1) AS r1 FROM (WITH RECURSIVE l(line, rest) AS (SELECT '', replace(CAST(@bContent AS TEXT), char(13), '') || char(10)
+  UNION ALL SELECT substr(rest, 1, instr(rest, char(10)) - 1), substr(rest, instr(rest, char(10)) + 1) FROM l WHERE rest <> '') SELECT line FROM l WHERE line LIKE '%|%|%'));
+SELECT 'Протокол импорта документов' AS xmlheader, num AS [Номер], printf('%.2f', summa) AS [Сумма], name AS [Получатель], 'Принят' AS [Результат] FROM eod_import_docs WHERE link > @nLast ORDER BY link
+GO
+
+-- dictionaries and exchange (issue 19): the signing routes of doc_eod_save.aspx: the signing
+-- algorithm (NASTR_ALGO_CRYPT: the chosen number before '#'), the texts to sign of the links under
+-- @RID (SIGNGETTEXT over eds_text; DOCUMENTS_IMG keeps its files on the upload service), the
+-- signatures posted back (web_sign_DocsSign: @xmlLinks <Links><Link Link=".." Signature=".."/>..),
+-- their removal (DOC_SIGN_DELETE) and the data of a DBF package (web_eod_save: the list of the
+-- package's tables, then the rows of each, for the links of @xmlconfig <Links><Link Link=".."/>..).
+INSERT INTO obj_prop_values VALUES ('NASTR_ALGO_CRYPT', 'CASE_VALUE', -1, '1#ГОСТ Р 34.10-2012#RSA');
+INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 19031, 'budget/scan.txt', 1, NULL);
+INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 19032, 'budget/scan19.txt', 1, NULL);
+CREATE TABLE eod_save_bo (link int PRIMARY KEY, num nvarchar(20) NOT NULL, ddate varchar(10) NOT NULL, name nvarchar(100) NOT NULL, summa money NOT NULL);
+INSERT INTO eod_save_bo VALUES (701, '17', '10.03.2026', 'Школа № 5', 90000.00);
+INSERT INTO eod_save_bo VALUES (702, '18', '11.03.2026', 'Школа № 7', 50000.00);
+GO
+
+CREATE PROCEDURE SIGNGETTEXT @ObjCode varchar(100), @RID varchar(36), @Mode varchar(20) = 'SIGN', @isSlimClient int = 0 AS
+SELECT t.link AS link, t.text AS text FROM eds_text t JOIN SYS_LINK l ON l.link = t.link AND l.rid = @RID WHERE t.doc_code = @ObjCode ORDER BY t.link
+GO
+
+CREATE PROCEDURE web_sign_DocsSign @cDocCode varchar(100), @xmlLinks ntext, @out varchar(100) OUTPUT AS
+SELECT CAST(substr(item, 7, instr(substr(item, 7), '"') - 1) AS int) AS link, substr(sig, 1, instr(sig, '"') - 1) AS sign INTO #sign_links
+FROM (SELECT item, substr(item, instr(item, 'Signature="') + 11) AS sig FROM (WITH RECURSIVE x(item, rest) AS (SELECT NULL, @xmlLinks
+  UNION ALL SELECT substr(rest, instr(rest, '<Link ') + 6, instr(substr(rest, instr(rest, '<Link ') + 6), '>') - 1), substr(rest, instr(rest, '<Link ') + 6) FROM x WHERE instr(rest, '<Link ') > 0)
+  SELECT item FROM x WHERE item IS NOT NULL));
+INSERT INTO eds_signatures (doc_code, link, sign) SELECT @cDocCode, link, sign FROM #sign_links WHERE sign <> '';
+SET @out = (SELECT count(*) FROM #sign_links WHERE sign <> '');
+SELECT 'Подписание документов' AS xmlheader, link AS [Документ], CASE WHEN sign <> '' THEN 'Подписан' ELSE 'Нет подписи' END AS [Результат] FROM #sign_links ORDER BY link
+GO
+
+CREATE PROCEDURE DOC_SIGN_DELETE @ObjCode varchar(100), @RID varchar(36) AS
+SELECT 'Удаление подписей' AS xmlheader, l.link AS [Документ], (SELECT count(*) FROM eds_signatures s WHERE s.doc_code = @ObjCode AND s.link = l.link) AS [Удалено подписей]
+FROM SYS_LINK l WHERE l.rid = @RID ORDER BY l.link;
+DELETE FROM eds_signatures WHERE doc_code = @ObjCode AND link IN (SELECT link FROM SYS_LINK WHERE rid = @RID)
+GO
+
+CREATE PROCEDURE web_eod_save @cTable varchar(100), @cDocCode varchar(100), @xmlconfig ntext, @filenameload varchar(100) OUTPUT, @filenameserver varchar(100) OUTPUT, @pathtosave varchar(500) OUTPUT, @emailserver varchar(100) OUTPUT AS
+SET @filenameload = 'BO' || strftime('%d%m', 'now');
+SET @filenameserver = (SELECT value FROM obj_prop_values WHERE obj = 'NASTR_EOD_FILENAME' AND prop = 'CHAR_VALUE');
+SET @pathtosave = (SELECT value FROM obj_prop_values WHERE obj = 'NASTR_EOD_PATH' AND prop = 'CHAR_VALUE');
+SET @emailserver = (SELECT value FROM obj_prop_values WHERE obj = 'NASTR_EOD_EMAIL' AND prop = 'CHAR_VALUE');
+SELECT '[BO]' AS name WHERE @cDocCode = 'DOCUMENTS_BO';
+SELECT b.num AS NUM, b.ddate AS DDATE, b.name AS NAME, b.summa AS SUMMA FROM eod_save_bo b
+WHERE @cDocCode = 'DOCUMENTS_BO' AND @xmlconfig LIKE '%<Link Link="' || b.link || '"%' ORDER BY b.link
 GO
