@@ -106,7 +106,7 @@ namespace WebBudget.Tests
             Assert.Contains("var rvar =  new Array([{\"m_link\":\"" + variant + "\",\"m_name\":\"Мой вариант\",\"m_user\":\"\"}]);",
                 site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030"));
             site.Ajax("WebBudget.A_FormReport", "deleteVariant", "{\"link\":\"" + variant + "\",\"corrMap\":\"\"}");
-            site.SignIn();
+            // The same session lists it no more.
             Assert.Contains("var rvar =  new Array([]);", site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030"));
         }
 

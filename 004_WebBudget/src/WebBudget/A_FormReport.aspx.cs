@@ -1798,6 +1798,9 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
             if (!IsSqlNumber(link)) { return; }
             using (SqlConnection connection = SqlCommon.NewSqlConnection())
             {
+                SqlCommand reportLink = new SqlCommand("select link_self from object_var where link = @link", connection);
+                reportLink.Parameters.AddWithValue("@link", link);
+                WBCache.Set(null, "reportControl" + reportLink.ExecuteScalar());
                 SqlCommon.ExecuteNonQuery(connection, string.Format("SELECT {0} AS LINK INTO #AAA EXECUTE DEL_STEP 'OBJECT_VAR','LINK','#AAA' DROP TABLE #AAA", link));
             }
         }
