@@ -167,6 +167,7 @@ static class SqlText
                 }
             }
             else if (u == "TOP" && Prev(t, i) is string pv && (pv == "SELECT" || pv == "DISTINCT" || pv == "ALL")) Top(t, i);
+            else if (x.Kind == K.Name && At(t, p, "=") && InSelectList(t, i)) { Alias(t, i, p); i--; }
             else if ((x.Kind == K.Word || (x.Kind == K.Name && Program.Funcs.ContainsKey(x.Bare.ToLowerInvariant()))) && At(t, p, "("))
             {
                 int q = Next(t, p); bool empty = At(t, q, ")");
@@ -234,6 +235,33 @@ static class SqlText
         int d = 0, j = open;
         for (; j < t.Count; j++) { if (t[j].Is("(")) d++; if (t[j].Is(")") && --d == 0) break; }
         t.RemoveRange(open, Math.Min(j, t.Count - 1) + 1 - open);
+    }
+
+    // Whether the item at i starts an item of a SELECT list (after SELECT or a comma of it).
+    static bool InSelectList(List<Tok> t, int i)
+    {
+        if (Prev(t, i) != "SELECT" && Prev(t, i) != ",") return false;
+        for (int d = 0, b = i - 1; b >= 0; b--)
+        {
+            if (t[b].Is(")")) d++;
+            else if (t[b].Is("(") && --d < 0) return false;
+            else if (d == 0 && t[b].Kind == K.Word && new[] { "SELECT", "SET", "WHERE", "FROM", "ON", "BY", "VALUES" }.Contains(t[b].Up)) return t[b].Is("SELECT");
+        }
+        return false;
+    }
+
+    // SELECT [alias]=expr -> SELECT expr AS [alias] (the expression ends at the item's comma, FROM or INTO).
+    static void Alias(List<Tok> t, int i, int eq)
+    {
+        int d = 0, e = eq + 1;
+        for (; e < t.Count; e++)
+        {
+            if (t[e].Is("(")) d++;
+            else if (t[e].Is(")") && --d < 0) break;
+            else if (d == 0 && (t[e].Is(",") || t[e].Is("FROM") || t[e].Is("INTO"))) break;
+        }
+        t.Insert(e, new Tok(K.Space, " ")); t.Insert(e + 1, new Tok(K.Word, "AS")); t.Insert(e + 2, new Tok(K.Space, " ")); t.Insert(e + 3, t[i]); t.Insert(e + 4, new Tok(K.Space, " "));
+        t.RemoveRange(i, eq + 1 - i);
     }
 
     // TOP n / TOP (n) [PERCENT] [WITH TIES] -> LIMIT n at the end of the same query level.

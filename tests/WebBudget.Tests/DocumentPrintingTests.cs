@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -18,13 +19,12 @@ namespace WebBudget.Tests
 
         private string Site(params string[] parts) => Path.Combine(new[] { site.RunDir, "site" }.Concat(parts).ToArray());
 
-        // A user template in the site's templates folder, chosen by ?templ=.
-        private void UserTemplate()
+        // A print of the site's templates: the file the page wrote and sent, with the blanks between tags dropped.
+        private string Print(string path, out string file)
         {
-            Directory.CreateDirectory(Site("templates"));
-            File.WriteAllText(Site("templates", "test.xslt"), "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">"
-                + "<xsl:template match=\"/\"><html><body><xsl:for-each select=\"ds/data\"><p><xsl:value-of select=\"corr3_name\"/>; <xsl:value-of select=\"Summa\"/>; "
-                + "<xsl:value-of select=\"Period\"/>; <xsl:value-of select=\"Footer\"/></p></xsl:for-each></body></html></xsl:template></xsl:stylesheet>");
+            var answer = site.Get(path);
+            file = answer.RequestMessage.RequestUri.AbsolutePath;
+            return Regex.Replace(Encoding.Unicode.GetString(answer.Content.ReadAsByteArrayAsync().Result), ">\\s+<", "><");
         }
 
         [Fact]
@@ -49,39 +49,83 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void LimitsPrintWritesTheDocumentAndSendsIt()
+        public void LimitsPrintWritesTheDocumentsOnTheSitesTemplateAndSendsIt()
         {
             site.SignIn();
-            UserTemplate();
-            var answer = site.Get("lim_bo.aspx?stDoc=DOCUMENTS_LIM_BO&print=601,602&templ=test.xslt");
-            var path = answer.RequestMessage.RequestUri.AbsolutePath;
+            var html = Print("lim_bo.aspx?stDoc=DOCUMENTS_LIM_BO&print=601,602&templ=", out var path);
             Assert.Contains("/TEMP/Budget-KS/USERS/budget/PRINT/HTMLREPS/lim_bo/", path);
-            var text = Encoding.Unicode.GetString(answer.Content.ReadAsByteArrayAsync().Result);
-            // The empty sum of 602 counts as 0 in the total.
-            Assert.Contains("Школа № 5; 250000,0000; ; Руководитель Кузнецов И.И.", text);
             Assert.True(File.Exists(Site(WebUtility.UrlDecode(path).TrimStart('/').Split('/'))));
+            Assert.Contains("<p>Организация: Школа № 5(03101)</p>", html);
+            // The empty sum of 602 counts as 0 in the total.
+            Assert.Contains("<tr><td>3</td><td>2026-02-01</td><td>Школа № 5</td><td>07507024219900001</td><td>250000.0000</td></tr>"
+                + "<tr><td>4</td><td>2026-02-01</td><td>Школа № 5</td><td>07507024219900001</td><td>0</td></tr><tr><td colspan=\"4\">Итого</td><td>250000,0000</td></tr>", html);
+            Assert.Contains("<p>Руководитель Кузнецов И.И.</p>", html);
         }
 
         [Fact]
-        public void LimitsChangePrintNamesTheMonthOfTheChange()
+        public void LimitsChangePrintWithAUserTemplateThatIsNotThereTakesTheSitesTemplate()
         {
             site.SignIn();
-            UserTemplate();
-            var answer = site.Get("izm_lim_bo.aspx?stDoc=DOCUMENTS_IZM_LIM_BO&print=601&templ=test.xslt");
-            Assert.Contains("; на март 2026 г.;", Encoding.Unicode.GetString(answer.Content.ReadAsByteArrayAsync().Result));
+            var html = Print("izm_lim_bo.aspx?stDoc=DOCUMENTS_IZM_LIM_BO&print=601&templ=nothere.xslt", out _);
+            Assert.Contains("<title>Изменение лимитов бюджетных обязательств</title>", html);
+            Assert.Contains("<p>на март 2026 г.</p>", html);
         }
 
         [Fact]
-        public void PaymentOrderPrintsTheSumInWordsAndSplitsTheNoteAtVat()
+        public void PaymentOrderPrintsTheSumOfTheChosenOrdersInWordsAndSplitsTheNoteAtVat()
         {
             site.SignIn();
-            Directory.CreateDirectory(Site("templates"));
-            File.WriteAllText(Site("templates", "pp.xslt"), "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template match=\"/\">"
-                + "<xsl:for-each select=\"NewDataSet/data\"><p><xsl:value-of select=\"NUMBER\"/>; <xsl:value-of select=\"SUMMA1\"/>; <xsl:value-of select=\"primech\"/>|<xsl:value-of select=\"primech1\"/></p></xsl:for-each></xsl:template></xsl:stylesheet>");
-            var answer = site.Get("Platezhka.aspx?stDoc=DOCUMENTS_0401002&print=801&templ=pp.xslt");
-            Assert.Contains("/PRINT/HTMLREPS/plat/", answer.RequestMessage.RequestUri.AbsolutePath);
-            Assert.Contains("245; Одна тысяча пятьсот рублей пятьдесят копеек; Оплата учебников по договору Д-45 |НДС не облагается",
-                Encoding.Unicode.GetString(answer.Content.ReadAsByteArrayAsync().Result));
+            var html = Print("Platezhka.aspx?stDoc=DOCUMENTS_0401002&print=801,20041", out var path);
+            Assert.Contains("/PRINT/HTMLREPS/plat/", path);
+            Assert.Contains("<tr><td>NUMBER</td><td>245</td></tr>", html);
+            Assert.Contains("<tr><td>SUMMA1</td><td>Две тысячи триста двадцать рублей пятьдесят копеек</td></tr>", html);
+            Assert.Contains("<tr><td>primech</td><td>Оплата учебников по договору Д-45 </td></tr><tr><td>primech1</td><td>НДС не облагается</td></tr>", html);
+        }
+
+        [Fact]
+        public void BudgetListChangePrintsBothDocumentsWithTheQuarterTotals()
+        {
+            site.SignIn();
+            var html = Print("izm_br.aspx?stDoc=DOCUMENTS_IZM_BR&print=20001,20002", out _);
+            Assert.Contains("<p>СПРАВКА - УВЕДОМЛЕНИЕ № 21</p><p>16.03.2026             </p><p>Школа № 5 : 03101</p><p>01 Местный бюджет</p>", html);
+            Assert.Contains("<tr><td>07507024219900002</td><td>12000.0000</td><td>3000.0000</td>", html);
+            Assert.Contains("<tr><td>Итого</td><td>52000,0000</td><td>3000,0000</td><td>43000,0000</td><td>3000,0000</td><td>3000,0000</td></tr>", html);
+            Assert.Contains("<p>Главный бухгалтер Сидорова Е.В.</p>", html);
+        }
+
+        [Fact]
+        public void NoticePrintNamesThePaymentOfTheFirstDocumentAndListsBoth()
+        {
+            site.SignIn();
+            var html = Print("Rep1np18.aspx?stDoc=DOCUMENTS_1NP18&print=20011,20012&templ=", out _);
+            Assert.Contains("<p>ООО Книга, ИНН 7709876543</p><p>Подлежат уточнению реквизиты платежного документа № 245 от 15 апреля 2026 г. г.</p>", html);
+            Assert.Contains("<tr><td>250</td><td>2026-04-16</td><td>Смирнов П.А.</td><td>770112345678</td><td>320.0000</td></tr>", html);
+        }
+
+        [Fact]
+        public void ReportPrintWritesTheReportItsPartsAndTheirTabs()
+        {
+            site.SignIn();
+            var html = Print("SVod28n.aspx?stDoc=DOCUMENTS_FNREP&print=20031", out var path);
+            Assert.EndsWith("/DOCUMENTS_FNREP.htm", path);
+            Assert.Contains("<p>Администрация района</p><p>на 2026-04-01</p>", html);
+            Assert.Contains("<td>Расходы</td><td>480000.0000</td></tr><tr><td>3</td><td>450</td>", html);
+            Assert.Contains("<p>Руководитель Кузнецов И.И.</p><p>Главный бухгалтер Сидорова Е.В.</p>", html);
+            var part = Encoding.Unicode.GetString(site.Get(path.Replace("DOCUMENTS_FNREP.htm", "DOCUMENTS_FNREP_2.htm").TrimStart('/')).Content.ReadAsByteArrayAsync().Result);
+            Assert.Contains("Расходы", part);
+            Assert.DoesNotContain("Доходы", part);
+            Assert.Contains("Администрация поселения", Print("SVod28n.aspx?stDoc=DOCUMENTS_FNREP&print=20032", out _));
+        }
+
+        [Fact]
+        public void RegistryListsThePaymentOrdersWithTheirTotal()
+        {
+            site.SignIn();
+            var answer = site.Get("PrintReestr.aspx?stLink=801,20041");
+            var html = Regex.Replace(Encoding.GetEncoding(1251).GetString(answer.Content.ReadAsByteArrayAsync().Result), ">\\s+<", "><");
+            Assert.Contains("<tr><td>246</td><td>16.04.2026</td><td>Отдел образования</td><td>ООО Кровля</td><td>Оплата ремонта кровли по смете</td><td>820.00</td></tr>", html);
+            Assert.Contains("Итого документов: 2</td><td>2320.50</td>", html);
+            Assert.Contains("exec [dbo].[web_eod_save_sample_2_repxml] @cTableLink='#tmpLinks'", site.Log("database.log"));
         }
 
         [Fact]

@@ -166,7 +166,7 @@ namespace WebBudget
 			const string templateName = "rep1np18";
 			DataSet ds = new DataSet("ds");
 
-			ds.Tables.Add(dt);
+			ds.Tables.Add(dt.Copy());
 			XmlDocument xDoc = new XmlDocument();
 			xDoc.LoadXml(ds.GetXml());
 			XslCompiledTransform tran = new XslCompiledTransform();
