@@ -1898,3 +1898,113 @@ GO
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
 GO
+
+-- prints and reports (issue 20, items 1-7, 10): the prints izm_br, Rep1np18, SVod28n and
+-- PrintReestr, a document class with two print variants of the user (ChoicePrintVariant), the sums
+-- of a summary report of a document class (FormSelectedReports) and the rows of form 3003 (report1).
+-- izm_br.aspx: changes of the budget list (DOCUMENTS_IZM_BR) by quarters, one row a document.
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_BR', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_izm_br ''[m.TempTable]''');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_BR', 'NASTR_XL_FOOTER', -1, 'Главный бухгалтер BUH_FIO');
+CREATE TABLE print_izm_br (link int PRIMARY KEY, number varchar(20), date datetime, corr3_name nvarchar(200), caccount3 varchar(20),
+  csrcf varchar(10), srcf_n nvarchar(100), basis nvarchar(200), note nvarchar(200), kbk varchar(20),
+  summa3 money, kv_1 money, kv_2 money, kv_3 money, kv_4 money);
+INSERT INTO print_izm_br VALUES (20001, '21', '2026-03-16 00:00:00', 'Школа № 5', '03101', '01', 'Местный бюджет', 'Решение № 12',
+  'Ремонт спортзала', '07507024219900001', 40000, 0, 40000, 0, 0);
+INSERT INTO print_izm_br VALUES (20002, '22', '2026-03-17 00:00:00', 'Школа № 5', '03101', '01', 'Местный бюджет', 'Решение № 12',
+  'Учебники', '07507024219900002', 12000, 3000, 3000, 3000, 3000);
+GO
+
+CREATE PROCEDURE print_izm_br @cTable varchar(100) AS
+SELECT d.* FROM print_izm_br d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- Rep1np18.aspx: notices on payments to be made more precise (DOCUMENTS_1NP18), one row a document.
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_1NP18', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_1np18 ''[m.TempTable]''');
+CREATE TABLE print_1np18 (link int PRIMARY KEY, date datetime, plat_passp nvarchar(100), plat_name nvarchar(200), plat_inn varchar(12),
+  date_pd datetime, number_pd varchar(20), summa_pd money);
+INSERT INTO print_1np18 VALUES (20011, '2026-04-20 00:00:00', NULL, 'ООО Книга', '7709876543', '2026-04-15 00:00:00', '245', 1500.5);
+INSERT INTO print_1np18 VALUES (20012, '2026-04-21 00:00:00', '4510 123456', 'Смирнов П.А.', '770112345678', '2026-04-16 00:00:00', '250', 320);
+GO
+
+CREATE PROCEDURE print_1np18 @cTable varchar(100) AS
+SELECT d.* FROM print_1np18 d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
+GO
+
+-- SVod28n.aspx: received reports (REPORTs: date, correspondent s_corr) and their rows by parts
+-- (DOCUMENTS_FNREP, [nLink] = the report); the footer's variables (dbo.ReplaceRepVars).
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_FNREP', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_fnrep [nLink]');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_FNREP', 'NASTR_XL_FOOTER', -1, 'Руководитель BOSS_FIO' || char(13) || char(10) || 'Главный бухгалтер BUH_FIO');
+CREATE TABLE IF NOT EXISTS s_corr (link int PRIMARY KEY, name nvarchar(255));
+INSERT INTO s_corr VALUES (20021, 'Администрация района');
+INSERT INTO s_corr VALUES (20022, 'Администрация поселения');
+CREATE TABLE REPORTs (link int PRIMARY KEY, date_in datetime, corr_in int);
+INSERT INTO REPORTs VALUES (20031, '2026-04-01 00:00:00', 20021);
+INSERT INTO REPORTs VALUES (20032, '2026-05-01 00:00:00', 20022);
+CREATE TABLE fnrep_rows (link_up int NOT NULL, part int NOT NULL, code varchar(10) NOT NULL, name nvarchar(255), summa money);
+INSERT INTO fnrep_rows VALUES (20031, 1, '010', 'Доходы', 520000);
+INSERT INTO fnrep_rows VALUES (20031, 2, '200', 'Расходы', 480000);
+INSERT INTO fnrep_rows VALUES (20031, 3, '450', 'Результат исполнения', 40000);
+INSERT INTO fnrep_rows VALUES (20032, 1, '010', 'Доходы', 61000);
+GO
+
+CREATE PROCEDURE print_fnrep @nLink int AS
+SELECT part, code, name, summa FROM fnrep_rows WHERE link_up = @nLink ORDER BY part, code
+GO
+
+CREATE FUNCTION ReplaceRepVars @cText nvarchar(4000) AS
+SELECT replace(replace(@cText, 'BOSS_FIO', ifnull((SELECT value FROM obj_prop_values WHERE obj = 'NASTR_REPORT_BOSS_NAME' AND prop = 'CHAR_VALUE' AND user_id = -1), '')),
+  'BUH_FIO', ifnull((SELECT value FROM obj_prop_values WHERE obj = 'NASTR_REPORT_BUH_NAME' AND prop = 'CHAR_VALUE' AND user_id = -1), ''))
+GO
+
+-- PrintReestr.aspx: the registry of the payment orders (print_payment_orders above) put into the
+-- #table @cTableLink, as one XML answer (ROOT/PP).
+INSERT INTO print_payment_orders (link, number, date, summa, corr_n1, corr_n2, note1) VALUES (20041, '246', '2026-04-16 00:00:00', 820,
+  'Отдел образования', 'ООО Кровля', 'Оплата ремонта кровли по смете');
+GO
+
+CREATE PROCEDURE web_eod_save_sample_2_repxml @cTableLink varchar(100) AS
+SELECT '<ROOT>' || ifnull(group_concat(pp, ''), '') || '</ROOT>' AS XML FROM (SELECT '<PP NUMBER="' || d.number || '" DATE="' || strftime('%d.%m.%Y', d.date)
+  || '" SUMMA="' || printf('%.2f', d.summa) || '" PLAT="' || d.corr_n1 || '" POL="' || d.corr_n2 || '" NOTE="' || d.note1 || '"/>' AS pp
+  FROM print_payment_orders d JOIN @cTableLink t ON t.link = d.link ORDER BY d.number)
+GO
+
+-- ChoicePrintVariant.aspx: the budget user's print variants of the changes of limits
+-- (NASTR_XL_USER_SHABLON, lines "name:template" of the site's REPORTS), printed by ReportCreate.
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_LIM_BO', 'TITLE', -1, 'Изменение лимитов бюджетных обязательств');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_LIM_BO', 'NASTR_XL_USER_SHABLON', 5,
+  'По получателям:lim_bo_rep' || char(13) || char(10) || 'По кодам классификации:lim_bo_kbk');
+INSERT INTO print_nastr VALUES (NULL, 'DOCUMENTS_IZM_LIM_BO', 'REPORT_HEAD', 'Изменение лимитов бюджетных обязательств на 2026 год');
+GO
+
+-- FormSelectedReports.aspx (fSvodReports): the summary report of incomes (object 20050) by parts
+-- (razdel) and rows (orders) for a correspondent and a period (yyyymmdd), or of all the
+-- correspondents for the consolidated budget (codeDoc DOCUMENTS_SVOD_...); its grid settings
+-- (get_val_grid_settings: none here, so the tabs are named by their parts).
+INSERT INTO s_objects (link, code, name) VALUES (20050, 'DOCUMENTS_INCOMES', 'Сводный отчёт о доходах');
+INSERT INTO svod_sumnumstr VALUES (20050, 'SUMMA');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_INCOMES', 'DOCUMENT_TYPE', -1, '6');
+CREATE TABLE svod_values (code varchar(100) NOT NULL, corr int NOT NULL, ddate varchar(8) NOT NULL, razdel int NOT NULL, orders int NOT NULL,
+  link int NOT NULL, name nvarchar(255) NOT NULL, summa money NOT NULL);
+INSERT INTO svod_values VALUES ('DOCUMENTS_INCOMES', 31, '20261105', 0, 1, 20051, 'Налог на доходы физических лиц', 1200.5);
+INSERT INTO svod_values VALUES ('DOCUMENTS_INCOMES', 31, '20261120', 0, 1, 20051, 'Налог на доходы физических лиц', 800);
+INSERT INTO svod_values VALUES ('DOCUMENTS_INCOMES', 31, '20261110', 1, 2, 20052, 'Арендная плата', 350);
+INSERT INTO svod_values VALUES ('DOCUMENTS_INCOMES', 32, '20261110', 0, 1, 20051, 'Налог на доходы физических лиц', 5000);
+INSERT INTO svod_values VALUES ('DOCUMENTS_INCOMES', 31, '20261201', 0, 1, 20051, 'Налог на доходы физических лиц', 700);
+GO
+
+CREATE PROCEDURE VJ_REPORT_SVOD_VALUE @corr_In varchar(20), @dDateBegin varchar(8), @dDateEnd varchar(8), @codeDoc varchar(100),
+  @codeDocStr varchar(100), @sumNumStr varchar(255), @mode int = 0 AS
+SELECT razdel, orders, link, name AS NAME, sum(summa) AS SUMMA FROM svod_values
+WHERE @codeDoc IN (code, replace(code, 'DOCUMENTS_', 'DOCUMENTS_SVOD_')) AND (@codeDoc LIKE 'DOCUMENTS_SVOD_%' OR corr = @corr_In)
+  AND ddate BETWEEN @dDateBegin AND @dDateEnd AND @sumNumStr = 'SUMMA'
+GROUP BY razdel, orders, link, name ORDER BY razdel, orders
+GO
+
+CREATE PROCEDURE get_val_grid_settings @cObjCode varchar(100) AS
+SELECT value FROM obj_prop_values WHERE obj = @cObjCode AND prop = 'GRID_SETTINGS' AND user_id IN (0, -1) ORDER BY user_id DESC LIMIT 1
+GO
+
+-- report1.aspx: the rows of form 3003 (the .fods of generator 2).
+INSERT INTO svod_rows VALUES (3003, '010', 'Доходы', 98000);
+INSERT INTO svod_rows VALUES (3003, '020', 'Расходы', 76500.25);
+GO

@@ -67,6 +67,20 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void Report1WritesTheRowsOfAFlatOpenDocumentForm()
+        {
+            site.SignIn();
+            foreach (var v in new[] { "link\",\"varVal\":\"3003", "code\",\"varVal\":\"SVOD_FORM1", "delEmptyRow\",\"varVal\":\"0" })
+                site.Ajax("PelvaVo.Maps", "SaveToSession", "{\"varName\":\"" + v + "\"}");
+            var answer = site.Get("report1.aspx");
+            Assert.EndsWith(".fods", answer.RequestMessage.RequestUri.AbsolutePath);
+            var book = answer.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<text:p>Период: март 2026</text:p>", book);
+            Assert.Contains("<text:p>Расходы</text:p>", book);
+            Assert.Contains("<text:p>76500.2500</text:p>", book);
+        }
+
+        [Fact]
         public void GetReportControlsAnswersTheControlsOfTheReport()
         {
             site.SignIn();

@@ -55,6 +55,29 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void PrintVariantChosenInTheDialogGoesThroughRedirectToTheReportOnItsTemplate()
+        {
+            site.SignIn();
+            var choice = site.Get("report.aspx?stDoc=DOCUMENTS_IZM_LIM_BO&print=601,602");
+            var page = choice.RequestMessage.RequestUri.PathAndQuery.TrimStart('/');
+            Assert.StartsWith("ChoicePrintVariant.aspx?RepNum=DOCUMENTS_IZM_LIM_BO&print=601,602&repGen=0", page);
+            var html = choice.Content.ReadAsStringAsync().Result;
+            Assert.Contains("name=\"btn|lim_bo_rep|0\" value=\"По получателям\"", html);
+            Assert.Contains("name=\"btn|lim_bo_kbk|1\" value=\"По кодам классификации\"", html);
+            var forward = site.PostBack(page, new System.Collections.Generic.Dictionary<string, string> { { "btn|lim_bo_kbk|1", "По кодам классификации" } });
+            var query = forward.RequestMessage.RequestUri.Query;
+            Assert.Equal("/redirect.html", forward.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("location.replace(addr + '?' + rest.join('&'))", forward.Content.ReadAsStringAsync().Result);
+            // What redirect.html's script opens: addr with the other parameters.
+            Assert.StartsWith("?addr=reportCreate.aspx&", query);
+            var report = site.GetText("reportCreate.aspx?" + query.Substring("?addr=reportCreate.aspx&".Length));
+            var file = System.Text.RegularExpressions.Regex.Match(report, "<a href=(TEMP/[^ ]+/lim_bo_kbk_\\d+\\.xls) ").Groups[1].Value;
+            var book = site.GetText(file);
+            Assert.Contains("<Data ss:Type=\"String\">Изменение лимитов бюджетных обязательств на 2026 год</Data>", book);
+            Assert.Contains("<Data ss:Type=\"String\">07507024219900001</Data>", book);
+        }
+
+        [Fact]
         public void ReportCreateInPdfTellsTheGeneratorsError()
         {
             site.SignIn();

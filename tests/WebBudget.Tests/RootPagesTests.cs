@@ -131,6 +131,24 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void SummaryReportShowsTheSumsOfTheCorrespondentAndItsExcelBookIsDownloaded()
+        {
+            var page = "FormSelectedReports.aspx?corr=31&mode=0&beginP=20261101&endP=20261130&name=x&object=20050";
+            var html = site.GetText(page);
+            Assert.Contains("x. Сводный отчёт о доходах  (01.11.2026-30.11.2026)", html);
+            Assert.Contains("Налог на доходы физических лиц", html);
+            Assert.Contains("2000,5", html);
+            Assert.Contains("@corr_In = '31',@dDateBegin='20261101',@dDateEnd='20261130',@codeDoc='DOCUMENTS_INCOMES'", site.Log("database.log"));
+            var book = site.PostBack(page, new Dictionary<string, string> { { "downloadURL", "" } });
+            Assert.Contains("/REPORT/SvodReport_budget_", book.RequestMessage.RequestUri.AbsolutePath);
+            var text = book.Content.ReadAsStringAsync().Result;
+            Assert.Contains("<Worksheet ss:Name=\"Страница1\">", text);
+            Assert.Contains("<Data ss:Type=\"String\">Арендная плата</Data>", text);
+            // The consolidated budget adds up every correspondent.
+            Assert.Contains("7000,5", site.GetText(page.Replace("mode=0", "mode=1")));
+        }
+
+        [Fact]
         public void SettingsExportWithoutAnExportedFileAnswers500()
         {
             Assert.Equal(500, (int)site.Get("UserSettingsExport.aspx").StatusCode);

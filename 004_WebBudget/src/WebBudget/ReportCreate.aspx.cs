@@ -832,7 +832,7 @@ namespace WebBudget
 	        foreach (string fileName in createdFiles)
 	        {
 		        numberItem++;
-                string virtPath = UtilsReport.GetVirtPathReport(fileName, repType);
+                string virtPath = UtilsReport.GetVirtPathReport(fileName, formatEnum);
                 string st = String.Format("<a href={0} id='repVP' target='_blank'>Книга{1}(Нажмите, чтобы открыть)</a>", virtPath, numberItem);
                 LbResult1.Text += st + "<br/>";
                 LbResult0.Visible = LbResult1.Visible = true;
