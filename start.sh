@@ -1,13 +1,14 @@
 #!/usr/bin/env bash
 # Starts WebBudget on this machine: the database stand-in, fastcgi-mono-server4 and nginx.
 # Ctrl-C stops them all. Ports and the run folder may be set: HTTP_PORT (8080), FCGI_PORT (9000),
-# DB_PORT (14330), UPLOAD_PORT (14340), RUN_DIR (./run); NO_BUILD=1 skips the build.
+# DB_PORT (14330), UPLOAD_PORT (14340), REPORT_PORT (14350), RUN_DIR (./run); NO_BUILD=1 skips the build.
 set -euo pipefail
 cd "$(dirname "$0")"
 HTTP_PORT=${HTTP_PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
 DB_PORT=${DB_PORT:-14330}
 UPLOAD_PORT=${UPLOAD_PORT:-14340}
+REPORT_PORT=${REPORT_PORT:-14350}
 RUN_DIR=$(mkdir -p "${RUN_DIR:-run}" && cd "${RUN_DIR:-run}" && pwd)
 export MONO_IOMAP=all
 
@@ -16,7 +17,8 @@ export MONO_IOMAP=all
 rm -rf "$RUN_DIR/site" "$RUN_DIR/nginx"
 mkdir -p "$RUN_DIR/nginx"
 cp -r site "$RUN_DIR/site"
-sed -i -e "s/127\.0\.0\.1,14330/127.0.0.1,$DB_PORT/" -e "s|127\.0\.0\.1:14340|127.0.0.1:$UPLOAD_PORT|" "$RUN_DIR/site/web.config"
+sed -i -e "s/127\.0\.0\.1,14330/127.0.0.1,$DB_PORT/" -e "s|127\.0\.0\.1:14340|127.0.0.1:$UPLOAD_PORT|" \
+    -e "s|127\.0\.0\.1:14350|127.0.0.1:$REPORT_PORT|" "$RUN_DIR/site/web.config"
 rm -rf "$RUN_DIR/uploads"
 cp -r stubs/UploadService/files "$RUN_DIR/uploads"
 sed -e "s|@RUN_DIR@|$RUN_DIR|g" -e "s|@HTTP_PORT@|$HTTP_PORT|g" -e "s|@FCGI_PORT@|$FCGI_PORT|g" \
@@ -32,6 +34,9 @@ mono stubs/BudgetKsServer/bin/Debug/net48/BudgetKsServer.exe --port "$DB_PORT" \
 pids+=($!)
 mono stubs/UploadService/bin/Debug/net48/UploadService.exe --port "$UPLOAD_PORT" \
     --root "$RUN_DIR/uploads" --log "$RUN_DIR/upload.log" > "$RUN_DIR/upload.out" 2>&1 &
+pids+=($!)
+mono stubs/ReportService/bin/Debug/net48/ReportService.exe --port "$REPORT_PORT" \
+    --bin "$RUN_DIR/site/bin" --log "$RUN_DIR/report.log" > "$RUN_DIR/report.out" 2>&1 &
 pids+=($!)
 mono /usr/lib/mono/4.5/fastcgi-mono-server4.exe /applications=/:"$RUN_DIR/site" \
     /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN_DIR/fastcgi.log" 2>&1 &

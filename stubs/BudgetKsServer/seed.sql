@@ -1898,3 +1898,22 @@ GO
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
 GO
+
+-- report service and report modes (issue 20, items 8-9): the print forms of a report
+-- (Allabex PrintAdapter: web_print_templates answers the templates of an object, LINK, obj_name,
+-- shablon, CHECKED; web_print_data the rows that a report prints). Report 1040 (the day's incomes)
+-- has two print forms; its rows are those of the day of its date setting (SQUERY_NASTR_VALUE 9704,
+-- the user's own value before the default one).
+CREATE TABLE print_templates (link int PRIMARY KEY, obj_code nvarchar(100) NOT NULL, obj_name nvarchar(255), shablon nvarchar(100));
+INSERT INTO print_templates VALUES (20501, 'SQUERY_PAY_REGISTER', 'Реестр поступлений', 'pay_register');
+INSERT INTO print_templates VALUES (20502, 'SQUERY_PAY_REGISTER', 'Реестр поступлений (кратко)', 'pay_register_short');
+GO
+
+CREATE PROCEDURE web_print_templates @cObjCode nvarchar(100), @cShablon nvarchar(100) = NULL AS
+SELECT link AS LINK, obj_name, shablon, 0 AS CHECKED FROM print_templates WHERE obj_code = @cObjCode AND (@cShablon IS NULL OR @cShablon = '' OR shablon = @cShablon) ORDER BY link
+GO
+
+CREATE PROCEDURE web_print_data @cObjCode nvarchar(100), @cLink nvarchar(50) = NULL, @cLinks nvarchar(4000) = NULL AS
+DECLARE @cDate nvarchar(20) = (SELECT v.value FROM object_var_values v JOIN object_var s ON s.link = v.link_up WHERE s.link_self = CAST(@cLink AS int) AND v.property = 9704 ORDER BY v.users IS NULL, v.users LIMIT 1)
+SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE dt = substr(@cDate, 7, 4) || substr(@cDate, 4, 2) || substr(@cDate, 1, 2) ORDER BY summa DESC
+GO

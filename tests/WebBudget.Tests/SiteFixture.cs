@@ -19,7 +19,7 @@ namespace WebBudget.Tests
     {
         public static readonly string RepoRoot = FindRepoRoot();
         public readonly string RunDir = Path.Combine(Path.GetTempPath(), "webbudget-tests-" + Guid.NewGuid().ToString("N"));
-        public readonly int HttpPort = FreePort(), DbPort = FreePort();
+        public readonly int HttpPort = FreePort(), DbPort = FreePort(), ReportPort = FreePort();
         private readonly Process site;
         private HttpClient client = NewClient();
 
@@ -36,6 +36,7 @@ namespace WebBudget.Tests
             start.EnvironmentVariables["FCGI_PORT"] = FreePort().ToString();
             start.EnvironmentVariables["DB_PORT"] = DbPort.ToString();
             start.EnvironmentVariables["UPLOAD_PORT"] = FreePort().ToString();
+            start.EnvironmentVariables["REPORT_PORT"] = ReportPort.ToString();
             site = Process.Start(start);
             site.OutputDataReceived += (s, e) => { };
             site.ErrorDataReceived += (s, e) => { };

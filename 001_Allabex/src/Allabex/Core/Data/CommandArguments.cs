@@ -6,6 +6,7 @@ namespace Allabex.Core.Data
     /// Аргументы доменной команды и параметры подключения, на котором она выполняется
     /// (по умолчанию - копия параметров текущего пользователя).
     /// </summary>
+    [Serializable]
     public class CommandArguments
     {
         private ConnectionSettings m_connectionSettings;

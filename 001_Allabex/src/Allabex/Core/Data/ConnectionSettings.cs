@@ -13,6 +13,7 @@ namespace Allabex.Core.Data
     /// Параметры подключения пользователя: строка подключения к базе данных, время ожидания
     /// команды, скрипт начала соединения, адрес и время ожидания сервиса отчётов.
     /// </summary>
+    [System.Serializable]
     public class ConnectionSettings : System.ICloneable
     {
         public string ConnectionString { get; set; }
