@@ -258,7 +258,8 @@ GO
 
 -- The objects of a report with the user's filter (obj_code, link, name, orders, link_self,
 -- link_state, users, class_code: the class of the object's code, code) and their property values
--- (prop_code, link_up, property, value, users); the report itself too where its object has a class.
+-- (link_up, property, value, prop_code, users: report.aspx's applyVariant reads them by position),
+-- the report's own too; the report itself too where its object has a class.
 CREATE PROCEDURE m_get_squery_objects @nLink int, @nUser int AS
 SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state, ov.users,
   (SELECT class FROM obj_classes WHERE code = s.code) AS class_code, s.code AS code
@@ -266,9 +267,9 @@ FROM object_var ov JOIN s_objects s ON s.link = ov.object
 WHERE (ov.link = @nLink AND EXISTS (SELECT 1 FROM obj_classes WHERE code = s.code))
   OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 ORDER BY ov.orders;
-SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
+SELECT v.link_up, v.property, v.value, s.code AS prop_code, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
-WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+WHERE ov.link = @nLink OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 GO
 -- FormOperationTree (issue 7): the operations tree; a row's children are the rows whose LINK_SELF
 -- is its SORT. web_operation_tree answers the operation found by code first, then the others.
@@ -1897,6 +1898,8 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+IF @nLink = 20530 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE name LIKE '%' || substr(@cParams, 2, length(@cParams) - 2) || '%' ORDER BY dt, summa DESC
+IF @nLink = 20520 SELECT '<incomes date="' || substr(@cParams, 2, 8) || '">' || group_concat('<income name="' || name || '" summa="' || summa || '"/>', '') || '</incomes>' AS name FROM pda_income WHERE @cParams = '''' || dt || ''''
 GO
 
 -- report service and report modes (issue 20, items 8-9): the print forms of a report
@@ -1916,4 +1919,48 @@ GO
 CREATE PROCEDURE web_print_data @cObjCode nvarchar(100), @cLink nvarchar(50) = NULL, @cLinks nvarchar(4000) = NULL AS
 DECLARE @cDate nvarchar(20) = (SELECT v.value FROM object_var_values v JOIN object_var s ON s.link = v.link_up WHERE s.link_self = CAST(@cLink AS int) AND v.property = 9704 ORDER BY v.users IS NULL, v.users LIMIT 1)
 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE dt = substr(@cDate, 7, 4) || substr(@cDate, 4, 2) || substr(@cDate, 1, 2) ORDER BY summa DESC
+GO
+
+-- ReportCreate mode 3 (the report's XML, the column name of its query's first row, into a file of
+-- XmlTemp): report 20520 with its date setting (as 1040's) whose query (m_exec_squery) answers the
+-- day's incomes as one XML text.
+INSERT INTO s_objects (link, code) VALUES (20520, 'SQUERY_INCOME_XML');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOME_XML', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20520, 20520, 'Поступления за день (XML)', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20521, 9301, 'Дата', 1, 0, 20520, NULL);
+INSERT INTO object_var_values VALUES (20521, 9702, '@dDate', NULL);
+INSERT INTO object_var_values VALUES (20521, 9703, 'DATEBOX', NULL);
+INSERT INTO object_var_values VALUES (20521, 9704, '13.01.2026', NULL);
+INSERT INTO object_var_values VALUES (20521, 9705, '1', NULL);
+GO
+
+-- report.aspx's change of variant: report 20530 (the incomes whose name holds the text of its
+-- setting @cName, a TEXTBOX saved for the user) uses variants (SQUERY_USE_VARIANT 1): the user's
+-- variants 20534 and 20535 each hold a value for the setting (object SQUERY_USER_NASTR, link_state
+-- the setting), which ISV_GET_SQUERY_VARIANTS answers for the chosen variant (its objects, their
+-- values) and applyVariant puts into the form.
+INSERT INTO s_objects (link, code) VALUES (20530, 'SQUERY_INCOME_NAME');
+INSERT INTO s_objects (link, code) VALUES (20550, 'SQUERY_USE_VARIANT');
+INSERT INTO s_objects (link, code) VALUES (20551, 'SQUERY_USER_NASTR');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOME_NAME', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20530, 20530, 'Поступления по наименованию', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20531, 9301, 'Наименование', 1, 0, 20530, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20534, 8, 'Вариант налоги', 1, 5, 20530, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20535, 8, 'Вариант земля', 2, 5, 20530, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20536, 20551, 'Наименование', 1, 5, 20534, 20531);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20537, 20551, 'Наименование', 1, 5, 20535, 20531);
+INSERT INTO object_var_values VALUES (20530, 20550, '1', NULL);
+INSERT INTO object_var_values VALUES (20531, 9702, '@cName', NULL);
+INSERT INTO object_var_values VALUES (20531, 9703, 'TEXTBOX', NULL);
+INSERT INTO object_var_values VALUES (20531, 9704, 'доход', NULL);
+INSERT INTO object_var_values VALUES (20531, 9705, '1', NULL);
+INSERT INTO object_var_values VALUES (20536, 9704, 'Налог', 5);
+INSERT INTO object_var_values VALUES (20537, 9704, 'Земельный', 5);
+GO
+
+CREATE PROCEDURE ISV_GET_SQUERY_VARIANTS @nLink int, @nUser int = NULL, @nVariant int = NULL AS
+SELECT ov.link, s.code AS obj_code, ov.name, ov.link_self, ov.link_state, ov.users FROM object_var ov JOIN s_objects s ON s.link = ov.object
+WHERE ov.link = @nVariant OR (ov.link_self = @nVariant AND EXISTS (SELECT 1 FROM object_var r WHERE r.link = @nVariant AND r.link_self = @nLink));
+SELECT v.link_up, v.property, v.value, s.code AS prop_code, v.users FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
+WHERE ov.link_self = @nVariant
 GO

@@ -39,11 +39,12 @@ namespace Allabex.Core.DomainObjects.DataHelpers
         }
 
         /// <summary>
-        /// Начало HTML-документа протокола (до содержимого).
+        /// Начало HTML-документа протокола (до содержимого); кодировка - windows-1251, в которой
+        /// ReportCreate пишет документ в файл.
         /// </summary>
         public static void GetHtmlCoverStart(StringBuilder html)
         {
-            html.Append("<html><head><meta charset='utf-8'><style></style></head><body>");
+            html.Append("<html><head><meta charset='windows-1251'><style></style></head><body>");
         }
 
         /// <summary>
