@@ -1899,7 +1899,8 @@ GO
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
 IF @nLink = 20530 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE name LIKE '%' || substr(@cParams, 2, length(@cParams) - 2) || '%' ORDER BY dt, summa DESC
-IF @nLink = 20520 SELECT '<incomes date="' || substr(@cParams, 2, 8) || '">' || group_concat('<income name="' || name || '" summa="' || summa || '"/>', '') || '</incomes>' AS name FROM pda_income WHERE @cParams = '''' || dt || ''''
+IF @nLink = 20560 SELECT p.name AS NAME, p.summa AS SUMMA FROM pda_income p JOIN income_kinds k ON k.name = p.name WHERE p.dt = substr(@cParams, 2, 8) AND (ifnull(@cOtbors, '') IN ('', '0') OR k.link IN (SELECT record FROM object_var_records WHERE link_up = CAST(@cOtbors AS int))) AND (ifnull(@cTree, '') = '' OR k.tree = CAST(@cTree AS int) OR k.tree IN (SELECT link FROM object_var WHERE link_self = CAST(@cTree AS int))) ORDER BY p.summa DESC
+IF @nLink = 20520 SELECT '<incomes date="' || substr(@cParams, 2, 8) || '">' || group_concat('<income name="' || name || '" summa="' || summa || '"/>', '') || '</incomes>' AS name FROM pda_income WHERE @cParams = '''' || dt || ''',1'
 GO
 
 -- report service and report modes (issue 20, items 8-9): the print forms of a report
@@ -1922,8 +1923,8 @@ SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE dt = substr(@cDate, 7,
 GO
 
 -- ReportCreate mode 3 (the report's XML, the column name of its query's first row, into a file of
--- XmlTemp): report 20520 with its date setting (as 1040's) whose query (m_exec_squery) answers the
--- day's incomes as one XML text.
+-- XmlTemp): report 20520 with its date setting (as 1040's) whose query (m_exec_squery, its last
+-- parameter 1: the XML form) answers the day's incomes as one XML text.
 INSERT INTO s_objects (link, code) VALUES (20520, 'SQUERY_INCOME_XML');
 INSERT INTO obj_classes VALUES ('SQUERY_INCOME_XML', 'SQUERY_CLASS');
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20520, 20520, 'Поступления за день (XML)', 1, 0, NULL, NULL);
@@ -1963,4 +1964,36 @@ SELECT ov.link, s.code AS obj_code, ov.name, ov.link_self, ov.link_state, ov.use
 WHERE ov.link = @nVariant OR (ov.link_self = @nVariant AND EXISTS (SELECT 1 FROM object_var r WHERE r.link = @nVariant AND r.link_self = @nLink));
 SELECT v.link_up, v.property, v.value, s.code AS prop_code, v.users FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
 WHERE ov.link_self = @nVariant
+GO
+
+-- A report with a filter and a tree (ReportOtbor, ReportTree): report 20560, the incomes of a day
+-- (setting @dDate) of the kinds (income_kinds) chosen in its filter 20562 (SQUERY_OTBOR "Виды
+-- доходов", key kind, dictionary DICTIONARY_INCOME_KIND, its records in object_var_records) and under
+-- the node chosen in its tree 20563 (SQUERY_LINK_TREE, key tree, nodes: 20570 and the nodes under it;
+-- the user's choice is kept as a SQUERY_LINK_USER_TREE).
+CREATE TABLE income_kinds (link int PRIMARY KEY, name nvarchar(100) NOT NULL, tree int NOT NULL);
+INSERT INTO income_kinds VALUES (20580, 'Налог на доходы физических лиц', 20571);
+INSERT INTO income_kinds VALUES (20581, 'Земельный налог', 20572);
+INSERT INTO s_objects (link, code) VALUES (20560, 'SQUERY_INCOME_KINDS');
+INSERT INTO s_objects (link, code) VALUES (20552, 'INCOME_GROUP');
+INSERT INTO s_objects (link, code) VALUES (20553, 'SQUERY_OTBOR_DICTIONARY');
+INSERT INTO s_objects (link, code) VALUES (20554, 'SQUERY_LINK_USER_TREE');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOME_KINDS', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20560, 20560, 'Поступления по видам', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20561, 9301, 'Дата', 1, 0, 20560, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20562, 3, 'Виды доходов', 2, 0, 20560, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20563, 7, 'Группы доходов', 3, 0, 20560, 20570);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20570, 20552, 'Все доходы', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20571, 20552, 'Налоги на доходы', 1, 0, 20570, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20572, 20552, 'Налоги на имущество', 2, 0, 20570, NULL);
+INSERT INTO object_var_values VALUES (20561, 9702, '@dDate', NULL);
+INSERT INTO object_var_values VALUES (20561, 9703, 'DATEBOX', NULL);
+INSERT INTO object_var_values VALUES (20561, 9704, '13.01.2026', NULL);
+INSERT INTO object_var_values VALUES (20561, 9705, '1', NULL);
+INSERT INTO object_var_values VALUES (20562, 9303, 'kind', NULL);
+INSERT INTO object_var_values VALUES (20562, 5, '1', NULL);
+INSERT INTO object_var_values VALUES (20562, 20553, 'DICTIONARY_INCOME_KIND', NULL);
+INSERT INTO object_var_values VALUES (20563, 9303, '@tree', NULL);
+INSERT INTO object_var_records VALUES (20562, 20580);
+INSERT INTO object_var_records VALUES (20562, 20581);
 GO
