@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -97,7 +98,52 @@ namespace WebBudget.Tests
             Assert.Contains("alert('Вариант не соответствует отчету.')", answer.Content.ReadAsStringAsync().Result);
         }
 
-        private static string Choices(string texts, string otVals, string otLinks, string otAdd) =>
-            "{\"checks\":\"\",\"texts\":\"" + texts + "\",\"options\":\"\",\"otVals\":\"" + otVals + "\",\"oldOpts\":\"\",\"tree\":\"\",\"treeNames\":\"\",\"combo\":\"\",\"group\":\"\",\"otLinks\":\"" + otLinks + "\",\"otAdd\":\"" + otAdd + "\",\"otbors\":\"\",\"repGenFormat\":0}";
+        [Fact]
+        public void ReportCreateMakesTheDocumentOfTheKindsOfTheFilterUnderTheNodeOfTheTree()
+        {
+            site.SignIn();
+            var form = site.GetText("A_FormReport.aspx?code=SQUERY_INCOME_KINDS&link=20560");
+            Assert.Contains("\"m_tree_list_names\":[\"Группы доходов\",\"Налоги на доходы\",\"Налоги на имущество\"]", form);
+            Assert.Contains("\"m_otbor_value\":\"Отобрано элементов:2\"", form);
+            var userOtbor = System.Text.RegularExpressions.Regex.Match(form, "\"SelectedUserSquery\":(\\d+)").Groups[1].Value;
+            site.Ajax("WebBudget.A_FormReport", "saveReportParam", Choices("dDate*13.01.2026$", "kind2=x$", "20580,20581$", "DICTIONARY_INCOME_KIND|" + userOtbor + "$", "20572,"));
+            var answer = site.Get("ReportCreate.aspx?repNum=20560&mode=2");
+            var document = answer.Content.ReadAsByteArrayAsync().Result;
+            var html = System.Text.Encoding.GetEncoding(1251).GetString(document);
+            Assert.Contains("<meta charset='windows-1251'>", html);
+            Assert.Contains("<tr><td>Земельный налог</td><td>4120,0000</td></tr></table>", html);
+            Assert.DoesNotContain("Налог на доходы", html);
+            Assert.Contains("exec m_exec_squery 20560,'''20260113''," + userOtbor + ",20572'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void ReportCreateWritesTheXmlOfTheReportIntoAFile()
+        {
+            site.SignIn();
+            site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"20520\",\"variant\":\"\"}");
+            site.Ajax("WebBudget.A_FormReport", "saveReportParam", Choices("dDate*14.01.2026$", "", "", ""));
+            var html = site.GetText("ReportCreate.aspx?repNum=20520&mode=3");
+            var file = System.Text.RegularExpressions.Regex.Match(html, "<a href=(TEMP/[^ ]+/XmlTemp/20520_[^ ]+\\.xml) id='repVP'").Groups[1].Value;
+            Assert.Equal("<incomes date=\"20260114\"><income name=\"Земельный налог\" summa=\"870\"/></incomes>", site.GetText(file).Trim('\uFEFF', '\r', '\n'));
+        }
+
+        [Fact]
+        public void ReportDialogPutsTheValuesOfTheChosenVariantIntoItsSettings()
+        {
+            site.SignIn();
+            var html = site.GetText("report.aspx?repNum=20530");
+            Assert.Contains("<option selected=\"selected\" value=\"20535\">Вариант земля</option>", html);
+            Assert.Contains("<input type=\"text\" value=\"Земельный\" name=\"cName\"", html);
+            html = site.PostBack("report.aspx?repNum=20530&objCode=&gateLink=", new Dictionary<string, string>
+            {
+                { "__EVENTTARGET", "SqueryVariant" }, { "SqueryVariant", "20534" }, { "cName", "Земельный" },
+            }).Content.ReadAsStringAsync().Result;
+            Assert.Contains("<option selected=\"selected\" value=\"20534\">Вариант налоги</option>", html);
+            Assert.Contains("<input type=\"text\" value=\"Налог\" name=\"cName\"", html);
+            Assert.Contains("ISV_GET_SQUERY_VARIANTS 20530,null,20534", site.Log("database.log"));
+        }
+
+        private static string Choices(string texts, string otVals, string otLinks, string otAdd, string tree = "") =>
+            "{\"checks\":\"\",\"texts\":\"" + texts + "\",\"options\":\"\",\"otVals\":\"" + otVals + "\",\"oldOpts\":\"\",\"tree\":\"" + tree + "\",\"treeNames\":\"\",\"combo\":\"\",\"group\":\"\",\"otLinks\":\"" + otLinks + "\",\"otAdd\":\"" + otAdd + "\",\"otbors\":\"\",\"repGenFormat\":0}";
     }
 }
