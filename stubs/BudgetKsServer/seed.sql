@@ -1906,11 +1906,12 @@ GO
 -- report service and report modes (issue 20, items 8-9): the print forms of a report
 -- (Allabex PrintAdapter: web_print_templates answers the templates of an object, LINK, obj_name,
 -- shablon, CHECKED; web_print_data the rows that a report prints). Report 1040 (the day's incomes)
--- has two print forms; its rows are those of the day of its date setting (SQUERY_NASTR_VALUE 9704,
--- the user's own value before the default one).
+-- has two print forms, 20560 (below) one; their rows are those of the day of the report's date
+-- setting (SQUERY_NASTR_VALUE 9704, the user's own value before the default one).
 CREATE TABLE print_templates (link int PRIMARY KEY, obj_code nvarchar(100) NOT NULL, obj_name nvarchar(255), shablon nvarchar(100));
 INSERT INTO print_templates VALUES (20501, 'SQUERY_PAY_REGISTER', 'Реестр поступлений', 'pay_register');
 INSERT INTO print_templates VALUES (20502, 'SQUERY_PAY_REGISTER', 'Реестр поступлений (кратко)', 'pay_register_short');
+INSERT INTO print_templates VALUES (20503, 'SQUERY_INCOME_KINDS', 'Поступления по видам', 'pay_register');
 GO
 
 CREATE PROCEDURE web_print_templates @cObjCode nvarchar(100), @cShablon nvarchar(100) = NULL AS
