@@ -258,7 +258,8 @@ GO
 
 -- The objects of a report with the user's filter (obj_code, link, name, orders, link_self,
 -- link_state, users, class_code: the class of the object's code, code) and their property values
--- (prop_code, link_up, property, value, users); the report itself too where its object has a class.
+-- (link_up, property, value, prop_code, users: report.aspx's applyVariant reads them by position),
+-- the report's own too; the report itself too where its object has a class.
 CREATE PROCEDURE m_get_squery_objects @nLink int, @nUser int AS
 SELECT s.code AS obj_code, ov.link, ov.name, ov.orders, ov.link_self, ov.link_state, ov.users,
   (SELECT class FROM obj_classes WHERE code = s.code) AS class_code, s.code AS code
@@ -266,9 +267,9 @@ FROM object_var ov JOIN s_objects s ON s.link = ov.object
 WHERE (ov.link = @nLink AND EXISTS (SELECT 1 FROM obj_classes WHERE code = s.code))
   OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 ORDER BY ov.orders;
-SELECT s.code AS prop_code, v.link_up, v.property, v.value, v.users
+SELECT v.link_up, v.property, v.value, s.code AS prop_code, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
-WHERE ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
+WHERE ov.link = @nLink OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 GO
 -- FormOperationTree (issue 7): the operations tree; a row's children are the rows whose LINK_SELF
 -- is its SORT. web_operation_tree answers the operation found by code first, then the others.
@@ -1899,6 +1900,105 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+IF @nLink = 20530 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE name LIKE '%' || substr(@cParams, 2, length(@cParams) - 2) || '%' ORDER BY dt, summa DESC
+IF @nLink = 20560 SELECT p.name AS NAME, p.summa AS SUMMA FROM pda_income p JOIN income_kinds k ON k.name = p.name WHERE p.dt = substr(@cParams, 2, 8) AND (ifnull(@cOtbors, '') IN ('', '0') OR k.link IN (SELECT record FROM object_var_records WHERE link_up = CAST(@cOtbors AS int))) AND (ifnull(@cTree, '') = '' OR k.tree = CAST(@cTree AS int) OR k.tree IN (SELECT link FROM object_var WHERE link_self = CAST(@cTree AS int))) ORDER BY p.summa DESC
+IF @nLink = 20520 SELECT '<incomes date="' || substr(@cParams, 2, 8) || '">' || group_concat('<income name="' || name || '" summa="' || summa || '"/>', '') || '</incomes>' AS name FROM pda_income WHERE @cParams = '''' || dt || ''',1'
+GO
+
+-- report service and report modes (issue 20, items 8-9): the print forms of a report
+-- (Allabex PrintAdapter: web_print_templates answers the templates of an object, LINK, obj_name,
+-- shablon, CHECKED; web_print_data the rows that a report prints). Report 1040 (the day's incomes)
+-- has two print forms, 20560 (below) one; their rows are those of the day of the report's date
+-- setting (SQUERY_NASTR_VALUE 9704, the user's own value before the default one).
+CREATE TABLE print_templates (link int PRIMARY KEY, obj_code nvarchar(100) NOT NULL, obj_name nvarchar(255), shablon nvarchar(100));
+INSERT INTO print_templates VALUES (20501, 'SQUERY_PAY_REGISTER', 'Реестр поступлений', 'pay_register');
+INSERT INTO print_templates VALUES (20502, 'SQUERY_PAY_REGISTER', 'Реестр поступлений (кратко)', 'pay_register_short');
+INSERT INTO print_templates VALUES (20503, 'SQUERY_INCOME_KINDS', 'Поступления по видам', 'pay_register');
+GO
+
+CREATE PROCEDURE web_print_templates @cObjCode nvarchar(100), @cShablon nvarchar(100) = NULL AS
+SELECT link AS LINK, obj_name, shablon, 0 AS CHECKED FROM print_templates WHERE obj_code = @cObjCode AND (@cShablon IS NULL OR @cShablon = '' OR shablon = @cShablon) ORDER BY link
+GO
+
+CREATE PROCEDURE web_print_data @cObjCode nvarchar(100), @cLink nvarchar(50) = NULL, @cLinks nvarchar(4000) = NULL AS
+DECLARE @cDate nvarchar(20) = (SELECT v.value FROM object_var_values v JOIN object_var s ON s.link = v.link_up WHERE s.link_self = CAST(@cLink AS int) AND v.property = 9704 ORDER BY v.users IS NULL, v.users LIMIT 1)
+SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE dt = substr(@cDate, 7, 4) || substr(@cDate, 4, 2) || substr(@cDate, 1, 2) ORDER BY summa DESC
+GO
+
+-- ReportCreate mode 3 (the report's XML, the column name of its query's first row, into a file of
+-- XmlTemp): report 20520 with its date setting (as 1040's) whose query (m_exec_squery, its last
+-- parameter 1: the XML form) answers the day's incomes as one XML text.
+INSERT INTO s_objects (link, code) VALUES (20520, 'SQUERY_INCOME_XML');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOME_XML', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20520, 20520, 'Поступления за день (XML)', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20521, 9301, 'Дата', 1, 0, 20520, NULL);
+INSERT INTO object_var_values VALUES (20521, 9702, '@dDate', NULL);
+INSERT INTO object_var_values VALUES (20521, 9703, 'DATEBOX', NULL);
+INSERT INTO object_var_values VALUES (20521, 9704, '13.01.2026', NULL);
+INSERT INTO object_var_values VALUES (20521, 9705, '1', NULL);
+GO
+
+-- report.aspx's change of variant: report 20530 (the incomes whose name holds the text of its
+-- setting @cName, a TEXTBOX saved for the user) uses variants (SQUERY_USE_VARIANT 1): the user's
+-- variants 20534 and 20535 each hold a value for the setting (object SQUERY_USER_NASTR, link_state
+-- the setting), which ISV_GET_SQUERY_VARIANTS answers for the chosen variant (its objects, their
+-- values) and applyVariant puts into the form.
+INSERT INTO s_objects (link, code) VALUES (20530, 'SQUERY_INCOME_NAME');
+INSERT INTO s_objects (link, code) VALUES (20550, 'SQUERY_USE_VARIANT');
+INSERT INTO s_objects (link, code) VALUES (20551, 'SQUERY_USER_NASTR');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOME_NAME', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20530, 20530, 'Поступления по наименованию', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20531, 9301, 'Наименование', 1, 0, 20530, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20534, 8, 'Вариант налоги', 1, 5, 20530, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20535, 8, 'Вариант земля', 2, 5, 20530, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20536, 20551, 'Наименование', 1, 5, 20534, 20531);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20537, 20551, 'Наименование', 1, 5, 20535, 20531);
+INSERT INTO object_var_values VALUES (20530, 20550, '1', NULL);
+INSERT INTO object_var_values VALUES (20531, 9702, '@cName', NULL);
+INSERT INTO object_var_values VALUES (20531, 9703, 'TEXTBOX', NULL);
+INSERT INTO object_var_values VALUES (20531, 9704, 'доход', NULL);
+INSERT INTO object_var_values VALUES (20531, 9705, '1', NULL);
+INSERT INTO object_var_values VALUES (20536, 9704, 'Налог', 5);
+INSERT INTO object_var_values VALUES (20537, 9704, 'Земельный', 5);
+GO
+
+CREATE PROCEDURE ISV_GET_SQUERY_VARIANTS @nLink int, @nUser int = NULL, @nVariant int = NULL AS
+SELECT ov.link, s.code AS obj_code, ov.name, ov.link_self, ov.link_state, ov.users FROM object_var ov JOIN s_objects s ON s.link = ov.object
+WHERE ov.link = @nVariant OR (ov.link_self = @nVariant AND EXISTS (SELECT 1 FROM object_var r WHERE r.link = @nVariant AND r.link_self = @nLink));
+SELECT v.link_up, v.property, v.value, s.code AS prop_code, v.users FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
+WHERE ov.link_self = @nVariant
+GO
+
+-- A report with a filter and a tree (ReportOtbor, ReportTree): report 20560, the incomes of a day
+-- (setting @dDate) of the kinds (income_kinds) chosen in its filter 20562 (SQUERY_OTBOR "Виды
+-- доходов", key kind, dictionary DICTIONARY_INCOME_KIND, its records in object_var_records) and under
+-- the node chosen in its tree 20563 (SQUERY_LINK_TREE, key tree, nodes: 20570 and the nodes under it;
+-- the user's choice is kept as a SQUERY_LINK_USER_TREE).
+CREATE TABLE income_kinds (link int PRIMARY KEY, name nvarchar(100) NOT NULL, tree int NOT NULL);
+INSERT INTO income_kinds VALUES (20580, 'Налог на доходы физических лиц', 20571);
+INSERT INTO income_kinds VALUES (20581, 'Земельный налог', 20572);
+INSERT INTO s_objects (link, code) VALUES (20560, 'SQUERY_INCOME_KINDS');
+INSERT INTO s_objects (link, code) VALUES (20552, 'INCOME_GROUP');
+INSERT INTO s_objects (link, code) VALUES (20553, 'SQUERY_OTBOR_DICTIONARY');
+INSERT INTO s_objects (link, code) VALUES (20554, 'SQUERY_LINK_USER_TREE');
+INSERT INTO obj_classes VALUES ('SQUERY_INCOME_KINDS', 'SQUERY_CLASS');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20560, 20560, 'Поступления по видам', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20561, 9301, 'Дата', 1, 0, 20560, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20562, 3, 'Виды доходов', 2, 0, 20560, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20563, 7, 'Группы доходов', 3, 0, 20560, 20570);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20570, 20552, 'Все доходы', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20571, 20552, 'Налоги на доходы', 1, 0, 20570, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (20572, 20552, 'Налоги на имущество', 2, 0, 20570, NULL);
+INSERT INTO object_var_values VALUES (20561, 9702, '@dDate', NULL);
+INSERT INTO object_var_values VALUES (20561, 9703, 'DATEBOX', NULL);
+INSERT INTO object_var_values VALUES (20561, 9704, '13.01.2026', NULL);
+INSERT INTO object_var_values VALUES (20561, 9705, '1', NULL);
+INSERT INTO object_var_values VALUES (20562, 9303, 'kind', NULL);
+INSERT INTO object_var_values VALUES (20562, 5, '1', NULL);
+INSERT INTO object_var_values VALUES (20562, 20553, 'DICTIONARY_INCOME_KIND', NULL);
+INSERT INTO object_var_values VALUES (20563, 9303, '@tree', NULL);
+INSERT INTO object_var_records VALUES (20562, 20580);
+INSERT INTO object_var_records VALUES (20562, 20581);
 GO
 
 -- dictionaries and exchange (issue 19): the dictionary of economic classification codes DICT_KOSGU
