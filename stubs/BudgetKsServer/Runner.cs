@@ -410,6 +410,11 @@ class Runner
             if (args.Count == 0 || !(args[0].Value is string)) throw new SqlError(214, "Procedure expects parameter '@statement' of type 'ntext/nchar/nvarchar'.");
             string text = (string)args[0].Value;
             CheckLicence(text);
+            // Arguments given without names take the names of @params in their order.
+            var declared = args.Count > 1 && args[1].Name == null && args[1].Value is string ps
+                ? SqlText.Commas(SqlText.Sig(SqlText.Tokenize(ps))).Select(d => SqlText.Sig(d)[0].Text).ToList() : new List<string>();
+            for (int i = 2; i < args.Count; i++)
+                if (args[i].Name == null && i - 2 < declared.Count) args[i].Name = declared[i - 2];
             for (int i = 1; i < args.Count; i++)
                 if (args[i].Name != null && !args[i].Name.Equals("@params", StringComparison.OrdinalIgnoreCase)) vars[args[i].Name] = args[i].Value;
             body = SqlText.Split(SqlText.Tokenize(text));

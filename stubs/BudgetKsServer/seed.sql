@@ -665,7 +665,7 @@ INSERT INTO map_objects VALUES (9102, 'Районы', 9100);
 GO
 
 CREATE PROCEDURE obj @cCode varchar(64) AS
-SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode
+SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode OR o.link = @cCode
 GO
 
 INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', -1, 'DICTIONARY_RAION');
@@ -1053,7 +1053,12 @@ IF @cObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775
 IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE'
 SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_list_docs WHERE doc_code = @cDocCode ORDER BY LINK
-IF @cObjCode NOT IN ('DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE')
+IF @cObjCode = 'BLOCK_NEWS'
+SELECT LINK, strftime('%d.%m.%Y', DATE) AS NEWS_DATE, MSG FROM block_news ORDER BY DATE DESC, LINK
+IF @cObjCode = 'BLOCK_ACCOUNTS'
+SELECT a.account AS acc, CASE (SELECT [varchar] FROM sys_values WHERE rid = @PRID AND code = '@expr') WHEN '[БР_ТЕК]-[КР]' THEN a.br_tek - a.kr ELSE a.br_tek END AS sum
+FROM portal_accounts a WHERE a.link_acc = (SELECT [int] FROM sys_values WHERE rid = @PRID AND code = '@Account') AND a.corr = (SELECT [int] FROM sys_values WHERE rid = @PRID AND code = '@Corr') ORDER BY a.account
+IF @cObjCode NOT IN ('DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE', 'BLOCK_NEWS', 'BLOCK_ACCOUNTS')
 SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
 
@@ -1115,7 +1120,14 @@ GO
 
 CREATE PROCEDURE wi_show @Code varchar(50), @Link varchar(50) = NULL AS
 SELECT title AS TITLE FROM wi_widgets WHERE code = @Code;
+IF NOT EXISTS (SELECT 1 FROM wi_widget_columns WHERE code = @Code)
 SELECT name AS NAME, value AS VALUE FROM wi_widget_points WHERE code = @Code ORDER BY ord
+IF EXISTS (SELECT 1 FROM wi_widget_columns WHERE code = @Code)
+SELECT field_data, title, type, tooltip FROM wi_widget_columns WHERE code = @Code ORDER BY ord
+IF EXISTS (SELECT 1 FROM wi_widget_columns WHERE code = @Code)
+SELECT name, dep, ost, rash FROM wi_widget_rows WHERE code = @Code ORDER BY ord
+IF EXISTS (SELECT 1 FROM wi_widget_accounts WHERE code = @Code)
+SELECT as_link, date, account, baccount, corr FROM wi_widget_accounts WHERE code = @Code
 GO
 
 
@@ -1369,7 +1381,7 @@ SELECT name FROM s_objects WHERE link = @nLink
 GO
 
 CREATE FUNCTION object_id (@cName varchar(128)) AS
-SELECT name FROM sqlite_temp_master WHERE name = replace(@cName, 'tempdb..', '')
+SELECT name FROM sqlite_temp_master WHERE name = replace(@cName, 'tempdb..', '') UNION ALL SELECT name FROM sqlite_master WHERE type = 'table' AND name = @cName
 GO
 
 CREATE PROCEDURE g_admin_users_groups @nFlagCode int, @cParam varchar(128) = NULL AS
@@ -1897,4 +1909,141 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
+
+
+-- maps, info portal, widgets (issue 21, items 1, 11, 12, 14): the head's map workstation MAP_1
+-- (FormMaps.aspx, ControlPanel.aspx, FormMapDetails, FormMapPlanChart, FormMapInpayments): its
+-- settings, its dictionary of districts (s_corr with the values of s_corr_app: the district's colour
+-- on images/map_raion.bmp DICTIONARY_COLOR_IMNS, its name REFERENCE_NOTE, its database REFERENCE_BASE)
+-- and the dictionary's schema; the figures of a district (VJ_REPORT_DRAMEVIA: income, expenses, the
+-- latest day up to @date; @mode 1 the districts together), their population (VJ_REPORT_DRAMEVIA_ATE),
+-- the form of budget execution (VJ_REPORT_SVOD_VALUE: sections 1-3, a row's sum in the first column
+-- of its section), the menu of a district (get_Map_Menu_New: items of every colour and of @color)
+-- and the inpayments by branch of the economy (stat, get_stat over the branches of the #table).
+INSERT INTO s_objects (link, code) VALUES (21010, 'DICTIONARY_COLOR_IMNS');
+INSERT INTO s_objects (link, code) VALUES (21011, 'REFERENCE_NOTE');
+INSERT INTO s_objects (link, code) VALUES (21012, 'REFERENCE_BASE');
+INSERT INTO obj_prop_values VALUES ('MAP_1', 'DICTIONARY', -1, 'DICTIONARY_MAP_RAION');
+INSERT INTO obj_prop_values VALUES ('MAP_1', 'FIELD_DATA', -1, 'COLOR');
+INSERT INTO obj_prop_values VALUES ('MAP_1', 'SELECT_RECORDS_METHOD_SQL', -1, 'VJ_REPORT_DRAMEVIA');
+INSERT INTO obj_prop_values VALUES ('MAP_1', 'MAP_CLIENT', -1, 'images/map_raion.bmp');
+INSERT INTO obj_prop_values VALUES ('MAP_1', 'MAP_SERVER', -1, '/images/map_raion.bmp');
+INSERT INTO obj_prop_values VALUES ('MAP_1', 'TITLE', -1, 'Исполнение бюджетов районов');
+INSERT INTO obj_prop_values VALUES ('MAP_1', 'CLOSE_CODE', -1, 'CORR');
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_MAP_RAION', 'SELECT_RECORDS_METHOD_SQL', -1, 'select 0 AS CHECKED, sc.link AS CORR, sc.name AS NOTE, cast(a.value as int) AS COLOR, '''' AS DBNAME from s_corr sc join s_corr_app a on a.link_up = sc.link and a.object = dbo.obj_id(''DICTIONARY_COLOR_IMNS'') order by sc.link');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'CheckBox', 'DICTIONARY_MAP_RAION', '', 'CORR', 'CHECKED', 'M', 'checkbox', '1');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'TextBox', 'DICTIONARY_MAP_RAION', '', 'CORR', 'NOTE', 'Организация', 'textbox', '1');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'TextBox', 'DICTIONARY_MAP_RAION', '', 'CORR', 'CORR', 'Код', 'textbox', '0');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'TextBox', 'DICTIONARY_MAP_RAION', '', 'CORR', 'COLOR', 'Цвет', 'textbox', '0');
+CREATE TABLE s_corr (link int PRIMARY KEY, name nvarchar(254) NOT NULL, population int);
+INSERT INTO s_corr VALUES (21001, 'Администрация Северного района', 48250);
+INSERT INTO s_corr VALUES (21002, 'Администрация Южного района', 1234567);
+ALTER TABLE s_corr_app ADD COLUMN orders int;
+INSERT INTO s_corr_app VALUES (21001, 21010, '16711680', 1);
+INSERT INTO s_corr_app VALUES (21001, 21011, 'Северный район', 1);
+INSERT INTO s_corr_app VALUES (21002, 21010, '32768', 1);
+INSERT INTO s_corr_app VALUES (21002, 21011, 'Южный район', 1);
+CREATE TABLE map_plan (corr int NOT NULL, ord int NOT NULL, date datetime NOT NULL, name nvarchar(200) NOT NULL, plan money, isp money, color int);
+INSERT INTO map_plan VALUES (21001, 1, '2026-11-30 00:00:00', 'Доходы', 5000000, 4200000.5, 1);
+INSERT INTO map_plan VALUES (21001, 2, '2026-11-30 00:00:00', 'Расходы', 4800000, 3600000, 2);
+INSERT INTO map_plan VALUES (21001, 1, '2027-01-31 00:00:00', 'Доходы', 5200000, 400000, 1);
+INSERT INTO map_plan VALUES (21001, 2, '2027-01-31 00:00:00', 'Расходы', 5000000, 300000, 2);
+INSERT INTO map_plan VALUES (21002, 1, '2026-11-30 00:00:00', 'Доходы', 3000000, 3150000, 1);
+INSERT INTO map_plan VALUES (21002, 2, '2026-11-30 00:00:00', 'Расходы', 2900000, 2000000, 2);
+CREATE TABLE map_svod (corr int NOT NULL, date datetime NOT NULL, razdel int NOT NULL, orders int NOT NULL, name nvarchar(200) NOT NULL,
+  code varchar(10), cbkexp varchar(20), bar varchar(10), gr varchar(10), s1 money, s2 money, s3 money);
+INSERT INTO map_svod VALUES (21001, '2026-11-30 00:00:00', 1, 1, 'Налоговые и неналоговые доходы', '010', '00010000000000000000', '', '', 4200000.5, 0, 0);
+INSERT INTO map_svod VALUES (21001, '2026-11-30 00:00:00', 2, 1, 'Общегосударственные вопросы', '200', '00001000000000000000', '', '', 0, 3600000, 0);
+INSERT INTO map_svod VALUES (21001, '2026-11-30 00:00:00', 3, 1, 'Источники финансирования дефицита', '500', '00090000000000000000', '', '', 0, 0, -600000.5);
+INSERT INTO map_svod VALUES (21002, '2026-11-30 00:00:00', 1, 1, 'Налоговые и неналоговые доходы', '010', '00010000000000000000', '', '', 3150000, 0, 0);
+INSERT INTO map_svod VALUES (21002, '2027-01-31 00:00:00', 1, 1, 'Налоговые и неналоговые доходы', '010', '00010000000000000000', '', '', 90000, 0, 0);
+CREATE TABLE map_menu_new (link int PRIMARY KEY, item int NULL, note nvarchar(200) NOT NULL, jsfunc varchar(254) NULL, color int NULL);
+INSERT INTO map_menu_new VALUES (21001, NULL, 'Отчёты', NULL, NULL);
+INSERT INTO map_menu_new VALUES (21002, 21001, 'Поступления по районам', 'OpenReportFromOtherServer(''INPAY_MAP'',[corr])', NULL);
+INSERT INTO map_menu_new VALUES (21003, NULL, 'Исполнение бюджета', 'OpenFormDetails([corr])', NULL);
+INSERT INTO map_menu_new VALUES (21004, 21001, 'Поступления по отраслям', 'OpenFormInpayments([corr])', 16711680);
+CREATE TABLE stat (corr int NOT NULL, otrasl int NOT NULL, date datetime NOT NULL, sum_mes money, sum_obl money);
+INSERT INTO s_objects (link, code) VALUES (21013, 'REPORT_SVOD');
+INSERT INTO map_objects VALUES (21013, 'Сводный отчёт района', 9100);
+CREATE TABLE s_navigator (link int PRIMARY KEY, object int NOT NULL);
+INSERT INTO s_navigator VALUES (21014, 21013);
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD', 'SELECT_RECORDS_METHOD_SQL', -1, 'svod_map_list');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD', 'CLOSE_CODE', -1, 'LINK');
+INSERT INTO obj_prop_values VALUES ('REPORT_SVOD', 'LINKED_OBJECT_CODE', -1, 'REPORT_SVOD_MAP');
+INSERT INTO stat VALUES (21001, 1, '2026-01-05 00:00:00', 1250000, 2500000);
+INSERT INTO stat VALUES (21001, 1, '2026-01-12 00:00:00', 250000, 500000);
+INSERT INTO stat VALUES (21001, 3, '2026-01-10 00:00:00', 750000, 1500000);
+INSERT INTO stat VALUES (21001, 2, '2026-01-09 00:00:00', 400000, 800000);
+INSERT INTO stat VALUES (21001, 3, '2025-12-30 00:00:00', 999000, 999000);
+INSERT INTO stat VALUES (21001, 3, '2026-01-20 00:00:00', 999000, 999000);
+INSERT INTO stat VALUES (21002, 2, '2026-01-11 00:00:00', 3000000, 6000000);
+GO
+
+CREATE PROCEDURE VJ_REPORT_DRAMEVIA @corr int, @date varchar(8), @mode int = 0 AS
+IF @mode = 1
+SELECT name AS NAME, sum(plan) AS PLAN, sum(isp) AS ISP, round(sum(isp) * 100.0 / sum(plan), 1) AS PROC, max(date) AS DATE, min(color) AS COLOR
+FROM map_plan WHERE date = (SELECT max(date) FROM map_plan WHERE strftime('%Y%m%d', date) <= @date) GROUP BY ord, name ORDER BY ord
+ELSE
+SELECT name AS NAME, plan AS PLAN, isp AS ISP, round(isp * 100.0 / plan, 1) AS PROC, date AS DATE, color AS COLOR
+FROM map_plan WHERE corr = @corr AND date = (SELECT max(date) FROM map_plan WHERE corr = @corr AND strftime('%Y%m%d', date) <= @date) ORDER BY ord
+GO
+
+CREATE PROCEDURE svod_map_list @nLink int = NULL AS
+SELECT LINK_DOC AS LINK, LINK_DOC AS link_saved_form, NAME_ORG AS NAME FROM map_raions WHERE @nLink IS NULL OR LINK_DOC = @nLink
+GO
+
+CREATE PROCEDURE VJ_REPORT_DRAMEVIA_ATE AS
+SELECT link AS ate, population AS SUMMA FROM s_corr
+GO
+
+CREATE PROCEDURE VJ_REPORT_SVOD_VALUE @linkRep int, @corr_In int, @dDateBegin varchar(8), @dDateEnd varchar(8), @codeDoc varchar(100) = NULL,
+  @codeDocStr varchar(100) = NULL, @sumNumStr varchar(100) = NULL, @fields varchar(1000) = NULL, @from varchar(1000) = NULL,
+  @where varchar(1000) = NULL, @order varchar(1000) = NULL, @group varchar(1000) = NULL AS
+SELECT corr AS link, name, code, cbkexp, razdel, bar, gr, orders, s1 AS c8, 0 AS c9, 0 AS c10, 0 AS c11, 0 AS c12, 0 AS c13, 0 AS c14, 0 AS c15, 0 AS c16, 0 AS c17, 0 AS c18, 0 AS c19, 0 AS c20, 0 AS c21, 0 AS c22, 0 AS c23, s2 AS c24, 0 AS c25, 0 AS c26, 0 AS c27, 0 AS c28, 0 AS c29, 0 AS c30, 0 AS c31, 0 AS c32, 0 AS c33, 0 AS c34, 0 AS c35, 0 AS c36, 0 AS c37, 0 AS c38, 0 AS c39, s3 AS c40, 0 AS c41, 0 AS c42, 0 AS c43, 0 AS c44, 0 AS c45, 0 AS c46, 0 AS c47, 0 AS c48, 0 AS c49, 0 AS c50, 0 AS c51, 0 AS c52, 0 AS c53, 0 AS c54, 0 AS c55
+FROM map_svod WHERE corr = @corr_In AND strftime('%Y%m%d', date) BETWEEN @dDateBegin AND @dDateEnd ORDER BY razdel, orders
+GO
+
+CREATE PROCEDURE get_Map_Menu_New @UserID int, @color int AS
+SELECT link AS Link, note AS Note, jsfunc AS JSFunc FROM map_menu_new WHERE item IS NULL AND (color IS NULL OR color = @color) ORDER BY link;
+SELECT link AS Link, note AS Note, jsfunc AS JSFunc, item AS Item FROM map_menu_new WHERE item IS NOT NULL AND (color IS NULL OR color = @color) ORDER BY link
+GO
+
+CREATE PROCEDURE get_stat @cTable varchar(100), @nCorr int, @cDate varchar(8), @nCapacity int = 0, @nMode int = 0 AS
+SELECT o.name AS name, sum(s.sum_mes) / (CASE @nCapacity WHEN 1 THEN 1000.0 WHEN 2 THEN 1000000.0 ELSE 1 END) AS sum_mes,
+  sum(s.sum_obl) / (CASE @nCapacity WHEN 1 THEN 1000.0 WHEN 2 THEN 1000000.0 ELSE 1 END) AS sum_obl
+FROM stat s JOIN otrasl o ON o.id = s.otrasl JOIN @cTable t ON t.link = s.otrasl
+WHERE s.corr = @nCorr AND strftime('%Y%m%d', s.date) BETWEEN substr(@cDate, 1, 4) || '0101' AND @cDate GROUP BY o.id, o.name ORDER BY o.id
+GO
+
+-- The information portal (FormInfoPortal, LIST above): the dates of the news, the accounts of the
+-- accounts block (link of the account, correspondent, current balance БР_ТЕК and credit КР), the
+-- integer values of sys_values, the block's title; the table widgets of widget.aspx (wi_show above:
+-- the columns, the rows, the account of the widget's state link) and the day's changes
+-- (WI_FINANCE_DAY) that WI_ACCSTATE shows beside its sums.
+ALTER TABLE block_news ADD COLUMN DATE datetime;
+UPDATE block_news SET DATE = '2026-11-20 00:00:00' WHERE LINK = 1;
+INSERT INTO block_news VALUES (21001, 'Новый порядок учёта', 'С 01.12.2026 заявки принимаются в электронном виде.', '2026-12-01 00:00:00');
+INSERT INTO block_news VALUES (21002, 'Плановые работы', 'Сервер недоступен 05.12.2026 с 20:00 до 22:00.', '2026-11-25 00:00:00');
+ALTER TABLE sys_values ADD COLUMN [int] int;
+CREATE TABLE portal_accounts (link_acc int NOT NULL, corr int NOT NULL, account varchar(30) NOT NULL, br_tek money, kr money);
+INSERT INTO portal_accounts VALUES (43427, 1657018, '40204810000000000001', 1500000.75, 200000.25);
+INSERT INTO portal_accounts VALUES (43427, 1657018, '40204810000000000002', 82000, 0);
+INSERT INTO portal_accounts VALUES (43427, 21001, '40204810000000000003', 99000, 0);
+INSERT INTO web_doc_settings VALUES ('BLOCK_ACCOUNTS', 'TITLE', 'Остатки на счетах');
+INSERT INTO wi_widgets VALUES ('WI_ACCSTATE', 'Состояние лицевого счёта');
+INSERT INTO wi_widgets VALUES ('WI_FINANCE_DAY', 'Движение за день');
+CREATE TABLE wi_widget_columns (code varchar(50) NOT NULL, ord int NOT NULL, field_data varchar(50) NOT NULL, title nvarchar(100), type int, tooltip nvarchar(200));
+INSERT INTO wi_widget_columns VALUES ('WI_ACCSTATE', 1, 'name', 'Вид средств', 1, '');
+INSERT INTO wi_widget_columns VALUES ('WI_ACCSTATE', 2, 'ost', 'Остаток', 2, 'Остаток на счёте');
+INSERT INTO wi_widget_columns VALUES ('WI_ACCSTATE', 3, 'rash', 'Расход', 3, 'Кассовый расход');
+INSERT INTO wi_widget_columns VALUES ('WI_FINANCE_DAY', 1, 'name', 'Вид средств', 1, '');
+INSERT INTO wi_widget_columns VALUES ('WI_FINANCE_DAY', 2, 'ost', 'Изменение остатка', 2, 'Изменение остатка');
+CREATE TABLE wi_widget_rows (code varchar(50) NOT NULL, ord int NOT NULL, name nvarchar(100), dep int, ost money, rash money);
+INSERT INTO wi_widget_rows VALUES ('WI_ACCSTATE', 1, 'Субсидия на задание', 1, 1500000.5, 250000);
+INSERT INTO wi_widget_rows VALUES ('WI_ACCSTATE', 2, 'Целевая субсидия', 2, 320000, 80000.75);
+INSERT INTO wi_widget_rows VALUES ('WI_FINANCE_DAY', 1, 'Субсидия на задание', 1, 15000, 0);
+INSERT INTO wi_widget_rows VALUES ('WI_FINANCE_DAY', 2, 'Целевая субсидия', 2, -2500.25, 2500.25);
+CREATE TABLE wi_widget_accounts (code varchar(50) NOT NULL, as_link int, date datetime, account int, baccount int, corr int);
+INSERT INTO wi_widget_accounts VALUES ('WI_ACCSTATE', 21020, '2026-12-01 00:00:00', 21021, 7, 0);
 GO

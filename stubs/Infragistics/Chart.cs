@@ -305,7 +305,7 @@ namespace Infragistics.WebUI.UltraWebChart
         {
             if (column != 0 || table.Columns[0].DataType != typeof(string) || LabelHash == null || !(LabelHash["LABEL"] is Infragistics.UltraChart.Resources.IRenderLabel renderer))
                 return null;
-            return renderer.ToString(new Hashtable { { "DATA_ROW", row }, { "DATA_COLUMN", column } });
+            return renderer.ToString(new Hashtable { { "DATA_ROW", row }, { "DATA_COLUMN", column }, { "SERIES_LABEL", Convert.ToString(table.Rows[row][0], CultureInfo.CurrentCulture) } });
         }
 
         private static void Row(HtmlTextWriter writer, HtmlTextWriterTag tag, IEnumerable<string> cells)

@@ -538,7 +538,8 @@ namespace Infragistics.WebUI.UltraWebGrid
             }
         }
         public UltraGridColumn this[string key] => FromKey(key);
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        // A column moved while the columns are gone through (FormMaps' InitializeLayout) is met once.
+        public IEnumerator GetEnumerator() => list.ToArray().GetEnumerator();
 
         public UltraGridColumn FromKey(string key)
         {

@@ -83,7 +83,13 @@ namespace WebBudget
 
         protected void btnSave_Click(object sender, System.EventArgs e)
         {
-            Response.Redirect("FormMapInpayments.aspx");
+            // Диаграмма строится заново по параметрам, с которыми открыт выбор, и по отмеченным отраслям
+            System.Collections.Specialized.NameValueCollection query = HttpUtility.ParseQueryString(Request.Url.Query);
+            query["otrasl"] = "";
+            foreach (UltraGridRow row in uwg1.Rows)
+                if (Convert.ToInt32(row.Cells.FromKey("checked").Value) == 1)
+                    query["otrasl"] += row.Cells.FromKey("id").Value + ";";
+            Response.Redirect("FormMapInpayments.aspx?" + query);
 
 
         }
