@@ -96,15 +96,14 @@ namespace WebBudget.Tests
         [Fact]
         public void MapNamesTheDistrictUnderTheMouseByItsColour()
         {
-            // A 24-bit bitmap of two pixels: a red district and a green one.
-            var bmp = new byte[] { 0x42, 0x4D, 62, 0, 0, 0, 0, 0, 0, 0, 54, 0, 0, 0, 40, 0, 0, 0, 2, 0, 0, 0, 1, 0, 0, 0, 1, 0, 24, 0, 0, 0, 0, 0, 8, 0, 0, 0,
-                0x13, 0x0B, 0, 0, 0x13, 0x0B, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 255, 0, 128, 0, 0, 0 };
-            Directory.CreateDirectory(Site("images"));
-            File.WriteAllBytes(Site("images", "map_raion.bmp"), bmp);
+            // The site's images/map_raion.bmp: a red district, a green one and white.
             site.SignIn();
             Assert.Contains("<span id=\"lbDocumentName\">Карта районов</span>", site.GetText("Maps.aspx"));
             Assert.Equal("{\"value\":\"Южный район: 7 учреждений|\"}", site.Ajax("PelvaVo.Maps", "GetRaionName", "{\"X\":1,\"Y\":0}"));
             Assert.Equal("{\"value\":null}", site.Ajax("PelvaVo.Maps", "GetRaionName", "{\"X\":2,\"Y\":0}"));
+            // A click builds the summary report of the district's node and sends to the report page.
+            Assert.Equal("{\"value\":\"FormSelectedReports.aspx\"}", site.Ajax("PelvaVo.Maps", "ClickMouseButton", "{\"X\":0,\"Y\":1}"));
+            Assert.Contains("svod_map_list @nLink='1'", site.Log("database.log"));
         }
 
         [Fact]

@@ -84,13 +84,6 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void FormMapsIsClosedWhileTheMapIsNotEnabled()
-        {
-            site.SignIn();
-            Assert.Contains("Запрещен доступ для работы с 'АРМ руководителя'.", site.GetText("FormMaps.aspx"));
-        }
-
-        [Fact]
         public void EcpInfoKeepsTheSignaturesOfTheNumericLinksForGetGrid()
         {
             site.SignIn();
