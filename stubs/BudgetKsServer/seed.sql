@@ -1920,7 +1920,8 @@ GO
 -- latest day up to @date; @mode 1 the districts together), their population (VJ_REPORT_DRAMEVIA_ATE),
 -- the form of budget execution (VJ_REPORT_SVOD_VALUE: sections 1-3, a row's sum in the first column
 -- of its section), the menu of a district (get_Map_Menu_New: items of every colour and of @color)
--- and the inpayments by branch of the economy (stat, get_stat over the branches of the #table).
+-- and the inpayments by branch of the economy (stat, get_stat over the branches of the #table; the
+-- district -1, as the workstation's button asks, all districts).
 INSERT INTO s_objects (link, code) VALUES (21010, 'DICTIONARY_COLOR_IMNS');
 INSERT INTO s_objects (link, code) VALUES (21011, 'REFERENCE_NOTE');
 INSERT INTO s_objects (link, code) VALUES (21012, 'REFERENCE_BASE');
@@ -2013,7 +2014,7 @@ CREATE PROCEDURE get_stat @cTable varchar(100), @nCorr int, @cDate varchar(8), @
 SELECT o.name AS name, sum(s.sum_mes) / (CASE @nCapacity WHEN 1 THEN 1000.0 WHEN 2 THEN 1000000.0 ELSE 1 END) AS sum_mes,
   sum(s.sum_obl) / (CASE @nCapacity WHEN 1 THEN 1000.0 WHEN 2 THEN 1000000.0 ELSE 1 END) AS sum_obl
 FROM stat s JOIN otrasl o ON o.id = s.otrasl JOIN @cTable t ON t.link = s.otrasl
-WHERE s.corr = @nCorr AND strftime('%Y%m%d', s.date) BETWEEN substr(@cDate, 1, 4) || '0101' AND @cDate GROUP BY o.id, o.name ORDER BY o.id
+WHERE (s.corr = @nCorr OR @nCorr = -1) AND strftime('%Y%m%d', s.date) BETWEEN substr(@cDate, 1, 4) || '0101' AND @cDate GROUP BY o.id, o.name ORDER BY o.id
 GO
 
 -- The information portal (FormInfoPortal, LIST above): the dates of the news, the accounts of the

@@ -101,6 +101,8 @@ namespace WebBudget.Tests
             Assert.Contains("<td>Строительство</td><td>750</td><td>1500</td>", html);
             Assert.Contains("exec get_stat '#temp',21001,'20260113',1,0", site.Log("database.log"));
             Assert.StartsWith("Нет данных для построения диаграмм", site.GetText("FormMapInpayments.aspx?corr=21002&otrasl=1;3&select=2&capacity=0"));
+            // -1, the workstation's button: every district.
+            Assert.Contains("<td>Обрабатывающие производства</td><td>3,4</td><td>6,8</td>", site.GetText("FormMapInpayments.aspx?corr=-1&otrasl=2&select=2&capacity=2"));
         }
 
         [Fact]
