@@ -2158,7 +2158,7 @@ GO
 -- (DOCUMENTS_FNREP, [nLink] = the report); the footer's variables (dbo.ReplaceRepVars).
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_FNREP', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_fnrep [nLink]');
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_FNREP', 'NASTR_XL_FOOTER', -1, 'Руководитель BOSS_FIO' || char(13) || char(10) || 'Главный бухгалтер BUH_FIO');
-CREATE TABLE IF NOT EXISTS s_corr (link int PRIMARY KEY, name nvarchar(255));
+CREATE TABLE s_corr (link int PRIMARY KEY, name nvarchar(254) NOT NULL, population int);
 INSERT INTO s_corr VALUES (20021, 'Администрация района');
 INSERT INTO s_corr VALUES (20022, 'Администрация поселения');
 CREATE TABLE REPORTs (link int PRIMARY KEY, date_in datetime, corr_in int);
@@ -2259,7 +2259,6 @@ INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'CheckBox', 'DICTIONA
 INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'TextBox', 'DICTIONARY_MAP_RAION', '', 'CORR', 'NOTE', 'Организация', 'textbox', '1');
 INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'TextBox', 'DICTIONARY_MAP_RAION', '', 'CORR', 'CORR', 'Код', 'textbox', '0');
 INSERT INTO web_doc_fields VALUES ('DICTIONARY_MAP_RAION', 'TextBox', 'DICTIONARY_MAP_RAION', '', 'CORR', 'COLOR', 'Цвет', 'textbox', '0');
-CREATE TABLE s_corr (link int PRIMARY KEY, name nvarchar(254) NOT NULL, population int);
 INSERT INTO s_corr VALUES (21001, 'Администрация Северного района', 48250);
 INSERT INTO s_corr VALUES (21002, 'Администрация Южного района', 1234567);
 ALTER TABLE s_corr_app ADD COLUMN orders int;

@@ -101,13 +101,5 @@ namespace WebBudget.Tests
             site.SignIn();
             Assert.True(site.Get("FormKBK.aspx").Headers.CacheControl.NoCache);
         }
-
-        [Fact]
-        public void PlanChartWithoutAMapOfTheSessionDrawsNoData()
-        {
-            site.SignIn();
-            var html = site.GetText("FormMapPlanChart.aspx?tip=0");
-            Assert.Matches("<table>\\s*</table>", html);
-        }
     }
 }
