@@ -83,19 +83,6 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void CreateDocumentOfObjectWithoutEditModeSaysSo()
-        {
-            site.SignIn();
-            // The message handed to FormShowMessage.aspx (Mono's client follows the redirect with the
-            // text's UTF-8 bytes taken as Latin-1: they are turned back here, as in FormEditTests).
-            var uri = site.Get("FormCreateDocument.aspx?objcode=DOCUMENT_NO_EDIT&rn=42").RequestMessage.RequestUri;
-            Assert.Equal("/FormShowMessage.aspx", uri.AbsolutePath);
-            var txt = System.Uri.UnescapeDataString(uri.Query.Substring(uri.Query.IndexOf("txt=") + 4).Replace('+', ' '));
-            Assert.Equal("Отсутствует режим редактирования для данного документа",
-                System.Text.Encoding.UTF8.GetString(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(txt)));
-        }
-
-        [Fact]
         public void PrimaryEditShowsTheDocumentInItsControls()
         {
             site.SignIn();

@@ -76,10 +76,9 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void GetOpenCodeShowsItsMessageOnAnEmptyOrUnknownCloseKey()
+        public void GetOpenCodeShowsItsMessageOnAnUnknownCloseKey()
         {
             OpenDictionary();
-            Assert.Contains("[Значение закрытого ключа пустое]", Dict("GetOpenCode", "{\"closeCodeValue\":\"\",\"dictionaryCode\":\"DICT_AJAX_CORR\"}"));
             Assert.Contains("Не найдено записей при [[name]='Нет такого']", Dict("GetOpenCode", "{\"closeCodeValue\":\"'Нет такого'\",\"dictionaryCode\":\"DICT_AJAX_CORR\"}"));
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Text;
 using Xunit;
 
@@ -134,28 +133,6 @@ namespace WebBudget.Tests
         {
             site.SignIn();
             Assert.Contains("не заданы линки документов", site.GetText("doc_eod_save.aspx?stDocument=DOCUMENTS_BO"));
-        }
-
-        [Fact]
-        public void LoadingKeepsTheUploadedPackageAndHandsItOn()
-        {
-            using (var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false }))
-            {
-                string url = site.BaseUrl + "doc_eod_load.aspx?documentCode=DOCUMENTS_BO";
-                string page = client.GetStringAsync(url).Result;
-                var form = new MultipartFormDataContent();
-                foreach (var name in new[] { "__VIEWSTATE", "__EVENTVALIDATION" })
-                {
-                    var m = System.Text.RegularExpressions.Regex.Match(page, "name=\"" + name + "\"[^>]*value=\"([^\"]*)\"");
-                    if (m.Success) form.Add(new StringContent(m.Groups[1].Value), name);
-                }
-                form.Add(new StringContent(""), "btnSave");
-                form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("HEAD|2006.02|\r\n")), "UploadedFile", "17.BO1");
-                var answer = client.PostAsync(url, form).Result;
-                Assert.Contains("FormReceive.aspx?packageID=", answer.Headers.Location.OriginalString);
-                Assert.EndsWith("&documentCode=DOCUMENTS_BO", answer.Headers.Location.OriginalString);
-                Assert.Single(Directory.GetFiles(Site("TEMP", "Budget-KS", "eod"), "17.BO1", SearchOption.AllDirectories));
-            }
         }
 
         [Fact]

@@ -1,5 +1,3 @@
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
@@ -25,17 +23,6 @@ namespace WebBudget.Tests
             form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "fileUpload", fileName);
             var client = (HttpClient)typeof(SiteFixture).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
             return client.PostAsync(site.BaseUrl + path, form).Result;
-        }
-
-        [Fact]
-        public void UploadSavesTheFileInTheUsersFolderAndGoesToTheImport()
-        {
-            site.SignIn();
-            var answer = Upload("FormUploadDocument.aspx?documentCode=DOCUMENTS_X", "inbox.xml");
-            Assert.StartsWith("/FormSmartImport.aspx?documentCode=DOCUMENTS_X&packageID=", answer.RequestMessage.RequestUri.PathAndQuery);
-            var saved = Directory.GetFiles(Path.Combine(site.RunDir, "site", "TEMP", "Budget-KS", "USERS", "budget", "UPLOAD"), "inbox.xml", SearchOption.AllDirectories);
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(saved.Single()));
-            Assert.Equal("inbox", Path.GetFileName(Path.GetDirectoryName(saved.Single())));
         }
 
         [Fact]

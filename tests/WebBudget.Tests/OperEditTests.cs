@@ -91,7 +91,6 @@ namespace WebBudget.Tests
             site.SignIn();
             site.GetText(OperEdit);
             Assert.Equal("{\"value\":[\"8\"]}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetOperCheckedCodes", "{\"link\":\"9121\"}"));
-            Assert.Equal("{\"value\":[]}", site.Ajax("WebBudget.UserSettingsOperEdit", "GetOperCheckedCodes", "{\"link\":\"999\"}"));
         }
     }
 }

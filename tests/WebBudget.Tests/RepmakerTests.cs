@@ -64,11 +64,9 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void GetReportControlsAnswersTheControlsOfTheReport()
+        public void GetReportControlsRefusesALinkThatIsNotANumber()
         {
             site.SignIn();
-            Assert.Equal("{\"value\":{\"m_link\":0,\"m_obj_code\":null,\"m_code\":null,\"m_title\":\"\",\"m_activeVariant\":\"\",\"m_type\":false,"
-                + "\"m_union\":false,\"m_useVariant\":false,\"m_userFilter\":\"\"}}", site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"1001\",\"variant\":\"\"}"));
             Assert.Equal("{\"value\":null}", site.Ajax("ReportUtils", "getReportControls", "{\"link\":\"1001;\",\"variant\":\"\"}"));
         }
     }

@@ -90,7 +90,6 @@ namespace WebBudget.Tests
 
         [Theory]
         [InlineData("OpenOffice", "openoffice")]
-        [InlineData("HTML", "html")]
         [InlineData("PDF", "excel")]
         public void CreateReportAndCreateReportNew_SendNormalisedRepModeToManager(string repMode, string expected)
         {

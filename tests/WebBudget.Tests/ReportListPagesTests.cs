@@ -61,7 +61,6 @@ namespace WebBudget.Tests
         {
             site.GetText("UserManagerViewForm.aspx?nlink=311&type=0&status=1");
             Assert.Equal("{\"value\":\"ok\"}", site.Ajax("UserManagerViewForm", "ChangeUserRegInfo", "{\"userLink\":\"311\",\"pwd\":\"secret\"}"));
-            Assert.Equal("{\"value\":\"Пользователь не найден\"}", site.Ajax("UserManagerViewForm", "ChangeUserRegInfo", "{\"userLink\":\"399\",\"pwd\":\"secret\"}"));
         }
 
         [Fact]

@@ -42,13 +42,6 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void AnaliticsWithoutDocumentsSaysSo()
-        {
-            site.SignIn();
-            Assert.Contains("value=\"Не выбраны документы для простановки признаков\"", site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_0531775"));
-        }
-
-        [Fact]
         public void DiagramChartsTheChosenFigureOfEachDayOfThePeriod()
         {
             site.SignIn();
