@@ -116,10 +116,10 @@ static class Program
         using (var db = Open())
         using (var cmd = db.CreateCommand())
         {
-            cmd.CommandText = "SELECT password FROM stub_logins WHERE lower(name) = lower(@n)";
+            cmd.CommandText = "SELECT count(*) FROM stub_logins WHERE lower(name) = lower(@n) AND password = @p";
             cmd.Parameters.Add(new SqliteParameter("@n", user));
-            var v = cmd.ExecuteScalar();
-            return v != null && !(v is DBNull) && (string)v == password;
+            cmd.Parameters.Add(new SqliteParameter("@p", password ?? ""));
+            return Convert.ToInt64(cmd.ExecuteScalar()) > 0;
         }
     }
 }

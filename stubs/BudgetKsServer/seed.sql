@@ -21,7 +21,7 @@
 -- refused by the server and are never to be added here.
 
 -- SQL Server logins (SQL Server authentication) that the stand-in signs in.
-CREATE TABLE stub_logins (name nvarchar(128) PRIMARY KEY, password nvarchar(128) NOT NULL);
+CREATE TABLE stub_logins (name nvarchar(128) NOT NULL, password nvarchar(128) NOT NULL, PRIMARY KEY (name, password));
 INSERT INTO stub_logins VALUES ('budget', 'budget');
 INSERT INTO stub_logins VALUES ('admin', 'admin');
 GO
@@ -122,6 +122,8 @@ CREATE PROCEDURE GZW_USER_ADD @cLogin nvarchar(128) = NULL, @cPassword nvarchar(
   @cRes varchar(254) = NULL OUTPUT AS
 INSERT INTO gzw_users (login, password, user_type, name, inn, status)
 SELECT @cLogin, @cPassword, @cUserType, @cName, @cInn, @cStatus WHERE @cLogin IS NOT NULL;
+INSERT INTO s_corr_app (link_up, object, value)
+SELECT max(link), obj_id('COLUMN_DICT_POSTGZ_LOG'), @cLogin FROM gzw_users WHERE login = @cLogin AND @cLogin IS NOT NULL;
 SET @cRes = (SELECT CAST(max(link) AS varchar(20)) FROM gzw_users WHERE login = @cLogin);
 UPDATE gzw_users SET status = @cStatus WHERE link = @nLink;
 SELECT 'ok' AS res WHERE @nMode IS NOT NULL
@@ -1475,9 +1477,13 @@ SELECT s.link AS NOTE, CASE (SELECT count(*) FROM doc_analitic a WHERE a.sign = 
 FROM analitic_signs s ORDER BY s.link
 GO
 
--- The signs of credit and budget documents: none are kept in this stand-in.
+-- The signs of credit, budget, GZ and RRO documents: rows of Object_Credit under DICTIONARY_ANALITIC
+-- (link_up the document, req the sign).
 CREATE PROCEDURE DOC_ANALITIC_SELECT_CREDIT @cTable varchar(128), @cDocCode varchar(128) AS
-SELECT s.link AS NOTE, 0 AS checked, s.name AS CNOTE FROM analitic_signs s WHERE 0 = 1
+SELECT s.link AS NOTE, CASE (SELECT count(*) FROM Object_Credit o WHERE o.object_dict = obj_id('DICTIONARY_ANALITIC')
+    AND o.req = s.link AND o.link_up IN (SELECT LINK FROM @cTable))
+  WHEN 0 THEN 0 WHEN (SELECT count(*) FROM @cTable) THEN 1 ELSE 2 END AS checked, s.name AS CNOTE
+FROM analitic_signs s ORDER BY s.link
 GO
 
 -- FormAnalitics.SaveSigns: the signs checked (1) are set on every document chosen, those
@@ -1897,4 +1903,44 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
+
+
+-- procurement and signing (issue 22): the guest logins (web_gz_guest with the password each page
+-- passes: FormLoginAdd "<GUEST_PASSWORD>", UserRegister "GUEST_PASSWORD"; guest with an empty one,
+-- UserRegister.SetBaseUrl), the registration files of a supplier (Object_Credit rows of
+-- DOCUMENTS_GZW_CORR_FILES: corr the supplier), whether an INN and name are taken, the signs of
+-- credit documents saved (DOC_ANALITIC_SAVE_CREDIT) and a second contract with two KBK and products.
+INSERT INTO stub_logins VALUES ('web_gz_guest', 'GUEST_PASSWORD');
+INSERT INTO stub_logins VALUES ('guest', '');
+INSERT INTO sysusers VALUES (22010, 0, 'guest');
+INSERT INTO web_user_info VALUES (22010, 0, 0);
+ALTER TABLE Object_Credit ADD COLUMN corr int NULL;
+ALTER TABLE Object_Credit ADD COLUMN object int NULL;
+INSERT INTO s_objects (link, code) VALUES (22001, 'DOCUMENTS_GZW_CORR_FILES');
+INSERT INTO gzw_users VALUES (22301, 'stroysnab', 'md5hash', 'Юридическое лицо', 'ООО "Стройснаб"', '7702000002', '2');
+INSERT INTO s_corr_app VALUES (22301, 9001, 'stroysnab');
+INSERT INTO Object_Credit (link_up, object_dict, req, corr, object) VALUES (22101, 22001, 0, 301, 22001);
+INSERT INTO Object_Credit (link_up, object_dict, req, corr, object) VALUES (22102, 22001, 0, 22301, 22001);
+INSERT INTO Object_Credit (link_up, object_dict, req) VALUES (22501, 30, 1);
+INSERT INTO Object_Credit (link_up, object_dict, req) VALUES (22502, 30, 1);
+INSERT INTO Object_Credit (link_up, object_dict, req) VALUES (22501, 30, 2);
+INSERT INTO gzw_contract_info (link, TODAY, PREDMET, NUMBER, GRBS, POST_NAME, POST_INN, ZAKAZ_NAME, ZAKAZ_INN, CENA,
+  kbk_code, kbk_name, kbk_sum, zbp_s_grbs, zbp_s_min, prod_inc, prod_name, prod_izm, prod_count)
+VALUES (22402, '13.12.2026', 'Ремонт спортзала', 'К-22/2026', 'Управление образования', 'ООО "Стройснаб"', '7702000002',
+  'Школа № 2', '7702000003', 80000.00, '07020000000' || char(10) || '07090000000',
+  'Общее образование' || char(10) || 'Другие вопросы образования', '50000.00' || char(10) || '30000.00', 80000.00, 75000.00,
+  '1' || char(10) || '2', 'Краска' || char(10) || 'Линолеум', 'кг' || char(10) || 'м2', '120.0000' || char(10) || '45.5000');
+GO
+
+CREATE FUNCTION GZW_IS_INN_NAME_GZ (@cInn varchar(12), @cName nvarchar(255)) AS
+SELECT CAST(count(*) AS varchar(1)) FROM gzw_users WHERE inn = @cInn AND name = @cName
+GO
+
+-- FormAnalitics.SaveSigns for credit documents: as DOC_ANALITIC_SAVE, over Object_Credit.
+CREATE PROCEDURE DOC_ANALITIC_SAVE_CREDIT @cTable varchar(128), @cDocCode varchar(128), @cChecks varchar(128) AS
+DELETE FROM Object_Credit WHERE object_dict = obj_id('DICTIONARY_ANALITIC') AND link_up IN (SELECT LINK FROM @cTable)
+  AND req IN (SELECT NOTE FROM @cChecks WHERE checked <> 2);
+INSERT INTO Object_Credit (link_up, object_dict, req)
+SELECT l.LINK, obj_id('DICTIONARY_ANALITIC'), c.NOTE FROM @cTable l, @cChecks c WHERE c.checked = 1
 GO

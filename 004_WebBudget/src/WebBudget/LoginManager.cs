@@ -32,6 +32,7 @@ namespace WebBudget
             if ((UserID.Current != null) && (!Utils.IsStringEmpty(UserID.Current.Name) && !Utils.IsStringsEqual(name, UserID.Current.Name)))
             {
                 SessionIDManager manager = new SessionIDManager();
+                manager.Initialize();
                 string id = manager.CreateSessionID(HttpContext.Current);
                 manager.SaveSessionID(HttpContext.Current, id, out bool num, out bool num2);
                 return "reconnect";

@@ -154,11 +154,24 @@ namespace WebBudget
 
         /// <summary>
         /// Строка подключения общедоступных страниц (регистрация, вход гостя): они входят в комплекс
-        /// гостем, если в сеансе ещё никто не вошёл, и работают под пользователем сеанса.
+        /// гостем, если в сеансе ещё никто не вошёл, и работают под пользователем сеанса; посетитель,
+        /// ещё не вошедший, читает под гостем из настроек guestLogin, guestPassword.
         /// </summary>
         public string GuestConnectionString
         {
-            get { return ConnectionString; }
+            get
+            {
+                if (Name != null)
+                    return ConnectionString;
+                return new SqlConnectionStringBuilder
+                {
+                    DataSource = Allabex.Core.Configuration.SystemSettings.Instance.Server,
+                    InitialCatalog = Allabex.Core.Configuration.SystemSettings.Instance.DataBase,
+                    UserID = ConfigurationManager.AppSettings["guestLogin"],
+                    Password = ConfigurationManager.AppSettings["guestPassword"],
+                    ApplicationName = "WebBudget"
+                }.ConnectionString;
+            }
         }
 
         /// <summary>

@@ -35,6 +35,8 @@ namespace App_Code.WebSigner
                 DataForSign item = new DataForSign();
                 item.Link = tempfile.Key;
                 item.Id = Guid.NewGuid();
+                item.File = path;
+                item.Data = Convert.ToBase64String(System.IO.File.ReadAllBytes(tempfile.Value));
                 DataForSign.Add(item);
             }
         }

@@ -42,5 +42,11 @@
 <asp:Label id="zbp_d_grbs" runat="server" />
 <asp:Label id="zbp_s_grbs" runat="server" />
 <asp:Label id="resultsum" runat="server" />
+<table id="kbk"><% for (int i = 0; kbkCode != null && i < kbkCode.Length; i++) { %>
+<tr><td><%: kbkCode[i] %></td><td><%: i < kbkName.Length ? kbkName[i] : "" %></td><td><%: i < kbkSumm.Length ? kbkSumm[i] : "" %></td></tr><% } %>
+</table>
+<table id="prod"><% for (int i = 0; prodName != null && i < prodName.Length; i++) { %>
+<tr><td><%: i < prodInc.Length ? prodInc[i] : "" %></td><td><%: prodName[i] %></td><td><%: i < prodIzm.Length ? prodIzm[i] : "" %></td><td><%: i < prodCount.Length ? prodCount[i] : "" %></td></tr><% } %>
+</table>
 </body>
 </html>

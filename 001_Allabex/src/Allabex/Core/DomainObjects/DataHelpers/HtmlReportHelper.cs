@@ -39,11 +39,12 @@ namespace Allabex.Core.DomainObjects.DataHelpers
         }
 
         /// <summary>
-        /// Начало HTML-документа протокола (до содержимого).
+        /// Начало HTML-документа протокола (до содержимого); протокол пишется в файл в кодировке 1251
+        /// (WebSignerCommon.WriteDataAndReturnPaths).
         /// </summary>
         public static void GetHtmlCoverStart(StringBuilder html)
         {
-            html.Append("<html><head><meta charset='utf-8'><style></style></head><body>");
+            html.Append("<html><head><meta charset='windows-1251'><style></style></head><body>");
         }
 
         /// <summary>
