@@ -52,6 +52,7 @@ namespace WebBudget.Tests
                 "\"orgBossFIO\":\"\",\"orgBossPosition\":\"\",\"mailAdrStr\":\"\",\"contactFIO\":\"\",\"contactPosition\":\"\",\"contactPhone\":\"\",\"pravForm\":\"1\",\"doverFIO\":\"\"}");
             var link = Regex.Match(saved, "^\\{\"value\":\"(\\d+)\"\\}$").Groups[1].Value;
             Assert.NotEqual("", link);
+            Assert.Equal("{\"value\":false}", site.Ajax("LanvoNo.Procurement.UI.UserRegister", "IsLoginValid", "{\"val\":\"romashka\"}"));
 
             site.SignIn("admin", "admin");
             var card = site.GetText("UserLoginRegInfo.aspx?mode=1&lk=" + link);
@@ -64,11 +65,13 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void RegisterPageShowsTheTitleOfItsSettingsAndRefusesALoadWithoutRef()
+        public void RegisterPageOpenedByAVisitorSignsInTheGuestAndRefusesALoadWithoutRef()
         {
             site.NewSession();
-            site.GetText("FormLoginAdd.aspx");
             Assert.Contains("Регистрация участника размещения заказа", site.GetText("UserRegister.aspx?ref=1"));
+            var form = site.PostBack("UserRegister.aspx?ref=1", new Dictionary<string, string> { { "dropStatus", "1" }, { "ButtonStatus", "OK" } });
+            Assert.Contains("<option value=\"2\">Акционерное общество</option>", form.Content.ReadAsStringAsync().Result);
+            Assert.Contains("web_gz_guest batch: exec dbo.DICT_PRAVFORM_LIST", site.Log("database.log"));
             Assert.Contains("Некорректные параметры загрузки страницы.", site.GetText("UserRegister.aspx"));
         }
 
@@ -82,6 +85,36 @@ namespace WebBudget.Tests
             Assert.Equal("{\"value\":false}", site.Ajax(register, "IsLoginValid", "{\"val\":\"budget\"}"));
             Assert.Equal("{\"value\":true}", site.Ajax(register, "IsLoginValid", "{\"val\":\"free_login\"}"));
             Assert.Equal("{\"value\":false}", site.Ajax(register, "IsInnValid", "{\"inn\":\"7701000001\",\"type\":\"1\"}"));
+            Assert.Equal("{\"value\":false}", site.Ajax(register, "IsInnNameValid", "{\"inn\":\"7702000002\",\"name\":\"ООО \\\"Стройснаб\\\"\"}"));
+            Assert.Equal("{\"value\":true}", site.Ajax(register, "IsInnNameValid", "{\"inn\":\"7702000002\",\"name\":\"ООО Стройснаб-2\"}"));
+        }
+
+        [Fact]
+        public void RegistrationFilesOfASupplierAreFoundOnBothPages()
+        {
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            Assert.Equal("{\"value\":\"22101\"}", site.Ajax(LoginAdd, "GetDocLink", "{\"link\":\"301\"}"));
+            Assert.Equal("{\"value\":\"22102\"}", site.Ajax("LanvoNo.Procurement.UI.UserRegister", "GetDocLink", "{\"link\":\"22301\"}"));
+            Assert.Equal("{\"value\":null}", site.Ajax(LoginAdd, "GetDocLink", "{\"link\":\"22399\"}"));
+        }
+
+        [Fact]
+        public void BaseUrlSignsTheGuestInOrGivesASignedInSessionANewId()
+        {
+            const string register = "LanvoNo.Procurement.UI.UserRegister";
+            site.NewSession();
+            var setBaseUrl = "{\"path\":\"" + site.BaseUrl + "\"}";
+            Assert.Equal("{\"value\":null}", site.Ajax(register, "SetBaseUrl", setBaseUrl));
+            Assert.Equal("{\"value\":true}", site.Ajax(register, "IsLoginValid", "{\"val\":\"base22a\"}"));
+            Assert.Matches("\\d guest rpc sp_executesql: [^\n]*@login='base22a'", site.Log("database.log"));
+            // In a session of web_gz_guest the guest's sign-in gives the session a new id first.
+            site.NewSession();
+            site.GetText("FormLoginAdd.aspx");
+            Assert.Equal("{\"value\":null}", site.Ajax(register, "SetBaseUrl", setBaseUrl));
+            Assert.Equal("{\"value\":null}", site.Ajax(register, "SetBaseUrl", setBaseUrl));
+            Assert.Equal("{\"value\":true}", site.Ajax(register, "IsLoginValid", "{\"val\":\"base22b\"}"));
+            Assert.Matches("\\d guest rpc sp_executesql: [^\n]*@login='base22b'", site.Log("database.log"));
         }
 
         [Fact]
@@ -106,6 +139,9 @@ namespace WebBudget.Tests
             Assert.Contains("<span id=\"ContractCustomer\">Школа № 1 ИНН:7702000001</span>", html);
             Assert.Contains("<span id=\"d_ok_see\">15.03.2026</span>", html);
             Assert.Contains("<span id=\"resultsum\">30000,00</span>", html);
+            html = site.GetText("Form_ContractPassport.aspx?link=K22402");
+            Assert.Contains("<tr><td>07090000000</td><td>Другие вопросы образования</td><td>30000.00</td></tr>", html);
+            Assert.Contains("<tr><td>2</td><td>Линолеум</td><td>м2</td><td>45.5000</td></tr>", html);
         }
 
         [Fact]

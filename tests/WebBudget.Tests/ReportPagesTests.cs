@@ -25,9 +25,19 @@ namespace WebBudget.Tests
             var plain = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_0531775&links=901,902,");
             Assert.Contains("src='images/FormAnalitics/checked.gif' onclick=\"CheckClick('Image0', 0)\"></td><td>1</td><td>1</td><td>Срочный</td>", plain);
             Assert.Contains("src='images/FormAnalitics/middle.gif' onclick=\"CheckClick('Image1', 1)\"></td><td>2</td><td>2</td><td>На контроле</td>", plain);
-            var credit = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_CREDIT_DOG&links=901");
-            Assert.DoesNotContain("<td>", credit);
-            Assert.Contains("onclick=\"SetSigns();return false;\" disabled=\"disabled\" id=\"SetButton\"", credit);
+        }
+
+        [Fact]
+        public void AnaliticsOfCreditDocumentsAreShownAndSavedInObjectCredit()
+        {
+            site.SignIn();
+            var credit = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_CREDIT_DOG&links=22501,22502");
+            Assert.Contains("checked.gif' onclick=\"CheckClick('Image0', 0)\"></td><td>1</td><td>1</td><td>Срочный</td>", credit);
+            Assert.Contains("middle.gif' onclick=\"CheckClick('Image1', 1)\"></td><td>2</td><td>2</td><td>На контроле</td>", credit);
+            Assert.Equal("{\"value\":true}", site.Ajax("FormAnalitics", "SaveSigns", "{\"data\":[\"0;1\",\"1;2\"]}"));
+            credit = site.GetText("FormAnalitics.aspx?dc=DOCUMENTS_CREDIT_DOG&links=22502");
+            Assert.Contains("unchecked.gif' onclick=\"CheckClick('Image0', 0)\">", credit);
+            Assert.Contains("checked.gif' onclick=\"CheckClick('Image1', 1)\"></td><td>1</td>", credit);
         }
 
         [Fact]

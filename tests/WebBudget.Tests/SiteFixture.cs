@@ -69,7 +69,19 @@ namespace WebBudget.Tests
         /// Posts a page's form back as a browser would: the page's hidden fields (view state and
         /// the like) with the given values.
         /// </summary>
-        public HttpResponseMessage PostBack(string path, IDictionary<string, string> values)
+        public HttpResponseMessage PostBack(string path, IDictionary<string, string> values) =>
+            client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(Fields(path, values))).Result;
+
+        /// <summary>Posts a page's form back with a file chosen in its file field (multipart).</summary>
+        public HttpResponseMessage PostBack(string path, IDictionary<string, string> values, string fileField, string fileName, byte[] file)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var f in Fields(path, values)) form.Add(new StringContent(f.Value), f.Key);
+            form.Add(new ByteArrayContent(file), fileField, fileName);
+            return client.PostAsync(BaseUrl + path, form).Result;
+        }
+
+        private Dictionary<string, string> Fields(string path, IDictionary<string, string> values)
         {
             var fields = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(GetText(path), "<input[^>]*type=\"hidden\"[^>]*>", RegexOptions.IgnoreCase))
@@ -79,7 +91,7 @@ namespace WebBudget.Tests
                     fields[name] = WebUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
             }
             foreach (var v in values) fields[v.Key] = v.Value;
-            return client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(fields)).Result;
+            return fields;
         }
 
         /// <summary>Posts the given fields alone, as another page's form posting to this one.</summary>

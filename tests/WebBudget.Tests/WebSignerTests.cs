@@ -89,20 +89,25 @@ namespace WebBudget.Tests
         [Fact]
         public void PrimaryDocumentSavedGoesOnToSignItsFile()
         {
-            // FormPrimaryEdit saves the document and puts its file under the saved link into the cache for FormSign.
+            // FormPrimaryEdit saves the document with the file chosen and hands the file to FormSign under the saved link.
             site.SignIn();
             var answer = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=1&rn=52", new Dictionary<string, string>
             {
-                { "c1_number", "17" }, { "c1_note", "Счет на оплату (испр.)" }, { "c1_kind", "2" }, { "btSaveD", "" },
-            });
+                { "c1_number", "22" }, { "c1_note", "Акт сверки" }, { "c1_kind", "2" }, { "btSaveD", "" },
+            }, "c1_file_name", "akt22.txt", Encoding.GetEncoding(1251).GetBytes("Акт сверки № 22"));
             Assert.Matches("/FormSign\\.aspx\\?mode=SIGN&objcode=PRIMARY_DOC&links=1&dataSessionId=[0-9a-f-]{36}$",
                 answer.RequestMessage.RequestUri.PathAndQuery);
-            Assert.Contains("insert into #primary_doc ([link], [number], [date], [note], [kind], [file_path], [file_name]) values (1, '17', '20260302 00:00:00', 'Счет на оплату (испр.)', '2', 'TEMP/primary/schet17.pdf', 'schet17.pdf')",
-                site.Log("database.log"));
+            Assert.Contains("/PRIMARY/akt22.txt', 'akt22.txt')", site.Log("database.log"));
             var sessionId = SessionId(answer.Content.ReadAsStringAsync().Result);
             var data = Call("GetDataForSign", "{\"sessionId\":\"" + sessionId + "\"}");
-            Assert.Matches("^\\{\"value\":\\[\\{\"Id\":\"[0-9a-f-]{36}\",\"Link\":1,\"Data\":null,[^{}]*\\}\\]\\}$", data);
-            Assert.Equal("{\"value\":\"\"}", Call("GetReport", "{\"sessionId\":\"" + sessionId + "\"}"));
+            Assert.Equal("Акт сверки № 22", Text(Regex.Match(data, "\"Link\":1,\"Data\":\"([^\"]*)\"").Groups[1].Value));
+            Assert.Matches("\"File\":\"file:///[^\"]*/PRIMARY/akt22\\.txt\"", data);
+
+            var signed = Call("Sign", "{\"sessionId\":\"" + sessionId + "\",\"d\":" + Signed(data, "22AB", "CN=Петров П.П., O=Школа") + "}");
+            var protocol = Protocol(signed);
+            Assert.StartsWith("<html><head><meta charset='windows-1251'>", protocol);
+            Assert.Contains("<tr><td>1</td><td>Петров П.П.</td><td>22AB</td><td>0</td></tr>", protocol);
+            Assert.Contains("rpc dbo.EDS_SAVE: @cDocCode='PRIMARY_DOC'", site.Log("database.log"));
         }
 
         [Fact]
