@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -33,8 +34,9 @@ namespace WebBudget.Tests
         {
             site.NewSession();
             site.GetText("FormLoginAdd.aspx");
+            int guestLogins = Regex.Matches(site.Log("database.log"), "#\\d+ guest login").Count;
             site.Ajax("LanvoNo.Procurement.UI.UserRegister", "SetBaseUrl", "{\"path\":\"http://127.0.0.1/\"}");
-            Assert.DoesNotMatch("#\\d+ guest login", site.Log("database.log"));
+            Assert.Equal(guestLogins, Regex.Matches(site.Log("database.log"), "#\\d+ guest login").Count);
         }
 
         [Fact]

@@ -5,7 +5,8 @@ using WebBudget;
 namespace App_Code.WebSigner
 {
     /// <summary>
-    /// Turns client files keyed by link into signing items, each with a fresh Guid.
+    /// Turns client files keyed by link into signing items, each with a fresh Guid, the file's
+    /// path as a file: URL and its contents in Base64.
     /// </summary>
     [Serializable]
     public class DataForSignGetterFromClientFiles : IDataForSignGetter
