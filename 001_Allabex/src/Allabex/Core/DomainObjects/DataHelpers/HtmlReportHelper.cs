@@ -39,8 +39,8 @@ namespace Allabex.Core.DomainObjects.DataHelpers
         }
 
         /// <summary>
-        /// Начало HTML-документа протокола (до содержимого); кодировка - windows-1251, в которой
-        /// ReportCreate пишет документ в файл.
+        /// Начало HTML-документа протокола (до содержимого); кодировка - windows-1251, в которой пишут
+        /// документ в файл ReportCreate и WebSignerCommon.WriteDataAndReturnPaths.
         /// </summary>
         public static void GetHtmlCoverStart(StringBuilder html)
         {
