@@ -2165,8 +2165,8 @@ GO
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_FNREP', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_fnrep [nLink]');
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_FNREP', 'NASTR_XL_FOOTER', -1, 'Руководитель BOSS_FIO' || char(13) || char(10) || 'Главный бухгалтер BUH_FIO');
 CREATE TABLE s_corr (link int PRIMARY KEY, name nvarchar(254) NOT NULL, population int);
-INSERT INTO s_corr VALUES (20021, 'Администрация района');
-INSERT INTO s_corr VALUES (20022, 'Администрация поселения');
+INSERT INTO s_corr VALUES (20021, 'Администрация района', NULL);
+INSERT INTO s_corr VALUES (20022, 'Администрация поселения', NULL);
 CREATE TABLE REPORTs (link int PRIMARY KEY, date_in datetime, corr_in int);
 INSERT INTO REPORTs VALUES (20031, '2026-04-01 00:00:00', 20021);
 INSERT INTO REPORTs VALUES (20032, '2026-05-01 00:00:00', 20022);
