@@ -312,7 +312,8 @@ class Runner
         return v;
     }
 
-    // SELECT @a = e1, @b = e2 [FROM ...]: variables take the last row's values.
+    // SELECT @a = e1, @b = e2 [FROM ...]: variables take the last row's values; where an expression
+    // reads its own variable (SELECT @s = @s + ...), the rows are taken one by one, as T-SQL does.
     void SelectAssign(List<Tok> sig, int a, Dictionary<string, object> vars)
     {
         int end = a, d = 0;
@@ -334,9 +335,14 @@ class Runner
             text.Add(new Tok(K.Space, " ")); text.AddRange(s.GetRange(2, s.Count - 2));
         }
         foreach (var x in sig.GetRange(end, sig.Count - end)) { text.Add(new Tok(K.Space, " ")); text.Add(x); }
-        var res = Query(SqlText.Rewrite(text), vars);
-        if (res.Rows.Count > 0)
-            for (int i = 0; i < names.Count; i++) vars[names[i]] = Plain(res.Rows[res.Rows.Count - 1][i]);
+        string sql = SqlText.Rewrite(text);
+        var res = Query(sql, vars);
+        bool byRow = sig.GetRange(a, end - a).Count(t => t.IsVar && names.Contains(t.Text)) > names.Count;
+        for (int r = byRow ? 0 : res.Rows.Count - 1; r >= 0 && r < res.Rows.Count; r++)
+        {
+            var row = byRow ? Query("SELECT * FROM (" + sql + ") LIMIT 1 OFFSET " + r, vars).Rows[0] : res.Rows[r];
+            for (int i = 0; i < names.Count; i++) vars[names[i]] = Plain(row[i]);
+        }
         rowCount = res.Rows.Count;
     }
 

@@ -373,6 +373,8 @@ IF @nMode = 2
 INSERT INTO doc_fail_reasons SELECT link, @cText FROM #temptable
 IF @nMode = 2
 SELECT link AS LINK, 'Забракован: ' || @cText AS RESULT FROM #temptable ORDER BY link
+IF @nMode = 3
+SELECT t.link AS link, CAST(t.link AS varchar(20)) AS number, r.reason AS text FROM doc_fail_reasons r JOIN #iia_temp_link_table t ON t.link = r.link ORDER BY 1
 GO
 
 -- A_FormECPinfo.aspx (issue 8): schemas of objects: the fields (WEB_GET_DOC_FIELD_COLUMNS, columns
@@ -1045,14 +1047,18 @@ INSERT INTO d0531775 VALUES (12, '2026-01-13 00:00:00', 7, 0, 2100000000, 160000
   350000000, 75000000, 400000000, 90000000, 2000000000, 1550000000);
 GO
 
--- LIST answers the records of a list: the documents DOCUMENTS_0531775, the primary documents of the
--- document @cDocCode (DOCUMENT_MODE_PRIMARY_IMAGE, A_FormPrimaryList), else the documents of the
--- class in list_documents (pda.AccStateList).
-CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RID varchar(50) = NULL, @PRID varchar(50) = NULL AS
+-- LIST answers the records of a list: the documents DOCUMENTS_0531775, the primary documents
+-- (DOCUMENT_MODE_PRIMARY_IMAGE, A_FormPrimaryList) of the documents of class @cDocCode whose links are
+-- in SYS_LINK under @RID (a document row and the files under it), or with @ModeCode getRelDocTree
+-- of the documents related to them (doc_relation), else the documents of the class in
+-- list_documents (pda.AccStateList).
+CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RID varchar(50) = NULL, @PRID varchar(50) = NULL, @ModeCode varchar(50) = NULL AS
 IF @cObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775
-IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE'
-SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_list_docs WHERE doc_code = @cDocCode ORDER BY LINK
+IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE' AND isnull(@ModeCode, '') <> 'getRelDocTree'
+SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_list_docs WHERE doc_code = @cDocCode AND coalesce(LINK_SELF, LINK) IN (SELECT link FROM SYS_LINK WHERE rid = @RID) ORDER BY LINK
+IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE' AND @ModeCode = 'getRelDocTree'
+SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_list_docs WHERE coalesce(LINK_SELF, LINK) IN (SELECT r.link FROM doc_relation r JOIN SYS_LINK s ON s.link = r.doc_link WHERE s.rid = @RID) ORDER BY LINK
 IF @cObjCode NOT IN ('DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE')
 SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
@@ -1723,7 +1729,8 @@ GO
 
 -- PRIMARY_DOC: a primary document with its image file (path and name); SAVE_DOC saves the record of
 -- #primary_doc and answers its link, which the page hands on for signing. PRIMARY_DOC_DRAFT is
--- saved from #primary_draft with no link answered.
+-- saved from #primary_draft with no link answered; BLOCK_NEWS (A_FormEdit) from #news, answering
+-- its link.
 CREATE TABLE primary_docs (link int PRIMARY KEY, number varchar(20), date datetime, note nvarchar(255), kind varchar(10), file_path nvarchar(255), file_name nvarchar(255));
 INSERT INTO primary_docs VALUES (1, '17', '2026-03-02 00:00:00', 'Счет на оплату', '2', 'TEMP/primary/schet17.pdf', 'schet17.pdf');
 INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC', 'TITLE', 'Первичный документ');
@@ -1748,6 +1755,10 @@ IF @cObjCode = 'PRIMARY_DOC'
 SELECT p.link FROM primary_docs p WHERE p.link = (SELECT link FROM #primary_doc);
 IF @cObjCode = 'PRIMARY_DOC_DRAFT'
 UPDATE primary_docs SET note = (SELECT note FROM #primary_draft) WHERE link = (SELECT link FROM #primary_draft)
+IF @cObjCode = 'BLOCK_NEWS'
+UPDATE block_news SET FULLMSG = (SELECT n.FULLMSG FROM #news n WHERE n.LINK = block_news.LINK) WHERE LINK IN (SELECT LINK FROM #news);
+IF @cObjCode = 'BLOCK_NEWS'
+SELECT LINK AS link FROM #news
 GO
 
 -- FormAzAccState.SaveGridSettings: the grid settings of the user (obj_prop_values, user_id 0).
@@ -1897,4 +1908,26 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
+
+-- document forms (issue 18): A_FormEdit's control of a posted document before its save
+-- (CONTROL_DOC over the form's #tables, here #news of BLOCK_NEWS): the protocol's rows (xmlheader,
+-- the remark, resolution: 1 - the document is not saved, 2 - it may be saved all the same; the
+-- hardest first), no rows when there is nothing to remark; a news item to edit. The primary
+-- documents of a second payment order (18001) and a cash order (18003) related to it, for LIST.
+-- object_var_records gets the column link that SelectOtbors orders by.
+INSERT INTO block_news VALUES (18001, 'Отчётность', 'Сдача отчётности до 10 числа.');
+INSERT INTO primary_list_docs VALUES ('PP', 18001, 'Платёжное поручение № 18', 'PP', NULL, 'DOCUMENTS_PP', NULL, NULL, 1, NULL);
+INSERT INTO primary_list_docs VALUES ('PP', 18002, 'Счёт', 'JPG', 18001, 'PRIMARY_FILE', 'schet18.jpg', 'budget\schet18.jpg', 0, NULL);
+INSERT INTO doc_relation VALUES (18003, 1, NULL, 'Заявка на кассовый расход № 18', 'DOC_CASH_ORDER', 18003, '12', NULL);
+INSERT INTO doc_relation VALUES (18003, 2, 1, 'Платёжное поручение № 18', 'PP', 18001, '14', NULL);
+ALTER TABLE object_var_records ADD COLUMN link int;
+GO
+
+CREATE PROCEDURE CONTROL_DOC @cObjCode varchar(100) AS
+IF @cObjCode = 'BLOCK_NEWS'
+SELECT 'Протокол контроля' AS xmlheader, n.LINK AS link, 'Не заполнен текст новости' AS remark, '1' AS resolution FROM #news n WHERE ifnull(n.FULLMSG, '') = ''
+UNION ALL
+SELECT 'Протокол контроля', n.LINK, 'Текст новости короче 10 знаков', '2' FROM #news n WHERE length(n.FULLMSG) BETWEEN 1 AND 9
+ORDER BY 4
 GO

@@ -179,6 +179,9 @@ namespace WebBudget
 
             GetRequestParams();            
             
+            // строки, сформированные прежним запросом (для экспорта в эксель)
+            IForm formed = IsPostBack ? WBCache.Get("document" + m_randomNumber) as IForm : null;
+
             // Документ
             m_document = new Document(m_documentCode, m_documentLink, m_documentMode, m_randomNumber);
             m_document.Controls.FormHeight = m_height;
@@ -203,6 +206,10 @@ namespace WebBudget
 
                 m_document.Fill();
                 m_document.CacheData();
+            }
+            else if (formed != null)
+            {
+                m_document.Data.Values = Utils.DataTableReplaceInDS(m_document.Data.Values, formed.Data.CurrentTable("2"), 2);
             }
 
             // настройка страницы

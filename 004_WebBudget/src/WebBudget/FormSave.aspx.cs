@@ -18,7 +18,7 @@ namespace WebBudget
 			try
 			{
 				this.Page.Response.Cache.SetCacheability(System.Web.HttpCacheability.NoCache);
-				AjaxPro.Utility.RegisterTypeForAjax(typeof(FormEdit));
+				AjaxPro.Utility.RegisterTypeForAjax(typeof(A_FormEdit));
 
 				string rn = Request.QueryString["rn"];
 				string isNew = Request.QueryString["new"];

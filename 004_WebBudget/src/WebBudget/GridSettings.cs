@@ -231,6 +231,15 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Ширина колонки задана в настройках (больше 5)
+        /// </summary>
+        public bool columnHasWidth(string columnName)
+        {
+            return m_columnsNameWidth != null && m_columnsNameWidth.ContainsKey(columnName)
+                   && Utils.IsNumber(m_columnsNameWidth[columnName]) && Convert.ToInt32(m_columnsNameWidth[columnName]) > 5;
+        }
+
+        /// <summary>
         /// Заголовок колонки
         /// </summary>
         public string columnTitle(string columnName)

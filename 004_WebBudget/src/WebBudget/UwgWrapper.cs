@@ -11,9 +11,10 @@ namespace WebBudget
     public class UwgWrapper
     {
         /// <summary>
-        /// Применяет к колонкам таблицы видимость, ширину и заголовки из настроек (имена колонок
-        /// сравниваются в нижнем регистре). Возвращает заголовок страницы: заголовок таблицы из
-        /// настроек, а без него - "Страница" и номер страницы.
+        /// Применяет к колонкам таблицы видимость, заданные ширину и заголовки и порядок из настроек
+        /// (имена колонок сравниваются в нижнем регистре; заголовок без своего в настройках и
+        /// ширина без заданной остаются прежними). Возвращает заголовок страницы: заголовок таблицы
+        /// из настроек, а без него - "Страница" и номер страницы.
         /// </summary>
         public static string SetGridSettings(UltraWebGrid grid, string settings, GridSettings.MODE mode, int page)
         {
@@ -22,10 +23,18 @@ namespace WebBudget
             {
                 string name = col.Key.ToLower();
                 col.Hidden = !gs.columnVisible(name);
-                col.Width = Unit.Pixel(gs.columnWidth(name));
-                if (!Utils.IsStringEmpty(gs.columnTitle(name)))
+                if (gs.columnHasWidth(name))
+                    col.Width = Unit.Pixel(gs.columnWidth(name));
+                if (!Utils.IsStringEmpty(gs.columnTitle(name)) && !Utils.IsStringsEqual(gs.columnTitle(name), name))
                     col.HeaderText = gs.columnTitle(name);
             }
+            for (int i = 0; i < gs.ColumnNamesOrder.Count; i++)
+                foreach (UltraGridColumn col in grid.Columns)
+                    if (Utils.IsStringsEqual(col.Key.ToLower(), gs.ColumnNamesOrder[i]))
+                    {
+                        col.Move(i);
+                        break;
+                    }
             return Utils.IsStringEmpty(gs.gridTitle) ? "Страница" + page : gs.gridTitle;
         }
 

@@ -5,6 +5,7 @@
 <form id="WebBudgetAuth" runat="server">
 <input type="hidden" id="ScrWidth" runat="server" />
 <input type="hidden" id="ScrHeight" runat="server" />
+<% ServerUrl.Value = Request.Url.GetLeftPart(UriPartial.Authority) + Request.ApplicationPath.TrimEnd('/') + "/"; %>
 <input type="hidden" id="ServerUrl" runat="server" />
 <input type="hidden" id="Browser" runat="server" />
 <asp:TextBox id="tbUser" runat="server" />
