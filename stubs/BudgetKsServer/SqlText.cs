@@ -207,7 +207,7 @@ static class SqlText
             else if (u == "@@IDENTITY") x.Text = "last_insert_rowid()";
             else if (u == "@@ROWCOUNT") x.Text = "@__rowcount";
             else if (u == "@@ERROR") x.Text = "0";
-            else if (x.Is("+") && (Prev(t, i) == "'" || (p < t.Count && t[p].Kind == K.Str))) x.Text = "||";
+            else if (x.Is("+") && (Prev(t, i) == "'" || (p < t.Count && t[p].Kind == K.Str) || (At(t, p, "CONVERT") && Next(t, Next(t, p)) is int c && c < t.Count && t[c].Up.EndsWith("CHAR")))) x.Text = "||";
             else if (Prev(t, i) == "" && ((u == "INSERT" && !At(t, p, "INTO")) || (u == "DELETE" && !At(t, p, "FROM")))) x.Text += u == "INSERT" ? " INTO" : " FROM";
         }
         var sb = new StringBuilder();

@@ -1915,13 +1915,25 @@ GO
 -- the remark, resolution: 1 - the document is not saved, 2 - it may be saved all the same; the
 -- hardest first), no rows when there is nothing to remark; a news item to edit. The primary
 -- documents of a second payment order (18001) and a cash order (18003) related to it, for LIST.
--- object_var_records gets the column link that SelectOtbors orders by.
+-- object_var_records gets the column link that SelectOtbors orders by; its dictionary of districts
+-- (DICTIONARY_RAION: the shown field, CLOSE_CODE and OPEN_CODE) and a filter (18021) of a query
+-- report (18020) with two districts chosen.
 INSERT INTO block_news VALUES (18001, 'Отчётность', 'Сдача отчётности до 10 числа.');
 INSERT INTO primary_list_docs VALUES ('PP', 18001, 'Платёжное поручение № 18', 'PP', NULL, 'DOCUMENTS_PP', NULL, NULL, 1, NULL);
 INSERT INTO primary_list_docs VALUES ('PP', 18002, 'Счёт', 'JPG', 18001, 'PRIMARY_FILE', 'schet18.jpg', 'budget\schet18.jpg', 0, NULL);
 INSERT INTO doc_relation VALUES (18003, 1, NULL, 'Заявка на кассовый расход № 18', 'DOC_CASH_ORDER', 18003, '12', NULL);
 INSERT INTO doc_relation VALUES (18003, 2, 1, 'Платёжное поручение № 18', 'PP', 18001, '14', NULL);
 ALTER TABLE object_var_records ADD COLUMN link int;
+INSERT INTO s_objects (link, code) VALUES (18010, 'QUERY_RAIONS');
+INSERT INTO s_objects (link, code) VALUES (18011, 'QUERY_OTBOR_VALUE');
+INSERT INTO s_objects (link, code) VALUES (18012, 'QUERY_OTBOR_CHECK');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (18020, 18010, 'Поступления по районам', 1, 0, NULL, NULL);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (18021, 18010, 'Районы', 1, 0, 18020, NULL);
+INSERT INTO object_var_records (link_up, record, link) VALUES (18021, 1, 18001);
+INSERT INTO object_var_records (link_up, record, link) VALUES (18021, 2, 18002);
+INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'CLOSE_CODE', -1, 'LINK_DOC');
+INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'OPEN_CODE', -1, 'NAME_ORG');
+INSERT INTO web_doc_fields VALUES ('DICTIONARY_RAION', 'COLUMN', 'RAION_NAME_ORG', '1', NULL, 'NAME_ORG', 'Район', 'textbox', '4');
 GO
 
 CREATE PROCEDURE CONTROL_DOC @cObjCode varchar(100) AS
