@@ -19,10 +19,18 @@ namespace WebBudget.Tests
         public void PrimaryListShowsItsTitleAndTheFilesUnderTheirDocument()
         {
             site.SignIn();
-            var html = site.GetText("A_FormPrimaryList.aspx?rn=21&documentCode=PP&link=5_szp_6&mode=primlist");
+            var html = site.GetText("A_FormPrimaryList.aspx?rn=21&documentCode=PP&link=31_szp_18001&mode=primlist");
             Assert.Contains("Первичные документы", html.Substring(0, html.IndexOf("</title>")));
             Assert.Contains("_dlData =  new Array([{'id':'ot31','text':'Платёжное поручение № 17','leaf':0,", html);
             Assert.Contains("'children':[{'id':'ot32','text':'Скан','leaf':1,'iconCls':'nav_ic_jpg','expanded':true,'checked':false,'x_filename':'scan.jpg','x_path':'budget/scan.jpg'", html);
+            Assert.Contains("{'id':'ot18001','text':'Платёжное поручение № 18','leaf':0,", html);
+            Assert.Contains("@ModeCode='getListDocTree', @RID=", site.Log("database.log"));
+            // documents with no primary documents get none; the related documents' mode reads those of
+            // the documents made from the one chosen
+            Assert.DoesNotContain("'id':'ot", site.GetText("A_FormPrimaryList.aspx?rn=22&documentCode=PP&link=5_szp_6&mode=primlist"));
+            html = site.GetText("FormPrimaryList.aspx?rn=23&documentCode=DOC_CASH_ORDER&link=18003&mode=primrellist");
+            Assert.Contains("{'id':'ot18001','text':'Платёжное поручение № 18','leaf':0,", html);
+            Assert.DoesNotContain("'id':'ot31'", html);
         }
 
         [Fact]
@@ -58,6 +66,15 @@ namespace WebBudget.Tests
             Assert.Contains("<th>Исполнено</th><th>Договор</th><th>Сумма договора</th>", html);
             Assert.Contains("<td>    2 500,50</td><td>12/26</td><td>    10 000,00</td>", html);
             Assert.Contains("exec set_val 'BO_EXEC', 'GRID_SETTINGS_EDIT', 0, '<?xml version=\"1.0\" encoding=\"utf-16\"?><g ps=\"\"><c n=\"paid\" w=\"0\" v=\"1\" o=\"1\" /><c n=\"dog_num\"", site.Log("database.log"));
+            // the next count keeps the user's order with the captions and no widths of its own
+            html = PostBack("FormAzExecBO.aspx", new Dictionary<string, string> { { "c1_account", "8" }, { "btCount", "" } });
+            Assert.Contains("<th>Исполнено</th><th>Договор</th><th>Сумма договора</th>", html);
+            // moved back, as the page's other tests expect
+            site.Post("FormAzExecBO.aspx", new Dictionary<string, string>
+            {
+                { "__VIEWSTATE", WebUtility.HtmlDecode(Regex.Match(html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value) },
+                { "__EVENTTARGET", "uwg1" }, { "__EVENTARGUMENT", "ColumnMove:paid:2" }, { "c1_account", "8" },
+            });
         }
 
         [Fact]

@@ -54,6 +54,7 @@ namespace WebBudget.Tests
             site.GetText("ControlSVLBO.aspx");
             var html = site.GetText("ControlSVLBO.aspx");
             Assert.Contains("<td>Лимиты не превышены</td>", html);
+            Assert.Contains("<th>Документ</th><th>Результат контроля</th>", html);
             Assert.DoesNotContain("03100643000", html);
         }
 
