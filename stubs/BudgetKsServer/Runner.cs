@@ -27,6 +27,10 @@ class Runner
     long rowCount;
     int lastDone = -1;
     bool returned; object returnValue;
+    // Variables declared bit: a SELECT of one answers a bit, as SQL Server does.
+    readonly HashSet<string> bits = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+    // Statements prepared by sp_prepare on this connection; the handle is the place in the list + 1.
+    readonly List<string> prepared = new List<string>();
 
     static readonly Regex Licence = new Regex(@"xp_checkkey01|xp_logindbconnect|xp_logindbdisconnect", RegexOptions.IgnoreCase);
     static readonly Regex DateLike = new Regex(@"^\d{4}-\d{2}-\d{2}( \d{2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
@@ -81,7 +85,8 @@ class Runner
         var stmts = SqlText.Split(SqlText.Tokenize(text));
         // A batch may start with a procedure's name alone: that is a call, as EXEC.
         var first = stmts.Count > 0 ? SqlText.Sig(stmts[0]) : null;
-        if (first != null && first.Count > 0 && !first[0].IsVar && Program.Procs.ContainsKey(SqlText.ProcKey(SqlText.Flat(first.TakeWhile(x => x.Kind == K.Name || x.Is(".") || (x.Kind == K.Word && !x.IsVar))))))
+        string firstKey = first != null && first.Count > 0 && !first[0].IsVar ? SqlText.ProcKey(SqlText.Flat(first.TakeWhile(x => x.Kind == K.Name || x.Is(".") || (x.Kind == K.Word && !x.IsVar)))) : null;
+        if (firstKey != null && (Program.Procs.ContainsKey(firstKey) || firstKey == "sp_execute"))
             stmts[0].InsertRange(0, new[] { new Tok(K.Word, "EXEC"), new Tok(K.Space, " ") });
         Run(stmts, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), false);
     }
@@ -135,6 +140,7 @@ class Runner
                     if (p[1].Is("TABLE") || p[1].Is("CURSOR")) throw new SqlError(50000, "DECLARE " + p[1].Text + " is not supported by the stand-in.");
                     int eq = p.FindIndex(x => x.Is("="));
                     vars[p[0].Text] = eq > 0 ? Eval(p.GetRange(eq + 1, p.Count - eq - 1), vars) : null;
+                    if (p[1].Is("bit")) bits.Add(p[0].Text); else bits.Remove(p[0].Text);
                 }
                 return;
             case "EXEC":
@@ -177,7 +183,15 @@ class Runner
         { sig.Insert(0, new Tok(K.Word, "EXEC")); Exec(sig, vars, inProc); return; }
         // A parameter holding a #table's name stands for that table (the real procedures build such SQL dynamically).
         st = st.Select(x => x.IsVar && vars.TryGetValue(x.Text, out var v) && v is string n && n.StartsWith("#") ? new Tok(K.Word, n) : x).ToList();
-        Sqlite(SqlText.Rewrite(st), vars, inProc);
+        string sql = SqlText.Rewrite(st);
+        // A batch's INSERT into a table whose trigger answers the new row (stub_insert_answers of the seed) answers it too.
+        var ins = Regex.Match(sql, @"^INSERT INTO\s+(\w+)", RegexOptions.IgnoreCase);
+        if (!inProc && ins.Success)
+        {
+            var answer = Query("SELECT answer FROM stub_insert_answers WHERE table_name = @__table", new Dictionary<string, object> { { "@__table", ins.Groups[1].Value } });
+            if (answer.Rows.Count > 0) sql += " RETURNING " + answer.Rows[0][0];
+        }
+        Sqlite(sql, vars, inProc);
     }
 
     static void Need(Dictionary<string, object> vars, string name)
@@ -242,7 +256,7 @@ class Runner
             var types = new List<TdsType>();
             for (int c = 0; c < res.Names.Count; c++)
             {
-                var t = TdsType.FromDecl(res.Decls[c]) ?? Infer(res.Rows, c);
+                var t = TdsType.FromDecl(res.Decls[c]) ?? (bits.Contains(res.Names[c]) ? new TdsType(TKind.Bit, 1) : Infer(res.Rows, c));
                 foreach (var row in res.Rows)
                 {
                     try { row[c] = t.Convert(row[c]); }
@@ -372,7 +386,8 @@ class Runner
     {
         int i = 1; string retVar = null;
         if (sig.Count > 3 && sig[1].IsVar && sig[2].Is("=")) { retVar = sig[1].Text; Need(vars, retVar); i = 3; }
-        if (i < sig.Count && sig[i].Is("(")) throw new SqlError(50000, "EXEC of a string is not supported by the stand-in.");
+        // EXEC (string): the string runs as a batch of its own.
+        if (i < sig.Count && sig[i].Is("(")) { Batch(Convert.ToString(Eval(sig.GetRange(i + 1, sig.Count - i - 2), vars), CultureInfo.InvariantCulture)); return; }
         if (i >= sig.Count) throw new SqlError(102, "Incorrect syntax near 'EXEC'.");
         string name = sig[i++].Text;
         while (i < sig.Count && sig[i].Is("."))
@@ -389,7 +404,8 @@ class Runner
                 if (s.Count > 2 && s[0].IsVar && s[1].Is("=")) { arg.Name = s[0].Text; s = s.GetRange(2, s.Count - 2); }
                 if (s.Count > 1 && (s[s.Count - 1].Is("OUTPUT") || s[s.Count - 1].Is("OUT"))) { arg.Output = true; s.RemoveAt(s.Count - 1); }
                 if (arg.Output && s.Count == 1 && s[0].IsVar) arg.Target = s[0].Text;
-                arg.Value = Eval(s, vars);
+                // A bare word is a string, as SQL Server takes it (EXEC p AUTOMAT_OPER).
+                arg.Value = s.Count == 1 && s[0].Kind == K.Word && !s[0].Text.StartsWith("@") && !s[0].Is("NULL") ? s[0].Text : Eval(s, vars);
                 args.Add(arg);
             }
         int status = Call(name, args);
@@ -413,6 +429,21 @@ class Runner
             for (int i = 1; i < args.Count; i++)
                 if (args[i].Name != null && !args[i].Name.Equals("@params", StringComparison.OrdinalIgnoreCase)) vars[args[i].Name] = args[i].Value;
             body = SqlText.Split(SqlText.Tokenize(text));
+        }
+        else if (key == "sp_prepare")
+        {
+            // sp_prepare @handle OUTPUT, @params, @stmt [, @options]: keeps the statement, answers its handle.
+            if (args.Count < 3 || !(args[2].Value is string)) throw new SqlError(214, "Procedure expects parameter '@stmt' of type 'ntext/nchar/nvarchar'.");
+            prepared.Add((string)args[2].Value);
+            args[0].Name = args[0].Name ?? "@handle";
+            vars[args[0].Name] = (long)prepared.Count;
+            body = new List<List<Tok>>();
+        }
+        else if (key == "sp_execute")
+        {
+            int handle = args.Count > 0 ? Convert.ToInt32(args[0].Value, CultureInfo.InvariantCulture) : 0;
+            if (handle < 1 || handle > prepared.Count) throw new SqlError(8179, "Could not find prepared statement with handle " + handle + ".");
+            body = SqlText.Split(SqlText.Tokenize(prepared[handle - 1]));
         }
         else if (key.EndsWith("sp_procedure_params_100_managed"))
         {

@@ -146,6 +146,7 @@ static class SqlText
     public static string Rewrite(List<Tok> src)
     {
         var t = StripPrefixes(src);
+        AliasFirst(t);
         // SELECT .. INTO #table ..: CREATE TABLE #table AS SELECT .. (made a temporary table below)
         int into = t.FindIndex(x => x.Is("INTO")), tn = Next(t, into);
         if (into > 0 && t.First(x => x.Kind != K.Space).Is("SELECT") && tn < t.Count && t[tn].Text.StartsWith("#"))
@@ -198,6 +199,7 @@ static class SqlText
                     t.RemoveRange(i, e + 1 - i); t.InsertRange(i, call); i--; continue;
                 }
                 if (u == "ISNULL") x.Text = "ifnull";
+                else if (u == "STR") { x.Text = "printf"; t.Insert(p + 1, new Tok(K.Str, "'%10.0f'")); t.Insert(p + 2, new Tok(K.Punct, ",")); }
                 else if (u == "LEN") x.Text = "length";
                 else if (u == "LEFT") x.Text = "tsql_left";
                 else if (u == "CONVERT" && q < t.Count && t[q].Kind == K.Word) t[q] = new Tok(K.Str, "'" + t[q].Text + "'");
@@ -218,6 +220,33 @@ static class SqlText
             sb.Append(x.Text); last = x;
         }
         return sb.ToString().Trim();
+    }
+
+    // SELECT [name] = expr, ...: expr AS [name] (the select list of a SELECT, up to its FROM).
+    static void AliasFirst(List<Tok> t)
+    {
+        if (!t.First(x => x.Kind != K.Space).Is("SELECT")) return;
+        int depth = 0;
+        for (int i = 0; i < t.Count; i++)
+        {
+            if (t[i].Is("(")) depth++;
+            if (t[i].Is(")")) depth--;
+            if (depth != 0) continue;
+            if (t[i].Is("FROM")) return;
+            int eq = Next(t, i);
+            if (t[i].Kind != K.Name || !(Prev(t, i) == "SELECT" || Prev(t, i) == ",") || !At(t, eq, "=")) continue;
+            int e = eq + 1, d = 0;
+            for (; e < t.Count; e++)
+            {
+                if (t[e].Is("(")) d++;
+                if (t[e].Is(")")) d--;
+                if (d == 0 && (t[e].Is(",") || t[e].Is("FROM")) || d < 0) break;
+            }
+            var name = t[i];
+            t.Insert(e, new Tok(K.Space, " ")); t.Insert(e + 1, new Tok(K.Word, "AS")); t.Insert(e + 2, new Tok(K.Space, " ")); t.Insert(e + 3, name);
+            t.RemoveRange(i, eq + 1 - i);
+            i--;
+        }
     }
 
     // The previous token: upper-cased word, "'" for a string literal.

@@ -1049,6 +1049,8 @@ GO
 -- document @cDocCode (DOCUMENT_MODE_PRIMARY_IMAGE, A_FormPrimaryList), else the documents of the
 -- class in list_documents (pda.AccStateList).
 CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RID varchar(50) = NULL, @PRID varchar(50) = NULL AS
+IF @cObjCode = 'DICTIONARY_PERSONAL_ACCOUNT'
+SELECT account AS ACCOUNT, caccount AS CACCOUNT, name AS NAME FROM personal_accounts ORDER BY caccount
 IF @cObjCode = 'DOCUMENTS_0531775'
 SELECT * FROM d0531775
 IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE'
@@ -1197,7 +1199,8 @@ GO
 -- The records of a property of an object for a user (0 = the signed-in user's own, -1 = common),
 -- kept in obj_prop_records (issue 6's table).
 CREATE FUNCTION Get_Val_Rec_User @obj varchar(100), @prop varchar(100), @users int = 0 AS
-SELECT record FROM obj_prop_records WHERE obj_code = @obj AND prop_code = @prop AND uid IN (ifnull(@users, 0), -1)
+SELECT record FROM obj_prop_records WHERE obj_code = @obj AND prop_code = @prop
+  AND uid IN (CASE WHEN ifnull(@users, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @users END, -1)
 GO
 
 CREATE PROCEDURE GZW_SELECT_CONTRACT_NESTED_GRID @nLink int = NULL, @nLink_up int, @nYear int AS
@@ -1323,8 +1326,9 @@ GO
 -- name), the automaton's variables of the document (object_var of AUTO_FIELD_OPER bound by
 -- t_obj_var), the users' rights (g_admin_users_groups 1: ADM_SYS) and p_get_automat_objects: the
 -- operations (object_var of AUTOMAT_OPER bound to the document by t_obj_var, the operation's code
--- in object_var_records: LINK, ORDERS, OPER), their conditions (LINK, LINK_SELF; none here) and
--- the properties of both (object_var_values) and their chosen records. m_del_step deletes the rows of a table whose links
+-- in object_var_records: LINK, ORDERS, OPER), the functions and conditions under them (LINK,
+-- LINK_SELF, CODE, LINK_STATE: the variable a condition tests) and the properties of both
+-- (object_var_values) and their chosen records. m_del_step deletes the rows of a table whose links
 -- are in a #table; object_id answers whether a #table exists.
 INSERT INTO s_objects (link, code, name) VALUES (9181, 'AUTOMAT_OPER', 'Автомат операций');
 INSERT INTO s_objects (link, code, name) VALUES (9182, 'DOCUMENTS_0531775', 'Ежедневные показатели бюджета');
@@ -1361,11 +1365,11 @@ INSERT INTO t_obj_var VALUES (9186, 9124);
 GO
 
 CREATE FUNCTION OBJ_CLASS_ID_M (@cClass varchar(128)) AS
-SELECT code AS CODE FROM obj_class_members WHERE class = @cClass
+SELECT m.code AS CODE, s.link AS LINK FROM obj_class_members m LEFT JOIN s_objects s ON s.code = m.code WHERE m.class = @cClass
 GO
 
 CREATE FUNCTION OBJ_NAME (@nLink int) AS
-SELECT name FROM s_objects WHERE link = @nLink
+SELECT name FROM (SELECT link AS obj_link, name FROM s_objects) WHERE obj_link = @nLink
 GO
 
 CREATE FUNCTION object_id (@cName varchar(128)) AS
@@ -1380,12 +1384,14 @@ CREATE PROCEDURE p_get_automat_objects @cAutomat varchar(128), @cDoc varchar(128
 SELECT ov.link AS LINK, ov.orders AS ORDERS, r.record AS OPER FROM object_var ov
   JOIN object_var_records r ON r.link_up = ov.link JOIN t_obj_var d ON d.object_var = ov.link
 WHERE ov.object = (SELECT link FROM s_objects WHERE code = @cAutomat) AND d.object = (SELECT link FROM s_objects WHERE code = @cDoc);
-SELECT link AS LINK, link_self AS LINK_SELF FROM object_var WHERE 0 = 1;
-SELECT v.link_up, s.code AS prop_code, v.value AS prop_value FROM object_var_values v
-  JOIN s_objects s ON s.link = v.property JOIN t_obj_var d ON d.object_var = v.link_up
-WHERE d.object = (SELECT link FROM s_objects WHERE code = @cDoc);
-SELECT r.link_up AS LINK_UP, r.record AS RECORD FROM object_var_records r JOIN t_obj_var d ON d.object_var = r.link_up
-WHERE d.object = (SELECT link FROM s_objects WHERE code = @cDoc)
+SELECT ov.link AS LINK, ov.link_self AS LINK_SELF, s.code AS CODE, ov.link_state AS LINK_STATE FROM object_var ov
+  JOIN s_objects s ON s.link = ov.object WHERE ov.link_self IS NOT NULL AND s.code IN ('AUTO_EXPR', 'AUTO_OPERATOR_AND', 'AUTO_OPERATOR_OR', 'AUTO_OPERATOR_NOT');
+SELECT v.link_up, s.code AS prop_code, v.value AS prop_value FROM object_var_values v JOIN s_objects s ON s.link = v.property
+WHERE v.link_up IN (SELECT object_var FROM t_obj_var WHERE object = (SELECT link FROM s_objects WHERE code = @cDoc))
+  OR v.link_up IN (SELECT link FROM object_var WHERE link_self IS NOT NULL AND object = (SELECT link FROM s_objects WHERE code = 'AUTO_EXPR'));
+SELECT r.link_up AS LINK_UP, r.record AS RECORD FROM object_var_records r
+WHERE r.link_up IN (SELECT object_var FROM t_obj_var WHERE object = (SELECT link FROM s_objects WHERE code = @cDoc))
+  OR r.link_up IN (SELECT link FROM object_var WHERE link_self IS NOT NULL AND object = (SELECT link FROM s_objects WHERE code = 'AUTO_EXPR'))
 GO
 
 CREATE PROCEDURE m_del_step @cTable varchar(128), @cField varchar(128), @cTempTable varchar(128) AS
@@ -1897,4 +1903,228 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
+
+-- user settings and editors (issue 21, items 2-10, 13): the settings of objects with their names
+-- and types (admin_Obj_Prop_Value over obj_props: CODE, NAME, DATA_TYPE, VALUE, OBJ_DICT - the
+-- dictionary of a refer setting, ALLOW 4 - the user's own value), the code of an object by its
+-- link (dbo.obj_code), the personal accounts (DICTIONARY_PERSONAL_ACCOUNT, listed by LIST) and the
+-- fields of dictionaries (GET_OBJECT_FIELDS: VISIBLE bit 0 - a column of the choice grid).
+INSERT INTO s_objects (link, code, name) VALUES (21501, 'DICTIONARY_PERSONAL_ACCOUNT', 'Лицевые счета');
+INSERT INTO s_objects (link, code, name) VALUES (21502, 'NASTR_DEFAULT_PERSONAL_ACCOUNT', 'Лицевой счет по умолчанию');
+INSERT INTO s_objects (link, code, name) VALUES (21503, 'DICTIONARY_OPERATIONS', 'Операции');
+CREATE TABLE personal_accounts (account int PRIMARY KEY, caccount varchar(20) NOT NULL, name nvarchar(255) NOT NULL);
+INSERT INTO personal_accounts VALUES (21511, '03123000001', 'Администрация района');
+INSERT INTO personal_accounts VALUES (21512, '03123000002', 'Управление образования');
+INSERT INTO personal_accounts VALUES (21513, '03123000003', 'Управление культуры');
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_PERSONAL_ACCOUNT', 'CLOSE_CODE', -1, 'ACCOUNT');
+CREATE TABLE obj_props (obj_code varchar(100) NOT NULL, prop_code varchar(100) NOT NULL, name nvarchar(250) NOT NULL,
+  data_type varchar(20) NOT NULL, obj_dict int NULL, orders int NOT NULL);
+INSERT INTO obj_props VALUES ('NASTR_DEFAULT_PERSONAL_ACCOUNT', 'USED_VALUES_02', 'Лицевой счет по умолчанию', 'refer', 21501, 1);
+INSERT INTO obj_props VALUES ('DOCUMENTS_0531775', 'NASTR_OPERATIONS', 'Операции документа', 'refer', 21503, 1);
+INSERT INTO obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_LONG_YEAR', 'Год четырьмя цифрами', 'bit', NULL, 1);
+INSERT INTO obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_PAD_KOP', 'Копейки нулями', 'bit', NULL, 2);
+INSERT INTO obj_props VALUES ('DOCUMENTS_0401002', 'NASTR_VIEW_OPER', 'Вид операции', 'varchar', NULL, 3);
+CREATE TABLE object_fields (obj_code varchar(100) NOT NULL, orders int NOT NULL, field_data varchar(100) NOT NULL,
+  title nvarchar(250) NOT NULL, visible int NOT NULL);
+INSERT INTO object_fields VALUES ('DICTIONARY_PERSONAL_ACCOUNT', 1, 'CHECKED', 'Выбор', 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_PERSONAL_ACCOUNT', 2, 'CACCOUNT', 'Лицевой счет', 3);
+INSERT INTO object_fields VALUES ('DICTIONARY_PERSONAL_ACCOUNT', 3, 'NAME', 'Наименование', 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_PERSONAL_ACCOUNT', 4, 'ACCOUNT', 'Код', 2);
+INSERT INTO object_fields VALUES ('DICTIONARY_OPERATIONS', 1, 'CHECKED', 'Выбор', 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_OPERATIONS', 2, 'NAME', 'Операция', 1);
+GO
+
+CREATE PROCEDURE admin_Obj_Prop_Value @LinkClass int = 0, @CodeObject varchar(100), @Adm int = 0, @CodeProperty varchar(100) = NULL, @User_id int = NULL AS
+SELECT p.prop_code AS CODE, p.name AS NAME, p.data_type AS DATA_TYPE,
+  CASE WHEN p.data_type = 'refer'
+    THEN 'Выбрано записей: ' || (SELECT count(*) FROM obj_prop_records r WHERE r.obj_code = p.obj_code AND r.prop_code = p.prop_code AND r.uid IN (ifnull(@User_id, -1), -1))
+    ELSE (SELECT v.value FROM obj_prop_values v WHERE v.obj = p.obj_code AND v.prop = p.prop_code AND v.user_id IN (ifnull(@User_id, -1), -1) ORDER BY v.user_id DESC LIMIT 1) END AS VALUE,
+  p.obj_dict AS OBJ_DICT,
+  CASE WHEN ifnull(@User_id, -1) <> -1 AND (EXISTS (SELECT 1 FROM obj_prop_values v WHERE v.obj = p.obj_code AND v.prop = p.prop_code AND v.user_id = @User_id)
+    OR EXISTS (SELECT 1 FROM obj_prop_records r WHERE r.obj_code = p.obj_code AND r.prop_code = p.prop_code AND r.uid = @User_id)) THEN 4 ELSE 0 END AS ALLOW
+FROM obj_props p WHERE p.obj_code = @CodeObject AND (@CodeProperty IS NULL OR p.prop_code = @CodeProperty)
+ORDER BY p.orders
+GO
+
+CREATE FUNCTION obj_code (@nLink int) AS
+SELECT code FROM (SELECT link AS obj_link, code FROM s_objects) WHERE obj_link = @nLink
+GO
+
+CREATE PROCEDURE GET_OBJECT_FIELDS @cObj varchar(100) AS
+SELECT field_data AS FIELD_DATA, title AS TITLE, visible AS VISIBLE FROM object_fields WHERE obj_code = @cObj ORDER BY orders
+GO
+
+-- The row-format editor (UserSettingsFmtEdit): the fields a document sends (NASTR_SEND_FMT, one a
+-- line), the tree of its conditions (NASTR_SEND_FLD, "$...$": a condition "<field><op><value>#",
+-- its parts padded with char(127); "#" alone - none) and their on/off flags (NASTR_SEND_STR), the
+-- query chosen (NASTR_FMT_SELECT), and the fields that a condition may test (R_EDIT_USLOV: NAME,
+-- CODE, EXE - the query of a field's dictionary, its name in double quotes).
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401003', 'NASTR_SEND_FMT', -1, 'NUMBER' || char(13) || char(10) || 'SUMMA');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401003', 'NASTR_SEND_FLD', -1, '$' || char(127) || 'SUMMA' || char(127) || '>' || char(127) || '100' || char(127) || '#$');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401003', 'NASTR_SEND_STR', -1, '$1$');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401003', 'NASTR_FMT_SELECT', -1, 'SYS_Q1');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_SEND_FMT', -1, 'DATE');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_SEND_FLD', -1, '$#$');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_SEND_STR', -1, '$0$');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_FMT_SELECT', -1, 'SYS_Q2');
+INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_OPERATIONS', 'MSG_SEL_NONE', -1, 'Операции не выбраны');
+INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_OPERATIONS', 'MSG_SEL_SOME', -1, 'Выбрано операций');
+INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_OPERATIONS', 'MSG_SEL_ALL', -1, 'Все операции');
+CREATE TABLE edit_uslov (doc_code varchar(100) NOT NULL, orders int NOT NULL, name nvarchar(250) NOT NULL, code varchar(100) NOT NULL, exe nvarchar(1000) NOT NULL);
+INSERT INTO edit_uslov VALUES ('DOCUMENTS_0401003', 1, 'Сумма', 'SUMMA', '');
+INSERT INTO edit_uslov VALUES ('DOCUMENTS_0401003', 2, 'Операция', 'OPER', 'exec LIST "DICTIONARY_OPERATIONS"');
+INSERT INTO edit_uslov VALUES ('DOCUMENTS_0401002', 1, 'Дата', 'DATE', '');
+GO
+
+CREATE PROCEDURE R_EDIT_USLOV @cDoc varchar(100) AS
+SELECT name AS NAME, code AS CODE, exe AS EXE FROM edit_uslov WHERE doc_code = @cDoc ORDER BY orders
+GO
+
+-- The automaton of operations (OPER_EDIT) of the payment order DOCUMENTS_0401060: its variables
+-- (AUTO_FIELD_OPER: the source type and source of each), an operation with a function (AND) over
+-- a condition on a variable (AUTO_EXPR: its operator, value and the records chosen), the objects
+-- of functions and conditions and their properties, the functions offered (AUTO_OPERATOR_CLASS),
+-- the users' simple queries (SQUERY_USER: object_var rows with a code SYS_...). An INSERT into
+-- object_var answers the new row's LINK, as the database's trigger does (stub_insert_answers: the
+-- stand-in adds "RETURNING <answer>" to a batch's INSERT into such a table).
+CREATE TABLE stub_insert_answers (table_name varchar(100) PRIMARY KEY COLLATE NOCASE, answer varchar(200) NOT NULL);
+INSERT INTO stub_insert_answers VALUES ('object_var', 'link AS LINK');
+ALTER TABLE object_var ADD COLUMN code varchar(30);
+INSERT INTO s_objects (link, code, name) VALUES (21521, 'AUTO_EXPR', 'Условие');
+INSERT INTO s_objects (link, code, name) VALUES (21522, 'AUTO_OPERATOR_AND', 'И');
+INSERT INTO s_objects (link, code, name) VALUES (21523, 'AUTO_OPERATOR_OR', 'ИЛИ');
+INSERT INTO s_objects (link, code, name) VALUES (21524, 'AUTO_OPERATOR_NOT', 'НЕ');
+INSERT INTO s_objects (link, code, name) VALUES (21525, 'AUTO_OPERATOR_CODE', 'Код функции');
+INSERT INTO s_objects (link, code, name) VALUES (21526, 'AUTO_EXPR_OPERATOR', 'Оператор условия');
+INSERT INTO s_objects (link, code, name) VALUES (21527, 'AUTO_EXPR_VALUE', 'Значение условия');
+INSERT INTO s_objects (link, code, name) VALUES (21528, 'AUTO_FIELD_CODE', 'Код переменной');
+INSERT INTO s_objects (link, code, name) VALUES (21529, 'SQUERY_USER', 'Простые запросы пользователей');
+INSERT INTO s_objects (link, code, name) VALUES (21541, 'DOCUMENTS_0401060', 'Платежное поручение');
+INSERT INTO obj_class_members VALUES ('AUTO_OPERATOR_CLASS', 'AUTO_OPERATOR_AND');
+INSERT INTO obj_class_members VALUES ('AUTO_OPERATOR_CLASS', 'AUTO_OPERATOR_OR');
+INSERT INTO obj_class_members VALUES ('AUTO_OPERATOR_CLASS', 'AUTO_OPERATOR_NOT');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21531, 9183, 'Сумма платежа', 1, 0, NULL, NULL, 'SUMMA');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21532, 9183, 'Вид платежа', 2, 0, NULL, NULL, 'KIND');
+INSERT INTO object_var_values VALUES (21531, 9184, 'Поле документа', 0);
+INSERT INTO object_var_values VALUES (21531, 9185, 'SUMMA', 0);
+INSERT INTO object_var_values VALUES (21532, 9184, 'Список значений', 0);
+INSERT INTO object_var_values VALUES (21532, 9185, 'Бюджетный,Небюджетный', 0);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21551, 9181, NULL, 1, 0, NULL, NULL, '');
+INSERT INTO object_var_records VALUES (21551, 7);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21552, 21522, 'AND', NULL, 0, 21551, NULL, '');
+INSERT INTO object_var_values VALUES (21552, 21525, 'AND', 0);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21553, 21521, 'Условие', NULL, 0, 21552, 21531, '');
+INSERT INTO object_var_values VALUES (21553, 9184, 'Поле документа', 0);
+INSERT INTO object_var_values VALUES (21553, 21526, '>', 0);
+INSERT INTO object_var_values VALUES (21553, 9185, 'SUMMA', 0);
+INSERT INTO object_var_values VALUES (21553, 21527, '1000', 0);
+INSERT INTO t_obj_var VALUES (21541, 21531);
+INSERT INTO t_obj_var VALUES (21541, 21532);
+INSERT INTO t_obj_var VALUES (21541, 21551);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21561, 21529, 'Платежи за день', 1, 0, NULL, NULL, 'SYS_Q1');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21562, 21529, 'Остатки счетов', 2, 0, NULL, NULL, 'SYS_Q2');
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21563, 21529, 'Мой запрос', 3, 5, NULL, NULL, 'USR_Q3');
+GO
+
+-- The postings of operations (DICTIONARY_PROV: its select method answers CDEBIT, SUBC_CBK1,
+-- CCREDIT, SUBC_CBK2, PROV_NAME of the postings of the operation named in @cWhere as "OPER=<n>";
+-- t_oper binds postings to operations), printed with the automaton.
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_PROV', 'MSG_SEL_ONE', -1, 'MSG(sname)');
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_PROV', 'SELECT_RECORDS_METHOD_SQL', -1, 'exec SELECT_DICT_PROV');
+CREATE TABLE s_prov (link int PRIMARY KEY, code varchar(20) NOT NULL, sname nvarchar(80) NOT NULL, cdebit varchar(20) NOT NULL,
+  subc_cbk1 varchar(20) NOT NULL, ccredit varchar(20) NOT NULL, subc_cbk2 varchar(20) NOT NULL);
+INSERT INTO s_prov VALUES (21571, 'П1', 'Поступление доходов', '40101', '111', '40201', '211');
+INSERT INTO s_prov VALUES (21572, 'П2', 'Возврат доходов', '40201', '211', '40101', '111');
+INSERT INTO s_prov VALUES (21573, 'П3', 'Кассовый расход', '40201', '225', '30405', '000');
+CREATE TABLE t_oper (link int PRIMARY KEY, prov int NOT NULL, oper int NOT NULL);
+INSERT INTO t_oper VALUES (21581, 21571, 7);
+INSERT INTO t_oper VALUES (21582, 21572, 7);
+INSERT INTO t_oper VALUES (21583, 21573, 8);
+GO
+
+CREATE PROCEDURE SELECT_DICT_PROV @nMode int, @nLink int, @cCode varchar(30) = NULL, @cSearch nvarchar(255) = '', @cFields nvarchar(4000) = '', @cFrom nvarchar(4000) = '', @cWhere nvarchar(4000) = '', @cInto nvarchar(255) = '' AS
+SELECT p.link AS LINK, p.cdebit AS CDEBIT, p.subc_cbk1 AS SUBC_CBK1, p.ccredit AS CCREDIT, p.subc_cbk2 AS SUBC_CBK2, p.sname AS PROV_NAME
+FROM s_prov p WHERE p.link IN (SELECT prov FROM t_oper
+  WHERE oper = CAST(rtrim(substr(@cWhere, instr(upper(@cWhere), 'OPER=') + 5), ') ') AS int))
+ORDER BY p.code
+GO
+
+-- Export, import and rebuild of an automaton: P_EXPORT_AUTOMAT answers the 33 tables of the export
+-- (the operations whose links are in the #table @cTable, else those of @cDoc, with the functions
+-- and conditions under them: object_var with the object's code, their properties with the
+-- property's code, their records, the postings of their operations, the documents they are bound
+-- to, and the version of the database; the tables of dictionaries that the stand-in does not keep
+-- are answered empty); P_IMPORT_AUTOMAT takes them back from the #tables of the script (#object_var
+-- ...) under new links, bound to @cDoc (@nReplace 1: the document's operations are deleted first);
+-- P_CREATE_AUTOMAT marks the automaton of the document built (NASTR_AUTOMAT_BUILT), GRANT_PERM
+-- grants nothing here.
+CREATE PROCEDURE P_EXPORT_AUTOMAT @cAutomat varchar(100), @cDoc varchar(100), @cTable varchar(100) AS
+CREATE TABLE #automat_ops (link int);
+IF @cTable <> '' INSERT INTO #automat_ops SELECT LINK FROM @cTable;
+IF @cTable = '' INSERT INTO #automat_ops SELECT ov.link FROM object_var ov JOIN t_obj_var d ON d.object_var = ov.link
+  WHERE ov.object = (SELECT link FROM s_objects WHERE code = @cAutomat) AND d.object = (SELECT link FROM s_objects WHERE code = @cDoc);
+SELECT link INTO #automat_exp FROM object_var WHERE link IN (WITH RECURSIVE t(n) AS (SELECT link FROM #automat_ops
+  UNION SELECT c.link FROM object_var c JOIN t ON c.link_self = t.n) SELECT n FROM t);
+SELECT ov.link AS LINK, s.code AS OBJ_CODE, ov.name AS NAME, ov.orders AS ORDERS, ov.link_self AS LINK_SELF, ov.link_state AS LINK_STATE
+  FROM object_var ov JOIN s_objects s ON s.link = ov.object WHERE ov.link IN (SELECT link FROM #automat_exp) ORDER BY ov.link;
+SELECT v.link_up AS LINK_UP, s.code AS PROP_CODE, v.value AS VALUE FROM object_var_values v JOIN s_objects s ON s.link = v.property
+  WHERE v.link_up IN (SELECT link FROM #automat_exp);
+SELECT link_up AS LINK_UP, record AS RECORD FROM object_var_records WHERE link_up IN (SELECT link FROM #automat_exp);
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT link AS LINK, prov AS PROV, oper AS OPER FROM t_oper WHERE oper IN (SELECT record FROM object_var_records WHERE link_up IN (SELECT link FROM #automat_exp));
+SELECT link AS LINK, code AS CODE, sname AS SNAME FROM s_prov WHERE link IN (SELECT prov FROM t_oper WHERE oper IN (SELECT record FROM object_var_records WHERE link_up IN (SELECT link FROM #automat_exp)));
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT d.object_var AS OBJECT_VAR, s.code AS OBJ_CODE FROM t_obj_var d JOIN s_objects s ON s.link = d.object WHERE d.object_var IN (SELECT link FROM #automat_exp);
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT 0 AS LINK WHERE 0 = 1;
+SELECT version AS VERSION FROM db_version
+GO
+
+CREATE PROCEDURE P_IMPORT_AUTOMAT @cAutomat varchar(100), @cDoc varchar(100), @nReplace int = 0 AS
+SELECT link INTO #automat_old FROM object_var WHERE @nReplace = 1 AND link IN (WITH RECURSIVE t(n) AS (SELECT ov.link FROM object_var ov
+  JOIN t_obj_var d ON d.object_var = ov.link WHERE ov.object = (SELECT link FROM s_objects WHERE code = @cAutomat) AND d.object = (SELECT link FROM s_objects WHERE code = @cDoc)
+  UNION SELECT c.link FROM object_var c JOIN t ON c.link_self = t.n) SELECT n FROM t);
+DELETE FROM object_var_values WHERE link_up IN (SELECT link FROM #automat_old);
+DELETE FROM object_var_records WHERE link_up IN (SELECT link FROM #automat_old);
+DELETE FROM t_obj_var WHERE object_var IN (SELECT link FROM #automat_old);
+DELETE FROM object_var WHERE link IN (SELECT link FROM #automat_old);
+DECLARE @nShift int = (SELECT max(link) FROM object_var);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code)
+SELECT LINK + @nShift, (SELECT link FROM s_objects WHERE code = OBJ_CODE), NAME, ORDERS, 0, LINK_SELF + @nShift,
+  CASE WHEN LINK_STATE IN (SELECT LINK FROM #object_var) THEN LINK_STATE + @nShift ELSE LINK_STATE END, '' FROM #object_var;
+INSERT INTO object_var_values (link_up, property, value, users)
+SELECT LINK_UP + @nShift, (SELECT link FROM s_objects WHERE code = PROP_CODE), VALUE, 0 FROM #object_var_values;
+INSERT INTO object_var_records (link_up, record) SELECT LINK_UP + @nShift, RECORD FROM #object_var_records;
+INSERT INTO t_obj_var (object, object_var) SELECT DISTINCT (SELECT link FROM s_objects WHERE code = @cDoc), OBJECT_VAR + @nShift FROM #t_obj_var
+GO
+
+CREATE PROCEDURE P_CREATE_AUTOMAT @cAutomat varchar(100), @cDoc varchar(100) AS
+EXEC set_val @cDoc, 'NASTR_AUTOMAT_BUILT', -1, @cAutomat
+GO
+
+CREATE PROCEDURE GRANT_PERM @cMode varchar(10) AS
+RETURN 0
 GO

@@ -426,7 +426,7 @@ namespace Infragistics.WebUI.UltraWebGrid
         public UltraGridStyle RowSelectorStyleDefault { get; } = new UltraGridStyle();
     }
 
-    public class BandsCollection : IEnumerable
+    public class BandsCollection : ICollection
     {
         private readonly List<UltraGridBand> list = new List<UltraGridBand>();
 
@@ -440,6 +440,19 @@ namespace Infragistics.WebUI.UltraWebGrid
         public int Count => list.Count;
         public UltraGridBand this[int index] => list[index];
         public IEnumerator GetEnumerator() => list.GetEnumerator();
+        void ICollection.CopyTo(Array array, int index) => ((ICollection)list).CopyTo(array, index);
+        object ICollection.SyncRoot => list;
+        bool ICollection.IsSynchronized => false;
+
+        // A band declared in the markup takes the place of the empty first band.
+        public void Add(UltraGridBand band)
+        {
+            if (list.Count == 1 && list[0].Columns.Count == 0)
+                list.Clear();
+            band.Grid = Grid;
+            band.Index = list.Count;
+            list.Add(band);
+        }
 
         internal void Reset()
         {
@@ -496,7 +509,7 @@ namespace Infragistics.WebUI.UltraWebGrid
         }
     }
 
-    public class ColumnsCollection : IEnumerable
+    public class ColumnsCollection : ICollection
     {
         private readonly List<UltraGridColumn> list = new List<UltraGridColumn>();
 
@@ -539,6 +552,9 @@ namespace Infragistics.WebUI.UltraWebGrid
         }
         public UltraGridColumn this[string key] => FromKey(key);
         public IEnumerator GetEnumerator() => list.GetEnumerator();
+        void ICollection.CopyTo(Array array, int index) => ((ICollection)list).CopyTo(array, index);
+        object ICollection.SyncRoot => list;
+        bool ICollection.IsSynchronized => false;
 
         public UltraGridColumn FromKey(string key)
         {

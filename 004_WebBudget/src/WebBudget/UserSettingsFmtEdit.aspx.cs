@@ -135,7 +135,7 @@ namespace WebBudget
 		[AjaxMethod(HttpSessionStateRequirement.ReadWrite)]
 		public bool SaveFmtQuery(string queryId)
 		{
-			UserSettingsCommon.RemoveDocumentSchema(WBCache.Get("documentCode") as string);
+			UserSettingsCommon.RemoveDocumentSchema(WBCache.Get("docCode") as string);
 
 			UserSettingsFmtLogic usfl = WBCache.Get("usfl") as UserSettingsFmtLogic;
 			string docCode = WBCache.Get("docCode").ToString();

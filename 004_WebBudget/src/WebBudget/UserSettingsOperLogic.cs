@@ -845,9 +845,10 @@ namespace WebBudget
                                 + " declare @P1 int, @cStr varchar(100) set @P1 = Null"
                                 + " exec sp_prepare @P1 output, Null, N'";
                     }
+                    string quote = operLinks.Length > 1 ? "''" : "'";
                     for (int i = 0; i < operLinks.Length; i++)
                     {
-                        strSQL += " INSERT INTO #" + realTempTableName + "(LINK, SQL_TABLE) VALUES (" + operLinks[i] + ", 'OBJECT_VAR') \n";
+                        strSQL += " INSERT INTO #" + realTempTableName + "(LINK, SQL_TABLE) VALUES (" + operLinks[i] + ", " + quote + "OBJECT_VAR" + quote + ") \n";
                     }
                     if (operLinks.Length > 1)
                     {

@@ -106,6 +106,7 @@ namespace WebBudget
                 hiddenValue.Value = usrl.GetCheckFieldKey();
                 WBCache.Set(usrl, "usrl");
                 WBCache.Set(sUserId, "uid");
+                WBCache.Set(sModelCode, "refDocCode");
             }
             catch(Exception ex)
             {
@@ -140,7 +141,7 @@ namespace WebBudget
         {
             Logger.Debug("Подготавливаемся к сохранению выбранных REFER элементов");
 
-            UserSettingsCommon.RemoveDocumentSchema(WBCache.Get("documentCode") as string);
+            UserSettingsCommon.RemoveDocumentSchema(WBCache.Get("refDocCode") as string);
             UserSettingsRefLogic usrl = WBCache.Get("usrl") as UserSettingsRefLogic;
             string uid = WBCache.Get("uid") as string;
             if( usrl.SaveRefers(WBCache.Get("DocumentCode") as string, uid, strValues) )

@@ -12,7 +12,17 @@
 <asp:Button id="exButton" runat="server" />
 <asp:Button id="quitSort" runat="server" />
 <asp:Panel id="Panel1" runat="server" />
-<igtbl:UltraWebGrid id="uwg3" runat="server" />
+<igtbl:UltraWebGrid id="uwg3" runat="server">
+<Bands>
+<igtbl:UltraGridBand>
+<Columns>
+<igtbl:UltraGridColumn Key="FIELD" HeaderText="Поле" />
+<igtbl:UltraGridColumn Key="COMPARE" HeaderText="Условие" />
+<igtbl:UltraGridColumn Key="VALUE" HeaderText="Значение" />
+</Columns>
+</igtbl:UltraGridBand>
+</Bands>
+</igtbl:UltraWebGrid>
 <asp:Button id="resetButton" runat="server" />
 <asp:Panel id="Panel3" runat="server" />
 <igtbar:UltraWebToolbar id="uwt2" runat="server" />
