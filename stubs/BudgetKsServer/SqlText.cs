@@ -145,7 +145,8 @@ static class SqlText
     // The T-SQL to SQLite rewrites of one statement; returns SQLite text.
     public static string Rewrite(List<Tok> src)
     {
-        var t = StripPrefixes(src);
+        // The tokens are copied: a procedure's body is rewritten again at each call.
+        var t = StripPrefixes(src.Select(x => new Tok(x.Kind, x.Text)).ToList());
         AliasFirst(t);
         // SELECT .. INTO #table ..: CREATE TABLE #table AS SELECT .. (made a temporary table below)
         int into = t.FindIndex(x => x.Is("INTO")), tn = Next(t, into);
