@@ -1982,8 +1982,9 @@ SELECT name AS NAME, code AS CODE, exe AS EXE FROM edit_uslov WHERE doc_code = @
 GO
 
 -- The automaton of operations (OPER_EDIT) of the payment order DOCUMENTS_0401060: its variables
--- (AUTO_FIELD_OPER: the source type and source of each), an operation with a function (AND) over
--- a condition on a variable (AUTO_EXPR: its operator, value and the records chosen), the objects
+-- (AUTO_FIELD_OPER: the source type and source of each; the payment request DOCUMENTS_0401061 has
+-- the same, and no operations), an operation with a function (AND) over a condition on a variable
+-- (AUTO_EXPR: its operator, value and the records chosen) and one without conditions, the objects
 -- of functions and conditions and their properties, the functions offered (AUTO_OPERATOR_CLASS),
 -- the users' simple queries (SQUERY_USER: object_var rows with a code SYS_...). An INSERT into
 -- object_var answers the new row's LINK, as the database's trigger does (stub_insert_answers: the
@@ -2022,6 +2023,12 @@ INSERT INTO object_var_values VALUES (21553, 21527, '1000', 0);
 INSERT INTO t_obj_var VALUES (21541, 21531);
 INSERT INTO t_obj_var VALUES (21541, 21532);
 INSERT INTO t_obj_var VALUES (21541, 21551);
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21554, 9181, NULL, 2, 0, NULL, NULL, '');
+INSERT INTO object_var_records VALUES (21554, 8);
+INSERT INTO t_obj_var VALUES (21541, 21554);
+INSERT INTO s_objects (link, code, name) VALUES (21542, 'DOCUMENTS_0401061', 'Платежное требование');
+INSERT INTO t_obj_var VALUES (21542, 21531);
+INSERT INTO t_obj_var VALUES (21542, 21532);
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21561, 21529, 'Платежи за день', 1, 0, NULL, NULL, 'SYS_Q1');
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21562, 21529, 'Остатки счетов', 2, 0, NULL, NULL, 'SYS_Q2');
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21563, 21529, 'Мой запрос', 3, 5, NULL, NULL, 'USR_Q3');

@@ -182,7 +182,7 @@ namespace WebBudget
                 //Устанавливаем пути
                 WBCache.Set(PathProvider.TempFolder + "\\operation_export\\" + UserID.Current.Name, "PhysPathOper");
                 string fUrl = Request.Url.ToString().Substring(0, Request.Url.ToString().LastIndexOf("/"));
-                WBCache.Set(fUrl + "/temp/operation_export/" + UserID.Current.Name, "UrlOper");
+                WBCache.Set(fUrl + "/" + PathProvider.TempFolderWithoutPath + "/operation_export/" + UserID.Current.Name, "UrlOper");
                 WBCache.Set(fileControl, "FileControlOper");
                 WBCache.Set(operPropCode, "operPropCode");
                 WBCache.Set(documentCode, "documentCode");
