@@ -226,7 +226,8 @@ static class SqlText
     // SELECT [name] = expr, ...: expr AS [name] (the select list of a SELECT, up to its FROM).
     static void AliasFirst(List<Tok> t)
     {
-        if (!t.First(x => x.Kind != K.Space).Is("SELECT")) return;
+        var first = t.FirstOrDefault(x => x.Kind != K.Space);
+        if (first == null || !first.Is("SELECT")) return;
         int depth = 0;
         for (int i = 0; i < t.Count; i++)
         {
