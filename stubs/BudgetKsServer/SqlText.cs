@@ -147,7 +147,6 @@ static class SqlText
     {
         // The tokens are copied: a procedure's body is rewritten again at each call.
         var t = StripPrefixes(src.Select(x => new Tok(x.Kind, x.Text)).ToList());
-        AliasFirst(t);
         // SELECT .. INTO #table ..: CREATE TABLE #table AS SELECT .. (made a temporary table below)
         int into = t.FindIndex(x => x.Is("INTO")), tn = Next(t, into);
         if (into > 0 && t.First(x => x.Kind != K.Space).Is("SELECT") && tn < t.Count && t[tn].Text.StartsWith("#"))
@@ -226,34 +225,6 @@ static class SqlText
             sb.Append(x.Text); last = x;
         }
         return sb.ToString().Trim();
-    }
-
-    // SELECT [name] = expr, ...: expr AS [name] (the select list of a SELECT, up to its FROM).
-    static void AliasFirst(List<Tok> t)
-    {
-        var first = t.FirstOrDefault(x => x.Kind != K.Space);
-        if (first == null || !first.Is("SELECT")) return;
-        int depth = 0;
-        for (int i = 0; i < t.Count; i++)
-        {
-            if (t[i].Is("(")) depth++;
-            if (t[i].Is(")")) depth--;
-            if (depth != 0) continue;
-            if (t[i].Is("FROM")) return;
-            int eq = Next(t, i);
-            if (t[i].Kind != K.Name || !(Prev(t, i) == "SELECT" || Prev(t, i) == ",") || !At(t, eq, "=")) continue;
-            int e = eq + 1, d = 0;
-            for (; e < t.Count; e++)
-            {
-                if (t[e].Is("(")) d++;
-                if (t[e].Is(")")) d--;
-                if (d == 0 && (t[e].Is(",") || t[e].Is("FROM")) || d < 0) break;
-            }
-            var name = t[i];
-            t.Insert(e, new Tok(K.Space, " ")); t.Insert(e + 1, new Tok(K.Word, "AS")); t.Insert(e + 2, new Tok(K.Space, " ")); t.Insert(e + 3, name);
-            t.RemoveRange(i, eq + 1 - i);
-            i--;
-        }
     }
 
     // The previous token: upper-cased word, "'" for a string literal.

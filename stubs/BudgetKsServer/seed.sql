@@ -2407,7 +2407,7 @@ ALTER TABLE Object_Credit ADD COLUMN corr int NULL;
 ALTER TABLE Object_Credit ADD COLUMN object int NULL;
 INSERT INTO s_objects (link, code) VALUES (22001, 'DOCUMENTS_GZW_CORR_FILES');
 INSERT INTO gzw_users VALUES (22301, 'stroysnab', 'md5hash', 'Юридическое лицо', 'ООО "Стройснаб"', '7702000002', '2');
-INSERT INTO s_corr_app VALUES (22301, 9001, 'stroysnab');
+INSERT INTO s_corr_app (link_up, object, value) VALUES (22301, 9001, 'stroysnab');
 INSERT INTO Object_Credit (link_up, object_dict, req, corr, object) VALUES (22101, 22001, 0, 301, 22001);
 INSERT INTO Object_Credit (link_up, object_dict, req, corr, object) VALUES (22102, 22001, 0, 22301, 22001);
 INSERT INTO Object_Credit (link_up, object_dict, req) VALUES (22501, 30, 1);
@@ -2441,7 +2441,7 @@ GO
 -- object_var_records gets the column link that SelectOtbors orders by; its dictionary of districts
 -- (DICTIONARY_RAION: the shown field, CLOSE_CODE and OPEN_CODE) and a filter (18021) of a query
 -- report (18020) with two districts chosen.
-INSERT INTO block_news VALUES (18001, 'Отчётность', 'Сдача отчётности до 10 числа.');
+INSERT INTO block_news VALUES (18001, 'Отчётность', 'Сдача отчётности до 10 числа.', NULL);
 INSERT INTO primary_list_docs VALUES ('PP', 18001, 'Платёжное поручение № 18', 'PP', NULL, 'DOCUMENTS_PP', NULL, NULL, 1, NULL);
 INSERT INTO primary_list_docs VALUES ('PP', 18002, 'Счёт', 'JPG', 18001, 'PRIMARY_FILE', 'schet18.jpg', 'budget\schet18.jpg', 0, NULL);
 INSERT INTO doc_relation VALUES (18003, 1, NULL, 'Заявка на кассовый расход № 18', 'DOC_CASH_ORDER', 18003, '12', NULL);
@@ -2574,7 +2574,7 @@ INSERT INTO object_var_values VALUES (21531, 9185, 'SUMMA', 0);
 INSERT INTO object_var_values VALUES (21532, 9184, 'Список значений', 0);
 INSERT INTO object_var_values VALUES (21532, 9185, 'Бюджетный,Небюджетный', 0);
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21551, 9181, NULL, 1, 0, NULL, NULL, '');
-INSERT INTO object_var_records VALUES (21551, 7);
+INSERT INTO object_var_records (link_up, record) VALUES (21551, 7);
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21552, 21522, 'AND', NULL, 0, 21551, NULL, '');
 INSERT INTO object_var_values VALUES (21552, 21525, 'AND', 0);
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21553, 21521, 'Условие', NULL, 0, 21552, 21531, '');
@@ -2586,7 +2586,7 @@ INSERT INTO t_obj_var VALUES (21541, 21531);
 INSERT INTO t_obj_var VALUES (21541, 21532);
 INSERT INTO t_obj_var VALUES (21541, 21551);
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state, code) VALUES (21554, 9181, NULL, 2, 0, NULL, NULL, '');
-INSERT INTO object_var_records VALUES (21554, 8);
+INSERT INTO object_var_records (link_up, record) VALUES (21554, 8);
 INSERT INTO t_obj_var VALUES (21541, 21554);
 INSERT INTO s_objects (link, code, name) VALUES (21542, 'DOCUMENTS_0401061', 'Платежное требование');
 INSERT INTO t_obj_var VALUES (21542, 21531);

@@ -18,7 +18,7 @@ namespace WebBudget.Tests
             site.SignIn();
             var html = site.GetText("A_FormBK.aspx");
             Assert.Contains("ajaxpro/WebBudget.A_FormBK,WebBudget.ashx", html);
-            Assert.Contains("ajaxpro/WebBudget.FormEdit,WebBudget.ashx", html);
+            Assert.Contains("ajaxpro/WebBudget.A_FormEdit,WebBudget.ashx", html);
             Assert.Contains("ajaxpro/WebBudget.A_FormAjaxes,WebBudget.ashx", html);
         }
 

@@ -38,7 +38,7 @@ namespace WebBudget
 		{
 			this.Page.Response.Cache.SetCacheability(System.Web.HttpCacheability.NoCache);
 			AjaxPro.Utility.RegisterTypeForAjax(typeof(A_FormBK));
-			AjaxPro.Utility.RegisterTypeForAjax(typeof(FormEdit));
+			AjaxPro.Utility.RegisterTypeForAjax(typeof(A_FormEdit));
 			AjaxPro.Utility.RegisterTypeForAjax(typeof(A_FormAjaxes));
 		}
 
