@@ -664,8 +664,10 @@ INSERT INTO map_objects VALUES (9101, 'Карта районов', 9100);
 INSERT INTO map_objects VALUES (9102, 'Районы', 9100);
 GO
 
-CREATE PROCEDURE obj @cCode varchar(64) AS
-SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode
+-- An object by its code (@cCode) or by the identifier of a navigator node (@id: its code or link).
+CREATE PROCEDURE obj @cCode varchar(64) = NULL, @id varchar(64) = NULL AS
+SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o LEFT JOIN map_objects m ON m.link = o.link
+WHERE o.code = @cCode OR o.code = @id OR CAST(o.link AS varchar(64)) = @id
 GO
 
 INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', -1, 'DICTIONARY_RAION');
@@ -970,10 +972,18 @@ INSERT INTO d0512884 VALUES (2, '2026-01-13 00:00:00', '40201810000000000001', 7
   150000000, 50000000, 250000000, 0, 0, 1100000000, 200000000, 250000000, 250000000, 1050000000);
 GO
 
--- The figures: @nMode 0 the rows of the period (the stand-in does not apply @cWhere_Add, a dynamic
--- where clause), @nMode 1 the row @nLink.
+-- The figures: @nMode 0 the rows of the period, @nMode 1 the row @nLink. Of the dynamic where
+-- clause @cWhere_Add the stand-in applies the period "R1.DATE between 'b' AND 'e'" (yyyymmdd or
+-- the stand-in's datetime text); without it, every row. The figures are answered also under the
+-- names of pda.ControlPanel's chart links (s_exp ... without the 1).
 CREATE PROCEDURE D0512884_SELECT @nMode int = 0, @nLink int = 0, @cWhere_Add varchar(2000) = NULL AS
-SELECT * FROM d0512884 WHERE @nMode = 0 OR link = @nLink
+DECLARE @cRest varchar(2000) = substr(@cWhere_Add, instr(@cWhere_Add, 'between ''') + 9)
+DECLARE @cBegin varchar(30) = replace(substr(@cRest, 1, min(10, instr(@cRest, '''') - 1)), '-', '')
+DECLARE @cEnd varchar(30) = replace(substr(rtrim(substr(@cRest, instr(@cRest, ' AND ''') + 6), ''''), 1, 10), '-', '')
+SELECT *, s_f_out1 AS s_f_out, s_inctgt1 AS s_inctgt, s_incoth1 AS s_incoth, s_exp1 AS s_exp, s_incu1 AS s_incu,
+  s_ofr1 AS s_ofr, s_in1 AS s_in, s_inc1 AS s_inc, s_out1 AS s_out FROM d0512884
+WHERE (@nMode = 1 AND link = @nLink) OR (@nMode = 0 AND (coalesce(instr(@cWhere_Add, 'between '''), 0) = 0
+  OR strftime('%Y%m%d', date) BETWEEN @cBegin AND @cEnd))
 GO
 
 -- Settings of objects (issue 8, pda.ControlPanel and the UserSettings pages): the value of a
@@ -1050,7 +1060,7 @@ GO
 -- class in list_documents (pda.AccStateList).
 CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RID varchar(50) = NULL, @PRID varchar(50) = NULL AS
 IF @cObjCode = 'DOCUMENTS_0531775'
-SELECT * FROM d0531775
+SELECT * FROM d0531775 WHERE @RID IS NULL OR link IN (SELECT link FROM SYS_LINK WHERE rid = @RID)
 IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE'
 SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_list_docs WHERE doc_code = @cDocCode ORDER BY LINK
 IF @cObjCode NOT IN ('DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE')
@@ -1897,4 +1907,46 @@ GO
 
 CREATE PROCEDURE m_exec_squery @nLink int, @cParams nvarchar(4000) = NULL, @cA nvarchar(4000) = NULL, @cB nvarchar(4000) = NULL, @cOtbors nvarchar(4000) = NULL, @cTree nvarchar(4000) = NULL AS
 IF @nLink = 1040 SELECT name AS NAME, summa AS SUMMA FROM pda_income WHERE @cParams = '''' || dt || '''' ORDER BY summa DESC
+GO
+
+-- sign-in (issue 17): the documents behind the figures of pda.ControlPanel's links (12.01 and
+-- 13.01.2026, account 7, the panel's parts and rows; each sum as the panel shows it), the report
+-- variants of its groups 101 and 102, a navigator node of a document list for ProxyNavigator, and a
+-- login whose control panel is of type 1 (director/director).
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 1, '101', '2026-01-13 00:00:00', 100000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 1, '102', '2026-01-13 00:00:00', 50000000, 'ИФНС № 2', '40101810000000000002', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 2, '103', '2026-01-13 00:00:00', 50000000, 'Комитет имущества', '40101810000000000003', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 3, '104', '2026-01-13 00:00:00', 200000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 3, '105', '2026-01-13 00:00:00', 50000000, 'Финансовое управление', '40201810000000000001', 'Управление культуры', '40204810000000000002', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 3, '106', '2026-01-13 00:00:00', 7000000, 'Финансовое управление', '40201810000000000001', 'Управление культуры', '40204810000000000002', 0);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 3, 2, '107', '2026-01-13 00:00:00', 200000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 3, 3, '108', '2026-01-13 00:00:00', 250000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 1, 1, '91', '2026-01-12 00:00:00', 200000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 1, 3, '92', '2026-01-12 00:00:00', 150000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO gate (link, name, object, object_var) VALUES (17001, 'Доходы за день', NULL, 1111);
+INSERT INTO gate (link, name, object, object_var) VALUES (17002, 'Остатки на счетах бюджета', NULL, 1120);
+INSERT INTO gate (link, name, object, object_var) VALUES (17003, 'Ежедневные показатели бюджета', 'DOCUMENTS_0531775', NULL);
+INSERT INTO t_gate VALUES (101, 17001);
+INSERT INTO t_gate VALUES (102, 17002);
+INSERT INTO stub_logins VALUES ('director', 'director');
+INSERT INTO sysusers VALUES (17001, 0, 'director');
+INSERT INTO web_user_info VALUES (17001, 0, 1);
+GO
+
+-- sign-in (issue 17), panel type 1: the budget's days among the documents (rem1: object, date as
+-- yyyymmdd, which the query compares with such text; pda.Diagram puts the links of the period into SYS_LINK, and LIST answers those under @RID), and
+-- the documents behind its figures (D0531775_SELECT_DOCS, as D0512884_SELECT_DOCS for type 0).
+ALTER TABLE rem1 ADD COLUMN object int NULL;
+ALTER TABLE rem1 ADD COLUMN date varchar(8) NULL;
+INSERT INTO rem1 (link, corr, object, date) VALUES (11, NULL, 9182, '20260112');
+INSERT INTO rem1 (link, corr, object, date) VALUES (12, NULL, 9182, '20260113');
+CREATE TABLE d0531775_docs (ddate varchar(8) NOT NULL, baccount int NOT NULL, bcorr int NOT NULL, part int NOT NULL, row int NOT NULL, NUMBER varchar(20), DATE datetime, SUM_CALC money NOT NULL, CORR_SNAME nvarchar(255), CACCOUNT varchar(30), CORR3_SNAME nvarchar(255), CACCOUNT3 varchar(30), "exec" int NOT NULL);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 1, '201', '2026-01-13 00:00:00', 200000000, 'УФК по области', '40101810000000000010', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 1, '202', '2026-01-13 00:00:00', 50000000, 'Министерство финансов области', '40101810000000000011', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 3, '203', '2026-01-13 00:00:00', 350000000, 'Бюджет района', '40204810000000000010', 'Управление образования', '40204810000000000001', 1);
+GO
+
+CREATE PROCEDURE D0531775_SELECT_DOCS @dDate varchar(8), @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int = 0 AS
+SELECT NUMBER, DATE, SUM_CALC, CORR_SNAME, CACCOUNT, CORR3_SNAME, CACCOUNT3, "exec" FROM d0531775_docs
+WHERE ddate = @dDate AND baccount = @nBaccount AND bcorr = @nBCorr AND part = @nPart AND row = @nRow ORDER BY NUMBER
 GO
