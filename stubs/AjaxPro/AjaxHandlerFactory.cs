@@ -95,11 +95,14 @@ namespace AjaxPro
             return type;
         }
 
-        /// <summary>The request body as JSON: an object of named arguments, or an array of them in order.</summary>
+        /// <summary>
+        /// The request body as JSON: an object of named arguments, or an array of them in order. A
+        /// browser's script sends it in UTF-8 whatever the site's request encoding.
+        /// </summary>
         private static JToken ReadBody(HttpRequest request)
         {
             string body;
-            using (StreamReader reader = new StreamReader(request.InputStream, request.ContentEncoding ?? Encoding.UTF8))
+            using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
             if (body.Trim().Length == 0)
                 return new JObject();

@@ -49,6 +49,7 @@ static class Program
         Console.CancelKeyPress += (s, e) => Cleanup();
         SqliteFunction.RegisterFunction(typeof(ConvertFunction));
         SqliteFunction.RegisterFunction(typeof(LeftFunction));
+        SqliteFunction.RegisterFunction(typeof(Md5Function));
         try { LoadSeed(seed); }
         catch (Exception e) { Console.Error.WriteLine("seed " + seed + ": " + e.Message); Cleanup(); return 1; }
         var listener = new TcpListener(IPAddress.Loopback, port);
@@ -134,6 +135,19 @@ class LeftFunction : SqliteFunction
         string s = Convert.ToString(args[0]);
         int n = Convert.ToInt32(args[1]);
         return s.Length > n ? s.Substring(0, n) : s;
+    }
+}
+
+// md5(text): the MD5 hash of the text's ASCII bytes in lower-case hex (seed procedures compare the
+// password hashes that the pages send with those of the stored passwords).
+[SqliteFunction(Name = "md5", Arguments = 1, FuncType = FunctionType.Scalar)]
+class Md5Function : SqliteFunction
+{
+    public override object Invoke(object[] args)
+    {
+        if (args[0] == null || args[0] is DBNull) return null;
+        using (var md5 = System.Security.Cryptography.MD5.Create())
+            return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(Convert.ToString(args[0])))).Replace("-", "").ToLowerInvariant();
     }
 }
 

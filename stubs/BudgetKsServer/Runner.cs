@@ -28,7 +28,7 @@ class Runner
     int lastDone = -1;
     bool returned; object returnValue;
 
-    static readonly Regex Licence = new Regex(@"xp_checkkey01|xp_logindbconnect|xp_logindbdisconnect", RegexOptions.IgnoreCase);
+    static readonly Regex Licence = new Regex(@"xp_checkkey01|xp_logindbconnect|xp_logindbdisconnect|xp_logincomplex", RegexOptions.IgnoreCase);
     static readonly Regex DateLike = new Regex(@"^\d{4}-\d{2}-\d{2}( \d{2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
 
     public static void CheckLicence(string text)

@@ -17,8 +17,8 @@
 --   it when the preceding IF's condition did not hold). No WHILE or BEGIN ... END.
 --   The call's parameters are bound by name; OUTPUT parameters are answered with their last value,
 --   RETURN gives the return value (0 when none).
--- The licence procedures of master (xp_checkkey01, xp_logindbconnect, xp_logindbdisconnect) are
--- refused by the server and are never to be added here.
+-- The licence procedures of master (xp_checkkey01, xp_logindbconnect, xp_logindbdisconnect,
+-- xp_logincomplex) are refused by the server and are never to be added here.
 
 -- SQL Server logins (SQL Server authentication) that the stand-in signs in.
 CREATE TABLE stub_logins (name nvarchar(128) PRIMARY KEY, password nvarchar(128) NOT NULL);
@@ -59,11 +59,22 @@ WHERE u.name = @cLogin
 GO
 
 -- Password and client-info check: @nMode 1 client info on sign-in (@cParam1 = login),
--- 2 change password (@cParam1 old, @cParam2 new), 3 password expiry, 6 days until expiry.
--- Answers result (negative = refused, message shown) and message; the stand-in keeps passwords
--- unexpired and unchanged.
+-- 2 change password (@cParam1 old, @cParam2 new), 3 password expiry, 6 days until expiry; modes
+-- 2, 3 and 6 are of the signed-in login. Answers result (negative = refused, message shown; mode 6
+-- the days) and message, from the state of the login's password (pwl_state, sign-in issue 17: a
+-- locked login, the day its password expires; a login without a row is neither).
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
-SELECT 0 AS result, '' AS message
+DECLARE @cLogin varchar(128) = CASE WHEN @nMode = 1 THEN @cParam1 ELSE @__login END
+DECLARE @nLocked int = ifnull((SELECT locked FROM pwl_state WHERE login = @cLogin), 0)
+DECLARE @nDays int = (SELECT CAST(julianday(expires) - julianday(date('now', 'localtime')) AS int) FROM pwl_state WHERE login = @cLogin)
+DECLARE @nOldOk int = (SELECT count(*) FROM stub_logins WHERE name = @cLogin AND password = @cParam1)
+UPDATE stub_logins SET password = @cParam2 WHERE @nMode = 2 AND @nOldOk = 1 AND name = @cLogin;
+SELECT CASE WHEN @nMode = 6 THEN ifnull(@nDays, 0) WHEN @nMode = 2 AND @nOldOk = 0 THEN -1
+    WHEN @nMode = 1 AND @nLocked = 1 THEN -1 WHEN @nMode IN (1, 3) AND @nDays < 0 THEN -2 ELSE 0 END AS result,
+  CASE WHEN @nMode = 2 AND @nOldOk = 0 THEN 'Неверно указан старый пароль.' WHEN @nMode = 2 THEN 'Пароль изменен.'
+    WHEN @nMode = 1 AND @nLocked = 1 THEN 'Учетная запись ' || @cLogin || ' заблокирована. Обратитесь к администратору.'
+    WHEN @nMode IN (1, 3) AND @nDays < 0 THEN 'Срок действия пароля пользователя ' || @cLogin || ' истек. Обратитесь к администратору.'
+    ELSE '' END AS message
 GO
 
 -- Procurement registration and guest sign-in (issue 10): FormLoginAdd.aspx, UserRegister.aspx,
@@ -410,9 +421,12 @@ INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 1, 'TB_REFRESH', '', '
 INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 2, 'TB_EXCEL', '', 'Выгрузить в Excel', 'excel', 'ExportExcel()', 'Button', 1, '');
 GO
 
+-- The mask is the signed-in login's on the object (web_toolbar_access, sign-in issue 17), else
+-- that of every login (user_name ''), else every right (no rights set on the object).
 CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
 SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
-SELECT 65535 AS access_mask
+SELECT ifnull((SELECT access_mask FROM web_toolbar_access WHERE obj_code = @cObjCode AND user_name = @__login),
+  ifnull((SELECT access_mask FROM web_toolbar_access WHERE obj_code = @cObjCode AND user_name = ''), 65535)) AS access_mask
 GO
 -- Printing pages of DocumentPrinting (issue 11): izm_dog, rasshifr_dog, lim_bo, izm_lim_bo.
 -- Object properties read by dbo.get_val(object, property, user): the print procedure of a
@@ -517,9 +531,10 @@ SELECT group_concat(d.text, char(13) || char(10)) AS text FROM eod_form_text d J
 RETURN 0
 GO
 
--- The user's signing key id (none set: the page asks for the password).
+-- The signing key id of the signed-in login (user_keys, sign-in issue 17; none: the page asks for
+-- the password); @nMode 0 the current key.
 CREATE FUNCTION getUserKeyId @nMode int AS
-SELECT NULL
+SELECT key_id FROM user_keys WHERE user_name = @__login AND @nMode = 0
 GO
 
 -- App_Code/WebSigner (issue 12): the links of a service mode and its parameters (dbo.SYS_LINK and
@@ -973,13 +988,15 @@ INSERT INTO d0512884 VALUES (2, '2026-01-13 00:00:00', '40201810000000000001', 7
 GO
 
 -- The figures: @nMode 0 the rows of the period, @nMode 1 the row @nLink. Of the dynamic where
--- clause @cWhere_Add the stand-in applies the period "R1.DATE between 'b' AND 'e'" (yyyymmdd or
--- the stand-in's datetime text); without it, every row. The figures are answered also under the
+-- clause @cWhere_Add the stand-in applies the period "R1.DATE between 'b' AND 'e'" (yyyymmdd,
+-- dd.mm.yyyy or the stand-in's datetime text); without it, every row. The figures are answered also under the
 -- names of pda.ControlPanel's chart links (s_exp ... without the 1).
 CREATE PROCEDURE D0512884_SELECT @nMode int = 0, @nLink int = 0, @cWhere_Add varchar(2000) = NULL AS
 DECLARE @cRest varchar(2000) = substr(@cWhere_Add, instr(@cWhere_Add, 'between ''') + 9)
-DECLARE @cBegin varchar(30) = replace(substr(@cRest, 1, min(10, instr(@cRest, '''') - 1)), '-', '')
-DECLARE @cEnd varchar(30) = replace(substr(rtrim(substr(@cRest, instr(@cRest, ' AND ''') + 6), ''''), 1, 10), '-', '')
+DECLARE @cBegin varchar(30) = substr(@cRest, 1, instr(@cRest, '''') - 1)
+DECLARE @cEnd varchar(30) = rtrim(substr(@cRest, instr(@cRest, ' AND ''') + 6), '''')
+SET @cBegin = CASE WHEN substr(@cBegin, 3, 1) = '.' THEN substr(@cBegin, 7, 4) || substr(@cBegin, 4, 2) || substr(@cBegin, 1, 2) ELSE replace(substr(@cBegin, 1, 10), '-', '') END
+SET @cEnd = CASE WHEN substr(@cEnd, 3, 1) = '.' THEN substr(@cEnd, 7, 4) || substr(@cEnd, 4, 2) || substr(@cEnd, 1, 2) ELSE replace(substr(@cEnd, 1, 10), '-', '') END
 SELECT *, s_f_out1 AS s_f_out, s_inctgt1 AS s_inctgt, s_incoth1 AS s_incoth, s_exp1 AS s_exp, s_incu1 AS s_incu,
   s_ofr1 AS s_ofr, s_in1 AS s_in, s_inc1 AS s_inc, s_out1 AS s_out FROM d0512884
 WHERE (@nMode = 1 AND link = @nLink) OR (@nMode = 0 AND (coalesce(instr(@cWhere_Add, 'between '''), 0) = 0
@@ -1382,8 +1399,13 @@ CREATE FUNCTION object_id (@cName varchar(128)) AS
 SELECT name FROM sqlite_temp_master WHERE name = replace(@cName, 'tempdb..', '')
 GO
 
+-- @nFlagCode 1: the users and whether each is a system administrator; 6: the users and their
+-- groups; @cParam: that user alone.
 CREATE PROCEDURE g_admin_users_groups @nFlagCode int, @cParam varchar(128) = NULL AS
-SELECT u.name AS NAME, ifnull(i.adm, 0) AS ADM_SYS FROM sysusers u LEFT JOIN web_user_info i ON i.uid = u.uid
+IF @nFlagCode = 1
+SELECT u.name AS NAME, ifnull(i.adm, 0) AS ADM_SYS FROM sysusers u LEFT JOIN web_user_info i ON i.uid = u.uid WHERE @cParam IS NULL OR u.name = @cParam
+IF @nFlagCode = 6
+SELECT u.name AS NAME, u.gid AS GID FROM sysusers u WHERE @cParam IS NULL OR u.name = @cParam
 GO
 
 CREATE PROCEDURE p_get_automat_objects @cAutomat varchar(128), @cDoc varchar(128) AS
@@ -1553,6 +1575,8 @@ GO
 -- gzw_user_reg; DOC of a person is "series/number/date/issued by") and GZW_USER_REGISTER: the login
 -- given (@cLoginName) with its password, or a new password (@cPassword) with the mode of its change
 -- (@nMode, kept with its date); a change answers res 'ok' and the login, or that there is no such user.
+-- An old password given (@cPasswordOld: the page's hash of the stored one, ProcurementUtil.GetMD5Hash,
+-- 30 hex digits) that is not the user's leaves everything unchanged and is refused.
 INSERT INTO gzw_users VALUES (310, 'stroysnab', 'e10adc3949ba59abbe56e057f20f883e', 'Юридическое лицо', 'ООО "Стройснаб"', '7702000002', '2');
 INSERT INTO gzw_users VALUES (311, NULL, NULL, 'Физическое лицо', 'Сидоров Сидор Сидорович', '770300000003', '1');
 CREATE TABLE gzw_user_reg (link int PRIMARY KEY, doc nvarchar(255), oksm_code varchar(10), oksm_name nvarchar(100),
@@ -1579,9 +1603,10 @@ GO
 CREATE PROCEDURE GZW_USER_REGISTER @nLink int, @cLoginName nvarchar(128) = NULL, @cPassword varchar(64) = NULL,
   @nMode int = NULL, @cPasswordOld varchar(64) = NULL, @cPasswordHash varchar(64) = NULL, @sign ntext = NULL,
   @cSignString ntext = NULL, @cSignInfo ntext = NULL AS
-UPDATE gzw_users SET login = ifnull(@cLoginName, login), password = @cPassword, status = CASE WHEN @cLoginName IS NULL THEN status ELSE '2' END WHERE link = @nLink;
-UPDATE gzw_user_reg SET change_pwd_mode = @nMode, change_pwd_date = getdate() WHERE link = @nLink AND @nMode IS NOT NULL;
-SELECT CASE WHEN count(*) = 0 THEN 'Пользователь не найден' ELSE 'ok' END AS res, max(login) AS login FROM gzw_users WHERE link = @nLink AND @nMode IS NOT NULL
+DECLARE @nOldOk int = (SELECT count(*) FROM gzw_users WHERE link = @nLink AND (@cPasswordOld IS NULL OR substr(md5(ifnull(password, '')), 1, 30) = @cPasswordOld))
+UPDATE gzw_users SET login = ifnull(@cLoginName, login), password = @cPassword, status = CASE WHEN @cLoginName IS NULL THEN status ELSE '2' END WHERE link = @nLink AND @nOldOk = 1;
+UPDATE gzw_user_reg SET change_pwd_mode = @nMode, change_pwd_date = getdate() WHERE link = @nLink AND @nMode IS NOT NULL AND @nOldOk = 1;
+SELECT CASE WHEN count(*) = 0 THEN 'Пользователь не найден' WHEN @nOldOk = 0 THEN 'Неверно указан старый пароль' ELSE 'ok' END AS res, max(login) AS login FROM gzw_users WHERE link = @nLink AND @nMode IS NOT NULL
 GO
 
 -- A_FormReport: the incomes report (1020) is a query report of the new type (its object's class
@@ -1949,4 +1974,26 @@ GO
 CREATE PROCEDURE D0531775_SELECT_DOCS @dDate varchar(8), @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int = 0 AS
 SELECT NUMBER, DATE, SUM_CALC, CORR_SNAME, CACCOUNT, CORR3_SNAME, CACCOUNT3, "exec" FROM d0531775_docs
 WHERE ddate = @dDate AND baccount = @nBaccount AND bcorr = @nBCorr AND part = @nPart AND row = @nRow ORDER BY NUMBER
+GO
+
+-- sign-in (issue 17): the state of the logins' passwords (admin_check_pwl: locked, the day the
+-- password expires; the logins locked/locked and expired/expired are refused at sign-in), the
+-- toolbar rights by object and login (WEB_GET_TOOLBAR: saving a news item is right 2, which
+-- director lacks) and the logins' signing keys (getUserKeyId).
+CREATE TABLE pwl_state (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, locked int NOT NULL, expires datetime NULL);
+INSERT INTO pwl_state VALUES ('budget', 0, NULL);
+INSERT INTO pwl_state VALUES ('locked', 1, NULL);
+INSERT INTO pwl_state VALUES ('expired', 0, '2020-01-01 00:00:00');
+INSERT INTO stub_logins VALUES ('locked', 'locked');
+INSERT INTO stub_logins VALUES ('expired', 'expired');
+INSERT INTO sysusers VALUES (17002, 0, 'locked');
+INSERT INTO sysusers VALUES (17003, 0, 'expired');
+INSERT INTO web_user_info VALUES (17002, 0, 0);
+INSERT INTO web_user_info VALUES (17003, 0, 0);
+CREATE TABLE web_toolbar_access (obj_code varchar(100) NOT NULL, user_name nvarchar(128) NOT NULL, access_mask int NOT NULL);
+INSERT INTO web_toolbar_access VALUES ('BLOCK_NEWS', '', 3);
+INSERT INTO web_toolbar_access VALUES ('BLOCK_NEWS', 'director', 1);
+INSERT INTO web_toolbar_access VALUES ('ACC_STATE_MOVE', '', 1);
+CREATE TABLE user_keys (user_name nvarchar(128) PRIMARY KEY, key_id varchar(64) NOT NULL);
+INSERT INTO user_keys VALUES ('budget', 'KEY-17001-BUDGET');
 GO

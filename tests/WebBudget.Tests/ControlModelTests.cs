@@ -86,13 +86,13 @@ namespace WebBudget.Tests
         public void CreateDocumentOfObjectWithoutEditModeSaysSo()
         {
             site.SignIn();
-            // The message handed to FormShowMessage.aspx (Mono's client follows the redirect with the
-            // text's UTF-8 bytes taken as Latin-1: they are turned back here, as in FormEditTests).
+            // The message handed to FormShowMessage.aspx (the redirect's query is in the site's
+            // windows-1251, as in FormEditTests).
             var uri = site.Get("FormCreateDocument.aspx?objcode=DOCUMENT_NO_EDIT&rn=42").RequestMessage.RequestUri;
             Assert.Equal("/FormShowMessage.aspx", uri.AbsolutePath);
-            var txt = System.Uri.UnescapeDataString(uri.Query.Substring(uri.Query.IndexOf("txt=") + 4).Replace('+', ' '));
+            var txt = System.Text.Encoding.ASCII.GetBytes(uri.Query.Substring(uri.Query.IndexOf("txt=") + 4));
             Assert.Equal("Отсутствует режим редактирования для данного документа",
-                System.Text.Encoding.UTF8.GetString(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(txt)));
+                System.Text.Encoding.GetEncoding(1251).GetString(System.Net.WebUtility.UrlDecodeToBytes(txt, 0, txt.Length)));
         }
 
         [Fact]

@@ -20,10 +20,11 @@ namespace WebBudget.Tests
             return site.PostBack(path, fields).Content.ReadAsStringAsync().Result;
         }
 
-        // The period text comes as the pages expect it from a windows-1251 request: UTF-8 bytes read as 1251.
+        // The period text as a browser's script sends it: percent-encoded UTF-8 (the page repairs it
+        // from the site's windows-1251).
         private static string PeriodText(string text)
         {
-            return System.Uri.EscapeDataString(Encoding.GetEncoding(1251).GetString(Encoding.UTF8.GetBytes(text)));
+            return System.Uri.EscapeDataString(text);
         }
 
         [Theory]
@@ -254,7 +255,7 @@ namespace WebBudget.Tests
         public void SysJournalShowsTheEventsUnderTheSchemaTitles()
         {
             site.SignIn();
-            var html = site.GetText("FormDocRelationSysJournal.aspx?code=DOC_CASH_ORDER&link=101&rn=5&name=" + System.Uri.EscapeDataString("Журнал"));
+            var html = site.GetText("FormDocRelationSysJournal.aspx?code=DOC_CASH_ORDER&link=101&rn=5&name=" + SiteFixture.Url("Журнал"));
             Assert.Contains("<span id=\"nameD\">Журнал</span>", html);
             Assert.Matches("<th>Дата события</th><th>Пользователь</th><th>Событие</th>\\s*</tr><tr>\\s*<td>10.01.2025 09:15</td><td>budget</td><td>Создание</td>", html);
             Assert.DoesNotContain("<th>Документ</th>", html);

@@ -28,14 +28,14 @@ namespace WebBudget.Tests
             Assert.Contains("<title>КОПИРОВАНИЕ - [Новость]</title>", site.GetText("FormEdit.aspx?dt=BLOCK_NEWS&dl=1&cd=1"));
         }
 
-        // The message that the page handed to FormShowMessage.aspx (Mono's client follows the redirect
-        // with the text's UTF-8 bytes taken as Latin-1: they are turned back here).
+        // The message that the page handed to FormShowMessage.aspx (the redirect's query is in the
+        // site's windows-1251).
         private string ShownMessage(string path)
         {
             var uri = site.Get(path).RequestMessage.RequestUri;
             Assert.Equal("/FormShowMessage.aspx", uri.AbsolutePath);
-            var txt = System.Uri.UnescapeDataString(uri.Query.Substring(uri.Query.IndexOf("txt=") + 4).Replace('+', ' '));
-            return System.Text.Encoding.UTF8.GetString(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(txt));
+            var txt = System.Text.Encoding.ASCII.GetBytes(uri.Query.Substring(uri.Query.IndexOf("txt=") + 4));
+            return System.Text.Encoding.GetEncoding(1251).GetString(System.Net.WebUtility.UrlDecodeToBytes(txt, 0, txt.Length));
         }
 
         [Theory]

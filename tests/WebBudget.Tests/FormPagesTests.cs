@@ -58,7 +58,7 @@ namespace WebBudget.Tests
         public void StateHistoryListsTheChangesWithTheirSignatureButtonsAndTitlesOnlyAKnownDocument()
         {
             site.SignIn();
-            var html = site.GetText("eod_fin_src_stateGrid.aspx?dl=70&name=%D0%9B%D0%BE%D1%82%201");
+            var html = site.GetText("eod_fin_src_stateGrid.aspx?dl=70&name=" + SiteFixture.Url("Лот 1"));
             Assert.Contains("<span id=\"PageTitle\"> Лот 1</span>", html);
             Assert.Contains("<td>Утверждён</td><td>admin</td><td>Подписан</td>", html);
             Assert.Contains("onclick=\"GetEcpAnlitCode(702); return false;", html);

@@ -39,7 +39,7 @@ namespace WebBudget.Tests
         [Fact]
         public void ShowMessageTellsAnErrorFromInformation()
         {
-            var error = site.GetText("FormShowMessage.aspx?m=0&txt=%23err%23%D0%9E%D1%88%D0%B8%D0%B1%D0%BA%D0%B0");
+            var error = site.GetText("FormShowMessage.aspx?m=0&txt=" + SiteFixture.Url("#err#Ошибка"));
             Assert.Contains("src=\"images/error.jpg\"", error);
             Assert.Contains(">Ошибка</span>", error);
             var info = site.GetText("FormShowMessage.aspx?m=0&txt=%23msg%23Done");

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -79,12 +81,24 @@ namespace WebBudget.Tests
                     fields[name] = WebUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
             }
             foreach (var v in values) fields[v.Key] = v.Value;
-            return client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(fields)).Result;
+            return Post(path, fields);
         }
 
-        /// <summary>Posts the given fields alone, as another page's form posting to this one.</summary>
-        public HttpResponseMessage Post(string path, IDictionary<string, string> values) =>
-            client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(values)).Result;
+        /// <summary>
+        /// Posts the given fields alone, as another page's form posting to this one: in the site's
+        /// windows-1251, as a browser posts the form of a page in that encoding.
+        /// </summary>
+        public HttpResponseMessage Post(string path, IDictionary<string, string> values)
+        {
+            var form = new ByteArrayContent(Encoding.ASCII.GetBytes(string.Join("&", values.Select(v => Url(v.Key) + "=" + Url(v.Value)))));
+            form.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
+            return client.PostAsync(BaseUrl + path, form).Result;
+        }
+
+        /// <summary>A text in a link or form of the site's pages: percent-encoded windows-1251.</summary>
+        public static string Url(string text) =>
+            string.Concat(Encoding.GetEncoding(1251).GetBytes(text ?? "").Select(b =>
+                (b >= '0' && b <= '9') || (b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || b == '-' || b == '_' || b == '.' ? ((char)b).ToString() : "%" + b.ToString("X2")));
 
         /// <summary>Signs in through pda.LogIn.aspx in a new session, with a login of the seed.</summary>
         public void SignIn(string user = "budget", string password = "budget")

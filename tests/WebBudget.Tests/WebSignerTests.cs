@@ -66,7 +66,7 @@ namespace WebBudget.Tests
         [Fact]
         public void AnaliticSignHandsTheAnaliticCodeToTheServiceMode()
         {
-            var sessionId = Open("mode=ANALITSIGN&objcode=DOCUMENTS_PP&links=1&analitcode=KOD%277&comment=%D0%BA");
+            var sessionId = Open("mode=ANALITSIGN&objcode=DOCUMENTS_PP&links=1&analitcode=KOD%277&comment=" + SiteFixture.Url("к"));
             var data = Call("GetDataForSign", "{\"sessionId\":\"" + sessionId + "\"}");
             Assert.Equal("Платёжное поручение № 15 на сумму 1200.00 KOD'7", Text(Regex.Match(data, "\"Data\":\"([^\"]*)\"").Groups[1].Value));
             Assert.Contains("\"AnalitCode\":\"KOD'7\",\"Comment\":\"к\"", data);

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Web;
 using Allabex.Core.Storage;
 
@@ -53,6 +54,20 @@ namespace Allabex.Core
 
         public virtual void Application_Error(object sender, EventArgs e)
         {
+        }
+
+        /// <summary>
+        /// Как в ASP.NET (Mono не делает ни того, ни другого): кодировка ответа названа в его
+        /// заголовке, а запрос в адресе перенаправления закодирован кодировкой запросов сайта.
+        /// </summary>
+        protected void Application_EndRequest(object sender, EventArgs e)
+        {
+            _ = Response.Charset; // прочитанное имя кодировки Mono пишет в заголовок ответа
+            string location = Response.RedirectLocation;
+            int query = location == null ? -1 : location.IndexOf('?');
+            if (query >= 0)
+                Response.RedirectLocation = location.Substring(0, query) + Regex.Replace(location.Substring(query), "[^\\x00-\\x7F]+",
+                    m => HttpUtility.UrlEncode(m.Value, Request.ContentEncoding));
         }
 
         /// <summary>
