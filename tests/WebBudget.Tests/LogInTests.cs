@@ -25,6 +25,17 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void SignInKeepsTheScreenSizeInCookiesForTheDiagram()
+        {
+            site.NewSession();
+            site.PostBack("pda.LogIn.aspx", new Dictionary<string, string>
+            {
+                { "tbUser", "admin" }, { "tbPassword", "admin" }, { "btOk", "OK" }, { "ScrWidth", "800" }, { "ScrHeight", "600" },
+            });
+            Assert.Contains("<div id=\"UltraChart1\" style=\"height:460px;width:610px;\">", site.GetText("pda.Diagram.aspx?date=13.01.2026&per=7D&type=s_exp"));
+        }
+
+        [Fact]
         public void PdaSignInWithAWrongPasswordShowsTheMessage()
         {
             site.NewSession();

@@ -67,5 +67,14 @@ namespace WebBudget.Tests
             Assert.Equal("{\"value\":\"1\"}", site.Ajax("WebBudget.A_Navigator", "getLBOType", "{}"));
             Assert.Equal("{\"value\":\"2026\"}", site.Ajax("WebBudget.A_Navigator", "getLBOPeriod", "{}"));
         }
+
+        [Fact]
+        public void ProxyNavigatorSendsADocumentNodeToItsList()
+        {
+            site.SignIn();
+            var uri = site.Get("ProxyNavigator.aspx?link=17003&rn=5&nodetype=NODE_DOC").RequestMessage.RequestUri;
+            Assert.Equal("/A_FormDocList.aspx?link=17003&rn=5&go=DOCUMENTS_0531775&nt=NODE_DOC&vl=", uri.PathAndQuery);
+            Assert.Contains("batch: exec obj @id='DOCUMENTS_0531775'", site.Log("database.log"));
+        }
     }
 }

@@ -55,6 +55,63 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void DateBeforeTheFirstDayWithFiguresShowsNoDay()
+        {
+            site.SignIn();
+            try
+            {
+                var html = site.GetText("pda.ControlPanel.aspx?date=11.01.2026");
+                Assert.Contains("<span id=\"LabelToDate\"></span>", html);
+                Assert.Contains("pda.Diagram.aspx?date=11.01.2026&amp;per=7D&amp;type=s_exp", html);
+                Assert.Contains("set @dDateEnd = convert(datetime,'20260111')", site.Log("database.log"));
+            }
+            finally
+            {
+                site.GetText("pda.ControlPanel.aspx?date=13.01.2026");
+            }
+        }
+
+        [Fact]
+        public void EveryChartLinkOfThePanelDrawsItsFigureOverThePeriod()
+        {
+            site.SignIn();
+            var links = System.Text.RegularExpressions.Regex.Matches(site.GetText("pda.ControlPanel.aspx"), "href=\"(pda.Diagram.aspx[^\"]*)\"");
+            Assert.Equal(11, links.Count);
+            foreach (System.Text.RegularExpressions.Match link in links)
+                Assert.Contains("<th>12.01.2026</th><th>13.01.2026</th><th>Label</th>", site.GetText(System.Net.WebUtility.HtmlDecode(link.Groups[1].Value)));
+            Assert.Contains("<td>150000000</td><td>250000000</td><td>Сумма выплат</td>", site.GetText("pda.Diagram.aspx?date=13.01.2026&per=7D&type=s_exp"));
+        }
+
+        [Fact]
+        public void PanelLinksListTheDocumentsBehindAFigureAndTheReportsOfAGroup()
+        {
+            site.SignIn();
+            var link = System.Text.RegularExpressions.Regex.Match(site.GetText("pda.ControlPanel.aspx"), "href=\"(pda.SumItemization.aspx[^\"]*row=3[^\"]*)\"").Groups[1].Value;
+            var html = site.GetText(System.Net.WebUtility.HtmlDecode(link));
+            Assert.Contains("<td>13.01.2026</td><td align=\"right\">200\u00a0000\u00a0000,00</td><td>Финансовое управление</td>", html);
+            Assert.DoesNotContain("7\u00a0000\u00a0000,00", html);
+            Assert.Contains("<td></td><td align=\"right\">250\u00a0000\u00a0000,00</td>", html);
+            Assert.Contains("link=1120' style='display:block;text-align:center;width:100px;height:120px'><img src='images/pda/file_web.png'><br />Остатки на счетах бюджета</a>",
+                site.GetText("pda.ReportsList.aspx?link=102&date=13.01.2026"));
+        }
+
+        [Fact]
+        public void TypeOneLoginGoesToTheBudgetPanelWhoseLinksReadTheBudgetsDocuments()
+        {
+            site.NewSession();
+            var answer = site.PostBack("pda.LogIn.aspx", new Dictionary<string, string>
+            {
+                { "tbUser", "director" }, { "tbPassword", "director" }, { "btOk", "OK" }, { "ScrWidth", "1280" }, { "ScrHeight", "1024" },
+            });
+            Assert.EndsWith("/pda.ControlPanel1.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("<td>200000000</td><td>350000000</td><td>Выплаты, всего</td>", site.GetText("pda.Diagram.aspx?date=13.01.2026&per=7D&type=G_EXP1"));
+            var docs = site.GetText("pda.SumItemization.aspx?date=13.01.2026&baccount=7&bcorr=0&part=1&row=1&cmp=250000000,0000");
+            Assert.Contains("Поступления, всего.", docs);
+            Assert.Contains("<td>13.01.2026</td><td align=\"right\">50\u00a0000\u00a0000,00</td><td>Министерство финансов области</td>", docs);
+            Assert.Contains("EXECUTE D0531775_SELECT_DOCS @dDate='20260113', @nBaccount=7", site.Log("database.log"));
+        }
+
+        [Fact]
         public void WrongDateGoesToTheMessagePage()
         {
             site.SignIn();

@@ -37,6 +37,33 @@ namespace WebBudget.Tests
             Assert.DoesNotMatch("#\\d+ guest login", site.Log("database.log"));
         }
 
+        [Theory]
+        [InlineData("locked", "Учетная запись locked заблокирована. Обратитесь к администратору.")]
+        [InlineData("expired", "Срок действия пароля пользователя expired истек. Обратитесь к администратору.")]
+        public void LockedOrExpiredLoginIsRefusedWithItsMessage(string login, string message)
+        {
+            Assert.Contains(message, SignInAnswer(login, login));
+            Assert.Contains("admin_check_pwl: @nMode=1, @cParam1='" + login + "'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void PasswordChangeWithTheOldPasswordOfAnotherUserIsRefused()
+        {
+            site.SignIn();
+            site.GetText("UserManagerViewForm.aspx?nlink=311&type=0&status=1");
+            Assert.Equal("{\"value\":\"Неверно указан старый пароль\"}", site.Ajax("UserManagerViewForm", "ChangeUserRegInfo", "{\"userLink\":\"310\",\"pwd\":\"secret\"}"));
+            Assert.Contains("GZW_USER_REGISTER: @nLink='310', @nMode='1'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void ToolbarButtonNeedingARightTheUserLacksIsDisabled()
+        {
+            site.SignIn("director", "director");
+            Assert.Contains("\"id_start\":\"button_save\",\"text\":\"\",\"iconCls\":\"images/icons/save.png\",\"enabled\":false", site.GetText("FormEdit.aspx?dt=BLOCK_NEWS&dl=1"));
+            site.SignIn();
+            Assert.Contains("\"id_start\":\"button_save\",\"text\":\"\",\"iconCls\":\"images/icons/save.png\",\"enabled\":true", site.GetText("FormEdit.aspx?dt=BLOCK_NEWS&dl=1"));
+        }
+
         [Fact]
         public void LoginThatIsNotAUserOfTheDatabaseIsRefused()
         {

@@ -100,13 +100,16 @@ namespace WebBudget.Tests
             string.Concat(Encoding.GetEncoding(1251).GetBytes(text ?? "").Select(b =>
                 (b >= '0' && b <= '9') || (b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || b == '-' || b == '_' || b == '.' ? ((char)b).ToString() : "%" + b.ToString("X2")));
 
-        /// <summary>Signs in through pda.LogIn.aspx in a new session, with a login of the seed.</summary>
+        /// <summary>
+        /// Signs in through pda.LogIn.aspx in a new session, with a login of the seed (and the screen
+        /// size, which the page's client script puts into its hidden fields).
+        /// </summary>
         public void SignIn(string user = "budget", string password = "budget")
         {
             NewSession();
             var answer = PostBack("pda.LogIn.aspx", new Dictionary<string, string>
             {
-                { "tbUser", user }, { "tbPassword", password }, { "btOk", "OK" },
+                { "tbUser", user }, { "tbPassword", password }, { "btOk", "OK" }, { "ScrWidth", "1280" }, { "ScrHeight", "1024" },
             });
             if (answer.RequestMessage.RequestUri.AbsolutePath.EndsWith("pda.LogIn.aspx"))
                 throw new InvalidOperationException("sign-in refused for " + user);
@@ -139,9 +142,14 @@ namespace WebBudget.Tests
             Process.Start("pkill", "-f " + RunDir).WaitForExit();
         }
 
-        private static HttpClient NewClient() =>
-            new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true })
+        // A browser's client: it names itself (Mono gives a request without a User-Agent no cookies).
+        private static HttpClient NewClient()
+        {
+            var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true })
             { Timeout = TimeSpan.FromMinutes(3) };
+            client.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (X11; Linux x86_64; rv:120.0) Gecko/20100101 Firefox/120.0");
+            return client;
+        }
 
         private static int FreePort()
         {
