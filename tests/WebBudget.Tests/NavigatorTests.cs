@@ -72,8 +72,9 @@ namespace WebBudget.Tests
         public void ProxyNavigatorSendsADocumentNodeToItsList()
         {
             site.SignIn();
-            var uri = site.Get("ProxyNavigator.aspx?link=17003&rn=5&nodetype=NODE_DOC").RequestMessage.RequestUri;
-            Assert.Equal("/A_FormDocList.aspx?link=17003&rn=5&go=DOCUMENTS_0531775&nt=NODE_DOC&vl=", uri.PathAndQuery);
+            var answer = site.Get("ProxyNavigator.aspx?link=17003&rn=5&nodetype=NODE_DOC");
+            Assert.Equal("/A_FormDocList.aspx?link=17003&rn=5&go=DOCUMENTS_0531775&nt=NODE_DOC&vl=", answer.RequestMessage.RequestUri.PathAndQuery);
+            Assert.Contains("\"StatusBarText\":\"Количество записей: 2\"", answer.Content.ReadAsStringAsync().Result);
             Assert.Contains("batch: exec obj @id='DOCUMENTS_0531775'", site.Log("database.log"));
         }
     }

@@ -23,7 +23,7 @@ namespace WebBudget
             Utility.RegisterTypeForAjax(typeof(A_FormPrimaryList));
             // A_FormDocList is registered too so the browser script can call its Ajax methods from
             // this page.
-            Utility.RegisterTypeForAjax(typeof(FormDocList));
+            Utility.RegisterTypeForAjax(typeof(A_FormDocList));
 
             string roleName = Request.QueryString["rn"];
             string documentCode = Request.QueryString["documentCode"];
