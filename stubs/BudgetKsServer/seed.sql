@@ -989,8 +989,8 @@ GO
 
 -- The figures: @nMode 0 the rows of the period, @nMode 1 the row @nLink. Of the dynamic where
 -- clause @cWhere_Add the stand-in applies the period "R1.DATE between 'b' AND 'e'" (yyyymmdd,
--- dd.mm.yyyy or the stand-in's datetime text); without it, every row. The figures are answered also under the
--- names of pda.ControlPanel's chart links (s_exp ... without the 1).
+-- dd.mm.yyyy or the stand-in's datetime text); without it, every row. The figures are answered
+-- also under the names of pda.ControlPanel's chart links (s_exp ... without the 1).
 CREATE PROCEDURE D0512884_SELECT @nMode int = 0, @nLink int = 0, @cWhere_Add varchar(2000) = NULL AS
 DECLARE @cRest varchar(2000) = substr(@cWhere_Add, instr(@cWhere_Add, 'between ''') + 9)
 DECLARE @cBegin varchar(30) = substr(@cRest, 1, instr(@cRest, '''') - 1)
@@ -1958,9 +1958,10 @@ INSERT INTO sysusers VALUES (17001, 0, 'director');
 INSERT INTO web_user_info VALUES (17001, 0, 1);
 GO
 
--- sign-in (issue 17), panel type 1: the budget's days among the documents (rem1: object, date as
--- yyyymmdd, which the query compares with such text; pda.Diagram puts the links of the period into SYS_LINK, and LIST answers those under @RID), and
--- the documents behind its figures (D0531775_SELECT_DOCS, as D0512884_SELECT_DOCS for type 0).
+-- Panel type 1: the budget's days among the documents (rem1: object, date as yyyymmdd, which the
+-- query compares with such text; pda.Diagram puts the links of the period into SYS_LINK, and LIST
+-- answers those under @RID; the links are those of d0531775), and the documents behind its figures
+-- (D0531775_SELECT_DOCS, as D0512884_SELECT_DOCS for type 0).
 ALTER TABLE rem1 ADD COLUMN object int NULL;
 ALTER TABLE rem1 ADD COLUMN date varchar(8) NULL;
 INSERT INTO rem1 (link, corr, object, date) VALUES (11, NULL, 9182, '20260112');
@@ -1976,7 +1977,7 @@ SELECT NUMBER, DATE, SUM_CALC, CORR_SNAME, CACCOUNT, CORR3_SNAME, CACCOUNT3, "ex
 WHERE ddate = @dDate AND baccount = @nBaccount AND bcorr = @nBCorr AND part = @nPart AND row = @nRow ORDER BY NUMBER
 GO
 
--- sign-in (issue 17): the state of the logins' passwords (admin_check_pwl: locked, the day the
+-- The state of the logins' passwords (admin_check_pwl: locked, the day the
 -- password expires; the logins locked/locked and expired/expired are refused at sign-in), the
 -- toolbar rights by object and login (WEB_GET_TOOLBAR: saving a news item is right 2, which
 -- director lacks) and the logins' signing keys (getUserKeyId).
