@@ -32,7 +32,7 @@ class Runner
     // Statements prepared by sp_prepare on this connection; the handle is the place in the list + 1.
     readonly List<string> prepared = new List<string>();
 
-    static readonly Regex Licence = new Regex(@"xp_checkkey01|xp_logindbconnect|xp_logindbdisconnect", RegexOptions.IgnoreCase);
+    static readonly Regex Licence = new Regex(@"xp_checkkey01|xp_logindbconnect|xp_logindbdisconnect|xp_logincomplex", RegexOptions.IgnoreCase);
     static readonly Regex DateLike = new Regex(@"^\d{4}-\d{2}-\d{2}( \d{2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
 
     public static void CheckLicence(string text)

@@ -17,8 +17,8 @@
 --   it when the preceding IF's condition did not hold). No WHILE or BEGIN ... END.
 --   The call's parameters are bound by name; OUTPUT parameters are answered with their last value,
 --   RETURN gives the return value (0 when none).
--- The licence procedures of master (xp_checkkey01, xp_logindbconnect, xp_logindbdisconnect) are
--- refused by the server and are never to be added here.
+-- The licence procedures of master (xp_checkkey01, xp_logindbconnect, xp_logindbdisconnect,
+-- xp_logincomplex) are refused by the server and are never to be added here.
 
 -- SQL Server logins (SQL Server authentication) that the stand-in signs in.
 CREATE TABLE stub_logins (name nvarchar(128) NOT NULL, password nvarchar(128) NOT NULL, PRIMARY KEY (name, password));
@@ -59,11 +59,22 @@ WHERE u.name = @cLogin
 GO
 
 -- Password and client-info check: @nMode 1 client info on sign-in (@cParam1 = login),
--- 2 change password (@cParam1 old, @cParam2 new), 3 password expiry, 6 days until expiry.
--- Answers result (negative = refused, message shown) and message; the stand-in keeps passwords
--- unexpired and unchanged.
+-- 2 change password (@cParam1 old, @cParam2 new), 3 password expiry, 6 days until expiry; modes
+-- 2, 3 and 6 are of the signed-in login. Answers result (negative = refused, message shown; mode 6
+-- the days) and message, from the state of the login's password (pwl_state, sign-in issue 17: a
+-- locked login, the day its password expires; a login without a row is neither).
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
-SELECT 0 AS result, '' AS message
+DECLARE @cLogin varchar(128) = CASE WHEN @nMode = 1 THEN @cParam1 ELSE @__login END
+DECLARE @nLocked int = ifnull((SELECT locked FROM pwl_state WHERE login = @cLogin), 0)
+DECLARE @nDays int = (SELECT CAST(julianday(expires) - julianday(date('now', 'localtime')) AS int) FROM pwl_state WHERE login = @cLogin)
+DECLARE @nOldOk int = (SELECT count(*) FROM stub_logins WHERE name = @cLogin AND password = @cParam1)
+UPDATE stub_logins SET password = @cParam2 WHERE @nMode = 2 AND @nOldOk = 1 AND name = @cLogin;
+SELECT CASE WHEN @nMode = 6 THEN ifnull(@nDays, 0) WHEN @nMode = 2 AND @nOldOk = 0 THEN -1
+    WHEN @nMode = 1 AND @nLocked = 1 THEN -1 WHEN @nMode IN (1, 3) AND @nDays < 0 THEN -2 ELSE 0 END AS result,
+  CASE WHEN @nMode = 2 AND @nOldOk = 0 THEN 'Неверно указан старый пароль.' WHEN @nMode = 2 THEN 'Пароль изменен.'
+    WHEN @nMode = 1 AND @nLocked = 1 THEN 'Учетная запись ' || @cLogin || ' заблокирована. Обратитесь к администратору.'
+    WHEN @nMode IN (1, 3) AND @nDays < 0 THEN 'Срок действия пароля пользователя ' || @cLogin || ' истек. Обратитесь к администратору.'
+    ELSE '' END AS message
 GO
 
 -- Procurement registration and guest sign-in (issue 10): FormLoginAdd.aspx, UserRegister.aspx,
@@ -415,9 +426,12 @@ INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 1, 'TB_REFRESH', '', '
 INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 2, 'TB_EXCEL', '', 'Выгрузить в Excel', 'excel', 'ExportExcel()', 'Button', 1, '');
 GO
 
+-- The mask is the signed-in login's on the object (web_toolbar_access, sign-in issue 17), else
+-- that of every login (user_name ''), else every right (no rights set on the object).
 CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
 SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
-SELECT 65535 AS access_mask
+SELECT ifnull((SELECT access_mask FROM web_toolbar_access WHERE obj_code = @cObjCode AND user_name = @__login),
+  ifnull((SELECT access_mask FROM web_toolbar_access WHERE obj_code = @cObjCode AND user_name = ''), 65535)) AS access_mask
 GO
 -- Printing pages of DocumentPrinting (issue 11): izm_dog, rasshifr_dog, lim_bo, izm_lim_bo.
 -- Object properties read by dbo.get_val(object, property, user): the print procedure of a
@@ -522,9 +536,10 @@ SELECT group_concat(d.text, char(13) || char(10)) AS text FROM eod_form_text d J
 RETURN 0
 GO
 
--- The user's signing key id (none set: the page asks for the password).
+-- The signing key id of the signed-in login (user_keys, sign-in issue 17; none: the page asks for
+-- the password); @nMode 0 the current key.
 CREATE FUNCTION getUserKeyId @nMode int AS
-SELECT NULL
+SELECT key_id FROM user_keys WHERE user_name = @__login AND @nMode = 0
 GO
 
 -- App_Code/WebSigner (issue 12): the links of a service mode and its parameters (dbo.SYS_LINK and
@@ -669,8 +684,10 @@ INSERT INTO map_objects VALUES (9101, 'Карта районов', 9100);
 INSERT INTO map_objects VALUES (9102, 'Районы', 9100);
 GO
 
-CREATE PROCEDURE obj @cCode varchar(64) AS
-SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o JOIN map_objects m ON m.link = o.link WHERE o.code = @cCode OR o.link = @cCode
+-- An object by its code or link (@cCode) or by the identifier of a navigator node (@id: its code or link).
+CREATE PROCEDURE obj @cCode varchar(64) = NULL, @id varchar(64) = NULL AS
+SELECT o.link AS LINK, o.code AS CODE, m.name AS NAME, m.link_class AS LINK_CLASS FROM s_objects o LEFT JOIN map_objects m ON m.link = o.link
+WHERE o.code = @cCode OR CAST(o.link AS varchar(64)) = @cCode OR o.code = @id OR CAST(o.link AS varchar(64)) = @id
 GO
 
 INSERT INTO obj_prop_values VALUES ('REPORT_SVOD_MAP', 'DICTIONARY', -1, 'DICTIONARY_RAION');
@@ -975,10 +992,20 @@ INSERT INTO d0512884 VALUES (2, '2026-01-13 00:00:00', '40201810000000000001', 7
   150000000, 50000000, 250000000, 0, 0, 1100000000, 200000000, 250000000, 250000000, 1050000000);
 GO
 
--- The figures: @nMode 0 the rows of the period (the stand-in does not apply @cWhere_Add, a dynamic
--- where clause), @nMode 1 the row @nLink.
+-- The figures: @nMode 0 the rows of the period, @nMode 1 the row @nLink. Of the dynamic where
+-- clause @cWhere_Add the stand-in applies the period "R1.DATE between 'b' AND 'e'" (yyyymmdd,
+-- dd.mm.yyyy or the stand-in's datetime text); without it, every row. The figures are answered
+-- also under the names of pda.ControlPanel's chart links (s_exp ... without the 1).
 CREATE PROCEDURE D0512884_SELECT @nMode int = 0, @nLink int = 0, @cWhere_Add varchar(2000) = NULL AS
-SELECT * FROM d0512884 WHERE @nMode = 0 OR link = @nLink
+DECLARE @cRest varchar(2000) = substr(@cWhere_Add, instr(@cWhere_Add, 'between ''') + 9)
+DECLARE @cBegin varchar(30) = substr(@cRest, 1, instr(@cRest, '''') - 1)
+DECLARE @cEnd varchar(30) = rtrim(substr(@cRest, instr(@cRest, ' AND ''') + 6), '''')
+SET @cBegin = CASE WHEN substr(@cBegin, 3, 1) = '.' THEN substr(@cBegin, 7, 4) || substr(@cBegin, 4, 2) || substr(@cBegin, 1, 2) ELSE replace(substr(@cBegin, 1, 10), '-', '') END
+SET @cEnd = CASE WHEN substr(@cEnd, 3, 1) = '.' THEN substr(@cEnd, 7, 4) || substr(@cEnd, 4, 2) || substr(@cEnd, 1, 2) ELSE replace(substr(@cEnd, 1, 10), '-', '') END
+SELECT *, s_f_out1 AS s_f_out, s_inctgt1 AS s_inctgt, s_incoth1 AS s_incoth, s_exp1 AS s_exp, s_incu1 AS s_incu,
+  s_ofr1 AS s_ofr, s_in1 AS s_in, s_inc1 AS s_inc, s_out1 AS s_out FROM d0512884
+WHERE (@nMode = 1 AND link = @nLink) OR (@nMode = 0 AND (coalesce(instr(@cWhere_Add, 'between '''), 0) = 0
+  OR strftime('%Y%m%d', date) BETWEEN @cBegin AND @cEnd))
 GO
 
 -- Settings of objects (issue 8, pda.ControlPanel and the UserSettings pages): the value of a
@@ -1059,7 +1086,7 @@ CREATE PROCEDURE LIST @cObjCode varchar(100), @cDocCode varchar(100) = NULL, @RI
 IF @cObjCode = 'DICTIONARY_PERSONAL_ACCOUNT'
 SELECT account AS ACCOUNT, caccount AS CACCOUNT, name AS NAME FROM personal_accounts ORDER BY caccount
 IF @cObjCode = 'DOCUMENTS_0531775'
-SELECT * FROM d0531775
+SELECT * FROM d0531775 WHERE @RID IS NULL OR link IN (SELECT link FROM SYS_LINK WHERE rid = @RID)
 IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE' AND isnull(@ModeCode, '') <> 'getRelDocTree'
 SELECT LINK, NAME, IMAGE, LINK_SELF, OBJ_CODE, FILENAME, PATH, BFLAGS, NOTE FROM primary_list_docs WHERE doc_code = @cDocCode AND coalesce(LINK_SELF, LINK) IN (SELECT link FROM SYS_LINK WHERE rid = @RID) ORDER BY LINK
 IF @cObjCode = 'DOCUMENT_MODE_PRIMARY_IMAGE' AND @ModeCode = 'getRelDocTree'
@@ -1399,8 +1426,13 @@ CREATE FUNCTION object_id (@cName varchar(128)) AS
 SELECT name FROM sqlite_temp_master WHERE name = replace(@cName, 'tempdb..', '') UNION ALL SELECT name FROM sqlite_master WHERE type = 'table' AND name = @cName
 GO
 
+-- @nFlagCode 1: the users and whether each is a system administrator; 6: the users and their
+-- groups; @cParam: that user alone.
 CREATE PROCEDURE g_admin_users_groups @nFlagCode int, @cParam varchar(128) = NULL AS
-SELECT u.name AS NAME, ifnull(i.adm, 0) AS ADM_SYS FROM sysusers u LEFT JOIN web_user_info i ON i.uid = u.uid
+IF @nFlagCode = 1
+SELECT u.name AS NAME, ifnull(i.adm, 0) AS ADM_SYS FROM sysusers u LEFT JOIN web_user_info i ON i.uid = u.uid WHERE @cParam IS NULL OR u.name = @cParam
+IF @nFlagCode = 6
+SELECT u.name AS NAME, u.gid AS GID FROM sysusers u WHERE @cParam IS NULL OR u.name = @cParam
 GO
 
 CREATE PROCEDURE p_get_automat_objects @cAutomat varchar(128), @cDoc varchar(128) AS
@@ -1576,6 +1608,8 @@ GO
 -- gzw_user_reg; DOC of a person is "series/number/date/issued by") and GZW_USER_REGISTER: the login
 -- given (@cLoginName) with its password, or a new password (@cPassword) with the mode of its change
 -- (@nMode, kept with its date); a change answers res 'ok' and the login, or that there is no such user.
+-- An old password given (@cPasswordOld: the page's hash of the stored one, ProcurementUtil.GetMD5Hash,
+-- 30 hex digits) that is not the user's leaves everything unchanged and is refused.
 INSERT INTO gzw_users VALUES (310, 'stroysnab', 'e10adc3949ba59abbe56e057f20f883e', 'Юридическое лицо', 'ООО "Стройснаб"', '7702000002', '2');
 INSERT INTO gzw_users VALUES (311, NULL, NULL, 'Физическое лицо', 'Сидоров Сидор Сидорович', '770300000003', '1');
 CREATE TABLE gzw_user_reg (link int PRIMARY KEY, doc nvarchar(255), oksm_code varchar(10), oksm_name nvarchar(100),
@@ -1602,9 +1636,10 @@ GO
 CREATE PROCEDURE GZW_USER_REGISTER @nLink int, @cLoginName nvarchar(128) = NULL, @cPassword varchar(64) = NULL,
   @nMode int = NULL, @cPasswordOld varchar(64) = NULL, @cPasswordHash varchar(64) = NULL, @sign ntext = NULL,
   @cSignString ntext = NULL, @cSignInfo ntext = NULL AS
-UPDATE gzw_users SET login = ifnull(@cLoginName, login), password = @cPassword, status = CASE WHEN @cLoginName IS NULL THEN status ELSE '2' END WHERE link = @nLink;
-UPDATE gzw_user_reg SET change_pwd_mode = @nMode, change_pwd_date = getdate() WHERE link = @nLink AND @nMode IS NOT NULL;
-SELECT CASE WHEN count(*) = 0 THEN 'Пользователь не найден' ELSE 'ok' END AS res, max(login) AS login FROM gzw_users WHERE link = @nLink AND @nMode IS NOT NULL
+DECLARE @nOldOk int = (SELECT count(*) FROM gzw_users WHERE link = @nLink AND (@cPasswordOld IS NULL OR substr(md5(ifnull(password, '')), 1, 30) = @cPasswordOld))
+UPDATE gzw_users SET login = ifnull(@cLoginName, login), password = @cPassword, status = CASE WHEN @cLoginName IS NULL THEN status ELSE '2' END WHERE link = @nLink AND @nOldOk = 1;
+UPDATE gzw_user_reg SET change_pwd_mode = @nMode, change_pwd_date = getdate() WHERE link = @nLink AND @nMode IS NOT NULL AND @nOldOk = 1;
+SELECT CASE WHEN count(*) = 0 THEN 'Пользователь не найден' WHEN @nOldOk = 0 THEN 'Неверно указан старый пароль' ELSE 'ok' END AS res, max(login) AS login FROM gzw_users WHERE link = @nLink AND @nMode IS NOT NULL
 GO
 
 -- A_FormReport: the incomes report (1020) is a query report of the new type (its object's class
@@ -2696,4 +2731,69 @@ GO
 
 CREATE PROCEDURE GRANT_PERM @cMode varchar(10) AS
 RETURN 0
+GO
+
+-- sign-in (issue 17): the documents behind the figures of pda.ControlPanel's links (12.01 and
+-- 13.01.2026, account 7, the panel's parts and rows; each sum as the panel shows it), the report
+-- variants of its groups 101 and 102, a navigator node of a document list for ProxyNavigator, and a
+-- login whose control panel is of type 1 (director/director).
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 1, '101', '2026-01-13 00:00:00', 100000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 1, '102', '2026-01-13 00:00:00', 50000000, 'ИФНС № 2', '40101810000000000002', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 2, '103', '2026-01-13 00:00:00', 50000000, 'Комитет имущества', '40101810000000000003', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 3, '104', '2026-01-13 00:00:00', 200000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 3, '105', '2026-01-13 00:00:00', 50000000, 'Финансовое управление', '40201810000000000001', 'Управление культуры', '40204810000000000002', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 3, '106', '2026-01-13 00:00:00', 7000000, 'Финансовое управление', '40201810000000000001', 'Управление культуры', '40204810000000000002', 0);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 3, 2, '107', '2026-01-13 00:00:00', 200000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 3, 3, '108', '2026-01-13 00:00:00', 250000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 1, 1, '91', '2026-01-12 00:00:00', 200000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 1, 3, '92', '2026-01-12 00:00:00', 150000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO gate (link, name, object, object_var) VALUES (17001, 'Доходы за день', NULL, 1111);
+INSERT INTO gate (link, name, object, object_var) VALUES (17002, 'Остатки на счетах бюджета', NULL, 1120);
+INSERT INTO gate (link, name, object, object_var) VALUES (17003, 'Ежедневные показатели бюджета', 'DOCUMENTS_0531775', NULL);
+INSERT INTO t_gate VALUES (101, 17001);
+INSERT INTO t_gate VALUES (102, 17002);
+INSERT INTO stub_logins VALUES ('director', 'director');
+INSERT INTO sysusers VALUES (17001, 0, 'director');
+INSERT INTO web_user_info VALUES (17001, 0, 1);
+GO
+
+-- Panel type 1: the budget's days among the documents (rem1: object, date as yyyymmdd, which the
+-- query compares with such text; pda.Diagram puts the links of the period into SYS_LINK, and LIST
+-- answers those under @RID; the links are those of d0531775), and the documents behind its figures
+-- (D0531775_SELECT_DOCS, as D0512884_SELECT_DOCS for type 0).
+ALTER TABLE rem1 ADD COLUMN object int NULL;
+ALTER TABLE rem1 ADD COLUMN date varchar(8) NULL;
+INSERT INTO rem1 (link, corr, object, date) VALUES (11, NULL, 9182, '20260112');
+INSERT INTO rem1 (link, corr, object, date) VALUES (12, NULL, 9182, '20260113');
+CREATE TABLE d0531775_docs (ddate varchar(8) NOT NULL, baccount int NOT NULL, bcorr int NOT NULL, part int NOT NULL, row int NOT NULL, NUMBER varchar(20), DATE datetime, SUM_CALC money NOT NULL, CORR_SNAME nvarchar(255), CACCOUNT varchar(30), CORR3_SNAME nvarchar(255), CACCOUNT3 varchar(30), "exec" int NOT NULL);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 1, '201', '2026-01-13 00:00:00', 200000000, 'УФК по области', '40101810000000000010', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 1, '202', '2026-01-13 00:00:00', 50000000, 'Министерство финансов области', '40101810000000000011', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 3, '203', '2026-01-13 00:00:00', 350000000, 'Бюджет района', '40204810000000000010', 'Управление образования', '40204810000000000001', 1);
+GO
+
+CREATE PROCEDURE D0531775_SELECT_DOCS @dDate varchar(8), @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int = 0 AS
+SELECT NUMBER, DATE, SUM_CALC, CORR_SNAME, CACCOUNT, CORR3_SNAME, CACCOUNT3, "exec" FROM d0531775_docs
+WHERE ddate = @dDate AND baccount = @nBaccount AND bcorr = @nBCorr AND part = @nPart AND row = @nRow ORDER BY NUMBER
+GO
+
+-- The state of the logins' passwords (admin_check_pwl: locked, the day the
+-- password expires; the logins locked/locked and expired/expired are refused at sign-in), the
+-- toolbar rights by object and login (WEB_GET_TOOLBAR: saving a news item is right 2, which
+-- director lacks) and the logins' signing keys (getUserKeyId).
+CREATE TABLE pwl_state (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, locked int NOT NULL, expires datetime NULL);
+INSERT INTO pwl_state VALUES ('budget', 0, NULL);
+INSERT INTO pwl_state VALUES ('locked', 1, NULL);
+INSERT INTO pwl_state VALUES ('expired', 0, '2020-01-01 00:00:00');
+INSERT INTO stub_logins VALUES ('locked', 'locked');
+INSERT INTO stub_logins VALUES ('expired', 'expired');
+INSERT INTO sysusers VALUES (17002, 0, 'locked');
+INSERT INTO sysusers VALUES (17003, 0, 'expired');
+INSERT INTO web_user_info VALUES (17002, 0, 0);
+INSERT INTO web_user_info VALUES (17003, 0, 0);
+CREATE TABLE web_toolbar_access (obj_code varchar(100) NOT NULL, user_name nvarchar(128) NOT NULL, access_mask int NOT NULL);
+INSERT INTO web_toolbar_access VALUES ('BLOCK_NEWS', '', 3);
+INSERT INTO web_toolbar_access VALUES ('BLOCK_NEWS', 'director', 1);
+INSERT INTO web_toolbar_access VALUES ('ACC_STATE_MOVE', '', 1);
+CREATE TABLE user_keys (user_name nvarchar(128) PRIMARY KEY, key_id varchar(64) NOT NULL);
+INSERT INTO user_keys VALUES ('budget', 'KEY-17001-BUDGET');
 GO

@@ -25,6 +25,17 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void SignInKeepsTheScreenSizeInCookiesForTheDiagram()
+        {
+            site.NewSession();
+            site.PostBack("pda.LogIn.aspx", new Dictionary<string, string>
+            {
+                { "tbUser", "admin" }, { "tbPassword", "admin" }, { "btOk", "OK" }, { "ScrWidth", "800" }, { "ScrHeight", "600" },
+            });
+            Assert.Contains("<div id=\"UltraChart1\" style=\"height:460px;width:610px;\">", site.GetText("pda.Diagram.aspx?date=13.01.2026&per=7D&type=s_exp"));
+        }
+
+        [Fact]
         public void PdaSignInWithAWrongPasswordShowsTheMessage()
         {
             site.NewSession();
@@ -39,7 +50,7 @@ namespace WebBudget.Tests
         [Fact]
         public void ShowMessageTellsAnErrorFromInformation()
         {
-            var error = site.GetText("FormShowMessage.aspx?m=0&txt=%23err%23%D0%9E%D1%88%D0%B8%D0%B1%D0%BA%D0%B0");
+            var error = site.GetText("FormShowMessage.aspx?m=0&txt=" + SiteFixture.Url("#err#Ошибка"));
             Assert.Contains("src=\"images/error.jpg\"", error);
             Assert.Contains(">Ошибка</span>", error);
             var info = site.GetText("FormShowMessage.aspx?m=0&txt=%23msg%23Done");

@@ -67,5 +67,15 @@ namespace WebBudget.Tests
             Assert.Equal("{\"value\":\"1\"}", site.Ajax("WebBudget.A_Navigator", "getLBOType", "{}"));
             Assert.Equal("{\"value\":\"2026\"}", site.Ajax("WebBudget.A_Navigator", "getLBOPeriod", "{}"));
         }
+
+        [Fact]
+        public void ProxyNavigatorSendsADocumentNodeToItsList()
+        {
+            site.SignIn();
+            var answer = site.Get("ProxyNavigator.aspx?link=17003&rn=5&nodetype=NODE_DOC");
+            Assert.Equal("/A_FormDocList.aspx?link=17003&rn=5&go=DOCUMENTS_0531775&nt=NODE_DOC&vl=", answer.RequestMessage.RequestUri.PathAndQuery);
+            Assert.Contains("\"StatusBarText\":\"Количество записей: 2\"", answer.Content.ReadAsStringAsync().Result);
+            Assert.Contains("batch: exec obj @id='DOCUMENTS_0531775'", site.Log("database.log"));
+        }
     }
 }

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -71,7 +73,7 @@ namespace WebBudget.Tests
         /// the like) with the given values.
         /// </summary>
         public HttpResponseMessage PostBack(string path, IDictionary<string, string> values) =>
-            client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(Fields(path, values))).Result;
+            Post(path, Fields(path, values));
 
         /// <summary>Posts a page's form back with a file chosen in its file field (multipart).</summary>
         public HttpResponseMessage PostBack(string path, IDictionary<string, string> values, string fileField, string fileName, byte[] file)
@@ -95,17 +97,32 @@ namespace WebBudget.Tests
             return fields;
         }
 
-        /// <summary>Posts the given fields alone, as another page's form posting to this one.</summary>
-        public HttpResponseMessage Post(string path, IDictionary<string, string> values) =>
-            client.PostAsync(BaseUrl + path, new FormUrlEncodedContent(values)).Result;
+        /// <summary>
+        /// Posts the given fields alone, as another page's form posting to this one: in the site's
+        /// windows-1251, as a browser posts the form of a page in that encoding.
+        /// </summary>
+        public HttpResponseMessage Post(string path, IDictionary<string, string> values)
+        {
+            var form = new ByteArrayContent(Encoding.ASCII.GetBytes(string.Join("&", values.Select(v => Url(v.Key) + "=" + Url(v.Value)))));
+            form.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
+            return client.PostAsync(BaseUrl + path, form).Result;
+        }
 
-        /// <summary>Signs in through pda.LogIn.aspx in a new session, with a login of the seed.</summary>
+        /// <summary>A text in a link or form of the site's pages: percent-encoded windows-1251.</summary>
+        public static string Url(string text) =>
+            string.Concat(Encoding.GetEncoding(1251).GetBytes(text ?? "").Select(b =>
+                (b >= '0' && b <= '9') || (b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || b == '-' || b == '_' || b == '.' ? ((char)b).ToString() : "%" + b.ToString("X2")));
+
+        /// <summary>
+        /// Signs in through pda.LogIn.aspx in a new session, with a login of the seed (and the screen
+        /// size, which the page's client script puts into its hidden fields).
+        /// </summary>
         public void SignIn(string user = "budget", string password = "budget")
         {
             NewSession();
             var answer = PostBack("pda.LogIn.aspx", new Dictionary<string, string>
             {
-                { "tbUser", user }, { "tbPassword", password }, { "btOk", "OK" },
+                { "tbUser", user }, { "tbPassword", password }, { "btOk", "OK" }, { "ScrWidth", "1280" }, { "ScrHeight", "1024" },
             });
             if (answer.RequestMessage.RequestUri.AbsolutePath.EndsWith("pda.LogIn.aspx"))
                 throw new InvalidOperationException("sign-in refused for " + user);
@@ -138,9 +155,14 @@ namespace WebBudget.Tests
             Process.Start("pkill", "-f " + RunDir).WaitForExit();
         }
 
-        private static HttpClient NewClient() =>
-            new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true })
+        // A browser's client: it names itself (Mono gives a request without a User-Agent no cookies).
+        private static HttpClient NewClient()
+        {
+            var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true })
             { Timeout = TimeSpan.FromMinutes(3) };
+            client.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (X11; Linux x86_64; rv:120.0) Gecko/20100101 Firefox/120.0");
+            return client;
+        }
 
         private static int FreePort()
         {
