@@ -2274,12 +2274,19 @@ INSERT INTO svod_values VALUES ('DOCUMENTS_INCOMES', 32, '20261110', 0, 1, 20051
 INSERT INTO svod_values VALUES ('DOCUMENTS_INCOMES', 31, '20261201', 0, 1, 20051, 'Налог на доходы физических лиц', 700);
 GO
 
-CREATE PROCEDURE VJ_REPORT_SVOD_VALUE @corr_In varchar(20), @dDateBegin varchar(8), @dDateEnd varchar(8), @codeDoc varchar(100),
-  @codeDocStr varchar(100), @sumNumStr varchar(255), @mode int = 0 AS
+-- The sums of a summary report: without @linkRep the rows of a document class for FormSelectedReports
+-- (svod_values), with it the sections of a district on the map for FormMapDetails (map_svod).
+CREATE PROCEDURE VJ_REPORT_SVOD_VALUE @linkRep int = NULL, @corr_In varchar(20), @dDateBegin varchar(8), @dDateEnd varchar(8), @codeDoc varchar(100) = NULL,
+  @codeDocStr varchar(100) = NULL, @sumNumStr varchar(255) = NULL, @mode int = 0, @fields varchar(1000) = NULL, @from varchar(1000) = NULL,
+  @where varchar(1000) = NULL, @order varchar(1000) = NULL, @group varchar(1000) = NULL AS
+IF @linkRep IS NULL
 SELECT razdel, orders, link, name AS NAME, sum(summa) AS SUMMA FROM svod_values
 WHERE @codeDoc IN (code, replace(code, 'DOCUMENTS_', 'DOCUMENTS_SVOD_')) AND (@codeDoc LIKE 'DOCUMENTS_SVOD_%' OR corr = @corr_In)
   AND ddate BETWEEN @dDateBegin AND @dDateEnd AND @sumNumStr = 'SUMMA'
 GROUP BY razdel, orders, link, name ORDER BY razdel, orders
+IF @linkRep IS NOT NULL
+SELECT corr AS link, name, code, cbkexp, razdel, bar, gr, orders, s1 AS c8, 0 AS c9, 0 AS c10, 0 AS c11, 0 AS c12, 0 AS c13, 0 AS c14, 0 AS c15, 0 AS c16, 0 AS c17, 0 AS c18, 0 AS c19, 0 AS c20, 0 AS c21, 0 AS c22, 0 AS c23, s2 AS c24, 0 AS c25, 0 AS c26, 0 AS c27, 0 AS c28, 0 AS c29, 0 AS c30, 0 AS c31, 0 AS c32, 0 AS c33, 0 AS c34, 0 AS c35, 0 AS c36, 0 AS c37, 0 AS c38, 0 AS c39, s3 AS c40, 0 AS c41, 0 AS c42, 0 AS c43, 0 AS c44, 0 AS c45, 0 AS c46, 0 AS c47, 0 AS c48, 0 AS c49, 0 AS c50, 0 AS c51, 0 AS c52, 0 AS c53, 0 AS c54, 0 AS c55
+FROM map_svod WHERE corr = CAST(@corr_In AS int) AND strftime('%Y%m%d', date) BETWEEN @dDateBegin AND @dDateEnd ORDER BY razdel, orders
 GO
 
 CREATE PROCEDURE get_val_grid_settings @cObjCode varchar(100) AS
@@ -2377,12 +2384,6 @@ CREATE PROCEDURE VJ_REPORT_DRAMEVIA_ATE AS
 SELECT link AS ate, population AS SUMMA FROM s_corr
 GO
 
-CREATE PROCEDURE VJ_REPORT_SVOD_VALUE @linkRep int, @corr_In int, @dDateBegin varchar(8), @dDateEnd varchar(8), @codeDoc varchar(100) = NULL,
-  @codeDocStr varchar(100) = NULL, @sumNumStr varchar(100) = NULL, @fields varchar(1000) = NULL, @from varchar(1000) = NULL,
-  @where varchar(1000) = NULL, @order varchar(1000) = NULL, @group varchar(1000) = NULL AS
-SELECT corr AS link, name, code, cbkexp, razdel, bar, gr, orders, s1 AS c8, 0 AS c9, 0 AS c10, 0 AS c11, 0 AS c12, 0 AS c13, 0 AS c14, 0 AS c15, 0 AS c16, 0 AS c17, 0 AS c18, 0 AS c19, 0 AS c20, 0 AS c21, 0 AS c22, 0 AS c23, s2 AS c24, 0 AS c25, 0 AS c26, 0 AS c27, 0 AS c28, 0 AS c29, 0 AS c30, 0 AS c31, 0 AS c32, 0 AS c33, 0 AS c34, 0 AS c35, 0 AS c36, 0 AS c37, 0 AS c38, 0 AS c39, s3 AS c40, 0 AS c41, 0 AS c42, 0 AS c43, 0 AS c44, 0 AS c45, 0 AS c46, 0 AS c47, 0 AS c48, 0 AS c49, 0 AS c50, 0 AS c51, 0 AS c52, 0 AS c53, 0 AS c54, 0 AS c55
-FROM map_svod WHERE corr = @corr_In AND strftime('%Y%m%d', date) BETWEEN @dDateBegin AND @dDateEnd ORDER BY razdel, orders
-GO
 
 CREATE PROCEDURE get_Map_Menu_New @UserID int, @color int AS
 SELECT link AS Link, note AS Note, jsfunc AS JSFunc FROM map_menu_new WHERE item IS NULL AND (color IS NULL OR color = @color) ORDER BY link;

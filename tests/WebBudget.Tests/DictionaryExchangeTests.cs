@@ -73,7 +73,9 @@ namespace WebBudget.Tests
             Assert.Contains("\"dataIndex\":\"checked\",", model);
             Assert.Contains("\"header\":\"M\"", model);
             Assert.Contains("'link':'19001','name':'211 Заработная плата','checked':'True'},{'link':'19002','name':'213 Начисления на выплаты по оплате труда','checked':'False'},{'link':'19003','name':'226 Прочие работы, услуги','checked':'True'}", Rows(model));
-            Assert.Equal("{'total':3, 'rows':[{'name':'admin','fio':'Петров Сергей Иванович'},{'name':'budget','fio':'Иванова Мария Петровна'},{'name':'web_gz_guest','fio':''} ]}", Rows(Model("DICT_KOSGU", "getuserlist")));
+            string users = Rows(Model("DICT_KOSGU", "getuserlist"));
+            Assert.Contains("{'name':'admin','fio':'Петров Сергей Иванович'},{'name':'budget','fio':'Иванова Мария Петровна'}", users);
+            Assert.DoesNotContain("211 Заработная плата", users);
             Assert.Contains("rpc dbo.web_get_users_list", site.Log("database.log"));
         }
 

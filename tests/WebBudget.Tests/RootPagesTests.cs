@@ -133,6 +133,7 @@ namespace WebBudget.Tests
         [Fact]
         public void SummaryReportShowsTheSumsOfTheCorrespondentAndItsExcelBookIsDownloaded()
         {
+            site.SignIn();
             var page = "FormSelectedReports.aspx?corr=31&mode=0&beginP=20261101&endP=20261130&name=x&object=20050";
             var html = site.GetText(page);
             Assert.Contains("x. Сводный отчёт о доходах  (01.11.2026-30.11.2026)", html);
@@ -149,9 +150,15 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void SettingsExportWithoutAnExportedFileAnswers500()
+        public void SettingsExportSendsTheFileOfTheLastExport()
         {
+            site.SignIn();
             Assert.Equal(500, (int)site.Get("UserSettingsExport.aspx").StatusCode);
+            site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0401060&pc=OPERATION_AUTOMAT");
+            site.Ajax("WebBudget.UserSettingsOperEdit", "ExportOperations", "{\"operLinks\":[\"21551\"],\"allExport\":false}");
+            var answer = site.Get("UserSettingsExport.aspx");
+            Assert.Equal("operExport.sql", answer.Content.Headers.ContentDisposition.FileName.Trim('"'));
+            Assert.Contains(" SELECT 21551, 'AUTOMAT_OPER', NULL, 1, NULL, NULL", answer.Content.ReadAsStringAsync().Result);
         }
     }
 }

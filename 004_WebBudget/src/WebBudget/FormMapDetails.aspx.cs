@@ -29,7 +29,7 @@ namespace WebBudget
                 string corr = HttpContext.Current.Request.QueryString["corr"];
                 string sEnd = HttpContext.Current.Request.QueryString["end"];
                 string sStart = HttpContext.Current.Request.QueryString["start"];
-                string sMapStr = HttpContext.Current.Request.QueryString["name"];
+                string sMapStr = Encoding.UTF8.GetString(Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding(1251), Encoding.UTF8.GetBytes(HttpContext.Current.Request.QueryString["name"])));
                 string mode = HttpContext.Current.Request.QueryString["mode"];
 
             #endregion
