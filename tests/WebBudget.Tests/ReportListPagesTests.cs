@@ -31,10 +31,11 @@ namespace WebBudget.Tests
         public void NewDiagramChartsTheFiguresOfEachDayOfTheYearAndOfTheMonthChosen()
         {
             var html = site.GetText("NewDiagram.aspx?date=13.01.2026");
-            Assert.Matches(@"<th>12\.01\.2026</th><th>13\.01\.2026</th><th>Label</th>\s*</tr><tr>\s*<td>1000000000</td><td>1100000000</td><td>Остаток на начало дня</td>", html);
+            Assert.Matches(@"<th>20\.11\.2025</th><th>12\.01\.2026</th><th>13\.01\.2026</th><th>Label</th>\s*</tr><tr>\s*<td>900000000</td><td>1000000000</td><td>1100000000</td><td>Остаток на начало дня</td>", html);
             Assert.Contains("set @dDateBegin = convert(datetime,'13.01.2025')", site.Log("database.log"));
-            site.PostBack("NewDiagram.aspx?date=13.01.2026", new Dictionary<string, string> { { "DropDownList1", "Месяц" }, { "Button1", "" } });
+            html = site.PostBack("NewDiagram.aspx?date=13.01.2026", new Dictionary<string, string> { { "DropDownList1", "Месяц" }, { "Button1", "" } }).Content.ReadAsStringAsync().Result;
             Assert.Contains("set @dDateBegin = convert(datetime,'13.12.2025')", site.Log("database.log"));
+            Assert.Matches(@"<tr>\s*<th>12\.01\.2026</th><th>13\.01\.2026</th><th>Label</th>", html);
         }
 
         [Fact]
