@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -32,16 +30,8 @@ namespace WebBudget.Tests
             new Dictionary<string, string> { { "start", "0" }, { "limit", "10" } }).Content.ReadAsStringAsync().Result;
 
         // Posts a page's form with a file chosen, as a browser does.
-        private HttpResponseMessage Upload(string path, string button, string field, string fileName, byte[] content)
-        {
-            var form = new MultipartFormDataContent();
-            foreach (Match m in Regex.Matches(site.GetText(path), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups[2].Value)), m.Groups[1].Value);
-            form.Add(new StringContent(""), button);
-            form.Add(new ByteArrayContent(content), field, fileName);
-            var client = (HttpClient)typeof(SiteFixture).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
-            return client.PostAsync(site.BaseUrl + path, form).Result;
-        }
+        private HttpResponseMessage Upload(string path, string button, string field, string fileName, byte[] content) =>
+            site.PostBack(path, new Dictionary<string, string> { { button, "" } }, field, fileName, content);
 
         private string Body(HttpResponseMessage answer) => answer.Content.ReadAsStringAsync().Result;
 

@@ -1,8 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -26,12 +25,7 @@ namespace WebBudget.Tests
         private HttpResponseMessage Upload(string url, string button, string field, string fileName, string text)
         {
             site.SignIn();
-            var form = new MultipartFormDataContent();
-            form.Add(new StringContent(WebUtility.HtmlDecode(Regex.Match(site.GetText(url), "name=\"__VIEWSTATE\" id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value)), "__VIEWSTATE");
-            form.Add(new StringContent(""), button);
-            form.Add(new ByteArrayContent(Encoding.GetEncoding(1251).GetBytes(text)), field, fileName);
-            var client = (HttpClient)typeof(SiteFixture).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
-            return client.PostAsync(site.BaseUrl + url, form).Result;
+            return site.PostBack(url, new Dictionary<string, string> { { button, "" } }, field, fileName, Encoding.GetEncoding(1251).GetBytes(text));
         }
 
         private static string PackageID(HttpResponseMessage answer) => Regex.Match(answer.RequestMessage.RequestUri.Query, "packageID=([^&]*)").Groups[1].Value;

@@ -1,7 +1,5 @@
-using System.Net;
+using System.Collections.Generic;
 using System.Net.Http;
-using System.Reflection;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -14,16 +12,8 @@ namespace WebBudget.Tests
         public FormUploadDocumentTests(SiteFixture site) { this.site = site; }
 
         // Posts the page's form as a browser does with a file chosen: multipart, with its hidden fields.
-        private HttpResponseMessage Upload(string path, string fileName)
-        {
-            var form = new MultipartFormDataContent();
-            foreach (Match m in Regex.Matches(site.GetText(path), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups[2].Value)), m.Groups[1].Value);
-            form.Add(new StringContent(""), "btUpload");
-            form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "fileUpload", fileName);
-            var client = (HttpClient)typeof(SiteFixture).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
-            return client.PostAsync(site.BaseUrl + path, form).Result;
-        }
+        private HttpResponseMessage Upload(string path, string fileName) =>
+            site.PostBack(path, new Dictionary<string, string> { { "btUpload", "" } }, "fileUpload", fileName, new byte[] { 1, 2, 3 });
 
         [Fact]
         public void UploadTellsAMissingFileAndAFileOtherThanVbForm0531775()

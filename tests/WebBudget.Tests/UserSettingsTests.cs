@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -240,16 +238,9 @@ namespace WebBudget.Tests
         private static string Flat(string html) => Regex.Replace(html, ">\\s+<", "><");
 
         // Posts OPER_EDIT's form with a file chosen, as its import does (replacing the operations).
-        private string Import(string script)
-        {
-            const string page = "OPER_EDIT.aspx?dc=DOCUMENTS_0401061&pc=OPERATION_AUTOMAT";
-            var form = new MultipartFormDataContent();
-            form.Add(new StringContent(WebUtility.HtmlDecode(Regex.Match(site.GetText(page), "name=\"__VIEWSTATE\" id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value)), "__VIEWSTATE");
-            form.Add(new StringContent("IMPORT@true"), "hiddenValue");
-            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(script)), "fileControl", "operExport.sql");
-            var client = (HttpClient)typeof(SiteFixture).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
-            return client.PostAsync(site.BaseUrl + page, form).Result.Content.ReadAsStringAsync().Result;
-        }
+        private string Import(string script) =>
+            site.PostBack("OPER_EDIT.aspx?dc=DOCUMENTS_0401061&pc=OPERATION_AUTOMAT", new Dictionary<string, string> { { "hiddenValue", "IMPORT@true" } },
+                "fileControl", "operExport.sql", Encoding.UTF8.GetBytes(script)).Content.ReadAsStringAsync().Result;
 
         [Fact]
         public void ChoiceDialogListsTheFunctionsAllowedAndTheUsersSimpleQueries()
