@@ -139,17 +139,19 @@ namespace WebBudget
 
         public string ConnectionString
         {
-            get
+            get { return BuildConnectionString(SqlServer, DataBase, Name, m_password); }
+        }
+
+        private static string BuildConnectionString(string server, string database, string login, string password)
+        {
+            return new SqlConnectionStringBuilder
             {
-                return new SqlConnectionStringBuilder
-                {
-                    DataSource = SqlServer,
-                    InitialCatalog = DataBase,
-                    UserID = Name,
-                    Password = m_password,
-                    ApplicationName = "WebBudget"
-                }.ConnectionString;
-            }
+                DataSource = server,
+                InitialCatalog = database,
+                UserID = login,
+                Password = password,
+                ApplicationName = "WebBudget"
+            }.ConnectionString;
         }
 
         /// <summary>
@@ -163,14 +165,9 @@ namespace WebBudget
             {
                 if (Name != null)
                     return ConnectionString;
-                return new SqlConnectionStringBuilder
-                {
-                    DataSource = Allabex.Core.Configuration.SystemSettings.Instance.Server,
-                    InitialCatalog = Allabex.Core.Configuration.SystemSettings.Instance.DataBase,
-                    UserID = ConfigurationManager.AppSettings["guestLogin"],
-                    Password = ConfigurationManager.AppSettings["guestPassword"],
-                    ApplicationName = "WebBudget"
-                }.ConnectionString;
+                var settings = Allabex.Core.Configuration.SystemSettings.Instance;
+                return BuildConnectionString(settings.Server, settings.DataBase,
+                    ConfigurationManager.AppSettings["guestLogin"], ConfigurationManager.AppSettings["guestPassword"]);
             }
         }
 
