@@ -21,25 +21,9 @@ namespace WebBudget
 			if (Utils.IsStringEmpty(lp.Links))
 				return SqlCommon.ExecuteDataSet(command);
 
-			string rid = Guid.NewGuid().ToString();
-			command.Parameters.AddWithValue("@RID", rid);
-			using (SqlConnection connection = SqlCommon.NewSqlConnection())
-			{
-				foreach (string link in lp.Links.Split(','))
-				{
-					int value;
-					if (!int.TryParse(link, out value)) continue;
-					SqlCommand insert = new SqlCommand("INSERT dbo.SYS_LINK (link, rid) VALUES (@link, @rid)");
-					insert.Parameters.AddWithValue("@link", value);
-					insert.Parameters.AddWithValue("@rid", rid);
-					SqlCommon.ExecuteSQLCommand(connection, insert);
-				}
-				DataSet data = SqlCommon.ExecuteDataSet(connection, command);
-				SqlCommand delete = new SqlCommand("dbo.SYS_LINK_DELETE") { CommandType = CommandType.StoredProcedure };
-				delete.Parameters.AddWithValue("@RID", rid);
-				SqlCommon.ExecuteSQLCommand(connection, delete);
-				return data;
-			}
+			Guid rid = Guid.NewGuid();
+			command.Parameters.AddWithValue("@RID", rid.ToString());
+			return SqlScriptUtils.ExecuteDSbySQLCommandWithSysLink(rid, lp.Links, command);
 		}
 	}
 }
