@@ -134,7 +134,7 @@ CREATE PROCEDURE GZW_USER_ADD @cLogin nvarchar(128) = NULL, @cPassword nvarchar(
 INSERT INTO gzw_users (login, password, user_type, name, inn, status)
 SELECT @cLogin, @cPassword, @cUserType, @cName, @cInn, @cStatus WHERE @cLogin IS NOT NULL;
 INSERT INTO s_corr_app (link_up, object, value)
-SELECT max(link), obj_id('COLUMN_DICT_POSTGZ_LOG'), @cLogin FROM gzw_users WHERE login = @cLogin AND @cLogin IS NOT NULL;
+SELECT link, obj_id('COLUMN_DICT_POSTGZ_LOG'), @cLogin FROM gzw_users WHERE link = (SELECT max(link) FROM gzw_users WHERE login = @cLogin);
 SET @cRes = (SELECT CAST(max(link) AS varchar(20)) FROM gzw_users WHERE login = @cLogin);
 UPDATE gzw_users SET status = @cStatus WHERE link = @nLink;
 SELECT 'ok' AS res WHERE @nMode IS NOT NULL
@@ -263,7 +263,7 @@ INSERT INTO s_objects VALUES (5, 'SQUERY_OTBOR_CHECK');
 INSERT INTO s_objects VALUES (6, 'SQUERY_OTBOR_VALUE');
 INSERT INTO s_objects VALUES (7, 'SQUERY_LINK_TREE');
 INSERT INTO s_objects VALUES (8, 'SQUERY_USER_VARIANT');
-CREATE TABLE object_var (link INTEGER PRIMARY KEY, object int NOT NULL, name nvarchar(255), orders int, users int, link_self int, link_state int);
+CREATE TABLE object_var (link INTEGER PRIMARY KEY AUTOINCREMENT, object int NOT NULL, name nvarchar(255), orders int, users int, link_self int, link_state int);
 INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (1001, 1, 'Платежи за период', 1, 0, NULL, NULL);
 CREATE TABLE object_var_values (link_up int NOT NULL, property int NOT NULL, value nvarchar(255), users int);
 CREATE TABLE object_var_records (link_up int NOT NULL, record int NOT NULL);
@@ -1381,7 +1381,8 @@ GO
 -- in object_var_records: LINK, ORDERS, OPER), the functions and conditions under them (LINK,
 -- LINK_SELF, CODE, LINK_STATE: the variable a condition tests) and the properties of both
 -- (object_var_values) and their chosen records. m_del_step deletes the rows of a table whose links
--- are in a #table; object_id answers whether a #table exists.
+-- are in a #table, with their bindings and values (object_var's links are never handed out
+-- again, as an identity's); object_id answers whether a #table exists.
 INSERT INTO s_objects (link, code, name) VALUES (9181, 'AUTOMAT_OPER', 'Автомат операций');
 INSERT INTO s_objects (link, code, name) VALUES (9182, 'DOCUMENTS_0531775', 'Ежедневные показатели бюджета');
 INSERT INTO s_objects (link, code, name) VALUES (9183, 'AUTO_FIELD_OPER', 'Переменные автомата операций');
@@ -1452,6 +1453,8 @@ WHERE r.link_up IN (SELECT object_var FROM t_obj_var WHERE object = (SELECT link
 GO
 
 CREATE PROCEDURE m_del_step @cTable varchar(128), @cField varchar(128), @cTempTable varchar(128) AS
+DELETE FROM t_obj_var WHERE @cTable = 'object_var' AND object_var IN (SELECT Link FROM @cTempTable);
+DELETE FROM object_var_values WHERE @cTable = 'object_var' AND link_up IN (SELECT Link FROM @cTempTable);
 DELETE FROM object_var WHERE @cTable = 'object_var' AND link IN (SELECT Link FROM @cTempTable)
 GO
 
@@ -2736,10 +2739,10 @@ CREATE PROCEDURE GRANT_PERM @cMode varchar(10) AS
 RETURN 0
 GO
 
--- sign-in (issue 17): the documents behind the figures of pda.ControlPanel's links (12.01 and
--- 13.01.2026, account 7, the panel's parts and rows; each sum as the panel shows it), the report
--- variants of its groups 101 and 102, a navigator node of a document list for ProxyNavigator, and a
--- login whose control panel is of type 1 (director/director).
+-- sign-in (issue 17): the documents behind the figures of pda.ControlPanel's links (20.11.2025,
+-- 12.01 and 13.01.2026, account 7, the panel's parts and rows; each link's documents add up to its
+-- figure), the report variants of its groups 101 and 102, a navigator node of a document list for
+-- ProxyNavigator, and a login whose control panel is of type 1 (director/director).
 INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 1, '101', '2026-01-13 00:00:00', 100000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
 INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 1, '102', '2026-01-13 00:00:00', 50000000, 'ИФНС № 2', '40101810000000000002', 'Финансовое управление', '40201810000000000001', 1);
 INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 1, 2, '103', '2026-01-13 00:00:00', 50000000, 'Комитет имущества', '40101810000000000003', 'Финансовое управление', '40201810000000000001', 1);
@@ -2750,6 +2753,16 @@ INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 3, 2, '107', '2026-01-13 00:
 INSERT INTO d0512884_docs VALUES ('20260113', 7, 0, 3, 3, '108', '2026-01-13 00:00:00', 250000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
 INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 1, 1, '91', '2026-01-12 00:00:00', 200000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
 INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 1, 3, '92', '2026-01-12 00:00:00', 150000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 1, 2, '26101', '2026-01-12 00:00:00', 50000000, 'Комитет имущества', '40101810000000000003', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 3, 2, '26102', '2026-01-12 00:00:00', 200000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 3, 2, '26103', '2026-01-12 00:00:00', 50000000, 'Финансовое управление', '40201810000000000001', 'Управление культуры', '40204810000000000002', 1);
+INSERT INTO d0512884_docs VALUES ('20260112', 7, 0, 3, 3, '26104', '2026-01-12 00:00:00', 150000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20251120', 7, 0, 1, 1, '26105', '2025-11-20 00:00:00', 60000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20251120', 7, 0, 1, 1, '26106', '2025-11-20 00:00:00', 40000000, 'ИФНС № 1', '40101810000000000001', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20251120', 7, 0, 1, 2, '26107', '2025-11-20 00:00:00', 40000000, 'Комитет имущества', '40101810000000000003', 'Финансовое управление', '40201810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20251120', 7, 0, 1, 3, '26108', '2025-11-20 00:00:00', 90000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20251120', 7, 0, 3, 2, '26109', '2025-11-20 00:00:00', 140000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0512884_docs VALUES ('20251120', 7, 0, 3, 3, '26110', '2025-11-20 00:00:00', 90000000, 'Финансовое управление', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
 INSERT INTO gate (link, name, object, object_var) VALUES (17001, 'Доходы за день', NULL, 1111);
 INSERT INTO gate (link, name, object, object_var) VALUES (17002, 'Остатки на счетах бюджета', NULL, 1120);
 INSERT INTO gate (link, name, object, object_var) VALUES (17003, 'Ежедневные показатели бюджета', 'DOCUMENTS_0531775', NULL);
@@ -2772,6 +2785,16 @@ CREATE TABLE d0531775_docs (ddate varchar(8) NOT NULL, baccount int NOT NULL, bc
 INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 1, '201', '2026-01-13 00:00:00', 200000000, 'УФК по области', '40101810000000000010', 'Бюджет района', '40204810000000000010', 1);
 INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 1, '202', '2026-01-13 00:00:00', 50000000, 'Министерство финансов области', '40101810000000000011', 'Бюджет района', '40204810000000000010', 1);
 INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 3, '203', '2026-01-13 00:00:00', 350000000, 'Бюджет района', '40204810000000000010', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0531775_docs VALUES ('20260112', 7, 0, 1, 1, '26111', '2026-01-12 00:00:00', 300000000, 'УФК по области', '40101810000000000010', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260112', 7, 0, 1, 2, '26112', '2026-01-12 00:00:00', 100000000, 'Министерство финансов области', '40101810000000000011', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260112', 7, 0, 1, 3, '26113', '2026-01-12 00:00:00', 200000000, 'Бюджет района', '40204810000000000010', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0531775_docs VALUES ('20260112', 7, 0, 1, 4, '26114', '2026-01-12 00:00:00', 50000000, 'Бюджет района', '40204810000000000010', 'Управление культуры', '40204810000000000002', 1);
+INSERT INTO d0531775_docs VALUES ('20260112', 7, 0, 2, 1, '26115', '2026-01-12 00:00:00', 400000000, 'Министерство финансов области', '40101810000000000011', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260112', 7, 0, 2, 2, '26116', '2026-01-12 00:00:00', 2100000000, 'Бюджет района', '40204810000000000010', 'Управление образования', '40204810000000000001', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 2, '26117', '2026-01-13 00:00:00', 100000000, 'Министерство финансов области', '40101810000000000011', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 1, 4, '26118', '2026-01-13 00:00:00', 75000000, 'Бюджет района', '40204810000000000010', 'Управление культуры', '40204810000000000002', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 2, 1, '26119', '2026-01-13 00:00:00', 400000000, 'Министерство финансов области', '40101810000000000011', 'Бюджет района', '40204810000000000010', 1);
+INSERT INTO d0531775_docs VALUES ('20260113', 7, 0, 2, 2, '26120', '2026-01-13 00:00:00', 2000000000, 'Бюджет района', '40204810000000000010', 'Управление образования', '40204810000000000001', 1);
 GO
 
 CREATE PROCEDURE D0531775_SELECT_DOCS @dDate varchar(8), @nBaccount int, @nBCorr int, @nPart int, @nRow int, @nLink int = 0 AS

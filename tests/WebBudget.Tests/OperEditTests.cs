@@ -75,7 +75,7 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void OperationDeleteRemovesTheOperationAndMovesTheLaterOnesUp()
+        public void OperationDeleteRemovesTheOperationAndMovesTheLaterOnesUpAndItsLinkIsNotHandedOutAgain()
         {
             site.SignIn();
             site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0503151&pc=OPERATION_AUTOMAT");
@@ -83,6 +83,11 @@ namespace WebBudget.Tests
             var html = site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0503151&pc=OPERATION_AUTOMAT");
             Assert.Contains("<li><IMG src='images/skin/Operation.ico'></IMG>1 - 8 Кассовый расход</li>\n", html);
             Assert.DoesNotContain("Зачисление доходов</li>", html);
+            const string oper = "WebBudget.UserSettingsOperEdit";
+            var added = System.Text.RegularExpressions.Regex.Match(site.Ajax(oper, "OperationInsert", "{\"opOrder\":\"2\",\"opCode\":\"7\"}"), "\\d+").Value;
+            Assert.Equal("{\"value\":true}", site.Ajax(oper, "OperationDelete", "{\"opLink\":\"" + added + "\",\"opOrder\":\"2\"}"));
+            Assert.NotEqual(added, System.Text.RegularExpressions.Regex.Match(site.Ajax(oper, "OperationInsert", "{\"opOrder\":\"2\",\"opCode\":\"7\"}"), "\\d+").Value);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0503151&pc=OPERATION_AUTOMAT"), "Зачисление доходов</li>"));
         }
 
         [Fact]

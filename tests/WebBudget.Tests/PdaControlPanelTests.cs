@@ -25,7 +25,7 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void PostedDateBecomesTheCalculationDateAndTheFirstDayComparesWithItself()
+        public void PostedDateBecomesTheCalculationDateAndADayWithoutFiguresShowsNone()
         {
             site.SignIn();
             try
@@ -36,6 +36,11 @@ namespace WebBudget.Tests
                 Assert.Contains("<span id=\"lbl_s_f_in1\" style=\"color:Black;\">1\u00a0000,00</span>", html);
                 Assert.Contains("type=s_f_in1\"", html);
                 Assert.Contains("value=\"12.01.2026\"", site.GetText("pda.ControlPanel.aspx"));
+                html = site.PostBack("pda.ControlPanel.aspx", new Dictionary<string, string> { { "tbDate1", "11.01.2026" } }).Content.ReadAsStringAsync().Result;
+                Assert.Contains("<span id=\"LabelToDate\"></span>", html);
+                Assert.Contains("<span id=\"lbl_s_f_in1\"></span>", html);
+                html = site.PostBack("pda.ControlPanel.aspx", new Dictionary<string, string> { { "tbDate1", "13.01.2026" } }).Content.ReadAsStringAsync().Result;
+                Assert.Contains("<span id=\"LabelToDate\">13.01.2026</span>", html);
             }
             finally
             {
@@ -93,6 +98,23 @@ namespace WebBudget.Tests
             Assert.Contains("<td></td><td align=\"right\">250\u00a0000\u00a0000,00</td>", html);
             Assert.Contains("link=1120' style='display:block;text-align:center;width:100px;height:120px'><img src='images/pda/file_web.png'><br />Остатки на счетах бюджета</a>",
                 site.GetText("pda.ReportsList.aspx?link=102&date=13.01.2026"));
+        }
+
+        [Fact]
+        public void EveryItemizationLinkOfBothPanelsListsDocumentsAddingUpToItsFigure()
+        {
+            foreach (var panel in new[] { "budget:pda.ControlPanel.aspx:7", "director:pda.ControlPanel1.aspx:6" })
+            {
+                var p = panel.Split(':');
+                site.SignIn(p[0], p[0]);
+                foreach (var day in new[] { "12.01.2026", "13.01.2026" })
+                {
+                    var links = System.Text.RegularExpressions.Regex.Matches(site.GetText(p[1] + "?date=" + day), "href=\"(pda.SumItemization.aspx[^\"]*)\"");
+                    Assert.Equal(int.Parse(p[2]), links.Count);
+                    foreach (System.Text.RegularExpressions.Match link in links)
+                        Assert.DoesNotContain("<font color='red'>", site.GetText(System.Net.WebUtility.HtmlDecode(link.Groups[1].Value)));
+                }
+            }
         }
 
         [Fact]

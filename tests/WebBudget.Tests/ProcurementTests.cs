@@ -70,7 +70,7 @@ namespace WebBudget.Tests
             site.NewSession();
             Assert.Contains("Регистрация участника размещения заказа", site.GetText("UserRegister.aspx?ref=1"));
             var form = site.PostBack("UserRegister.aspx?ref=1", new Dictionary<string, string> { { "dropStatus", "1" }, { "ButtonStatus", "OK" } });
-            Assert.Contains("<option value=\"2\">Акционерное общество</option>", form.Content.ReadAsStringAsync().Result);
+            Assert.Single(Regex.Matches(form.Content.ReadAsStringAsync().Result, "<option value=\"2\">Акционерное общество</option>"));
             Assert.Contains("web_gz_guest batch: exec dbo.DICT_PRAVFORM_LIST", site.Log("database.log"));
             Assert.Contains("Некорректные параметры загрузки страницы.", site.GetText("UserRegister.aspx"));
         }

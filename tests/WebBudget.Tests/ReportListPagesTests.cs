@@ -75,6 +75,17 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void StatusChangesOfASupplierAreStoredAndShownOnItsCard()
+        {
+            site.SignIn("admin", "admin");
+            foreach (var change in new[] { "StopUserRegister:3", "AddUserProblem:1", "StartUserRegister:2" })
+            {
+                Assert.Equal("{\"value\":\"ok\"}", site.Ajax("UserManagerViewForm", change.Split(':')[0], "{\"userlink\":301}"));
+                Assert.Contains("id=\"status\" type=\"hidden\" value=\"" + change.Split(':')[1] + "\"", site.GetText("UserLoginRegInfo.aspx?mode=1&lk=301"));
+            }
+        }
+
+        [Fact]
         public void ReportFormShowsTheReportsTreeAndToolbar()
         {
             var html = site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1020");

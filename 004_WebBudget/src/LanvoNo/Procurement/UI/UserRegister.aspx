@@ -30,7 +30,7 @@
 <asp:CheckBox id="smp2" runat="server" />
 </asp:Panel>
 <asp:Panel id="panelOrganization" runat="server" Visible="false">
-<asp:DropDownList id="pravForm" runat="server" />
+<asp:DropDownList id="pravForm" runat="server" EnableViewState="false" />
 <asp:TextBox id="orgShortName" runat="server" />
 <asp:TextBox id="orgName" runat="server" />
 <asp:Label id="lbsmp" runat="server" />
