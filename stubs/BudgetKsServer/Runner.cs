@@ -31,6 +31,8 @@ class Runner
     readonly HashSet<string> bits = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     // Statements prepared by sp_prepare on this connection; the handle is the place in the list + 1.
     readonly List<string> prepared = new List<string>();
+    // The rows of the result sets of a procedure run by INSERT ... EXEC, kept for the insert.
+    List<object[]> captured;
 
     static readonly Regex Licence = new Regex(@"xp_checkkey01|xp_logindbconnect|xp_logindbdisconnect|xp_logincomplex", RegexOptions.IgnoreCase);
     static readonly Regex DateLike = new Regex(@"^\d{4}-\d{2}-\d{2}( \d{2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
@@ -178,6 +180,9 @@ class Runner
                 }
                 break;
         }
+        // INSERT [INTO] t[(cols)] EXEC proc args: the procedure's rows go into t.
+        int ex = sig.FindIndex(x => x.Is("EXEC") || x.Is("EXECUTE"));
+        if (k0 == "INSERT" && ex > 0) { InsertExec(sig.GetRange(0, ex), sig.GetRange(ex, sig.Count - ex), vars, inProc); return; }
         // A batch that starts with a procedure's name calls it, as EXEC would.
         if (!inProc && sig[0].Kind == K.Word && Program.Procs.ContainsKey(SqlText.ProcKey(sig[0].Text)))
         { sig.Insert(0, new Tok(K.Word, "EXEC")); Exec(sig, vars, inProc); return; }
@@ -192,6 +197,24 @@ class Runner
             if (answer.Rows.Count > 0) sql += " RETURNING " + answer.Rows[0][0];
         }
         Sqlite(sql, vars, inProc);
+    }
+
+    // Runs the procedure with its result sets kept instead of answered, then inserts their rows.
+    void InsertExec(List<Tok> head, List<Tok> exec, Dictionary<string, object> vars, bool inProc)
+    {
+        var w = W; int done = lastDone; var outer = captured; var rows = new List<object[]>();
+        W = new TdsWriter(); captured = rows;
+        try { Exec(exec, vars, inProc); }
+        finally { W = w; lastDone = done; captured = outer; }
+        string into = SqlText.Rewrite(head);
+        foreach (var row in rows)
+        {
+            var values = new Dictionary<string, object>(vars, StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < row.Length; i++) values["@__v" + i] = row[i];
+            Query(into + " VALUES (" + string.Join(", ", row.Select((v, i) => "@__v" + i)) + ")", values);
+        }
+        rowCount = rows.Count;
+        Done(inProc, 0, 0xC3, rowCount);
     }
 
     static void Need(Dictionary<string, object> vars, string name)
@@ -250,6 +273,7 @@ class Runner
     void Sqlite(string sql, Dictionary<string, object> vars, bool inProc)
     {
         var res = Query(sql, vars);
+        if (captured != null && res.Names.Count > 0) { captured.AddRange(res.Rows); rowCount = res.Rows.Count; return; }
         string verb = Regex.Match(sql, @"^\s*\(*\s*(\w+)").Groups[1].Value.ToUpperInvariant();
         if (res.Names.Count > 0)
         {

@@ -50,7 +50,15 @@ static class SqlText
             }
             else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
             {
-                while (i < n && (char.IsLetterOrDigit(s[i]) || s[i] == '.')) i++;
+                // A number ends where a word starts, as SQL Server reads it ("@n = 0SELECT ..."):
+                // 0x... and an exponent e[+-]n are its own.
+                if (c == '0' && i + 1 < n && (s[i + 1] == 'x' || s[i + 1] == 'X')) { i += 2; while (i < n && Uri.IsHexDigit(s[i])) i++; }
+                else
+                {
+                    while (i < n && (char.IsDigit(s[i]) || s[i] == '.')) i++;
+                    int e = i + 1 < n && (s[i + 1] == '+' || s[i + 1] == '-') ? i + 2 : i + 1;
+                    if (i < n && (s[i] == 'e' || s[i] == 'E') && e < n && char.IsDigit(s[e])) { i = e; while (i < n && char.IsDigit(s[i])) i++; }
+                }
                 r.Add(new Tok(K.Num, s.Substring(st, i - st)));
             }
             else if (char.IsLetter(c) || c == '_' || c == '@' || c == '#')
@@ -80,8 +88,8 @@ static class SqlText
         var res = new List<List<Tok>>();
         var cur = new List<Tok>();
         string k0 = null, prev = null;
-        int depth = 0, cases = 0; bool sawValues = false, sawSet = false;
-        Action cut = () => { if (Sig(cur).Count > 0) res.Add(cur); cur = new List<Tok>(); k0 = null; prev = null; cases = 0; sawValues = sawSet = false; };
+        int depth = 0, cases = 0; bool sawValues = false, sawSet = false, sawRows = false;
+        Action cut = () => { if (Sig(cur).Count > 0) res.Add(cur); cur = new List<Tok>(); k0 = null; prev = null; cases = 0; sawValues = sawSet = sawRows = false; };
         foreach (var t in toks)
         {
             if (t.Kind == K.Space) { cur.Add(t); continue; }
@@ -98,6 +106,9 @@ static class SqlText
                 {
                     if (w == "END") split = true;
                     else if (w == "ELSE") split = cases == 0;
+                    // INSERT [INTO] t[(cols)] EXEC proc: the procedure's rows go into t, one statement
+                    // (a SELECT after it starts a statement, as after VALUES)
+                    else if ((w == "EXEC" || w == "EXECUTE") && k0 == "INSERT" && !sawRows) sawValues = true;
                     else if (Starts.Contains(w)) split = !(w == "IF" && (prev == "TABLE" || prev == "INDEX" || prev == "VIEW" || prev == "TRIGGER"));
                     else if (w == "UPDATE") split = prev != "ON" && prev != "FOR" && prev != "OF";
                     else if (w == "SET") { if (k0 == "UPDATE" && !sawSet) sawSet = true; else split = true; }
@@ -108,6 +119,7 @@ static class SqlText
                 if (split) cut();
                 if (k0 == null) { k0 = w; if (w == "UPDATE") sawSet = false; }
                 if (w == "VALUES") sawValues = true;
+                if (w == "VALUES" || w == "SELECT" || w == "DEFAULT" || w == "EXEC" || w == "EXECUTE") sawRows = true;
             }
             cur.Add(t);
             prev = t.Up;

@@ -1243,9 +1243,9 @@ CREATE TABLE gzw_quality_demand (link INTEGER PRIMARY KEY, link_up int NOT NULL,
 INSERT INTO gzw_quality_demand VALUES (1, 502, '1', 'ГОСТ 9142-90');
 CREATE TABLE gzw_equivalence_param (link INTEGER PRIMARY KEY, link_up int NOT NULL, number varchar(20), name varchar(500), type int, value varchar(1000), izm int);
 INSERT INTO gzw_equivalence_param VALUES (1, 502, '1', 'Плотность', 1, '1,2', 0);
-CREATE TABLE s_note (link int PRIMARY KEY, object int NOT NULL, value nvarchar(255));
-INSERT INTO s_note VALUES (1, 31, 'Числовой');
-INSERT INTO s_note VALUES (2, 31, 'Текстовый');
+CREATE TABLE s_note (link int PRIMARY KEY, object int NOT NULL, value nvarchar(255), code varchar(50) NULL);
+INSERT INTO s_note VALUES (1, 31, 'Числовой', NULL);
+INSERT INTO s_note VALUES (2, 31, 'Текстовый', NULL);
 GO
 
 -- The records of a property of an object for a user (0 = the signed-in user's own, -1 = common),
@@ -2537,7 +2537,7 @@ GO
 
 CREATE PROCEDURE admin_Obj_Prop_Value @LinkClass int = 0, @CodeObject varchar(100), @Adm int = 0, @CodeProperty varchar(100) = NULL, @User_id int = NULL AS
 SELECT p.prop_code AS CODE, p.name AS NAME, p.data_type AS DATA_TYPE,
-  CASE WHEN p.data_type = 'refer'
+  CASE WHEN p.data_type IN ('refer', 'refer_02')
     THEN 'Выбрано записей: ' || (SELECT count(*) FROM obj_prop_records r WHERE r.obj_code = p.obj_code AND r.prop_code = p.prop_code AND r.uid IN (ifnull(@User_id, -1), -1))
     ELSE (SELECT v.value FROM obj_prop_values v WHERE v.obj = p.obj_code AND v.prop = p.prop_code AND v.user_id IN (ifnull(@User_id, -1), -1) ORDER BY v.user_id DESC LIMIT 1) END AS VALUE,
   p.obj_dict AS OBJ_DICT,
@@ -2799,4 +2799,59 @@ INSERT INTO web_toolbar_access VALUES ('BLOCK_NEWS', 'director', 1);
 INSERT INTO web_toolbar_access VALUES ('ACC_STATE_MOVE', '', 1);
 CREATE TABLE user_keys (user_name nvarchar(128) PRIMARY KEY, key_id varchar(64) NOT NULL);
 INSERT INTO user_keys VALUES ('budget', 'KEY-17001-BUDGET');
+GO
+
+-- The reference editor's other setting types (UserSettingsRefEdit, pt=REFER_02 and pt=LIMIT).
+-- REFER_02: the statuses of documents (NASTR_DOC_STATUSES, dictionary DICTIONARY_DOC_STATUS), the
+-- notes (s_note) of the system's status objects SYS_STAT_* and of the dictionary, which
+-- dbo.obj_id_m finds by a list of codes; get_tfd answers the records kept for a property of an
+-- object (obj_prop_records, as Get_Val_Rec_User; user 0 - the signed-in user), which the editor
+-- inserts into #bbb; the user's choice is saved by SET_TFD. LIMIT: the user's selection (otbor) of
+-- the records of a dictionary (DICTIONARY_ACCOUNT, its records in list_documents): G_OTBOR_SHOW
+-- lists them with the chosen ones checked, G_OTBOR_SET takes the links off (#TMP_DEL_LINKS) and
+-- adds them (#TMP_INS_LINKS).
+INSERT INTO s_objects (link, code, name) VALUES (26701, 'SYS_STAT_ORDERS', 'Статусы распоряжений');
+INSERT INTO s_objects (link, code, name) VALUES (26702, 'SYS_STAT_EODEVENTS', 'Статусы событий обмена');
+INSERT INTO s_objects (link, code, name) VALUES (26703, 'SYS_STAT_EODDOCSTATUS', 'Статусы документов обмена');
+INSERT INTO s_objects (link, code, name) VALUES (26704, 'DICTIONARY_DOC_STATUS', 'Статусы документов');
+INSERT INTO s_objects (link, code, name) VALUES (26705, 'NASTR_DOC_STATUSES', 'Статусы документов в списках');
+INSERT INTO s_objects (link, code, name) VALUES (26706, 'DICTIONARY_ACCOUNT', 'Счета');
+INSERT INTO s_note VALUES (26711, 26701, 'Исполнено', 'DONE');
+INSERT INTO s_note VALUES (26712, 26702, 'Выгружено', 'EXPORTED');
+INSERT INTO s_note VALUES (26713, 26703, 'Принято', 'ACCEPTED');
+INSERT INTO s_note VALUES (26714, 26704, 'Отклонено', 'REJECTED');
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_DOC_STATUS', 'CLOSE_CODE', -1, 'NOTE');
+INSERT INTO obj_prop_values VALUES ('DICTIONARY_ACCOUNT', 'CLOSE_CODE', -1, 'LINK');
+INSERT INTO obj_props VALUES ('NASTR_DOC_STATUSES', 'USED_VALUES_02', 'Статусы документов в списках', 'refer_02', 26704, 1);
+INSERT INTO obj_props VALUES ('DICTIONARY_ACCOUNT', 'LIMIT_VALUES', 'Отбор счетов', 'limit', NULL, 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_DOC_STATUS', 1, 'CHECKED', 'Выбор', 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_DOC_STATUS', 2, 'CNOTE', 'Статус', 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_DOC_STATUS', 3, 'CODE', 'Код', 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_ACCOUNT', 1, 'CHECKED', 'Выбор', 1);
+INSERT INTO object_fields VALUES ('DICTIONARY_ACCOUNT', 2, 'NAME', 'Счёт', 1);
+INSERT INTO obj_prop_records (obj_code, prop_code, uid, record) VALUES ('NASTR_DOC_STATUSES', 'USED_VALUES_02', 5, 26713);
+INSERT INTO list_documents VALUES ('DICTIONARY_ACCOUNT', 26721, '40204810000000000001 Счёт бюджета района');
+INSERT INTO list_documents VALUES ('DICTIONARY_ACCOUNT', 26722, '40204810000000000002 Счёт бюджета поселения');
+INSERT INTO list_documents VALUES ('DICTIONARY_ACCOUNT', 26723, '40101810000000000003 Счёт доходов');
+CREATE TABLE g_otbor (uid int NOT NULL, obj_code varchar(128) NOT NULL, link int NOT NULL);
+INSERT INTO g_otbor VALUES (5, 'DICTIONARY_ACCOUNT', 26722);
+GO
+
+CREATE FUNCTION obj_id_m (@cCodes varchar(4000)) AS
+SELECT link FROM s_objects WHERE instr(',' || replace(@cCodes, ' ', '') || ',', ',' || code || ',') > 0
+GO
+
+CREATE PROCEDURE get_tfd @cObjCode varchar(128), @cPropCode varchar(128), @cWhere varchar(4000) = '', @cOwner varchar(128) = 'sys', @nUser int = 0 AS
+SELECT record FROM obj_prop_records WHERE obj_code = @cObjCode AND prop_code = @cPropCode
+  AND uid IN (CASE WHEN ifnull(@nUser, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @nUser END, -1)
+GO
+
+CREATE PROCEDURE G_OTBOR_SHOW @nUser int, @cObjCode varchar(128) AS
+SELECT d.link AS LINK, d.name AS NAME, CASE WHEN EXISTS (SELECT 1 FROM g_otbor o WHERE o.uid = @nUser AND o.link = d.link) THEN 1 ELSE 0 END AS CHECKED
+FROM list_documents d WHERE d.obj_code = @cObjCode ORDER BY d.link
+GO
+
+CREATE PROCEDURE G_OTBOR_SET @nUser int, @cObjCode varchar(128) AS
+DELETE FROM g_otbor WHERE uid = @nUser AND link IN (SELECT LINK FROM #TMP_DEL_LINKS);
+INSERT INTO g_otbor (uid, obj_code, link) SELECT @nUser, @cObjCode, LINK FROM #TMP_INS_LINKS WHERE LINK IS NOT NULL
 GO

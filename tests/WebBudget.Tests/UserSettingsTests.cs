@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -174,6 +175,23 @@ namespace WebBudget.Tests
                 Assert.Contains("<td align=\"center\">True</td><td>03123000003</td>", html);
             }
             finally { site.Ajax("WebBudget.UserSettingsRefEdit", "SaveRefersChecks", "{\"strValues\":[]}"); }
+        }
+
+        [Theory]
+        [InlineData("dc=NASTR_DOC_STATUSES&pc=USED_VALUES_02&pt=REFER_02&dl=26704", "FFFT", "\"26711\",\"26714\"", "FTTF", "26713")]
+        [InlineData("dc=DICTIONARY_ACCOUNT&pc=LIMIT_VALUES&pt=LIMIT&dl=DICTIONARY_ACCOUNT", "FTF", "\"26721\",\"26723\"", "TFT", "26722")]
+        public void RefEditOfStatusesOrOfALimitChecksTheChosenRecordsAndSavesTwoThenOne(string query, string seeded, string two, string twoChecked, string one)
+        {
+            site.SignIn();
+            string Checks() => string.Concat(Regex.Matches(site.GetText("UserSettingsRefEdit.aspx?uid=5&" + query), "<td align=\"center\">(T|F)").Cast<Match>().Select(m => m.Groups[1].Value));
+            Assert.Equal(seeded, Checks());
+            try
+            {
+                site.Ajax("WebBudget.UserSettingsRefEdit", "SaveRefersChecks", "{\"strValues\":[" + two + "]}");
+                Assert.Equal(twoChecked, Checks());
+            }
+            finally { site.Ajax("WebBudget.UserSettingsRefEdit", "SaveRefersChecks", "{\"strValues\":[\"" + one + "\"]}"); }
+            Assert.Equal(seeded, Checks());
         }
 
         [Fact]
