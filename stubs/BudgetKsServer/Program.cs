@@ -50,6 +50,7 @@ static class Program
         SqliteFunction.RegisterFunction(typeof(ConvertFunction));
         SqliteFunction.RegisterFunction(typeof(LeftFunction));
         SqliteFunction.RegisterFunction(typeof(Md5Function));
+        SqliteFunction.RegisterFunction(typeof(VarcharFunction));
         try { LoadSeed(seed); }
         catch (Exception e) { Console.Error.WriteLine("seed " + seed + ": " + e.Message); Cleanup(); return 1; }
         var listener = new TcpListener(IPAddress.Loopback, port);
@@ -135,6 +136,19 @@ class LeftFunction : SqliteFunction
         string s = Convert.ToString(args[0]);
         int n = Convert.ToInt32(args[1]);
         return s.Length > n ? s.Substring(0, n) : s;
+    }
+}
+
+// tsql_varchar(value) (SqlText.Rewrite puts it in a CAST to varchar or char): binary read as
+// text in the code page of the database's collation (Cyrillic_General_CI_AS: windows-1251), as SQL
+// Server reads it; other values as they are, for the CAST.
+[SqliteFunction(Name = "tsql_varchar", Arguments = 1, FuncType = FunctionType.Scalar)]
+class VarcharFunction : SqliteFunction
+{
+    public override object Invoke(object[] args)
+    {
+        if (args[0] == null || args[0] is DBNull) return null;
+        return args[0] is byte[] b ? System.Text.Encoding.GetEncoding(1251).GetString(b) : args[0];
     }
 }
 

@@ -208,6 +208,18 @@ static class SqlText
                 else if (u == "LEN") x.Text = "length";
                 else if (u == "LEFT") x.Text = "tsql_left";
                 else if (u == "CONVERT" && q < t.Count && t[q].Kind == K.Word) t[q] = new Tok(K.Str, "'" + t[q].Text + "'");
+                else if (u == "CAST")
+                {
+                    // CAST(binary AS varchar/char): the bytes read in the collation's code page (tsql_varchar)
+                    int d = 0, e = p, a = -1;
+                    for (; e < t.Count; e++) { if (t[e].Is("(")) d++; else if (t[e].Is(")") && --d == 0) break; else if (d == 1 && t[e].Is("AS")) a = e; }
+                    int y = a < 0 ? t.Count : Next(t, a);
+                    if (y < t.Count && (t[y].Is("VARCHAR") || t[y].Is("CHAR")))
+                    {
+                        t.Insert(a, new Tok(K.Punct, ")"));
+                        t.InsertRange(p + 1, new[] { new Tok(K.Word, "tsql_varchar"), new Tok(K.Punct, "(") });
+                    }
+                }
                 else if (u == "WITH" && q < t.Count && Hints.Contains(t[q].Up)) { RemoveGroup(t, p); t.RemoveAt(i); i--; }
             }
             else if (x.Is("(") && p < t.Count && Hints.Contains(t[p].Up)) { RemoveGroup(t, i); i--; }

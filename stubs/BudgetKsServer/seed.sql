@@ -2125,8 +2125,9 @@ GO
 
 -- dictionaries and exchange (issue 19): the "smart import" of a package's files (FormSmartImport
 -- through ImportService): web_eod_import takes one file (@bContent, text lines
--- 'номер|сумма|получатель'), adds its documents to eod_import_docs under the object @cObjCode and
--- answers the protocol (xmlheader, one row a document).
+-- 'номер|сумма|получатель' in windows-1251, as the exchange files are written), adds its
+-- documents to eod_import_docs under the object @cObjCode and answers the protocol (xmlheader, one
+-- row a document).
 CREATE TABLE eod_import_docs (link INTEGER PRIMARY KEY, obj_code varchar(100) NOT NULL, file_name nvarchar(255) NOT NULL, num nvarchar(50) NOT NULL, summa money NULL, name nvarchar(255) NULL);
 GO
 
@@ -2134,7 +2135,7 @@ CREATE PROCEDURE web_eod_import @cObjCode varchar(100), @cProtocolCode varchar(1
 DECLARE @nLast int = (SELECT ifnull(max(link), 0) FROM eod_import_docs);
 INSERT INTO eod_import_docs (obj_code, file_name, num, summa, name)
 SELECT @cObjCode, @cFileName, substr(line, 1, instr(line, '|') - 1), substr(r1, 1, instr(r1, '|') - 1), substr(r1, instr(r1, '|') + 1)
-FROM (SELECT line, substr(line, instr(line, '|') + 1) AS r1 FROM (WITH RECURSIVE l(line, rest) AS (SELECT '', replace(CAST(@bContent AS TEXT), char(13), '') || char(10)
+FROM (SELECT line, substr(line, instr(line, '|') + 1) AS r1 FROM (WITH RECURSIVE l(line, rest) AS (SELECT '', replace(CAST(@bContent AS varchar(8000)), char(13), '') || char(10)
   UNION ALL SELECT substr(rest, 1, instr(rest, char(10)) - 1), substr(rest, instr(rest, char(10)) + 1) FROM l WHERE rest <> '') SELECT line FROM l WHERE line LIKE '%|%|%'));
 SELECT 'Протокол импорта документов' AS xmlheader, num AS [Номер], printf('%.2f', summa) AS [Сумма], name AS [Получатель], 'Принят' AS [Результат] FROM eod_import_docs WHERE link > @nLast ORDER BY link
 GO

@@ -111,7 +111,8 @@ namespace WebBudget.Tests
         {
             site.SignIn();
             var uploaded = Upload("FormUploadDocument.aspx?documentCode=DOCUMENTS_PP", "btUpload", "fileUpload", "inbox19.txt",
-                Encoding.UTF8.GetBytes("101|1250.50|ООО Ромашка\r\n102|3400|ИП Сидоров\r\n"));
+                Encoding.GetEncoding(1251).GetBytes("101|1250.50|ООО Ромашка\r\n102|3400|ИП Сидоров\r\n"));
+            Assert.Contains("<script src=\"/ajaxpro/WebBudget.FormSmartImport,WebBudget.ashx\"", Body(uploaded));
             string packageID = Regex.Match(uploaded.RequestMessage.RequestUri.Query, "packageID=([^&]*)").Groups[1].Value;
             string answer = site.Ajax("WebBudget.FormSmartImport", "Import", "{\"documentCode\":\"DOCUMENTS_PP\",\"packageID\":\"" + packageID + "\"}");
             string url = Regex.Match(answer, "^\\{\"value\":\"(TEMP/Budget-KS/USERS/budget/EOD_PROTOCOL/\\d{8}_\\d{6}_DOCUMENTS_PP\\.htm)\"\\}$").Groups[1].Value;

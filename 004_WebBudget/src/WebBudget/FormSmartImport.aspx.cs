@@ -33,6 +33,7 @@ public partial class FormSmartImport : System.Web.UI.Page
     /// </summary>		
     protected void Page_Load(object sender, EventArgs e)
     {
+        AjaxPro.Utility.RegisterTypeForAjax(typeof(FormSmartImport));
         this.Page.Response.Cache.SetCacheability(HttpCacheability.NoCache);
         string documentCode = Request["documentCode"];
         h_objectCode.Value = documentCode;
