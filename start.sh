@@ -38,8 +38,10 @@ pids+=($!)
 mono stubs/ReportService/bin/Debug/net48/ReportService.exe --port "$REPORT_PORT" \
     --bin "$RUN_DIR/site/bin" --log "$RUN_DIR/report.log" > "$RUN_DIR/report.out" 2>&1 &
 pids+=($!)
-mono /usr/lib/mono/4.5/fastcgi-mono-server4.exe /applications=/:"$RUN_DIR/site" \
-    /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN_DIR/fastcgi.log" 2>&1 &
+# run in the site's folder: a file path that the database keeps relative to the site (a primary
+# document's image, TEMP/primary/...) is read from there
+(cd "$RUN_DIR/site" && exec mono /usr/lib/mono/4.5/fastcgi-mono-server4.exe /applications=/:"$RUN_DIR/site" \
+    /socket=tcp:127.0.0.1:"$FCGI_PORT") > "$RUN_DIR/fastcgi.log" 2>&1 &
 pids+=($!)
 nginx -p "$RUN_DIR/nginx" -c "$RUN_DIR/nginx/nginx.conf" > "$RUN_DIR/nginx/out.log" 2>&1 &
 pids+=($!)

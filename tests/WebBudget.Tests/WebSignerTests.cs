@@ -89,8 +89,13 @@ namespace WebBudget.Tests
         [Fact]
         public void PrimaryDocumentSavedGoesOnToSignItsFile()
         {
-            // FormPrimaryEdit saves the document with the file chosen and hands the file to FormSign under the saved link.
+            // Saved without a new file, the document hands on the file it keeps (TEMP/primary/schet17.pdf, shipped with the site).
             site.SignIn();
+            var kept = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=1&rn=52", new Dictionary<string, string> { { "c1_number", "17" }, { "c1_kind", "2" }, { "btSaveD", "" } });
+            var keptData = Call("GetDataForSign", "{\"sessionId\":\"" + SessionId(kept.Content.ReadAsStringAsync().Result) + "\"}");
+            Assert.StartsWith("%PDF-1.4", Text(Regex.Match(keptData, "\"Link\":1,\"Data\":\"([^\"]*)\"").Groups[1].Value));
+
+            // FormPrimaryEdit saves the document with the file chosen and hands the file to FormSign under the saved link.
             var answer = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=1&rn=52", new Dictionary<string, string>
             {
                 { "c1_number", "22" }, { "c1_note", "Акт сверки" }, { "c1_kind", "2" }, { "btSaveD", "" },
