@@ -1098,7 +1098,9 @@ SELECT LINK, strftime('%d.%m.%Y', DATE) AS NEWS_DATE, MSG FROM block_news ORDER 
 IF @cObjCode = 'BLOCK_ACCOUNTS'
 SELECT a.account AS acc, CASE (SELECT [varchar] FROM sys_values WHERE rid = @PRID AND code = '@expr') WHEN '[БР_ТЕК]-[КР]' THEN a.br_tek - a.kr ELSE a.br_tek END AS sum
 FROM portal_accounts a WHERE a.link_acc = (SELECT [int] FROM sys_values WHERE rid = @PRID AND code = '@Account') AND a.corr = (SELECT [int] FROM sys_values WHERE rid = @PRID AND code = '@Corr') ORDER BY a.account
-IF @cObjCode NOT IN ('DICTIONARY_PERSONAL_ACCOUNT', 'DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE', 'BLOCK_NEWS', 'BLOCK_ACCOUNTS')
+IF @cObjCode = 'PRIMARY_DOC'
+SELECT link, number, note, file_name FROM primary_docs ORDER BY link
+IF @cObjCode NOT IN ('DICTIONARY_PERSONAL_ACCOUNT', 'DOCUMENTS_0531775', 'DOCUMENT_MODE_PRIMARY_IMAGE', 'BLOCK_NEWS', 'BLOCK_ACCOUNTS', 'PRIMARY_DOC')
 SELECT link, name FROM list_documents WHERE obj_code = @cObjCode ORDER BY link
 GO
 
@@ -1792,9 +1794,10 @@ SELECT link, name FROM sv_rospis WHERE link = SCOPE_IDENTITY()
 GO
 
 -- PRIMARY_DOC: a primary document with its image file (path and name); SAVE_DOC saves the record of
--- #primary_doc and answers its link, which the page hands on for signing. PRIMARY_DOC_DRAFT is
--- saved from #primary_draft with no link answered; BLOCK_NEWS (A_FormEdit) from #news, answering
--- its link.
+-- #primary_doc (one without a link added under the next link) and answers its link, which the page
+-- hands on for signing; LIST lists them. Document 1 keeps its image relative to the site
+-- (004_WebBudget/TEMP/primary/schet17.pdf). PRIMARY_DOC_DRAFT is saved from #primary_draft with
+-- no link answered; BLOCK_NEWS (A_FormEdit) from #news, answering its link.
 CREATE TABLE primary_docs (link int PRIMARY KEY, number varchar(20), date datetime, note nvarchar(255), kind varchar(10), file_path nvarchar(255), file_name nvarchar(255));
 INSERT INTO primary_docs VALUES (1, '17', '2026-03-02 00:00:00', 'Счет на оплату', '2', 'TEMP/primary/schet17.pdf', 'schet17.pdf');
 INSERT INTO web_doc_settings VALUES ('PRIMARY_DOC', 'TITLE', 'Первичный документ');
@@ -1813,6 +1816,10 @@ INSERT INTO web_doc_fields VALUES ('PRIMARY_DOC_DRAFT', 'FIELD', 'PRIMARY_DRAFT_
 GO
 
 CREATE PROCEDURE SAVE_DOC @cObjCode varchar(100) AS
+IF @cObjCode = 'PRIMARY_DOC'
+INSERT INTO primary_docs (link) SELECT (SELECT ifnull(max(link), 0) + 1 FROM primary_docs) FROM #primary_doc WHERE link IS NULL;
+IF @cObjCode = 'PRIMARY_DOC'
+UPDATE #primary_doc SET link = (SELECT max(link) FROM primary_docs) WHERE link IS NULL;
 IF @cObjCode = 'PRIMARY_DOC'
 UPDATE primary_docs SET number = (SELECT number FROM #primary_doc), note = (SELECT note FROM #primary_doc), kind = (SELECT kind FROM #primary_doc), file_path = (SELECT file_path FROM #primary_doc), file_name = (SELECT file_name FROM #primary_doc) WHERE link = (SELECT link FROM #primary_doc);
 IF @cObjCode = 'PRIMARY_DOC'

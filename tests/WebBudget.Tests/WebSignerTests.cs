@@ -116,6 +116,20 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void NewPrimaryDocumentIsSavedUnderANewLinkAndListed()
+        {
+            site.SignIn();
+            var answer = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=0&rn=26501", new Dictionary<string, string>
+            {
+                { "c1_number", "26" }, { "c1_kind", "3" }, { "btSaveD", "" },
+            }, "c1_file_name", "nakl26.txt", Encoding.GetEncoding(1251).GetBytes("Накладная № 26"));
+            string link = Regex.Match(answer.RequestMessage.RequestUri.PathAndQuery, "^/FormSign\\.aspx\\?mode=SIGN&objcode=PRIMARY_DOC&links=(\\d+)&").Groups[1].Value;
+            Assert.True(int.Parse(link) > 1);
+            site.GetText("A_FormDocList.aspx?go=PRIMARY_DOC&rn=26502&link=&nt=NODE_DOC&vl=");
+            Assert.Contains("{'link':'" + link + "','number':'26','note':'','file_name':'nakl26.txt'", site.GetText("Handlers/HandlersGrid.ashx?ac=getdata&rn=26502&start=0&limit=10"));
+        }
+
+        [Fact]
         public void MissingPartsAndUnknownSessionsAreRefused()
         {
             site.SignIn();
