@@ -89,8 +89,13 @@ namespace WebBudget.Tests
         [Fact]
         public void PrimaryDocumentSavedGoesOnToSignItsFile()
         {
-            // FormPrimaryEdit saves the document with the file chosen and hands the file to FormSign under the saved link.
+            // Saved without a new file, the document hands on the file it keeps (TEMP/primary/schet17.pdf, shipped with the site).
             site.SignIn();
+            var kept = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=1&rn=52", new Dictionary<string, string> { { "c1_number", "17" }, { "c1_kind", "2" }, { "btSaveD", "" } });
+            var keptData = Call("GetDataForSign", "{\"sessionId\":\"" + SessionId(kept.Content.ReadAsStringAsync().Result) + "\"}");
+            Assert.StartsWith("%PDF-1.4", Text(Regex.Match(keptData, "\"Link\":1,\"Data\":\"([^\"]*)\"").Groups[1].Value));
+
+            // FormPrimaryEdit saves the document with the file chosen and hands the file to FormSign under the saved link.
             var answer = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=1&rn=52", new Dictionary<string, string>
             {
                 { "c1_number", "22" }, { "c1_note", "Акт сверки" }, { "c1_kind", "2" }, { "btSaveD", "" },
@@ -108,6 +113,20 @@ namespace WebBudget.Tests
             Assert.StartsWith("<html><head><meta charset='windows-1251'>", protocol);
             Assert.Contains("<tr><td>1</td><td>Петров П.П.</td><td>22AB</td><td>0</td></tr>", protocol);
             Assert.Contains("rpc dbo.EDS_SAVE: @cDocCode='PRIMARY_DOC'", site.Log("database.log"));
+        }
+
+        [Fact]
+        public void NewPrimaryDocumentIsSavedUnderANewLinkAndListed()
+        {
+            site.SignIn();
+            var answer = site.PostBack("FormPrimaryEdit.aspx?dt=PRIMARY_DOC&dl=0&rn=26501", new Dictionary<string, string>
+            {
+                { "c1_number", "26" }, { "c1_kind", "3" }, { "btSaveD", "" },
+            }, "c1_file_name", "nakl26.txt", Encoding.GetEncoding(1251).GetBytes("Накладная № 26"));
+            string link = Regex.Match(answer.RequestMessage.RequestUri.PathAndQuery, "^/FormSign\\.aspx\\?mode=SIGN&objcode=PRIMARY_DOC&links=(\\d+)&").Groups[1].Value;
+            Assert.True(int.Parse(link) > 1);
+            site.GetText("A_FormDocList.aspx?go=PRIMARY_DOC&rn=26502&link=&nt=NODE_DOC&vl=");
+            Assert.Contains("{'link':'" + link + "','number':'26','note':'','file_name':'nakl26.txt'", site.GetText("Handlers/HandlersGrid.ashx?ac=getdata&rn=26502&start=0&limit=10"));
         }
 
         [Fact]
