@@ -92,16 +92,15 @@ namespace Allabex.Reports
 
         public static string ConvertToDMY(DateTime dt)
         {
-            // Output depends on the current culture's short date pattern, so it may not be
-            // day-month-year or compact.
-            return dt.ToShortDateString();
+            // Day and month are padded to two digits, so 5 March 2024 gives 05032024.
+            return string.Format("{0:00}{1:00}{2}", dt.Day, dt.Month, dt.Year);
         }
 
         public static string ConvertToDMYP(DateTime dt)
         {
-            // Day and month are not zero-padded, so 5 March 2024 gives 5.3.2024, unlike the
+            // Day and month are padded to two digits, so 5 March 2024 gives 05.03.2024, the
             // ten-character DMYP the string overloads expect.
-            return string.Format("{0}.{1}.{2}", dt.Day, dt.Month, dt.Year);
+            return string.Format("{0:00}.{1:00}.{2}", dt.Day, dt.Month, dt.Year);
         }
 
 
