@@ -584,10 +584,11 @@ namespace Allabex.Reports
                 foreach (DataColumn col in tb.Columns)
                 {
                     // Guid columns are left out of the create and select statements. Row 0's value
-                    // is cleared, which throws if the table has no rows.
+                    // is cleared when the table has rows.
                     if (col.DataType == typeof(System.Guid))
                     {
-                        tb.Rows[0][col] = DBNull.Value;
+                        if (tb.Rows.Count > 0)
+                            tb.Rows[0][col] = DBNull.Value;
                         continue;
                     }
 
@@ -601,7 +602,12 @@ namespace Allabex.Reports
                         case "System.Int64":
                         case "System.Int32":
                         case "System.Int16":
+                        case "System.Byte":
                             _FoxType = "Int";
+                            break;
+                        case "System.Double":
+                        case "System.Single":
+                            _FoxType = "Double";
                             break;
                         case "System.String":
                         case "System.Object":
@@ -761,6 +767,8 @@ namespace Allabex.Reports
 
                 foreach (DataColumn col in DSF.Tables[t].Columns)
                 {
+                    if (col.DataType == typeof(System.Guid))
+                        continue;
                     strFields += "[" + col.ColumnName + "],"; 
                     
                     if (row[col.ColumnName] != DBNull.Value)
@@ -996,10 +1004,16 @@ namespace Allabex.Reports
                 catch (OleDbException ex)
                 {
                     Logger.Error("Ошибка при выгрузке дбф", ex);
+                    oledb.Close();
+                    File.Delete(pathDbf + tablename + ".dbf");
+                    throw;
                 }
                 catch (Exception ex)
                 {
                     Logger.Error("Ошибка при выгрузке дбф",ex);
+                    oledb.Close();
+                    File.Delete(pathDbf + tablename + ".dbf");
+                    throw;
                 }
             }
             catch (Exception e)
