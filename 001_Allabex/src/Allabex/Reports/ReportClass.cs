@@ -33,7 +33,8 @@ namespace Allabex.Reports
             resultNastr.Columns.Add("dictionary");
             resultNastr.Columns.Add("dictionary_links");
             resultNastr.Columns.Add("dictionary_add_parameters");
-            resultNastr.Columns.Add("label_attributes");
+            if (!resultNastr.Columns.Contains("label_attributes"))
+                resultNastr.Columns.Add("label_attributes");
             resultNastr.Columns.Add("orders");
             resultNastr.Columns.Add("nastrSave");
         }
@@ -88,6 +89,8 @@ namespace Allabex.Reports
                 dict = dict + row["name"] + "#";
                 linkVar = linkVar + row["link"] + "#";   
             }
+            if (dict.Length == 0)
+                return;
             dict = dict.Substring(0, dict.Length - 1);
             linkVar = linkVar.Substring(0, linkVar.Length - 1);
 
