@@ -63,8 +63,8 @@ namespace Allabex.Reports
 			m_name = tree["name"].ToString();
 			m_tree_selected_name = m_name;
 			m_orders = Convert.ToInt32(tree["orders"]);
-			m_link_self = Convert.ToInt32(tree["link_self"]);
-			m_link_state = Convert.ToInt32(tree["link_state"]);
+			m_link_self = tree["link_self"] != DBNull.Value ? Convert.ToInt32(tree["link_self"]) : 0;
+			m_link_state = tree["link_state"] != DBNull.Value ? Convert.ToInt32(tree["link_state"]) : 0;
 
 			foreach(DataRow rows in treeProperties)
 			{
