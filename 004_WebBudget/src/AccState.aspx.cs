@@ -81,20 +81,20 @@ public partial class pda_AccState : System.Web.UI.Page
                     AccName.Text = ds.Tables[0].Rows[0]["CORR_SNAME"].ToString();
 
                     // The steps must stay in this order. The rows go into Sys_Control_Corr_Acc
-                    // under a fixed RID, AccStateShow reads them by that RID, and then they are
+                    // under a new RID, AccStateShow reads them by that RID, and then they are
                     // deleted. The last call, without RID, returns the field list as the second
                     // result table.
                     query = @"
-                        declare @RID uniqueidentifier set @RID='758D9D02-142E-405D-AB85-1DD39E30C394'
+                        declare @RID uniqueidentifier set @RID=NEWID()
                         
                         INSERT [dbo].[Sys_Control_Corr_Acc](RID,account,baccount,corr)
                             select @RID,{1},{2},{3}
 
-                        EXECUTE [dbo].[AccStateShow] @RID = '758D9D02-142E-405D-AB85-1DD39E30C394',
+                        EXECUTE [dbo].[AccStateShow] @RID = @RID,
                             @nLink = {0}, @cEndDate = '{4}'
 
                         DELETE FROM [dbo].[Sys_Control_Corr_Acc] WHERE [rid] =
-                            '758D9D02-142E-405D-AB85-1DD39E30C394'
+                            @RID
 
                         -- Поля
                         EXECUTE [dbo].[AccStateShow] @nLink = {0}
