@@ -365,16 +365,15 @@ namespace Allabex.Reports
                     dataTable.Rows[newind].Cells[0].Value = toCur;
                     dataTable.Rows[newind].Cells[0].Style.Font.Bold = true;
                     lastCol = toCur;
-                    // Totals for a group are written into its header row only when the next group
-                    // starts, so the last group's header never receives them.
+                    // Totals for a group are written into its header row when the next group
+                    // starts; the last group's totals are written after the loop.
                     if (newind != 0)
                     {
                         int j1 = 1;
                         foreach (double val in vals)
                         {
                             double v = val;
-                            // The values written are those of the last row in the group, not a
-                            // sum, since vals is overwritten on every row.
+                            // The values written are the sums accumulated over the group's rows.
                             dataTable.Rows[nextRow].Cells[j1].Value = v;
                             dataTable.Rows[nextRow].Cells[j1++].Style.Font.Bold = true;
                         }
@@ -390,14 +389,23 @@ namespace Allabex.Reports
                     {
                         dataTable.Rows[newind].Cells[k].Value = dataT.Rows[i].Cells[j].Value;
                         k++;
-                        if (j == indSumColPos)
+                        if (j >= indSumColPos && newind == nextRow + 1)
                             vals[j - indSumColPos] = 0;
                         if (j >= indSumColPos)
-                            vals[j - indSumColPos] = (double)dataT.Rows[i].Cells[j].Value;
+                            vals[j - indSumColPos] += (double)dataT.Rows[i].Cells[j].Value;
                     }
 
                 }
                 newind++;
+            }
+            if (newind != 0)
+            {
+                int j1 = 1;
+                foreach (double val in vals)
+                {
+                    dataTable.Rows[nextRow].Cells[j1].Value = val;
+                    dataTable.Rows[nextRow].Cells[j1++].Style.Font.Bold = true;
+                }
             }
             dataT.Dispose();
             return true;
@@ -419,7 +427,9 @@ namespace Allabex.Reports
                     s += dataTable.Rows[i].Cells[indCol].Value.ToString() + '²';
                 }
             }
-            // With no rows s is empty and Substring throws.
+            // With no rows s is empty and an empty array is returned.
+            if (s.Length == 0)
+                return new string[0];
             s = s.Substring(0, s.Length - 1);
             // This array is replaced at once by the result of Split; only the split result is
             // returned.
