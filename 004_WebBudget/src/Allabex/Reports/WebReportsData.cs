@@ -60,6 +60,7 @@ namespace Allabex.Reports
                 string s = "";
                 // Each record takes exactly three lines: a skipped line, the region, then its
                 // district.
+                using (reader)
                 while (!reader.EndOfStream)
                 {
                     s = reader.ReadLine();
@@ -71,12 +72,13 @@ namespace Allabex.Reports
                     // indentation breaks the match.
                     string region = s.Substring(7, s.Length - 15);
                     s = reader.ReadLine();
-                    strFO = s.Substring(8, s.Length - 17);
+                    string fo = s.Substring(8, s.Length - 17);
 
-                    // strFO keeps the last record read, so a region that is not found returns the
-                    // final district in the file.
+                    // strFO is set only for the matching record, so a region that is not found
+                    // returns an empty string.
                     if (region == regionName)
                     {
+                        strFO = fo;
                         break;
                     }
                 }
