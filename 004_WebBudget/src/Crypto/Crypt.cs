@@ -38,7 +38,12 @@ namespace Crypto
 		public static byte[] Decrypt(byte[] data, string password)
 		{
 			BinaryReader bin = new BinaryReader(InternalDecrypt(data, password));
-			return bin.ReadBytes((int)(bin.BaseStream.Length));
+			MemoryStream result = new MemoryStream();
+			byte[] buffer = new byte[4096];
+			int read;
+			while ((read = bin.Read(buffer, 0, buffer.Length)) > 0)
+				result.Write(buffer, 0, read);
+			return result.ToArray();
 		}
 
         // Decrypts a crytped data
