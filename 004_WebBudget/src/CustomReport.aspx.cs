@@ -33,9 +33,8 @@ public partial class pda_CustomReport : System.Web.UI.Page
         int link = 0;
         try
         {
-            // Without a "Browser" cookie this line throws. The empty catch then skips the rest of
-            // the block, so link stays 0 and the default 240x260 size is kept.
-            browser = Request.Cookies["Browser"].Value;
+            // Without a "Browser" cookie the browser name stays empty and the default 240x260 size is kept.
+            browser = Request.Cookies["Browser"] != null ? Request.Cookies["Browser"].Value : "";
 
             try
             {
@@ -51,7 +50,7 @@ public partial class pda_CustomReport : System.Web.UI.Page
             link = Convert.ToInt32(Request.QueryString["link"]);
             if (Request.Browser.Cookies)
             {
-                Logger.Info("Браузер:" + Request.Cookies["Browser"].Value);
+                Logger.Info("Браузер:" + browser);
                 if (Request.Cookies["ScrWidth"] != null)
                 {
                     Logger.Info("Ширина экрана:" + Request.Cookies["ScrWidth"].Value);
@@ -77,6 +76,7 @@ public partial class pda_CustomReport : System.Web.UI.Page
         }
         catch (Exception exp)
         {
+            Logger.Error("Ошибка при чтении параметров запроса", exp);
         }
 
 
