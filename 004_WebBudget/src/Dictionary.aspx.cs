@@ -69,9 +69,9 @@ public partial class pda_Dictionary : System.Web.UI.Page
                if(row_index >= all_rows)
                   break;
                ss += string.Format(@"<tr class=""row{3}""><td><a href=""javascript:retrow('{4},{5},{6}')"">{0}</a></td><td style='text-align:left'>{1}</td><td>{2}</td></tr>"
-                  ,ds.Tables[0].Rows[row_index]["CACCOUNT"]
-                  ,ds.Tables[0].Rows[row_index]["CORR_SNAME"]
-                  ,ds.Tables[0].Rows[row_index]["CCORR"] == DBNull.Value? "&nbsp;" : ds.Tables[0].Rows[row_index]["CCORR"]
+                  ,HttpUtility.HtmlEncode(Convert.ToString(ds.Tables[0].Rows[row_index]["CACCOUNT"]))
+                  ,HttpUtility.HtmlEncode(Convert.ToString(ds.Tables[0].Rows[row_index]["CORR_SNAME"]))
+                  ,ds.Tables[0].Rows[row_index]["CCORR"] == DBNull.Value? "&nbsp;" : HttpUtility.HtmlEncode(Convert.ToString(ds.Tables[0].Rows[row_index]["CCORR"]))
                   ,(i & 1) ^ 1
                   ,ds.Tables[0].Rows[row_index]["ACCOUNT"]
                   ,ds.Tables[0].Rows[row_index]["BACCOUNT"]
