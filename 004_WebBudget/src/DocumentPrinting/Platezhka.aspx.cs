@@ -198,9 +198,9 @@ namespace DocumentPrinting
 
             vals[25] = let(dr, "line_pl", " " + nastrLinePL, dr["line_pl"].ToString());
             // A setting of "0" leaves the field null, so the template gets no value for it. A null
-            // setting throws on Trim.
-            if (nastrCodePL.Trim() != "0") vals[26] = " " + nastrCodePL/*code_pl*/;
-            if (nastrValuePL.Trim() != "0") vals[24] = " " + nastrValuePL;
+            // setting counts as empty.
+            if ((nastrCodePL ?? "").Trim() != "0") vals[26] = " " + nastrCodePL/*code_pl*/;
+            if ((nastrValuePL ?? "").Trim() != "0") vals[24] = " " + nastrValuePL;
 
             vals[23] = " " + nastrTimePL;
             // The operation type defaults to "01" when it is unset, empty or "0".
