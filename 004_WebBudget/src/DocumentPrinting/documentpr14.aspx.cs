@@ -30,7 +30,7 @@ namespace DocumentPrinting
 
         /// <summary>
         /// Returns item number num of a cSep-separated list, or "" for an empty list or when
-        /// neither separator is found.
+        /// the list has no such item.
         /// </summary>
         private string m_get_param(string cList, int num, string cSep)
         {
@@ -44,19 +44,32 @@ namespace DocumentPrinting
                 // Wrapping the list in separators gives the first and last items a separator on
                 // both sides, like the inner ones.
                 cList = cSep + cList + cSep;
-                int nBeg = cList.IndexOf(cSep, 0, num + 1);
-                int nEnd = cList.IndexOf(cSep, 0, num + 2);
-                if ((nBeg == -1) & (nEnd == -1))
+                int nBeg = m_nth_index(cList, cSep, num + 1);
+                int nEnd = m_nth_index(cList, cSep, num + 2);
+                if ((nBeg == -1) | (nEnd == -1))
                 {
                     cRes = "";
                 }
                 else
                 {
-                    cRes = cList.Substring(nBeg, nEnd - nBeg);
+                    cRes = cList.Substring(nBeg + cSep.Length, nEnd - nBeg - cSep.Length);
                 }
             }
 
             return cRes;
+        }
+        private static int m_nth_index(string s, string sep, int n)
+        {
+            int pos = -1;
+            for (int k = 0; k < n; k++)
+            {
+                pos = s.IndexOf(sep, pos < 0 ? 0 : pos + sep.Length);
+                if (pos == -1)
+                {
+                    return -1;
+                }
+            }
+            return pos;
         }
         /// <summary>
         /// Builds one text line from the rows of dt, joining runs of equal values so a repeated
@@ -104,7 +117,7 @@ namespace DocumentPrinting
                         // Bits are read from the top down: j=5 tests 16, j=6 tests 8, j=7 tests 4,
                         // j=8 tests 2. A mask of "8" sets only rule 6, and "2" sets only rule 8.
                         int bitValue = 1 << (9 - j);
-                        rules[i, j] = ((Convert.ToInt32(v_i[i, 1]) & bitValue) == bitValue).ToString();
+                        rules[i, j] = ((Convert.ToInt32(v_i[i, 1]) & bitValue) == bitValue).ToString().ToLower();
                     }
                 }
                 if (myOrder != "")
@@ -163,11 +176,11 @@ namespace DocumentPrinting
                 // the run from cur to old is closed.
                 int old = 0;
                 int cur = old;
-                while (old < maxR - 1)
+                while (old < maxR)
                 {
                     // A row that already ends a group in an earlier column can also close the
                     // group here, so groups nest from left to right.
-                    if ((old == maxR) || (((dii[old] > 0) && (rules[j, 6] == "false")) || (dtRows[old][j].ToString() != dtRows[old + 1][j].ToString())))
+                    if ((old == maxR - 1) || (((dii[old] > 0) && (rules[j, 6] == "false")) || (dtRows[old][j].ToString() != dtRows[old + 1][j].ToString())))
                     {
                         // The run length is written on the first row of the run and, plus 100, on
                         // its last row. For values A, A, B, row 0 gets 2 and row 1 gets 102.
@@ -500,12 +513,12 @@ namespace DocumentPrinting
                 res = WebBudget.SqlCommon.ExecuteDataSet(cinnkpp2);
                 res.Tables[0].TableName = "poluch";
                 // Only the first row of each lookup is read. When the account has no
-                // correspondent, the query returns no rows and Rows[0] fails.
-                if (res.Tables["poluch"].Rows[0]["inn"] != DBNull.Value)
+                // correspondent, the query returns no rows and the defaults stay.
+                if ((res.Tables["poluch"].Rows.Count > 0) && (res.Tables["poluch"].Rows[0]["inn"] != DBNull.Value))
                 {
                     cinn = HttpUtility.HtmlEncode(res.Tables["poluch"].Rows[0]["inn"].ToString());
                 }
-                if (res.Tables["poluch"].Rows[0]["cppu"] != DBNull.Value)
+                if ((res.Tables["poluch"].Rows.Count > 0) && (res.Tables["poluch"].Rows[0]["cppu"] != DBNull.Value))
                 {
                     ckppf = HttpUtility.HtmlEncode(res.Tables["poluch"].Rows[0]["cppu"].ToString());
                 }
@@ -516,11 +529,11 @@ namespace DocumentPrinting
                 cn.Close();
                 res1 = WebBudget.SqlCommon.ExecuteDataSet(cinnkpp2l);
                 res1.Tables[0].TableName = "platel";
-                if (res1.Tables["platel"].Rows[0]["inn"] != DBNull.Value)
+                if ((res1.Tables["platel"].Rows.Count > 0) && (res1.Tables["platel"].Rows[0]["inn"] != DBNull.Value))
                 {
                     cinnf = HttpUtility.HtmlEncode(res1.Tables["platel"].Rows[0]["inn"].ToString());
                 }
-                if (res1.Tables["platel"].Rows[0]["cppu"] != DBNull.Value)
+                if ((res1.Tables["platel"].Rows.Count > 0) && (res1.Tables["platel"].Rows[0]["cppu"] != DBNull.Value))
                 {
                     ckpp = HttpUtility.HtmlEncode(res1.Tables["platel"].Rows[0]["cppu"].ToString());
                 }
@@ -554,7 +567,7 @@ namespace DocumentPrinting
 
             //number === Номер          
             let(dr, "number", Table2.Rows[3].Cells[0], "ПЛАТЕЖНОЕ ПОРУЧЕНИЕ № ", "ПЛАТЕЖНОЕ ПОРУЧЕНИЕ № " + HttpUtility.HtmlEncode(dr["number"].ToString().Trim()));
-            let(dr, "date", Table2.Rows[3].Cells[1], "&nbsp", WebBudget.NewLib.dateprop1(System.Convert.ToDateTime(dr["date"].ToString()), snastr_lonG == "1", snastr_monW == "1"));
+            let(dr, "date", Table2.Rows[3].Cells[1], "&nbsp", dr["date"] == DBNull.Value ? "&nbsp" : WebBudget.NewLib.dateprop1(System.Convert.ToDateTime(dr["date"].ToString()), snastr_lonG == "1", snastr_monW == "1"));
             Table2.Rows[3].Cells[3].Text = "&nbsp";
             Table2.Rows[3].Cells[5].Text = "&nbsp";
 
