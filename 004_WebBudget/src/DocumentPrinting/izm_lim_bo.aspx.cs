@@ -253,7 +253,7 @@ namespace DocumentPrinting
 
 
             Random ar = new Random();
-            string fileName1 = (string)ids[0];
+            string fileName1 = Path.GetFileName((string)ids[0]);
             string urlr = fileName1 + ar.Next() + ".htm";
             StringBuilder sb = new StringBuilder();
             TextWriter Twrtr = new StringWriter(sb);
