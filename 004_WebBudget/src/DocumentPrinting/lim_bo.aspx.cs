@@ -184,7 +184,7 @@ namespace DocumentPrinting
 
 
             Random r = new Random();
-            string DocNum = docPrintLink2[0];
+            string DocNum = Path.GetFileName(docPrintLink2[0].Trim());
             DocNum += r.Next();
             DocNum += ".htm";
 
