@@ -16,6 +16,7 @@ namespace ExtJSPattern
     /// Describes one grid column for the Ext JS client. Newtonsoft.Json writes public fields under
     /// their own names, so renaming a field changes the name the client receives.
     /// </summary>
+    [System.Serializable]
     public class ExtColumn
     {
         public int width;
