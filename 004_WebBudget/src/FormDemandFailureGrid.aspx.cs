@@ -189,7 +189,7 @@ public class FormDemandFailureGrid : System.Web.UI.Page
             createInsert.Add(string.Format("INSERT INTO #grid SELECT {0},{1},'{2}'",
                 (rowData["_link"].ToString() == "") ? "NULL" : int.Parse(rowData["_link"].ToString()).ToString(),
                 int.Parse(rowData["fail"].ToString()).ToString(),
-                (rowData["comment"]).ToString().Replace("'", "''")));
+                (rowData.ContainsKey("comment") ? Convert.ToString(rowData["comment"]) : "").Replace("'", "''")));
         }
 
         // выполнение запроса
