@@ -233,12 +233,12 @@ public class FormQualityDemandGrid : System.Web.UI.Page
             foreach (object obj in ((Array)dataObjects))
             {
                 Dictionary<string, object> hash = obj as Dictionary<string, object>;
-                queries.Add(string.Format("INSERT INTO #grid2 SELECT {0},'{1}','{2}',{3},'{4}',{5}",
+                queries.Add(string.Format("INSERT INTO #grid2 SELECT {0},{1},{2},{3},{4},{5}",
                     SqlNumber(hash["_link"]),
-                    hash["number"].ToString() == "" ? "NULL" : SqlText(hash["number"]),
-                    hash["name"].ToString() == "" ? "NULL" : SqlText(hash["name"]),
+                    hash["number"].ToString() == "" ? "NULL" : "'" + SqlText(hash["number"]) + "'",
+                    hash["name"].ToString() == "" ? "NULL" : "'" + SqlText(hash["name"]) + "'",
                     SqlNumber(hash["type"]),
-                    hash["value"].ToString() == "" ? "NULL" : SqlText(hash["value"]),
+                    hash["value"].ToString() == "" ? "NULL" : "'" + SqlText(hash["value"]) + "'",
                     SqlNumber(hash["izm"])
                 ));
             }
