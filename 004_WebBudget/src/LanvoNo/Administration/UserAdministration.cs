@@ -118,7 +118,7 @@ namespace LanvoNo.Administration {
     /// problem, '2' starts and '3' stops registration.
     /// </summary>
     public static string SetUserProblem(int link) {
-      SqlParameter pStatus = new SqlParameter("@cStatus", '1');
+      SqlParameter pStatus = new SqlParameter("@cStatus", "1");
       SqlParameter pLink = new SqlParameter("@nLink", link);
       SqlParameter[] _ar = new SqlParameter[] { pStatus, pLink };
 
@@ -134,7 +134,7 @@ namespace LanvoNo.Administration {
     }
 
     public static string SetOpUserProblem(int link) {
-      SqlParameter pStatus = new SqlParameter("@cStatus", '1');
+      SqlParameter pStatus = new SqlParameter("@cStatus", "1");
       SqlParameter pLink = new SqlParameter("@nLink", link);
       SqlParameter[] _ar = new SqlParameter[] { pStatus, pLink };
 
@@ -166,7 +166,7 @@ namespace LanvoNo.Administration {
     }
 
     public static string StopOpUserRegister(int link) {
-      SqlParameter pStatus = new SqlParameter("@cStatus", '3');
+      SqlParameter pStatus = new SqlParameter("@cStatus", "3");
       SqlParameter pLink = new SqlParameter("@nLink", link);
       SqlParameter[] _ar = new SqlParameter[] { pStatus, pLink };
 
@@ -182,7 +182,7 @@ namespace LanvoNo.Administration {
     }
 
     public static string StopUserRegister(int link) {
-      SqlParameter pStatus = new SqlParameter("@cStatus", '3');
+      SqlParameter pStatus = new SqlParameter("@cStatus", "3");
       SqlParameter pLink = new SqlParameter("@nLink", link);
       SqlParameter[] _ar = new SqlParameter[] { pStatus, pLink };
 
@@ -198,7 +198,7 @@ namespace LanvoNo.Administration {
     }
 
     public static string StartUserRegister(int link) {
-      SqlParameter pStatus = new SqlParameter("@cStatus", '2');
+      SqlParameter pStatus = new SqlParameter("@cStatus", "2");
       SqlParameter pLink = new SqlParameter("@nLink", link);
       SqlParameter[] _ar = new SqlParameter[] { pStatus, pLink };
 
@@ -214,7 +214,7 @@ namespace LanvoNo.Administration {
     }
 
     public static string StartOpUserRegister(int link) {
-      SqlParameter pStatus = new SqlParameter("@cStatus", '2');
+      SqlParameter pStatus = new SqlParameter("@cStatus", "2");
       SqlParameter pLink = new SqlParameter("@nLink", link);
       SqlParameter[] _ar = new SqlParameter[] { pStatus, pLink };
 
@@ -253,7 +253,7 @@ namespace LanvoNo.Administration {
 
        // Only a reply containing the OK CheckSignature element counts as success; any other text
        // gives "failed".
-       if (sResult.Contains("<CheckSignature>OK</CheckSignature>"))
+       if (sResult != null && sResult.Contains("<CheckSignature>OK</CheckSignature>"))
          return "ok";
        else return "failed";
       }
@@ -327,8 +327,9 @@ namespace LanvoNo.Administration {
 
       DataSet ds = new DataSet();
       
+      SqlConnection conn = null;
       try {
-        SqlConnection conn = new SqlConnection(UserID.Current.ConnectionString);
+        conn = new SqlConnection(UserID.Current.ConnectionString);
         conn.Open();
         // ConnStartSQL runs first on the same connection so the session state it sets applies to
         // the register call.
@@ -366,6 +367,10 @@ namespace LanvoNo.Administration {
       catch (Exception sqlEx) {
         WebBudget.Logger.Error("Ошибка изменения пароля пользователя", sqlEx);
         return sqlEx.Message.Replace("'", "");
+      }
+      finally {
+        if (conn != null)
+          conn.Dispose();
       }
     }
   }
