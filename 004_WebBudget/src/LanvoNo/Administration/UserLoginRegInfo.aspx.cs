@@ -215,13 +215,13 @@ namespace LanvoNo.Administration
 
               TableCell c = new TableCell();
               c.Attributes["style"] = "border-color: White;border-width:1px";
-              c.Text = data[0];
+              c.Text = HttpUtility.HtmlEncode(data[0]);
               r.Cells.Add(c);
               
               c = new TableCell();
               c.Attributes["style"] = "border-color: White;border-width:1px";
               c.CssClass = "opValueCell";
-              c.Text = data[1] != "&head&" ? data[1] : "";
+              c.Text = data[1] != "&head&" ? HttpUtility.HtmlEncode(data[1]) : "";
               r.Cells.Add(c);
 
             
