@@ -817,7 +817,7 @@ namespace LanvoNo.Procurement.Const
             /// Transform for user bids list
             /// Наименование подавшего заявку
             /// </summary>
-            public const string SellerNameFieldCode = "USHR_SNAME";
+            public const string SellerNameFieldCode = "UCHR_SNAME";
             /// <summary>
             /// Transform for user bids list
             /// Наименование лота
