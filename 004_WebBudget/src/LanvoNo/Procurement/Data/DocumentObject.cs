@@ -838,6 +838,10 @@ namespace LanvoNo.Procurement.Data
                         result = result + " " + fieldCodes[i] + " = " + ProcurementUtil.ValueToSQLString(values[i]) + " AND ";
                     }
                 }
+                if (result.Length >= 4)
+                {
+                    result = result.Remove(result.Length - 4, 4);
+                }
             }
             else
             {
@@ -875,6 +879,10 @@ namespace LanvoNo.Procurement.Data
                     {
                         result = result + " " + fieldCode + " = " + ProcurementUtil.ValueToSQLString(values[i]) + " OR ";
                     }
+                }
+                if (result.Length >= 4)
+                {
+                    result = result.Remove(result.Length - 4, 4);
                 }
             }
             else
