@@ -450,7 +450,7 @@ namespace LanvoNo.Procurement.Data
 
 		public override string BaseLinkFieldAlias
 		{
-			get { return "PLACE_NAME"; }
+			get { return "PLACE"; }
 		}
 
 		public override string BaseNameFieldAlias	
