@@ -176,11 +176,12 @@ namespace LanvoNo.Procurement.Data
                 {
                     if (m_protocolType == "SYS_GZW_PRL_QUOT_COMP_BID")
                     {
-                        m_rejectInfoTable = dtSet.Tables[1];
-                        m_rejectInfoTable = dtSet.Tables[2];
+                        m_privInfoTable = dtSet.Tables[1];
+                        m_permitInfoTable = dtSet.Tables[2];
                         m_rejectInfoTable = dtSet.Tables[3];
 
-                        m_bestPrice = LanvoNo.Procurement.Util.ProcurementUtil.DoubleFromValue(dtSet.Tables[4]);
+                        if (dtSet.Tables[4].Rows.Count > 0)
+                            m_bestPrice = LanvoNo.Procurement.Util.ProcurementUtil.DoubleFromValue(dtSet.Tables[4].Rows[0][0]);
                     }
                 }
             }
