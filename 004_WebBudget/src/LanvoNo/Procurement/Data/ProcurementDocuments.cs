@@ -45,11 +45,11 @@ namespace LanvoNo.Procurement.Data
         }
 
         /// <summary>
-        /// This constructor and the next pass class code DOCUMENTS_GZW_ORDER to the base, not
-        /// DOCUMENTS_GOS_NEED, although ClassCode below always returns DOCUMENTS_GOS_NEED.
+        /// This constructor and the next pass class code DOCUMENTS_GOS_NEED to the base, the same
+        /// code that ClassCode below returns.
         /// </summary>
         public DocumentStateNeed(int link, string name, string number, DateTime date)
-            : base("DOCUMENTS_GZW_ORDER", link, name, number, date)
+            : base("DOCUMENTS_GOS_NEED", link, name, number, date)
         {
         }
 
@@ -57,7 +57,7 @@ namespace LanvoNo.Procurement.Data
         /// Same as the previous constructor, but also keeps the buyer name given by the caller.
         /// </summary>
         public DocumentStateNeed(int link, string name, string number, string buyerName, DateTime date)
-            : base("DOCUMENTS_GZW_ORDER", link, name, number, date)
+            : base("DOCUMENTS_GOS_NEED", link, name, number, date)
         {
             m_buyerName = buyerName;
         }
