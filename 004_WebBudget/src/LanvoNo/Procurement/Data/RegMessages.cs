@@ -402,6 +402,8 @@ namespace LanvoNo.Procurement.Data
             }
             catch (System.Data.SqlClient.SqlException sqlex)
             {
+                //завершить регистрацию
+                WebBudget.LoginManager.Login("stopRegister", "", LanvoNo.Procurement.Util.ProcurementUtil.GetBaseAddress());
                 sqlex.HelpLink += string.Format("<br> SQL ошибка [{0}] - [{1}] - [{2}]", sqlex.Procedure, sqlex.Message, sqlex.LineNumber);
                 throw sqlex;
             }
@@ -440,6 +442,8 @@ namespace LanvoNo.Procurement.Data
             }
             catch (System.Data.SqlClient.SqlException sqlex)
             {
+                //завершить регистрацию
+                WebBudget.LoginManager.Login("stopRegister", "", LanvoNo.Procurement.Util.ProcurementUtil.GetBaseAddress());
                 sqlex.HelpLink += string.Format("<br> SQL ошибка [{0}] - [{1}] - [{2}]", sqlex.Procedure, sqlex.Message, sqlex.LineNumber);
                 throw sqlex;
             }
