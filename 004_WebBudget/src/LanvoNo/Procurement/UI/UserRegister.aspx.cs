@@ -314,14 +314,7 @@ namespace LanvoNo.Procurement.UI
       }
       else
       {
-        //Выясняем текущий день недели. 
-        CultureInfo myci = CultureInfo.GetCultureInfo("ru-ru");
-        // Fill string array with days of week in Russian.
-        string[] days= myci.DateTimeFormat.DayNames;
-        int dayPosition = int.Parse(DateTime.Now.DayOfWeek.ToString("D"));
-        String figure = val.Trim('\"').ToLower();
-
-        return (figure == days[dayPosition]);
+        return false;
       }
     }
 
@@ -461,6 +454,7 @@ namespace LanvoNo.Procurement.UI
                                                       "",
                                                       orgEmail, adr, mailAdrStr,
                                                       doverFIO, "", bankacc);
+      HttpContext.Current.Session["regUserLink"] = sqlret;
       return sqlret;
     }
 
@@ -483,7 +477,10 @@ namespace LanvoNo.Procurement.UI
       else
       {
         postStatus = "del";
-        DeleteUser(link);
+        if (link == (string)HttpContext.Current.Session["regUserLink"])
+        {
+          DeleteUser(link);
+        }
       }
 
       return postStatus;
