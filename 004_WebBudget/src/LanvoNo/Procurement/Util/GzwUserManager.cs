@@ -164,7 +164,7 @@ namespace LanvoNo.Procurement.Util
         {
             Regex r;
 
-            r = new Regex(@"([0-9]){8}");
+            r = new Regex(@"^([0-9]){8}");
             if (!r.IsMatch(okpo))
             {
                 return false;
@@ -796,6 +796,10 @@ namespace LanvoNo.Procurement.Util
             {
                 e.HelpLink += "Ошибка при регистрации нового поставщика";
                 throw e;
+            }
+            finally
+            {
+                conn.Close();
             }
         }
     }
