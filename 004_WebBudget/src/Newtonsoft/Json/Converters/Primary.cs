@@ -117,20 +117,20 @@ namespace WebBudget
                         DataRow drFile = drFiles[f];
                         sbSubFiles.AppendFormat("{{'id':'ot{0}','text':'{1}','leaf':1,'iconCls':'{2}','expanded':true,'checked':false,'x_filename':'{3}','x_path':'{4}','x_link':'{0}','x_isDoc':false,'x_bflags':'{5}','x_objcode':'{6}','x_note':'{7}','x_link_doc':'{8}'}}{9}",
                             drFile["LINK"],
-                            drFile["NAME"],
+                            HttpUtility.JavaScriptStringEncode(Convert.ToString(drFile["NAME"])),
                             string.Format("nav_ic_{0}", drFile["IMAGE"]).ToLower(),
-                            drFile["FILENAME"].ToString().Replace("\\", "/"),
-                            drFile["PATH"].ToString().Replace("\\", "/"),
+                            HttpUtility.JavaScriptStringEncode(drFile["FILENAME"].ToString().Replace("\\", "/")),
+                            HttpUtility.JavaScriptStringEncode(drFile["PATH"].ToString().Replace("\\", "/")),
                             drFile["BFLAGS"],
                             drFile["OBJ_CODE"],
-                            drFile["NOTE"],
+                            HttpUtility.JavaScriptStringEncode(Convert.ToString(drFile["NOTE"])),
                             drFile["LINK_SELF"],
                             f == drFiles.Length - 1 ? "" : "," );
                     }
 
                     sbJson.AppendFormat("{{'id':'ot{0}','text':'{1}','leaf':{3},'iconCls':'{2}','expanded':true,'x_link':'{0}','x_isDoc':true,'x_bflags':'{5}','children':[{4}],'x_objcode':'{6}'}},",
                         drNode["LINK"],
-                        drNode["NAME"],
+                        HttpUtility.JavaScriptStringEncode(Convert.ToString(drNode["NAME"])),
                         string.Format("nav_ic_{0}", drNode["IMAGE"]).ToLower(),
                         drFiles.Length > 0 ? 0 : 1,
                         Utils.IsStringEmpty(sbSubFiles.ToString())?"":sbSubFiles.ToString(),
