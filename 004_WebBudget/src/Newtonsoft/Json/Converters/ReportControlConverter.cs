@@ -22,8 +22,11 @@ namespace Newtonsoft.Json.Converters
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             // Skips forward to the object start so the reader may be positioned before it.
+            if (reader.TokenType == JsonToken.Null)
+                return null;
             while (reader.TokenType != JsonToken.StartObject)
-                reader.Read();
+                if (!reader.Read())
+                    throw new JsonSerializationException("Unexpected end of JSON while reading a report control.");
 
             reader.Read();
             OrderedDictionary dict = new OrderedDictionary();
