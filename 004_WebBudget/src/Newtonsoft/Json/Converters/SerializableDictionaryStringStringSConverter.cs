@@ -17,10 +17,9 @@ namespace Newtonsoft.Json.Converters
             string values = string.Empty;
             foreach (string key in dictionary.Keys)
             {
-                // Keys and values are written without escaping, so quotes or backslashes inside
-                // them end up in the raw output unchanged.
-                keys += string.Format("\"{0}\",", key);
-                values += string.Format("\"{0}\",", dictionary[key]);
+                // Keys and values are written as escaped JSON string literals.
+                keys += string.Format("{0},", JsonConvert.ToString(key));
+                values += string.Format("{0},", JsonConvert.ToString(dictionary[key]));
             }
 
             // Raw output uses single-quoted property names, which Json.NET readers accept but
