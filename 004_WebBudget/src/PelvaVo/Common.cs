@@ -184,6 +184,10 @@ namespace PelvaVo
             {
                 sqlCommand.Connection = sqlConnection;
                 sqlCommand.CommandTimeout = WebBudget.UserID.CmdTimeout;
+                if (sqlConnection.State != ConnectionState.Open)
+                {
+                    sqlConnection.Open();
+                }
                 sqlCommand.ExecuteNonQuery();
 
                 return sqlCommand;
@@ -497,6 +501,10 @@ namespace PelvaVo
             {
                 command = new SqlCommand(queryString, sqlConnection);
                 command.CommandType = CommandType.Text;
+                if (sqlConnection.State != ConnectionState.Open)
+                {
+                    sqlConnection.Open();
+                }
                 dr = command.ExecuteReader();
 
             }
@@ -508,7 +516,14 @@ namespace PelvaVo
                 throw ex;
             }
 
-            return ExecuteDataSetByDataReader(dr, useTableIdx);
+            try
+            {
+                return ExecuteDataSetByDataReader(dr, useTableIdx);
+            }
+            finally
+            {
+                dr.Close();
+            }
         }
 
         /// <summary>
@@ -540,11 +555,12 @@ namespace PelvaVo
                         Type keysFieldType = (Type)schemaTable.Rows[i]["DataType"];
                         int fieldSize = (int)schemaTable.Rows[i]["ColumnSize"];
 
-                        dt.Columns.Add(columnName, keysFieldType);
+                        dt.Columns.Add(dt.Columns.Contains(columnName) ? string.Empty : columnName, keysFieldType);
                         // With useIdxTable the key gets the result-set index appended: column
                         // "sum" of the second result set is keyed "sum1". Without it, a column
                         // repeated in later result sets keeps only the type recorded from the
-                        // first one. The DataTable column itself keeps the plain name either way.
+                        // first one. The DataTable column itself keeps the plain name either way,
+                        // unless that name is already taken in the same table.
                         columnName = useIdxTable ? columnName + tableIdx : columnName;
 
                         if (!result.FieldTypes.Contains(columnName))
