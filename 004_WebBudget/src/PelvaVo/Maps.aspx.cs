@@ -283,7 +283,7 @@ namespace PelvaVo
 			int row = Links.Length;
 			int k = 0;
 
-			for(; k < row - 1 && Color[k] !=col; k++);
+			for(; k < row && Color[k] !=col; k++);
 
 			if(k != row)
 			{
