@@ -319,7 +319,9 @@ namespace PelvaVo
                         foreach (string book in books)
                         {
                             i++;
-                            string book1 = book.Replace(pathOut, pathTempl).Replace('\\', '/');
+                            FileInfo fb = new FileInfo(book);
+                            File.Copy(book, pathOut + "\\" + fb.Name);
+                            string book1 = pathTempl + "/" + fb.Name;
                             Response.Write(String.Format("<tr><td><a href={0} target='_blank'>Книга{1}</a></td></tr>", book1, i));
                         }
                     }
@@ -1259,13 +1261,13 @@ namespace PelvaVo
 				{
 					if(col.DataType.ToString()!="System.DateTime")
 					{
-						value_=ds.Tables["c_data"].Rows[0][col.ColumnName].ToString();
+						value_=ds.Tables["c_data"].Rows[0][col.ColumnName].ToString().Replace(',','.');
 					}
 					else
 					{
 						DateTime tt=Convert.ToDateTime(ds.Tables["c_data"].Rows[0][col.ColumnName]);
-						value_=tt.ToShortDateString();
-						value_=value_.Replace('.','/');
+						value_="?";
+						command1.Parameters.AddWithValue("p"+command1.Parameters.Count, tt);
 					}
 				}
 
@@ -1309,7 +1311,7 @@ namespace PelvaVo
 				else{
 					SqlCommand sqlComm = new SqlCommand(String.Format("dbo.RO_VIEW_FORM14_NASTR {0}, NULL, 1, 1", Convert.ToInt64(link)), new SqlConnection(WebBudget.UserID.Current.SvodConnectionString));
 
-					SqlToDbf(sqlComm, "c_data.dbf");
+					SqlToDbf(sqlComm, "c_data2.dbf");
 				}
 			}
 
@@ -1505,7 +1507,7 @@ namespace PelvaVo
 			try
 			{
 
-				File.Delete(aFileName);
+				File.Delete(Path.Combine(pathDbf, aFileName));
 	
 				if (aSqlCommand.Connection.State != ConnectionState.Open)
 				{
@@ -1647,7 +1649,7 @@ namespace PelvaVo
 		{	
 			try
 			{
-				File.Delete(aFileName);
+				File.Delete(Path.Combine(pathDbf, aFileName));
 				using (DataTable DT1 = DT.Copy()) {
 
 					string createSql = "CREATE TABLE [" + Path.GetFileName(aFileName) + "] (";
