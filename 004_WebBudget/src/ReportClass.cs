@@ -48,7 +48,7 @@ public class ReportClass
 		resultNastr.Columns.Add("dictionary");
 		resultNastr.Columns.Add("dictionary_links");
 		resultNastr.Columns.Add("dictionary_add_parameters");
-		resultNastr.Columns.Add("label_attributes");
+		resultNastr.Columns.Add("label_attributes_2");
 		resultNastr.Columns.Add("orders");
 		resultNastr.Columns.Add("nastrSave");
 	}
