@@ -152,7 +152,7 @@ namespace ReportMaker
             {
                 // After the loop j equals the row count. With exactly one row, j - 1 is 0, so this
                 // reads the only row.
-                count1 = string.Format("Выбрано:{0}", ds.Tables[0].Rows[j - 1][openCode].ToString());
+                count1 = string.Format("Выбрано:{0}", sqlText(ds.Tables[0].Rows[j - 1][openCode].ToString()));
             }
             if (tp)
             {
@@ -1282,8 +1282,9 @@ namespace ReportMaker
                 DataSet ds = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", repNum));
                     if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)  
                 {
-                    DropDownList dl = FindControl("Form1").FindControl("Panel0").FindControl("SqueryVariant") as DropDownList;
-				    applyVariant(dl, new EventArgs());
+                    Control variantPanel = FindControl("Form1").FindControl("Panel0");
+                    if (variantPanel != null)
+				        applyVariant(variantPanel.FindControl("SqueryVariant") as DropDownList, new EventArgs());
                 }
 			}
 		}
@@ -1393,9 +1394,10 @@ namespace ReportMaker
 				string ufLink = "";
 				WebBudget.UserID cid = WebBudget.UserID.Current;
 				DataSet dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", repNum)); // то же самое, что в createVariant
-				if (dsVariant.Tables.Count > 0 && dsVariant.Tables[0].Rows.Count > 0)
+				Control variantPanel = FindControl("Form1").FindControl("Panel0");
+				if (dsVariant.Tables.Count > 0 && dsVariant.Tables[0].Rows.Count > 0 && variantPanel != null)
 				{
-					DropDownList dl = FindControl("Form1").FindControl("Panel0").FindControl("SqueryVariant") as DropDownList;
+					DropDownList dl = variantPanel.FindControl("SqueryVariant") as DropDownList;
 					if (dl == null)
 					{
 						WebBudget.Logger.Error("Не найден дропдаунлист со списком вариантов");
@@ -1405,14 +1407,17 @@ namespace ReportMaker
 																							repNum,sqlNumber(dl.SelectedValue))); //получает настройки выбранного варианта печати
 					DataRow[] drVariant = dsVariants.Tables[0].Select(string.Format("link_state={0}",
 																					drGrp[0]["link"]));
-					// The selected variant must contain a row for this group. drVariant[0] assumes
-					// at least one.
+					// The selected variant may have no row for this group. The group's own link is
+					// kept then.
+					if (drVariant.Length > 0)
+					{
 					string varLink = drVariant[0]["link"].ToString();
 					DataRow[] drVarValues = dsVariants.Tables[1].Select(string.Format("link_up={0} and prop_code='SQUERY_TREE_LINK'",
 																						varLink));
 					if (drVarValues.Length > 0)
 					{
 						ufLink = drVarValues[0]["value"].ToString().Trim();
+					}
 					}
 				}
 				createElem(FindControl("Form1"), "Panel4",
