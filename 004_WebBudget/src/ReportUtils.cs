@@ -144,13 +144,13 @@ public class ReportUtils
         {
             // The list keeps shared variants (users null or 0) and the current user's own. With a
             // variant given, that variant is also kept even if it belongs to another user. The
-            // global temp table is dropped first so a table left over from an earlier run does not
+            // temp table is dropped first so a table left over from an earlier run does not
             // stop SELECT INTO.
-            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID));
+            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID));
         }
         else
         {
-            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID, variant));
+            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID, variant));
         }
         ds.Tables[0].TableName = "variants";
 
@@ -161,11 +161,11 @@ public class ReportUtils
             variant=createVariant(link, null);
             if (string.IsNullOrEmpty(variant))
             {
-                ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID));
+                ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID));
             }
             else
             {
-                ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID, variant));
+                ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID, variant));
             }
             ds.Tables[0].TableName = "variants";
         }
@@ -200,11 +200,11 @@ public class ReportUtils
                         variant=createVariant(link, null);
                         if (string.IsNullOrEmpty(variant))
                         {
-                            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID));
+                            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID));
                         }
                         else
                         {
-                            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID, variant));
+                            ds = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID, variant));
                         }
                         ds.Tables[0].TableName = "variants";
                     }
@@ -481,9 +481,9 @@ public class ReportUtils
         }
         else
         {
-            // Trailing or leading backslashes on ReportDir are trimmed so exactly one separator
+            // Trailing backslashes on ReportDir are trimmed so exactly one separator
             // joins it with the name, e.g. "C:\rep\" and "a.xls" give "C:\rep\a.xls".
-            string path = string.Format("{0}\\{1}", WebBudget.UserID.Current.ReportDir.Trim('\\'), templateName);
+            string path = string.Format("{0}\\{1}", WebBudget.UserID.Current.ReportDir.TrimEnd('\\'), templateName);
             CellConvert cellConvert;
             try
             {
