@@ -129,6 +129,7 @@ namespace SaveLoadDocs
 
 			// Создаем данные из файлов 
 			DataSet fromDBF = GenerateDBFDataSet(extractedFiles);
+			if (fromDBF == null) { return; }
 
 			// Генерируем вставки
 			GenerateScripts(fromDBF);
@@ -350,7 +351,7 @@ namespace SaveLoadDocs
 								ParsePackage PP = new ParsePackage();
 								// Разбор КБК
 								string strReplaceKBK = PP.RazborKBKnew(strParams[31],CounterPP);
-								if(Utils.IsStringEmpty(strReplaceKBK))
+								if(!Utils.IsStringEmpty(strReplaceKBK))
 								{
 									insertScripts.Add(strReplaceKBK);
 								}
@@ -691,6 +692,7 @@ namespace SaveLoadDocs
 			bool allRight = true;
 			foreach(string fullFileName in extractedFiles)
 			{
+				allRight = true;
 				if (File.Exists(fullFileName))
 				{
 					using (FileStream fs = File.Open(fullFileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite),
