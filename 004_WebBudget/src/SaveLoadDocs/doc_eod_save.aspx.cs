@@ -264,6 +264,8 @@ namespace SaveLoadDocs
 					}else {
 						Directory.CreateDirectory(phisicalPath);
 						generatedTextFiles = formTextFile(false);
+						if (generatedTextFiles.Count == 1 && generatedTextFiles[0].url == null)
+							return;
 					}
 					StringBuilder scriptStr = new StringBuilder();
 					if (Mode==1)
@@ -634,7 +636,7 @@ namespace SaveLoadDocs
 				g[r] = new string[3];
 				g[r][0] = DS.Tables[0].Rows[r]["link"].ToString();
 				g[r][1] = DS.Tables[0].Rows[r]["text"].ToString();
-				g[r][2] = (DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond + r).ToString() + ".dat";
+				g[r][2] = Guid.NewGuid().ToString() + ".dat";
 				StreamWriter sw = new StreamWriter(string.Format("{0}/{1}", phisicalPath, g[r][2]), false, Encoding.GetEncoding("windows-1251"));
 				sw.Write(g[r][1]);
 				sw.Close();
@@ -830,7 +832,7 @@ namespace SaveLoadDocs
 				scriptStr.Append("document.all['bOK'].focus();");
 				scriptStr.Append("}");
 				scriptStr.Append("</script>");
-				if (registerClientScript) RegisterStartupScript("ss",scriptStr.ToString());
+				RegisterStartupScript("ss",scriptStr.ToString());
 
 				GeneratedTextFiles textfile = new GeneratedTextFiles();
 				textfile.filebody = otvtxt;
