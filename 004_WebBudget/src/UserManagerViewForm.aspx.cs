@@ -318,7 +318,7 @@ public partial class UserManagerViewForm : System.Web.UI.Page
     
 	protected void FillForm() 
 	{
-        Table1.Caption = "<b style='color:RED'>" + table.Rows[0]["NAME"].ToString() + "</b>";
+        Table1.Caption = "<b style='color:RED'>" + HttpUtility.HtmlEncode(table.Rows[0]["NAME"].ToString()) + "</b>";
         //поля сокращенного профиля
 
         //Юридический адрес
@@ -381,7 +381,7 @@ public partial class UserManagerViewForm : System.Web.UI.Page
                          //остальные поля не заполнены
                      }
 
-                     Table1.Rows[(int)col_names.FIO].Cells[1].Text = table.Rows[0]["NAME"].ToString();
+                     Table1.Rows[(int)col_names.FIO].Cells[1].Text = HttpUtility.HtmlEncode(table.Rows[0]["NAME"].ToString());
                      Table1.Rows[(int)col_names.inn].Cells[1].Text = table.Rows[0]["INN"].ToString();
                      Table1.Rows[(int)col_names.phone].Cells[1].Text = table.Rows[0]["PHONE"].ToString();
                      Table1.Rows[(int)col_names.fax].Cells[1].Text = table.Rows[0]["FAX"].ToString();
@@ -400,8 +400,8 @@ public partial class UserManagerViewForm : System.Web.UI.Page
                  {
                     //доп.поля для ЮЛ
                     Table1.Rows[(int)col_names.prav_form].Cells[1].Text = table.Rows[0]["PRAVFORM"].ToString();
-                    Table1.Rows[(int)col_names.Name_org].Cells[1].Text = table.Rows[0]["NAME"].ToString();
-                    Table1.Rows[(int)col_names.name_org_kr].Cells[1].Text = table.Rows[0]["SNAME"].ToString();
+                    Table1.Rows[(int)col_names.Name_org].Cells[1].Text = HttpUtility.HtmlEncode(table.Rows[0]["NAME"].ToString());
+                    Table1.Rows[(int)col_names.name_org_kr].Cells[1].Text = HttpUtility.HtmlEncode(table.Rows[0]["SNAME"].ToString());
                     Table1.Rows[(int)col_names.status_gos].Cells[1].Text = table.Rows[0]["GOS_STATE"].ToString();
                     Table1.Rows[(int)col_names.phone_org].Cells[1].Text = table.Rows[0]["PHONE"].ToString();
                     Table1.Rows[(int)col_names.fax_org].Cells[1].Text = table.Rows[0]["FAX"].ToString();
@@ -442,7 +442,7 @@ public partial class UserManagerViewForm : System.Web.UI.Page
                          Table1.Rows[(int)col_names.kem_vyd].Cells[1].Text = doc[3];
                      }
 
-                     Table1.Rows[(int)col_names.FIO].Cells[1].Text = table.Rows[0]["NAME"].ToString();
+                     Table1.Rows[(int)col_names.FIO].Cells[1].Text = HttpUtility.HtmlEncode(table.Rows[0]["NAME"].ToString());
                      Table1.Rows[(int)col_names.inn].Cells[1].Text = table.Rows[0]["INN"].ToString();
                      Table1.Rows[(int)col_names.phone].Cells[1].Text = table.Rows[0]["PHONE"].ToString();
                      Table1.Rows[(int)col_names.fax].Cells[1].Text = table.Rows[0]["FAX"].ToString();

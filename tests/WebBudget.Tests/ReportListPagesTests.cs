@@ -42,7 +42,7 @@ namespace WebBudget.Tests
         public void UserCardShowsTheRegistrationDataOfALegalEntity()
         {
             var html = site.GetText("UserManagerViewForm.aspx?nlink=310&type=2&status=2");
-            Assert.Contains("<b style='color:RED'>ООО \"Стройснаб\"</b>", html);
+            Assert.Contains("<b style='color:RED'>ООО &quot;Стройснаб&quot;</b>", html);
             Assert.Matches("<tr id=\"sost\">\\s*<td></td><td>Учетная запись заведена</td>", html);
             Assert.Matches("<tr id=\"kpp\">\\s*<td></td><td>770201001</td>", html);
             Assert.DoesNotContain("id=\"pasport\"", html);
