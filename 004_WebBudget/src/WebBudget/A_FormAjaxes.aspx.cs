@@ -158,6 +158,14 @@ namespace WebBudget
                 {
                     return "EMPTY";
                 }
+                if (rows2.Length != 1 && openCodeType == typeof(String))
+                {
+                    DataRow[] exactRows = dict.Select(string.Format("[{0}] = '{1}'", openCode, controlValue.Trim()));
+                    if (exactRows.Length == 1)
+                    {
+                        rows2 = exactRows;
+                    }
+                }
                 if (rows2.Length != 1)
                 {
                     return "WRONG";
