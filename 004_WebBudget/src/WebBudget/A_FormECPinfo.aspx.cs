@@ -95,6 +95,9 @@ namespace WebBudget
 				}
 			}
 
+            if (tableSource == null)
+                return;
+
             tableSource.Columns.Remove("link");
 
             ExtJSPattern.ExtGridModel grid = new ExtJSPattern.ExtGridModel(tableSource);
