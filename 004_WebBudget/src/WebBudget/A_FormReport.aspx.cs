@@ -309,7 +309,7 @@ namespace WebBudget
                 rowsUV = dss.Tables[0].Select("obj_code='SQUERY_USER_VARIANT'");
             }
 
-            string defVarUser = rowsUV[0]["users"].ToString();
+            string defVarUser = rowsUV.Length > 0 ? rowsUV[0]["users"].ToString() : UserID.Current.UID;
 
             if (dss.Tables[0].Rows.Count > 0)
             {
@@ -417,22 +417,22 @@ namespace WebBudget
             DataSet spisokVar;
             if (String.IsNullOrEmpty(variant))
             {
-                spisokVar = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK "
+                spisokVar = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK "
                     + "SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,"
-                    + "OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK "
+                    + "OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK "
                     + "FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF=" + link + " "
-                    + "UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID "
-                    + "DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{0} "
-                    + "SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", UserID.Current.UID));
+                    + "UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID "
+                    + "DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{0} "
+                    + "SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", UserID.Current.UID));
             }
             else
             {
                 spisokVar = SqlCommon.ExecuteDataSet(
-    string.Format(@"IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK 
-SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK 
+    string.Format(@"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
+SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK 
 FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} 
-UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID 
-DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID, variant));
+UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID 
+DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID, variant));
             }
 
             spisokVar.Tables[0].TableName = "variants";
@@ -441,22 +441,22 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                variant = createVariant(link, null);
                if (String.IsNullOrEmpty(variant))
                {
-                   spisokVar = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK "
+                   spisokVar = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK "
                     + "SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,"
-                    + "OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK "
+                    + "OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK "
                     + "FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF=" + link + " "
-                    + "UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID "
-                    + "DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{0} "
-                    + "SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", UserID.Current.UID));
+                    + "UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID "
+                    + "DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{0} "
+                    + "SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", UserID.Current.UID));
                }
                else
                {
                    spisokVar = SqlCommon.ExecuteDataSet(
-    string.Format(@"IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK 
-SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK 
+    string.Format(@"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
+SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK 
 FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} 
-UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID 
-DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID, variant));
+UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID 
+DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID, variant));
                }
 
                spisokVar.Tables[0].TableName = "variants";
@@ -487,22 +487,22 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                             variant = createVariant(link, null);
                             if (String.IsNullOrEmpty(variant))
                             {
-                                spisokVar = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK "
+                                spisokVar = SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK "
                                 + "SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,"
-                                + "OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK "
+                                + "OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK "
                                 + "FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF=" + link + " "
-                                + "UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID "
-                                + "DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{0} "
-                                + "SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", UserID.Current.UID));
+                                + "UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID "
+                                + "DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{0} "
+                                + "SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", UserID.Current.UID));
                             }
                             else
                             {
                                 spisokVar = SqlCommon.ExecuteDataSet(
-                string.Format(@"IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK 
-SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK 
+                string.Format(@"IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK 
+SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK 
 FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} 
-UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U WHERE T.USERS=U.UID 
-DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", link, UserID.Current.UID, variant));
+UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(CASE WHEN ISNULL(U.NAME,'')='' THEN ISNULL(U.LOGINAME,'') ELSE ISNULL(U.NAME,'') END+' ('+ISNULL(U.LOGINAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U WHERE T.USERS=U.UID 
+DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", link, UserID.Current.UID, variant));
                             }
 
                             spisokVar.Tables[0].TableName = "variants";
@@ -1348,7 +1348,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                     }
                     else
                     {
-                        SqlCommon.ExecuteNonQuery(string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{1}',{2}", otborVar, val, UserID.Current.UID));
+                        SqlCommon.ExecuteNonQuery(string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='QUERY_OTBOR_CHECK'),'{1}',{2}", otborVar, otborStatus, UserID.Current.UID));
                     }
                 }
                 else
@@ -1372,7 +1372,7 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
                     }
                     else
                     {
-                        SqlCommon.ExecuteNonQuery(string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{1}',{2}", otbor, val, UserID.Current.UID));
+                        SqlCommon.ExecuteNonQuery(string.Format("insert into object_var_values(link_up,property,value,users) select {0},(select top 1 link from s_objects where code='SQUERY_OTBOR_CHECK'),'{1}',{2}", otbor, otborStatus, UserID.Current.UID));
                     }
                 }
                 #endregion
@@ -1407,26 +1407,26 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
         private void saveNastrs(string repNum)
         {
             #region
-            string checks = WBCache.Get("checks").ToString();
-            string texts = WBCache.Get("texts").ToString();
+            string checks = Convert.ToString(WBCache.Get("checks"));
+            string texts = Convert.ToString(WBCache.Get("texts"));
             if (texts != null)
             {
                 texts = texts.Replace("Datex", "Date_");
             }
-            string options = WBCache.Get("options").ToString();
+            string options = Convert.ToString(WBCache.Get("options"));
             string oldOpts = "";
-            string otbors = WBCache.Get("otbors").ToString();
+            string otbors = Convert.ToString(WBCache.Get("otbors"));
             string newOtbors = "";
-            string otVals = WBCache.Get("otVals").ToString();
-            string treeNames = WBCache.Get("treeNames").ToString();
-            string tree = WBCache.Get("tree").ToString();
+            string otVals = Convert.ToString(WBCache.Get("otVals"));
+            string treeNames = Convert.ToString(WBCache.Get("treeNames"));
+            string tree = Convert.ToString(WBCache.Get("tree"));
             if (tree != null) tree = tree.TrimEnd(',');
-            string combo = WBCache.Get("combo").ToString();
+            string combo = Convert.ToString(WBCache.Get("combo"));
             if (combo == null) combo = "";
-            string group = WBCache.Get("group").ToString();
-            string otLinks = WBCache.Get("otLinks").ToString();
+            string group = Convert.ToString(WBCache.Get("group"));
+            string otLinks = Convert.ToString(WBCache.Get("otLinks"));
             if (otLinks == null) otLinks = "";
-            string otAdd = WBCache.Get("otAdd").ToString();
+            string otAdd = Convert.ToString(WBCache.Get("otAdd"));
             if (otAdd == null) otAdd = "";
             #endregion
             #region
@@ -1769,8 +1769,6 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
                 if (rc == null) return null;
 
-                WBCache.Set(null, "reportControl" + link);
-
                 string newVarEdit = SqlCommon.ExecuteScalar(connection, "exec get_val_1 'NASTR_REPORT_EDIT_VARIANT', 'BIT_VALUE'," + UserID.Current.UID);
 
                 if (newVarEdit == "1")
@@ -1784,6 +1782,8 @@ DELETE FROM ##t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SEL
 
                 saveVariant(res, UserID.Current.UID, link);
                 saveNastrs(link);
+
+                WBCache.Set(null, "reportControl" + link);
             }
             return res;
         }
