@@ -28,7 +28,7 @@ namespace WebBudget.Tests
         {
             site.SignIn();
             var answer = GetModel("7");
-            Assert.Contains("\"ArrData\":[[null,7,150.5,1,null,\"0102.9900.111\",3]]", answer);
+            Assert.Contains("\"ArrData\":[[null,7,150.5,1,\"DOC_PP\",\"0102.9900.111\",3]]", answer);
             Assert.Contains("\"CustomObject\":\"0:,kbk,#1:,link_kosgu,#2:,#\"", answer);
             Assert.Contains("\"CopyMethod\":\"doc_code\"", answer);
             Assert.Contains("rpc web_get_bk_schema", site.Log("database.log"));

@@ -85,15 +85,15 @@ namespace WebBudget
 
             // Корректируем имена добавляемых реквизитов. Если их alias'а имеет формат некой tabName.fieldName, то для формы данное имя реквизита оставляем без alias'а
             CorrectColumnNames_RemoveAlias();
-            // Добавляем дополнительно доопределённые реквизиты, часто через них идёт идентификация назначений в базе данных
-            AddCustomFields();
-            
             // Готовим общий для таблиц структурной информации справочник с полем visible=2 (не видимо)
             PrepareCommonBKData();
 
             // Синхронизируем таблицу назначения с первичной 'строкой' - именно в m_bkTable
             // ещё сказать - синхронизация с первичной строкой нужна только для определённого подмножества данных.
             Syncm_bkTable();
+
+            // Добавляем дополнительно доопределённые реквизиты, часто через них идёт идентификация назначений в базе данных
+            AddCustomFields();
         }
 
         /// <summary>
@@ -368,8 +368,8 @@ namespace WebBudget
                 string columnName = m_addColumnNames[i];
                 if (Utils.IsStringEmpty(columnName))
                     continue;
-                // m_bkTable is still empty here, so the loop over rows sets nothing; the value is
-                // applied only to rows that already exist when it runs.
+                // m_bkTable already holds the rows for the current parent here; the value is
+                // applied to every row that exists when it runs.
                 m_bkTable.Columns.Add(columnName, typeof(string));
                 foreach (DataRow dr in m_bkTable.Rows)
                 {
@@ -497,7 +497,7 @@ namespace WebBudget
                         {
                             // With several assignments the sum belongs to the split and is not
                             // overwritten from the parent.
-                            if (dataRows.Length > 1 && Utils.IsStringsEqual("summa", dc.ColumnName))
+                            if (choiceBk.Select(string.Format("[{0}]={1}", cCol, keyValue)).Length > 1 && Utils.IsStringsEqual("summa", dc.ColumnName))
                                 continue;
 
                             if (choiceBk.Columns.Contains("dt_ct") && Utils.IsStringEmpty(dataRows[0]["dt_ct"]))
