@@ -26,13 +26,16 @@ namespace WebBudget
 
         public static void Init(string name)
         {
-            if (users.Contains(name))
+            lock (users.SyncRoot)
             {
-                users.Remove(name);
+                if (users.Contains(name))
+                {
+                    users.Remove(name);
+                }
+                // Hashtable.Add throws on a duplicate key, so the old entry is removed first. Signing
+                // in again replaces the stored session ID.
+                users.Add(name, HttpContext.Current.Session.SessionID);
             }
-            // Hashtable.Add throws on a duplicate key, so the old entry is removed first. Signing
-            // in again replaces the stored session ID.
-            users.Add(name, HttpContext.Current.Session.SessionID);
         }
 
         public static int UsersNumber()
