@@ -89,7 +89,8 @@ namespace WebBudget
       if(ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
          return;
       string current_date_d = CustomDateTime.ConvertToDMYP(dates.Current, CustomDateTime.DF.YMD);
-      WebDateChooser2.Value = current_date_d;
+      if (!IsPostBack)
+         WebDateChooser2.Value = current_date_d;
       drr = ds.Tables[0].Select("", "DATE ASC");
       CalcSumm(current_date_d);
       WebDateChooser3.Value = Convert.ToDateTime(dr["date"]).ToShortDateString();
