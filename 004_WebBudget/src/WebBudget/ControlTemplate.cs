@@ -79,9 +79,9 @@ namespace WebBudget
             CopyMethod = string.Format("{0}", cSchema.CopyFields).ToLower();
             Editable = !Attributes.ContainsKey("editable") ? "" : Attributes["editable"];
             ParentCode = cSchema.ParentCode == null ? string.Empty : cSchema.ParentCode.ToLower();
-            // Empty input is allowed unless the "allowempty" attribute is present and equal to
+            // Empty input is allowed unless the "allowempty" attribute is present and not equal to
             // "true".
-            AllowEmpty = !Attributes.ContainsKey("allowempty") || !Utils.IsStringsEqual(Attributes["allowempty"], "true");
+            AllowEmpty = !Attributes.ContainsKey("allowempty") || Utils.IsStringsEqual(Attributes["allowempty"], "true");
             Len = string.Format("{0}", cSchema.MaxFieldLength);
             CtrlDictMethod_JS = XMLParserUserFunction.FunctionsStringJS(cSchema.ControlDictionaryMethod, parentObjCode, ObjCode);
             CtrlLostFocus_JS = XMLParserUserFunction.FunctionsStringJS(cSchema.ControlLostFocusMethod, parentObjCode, ObjCode);
@@ -123,9 +123,8 @@ namespace WebBudget
                 Utils.IsNumber(Len) &&
                 !Attributes.ContainsKey("MaxLength"))
             {
-                // The attribute gets the schema's MaxFieldLength, not the Len value possibly taken
-                // from the data schema above.
-                Attributes.Add("MaxLength", cSchema.MaxFieldLength.ToString());
+                // The attribute gets the Len value, possibly taken from the data schema above.
+                Attributes.Add("MaxLength", Len);
             }
         }
     }
