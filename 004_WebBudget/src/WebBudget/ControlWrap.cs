@@ -35,6 +35,7 @@ namespace WebBudget
             foreach (String strKV in stAttr.Split(";".ToCharArray()))
             {
                 String[] strDAT=strKV.Split("=".ToCharArray());
+                if (strDAT.Length < 2) continue;
                 strDAT[0] = strDAT[0].Trim().Replace("\"", "");
                 strDAT[1] = strDAT[1].Trim().Replace("\"", "");
                 clcAttr.Add(strDAT[0]);
