@@ -96,14 +96,14 @@ namespace WebBudget
 
         public static string ConvertToDMY(DateTime dt)
         {
-            // Depends on the current culture, so the output need not match the fixed DMY layout.
-            return dt.ToShortDateString();
+            // Pads day and month to two digits. For example, 5 April 2012 gives "05042012".
+            return string.Format("{0:D2}{1:D2}{2}", dt.Day, dt.Month, dt.Year);
         }
 
         public static string ConvertToDMYP(DateTime dt)
         {
-            // Day and month are not zero-padded. For example, 5 April 2012 gives "5.4.2012".
-            return string.Format("{0}.{1}.{2}", dt.Day, dt.Month, dt.Year);
+            // Pads day and month to two digits. For example, 5 April 2012 gives "05.04.2012".
+            return string.Format("{0:D2}.{1:D2}.{2}", dt.Day, dt.Month, dt.Year);
         }
 
         public static string ConvertToYMD(DateTime dt)
