@@ -236,6 +236,11 @@ namespace WebBudget
         [AjaxPro.AjaxMethod(AjaxPro.HttpSessionStateRequirement.ReadWrite)]
         public static string GetPathReport(string reportCode, int corr)
         {
+            if (!UserID.Current.MapEnabled)
+            {
+                Logger.Error("Запрещен доступ для работы с 'АРМ руководителя'.");
+                return "";
+            }
             #region get value color
             int iColor = 0;
             if (corr != -1)
@@ -285,7 +290,7 @@ namespace WebBudget
                 return textfirstPath;
             }
             textBoxPath = valueNastr.Substring(indexBeg, indexEnd - indexBeg);
-            textBoxPath = textBoxPath.Trim(new char[] { '\\' });
+            textBoxPath = textBoxPath.TrimEnd(new char[] { '\\' });
             Logger.Debug("Получение пути.Путь начальный=" + textBoxPath);
             #endregion
             #region get relative to current path
@@ -307,7 +312,7 @@ namespace WebBudget
             {
                 Logger.Debug("Получение пути.Файл по пути: " + fileReportFromOtherServer + "отсутствует.Ищем в предыдущих папках");
                 string textFreshBoxPath = valueNastr.Substring(indexBeg, indexEnd - indexBeg);
-                textFreshBoxPath = textFreshBoxPath.Trim(new char[] { '\\' });
+                textFreshBoxPath = textFreshBoxPath.TrimEnd(new char[] { '\\' });
                 DirectoryInfo dirFresh = new DirectoryInfo(textFreshBoxPath + "\\" + iColor);
                 if (!dirFresh.Exists)
                     return "";
