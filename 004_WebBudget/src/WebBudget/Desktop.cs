@@ -32,6 +32,11 @@ namespace WebBudget
                 string fileName = file.FileName;
                 string[] strArray = fileName.Replace(@"\", "/").Split(new char[] { '/' });
                 string name = strArray[strArray.Length - 1].Replace(" ", "_");
+                string extension = Path.GetExtension(name).ToLowerInvariant();
+                if (Array.IndexOf(new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp" }, extension) < 0)
+                {
+                    throw new Exception("Недопустимый тип файла");
+                }
                 string path = PathProvider.Current.DesktopPathPhis(name);
                 if (File.Exists(path))
                 {
