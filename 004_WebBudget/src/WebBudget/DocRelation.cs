@@ -66,13 +66,30 @@ namespace WebBudget
             return str.TrimEnd(new char[] { ',' });
         }
 
+        private static string Esc(object value)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in Convert.ToString(value))
+            {
+                if (c == '\\' || c == '\'' || c == '"' || c == '<' || c == '>' || c == '&' || c < ' ' || c == '\u2028' || c == '\u2029')
+                {
+                    sb.AppendFormat("\\u{0:x4}", (int)c);
+                }
+                else
+                {
+                    sb.Append(c);
+                }
+            }
+            return sb.ToString();
+        }
+
         public static string GetJSONData(DataTable dt, DataRow row)
         {
             string str = string.Format("nav_ic_{0}", DocumentRelationAdapter.GetImage(row["IMAGE_ID"].ToString(), !(row["DELETED"] is DBNull))).ToLower();
             DataRow[] rowArray = dt.Select(string.Format("[LINK_SELF]={0}", row["SORT"]));
             if (rowArray.Length == 0)
             {
-                string str2 = string.Format("{{'id':'ot{0}','text':'{1}','leaf':1,'iconCls':'{2}','expanded':true,'x_code':'{3}','x_link':'{4}'}}", new object[] { row["SORT"], row["NAME"], str, row["CODE"], row["LINK"] });
+                string str2 = string.Format("{{'id':'ot{0}','text':'{1}','leaf':1,'iconCls':'{2}','expanded':true,'x_code':'{3}','x_link':'{4}'}}", new object[] { Esc(row["SORT"]), Esc(row["NAME"]), Esc(str), Esc(row["CODE"]), Esc(row["LINK"]) });
                 dt.Rows.Remove(row);
                 return str2;
             }
@@ -82,7 +99,7 @@ namespace WebBudget
             {
                 builder.Append(GetJSONData(dt, rowArray[index]) + ((index == (rowArray.Length - 1)) ? "" : ","));
             }
-            string str3 = string.Format("{{'id':'ot{0}','text':'{1}','leaf':0,'iconCls':'{2}','expanded':true,'x_code':'{3}','x_link':'{4}','children':[{5}]}}", new object[] { row["SORT"], row["NAME"], str, row["CODE"], row["LINK"], builder });
+            string str3 = string.Format("{{'id':'ot{0}','text':'{1}','leaf':0,'iconCls':'{2}','expanded':true,'x_code':'{3}','x_link':'{4}','children':[{5}]}}", new object[] { Esc(row["SORT"]), Esc(row["NAME"]), Esc(str), Esc(row["CODE"]), Esc(row["LINK"]), builder });
             dt.Rows.Remove(row);
             return str3;
         }
