@@ -73,12 +73,12 @@ namespace WebBudget
 
         protected override object LoadPageStateFromPersistenceMedium()
         {
-            return Session["AccountStateViewState"];
+            return Session["AccountStateViewState" + Request.QueryString["rn"]];
         }
 
         protected override void SavePageStateToPersistenceMedium(object viewState)
         {
-            Session["AccountStateViewState"] = viewState;
+            Session["AccountStateViewState" + Request.QueryString["rn"]] = viewState;
         }
 
         #region Grid
@@ -521,7 +521,7 @@ namespace WebBudget
                     System.Text.Encoding.GetEncoding(1251).GetBytes(retVal)
                     ));
 
-            Response.Redirect("FormAzAccState.aspx?rd=1&dvl=" + retVal
+            Response.Redirect("FormAzAccState.aspx?rd=1&dvl=" + HttpUtility.UrlEncode(retVal, System.Text.Encoding.GetEncoding(1251))
                 + "&rn=" + m_randomNumber);
         }
 
