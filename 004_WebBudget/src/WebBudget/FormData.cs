@@ -108,6 +108,7 @@ namespace WebBudget
       // Перебираем таблицы с алиасами, присваиваем каждой новой записи по алиасу отрицательный UID
       foreach (ObjectAliases.Alias alias in formData.ObjectAliases.Aliases) {
         // Alias order is 1-based, so order 1 reads table 0.
+        if (alias.Order > formData.DocEditOutcome.Data.Tables.Count) continue;
         DataTable table = formData.DocEditOutcome.Data.Tables[alias.Order - 1];
         foreach (DataRow row in table.Rows) {
           if (!Utils.IsStringEmpty(alias.KeyField)) {
@@ -131,6 +132,7 @@ namespace WebBudget
     {
       int min = 0;
       foreach (ObjectAliases.Alias alias in ObjectAliases.Aliases) {
+        if (alias.Order > DocEditOutcome.Data.Tables.Count) continue;
         DataTable table = DocEditOutcome.Data.Tables[alias.Order - 1];
         int tmpMin = Utils.MinValueForNewRecord(table, alias.KeyField);
         min = tmpMin < min ? tmpMin : min;
@@ -210,7 +212,7 @@ namespace WebBudget
           var curValue = row[currentColumn] != null ? row[currentColumn].ToString() : "";
           var newValue = typeColumn == typeof (DateTime)
             ? (!Utils.IsStringEmpty(bValue) ? Convert.ToDateTime(bValue).ToString() : "")
-            : (bValue.ToString());
+            : (Convert.ToString(bValue));
           row["upd"] = !Utils.IsStringsEqual(curValue, newValue) ? 1 : row["upd"];
         }
       }
@@ -281,15 +283,15 @@ namespace WebBudget
 			string sFileProtocol = string.Empty;
 
 			// Too many tables for the schema, no data, or an xmlheader column means the result is
-			// rendered as an HTML protocol file. Only the empty and xmlheader cases return early;
-			// the other cases go on to read the schema as well.
+			// rendered as an HTML protocol file. Only the missing schema, empty and xmlheader cases
+			// return early; the other cases go on to read the schema as well.
 			if (Utils.IsStringEmpty(documentCode) || schema == null || outcome.Tables.Count > schema.Settings.ObjectAliases.Aliases.Count ||
 				outcome.Tables.Count == 0 || outcome.Tables[0].Rows.Count == 0 || outcome.Tables[0].Columns.Contains("xmlheader")) {
 				CommandArguments arguments = CommandArgumentsBuilder.Create();
 				HtmlResult hr = HtmlReportHelper.GetHtmlCode(arguments, outcome);
 				string msg_html = Utils.IsStringEmpty(hr.HtmlCode) ? "Не удалось сформировать документ" : hr.HtmlCode;
 				sFileProtocol = Utils.CreateFileHtmlProtocol(msg_html);
-				if (outcome.Tables.Count == 0 || outcome.Tables[0].Rows.Count == 0 || outcome.Tables[0].Columns.Contains("xmlheader"))
+				if (schema == null || outcome.Tables.Count == 0 || outcome.Tables[0].Rows.Count == 0 || outcome.Tables[0].Columns.Contains("xmlheader"))
 					return new[]{ sFileProtocol, string.Empty, string.Empty};
 			}
 
