@@ -285,9 +285,8 @@ namespace WebBudget
 
             RegisterHiddenField("dictionaryCode", m_dictionaryParametrs.DictionaryCode);
             RegisterHiddenField("dfl", m_dictionaryParametrs.DictionaryFieldList);
-            // If valuesDFL is missing, RecodeQueryValue receives null and Encoding.UTF8.GetBytes
-            // throws.
-            RegisterHiddenField("startValues", RecodeQueryValue(Request.QueryString["valuesDFL"]));
+            // If valuesDFL is missing, the hidden field is registered with a null value.
+            RegisterHiddenField("startValues", Request.QueryString["valuesDFL"] == null ? null : RecodeQueryValue(Request.QueryString["valuesDFL"]));
             RegisterHiddenField("m_randomNumber", m_dictionaryParametrs.CallerRN);
 
             captFilt.Text = " ";
