@@ -58,7 +58,7 @@ namespace WebBudget
 			            // время кеширования - немедленное. тем самым предлагаем делать измененные данные клиентского скрипта, остававшегося необновленным
             Page.Response.Cache.SetCacheability(HttpCacheability.NoCache);
 
-			lbCaption.Text = Request.Form["lbText"]; // переменная "Заголовок"
+			lbCaption.Text = HttpUtility.HtmlEncode(Request.Form["lbText"]); // переменная "Заголовок"
 
 			string ctrlCode = Request.Form["ctrlCode"]; // переменная "КодКонтрола"
 			string value    = Request.Form["ctrlValue"]; // переменная "Значение"
