@@ -171,9 +171,9 @@ namespace WebBudget
                         DataRow dr = dtLinks.NewRow();
                         dtLinks.Rows.Add(dr);
                         dr["OBJ_CODE"] = fields[i];
-                        // An empty link part stores DBNull, any other stores 0; the link text
-                        // itself is not kept.
-                        dr["RECORD"] = Utils.IsStringEmpty(link) ? (object)DBNull.Value : (object)0;
+                        // An empty link part stores DBNull, any other stores the link text as the
+                        // record id.
+                        dr["RECORD"] = Utils.IsStringEmpty(link) ? (object)DBNull.Value : (object)link;
                     }
                 }
             }
