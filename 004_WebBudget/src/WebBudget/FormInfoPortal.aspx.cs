@@ -44,7 +44,7 @@ namespace WebBudget
             InitBlocksPosiotion();
 
             #region инициализация событий
-            ibNavigator.Attributes["onclick"] = string.Format("window.location='Navigator.aspx?cc={0}';return false;", Request.QueryString["cc"]);
+            ibNavigator.Attributes["onclick"] = string.Format("window.location='Navigator.aspx?cc={0}';return false;", HttpUtility.JavaScriptStringEncode(HttpUtility.UrlEncode(Request.QueryString["cc"] ?? string.Empty)));
             ibNastr.Attributes["onclick"] = "MakeSettings();return false;";
             ibShowDocuments.Attributes["onclick"] = "alert('В разработке');return false;";
             ibMessage.Attributes["onclick"] = "alert('В разработке');return false;";
