@@ -38,7 +38,7 @@ namespace WebBudget
             string dbgDateBegin = sStart.Substring(6, 2) + sStart.Substring(4, 2) + sStart.Substring(0, 4);
             string dbgDateEnd = sEnd.Substring(6, 2) + sEnd.Substring(4, 2) + sEnd.Substring(0, 4);
 
-            lbText.Text = string.Format ("{0} [{1}-{2}]", sMapStr, dbgDateBegin, dbgDateEnd);
+            lbText.Text = HttpUtility.HtmlEncode(string.Format ("{0} [{1}-{2}]", sMapStr, dbgDateBegin, dbgDateEnd));
 
             DataTable dtSection1 = new DataTable();
 			DataTable dtSection2 = new DataTable();
