@@ -30,16 +30,16 @@ namespace WebBudget
 		{
             this.Page.Response.Cache.SetCacheability(HttpCacheability.NoCache);
 
-            string corr = Request.QueryString["corr"].ToString();
+            string corr = Request.QueryString["corr"] ?? "";
             
             string qr = string.Format("SELECT (select top 1  left(value, 254) from s_corr_app where link_up = sc.link and orders = sca.orders and object =  dbo.obj_id('REFERENCE_NOTE')) as NOTE " +
                                         "FROM S_CORR_APP SCA, S_CORR SC " +
                                         "WHERE SCA.OBJECT = dbo.obj_id('DICTIONARY_COLOR_IMNS') and SC.LINK = SCA.LINK_UP and SC.LINK = {0}", ToSqlInt(corr));
             string NOTE = SqlCommon.GetScalar(qr);
 
-            string otrasl = Request.QueryString["otrasl"].ToString();
-            string select = Request.QueryString["select"].ToString();
-            string capacity = Request.QueryString["capacity"].ToString();
+            string otrasl = Request.QueryString["otrasl"] ?? "";
+            string select = Request.QueryString["select"] ?? "";
+            string capacity = Request.QueryString["capacity"] ?? "";
 
             //Добавляем параметры в XML-файл, чтобы они доступны внутри пакета
             DataSet nastrDS = new DataSet();
@@ -136,7 +136,7 @@ namespace WebBudget
                         
             }
 
-            if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
+            if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 //устанавливаем пути и кэши для картинок
                 localPath = string.Format("{0}CACHES\\MAPCHART", UserID.TempFolder);
