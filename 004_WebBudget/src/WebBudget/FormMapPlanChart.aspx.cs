@@ -109,7 +109,7 @@ namespace WebBudget
             ov = new Infragistics.UltraChart.Resources.Appearance.Override();
             ov.Column = 2;
             ov.Row = -2;
-            ov.PE = new PaintElement(System.Drawing.Color.FromArgb(0xFFEFDF));
+            ov.PE = new PaintElement(System.Drawing.Color.FromArgb(0xFF, 0xEF, 0xDF));
             this.exGraph.Override.Add(ov);
 
             this.exGraph.InvalidateLayers();
