@@ -150,8 +150,8 @@ namespace WebBudget
 						}
 						else
 						{
-							strSql = strSql.Replace(string.Format("[{0}.text]", ct.ObjCode), ct.Text);
-							strSql = strSql.Replace(string.Format("[{0}.value]", ct.ObjCode), ct.Value.ToString());
+							strSql = strSql.Replace(string.Format("[{0}.text]", ct.ObjCode), ct.Text.Replace("'", "''"));
+							strSql = strSql.Replace(string.Format("[{0}.value]", ct.ObjCode), ct.Value.ToString().Replace("'", "''"));
 						}
 					}
 					if(ct.ObjCode.ToUpper() == "COL_FPSVDOC_FROM_DOCS")
