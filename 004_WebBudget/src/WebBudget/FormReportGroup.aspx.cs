@@ -82,32 +82,32 @@ namespace WebBudget
 
              DataSet dataSet = new DataSet();
            
-             dataSet =SqlCommon.ExecuteDataSet( string.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders",ToSqlNumber(link)));
+             dataSet =SqlCommon.ExecuteDataSet(connectionString, string.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders",ToSqlNumber(link)));
             
              //если группировка не созадана для отчетов пользователя, то создадим ее и ее структуру
              if (dataSet.Tables[0].Rows.Count ==0)
              {
-                 object retScalarQuery = SqlCommon.GetScalar("select link_self from object_var where link=" + ToSqlNumber(link));
+                 object retScalarQuery = SqlCommon.GetScalar("select link_self from object_var where link=" + ToSqlNumber(link), connectionString);
 
                  if (retScalarQuery == DBNull.Value || retScalarQuery==null)
                      Logger.Error("При отображении группировки не удалось получить линк на отчет");
                  else
                  {
-                     SqlCommon.ExecuteNonQuery("EXECUTE M_UPDATE_SQUERY_GROUP " + retScalarQuery);
-                     dataSet = SqlCommon.ExecuteDataSet(string.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders", ToSqlNumber(link)));
+                     SqlCommon.ExecuteNonQuery(connectionString, "EXECUTE M_UPDATE_SQUERY_GROUP " + retScalarQuery);
+                     dataSet = SqlCommon.ExecuteDataSet(connectionString, string.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders", ToSqlNumber(link)));
                  }
              }
 
              //если группировка не найдена для пользователя, то найдем группировку базовую и заполним таблицу
              if (dataSet.Tables[0].Rows.Count == 0)
              {
-                 object retScalarQuery = SqlCommon.GetScalar("select link_state from object_var where link=" + ToSqlNumber(link));
+                 object retScalarQuery = SqlCommon.GetScalar("select link_state from object_var where link=" + ToSqlNumber(link), connectionString);
 
                  if (retScalarQuery == DBNull.Value || retScalarQuery==null)
                      Logger.Error("При отображении группировки не удалось получить линк на базовую группировку");
                  else
                  {
-                     dataSet = SqlCommon.ExecuteDataSet(string.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders", retScalarQuery));
+                     dataSet = SqlCommon.ExecuteDataSet(connectionString, string.Format("select (select convert(varchar(20),max(value)) from object_var_values where link_up=ov.link and property=dbo.PROP_ID('SQUERY_FIELD_CODE')) as FIELD, \tovt.orders, convert(varchar(254),ovt.name) as name, ovt.checked from object_var_tree ovt, object_var ov where ovt.record=ov.link and ovt.link_up={0} order by ovt.orders", retScalarQuery));
                  }
              }
              
