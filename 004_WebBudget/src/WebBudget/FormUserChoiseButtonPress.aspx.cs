@@ -31,7 +31,7 @@ namespace WebBudget
 			bt1.Text= Request.Form["button1"];
 			bt2.Text= Request.Form["button2"];
 
-			lbMess.Text= Request.Form["headerText"];
+			lbMess.Text= HttpUtility.HtmlEncode(Request.Form["headerText"]);
 		}
 	}
 }
