@@ -127,7 +127,7 @@ namespace WebBudget.Forms
             var rx = new Regex(@"\\|/");
             var names = rx.Split(file.FileName);
             var name = names[names.GetUpperBound(0)];
-            var newFolder = name.Substring(0, name.IndexOf("."));
+            var newFolder = name.IndexOf(".") < 0 ? name : name.Substring(0, name.IndexOf("."));
             var absPath = PathProvider.Current.MapUserPhisical(string.Format(@"{0}\{1}\{2}", "UPLOAD", Session.SessionID, newFolder));
             var fileName = Path.Combine(absPath, name);
             var baseDir = Path.GetFullPath(absPath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
