@@ -57,7 +57,7 @@ namespace WebBudget.Forms
             string packID = gpack.ToString();
             string dirName = "";
 
-            if (Request.Files.Count > 1)
+            if (Request.Files.Count > 1 && !Utils.IsStringsEqual(m_documentCode, "DOCUMENTS_0531775"))
             {
                 HttpFileCollection file = Request.Files;
                 for (int i = 0; i < file.Count; i++)
