@@ -247,7 +247,7 @@ namespace WebBudget
             // Width and title are added together in XML mode, so the width table guards the title
             // lookup.
             if (m_columnsNameWidth == null || !m_columnsNameWidth.ContainsKey(columnName)) return string.Empty;
-            return m_columnsNameTitle[columnName].ToString();
+            return Convert.ToString(m_columnsNameTitle[columnName]);
         }
 
         /// <summary>
