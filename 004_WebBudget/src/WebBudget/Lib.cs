@@ -118,7 +118,7 @@ namespace WebBudget{
 				while (i>-1)
 				{
 					buf=buf.Substring(0,i) + newVal + buf.Substring(i+oldVal.Length);
-					i=buf.ToUpper().IndexOf(oldVal.ToUpper());
+					i=buf.ToUpper().IndexOf(oldVal.ToUpper(), i+newVal.Length);
 				}
 				return buf.ToString();
 			}
@@ -963,7 +963,7 @@ namespace WebBudget{
 				int i = number.IndexOf(".");	
 				if (i>-1)
 				{
-					ret = number.Substring(0,i-1);
+					ret = number.Substring(0,i);
 				}
 				else
 				{
@@ -1410,7 +1410,7 @@ namespace WebBudget{
 				if (i > -1)
 				{
 					int n = 1;
-					int j = i + 9;
+					int j = i + 10;
 					while (n > 0 & j < ret.Length - 1)
 					{
 						j++;
@@ -1456,11 +1456,11 @@ namespace WebBudget{
 				int i = ret.IndexOf("ИНН(");
 				if (i>-1)
 				{
-					string innStr = grabFunc(ret, "ИНН", '(', ')', "");
-					innStr=innStr.Substring(4,innStr.Length-5);
+					string innFunc = grabFunc(ret, "ИНН", '(', ')', "");
+					string innStr=innFunc.Substring(4,innFunc.Length-5);
 					string p1=a_get_param(innStr,1,";");
 					string p2=a_get_param(innStr+";",2,";");
-					ret=ret.Replace(innStr, INN(p1, p2));
+					ret=ret.Replace(innFunc, INN(p1, p2));
 				}
 				return ret;
 			}			
@@ -1507,7 +1507,16 @@ namespace WebBudget{
 										pos=str.IndexOf(cSeparator);
 									}
 									else
-										pos=pos+str.Substring(pos+1).IndexOf(cSeparator)+1;
+									{
+										int nxt=str.Substring(pos+1).IndexOf(cSeparator);
+										if (nxt==-1)
+										{
+											ret.Append(par);
+											str=str.Substring(pos + cSeparator.Length);
+											break;
+										}
+										pos=pos+nxt+1;
+									}
 								}
 								if (posa==-1 & posb>-1 & poss==-1)
 								{
@@ -2018,12 +2027,13 @@ namespace WebBudget{
 								mulpos--;
 							}
 						}
+						if (!b1){mulpos++;}
 						string m1=str.Substring(mulpos,next-mulpos);
 						divpos=next+1;
 						b1=true;
 						while(divpos<str.Length-1 & b1)
 						{
-							if(str[divpos]=='+' | str[divpos]=='-' | str[mulpos]=='*' | str[mulpos]=='/')
+							if(str[divpos]=='+' | str[divpos]=='-' | str[divpos]=='*' | str[divpos]=='/')
 							{
 								b1=false;
 							}
