@@ -58,7 +58,7 @@ namespace WebBudget
 			ListParams.StrFilterValue = ListParams.FastFindON ? ListParams.StrFilterValue : ExtJSPattern.ExtGridModel.GetFilterSettings(GridFilterID);
 			// The report filter arrives with ':' and '/' separators and is converted to the
 			// 'column#value' form that GetFilterColumns splits.
-			ListParams.StrFilterValue += Utils.IsStringEmpty(ListParams.StrFilterRepValue) ? string.Empty : ListParams.StrFilterRepValue.Replace(":", "#").Replace("/", "\\");
+			ListParams.StrFilterValue += Utils.IsStringEmpty(ListParams.StrFilterRepValue) ? string.Empty : ListParams.StrFilterRepValue.Replace(":", "#").Replace("/", ";");
 			ListParams.StrOrderValue = ExtJSPattern.ExtGridModel.GetSortSettings(GridSettID);
 			RemoveRawUnusedColumns();
 			DoFilter();
@@ -447,7 +447,7 @@ namespace WebBudget
 				{
 					SourceDT.Columns.Add(sortColumnName, typeof(long));
 				}
-				foreach (DataRowView row in FilteredSource)
+				foreach (DataRow row in SourceDT.Rows)
 				{
 					foreach (string columnName in ColumnsNameForOrder.Keys)
 					{
