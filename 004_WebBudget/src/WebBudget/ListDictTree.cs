@@ -50,7 +50,7 @@ namespace WebBudget
             // parent filter.
             id = Utils.IsStringEmpty(id) ? "NULL" : id;
             id = id.IndexOf("node") > -1 ? "NULL" : id;
-            string sOrNull = !Utils.IsStringEmpty(id) ? "" : string.Format(" OR [{0}] is Null", ListParams.RelUp);
+            string sOrNull = id != "NULL" ? "" : string.Format(" OR [{0}] is Null", ListParams.RelUp);
             DataTable dt = FilteredSource.ToTable();
             // Numbers and NULL go into the filter unquoted. Other text is quoted with single
             // quotes doubled, for example O'Neil becomes 'O''Neil'.
@@ -62,17 +62,27 @@ namespace WebBudget
                 answer.Append("{");
                 for (int j = 0; j < dt.Columns.Count; j++)
                 {
-                    answer.AppendFormat("'{0}':'{1}',", dt.Columns[j].ColumnName.ToLower(), row[dt.Columns[j]]);
+                    answer.AppendFormat("'{0}':'{1}',", JsQuote(dt.Columns[j].ColumnName.ToLower()), JsQuote(row[dt.Columns[j]]));
                 }
-                answer.AppendFormat("'id':'{0}',", row[ListParams.RelKey]);
+                answer.AppendFormat("'id':'{0}',", JsQuote(row[ListParams.RelKey]));
                 // childrens equal to 1 marks a folder node that can expand. Any other value gives
                 // a leaf.
                 answer.Append(Utils.IsStringsEqual(row["childrens"], 1) ? "'leaf':0," : "'leaf':1,");
                 answer.Append(Utils.IsStringsEqual(row["childrens"], 1) ? "'iconCls':'nav_ic_folder'}" : "'iconCls':'nav_ic_document'}");
                 answer.Append(i == rows.Length - 1 ? "]" : ",");
             }
+            if (rows.Length == 0)
+                answer.Append("]");
             // CR becomes a space, and LF and NUL are removed, so each node stays on one line.
             return answer.ToString().Replace("\r", " ").Replace("\n", "").Replace("\0", "");
+        }
+
+        /// <summary>
+        /// Экранирует значение для строки в одинарных кавычках
+        /// </summary>
+        private static string JsQuote(object value)
+        {
+            return Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'");
         }
 
         /// <summary>
