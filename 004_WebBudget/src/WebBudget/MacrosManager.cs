@@ -42,9 +42,8 @@ namespace WebBudget
                         break;
                     case "doc_income_init":
                         var initOutcome = DOC_INCOME_INIT(document, page);
-                        // Values are put inside single quotes without escaping, so a quote in the
-                        // default name changes the script.
-                        document.ObjectLoadCompleteEventJS = document.ObjectLoadCompleteEventJS.Replace(docFunc.Name + "()", string.Format("doc_income_init('{0}','{1}')", initOutcome[0], initOutcome[1]));
+                        // Values are put inside single quotes after JavaScript string encoding.
+                        document.ObjectLoadCompleteEventJS = document.ObjectLoadCompleteEventJS.Replace(docFunc.Name + "()", string.Format("doc_income_init('{0}','{1}')", System.Web.HttpUtility.JavaScriptStringEncode(initOutcome[0]), System.Web.HttpUtility.JavaScriptStringEncode(initOutcome[1])));
                         break;
                     case "br_changetitle":
                         document.BrLboType = document.Schema.Settings.ChildObjects.IsBR() ? "1" : (document.Schema.Settings.ChildObjects.IsLimit() ? "2" : "0");
