@@ -45,7 +45,7 @@ namespace WebBudget
         // Looks up the district by the ate column; returns an empty string when the directory
         // failed to load or has no row for it.
         DataRow[] rows = sprOKATO.Select(string.Format("ate={0}", corr.ToString()));
-        if ((rows.Length > 0) && (rows[0]["SUMMA"] != null))
+        if ((rows.Length > 0) && (rows[0]["SUMMA"] != null) && (rows[0]["SUMMA"] != DBNull.Value))
         {
           string format = "{0:### ### ### ### ### ### ###}";
           // Groups digits by spaces, e.g. 1234567 gives "1 234 567"; Trim removes padding left by
