@@ -21,7 +21,7 @@ using System.Web.UI.HtmlControls;
           object pastMessage = WBCache.Get("Message");
           if (pastMessage != null)
           {
-            string script = "<script> function ShowMess(){alert('" + pastMessage.ToString().Replace("\n", @"\n").Replace("\r", @"\r").Replace("'", @"\'") + "');window.close();}</script>";
+            string script = "<script> function ShowMess(){alert('" + pastMessage.ToString().Replace(@"\", @"\\").Replace("\n", @"\n").Replace("\r", @"\r").Replace("'", @"\'") + "');window.close();}</script>";
             RegisterStartupScript("ss", script);
             WBCache.Set(null, "Message");
           }
