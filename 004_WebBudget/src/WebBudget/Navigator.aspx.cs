@@ -51,7 +51,7 @@ namespace WebBudget
 			ExtToolBar extTB = new ExtToolBar("MAIN_MENU", BaseToolbarAdapter.Visible.Yes);
 
 			UserSqlDates usd = UserSqlDates.Instance;
-			ClientScript.RegisterArrayDeclaration("_dc", JsonConvert.SerializeObject(Request.QueryString["d"]));
+			ClientScript.RegisterArrayDeclaration("_dc", JsonConvert.SerializeObject(Request.QueryString["d"], new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml }));
             ClientScript.RegisterArrayDeclaration("_dn", JsonConvert.SerializeObject(ConfigurationManager.AppSettings["DaysPreChange"]));
             ClientScript.RegisterArrayDeclaration("_tb", JsonConvert.SerializeObject(extTB.extItemsTB));            
 			ClientScript.RegisterArrayDeclaration("_cd", JsonConvert.SerializeObject(Utils.GetShowDate())); //Дата блокировки документов
