@@ -56,7 +56,7 @@ namespace WebBudget
     }
 
     /// <summary>
-    /// Case-insensitive replace of every match; if newVal contains oldVal the loop never ends.
+    /// Case-insensitive replace of every match; inserted text is not searched again.
     /// </summary>
     public static string replaceCsIS(string source, string oldVal, string newVal)
     {
@@ -66,7 +66,7 @@ namespace WebBudget
         while (index > -1)
         {
           s = s.Substring(0, index) + newVal + s.Substring(index + oldVal.Length);
-          index = s.ToUpper().IndexOf(oldVal.ToUpper());
+          index = s.ToUpper().IndexOf(oldVal.ToUpper(), index + newVal.Length);
         }
 
       return s;
