@@ -435,6 +435,7 @@ namespace WebBudget
             bool encondingOk = true;
             foreach (string fileName in files)
             {
+                encondingOk = true;
                 if (File.Exists(fileName))
                 {
                     using (FileStream inFile = File.Open(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
@@ -443,8 +444,8 @@ namespace WebBudget
                         //Read the file header
                         byte[] buffer = new byte[32];
                         inFile.Read(buffer, 0, 31);
-                        int dataStarting = Convert.ToInt32(buffer[8] + 255 * buffer[9]) - 32;
-                        int dataLen = Convert.ToInt32(buffer[10] + 255 * buffer[11]);
+                        int dataStarting = Convert.ToInt32(buffer[8] + 256 * buffer[9]) - 32;
+                        int dataLen = Convert.ToInt32(buffer[10] + 256 * buffer[11]);
 
                         if (buffer[29] != 201)
                         {
@@ -659,7 +660,7 @@ namespace WebBudget
                     if (cl.ColumnName != "link")
                     {
                         sb.AppendFormat("<TD>");
-                        sb.Append(rw[cl]);
+                        sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rw[cl])));
                         sb.AppendFormat("</TD>");
                     }
                 }
@@ -1021,7 +1022,7 @@ namespace WebBudget
                         markerLine.prevmarker = prevmarker;
                         int counter = ++linkCounter[eodTypePars];
 
-                        if (prevmarker == null) AddLink(counter);
+                        if (string.IsNullOrEmpty(prevmarker)) AddLink(counter);
 
                         str = str.Replace(string.Format("{0}|", eodTypePars), "");
                         str = str.Remove(str.Length - 1, 1);
@@ -1768,7 +1769,7 @@ namespace WebBudget
         , kbkLink
         )
         );
-            return false;
+            return true;
         }
 
         #region Для взаимодействия с архивом посылок
