@@ -63,6 +63,8 @@ namespace WebBudget
 
             connection.Open();
 
+            connection.Close();
+
             string[] linkObjs = new string[Request.QueryString["stLink"].Split(new Char[] { ',' }).Length];
 
             linkObjs = Request.QueryString["stLink"].Split(new String[] { "," }, StringSplitOptions.RemoveEmptyEntries);
