@@ -187,7 +187,7 @@ namespace WebBudget
 			}
 
 			Random random = new Random();
-			string htmlString = splitLinks[0] + random.Next().ToString() + ".htm";
+			string htmlString = ToSqlNumber(splitLinks[0]) + random.Next().ToString() + ".htm";
 			StringBuilder sBuilder = new StringBuilder();
 			TextWriter sWriter = new StringWriter(sBuilder);
 			tran.Transform(xDoc, null, sWriter);
