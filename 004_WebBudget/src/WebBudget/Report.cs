@@ -719,7 +719,7 @@ namespace WebBudget
             if (!inode.HasChild && !inode.IsRoot)
                 return string.Format("{{'id':'ot{0}','text':'{1}','leaf':1,'iconCls':'nav_ic_currency','expanded':true,'checked':{2}}}",
                     inode.Data.Code,
-                    inode.Data.Name,
+                    EscapeScriptLiteral(inode.Data.Name),
                     Utils.IsStringsEqual(inode.Data.Access, 1) ? "true" : "false");
 
             StringBuilder strChildren = new StringBuilder();
@@ -729,11 +729,18 @@ namespace WebBudget
             if (!inode.IsRoot)
                 return string.Format("{{'id':'ot{0}','text':'{1}','leaf':0,'iconCls':'nav_ic_bag','expanded':true,'children':[{2}],'checked':{3}}}",
                              inode.Data.Code,
-                             inode.Data.Name,
+                             EscapeScriptLiteral(inode.Data.Name),
                              strChildren,
                              Utils.IsStringsEqual(inode.Data.Access, 1) ? "true" : "false");
             
             return strChildren.ToString();
+        }
+
+        private static string EscapeScriptLiteral(object value)
+        {
+            string s = Convert.ToString(value) ?? string.Empty;
+            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"")
+                    .Replace("<", "\\x3C").Replace(">", "\\x3E").Replace("\r", "\\r").Replace("\n", "\\n");
         }
 
         public static string GetOneTreesJSON(DataTable dt)
@@ -752,12 +759,12 @@ namespace WebBudget
                 {
                     // A child's 'checked' flag is taken from its parent row's CHECKED column, not
                     // from the child's own row, so every child shows the same state as its parent.
-                    children.AppendFormat("{{'id':'ot{0}','text':'{1}','leaf':1,'iconCls':'nav_ic_currency','expanded':true,'checked':{2}}},", drs_Childs[j]["LINK"], drs_Childs[j]["NAME"], Utils.IsStringsEqual(drs_Parents[i]["CHECKED"], 1) ? "true" : "false");
+                    children.AppendFormat("{{'id':'ot{0}','text':'{1}','leaf':1,'iconCls':'nav_ic_currency','expanded':true,'checked':{2}}},", drs_Childs[j]["LINK"], EscapeScriptLiteral(drs_Childs[j]["NAME"]), Utils.IsStringsEqual(drs_Parents[i]["CHECKED"], 1) ? "true" : "false");
                 }
                 // Same marker trick for one parent's children. A parent with two children gives
                 // "[{..},{..}]", and a parent with none gives "[]".
                 children.Append("x_unused]").Replace(",x_unused", "").Replace("x_unused", "");
-                tmpStr.AppendFormat("{{'id':'ot{0}','text':'{1}','leaf':0,'iconCls':'nav_ic_bag','expanded':true,'checked':{2},'children':{3}}},", drs_Parents[i]["LINK"], drs_Parents[i]["NAME"], Utils.IsStringsEqual(drs_Parents[i]["CHECKED"], 1) ? "true" : "false", children);
+                tmpStr.AppendFormat("{{'id':'ot{0}','text':'{1}','leaf':0,'iconCls':'nav_ic_bag','expanded':true,'checked':{2},'children':{3}}},", drs_Parents[i]["LINK"], EscapeScriptLiteral(drs_Parents[i]["NAME"]), Utils.IsStringsEqual(drs_Parents[i]["CHECKED"], 1) ? "true" : "false", children);
             }
             return tmpStr.Append("x_unused]").Replace(",x_unused", "").Replace("x_unused", "").ToString()
             .Replace("\r", " ").Replace("\n", "").Replace("\0", "");
