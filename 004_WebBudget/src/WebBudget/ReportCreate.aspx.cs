@@ -149,12 +149,12 @@ namespace WebBudget
                 {
                     case "textbox":
                         {
-                            param += "''" + rcc.Value + "'',";
+                            param += "''" + (rcc.Value ?? "").Replace("'", "''''") + "'',";
                             break;
                         }
                     case "editbox":
                         {
-                            param += "''" + rcc.Value + "'',";
+                            param += "''" + (rcc.Value ?? "").Replace("'", "''''") + "'',";
                             break;
                         }
                     case "datebox":
@@ -270,12 +270,12 @@ namespace WebBudget
                 {
                     case "textbox":
                         {
-                            param += "''" + rcc.Value + "'',";
+                            param += "''" + (rcc.Value ?? "").Replace("'", "''''") + "'',";
                             break;
                         }
                     case "editbox":
                         {
-                            param += "''" + rcc.Value + "'',";
+                            param += "''" + (rcc.Value ?? "").Replace("'", "''''") + "'',";
                             break;
                         }
                     case "datebox":
@@ -616,7 +616,8 @@ namespace WebBudget
 
             }
             
-            emptyRep = ds.Tables["data"].Rows.Count == 0;
+            if (UserID.Current.ExportDBFmethod != 5)
+                emptyRep = ds.Tables["data"].Rows.Count == 0;
             if (emptyRep)
             {
                 WBCache.Set("Документ пуст.", "Message");
@@ -636,6 +637,11 @@ namespace WebBudget
             if (repType == null) repType = SqlCommon.ExecuteScalar(string.Format("declare @tmp1 int select @tmp1=/*dbo.get_val_case('{0}','REPMAKER_FORMAT',0)*/null if(@tmp1 is null ) if (select count(*) from s_objects where code='NASTR_SERVER_REPORT_MODE')=1 select dbo.get_val_case('NASTR_SERVER_REPORT_MODE','case_value',0) else select 0 else select @tmp1", repNum.Replace("*", "").Replace("'", "''")));
             if(repType == "4") repType = "1";
 
+            if (UserID.Current.ExportDBFmethod == 5)
+            {
+                excelGenerate(ds, siteURL, mode, cShablon, repNastr);
+                return;
+            }
             dllGenerate(ds, mode, cShablon, repType, repNastr, primary);
         }
 
@@ -807,6 +813,8 @@ namespace WebBudget
 	        }
 	        catch(Exception ex)
 	        {
+                Logger.Error("Ошибка при генерации отчета", ex);
+                status = GenerateStatusEnum.Error;
                 protocol = gen.Protocol + ".\r\n Версия генератора отчётов: " + UserID.Current.ReportDllVersion;
             }
 
