@@ -117,7 +117,7 @@ namespace WebBudget
             UserID uid = UserID.Current;
             foreach (Infragistics.WebUI.UltraWebGrid.UltraGridRow browserow in uwg1.Rows)
             {
-                    sql1 = String.Format("update object_var_tree set checked={0},orders={1} where name='{2}' and link_up={3}", browserow.Cells.FromKey("checked").GetText(), ii ,ToSqlText(browserow.Cells.FromKey("name").GetText()), ToSqlNumber(Request.QueryString["link"]));
+                    sql1 = String.Format("update object_var_tree set checked='{0}',orders={1} where name='{2}' and link_up={3}", ToSqlText(browserow.Cells.FromKey("checked").GetText()), ii ,ToSqlText(browserow.Cells.FromKey("name").GetText()), ToSqlNumber(Request.QueryString["link"]));
                     SqlHelper.ExecuteNonQuery(uid.ConnectionString, CommandType.Text, sql1, UserID.CmdTimeout);
                 ii = ii + 1;
             }
