@@ -35,7 +35,8 @@ namespace WebBudget
             DateTime curr = DateTime.Now ;
             try
             {
-                curr = Convert.ToDateTime(Request.QueryString["date"]);
+                if (Request.QueryString["date"] != null)
+                    curr = Convert.ToDateTime(Request.QueryString["date"]);
             }
             catch (Exception){}
            
@@ -171,7 +172,7 @@ namespace WebBudget
 
             Logger.Debug("Получение пути.Путь полный=" + retVal);
 
-            string strFileName = SqlCommon.GetScalar(string.Format("select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'",(reportCode ?? "").Replace("'", "''"))).Trim();
+            string strFileName = (SqlCommon.GetScalar(string.Format("select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'",(reportCode ?? "").Replace("'", "''"))) ?? "").Trim();
             path = retVal + strFileName;
             Logger.Debug("Получение пути.Путь к файлу=" + path);
 
