@@ -94,15 +94,14 @@ namespace WebBudget
 
                 }
                 int next = otborStr.IndexOf(";");
+                string savedStr = ";" + otborStr;
                 for (i = 0; i < UltraWebGrid1.Rows.Count; i++)
                 {
                     if (next <= -1) break;
-                    string elem = otborStr.Substring(0, next);
-                    if (UltraWebGrid1.Rows[i].Cells[posClose].Text == elem)
+                    string elem = ";" + UltraWebGrid1.Rows[i].Cells[posClose].Text + ";";
+                    if (savedStr.IndexOf(elem) > -1)
                     {
                         UltraWebGrid1.Rows[i].Cells[0].Value = true;
-                        otborStr = otborStr.Substring(otborStr.IndexOf(";") + 1);
-                        next = otborStr.IndexOf(";");
                     }
                 }
             }
@@ -151,7 +150,7 @@ namespace WebBudget
             int i;
             for (i = 0; i < UltraWebGrid1.Columns.Count; i++)
             {
-                if (UltraWebGrid1.Columns[i].HeaderText == CLOSE_CODE)
+                if (UltraWebGrid1.Columns[i].HeaderText == CLOSE_CODE || UltraWebGrid1.Columns[i].BaseColumnName == CLOSE_CODE)
                 { closeInd = i; }
             }
             String otborStr = "";
