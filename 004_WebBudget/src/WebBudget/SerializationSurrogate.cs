@@ -5,6 +5,7 @@ using System.Data;
 using AjaxPro;
 using System.Data.SqlClient;
 using System.Web.UI;
+using System.Threading;
 using Microsoft.ApplicationBlocks.Data;
 
 namespace WebBudget {
@@ -30,10 +31,10 @@ namespace WebBudget {
                 {
                     if (o[i].GetType() == typeof(DataTable) || o[i].GetType() == typeof(DataSet))
                     {
-                        // The key is the member name plus the current tick count, e.g.
-                        // "table_638000000000000000"; two members with the same name serialized
-                        // within one tick would get the same key.
-                        string key = String.Format("{0}_{1}", nm, DateTime.Now.Ticks);
+                        // The key is the member name plus a tick count, e.g.
+                        // "table_638000000000000000"; the tick value is kept strictly increasing
+                        // so keys made within one tick stay distinct.
+                        string key = String.Format("{0}_{1}", nm, NextKeyTicks());
                         SerializerData.SerializeData(key, o[i]);
                         info.AddValue(nm, key);
                     }
@@ -90,6 +91,19 @@ namespace WebBudget {
                 throw exc;
             }
 
+        }
+
+        private static long lastKeyTicks;
+
+        private static long NextKeyTicks()
+        {
+            long now = DateTime.Now.Ticks;
+            while (true)
+            {
+                long last = Interlocked.Read(ref lastKeyTicks);
+                long next = now > last ? now : last + 1;
+                if (Interlocked.CompareExchange(ref lastKeyTicks, next, last) == last) return next;
+            }
         }
     }
     #endregion
