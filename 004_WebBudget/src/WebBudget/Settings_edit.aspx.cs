@@ -150,6 +150,7 @@ namespace WebBudget
          bool chk;
          string valStr1 = "";
          int valInt1 = 0;
+         bool caseFound = false;
          string valStr = "";
          foreach(Control co in FindControl("Form1").Controls)
          {
@@ -176,13 +177,14 @@ namespace WebBudget
 
                if(((CheckBox)co).Checked == false)
                {
-                  valInt1++;
+                  if(!caseFound) valInt1++;
                   continue;
                }
                else
                {
-                  valInt1++;
-                  break;
+                  if(!caseFound) valInt1++;
+                  caseFound = true;
+                  continue;
                }
             }
             if(co.GetType().Name.ToLower() == "checkbox")
@@ -200,7 +202,7 @@ namespace WebBudget
 
 
          }
-         if(valInt1 > 0)
+         if(valInt1 > 0 || cDataType == "MCASE_VALUE")
          {
             valStr = valInt1.ToString();
          }
