@@ -37,10 +37,12 @@ namespace WebBudget
 			DataSet ds = WBCache.Get("ds") as DataSet;
 			StringCollection sc = WBCache.Get("insert") as StringCollection;
 			
-			DataGrid1.DataSource = ds.Tables[1];
-			DataGrid1.DataBind();
+			if (ds != null) {
+				DataGrid1.DataSource = ds.Tables[1];
+				DataGrid1.DataBind();
+			}
 
-			foreach (string s in sc) TextBox1.Text += s + "\r\n";
+			if (sc != null) foreach (string s in sc) TextBox1.Text += s + "\r\n";
 		}
 
 		protected System.Web.UI.HtmlControls.HtmlForm Form1;
