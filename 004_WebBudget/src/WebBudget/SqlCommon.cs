@@ -393,7 +393,10 @@ namespace WebBudget
         throw ex;
       }
 
-      return ExecuteDataSetByDataReader(sqlDataReader, false);
+      using (sqlDataReader)
+      {
+        return ExecuteDataSetByDataReader(sqlDataReader, false);
+      }
     }
 
     public static DataSetInfo ExecuteDataSetByDataReader(SqlConnection sqlConnection, string queryString, bool useTableIdx)
@@ -415,7 +418,10 @@ namespace WebBudget
         throw ex;
       }
 
-      return ExecuteDataSetByDataReader(sqlDataReader, useTableIdx);
+      using (sqlDataReader)
+      {
+        return ExecuteDataSetByDataReader(sqlDataReader, useTableIdx);
+      }
     }
 
     public static DataSetInfo ExecuteDataSetByDataReader(SqlDataReader sqlDataReader, bool useIdxTable)
