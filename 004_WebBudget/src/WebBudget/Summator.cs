@@ -553,11 +553,12 @@ namespace WebBudget
 
                 if (val == null || val == DBNull.Value)
                 {
-                    // A null date matches only null; any other null also matches '0'.
+                    // A null date matches only null; a null text also matches '', and any other
+                    // null also matches 0.
                     if (type.ToLower().IndexOf("datetime") != -1)
                         sb.AppendFormat("({0} is null) AND ", col);
                     else
-                        if (type.ToLower().IndexOf("decimal") == -1 || type.ToLower().IndexOf("int") == -1)
+                        if (type.ToLower().IndexOf("string") == -1)
                             sb.AppendFormat("({0} is null OR {0}='0') AND ", col);
                         else
                             sb.AppendFormat("({0} is null OR {0}='') AND ", col);
@@ -577,10 +578,11 @@ namespace WebBudget
                         // use a dot.
                         if (type.IndexOf("int") != -1 || type.IndexOf("decimal") != -1)
                             sb.AppendFormat("{0}={1} AND ", col, val.ToString().Replace(',', '.'));
+                        else if (type.IndexOf("double") != -1)
+                            sb.AppendFormat("{0}={1} AND ", col, ((double)val).ToString("R", System.Globalization.CultureInfo.InvariantCulture));
                         else
                         {
-                            // Other non-null types, double among them, add no term and do not
-                            // narrow the filter.
+                            // Other non-null types add no term and do not narrow the filter.
                             if (type.IndexOf("bool") != -1)
                                 sb.AppendFormat("{0}={1} AND ", col, val);
                         }
@@ -588,7 +590,7 @@ namespace WebBudget
                 }
             }
 
-            if (sb != null)
+            if (sb.Length > 0)
                 return sb.ToString().Substring(0, sb.ToString().Length - 5);
 
             return "";
