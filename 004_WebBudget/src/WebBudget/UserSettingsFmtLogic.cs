@@ -82,13 +82,13 @@ namespace WebBudget
                 // последующие блоки обрабатываем в цикле
                 List<string> cond_list = new List<string>();
                 int iNextCondEnd;
-                // Child blocks are separated by "##". Each piece keeps both '#' characters and the
-                // remainder keeps one, so every block still starts with a marker that the
+                // Child blocks are separated by "##". Each piece keeps the first '#' and the
+                // remainder keeps the second, so every block still starts with a marker that the
                 // recursive call strips. The test is "> 0", so a "##" at position 0 does not
                 // split.
                 while((iNextCondEnd = bodyCondition.IndexOf("##")) > 0)
                 {
-                    cond_list.Add(bodyCondition.Substring(0, iNextCondEnd + 2));
+                    cond_list.Add(bodyCondition.Substring(0, iNextCondEnd + 1));
                     bodyCondition = bodyCondition.Substring(iNextCondEnd + 1);
                 }
                 int newParentIndex = treeList.Count - 1;
