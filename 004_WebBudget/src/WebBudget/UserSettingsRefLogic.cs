@@ -140,7 +140,7 @@ namespace WebBudget {
         }
         int k = 0;
         // If there is no CHECKED column, n is -1 and setting the check value throws for any row.
-        n = uwGrid.Columns.IndexOf("CHECKED");
+        n = uwGrid.Columns.IndexOf("checked");
         foreach (DataRow dr in ds.Tables[0].Rows) {
           uwGrid.Rows.Add(dr[closedFields].ToString());
           foreach (DataColumn dc in ds.Tables[0].Columns) {
