@@ -219,6 +219,9 @@ namespace WebBudget
             get
             {
                 var combo = ThisControl as WebCombo;
+                UltraGridRow selected = combo.SelectedRow;
+                if (selected != null)
+                    return selected.Cells[0].Value;
                 return combo.DisplayValue;
             }
             set
