@@ -264,12 +264,12 @@ namespace WebBudget
                 if (value.ToLower().Contains("#squery("))
                 {
                     CommandArguments args = CommandArgumentsBuilder.Create();
-                    DbConnection conn = DataProvider.GetOpenConnection(args);
                     string mode = value.Split(new[] { "#squery(" }, StringSplitOptions.None)[1];
                     string template = mode.Split(')')[0].Trim();
                     modeCode = Utils.IsStringEmpty(template) ? modeCode : template;
                     string sqlCommand = string.Format("dbo.ParamValues_CDM('{0}','{1}')", EscapeSqlLiteral(objCode), EscapeSqlLiteral(modeCode));
-                    value = (string)DataProvider.ExecuteScalarFunction(args, conn, sqlCommand);
+                    using (DbConnection conn = DataProvider.GetOpenConnection(args))
+                        value = (string)DataProvider.ExecuteScalarFunction(args, conn, sqlCommand);
 
                 }
 
