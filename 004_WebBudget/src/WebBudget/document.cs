@@ -68,10 +68,10 @@ namespace WebBudget
 		}
 
 		/// <summary>
-		/// doCopyDocument is not forwarded; this overload always passes false, so DoCopy stays
-		/// false when built through it.
+		/// doCopyDocument is forwarded, so DoCopy takes its value when built through this
+		/// overload.
 		/// </summary>
-		public Document(string code, string link, string mode, string randomNumber, string refCode, string varLink, bool doCopyDocument) : this(code, link, mode, randomNumber, refCode, varLink, false, string.Empty)
+		public Document(string code, string link, string mode, string randomNumber, string refCode, string varLink, bool doCopyDocument) : this(code, link, mode, randomNumber, refCode, varLink, doCopyDocument, string.Empty)
 		{
 		}
 
@@ -157,10 +157,10 @@ namespace WebBudget
             set
             {
                 this.link = value;
-                // The key is written back into the first row only when there is more than one
+                // The key is written back into the first row only when there is at least one
                 // table, the first table has a row and aliases exist; otherwise only the field
                 // changes.
-                if (((Data.DocEditOutcome.Data.Tables.Count > 1) && (Data.DocEditOutcome.Data.Tables[0].Rows.Count > 0)) && (Data.ObjectAliases != null))
+                if (((Data.DocEditOutcome.Data.Tables.Count > 0) && (Data.DocEditOutcome.Data.Tables[0].Rows.Count > 0)) && (Data.ObjectAliases != null))
                 {
                     string keyField = Data.ObjectAliases.GetAliasByOrder(1).KeyField;
                     FormData.SetValueToDataRow(Data.DocEditOutcome.Data.Tables[0].Rows[0], keyField, value);
