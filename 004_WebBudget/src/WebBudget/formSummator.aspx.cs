@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Collections.Specialized;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
 
 
 using System.Web;
@@ -55,9 +56,11 @@ namespace WebBudget
                     cells);
                 
                 summator.Analize();
-                // The number is in 0..999999. Two summators drawing the same number overwrite one
-                // another's cache entry.
-                rn = new Random().Next(1000000).ToString();
+                // The key is 128 random bits written as hex, so keys of different summators
+                // do not collide and cannot be predicted.
+                byte[] rnd = new byte[16];
+                RandomNumberGenerator.Create().GetBytes(rnd);
+                rn = BitConverter.ToString(rnd).Replace("-", "");
                 WBCache.Set(summator, "summator" + rn, WBCache.MODE.INPROC_FILES);
             }
             else {
