@@ -328,7 +328,9 @@ namespace WebBudget
                 var matches = re.Matches(news); foreach (System.Text.RegularExpressions.Match match in matches){
                     // The pda=1 flag is appended with '&', which assumes each href already has a
                     // query string.
-                    newstxt += String.Format("<li><a href='{0}&pda=1'>{1}</a></li>", match.Groups[1], match.Groups[2]); }
+                    newstxt += String.Format("<li><a href='{0}&pda=1'>{1}</a></li>",
+                        HttpUtility.HtmlAttributeEncode(HttpUtility.HtmlDecode(match.Groups[1].Value)),
+                        HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(match.Groups[2].Value))); }
                 newstxt +=  "</ul>";
                 return newstxt;
             }
