@@ -99,8 +99,11 @@ namespace WebBudget
             var checkedDocs = new CheckedDocumentsForImport { CheckedLinks = links };
             var arguments = CommandArgumentsBuilder.Create(checkedDocs);
             var result = m_Proxy.ExecuteLongCommand<ImportLongCommandResult>(m_cancelToken, m_ImportService.ContinueImport, arguments);
-            // Unlike Import, an exception result is not rethrown here; it only leaves m_result
-            // null.
+            // As in Import, an exception result is rethrown here.
+            var eRes = result.Result;
+            if (eRes is Exception)
+                throw (eRes as Exception);
+
             m_result = result.Result as ImportLongCommandResult;
         }
     }
