@@ -377,11 +377,11 @@ public partial class FormSelectedReports : System.Web.UI.Page
                 int tmpOrdinal = dT.Columns[colNum].Ordinal;
                 // Each SUMMA column is replaced by a decimal copy at the same position and under
                 // the same name; Convert.ToDecimal parses with the current culture and throws on
-                // empty or non-numeric text.
+                // non-numeric text, while empty values become database nulls.
                 dT.Columns.Add("temp", Type.GetType("System.Decimal"));
                 foreach (DataRow dr in dT.Rows)
                 {
-                    dr["temp"] = Convert.ToDecimal(dr[tempStr].ToString());
+                    dr["temp"] = dr[tempStr].ToString().Trim() == "" ? (object)DBNull.Value : Convert.ToDecimal(dr[tempStr].ToString());
 
                 }
                 dT.Columns.Remove(tempStr);
