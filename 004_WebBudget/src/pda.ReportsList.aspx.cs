@@ -30,7 +30,7 @@ public partial class pda_ReportsList : System.Web.UI.Page
         UserSqlDates userdates;
         try
         {
-            dt = Convert.ToDateTime(Request.QueryString["date"]);
+            dt = DateTime.Parse(Request.QueryString["date"]);
             userdates = UserSqlDates.Instance;
             userdates.Current = CustomDateTime.ConvertToYMD(Request.QueryString["date"], CustomDateTime.DF.DMYP);
             SqlCommon.ExecuteNonQuery(string.Format("g_adm_change_property 'NASTR_RASH_DATE','DATE_VALUE','{0}',{1}", 
@@ -75,7 +75,7 @@ public partial class pda_ReportsList : System.Web.UI.Page
                 name = name.Substring(0, 50) + "...";
             }
             string stile = "<span style='{3}'><a href='pda.CustomReport.aspx?date={0}&link={1}' style='display:block;text-align:center;width:100px;height:120px'><img src='images/pda/{4}'><br />{2}</a></span>";
-            string str = string.Format(stile, dt.ToShortDateString(), row["link"].ToString(), name, @"float:left",image);
+            string str = string.Format(stile, dt.ToShortDateString(), row["link"].ToString(), HttpUtility.HtmlEncode(name), @"float:left",image);
 
             DOC.Controls.Add(new LiteralControl(str));
         }
@@ -120,7 +120,7 @@ public partial class pda_ReportsList : System.Web.UI.Page
                         name = name.Substring(0, 50) + "...";
                     }
                     string stile = "<span style='{2}'><a href='{0}' target='_blank' style='display:block;text-align:center;width:100px;height:120px'><img src='images/pda/{3}'><br />{1}</a></span>";
-                    string str = string.Format(stile, hl.NavigateUrl, name, @"float:left", image);
+                    string str = string.Format(stile, hl.NavigateUrl, HttpUtility.HtmlEncode(name), @"float:left", image);
 
                     DOC.Controls.Add(new LiteralControl(str));
                 }
@@ -195,7 +195,7 @@ public partial class pda_ReportsList : System.Web.UI.Page
         p = p + "\\" + cvetid + "\\" + CustomDateTime.ConvertToYMD(repts) + "\\";
         Logger.Debug("Получение пути.Путь полный=" + p);
 
-        string reportName = SqlCommon.GetScalar(string.Format("select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'", (reportCode ?? "").Replace("'", "''"))).Trim();
+        string reportName = (SqlCommon.GetScalar(string.Format("select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'", (reportCode ?? "").Replace("'", "''"))) ?? "").Trim();
        
         reportPath = p + reportName;
 
