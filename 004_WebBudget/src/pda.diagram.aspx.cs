@@ -68,7 +68,8 @@ public partial class pda_Diagram : System.Web.UI.Page
             // rest, so later settings keep their defaults: 240x260 and ct 0.
             try
             {
-                curr = Convert.ToDateTime(Request.QueryString["date"]);
+                if (Request.QueryString["date"] != null)
+                    curr = Convert.ToDateTime(Request.QueryString["date"]);
                 if (Request.Browser.Cookies)
                 {
                     if (Request.Cookies["ScrWidth"] != null)
