@@ -23,6 +23,20 @@ public partial class pda_DateSelect : System.Web.UI.Page
     }
     protected void Calendar1_SelectionChanged(object sender, EventArgs e)
     {
-        Response.Redirect(this.Opener.Value+"?date="+this.Calendar1.SelectedDate.ToShortDateString());
+        string opener = this.Opener.Value;
+        if (!IsLocalUrl(opener))
+            opener = string.Empty;
+        Response.Redirect(opener+"?date="+this.Calendar1.SelectedDate.ToShortDateString());
+    }
+
+    private static bool IsLocalUrl(string url)
+    {
+        if (string.IsNullOrEmpty(url)) return true;
+        if (url.TrimStart() != url || url.StartsWith("//")) return false;
+        foreach (char c in url)
+            if (char.IsControl(c) || c == '\\') return false;
+        int colon = url.IndexOf(':');
+        int end = url.IndexOfAny(new[] { '/', '?', '#' });
+        return colon < 0 || (end >= 0 && colon > end);
     }
 }
