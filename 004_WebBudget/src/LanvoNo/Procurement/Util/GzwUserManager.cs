@@ -275,7 +275,7 @@ namespace LanvoNo.Procurement.Util
             SqlParameter parameterSign = new SqlParameter("@cSign ", sign);
             SqlParameter parameterSignStr = new SqlParameter("@cSignStr ", signStr);
             // Every new registration starts with status '0'.
-            SqlParameter parameterStatus = new SqlParameter("@cStatus", '0');
+            SqlParameter parameterStatus = new SqlParameter("@cStatus", "0");
             SqlParameter parameterUserType = new SqlParameter("@cUserType", userType);
             SqlParameter parameterOksmCode = new SqlParameter("@cOksmCode", oksmCode);
 
@@ -435,7 +435,7 @@ namespace LanvoNo.Procurement.Util
 
             SqlParameter parameterName = new SqlParameter("@cName ", orgName);
             SqlParameter parameterSName = new SqlParameter("@cSName ", orgShortName);
-            SqlParameter parameterStatus = new SqlParameter("@cStatus", '0');
+            SqlParameter parameterStatus = new SqlParameter("@cStatus", "0");
 
             SqlParameter paramJuridicalAddr = new SqlParameter("@cJuridicalAddress", legalAdress);
             SqlParameter parameterInn = new SqlParameter("@cInn", orgInn);
