@@ -50,6 +50,25 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void CustomReportWithoutTheBrowserCookieRunsTheReportOfTheLink()
+        {
+            var cookies = new CookieContainer();
+            using (var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies }))
+            {
+                var login = client.GetStringAsync(site.BaseUrl + "pda.LogIn.aspx").Result;
+                var fields = new Dictionary<string, string> { { "tbUser", "budget" }, { "tbPassword", "budget" }, { "btOk", "OK" } };
+                fields["__VIEWSTATE"] = WebUtility.HtmlDecode(Regex.Match(login, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value);
+                client.PostAsync(site.BaseUrl + "pda.LogIn.aspx", new FormUrlEncodedContent(fields)).Wait();
+                // A browser that keeps no "Browser" cookie from the sign-in.
+                foreach (Cookie cookie in cookies.GetCookies(new System.Uri(site.BaseUrl)))
+                    if (cookie.Name == "Browser")
+                        cookie.Expired = true;
+                Assert.Contains("<span id=\"lblTitle\">Доходы бюджета за день</span>\nНет данных",
+                    client.GetStringAsync(site.BaseUrl + "pda.CustomReport.aspx?date=01.02.2026&link=1111").Result);
+            }
+        }
+
+        [Fact]
         public void Report1WritesTheSummaryFormWithoutZeroRowsInTheGeneratorsFormat()
         {
             site.SignIn();
