@@ -653,6 +653,7 @@ GO
 
 CREATE TABLE rem1 (link int PRIMARY KEY, corr int);
 INSERT INTO rem1 VALUES (901, NULL);
+INSERT INTO rem1 VALUES (29101, NULL);
 GO
 
 CREATE TABLE rem2 (link int PRIMARY KEY, link_up int NOT NULL, summa money);
@@ -664,6 +665,7 @@ GO
 CREATE TABLE print_pr14 (link int PRIMARY KEY, number varchar(20), date datetime, summa money, inn varchar(12), cppu varchar(9),
   caccount2 varchar(20), caccount2l varchar(20), bank2_n nvarchar(200), bank2_city nvarchar(100), bank2_bic varchar(9), bank2_ks varchar(20));
 INSERT INTO print_pr14 VALUES (901, '14', '2026-05-20 00:00:00', 2750.25, '7701234567', '770101001', NULL, '', 'ОАО Банк', 'Москва', '044525225', '30101810400000000225');
+INSERT INTO print_pr14 VALUES (29101, '15', NULL, 2750.25, '7701234567', '770101001', NULL, '', 'ОАО Банк', 'Москва', '044525225', '30101810400000000225');
 GO
 
 CREATE PROCEDURE print_pr14 @cTable varchar(100) AS

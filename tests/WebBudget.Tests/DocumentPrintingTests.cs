@@ -137,6 +137,15 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void PaymentRequestWithoutADateIsPrintedOnThePage()
+        {
+            site.SignIn();
+            var html = site.GetText("documentpr14.aspx?stDoc=DOCUMENTS_PR14&print=29101");
+            Assert.Contains("ПЛАТЕЖНОЕ ПОРУЧЕНИЕ № 15", html);
+            Assert.Contains("Две тысячи семьсот пятьдесят рублей двадцать пять копеек", html);
+        }
+
+        [Fact]
         public void MapNamesTheDistrictUnderTheMouseByItsColour()
         {
             // The site's images/map_raion.bmp: a red district, a green one and white.
