@@ -1279,7 +1279,7 @@ namespace ReportMaker
             // through changeVariant.
             if (myDS.Tables[1].Select("prop_code='SQUERY_USE_VARIANT'").Length > 0)
             {
-                DataSet ds = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", repNum));
+                DataSet ds = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", repNum));
                     if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)  
                 {
                     Control variantPanel = FindControl("Form1").FindControl("Panel0");
@@ -1307,7 +1307,7 @@ namespace ReportMaker
                 //value отвечает за то, что отчет имеет варианты печати
                 {
 
-                    DataSet dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", repNum)); 
+                    DataSet dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", repNum)); 
                     //список вариантов печати отчета с именами пользователей
                     if (dsVariant.Tables.Count > 0)
                     {
@@ -1317,7 +1317,7 @@ namespace ReportMaker
                         //если ни одного варианта нет - создаем вариант и перечитываем список
                         {
                             WebBudget.SqlCommon.ExecuteScalar(string.Format("declare @resVar int exec IsvSqueryCreateVariant 1,{0},{1},null,null,@resVar output select @resVar", repNum,WebBudget.UserID.Current.UID));
-                            dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", repNum));
+                            dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", repNum));
                         }
 
                         createElem(FindControl("Form1"), "Panel0",
@@ -1393,7 +1393,7 @@ namespace ReportMaker
 			{
 				string ufLink = "";
 				WebBudget.UserID cid = WebBudget.UserID.Current;
-				DataSet dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", repNum)); // то же самое, что в createVariant
+				DataSet dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", repNum)); // то же самое, что в createVariant
 				Control variantPanel = FindControl("Form1").FindControl("Panel0");
 				if (dsVariant.Tables.Count > 0 && dsVariant.Tables[0].Rows.Count > 0 && variantPanel != null)
 				{
@@ -1462,7 +1462,7 @@ namespace ReportMaker
 				{
 					if (ds.Tables[1].Select("prop_code='SQUERY_USE_VARIANT'").Length > 0)
 					{
-                        DataSet dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..##T_SPISOK') IS NULL DROP TABLE ##T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO ##T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE ##T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM ##T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM ##T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE ##T_SPISOK", repNum));
+                        DataSet dsVariant = WebBudget.SqlCommon.ExecuteDataSet(string.Format("IF NOT OBJECT_ID('tempdb..#T_SPISOK') IS NULL DROP TABLE #T_SPISOK SELECT CONVERT(INT,OV.LINK) AS LINK,LEFT(OV.NAME,254) AS VAR_NAME,OV.USERS,CONVERT(VARCHAR(254),NULL) AS USER_NAME INTO #T_SPISOK FROM OBJECT_VAR OV WHERE OV.OBJECT=(select dbo.obj_id('SQUERY_USER_VARIANT')) AND OV.LINK_SELF={0} UPDATE #T_SPISOK SET USER_NAME=LEFT(LTRIM(RTRIM(ISNULL(U.NAME,'')+' ('+ISNULL(S.NAME,'')+')')),254) FROM #T_SPISOK T,S_USERS U,SYSUSERS S WHERE T.USERS=U.UID AND T.USERS=S.UID SELECT * FROM #T_SPISOK ORDER BY USER_NAME,VAR_NAME DROP TABLE #T_SPISOK", repNum));
                         if (dsVariant.Tables.Count > 0 && dsVariant.Tables[0].Rows.Count > 0)
 						{
 							DropDownList dl = FindControl("Form1").FindControl("Panel0").FindControl("SqueryVariant") as DropDownList;
