@@ -44,6 +44,21 @@ namespace WebBudget.Tests
         }
 
         [Fact]
+        public void AccStateButtonKeepsAnAmpersandInTheCorrespondentsName()
+        {
+            site.SignIn();
+            var answer = site.PostBack("FormAzAccState.aspx?rn=35", new Dictionary<string, string>
+            {
+                { "c1_caccount", "40204810000000000001" }, { "c1_account", "11" },
+                { "c1_corr_name", "Управление & образования" }, { "c1_corr", "31" }, { "c1_date", "01.12.2026" },
+                { "column_doc_acc_state_button", "Сформировать" },
+            });
+            var html = answer.Content.ReadAsStringAsync().Result;
+            Assert.Contains("value=\"Управление &amp; образования\" name=\"c1_corr_name\"", html);
+            Assert.Contains("<td>Платёжное поручение 7</td>", html);
+        }
+
+        [Fact]
         public void AccStateOfAccountWithoutRowsSaysNoData()
         {
             site.SignIn();
