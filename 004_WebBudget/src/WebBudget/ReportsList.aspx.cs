@@ -58,7 +58,7 @@ namespace WebBudget
             {
                 HyperLink hl = new HyperLink();
                 hl.NavigateUrl = string.Format("pda.CustomReport.aspx?date={0}&link={1}", curr.ToShortDateString(), dr["link"].ToString());
-                hl.Text = (string)dr["name"];
+                hl.Text = HttpUtility.HtmlEncode((string)dr["name"]);
                 
                 DOC.Controls.Add(new LiteralControl("<li>"));
                 DOC.Controls.Add(hl);
@@ -89,7 +89,7 @@ namespace WebBudget
 
                         hl.NavigateUrl = strPath;
                         hl.Target = "blank";
-                        hl.Text = (string)drMapNode["note"];
+                        hl.Text = HttpUtility.HtmlEncode((string)drMapNode["note"]);
                         
                         DOC.Controls.Add(new LiteralControl("<li>"));
                         DOC.Controls.Add(hl);
