@@ -303,8 +303,8 @@ namespace WebBudget
                     CustomDateTime.ConvertToYMD(dDiffUsd) + "\\";
 
             Logger.Debug("Получение пути.Путь полный=" + textAfterBoxPath);
-            string fileReportLongName = SqlCommon.GetScalar(string.Format(
-                "select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'", (reportCode ?? "").Replace("'", "''"))).Trim();
+            string fileReportLongName = (SqlCommon.GetScalar(string.Format(
+                "select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'", (reportCode ?? "").Replace("'", "''"))) ?? "").Trim();
             string fileReportFromOtherServer = textAfterBoxPath + fileReportLongName;
             Logger.Debug("Получение пути.Путь к файлу=" + fileReportFromOtherServer);
             FileInfo fileReport = new FileInfo(fileReportFromOtherServer);
