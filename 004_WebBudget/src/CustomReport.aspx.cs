@@ -39,7 +39,8 @@ public partial class pda_CustomReport : System.Web.UI.Page
             try
             {
                 // An unparsable date is logged and the current time is used instead.
-                date = Convert.ToDateTime(Request.QueryString["date"]);
+                if (Request.QueryString["date"] != null)
+                    date = Convert.ToDateTime(Request.QueryString["date"]);
             }
             catch (Exception exp)
             {
