@@ -489,7 +489,14 @@ namespace PelvaVo
 
             // This overload always leaves tables unindexed. Column keys therefore cannot tell
             // result sets apart.
-            return ExecuteDataSetByDataReader(dr, false);
+            try
+            {
+                return ExecuteDataSetByDataReader(dr, false);
+            }
+            finally
+            {
+                dr.Close();
+            }
         }
 
         public static DataSetInfo ExecuteDataSetByDataReader(SqlConnection sqlConnection, string queryString, bool useTableIdx)
