@@ -213,7 +213,9 @@ namespace WebBudget
 				var rg = new Regex("<a.*?href=['\"](.*?)['\"].*?>(.*?)</a>", RegexOptions.IgnoreCase);
 				foreach (Match ma in rg.Matches(source))
 				{
-					block += String.Format("<li><a href='{0}&pda=1'>{1}</a></li>", ma.Groups[1], ma.Groups[2]);
+					block += String.Format("<li><a href='{0}&pda=1'>{1}</a></li>",
+						HttpUtility.HtmlAttributeEncode(HttpUtility.HtmlDecode(ma.Groups[1].Value)),
+						HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(ma.Groups[2].Value)));
 				}
 				block += "</ul>";
 				return block;
