@@ -2508,6 +2508,10 @@ INSERT INTO object_var_records (link_up, record, link) VALUES (18021, 2, 18002);
 INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'CLOSE_CODE', -1, 'LINK_DOC');
 INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'OPEN_CODE', -1, 'NAME_ORG');
 INSERT INTO web_doc_fields VALUES ('DICTIONARY_RAION', 'COLUMN', 'RAION_NAME_ORG', '1', NULL, 'NAME_ORG', 'Район', 'textbox', '4');
+-- A second filter (29501) of that report with both districts chosen, the later one saved first.
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (29501, 18010, 'Районы (2)', 2, 0, 18020, NULL);
+INSERT INTO object_var_records (link_up, record, link) VALUES (29501, 2, 29502);
+INSERT INTO object_var_records (link_up, record, link) VALUES (29501, 1, 29503);
 GO
 
 CREATE PROCEDURE CONTROL_DOC @cObjCode varchar(100) AS

@@ -151,5 +151,14 @@ namespace WebBudget.Tests
             Assert.Contains("<td>True</td><td>Южный район</td>", site.GetText(path));
             Assert.Contains("value='Отобрано элементов:2' where link_up=18021", site.Log("database.log"));
         }
+
+        [Fact]
+        public void SelectOtborsMarksTheChosenRecordsSavedInAnotherOrderThanTheList()
+        {
+            site.SignIn();
+            var html = site.GetText("SelectOtbors.aspx?Dict=DICTIONARY_RAION&otbor=29501");
+            Assert.Contains("<td>True</td><td>Северный район</td>", html);
+            Assert.Contains("<td>True</td><td>Южный район</td>", html);
+        }
     }
 }
