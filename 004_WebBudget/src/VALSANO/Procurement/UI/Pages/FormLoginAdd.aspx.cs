@@ -124,7 +124,7 @@ namespace VALSANO.Procurement.UI.Pages
         {
             string result;
             if (SqlCommon.GetScalar(string.Format("SELECT dbo.gzw_presence_eds({0})", long.Parse(link)), UserID.Current.GuestConnectionString) == "1") { result = link; }
-            else { result = "del"; DeleteUser(link); }
+            else { result = "del"; if (link == (string)System.Web.HttpContext.Current.Session["regUserLink"]) { DeleteUser(link); } }
             return result;
         }
 
