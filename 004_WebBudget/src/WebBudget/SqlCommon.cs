@@ -442,7 +442,7 @@ namespace WebBudget
             Type providerValueType = (Type)sqlSchemaTable.Rows[i]["DataType"];
             int columnSize = (int)sqlSchemaTable.Rows[i]["ColumnSize"];
 
-            dataTable.Columns.Add(fieldName, providerValueType);
+            dataTable.Columns.Add(dataTable.Columns.Contains(fieldName) ? string.Empty : fieldName, providerValueType);
 
             fieldName = useIdxTable ? fieldName + tableIdx : fieldName + (tableIdx + 1);
             if (!dataSetInfo.FieldsSQLInfo.Contains(fieldName))
