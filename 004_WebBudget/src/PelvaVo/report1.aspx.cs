@@ -186,13 +186,13 @@ namespace PelvaVo
             try
             {
                 Allabex.CellConvert.CellConvert cc = new Allabex.CellConvert.CellConvert();
-                // The template is read from SvodReportDir; the Trim removes edge backslashes so
+                // The template is read from SvodReportDir; TrimEnd removes trailing backslashes so
                 // exactly one separator joins folder and file name.
-                dsTemp=cc.ConvertToDataSet(WebBudget.UserID.Current.SvodReportDir.Trim('\\')+"\\"+templ);
+                dsTemp=cc.ConvertToDataSet(WebBudget.UserID.Current.SvodReportDir.TrimEnd('\\')+"\\"+templ);
             }
             catch (Exception ex)
             {
-                Allabex.Repmaker.Logger.Error(string.Format("Ошибка при чтении шаблона из файла {0} в датасет",WebBudget.UserID.Current.SvodReportDir.Trim('\\')+"\\"+templ),ex);
+                Allabex.Repmaker.Logger.Error(string.Format("Ошибка при чтении шаблона из файла {0} в датасет",WebBudget.UserID.Current.SvodReportDir.TrimEnd('\\')+"\\"+templ),ex);
                 // Rethrowing with "throw ex" resets the stack trace; the logged entry above keeps
                 // the original one.
                 throw ex;
