@@ -757,9 +757,9 @@ namespace WebBudget
 		    {
                 try
                 {
-                    Logger.Debug("Получение шаблона из файла " + UserID.Current.ReportDir.Trim('\\') + "\\" + shablFn);
+                    Logger.Debug("Получение шаблона из файла " + UserID.Current.ReportDir.TrimEnd('\\') + "\\" + shablFn);
     		        Allabex.CellConvert.CellConvert cc = new Allabex.CellConvert.CellConvert();
-		            dsShabl = cc.ConvertToDataSet(UserID.Current.ReportDir.Trim('\\') + "\\" + shablFn);
+		            dsShabl = cc.ConvertToDataSet(UserID.Current.ReportDir.TrimEnd('\\') + "\\" + shablFn);
     		        if (dsShabl == null)
     		        {
     			        var sMessage = string.Format("Не удалось конвертировать шаблон. Число ошибок: {0}. Ошибки: {1}",
@@ -770,7 +770,7 @@ namespace WebBudget
                 }
                 catch(Exception ex)
                 {
-                    Logger.Error(string.Format("Ошибка при чтении шаблона из файла {0} в датасет", UserID.Current.ReportDir.Trim('\\') + "\\" + shablFn),ex);
+                    Logger.Error(string.Format("Ошибка при чтении шаблона из файла {0} в датасет", UserID.Current.ReportDir.TrimEnd('\\') + "\\" + shablFn),ex);
                     throw ex;
                 }
 		    }
