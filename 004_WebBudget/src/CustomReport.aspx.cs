@@ -235,15 +235,15 @@ public partial class pda_CustomReport : System.Web.UI.Page
         {
             try
             {
-                Logger.Debug("Получение шаблона из файла " + WebBudget.UserID.Current.ReportDir.Trim('\\') + "\\" + templName);
+                Logger.Debug("Получение шаблона из файла " + WebBudget.UserID.Current.ReportDir.TrimEnd('\\') + "\\" + templName);
                 Allabex.CellConvert.CellConvert cc = new Allabex.CellConvert.CellConvert();
-                templ = cc.ConvertToDataSet(WebBudget.UserID.Current.ReportDir.Trim('\\') + "\\" + templName);
+                templ = cc.ConvertToDataSet(WebBudget.UserID.Current.ReportDir.TrimEnd('\\') + "\\" + templName);
                 if (templ == null)
                     Logger.Error(String.Format("Не удалось конвертировать шаблон. Число ошибок: {0}. Ошибки: {1}", cc.ErrorsCount, cc.Errors));
             }
             catch (Exception exp)
             {
-                Logger.Error(String.Format("Ошибка при чтении шаблона из файла {0} в датасет", WebBudget.UserID.Current.ReportDir.Trim('\\') + "\\" + templName), exp);
+                Logger.Error(String.Format("Ошибка при чтении шаблона из файла {0} в датасет", WebBudget.UserID.Current.ReportDir.TrimEnd('\\') + "\\" + templName), exp);
                 throw exp;
             }
         }
