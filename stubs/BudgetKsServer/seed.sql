@@ -1477,6 +1477,15 @@ INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 502, 'Администра�
 INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 5021, 'Финансовое управление');
 GO
 
+-- A_FormAjaxes.TestDictionaryInput over a dictionary whose OPEN_CODE is text (DICT_AJAX_NAMES,
+-- OPEN_CODE name): the one record whose name is the whole value typed, though the other name holds it.
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_NAMES', 'TITLE', 'Учреждения');
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_NAMES', 'OPEN_CODE', 'name');
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_NAMES', 'CLOSE_CODE', 'link');
+INSERT INTO list_documents VALUES ('DICT_AJAX_NAMES', 29201, 'Лицей');
+INSERT INTO list_documents VALUES ('DICT_AJAX_NAMES', 29202, 'Лицей-интернат');
+GO
+
 -- A_FormDictionary (j2, issue 8): the dictionary's columns (titles of DICT_AJAX_CORR), the budget
 -- classification lines that EDIT answers for the links chosen in an MBT dictionary
 -- (DICTIONARY_DOC_BK_LIST, links in SYS_LINK under the call's RID) and the values of a document's

@@ -11,9 +11,9 @@ namespace WebBudget.Tests
 
         public DictionaryAjaxTests(SiteFixture site) { this.site = site; }
 
-        private string Test(string documentCode, string controlID, string controlValue, string fields = "link") =>
+        private string Test(string documentCode, string controlID, string controlValue, string fields = "link", string dictionaryCode = "DICT_AJAX_CORR") =>
             site.Ajax("WebBudget.A_FormAjaxes", "TestDictionaryInput", "{\"documentCode\":\"" + documentCode
-                + "\",\"dictionaryCode\":\"DICT_AJAX_CORR\",\"controlID\":\"" + controlID + "\",\"controlValue\":\"" + controlValue
+                + "\",\"dictionaryCode\":\"" + dictionaryCode + "\",\"controlID\":\"" + controlID + "\",\"controlValue\":\"" + controlValue
                 + "\",\"dictFieldList\":\"" + fields + "\",\"ParamNames\":\"\",\"ParamValues\":\"\",\"ParamRelations\":\"\",\"ParamKey\":\"\",\"callerRN\":\"\",\"bUseRefNastr\":\"0\"}");
 
         [Fact]
@@ -31,6 +31,14 @@ namespace WebBudget.Tests
             Assert.Equal("{\"value\":\"EMPTY\"}", Test("DOC_AJAX_TEST", "CORR", "999"));
             Assert.Equal("{\"value\":\"WRONG\"}", Test("DOC_AJAX_TEST", "CORR", "УФК"));
             Assert.Equal("{\"value\":\"NO_CHECK\"}", Test("DOC_AJAX_TEST", "NOTE", "1"));
+        }
+
+        [Fact]
+        public void TestDictionaryInputTakesTheRecordWhoseTextCodeIsTheWholeValue()
+        {
+            site.SignIn();
+            Assert.Equal("{\"value\":\"29201^\"}", Test("DOC_AJAX_TEST", "CORR", "Лицей", "link", "DICT_AJAX_NAMES"));
+            Assert.Equal("{\"value\":\"29202^\"}", Test("DOC_AJAX_TEST", "CORR", "Лицей-интернат", "link", "DICT_AJAX_NAMES"));
         }
 
         [Fact]
