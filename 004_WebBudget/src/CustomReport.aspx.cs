@@ -33,14 +33,14 @@ public partial class pda_CustomReport : System.Web.UI.Page
         int link = 0;
         try
         {
-            // Without a "Browser" cookie this line throws. The empty catch then skips the rest of
-            // the block, so link stays 0 and the default 240x260 size is kept.
-            browser = Request.Cookies["Browser"].Value;
+            // Without a "Browser" cookie the browser name stays empty and the default 240x260 size is kept.
+            browser = Request.Cookies["Browser"] != null ? Request.Cookies["Browser"].Value : "";
 
             try
             {
                 // An unparsable date is logged and the current time is used instead.
-                date = Convert.ToDateTime(Request.QueryString["date"]);
+                if (Request.QueryString["date"] != null)
+                    date = Convert.ToDateTime(Request.QueryString["date"]);
             }
             catch (Exception exp)
             {
@@ -51,7 +51,7 @@ public partial class pda_CustomReport : System.Web.UI.Page
             link = Convert.ToInt32(Request.QueryString["link"]);
             if (Request.Browser.Cookies)
             {
-                Logger.Info("Браузер:" + Request.Cookies["Browser"].Value);
+                Logger.Info("Браузер:" + browser);
                 if (Request.Cookies["ScrWidth"] != null)
                 {
                     Logger.Info("Ширина экрана:" + Request.Cookies["ScrWidth"].Value);
@@ -77,6 +77,7 @@ public partial class pda_CustomReport : System.Web.UI.Page
         }
         catch (Exception exp)
         {
+            Logger.Error("Ошибка при чтении параметров запроса", exp);
         }
 
 
@@ -234,15 +235,15 @@ public partial class pda_CustomReport : System.Web.UI.Page
         {
             try
             {
-                Logger.Debug("Получение шаблона из файла " + WebBudget.UserID.Current.ReportDir.Trim('\\') + "\\" + templName);
+                Logger.Debug("Получение шаблона из файла " + WebBudget.UserID.Current.ReportDir.TrimEnd('\\') + "\\" + templName);
                 Allabex.CellConvert.CellConvert cc = new Allabex.CellConvert.CellConvert();
-                templ = cc.ConvertToDataSet(WebBudget.UserID.Current.ReportDir.Trim('\\') + "\\" + templName);
+                templ = cc.ConvertToDataSet(WebBudget.UserID.Current.ReportDir.TrimEnd('\\') + "\\" + templName);
                 if (templ == null)
                     Logger.Error(String.Format("Не удалось конвертировать шаблон. Число ошибок: {0}. Ошибки: {1}", cc.ErrorsCount, cc.Errors));
             }
             catch (Exception exp)
             {
-                Logger.Error(String.Format("Ошибка при чтении шаблона из файла {0} в датасет", WebBudget.UserID.Current.ReportDir.Trim('\\') + "\\" + templName), exp);
+                Logger.Error(String.Format("Ошибка при чтении шаблона из файла {0} в датасет", WebBudget.UserID.Current.ReportDir.TrimEnd('\\') + "\\" + templName), exp);
                 throw exp;
             }
         }

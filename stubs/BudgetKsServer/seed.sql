@@ -653,6 +653,7 @@ GO
 
 CREATE TABLE rem1 (link int PRIMARY KEY, corr int);
 INSERT INTO rem1 VALUES (901, NULL);
+INSERT INTO rem1 VALUES (29101, NULL);
 GO
 
 CREATE TABLE rem2 (link int PRIMARY KEY, link_up int NOT NULL, summa money);
@@ -664,6 +665,7 @@ GO
 CREATE TABLE print_pr14 (link int PRIMARY KEY, number varchar(20), date datetime, summa money, inn varchar(12), cppu varchar(9),
   caccount2 varchar(20), caccount2l varchar(20), bank2_n nvarchar(200), bank2_city nvarchar(100), bank2_bic varchar(9), bank2_ks varchar(20));
 INSERT INTO print_pr14 VALUES (901, '14', '2026-05-20 00:00:00', 2750.25, '7701234567', '770101001', NULL, '', 'ОАО Банк', 'Москва', '044525225', '30101810400000000225');
+INSERT INTO print_pr14 VALUES (29101, '15', NULL, 2750.25, '7701234567', '770101001', NULL, '', 'ОАО Банк', 'Москва', '044525225', '30101810400000000225');
 GO
 
 CREATE PROCEDURE print_pr14 @cTable varchar(100) AS
@@ -1473,6 +1475,15 @@ INSERT INTO web_doc_settings VALUES ('DICT_AJAX_CORR', 'CLOSE_CODE', 'name');
 INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 501, 'УФК по Томской области');
 INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 502, 'Администрация района');
 INSERT INTO list_documents VALUES ('DICT_AJAX_CORR', 5021, 'Финансовое управление');
+GO
+
+-- A_FormAjaxes.TestDictionaryInput over a dictionary whose OPEN_CODE is text (DICT_AJAX_NAMES,
+-- OPEN_CODE name): the one record whose name is the whole value typed, though the other name holds it.
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_NAMES', 'TITLE', 'Учреждения');
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_NAMES', 'OPEN_CODE', 'name');
+INSERT INTO web_doc_settings VALUES ('DICT_AJAX_NAMES', 'CLOSE_CODE', 'link');
+INSERT INTO list_documents VALUES ('DICT_AJAX_NAMES', 29201, 'Лицей');
+INSERT INTO list_documents VALUES ('DICT_AJAX_NAMES', 29202, 'Лицей-интернат');
 GO
 
 -- A_FormDictionary (j2, issue 8): the dictionary's columns (titles of DICT_AJAX_CORR), the budget
@@ -2506,6 +2517,10 @@ INSERT INTO object_var_records (link_up, record, link) VALUES (18021, 2, 18002);
 INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'CLOSE_CODE', -1, 'LINK_DOC');
 INSERT OR IGNORE INTO obj_prop_values VALUES ('DICTIONARY_RAION', 'OPEN_CODE', -1, 'NAME_ORG');
 INSERT INTO web_doc_fields VALUES ('DICTIONARY_RAION', 'COLUMN', 'RAION_NAME_ORG', '1', NULL, 'NAME_ORG', 'Район', 'textbox', '4');
+-- A second filter (29501) of that report with both districts chosen, the later one saved first.
+INSERT INTO object_var (link, object, name, orders, users, link_self, link_state) VALUES (29501, 18010, 'Районы (2)', 2, 0, 18020, NULL);
+INSERT INTO object_var_records (link_up, record, link) VALUES (29501, 2, 29502);
+INSERT INTO object_var_records (link_up, record, link) VALUES (29501, 1, 29503);
 GO
 
 CREATE PROCEDURE CONTROL_DOC @cObjCode varchar(100) AS

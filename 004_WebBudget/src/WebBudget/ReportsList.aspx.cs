@@ -35,7 +35,8 @@ namespace WebBudget
             DateTime curr = DateTime.Now ;
             try
             {
-                curr = Convert.ToDateTime(Request.QueryString["date"]);
+                if (Request.QueryString["date"] != null)
+                    curr = Convert.ToDateTime(Request.QueryString["date"]);
             }
             catch (Exception){}
            
@@ -57,7 +58,7 @@ namespace WebBudget
             {
                 HyperLink hl = new HyperLink();
                 hl.NavigateUrl = string.Format("pda.CustomReport.aspx?date={0}&link={1}", curr.ToShortDateString(), dr["link"].ToString());
-                hl.Text = (string)dr["name"];
+                hl.Text = HttpUtility.HtmlEncode((string)dr["name"]);
                 
                 DOC.Controls.Add(new LiteralControl("<li>"));
                 DOC.Controls.Add(hl);
@@ -88,7 +89,7 @@ namespace WebBudget
 
                         hl.NavigateUrl = strPath;
                         hl.Target = "blank";
-                        hl.Text = (string)drMapNode["note"];
+                        hl.Text = HttpUtility.HtmlEncode((string)drMapNode["note"]);
                         
                         DOC.Controls.Add(new LiteralControl("<li>"));
                         DOC.Controls.Add(hl);
@@ -171,7 +172,7 @@ namespace WebBudget
 
             Logger.Debug("Получение пути.Путь полный=" + retVal);
 
-            string strFileName = SqlCommon.GetScalar(string.Format("select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'",(reportCode ?? "").Replace("'", "''"))).Trim();
+            string strFileName = (SqlCommon.GetScalar(string.Format("select path from mapmenu where JSFunc='OpenReportFromOtherServer(''{0}'',[corr])'",(reportCode ?? "").Replace("'", "''"))) ?? "").Trim();
             path = retVal + strFileName;
             Logger.Debug("Получение пути.Путь к файлу=" + path);
 

@@ -393,7 +393,10 @@ namespace WebBudget
         throw ex;
       }
 
-      return ExecuteDataSetByDataReader(sqlDataReader, false);
+      using (sqlDataReader)
+      {
+        return ExecuteDataSetByDataReader(sqlDataReader, false);
+      }
     }
 
     public static DataSetInfo ExecuteDataSetByDataReader(SqlConnection sqlConnection, string queryString, bool useTableIdx)
@@ -415,7 +418,10 @@ namespace WebBudget
         throw ex;
       }
 
-      return ExecuteDataSetByDataReader(sqlDataReader, useTableIdx);
+      using (sqlDataReader)
+      {
+        return ExecuteDataSetByDataReader(sqlDataReader, useTableIdx);
+      }
     }
 
     public static DataSetInfo ExecuteDataSetByDataReader(SqlDataReader sqlDataReader, bool useIdxTable)
@@ -436,7 +442,7 @@ namespace WebBudget
             Type providerValueType = (Type)sqlSchemaTable.Rows[i]["DataType"];
             int columnSize = (int)sqlSchemaTable.Rows[i]["ColumnSize"];
 
-            dataTable.Columns.Add(fieldName, providerValueType);
+            dataTable.Columns.Add(dataTable.Columns.Contains(fieldName) ? string.Empty : fieldName, providerValueType);
 
             fieldName = useIdxTable ? fieldName + tableIdx : fieldName + (tableIdx + 1);
             if (!dataSetInfo.FieldsSQLInfo.Contains(fieldName))
