@@ -26,7 +26,7 @@ INSERT INTO stub_logins VALUES ('budget', 'budget');
 INSERT INTO stub_logins VALUES ('admin', 'admin');
 GO
 
--- Sign-in (issue 6): the users of the database, their settings and the database version that
+-- Sign-in: the users of the database, their settings and the database version that
 -- WebBudget.UserID reads after signing in with the user's own login (web_get_user_info), and the
 -- password/client-info check that LoginManager calls through RegistrationAdapter.AdminCheckPwl
 -- (admin_check_pwl). The logins themselves are stub_logins (budget/budget, admin/admin).
@@ -61,7 +61,7 @@ GO
 -- Password and client-info check: @nMode 1 client info on sign-in (@cParam1 = login),
 -- 2 change password (@cParam1 old, @cParam2 new), 3 password expiry, 6 days until expiry; modes
 -- 2, 3 and 6 are of the signed-in login. Answers result (negative = refused, message shown; mode 6
--- the days) and message, from the state of the login's password (pwl_state, sign-in issue 17: a
+-- the days) and message, from the state of the login's password (pwl_state: a
 -- locked login, the day its password expires; a login without a row is neither).
 CREATE PROCEDURE admin_check_pwl @nMode int, @cParam1 varchar(128) = NULL, @cParam2 varchar(128) = NULL AS
 DECLARE @cLogin varchar(128) = CASE WHEN @nMode = 1 THEN @cParam1 ELSE @__login END
@@ -77,7 +77,7 @@ SELECT CASE WHEN @nMode = 6 THEN ifnull(@nDays, 0) WHEN @nMode = 2 AND @nOldOk =
     ELSE '' END AS message
 GO
 
--- Procurement registration and guest sign-in (issue 10): FormLoginAdd.aspx, UserRegister.aspx,
+-- Procurement registration and guest sign-in: FormLoginAdd.aspx, UserRegister.aspx,
 -- UserLoginRegInfo.aspx and LanvoNo.Administration.UserAdministration.
 -- The guest login that the public pages sign in with (FormLoginAdd.aspx.cs: web_gz_guest and the
 -- password placeholder as the code writes it), and its database user.
@@ -165,9 +165,9 @@ DELETE FROM gzw_users WHERE link = @cUserLink AND @nMode = 2;
 SET @cRes = (SELECT CASE WHEN @cUserLogin IS NOT NULL THEN (SELECT CAST(max(link) AS varchar(20)) FROM gzw_logins) ELSE 'ok' END)
 GO
 
--- Sign-in rules (issue 6): a SQL Server login that is not a user of the Budget-KS database.
+-- Sign-in rules: a SQL Server login that is not a user of the Budget-KS database.
 INSERT INTO stub_logins VALUES ('nouser', 'nouser');
--- FormChoiceDocCode (issue 7): the documents that a service mode applies to, of which the user
+-- FormChoiceDocCode: the documents that a service mode applies to, of which the user
 -- chooses one (EXECUTE_SERVICE_MODES called with the mode code alone answers obj_name, obj_code).
 CREATE TABLE service_mode_objects (mode_code varchar(100) NOT NULL, obj_code varchar(100) NOT NULL, obj_name nvarchar(255) NOT NULL, sort int NOT NULL);
 INSERT INTO service_mode_objects VALUES ('PAY_ORDER_CREATE', 'DOC_PAY_ORDER', 'Платежное поручение', 1);
@@ -176,7 +176,7 @@ GO
 
 -- (EXECUTE_SERVICE_MODES answers these with the signing modes, further on.)
 
--- FormExLimitRospis (issue 7): the budget list (роспись) by quarters, and the limit calculation
+-- FormExLimitRospis: the budget list (роспись) by quarters, and the limit calculation
 -- BR_GEN_LBO that answers its protocol: the quarter's sum at the given percent, over the accounts
 -- the page put into #temptable1 (all when it put none). The empty table of that name stands for the
 -- #table the page did not make (a #table of the connection hides it).
@@ -193,7 +193,7 @@ FROM br_rospis WHERE quarter = @DocPeriod + 1 AND (NOT EXISTS (SELECT 1 FROM #te
 GO
 
 
--- pda.AccStateList (issue 9): documents of a class listed by LIST (link, name).
+-- pda.AccStateList: documents of a class listed by LIST (link, name).
 CREATE TABLE list_documents (obj_code varchar(64) NOT NULL, link int NOT NULL, name nvarchar(255) NOT NULL);
 INSERT INTO list_documents VALUES ('DOCUMENTS_ACCSTATE', 101, 'Состояние лицевых счетов');
 INSERT INTO list_documents VALUES ('DOCUMENTS_ACCSTATE', 102, 'Остатки на счетах');
@@ -201,7 +201,7 @@ GO
 
 -- (LIST answers these; its body serves the other lists too, further on.)
 
--- Dictionary (type=acc) and pda.AccState (issue 9): accounts with their correspondents
+-- Dictionary (type=acc) and pda.AccState: accounts with their correspondents
 -- (Select_Dict_Account: @nLink 0 = all, else the account; @cSearch = start of the account number).
 CREATE TABLE dict_account (account int NOT NULL, baccount int, corr int NOT NULL, caccount varchar(30) NOT NULL, corr_sname nvarchar(255) NOT NULL, ccorr varchar(12), state int NOT NULL);
 INSERT INTO dict_account VALUES (11, 21, 31, '40204810000000000001', 'Управление образования', '7701000001', 1);
@@ -215,7 +215,7 @@ FROM dict_account WHERE state = 1 AND (@nLink = 0 OR account = @nLink) AND cacco
 ORDER BY caccount
 GO
 
--- pda.AccState (issue 9): the state of the accounts put into Sys_Control_Corr_Acc under a RID
+-- pda.AccState: the state of the accounts put into Sys_Control_Corr_Acc under a RID
 -- (AccStateShow with @RID: rows up to @cEndDate), and the fields of the table (without @RID).
 CREATE TABLE Sys_Control_Corr_Acc (rid uniqueidentifier NOT NULL, account int, baccount int, corr int);
 CREATE TABLE acc_state (account int NOT NULL, ddate varchar(8) NOT NULL, doc nvarchar(255) NOT NULL, sum_in money NOT NULL, sum_out money NOT NULL);
@@ -237,7 +237,7 @@ SELECT title, field_data, input_mask, doc, sum_in, sum_out FROM (
   WHERE x.rid = @RID AND s.ddate <= @cEndDate) ORDER BY k, orders
 GO
 
--- pda.SumItemization (issue 9): the documents behind a sum of the control panel
+-- pda.SumItemization: the documents behind a sum of the control panel
 -- (D0512884_SELECT_DOCS for panel type 0; exec 0 = not executed, not shown).
 CREATE TABLE d0512884_docs (ddate varchar(8) NOT NULL, baccount int NOT NULL, bcorr int NOT NULL, part int NOT NULL, row int NOT NULL, NUMBER varchar(20), DATE datetime, SUM_CALC money NOT NULL, CORR_SNAME nvarchar(255), CACCOUNT varchar(30), CORR3_SNAME nvarchar(255), CACCOUNT3 varchar(30), "exec" int NOT NULL);
 INSERT INTO d0512884_docs VALUES ('20261201', 0, 0, 1, 1, '15', '2026-12-01 00:00:00', 1200.5, 'Министерство финансов', '40201810000000000001', 'Управление образования', '40204810000000000001', 1);
@@ -250,7 +250,7 @@ SELECT NUMBER, DATE, SUM_CALC, CORR_SNAME, CACCOUNT, CORR3_SNAME, CACCOUNT3, "ex
 WHERE ddate = @dDate AND baccount = @nBaccount AND bcorr = @nBCorr AND part = @nPart AND row = @nRow ORDER BY NUMBER
 GO
 
--- report.aspx (issue 9): objects of the system (s_objects, read also by dbo.obj_id, which the
+-- report.aspx: objects of the system (s_objects, read also by dbo.obj_id, which the
 -- stand-in rewrites to a lookup here), the report objects and user filters (object_var), their
 -- property values (object_var_values) and records (object_var_records); report 1001 is a
 -- query report (SQUERY_) without settings or filters.
@@ -284,7 +284,7 @@ SELECT v.link_up, v.property, v.value, s.code AS prop_code, v.users
 FROM object_var_values v JOIN s_objects s ON s.link = v.property JOIN object_var ov ON ov.link = v.link_up
 WHERE ov.link = @nLink OR ov.link_self = @nLink OR ov.link_self IN (SELECT link FROM object_var WHERE link_self = @nLink AND users = @nUser)
 GO
--- FormOperationTree (issue 7): the operations tree; a row's children are the rows whose LINK_SELF
+-- FormOperationTree: the operations tree; a row's children are the rows whose LINK_SELF
 -- is its SORT. web_operation_tree answers the operation found by code first, then the others.
 CREATE TABLE IF NOT EXISTS s_operations (SORT int PRIMARY KEY, LINK_SELF int, NAME nvarchar(254), CODE varchar(254), IMAGE_ID varchar(50));
 INSERT INTO s_operations VALUES (1, NULL, 'Платёжные поручения', 'OPER_PP', 'folder');
@@ -299,7 +299,7 @@ WHERE EXISTS (SELECT 1 FROM s_operations r WHERE r.CODE = @cOper)
 ORDER BY CODE = @cOper DESC, SORT
 GO
 
--- FormUserInfo (issue 7): the accounts of the signed-in user's correspondent (corr_user_data())
+-- FormUserInfo: the accounts of the signed-in user's correspondent (corr_user_data())
 -- and the counts of documents by status (DOCS_INFO; with @cModeCode the status text of that mode).
 CREATE TABLE IF NOT EXISTS corr_user_accounts (login nvarchar(128), caccount varchar(20), corr_n nvarchar(254), ccorr varchar(12));
 INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000001', 'Управление образования', '7701000001');
@@ -318,12 +318,12 @@ CREATE PROCEDURE DOCS_INFO @cModeCode varchar(50) = '', @cParam1 varchar(254) = 
 SELECT msg, count, mode_code FROM docs_info_rows WHERE @cModeCode = '' OR mode_code = @cModeCode
 GO
 
--- FormInfoPortalDetailNew (issue 7): the full text of a news item (EDIT of object BLOCK_NEWS).
+-- FormInfoPortalDetailNew: the full text of a news item (EDIT of object BLOCK_NEWS).
 CREATE TABLE IF NOT EXISTS block_news (LINK int PRIMARY KEY, MSG nvarchar(254), FULLMSG ntext);
 INSERT INTO block_news VALUES (1, 'Обновление', 'Сервер обновлён до версии 13.1.');
 GO
 
--- eod_fin_src_stateGrid (FormStateAnaliticHistory, issue 7): the history of a document's states
+-- eod_fin_src_stateGrid (FormStateAnaliticHistory): the history of a document's states
 -- (GZW_CHANGE_DOC_MODE @cMode='get'): the document's head, then its changes, LINK first.
 CREATE TABLE IF NOT EXISTS gzw_doc_mode_history (LINK int PRIMARY KEY, DOC_LINK int, DATE_CHANGE datetime, STATE_OLD nvarchar(100), STATE_NEW nvarchar(100), USER_NAME nvarchar(128), NOTE nvarchar(254));
 INSERT INTO gzw_doc_mode_history VALUES (701, 70, '2026-03-02 10:15:00', 'Черновик', 'На согласовании', 'budget', '');
@@ -334,10 +334,10 @@ CREATE PROCEDURE GZW_CHANGE_DOC_MODE @nLink int, @cMode varchar(20) = 'get', @cC
 SELECT DOC_LINK AS LINK, count(*) AS CHANGES FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' GROUP BY DOC_LINK
 SELECT LINK, DATE_CHANGE, STATE_OLD, STATE_NEW, USER_NAME, NOTE FROM gzw_doc_mode_history WHERE DOC_LINK = @nLink AND @cMode = 'get' ORDER BY LINK
 GO
--- Go.aspx, ChoiceComplexes.aspx (issue 8): settings of objects, the value of a property of an
+-- Go.aspx, ChoiceComplexes.aspx: settings of objects, the value of a property of an
 -- object for a user (user_id 0 = the signed-in user's own, -1 = the common value), read by
 -- get_val_1 and the scalar dbo.get_val, written by set_val. (The same table as the
--- pda.ControlPanel block of issue 8's other half: keep one CREATE TABLE when both are merged.)
+-- pda.ControlPanel block.)
 CREATE TABLE obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
   value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
 GO
@@ -353,7 +353,7 @@ GO
 
 -- (get_val_1, dbo.get_val and set_val over this table are further on.)
 
--- ControlSVLBO.aspx, A_FormECPinfo.aspx (issue 8): web_temp_collection over the links that the page
+-- ControlSVLBO.aspx, A_FormECPinfo.aspx: web_temp_collection over the links that the page
 -- puts into its #table: @nMode 7 the control of budget obligations (#iia_temp_link_table), @nMode 4
 -- the signatures of the records of @cObjCode (#temp_link_table), @cTextOut their headers after '&'.
 -- The empty tables of the same names stand for the #table the caller did not make (a #table of the
@@ -367,7 +367,7 @@ INSERT INTO ecp_signatures VALUES ('DOC_ECP', 1, 'Иванов И.И.', '12.01.2
 INSERT INTO ecp_signatures VALUES ('DOC_ECP', 2, 'Петров П.П.', '13.01.2026');
 GO
 
--- FormFailDocument (issue 7): @nMode=2 rejects the documents whose links the page put into its
+-- FormFailDocument: @nMode=2 rejects the documents whose links the page put into its
 -- #temptable, with the reason @cText, and answers the protocol. The empty table of that name stands
 -- for the #table the caller did not make.
 CREATE TABLE IF NOT EXISTS "#temptable" (link int);
@@ -391,7 +391,7 @@ IF @nMode = 3
 SELECT t.link AS link, CAST(t.link AS varchar(20)) AS number, r.reason AS text FROM doc_fail_reasons r JOIN #iia_temp_link_table t ON t.link = r.link ORDER BY 1
 GO
 
--- A_FormECPinfo.aspx (issue 8): schemas of objects: the fields (WEB_GET_DOC_FIELD_COLUMNS, columns
+-- A_FormECPinfo.aspx: schemas of objects: the fields (WEB_GET_DOC_FIELD_COLUMNS, columns
 -- as DocumentEditSchemaAdapter reads them) and the settings (WEB_GET_DOC_SETTINGS: prop_code, value).
 CREATE TABLE web_doc_fields (doc_code varchar(100) NOT NULL, CLASS_NAME varchar(50), OBJ_CODE varchar(100), FIELD_ALIAS varchar(100),
   FIELD_KEY varchar(100), FIELD_DATA varchar(100), TITLE nvarchar(200), ASPTYPE varchar(50), VISIBLE varchar(1));
@@ -406,7 +406,7 @@ SELECT CLASS_NAME, OBJ_CODE, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE,
 FROM web_doc_fields f WHERE doc_code = @obj_code
 GO
 
--- GetListPages.aspx (issue 8): the movement on the accounts picked in the account state form
+-- GetListPages.aspx: the movement on the accounts picked in the account state form
 -- (ACC_STATE_MOVE: @LinkVar the account), one row a document.
 CREATE TABLE acc_state_move (link int PRIMARY KEY, account int NOT NULL, date datetime NOT NULL, note nvarchar(200), summa money);
 INSERT INTO acc_state_move VALUES (1, 7, '2026-01-12 00:00:00', 'Поступление', 1500.00);
@@ -418,7 +418,7 @@ CREATE PROCEDURE ACC_STATE_MOVE @ObjCode varchar(100), @LinkVar varchar(20) = NU
 SELECT link, date, note, summa FROM acc_state_move WHERE account = @LinkVar ORDER BY link
 GO
 
--- GetListPages.aspx (issue 8): the toolbar of the account movement list (WEB_GET_TOOLBAR: the
+-- GetListPages.aspx: the toolbar of the account movement list (WEB_GET_TOOLBAR: the
 -- buttons in order, then the user's access mask on the object).
 CREATE TABLE web_toolbar_buttons (obj_code varchar(100) NOT NULL, ord int NOT NULL, code varchar(100) NOT NULL, parent_code varchar(100),
   name nvarchar(200) NOT NULL, image varchar(100), plugin varchar(200), style varchar(50), access int, gate_code varchar(100));
@@ -426,14 +426,14 @@ INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 1, 'TB_REFRESH', '', '
 INSERT INTO web_toolbar_buttons VALUES ('ACC_STATE_MOVE', 2, 'TB_EXCEL', '', 'Выгрузить в Excel', 'excel', 'ExportExcel()', 'Button', 1, '');
 GO
 
--- The mask is the signed-in login's on the object (web_toolbar_access, sign-in issue 17), else
+-- The mask is the signed-in login's on the object (web_toolbar_access), else
 -- that of every login (user_name ''), else every right (no rights set on the object).
 CREATE PROCEDURE WEB_GET_TOOLBAR @cObjCode varchar(100), @nVisible int = NULL, @nVarLink int = NULL AS
 SELECT code, parent_code, name, image, plugin, style, access, gate_code FROM web_toolbar_buttons WHERE obj_code = @cObjCode ORDER BY ord;
 SELECT ifnull((SELECT access_mask FROM web_toolbar_access WHERE obj_code = @cObjCode AND user_name = @__login),
   ifnull((SELECT access_mask FROM web_toolbar_access WHERE obj_code = @cObjCode AND user_name = ''), 65535)) AS access_mask
 GO
--- Printing pages of DocumentPrinting (issue 11): izm_dog, rasshifr_dog, lim_bo, izm_lim_bo.
+-- Printing pages of DocumentPrinting: izm_dog, rasshifr_dog, lim_bo, izm_lim_bo.
 -- Object properties read by dbo.get_val(object, property, user): the print procedure of a
 -- document class (PRINT_SELECT_RECORDS_SQL, "[m.TempTable]" stands for the #table of the selected
 -- links), the footer template (NASTR_XL_FOOTER) and the signers' settings.
@@ -510,7 +510,7 @@ CREATE FUNCTION convert @type varchar(30), @value nvarchar(4000), @style int = N
 SELECT @value
 GO
 
--- SETTINGSWORKPERIOD.aspx (issue 11): the year and period the user works in, all periods or one.
+-- SETTINGSWORKPERIOD.aspx: the year and period the user works in, all periods or one.
 CREATE TABLE rn_view_period (year int NOT NULL, period int NOT NULL, all_periods bit NOT NULL);
 INSERT INTO rn_view_period VALUES (2026, 3, 0);
 GO
@@ -523,7 +523,7 @@ CREATE PROCEDURE RN_SET_VIEW_PERIOD @iYear int, @iPeriod int, @bAllPeriod bit AS
 UPDATE rn_view_period SET year = @iYear, period = @iPeriod, all_periods = @bAllPeriod
 GO
 
--- doc_eod_save.aspx (issue 11): the text of the documents to send (web_eod_form_text over the
+-- doc_eod_save.aspx: the text of the documents to send (web_eod_form_text over the
 -- #table of the selected links); the page writes it to TEMP/<database>/UNLOADS/<@filename>.
 CREATE TABLE eod_form_text (link int PRIMARY KEY, doc_code varchar(30) NOT NULL, text nvarchar(4000) NOT NULL);
 INSERT INTO eod_form_text VALUES (701, 'DOCUMENTS_BO', 'BO|17|10.03.2026|Школа № 5|90000.00|');
@@ -536,13 +536,13 @@ SELECT group_concat(d.text, char(13) || char(10)) AS text FROM eod_form_text d J
 RETURN 0
 GO
 
--- The signing key id of the signed-in login (user_keys, sign-in issue 17; none: the page asks for
+-- The signing key id of the signed-in login (user_keys; none: the page asks for
 -- the password); @nMode 0 the current key.
 CREATE FUNCTION getUserKeyId @nMode int AS
 SELECT key_id FROM user_keys WHERE user_name = @__login AND @nMode = 0
 GO
 
--- App_Code/WebSigner (issue 12): the links of a service mode and its parameters (dbo.SYS_LINK and
+-- App_Code/WebSigner: the links of a service mode and its parameters (dbo.SYS_LINK and
 -- dbo.sys_values by request id, cleared by SYS_LINK_DELETE and SYS_VALUES_DELETE), the texts that
 -- EXECUTE_SERVICE_MODES answers in mode EDS_GETTEXT (link, text, template, level; then the extra
 -- values link, orders, code, value), the signatures that DocumentAdapter.Sign hands to EDS_SAVE
@@ -614,12 +614,12 @@ INSERT INTO eds_signature_values (doc_code, link, orders, code, value)
 SELECT @cDocCode, link, orders, code, value FROM SYS_EDS_VALUES WHERE rid = @RID
 GO
 
--- App_Code/WebSigner (issue 12): a document of the images table (SqlTable IMAGES), whose text in
+-- App_Code/WebSigner: a document of the images table (SqlTable IMAGES), whose text in
 -- EDS_GETTEXT is the path of its file on the file transfer service (stubs/UploadService).
 INSERT INTO eds_text VALUES ('DOCUMENTS_IMG', 3, 'budget/scan.txt', 1, 2);
 GO
 
--- Platezhka.aspx (issue 11): payment orders (DOCUMENTS_0401002) printed from their print
+-- Platezhka.aspx: payment orders (DOCUMENTS_0401002) printed from their print
 -- procedure and the print settings of the document class.
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_payment_orders ''[m.TempTable]''');
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_0401002', 'NASTR_CODE_PL', -1, '0');
@@ -643,7 +643,7 @@ CREATE PROCEDURE print_payment_orders @cTable varchar(100) AS
 SELECT d.* FROM print_payment_orders d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
 GO
 
--- documentpr14.aspx (issue 11): a payment request printed on the page (DOCUMENTS_PR14); the
+-- documentpr14.aspx: a payment request printed on the page (DOCUMENTS_PR14); the
 -- documents (rem1), their lines with budget codes (rem2, rem3, S_KBK, rem2_app: none here, so
 -- the note of budget codes is empty).
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_PR14', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_pr14 ''[m.TempTable]''');
@@ -672,7 +672,7 @@ CREATE PROCEDURE print_pr14 @cTable varchar(100) AS
 SELECT d.* FROM print_pr14 d JOIN @cTable t ON t.link = d.link ORDER BY t.REC_ORDER
 GO
 
--- Maps.aspx (issue 11): the map of districts (REPORT_SVOD_MAP) and the dictionary of districts it
+-- Maps.aspx: the map of districts (REPORT_SVOD_MAP) and the dictionary of districts it
 -- colours; obj answers an object's link, code, name and class. The map's image is a file of the
 -- site named by MAP_SERVER; each district is painted in its COLOR (R*65536 + G*256 + B).
 CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
@@ -712,7 +712,7 @@ CREATE PROCEDURE map_raion_info @varKSiColor int AS
 SELECT INFO FROM map_raions WHERE COLOR = @varKSiColor
 GO
 
--- Functions (issue 6): a block "CREATE FUNCTION name (@a type, ...) AS SELECT ..." (no RETURNS, no
+-- Functions: a block "CREATE FUNCTION name (@a type, ...) AS SELECT ..." (no RETURNS, no
 -- BEGIN/END) is kept by the stand-in, which puts the SELECT in parentheses in place of each call
 -- name(args), each parameter replaced by its argument: a scalar function is a one-column SELECT,
 -- a table-valued one is read after FROM. Write bodies without the dbo. prefix.
@@ -733,7 +733,7 @@ CREATE FUNCTION obj_access (@nUser int) AS
 SELECT object, access FROM obj_access_rights
 GO
 
--- Procurement registration (issue 10): the supplier's login (s_corr_app, column
+-- Procurement registration: the supplier's login (s_corr_app, column
 -- COLUMN_DICT_POSTGZ_LOG), whether an INN is taken, and whether a supplier has an EDS key.
 CREATE TABLE s_corr_app (link_up int NOT NULL, object int NOT NULL, value nvarchar(255) NULL);
 INSERT INTO s_corr_app VALUES (301, 9001, 'postavshik');
@@ -758,7 +758,7 @@ CREATE PROCEDURE GZW_USER_DELETE @nLink int AS
 DELETE FROM gzw_users WHERE link = @nLink
 GO
 
--- Reference settings (issue 6, ObjSettingsAdapter.SaveRefer as UserSettingsRefLogic.SaveRefers):
+-- Reference settings (ObjSettingsAdapter.SaveRefer as UserSettingsRefLogic.SaveRefers):
 -- SET_TFD keeps the records chosen for a property of an object (per user; -1 - common) from the
 -- caller's #TMP_INS_LINKS and #TMP_DEL_LINKS.
 CREATE TABLE obj_prop_records (obj_code varchar(128) NOT NULL, prop_code varchar(128) NOT NULL,
@@ -772,7 +772,7 @@ INSERT INTO obj_prop_records (obj_code, prop_code, uid, record)
 SELECT @cObjCode, @cPropCode, ifnull(@nUser, -1), record FROM #TMP_INS_LINKS WHERE record IS NOT NULL
 GO
 
--- Contract passport (issue 10, Form_ContractPassport.aspx): GZW_CONTRACT_INFO_FULL answers one row
+-- Contract passport (Form_ContractPassport.aspx): GZW_CONTRACT_INFO_FULL answers one row
 -- of the contract @Link: its card, stage dates, budget-commitment data; KBK and product lists are
 -- lines separated by line feeds.
 CREATE TABLE gzw_contract_info (link int PRIMARY KEY, TODAY varchar(10) NULL, PREDMET nvarchar(255) NULL,
@@ -811,7 +811,7 @@ GO
 -- (NASTR_REG_IS_ECP '0', read by UserRegister.IsECP and FormLoginAdd.IsECP).
 GO
 
--- FormMapInpayments.2 (SelectOtrasl, issue 7): the branches of the economy that the inpayments
+-- FormMapInpayments.2 (SelectOtrasl): the branches of the economy that the inpayments
 -- chart of FormMapInpayments is drawn for (its "otrasl" parameter: ids joined by ';').
 CREATE TABLE IF NOT EXISTS otrasl (id int PRIMARY KEY, name nvarchar(254));
 INSERT INTO otrasl VALUES (1, 'Сельское хозяйство');
@@ -819,7 +819,7 @@ INSERT INTO otrasl VALUES (2, 'Обрабатывающие производст
 INSERT INTO otrasl VALUES (3, 'Строительство');
 GO
 
--- FormSmartExport (issue 7): export of documents by an exchange protocol (web_eod_export): the
+-- FormSmartExport: export of documents by an exchange protocol (web_eod_export): the
 -- files written (filename, text), then the protocol (xmlheader = its title) of the documents whose
 -- links were passed in @cLinks (comma separated).
 CREATE TABLE IF NOT EXISTS eod_export_docs (obj_code varchar(100), link int, number varchar(50), summa decimal(18,2));
@@ -835,7 +835,7 @@ SELECT 'Протокол выгрузки (' || @cComment || ')' AS xmlheader, n
 FROM eod_export_docs WHERE obj_code = @cObjCode AND instr(',' || @cLinks || ',', ',' || link || ',') > 0 ORDER BY link
 GO
 
--- FormReportGroup (issue 7): the grouping fields of a user's report (object_var_tree: link_up =
+-- FormReportGroup: the grouping fields of a user's report (object_var_tree: link_up =
 -- the grouping's link, record = the field's object_var, checked 1 = grouped by, orders = place).
 CREATE TABLE IF NOT EXISTS object_var_tree (link INTEGER PRIMARY KEY, link_up int, record int, name nvarchar(254), checked int, orders int);
 INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3001, 'Счёт', 1, 1);
@@ -843,7 +843,7 @@ INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (200
 INSERT INTO object_var_tree (link_up, record, name, checked, orders) VALUES (2001, 3003, 'Получатель', 1, 3);
 GO
 
--- FormAdditionRekv (issue 7): the extra attributes (дополнительные реквизиты) that documents may
+-- FormAdditionRekv: the extra attributes (дополнительные реквизиты) that documents may
 -- carry. web_get_extra_attr_schema answers the object's properties, its aliases and, third, the
 -- rows of its fields: FIELD_DATA (column of the document data), TITLE, ASPTYPE, CONTROL_DICT_METHOD.
 CREATE TABLE extra_attr_fields (obj_code varchar(100) NOT NULL, field_data varchar(100) NOT NULL, title nvarchar(255) NOT NULL, asptype varchar(50) NOT NULL, control_dict_method nvarchar(1000) NULL);
@@ -857,9 +857,9 @@ SELECT @cObjCode AS OBJ_CODE, 'EXTRA' AS ALIAS;
 SELECT field_data AS FIELD_DATA, title AS TITLE, asptype AS ASPTYPE, control_dict_method AS CONTROL_DICT_METHOD FROM extra_attr_fields WHERE obj_code = @cObjCode
 GO
 
--- FormDocRelation (issue 7): the document objects that dbo.obj_id looks up. obj_id reads s_objects
--- (issue 9's table) in this stand-in, and print_objects where the seed gives obj_id as a function
--- over it (issue 11): the rows go into both, each made here if no block before made it.
+-- FormDocRelation: the document objects that dbo.obj_id looks up. obj_id reads s_objects
+-- (the table of the report.aspx block) in this stand-in, and print_objects where the seed gives obj_id as a function
+-- over it: the rows go into both, each made here if no block before made it.
 CREATE TABLE IF NOT EXISTS s_objects (link int PRIMARY KEY, code varchar(64) NOT NULL);
 INSERT INTO s_objects VALUES (700101, 'DOC_PAY_ORDER');
 INSERT INTO s_objects VALUES (700102, 'DOC_CASH_ORDER');
@@ -906,9 +906,9 @@ CREATE PROCEDURE events_get_info_doc @nLinkDoc int, @nObj int AS
 SELECT event_date AS DATE_EVENT, user_name AS USER_NAME, event_name AS EVENT FROM doc_events WHERE link_doc = @nLinkDoc AND obj = @nObj ORDER BY event_date
 GO
 
--- FormEdit (issue 7): the edit form of a document, here the news item of BLOCK_NEWS (EDIT as in the
+-- FormEdit: the edit form of a document, here the news item of BLOCK_NEWS (EDIT as in the
 -- block of FormInfoPortalDetailNew, and taking the @cMode that DocumentAdapter sends), with the schema procedures as in the block of A_FormECPinfo
--- (issue 8): tables made only where no block before made them, the procedures the same text.
+-- (tables made only where no block before made them, the procedures the same text).
 CREATE TABLE IF NOT EXISTS block_news (LINK int PRIMARY KEY, MSG nvarchar(254), FULLMSG ntext);
 INSERT OR IGNORE INTO block_news VALUES (1, 'Обновление', 'Сервер обновлён до версии 13.1.');
 CREATE TABLE IF NOT EXISTS web_doc_fields (doc_code varchar(100) NOT NULL, CLASS_NAME varchar(50), OBJ_CODE varchar(100), FIELD_ALIAS varchar(100),
@@ -930,7 +930,7 @@ SELECT prop_code, value FROM web_doc_settings WHERE obj_code = @cObjCode;
 SELECT calias, orders, nosynk, key_field, tab_name, link_table FROM web_doc_aliases WHERE obj_code = @cObjCode ORDER BY orders
 GO
 
--- The toolbar of the form (as in the block of GetListPages, issue 8).
+-- The toolbar of the form (as in the block of GetListPages).
 CREATE TABLE IF NOT EXISTS web_toolbar_buttons (obj_code varchar(100) NOT NULL, ord int NOT NULL, code varchar(100) NOT NULL, parent_code varchar(100),
   name nvarchar(200) NOT NULL, image varchar(100), plugin varchar(200), style varchar(50), access int, gate_code varchar(100));
 INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 1, 'button_save', '', 'Сохранить', 'save', 'SaveDocument()', 'Button', 2, '');
@@ -938,13 +938,13 @@ INSERT INTO web_toolbar_buttons VALUES ('BLOCK_NEWS', 2, 'button_close', '', 'З
 GO
 
 
--- FormEdit (issue 7): the user's settings that the form's dates read (get_val_1 and its table as in
--- the block of Go.aspx, issue 8; the table made only where no block before made it).
+-- FormEdit: the user's settings that the form's dates read (get_val_1 and its table as in
+-- the block of Go.aspx; the table made only where no block before made it).
 CREATE TABLE IF NOT EXISTS obj_prop_values (obj varchar(100) NOT NULL, prop varchar(100) NOT NULL, user_id int NOT NULL,
   value nvarchar(4000) NULL, PRIMARY KEY (obj, prop, user_id));
 GO
 
--- FormEdit (issue 7), mode copytodraft: the draft object of a document's table (WEB_GET_DRAFT_CODE).
+-- FormEdit, mode copytodraft: the draft object of a document's table (WEB_GET_DRAFT_CODE).
 CREATE TABLE web_draft_codes (obj_code varchar(100) NOT NULL, draft_code varchar(100) NOT NULL);
 INSERT INTO web_draft_codes VALUES ('BLOCK_NEWS', 'BLOCK_NEWS_DRAFT');
 GO
@@ -953,7 +953,7 @@ CREATE PROCEDURE WEB_GET_DRAFT_CODE @cObjCode varchar(100) AS
 SELECT draft_code FROM web_draft_codes WHERE obj_code = @cObjCode
 GO
 
--- FormDocRelationSysJournal (issue 7): the system journal of a document. Its records come from the
+-- FormDocRelationSysJournal: the system journal of a document. Its records come from the
 -- method that the property SELECT_RECORDS_METHOD_SQL of DOCUMENTS_SYS_EVENTS names (dbo.get_val),
 -- called "<method> 9, '<link>', Null, <obj_id of the document's code>"; its columns' titles and
 -- visibility (VISIBLE & 2) from the schema of DOCUMENTS_SYS_EVENTS. dbo.get_val reads the settings
@@ -970,7 +970,7 @@ SELECT link_doc AS LINK_DOC, event_date AS DATE_EVENT, user_name AS USER_NAME, e
 WHERE link_doc = @cLink AND obj = @nObj ORDER BY event_date
 GO
 
--- pda.ControlPanel (issue 8): the navigator's nodes (gate) and their tree (t_gate): the report
+-- pda.ControlPanel: the navigator's nodes (gate) and their tree (t_gate): the report
 -- groups under 'АРМ руководителя PDA' are its children without an object.
 CREATE TABLE gate (link int PRIMARY KEY, name nvarchar(255) NOT NULL, object nvarchar(128) NULL);
 INSERT INTO gate VALUES (100, 'АРМ руководителя PDA', NULL);
@@ -1012,7 +1012,7 @@ WHERE (@nMode = 1 AND link = @nLink) OR (@nMode = 0 AND (coalesce(instr(@cWhere_
   OR strftime('%Y%m%d', date) BETWEEN @cBegin AND @cEnd))
 GO
 
--- Settings of objects (issue 8, pda.ControlPanel and the UserSettings pages): the value of a
+-- Settings of objects (pda.ControlPanel and the UserSettings pages): the value of a
 -- property of an object for a user (user_id the uid of sysusers, -1 the common value; a call with
 -- user 0 means the signed-in user), read by get_val_1, written by set_val and g_adm_change_property
 -- (a NULL value resets it); the table is made by the block of Go.aspx.
@@ -1049,7 +1049,7 @@ SELECT value FROM obj_prop_values WHERE obj = @cObj COLLATE NOCASE AND prop = @c
 ORDER BY user_id DESC LIMIT 1
 GO
 
--- UserSettingsRekvizit (issue 8): the users' own details (full name, post, phone), read by
+-- UserSettingsRekvizit: the users' own details (full name, post, phone), read by
 -- admin_users_groups 'get_users_fio' (@nUserId 0 = the signed-in login, SUSER_SNAME()) and
 -- written by admin_edit_user.
 CREATE TABLE users_fio (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, fio nvarchar(250) NULL,
@@ -1070,7 +1070,7 @@ DELETE FROM users_fio WHERE login = @cLoginName;
 INSERT INTO users_fio VALUES (@cLoginName, @Fio, @Post, @Phone)
 GO
 
--- pda.ControlPanel1 (issue 8): the daily figures of the budget (document 0531775), one row a date,
+-- pda.ControlPanel1: the daily figures of the budget (document 0531775), one row a date,
 -- listed by LIST and read one by one by EDIT (the documents of other objects are not kept here).
 CREATE TABLE d0531775 (link int PRIMARY KEY, date datetime NOT NULL, baccount int NOT NULL, bcorr int NOT NULL,
   G_F_IN1 money, G_M_IN1 money, G_INC1 money, G_S_INC1 money, G_EXP1 money, G_S_EXP1 money,
@@ -1137,7 +1137,7 @@ IF @ObjCode = 'DOCUMENTS_ACCSTATE'
 SELECT strftime('%d.%m.%Y', 'now') AS date, NULL AS date1, caccount, corr_sname AS corr_name, account, baccount, corr, corr_sname FROM dict_account WHERE account = @Link OR account IN (SELECT account FROM Sys_Control_Corr_Acc WHERE rid = @RID) ORDER BY caccount
 GO
 
--- Widgeteauction (issue 8): the auctions widget: the title, then the auctions counted by state.
+-- Widgeteauction: the auctions widget: the title, then the auctions counted by state.
 CREATE TABLE gzw_auction_counts (state nvarchar(100) NOT NULL, cnt int NOT NULL);
 INSERT INTO gzw_auction_counts VALUES ('Объявлено', 4);
 INSERT INTO gzw_auction_counts VALUES ('Завершено', 9);
@@ -1148,7 +1148,7 @@ SELECT 'Электронные аукционы' AS TITLE;
 SELECT state AS STATE, cnt AS CNT FROM gzw_auction_counts ORDER BY cnt
 GO
 
--- UserSettings, FormUserInfo (issues 8, 7): the correspondent of the signed-in user and its accounts
+-- UserSettings, FormUserInfo: the correspondent of the signed-in user and its accounts
 -- (dbo.corr_user_data(), a function).
 CREATE TABLE user_corr (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, corr int NOT NULL);
 INSERT INTO user_corr VALUES ('budget', 25);
@@ -1156,7 +1156,7 @@ GO
 
 -- (corr_user_data is further on, with the accounts' links.)
 
--- widget_chart3 (issue 8): the widgets of the portal (wi_show): the widget's title, then its points.
+-- widget_chart3: the widgets of the portal (wi_show): the widget's title, then its points.
 CREATE TABLE wi_widgets (code varchar(50) PRIMARY KEY, title nvarchar(250) NOT NULL);
 INSERT INTO wi_widgets VALUES ('WI_EXEC', 'Исполнение по месяцам');
 CREATE TABLE wi_widget_points (code varchar(50) NOT NULL, ord int NOT NULL, name nvarchar(100) NOT NULL, value money NOT NULL);
@@ -1177,7 +1177,7 @@ SELECT as_link, date, account, baccount, corr FROM wi_widget_accounts WHERE code
 GO
 
 
--- FormSelectedReports (fSvodReports, issue 9): the names of the objects, and the sums a summary
+-- FormSelectedReports (fSvodReports): the names of the objects, and the sums a summary
 -- report of a document class adds up (get_sumnumstr: '' = the report is not supported).
 ALTER TABLE s_objects ADD COLUMN name nvarchar(255);
 INSERT INTO s_objects (link, code, name) VALUES (20, 'DOCUMENTS_0512884', 'Сводный отчёт о поступлениях');
@@ -1188,7 +1188,7 @@ CREATE PROCEDURE get_sumnumstr @cObject varchar(20) AS
 SELECT ifnull((SELECT sumnumstr FROM svod_sumnumstr WHERE object = @cObject), '')
 GO
 
--- UserSettingsMain (issue 8): the tree of an object's settings (web_get_obj_nastr_tree): the child
+-- UserSettingsMain: the tree of an object's settings (web_get_obj_nastr_tree): the child
 -- nodes of @cNode ('' = the root), childrens 1 = a folder.
 CREATE TABLE obj_nastr_tree (obj_code varchar(100) NOT NULL, code varchar(100) NOT NULL, parent varchar(100) NOT NULL,
   name nvarchar(250) NOT NULL, childrens int NOT NULL);
@@ -1201,7 +1201,7 @@ CREATE PROCEDURE web_get_obj_nastr_tree @cObjCode varchar(100), @cNode varchar(1
 SELECT code, obj_code, name, childrens FROM obj_nastr_tree WHERE obj_code = @cObjCode AND parent = ifnull(@cNode, '')
 ORDER BY childrens DESC, name
 GO
--- FormReceive, FormShowParsedDocument (issue 7): the control and acceptance of a Minfin package
+-- FormReceive, FormShowParsedDocument: the control and acceptance of a Minfin package
 -- that doc_eod_load.aspx parsed into #PP/#PPST. SIMPLEEOD @isShowList 1 lists the package's
 -- payment orders (link first) with the title and column captions in @Text ('&'-separated); with
 -- the chosen links (#links, named in @TableLinks or @TableEodLinks) it answers the protocol of
@@ -1223,7 +1223,7 @@ SELECT p.link, p.NUM_PP, p.SUM_PP, 'Принят' AS RESULT FROM #PP p JOIN #lin
 UNION ALL SELECT r.link, r.NOM_RSTR, r.SUM_TTL, 'Принят' FROM #RF r JOIN #links l ON l.link = r.link WHERE @isShowList = 0 ORDER BY 1
 GO
 
--- FormContractGrid, FormDemandFailureGrid, FormQualityDemandGrid (issue 9): nested grids of a
+-- FormContractGrid, FormDemandFailureGrid, FormQualityDemandGrid: nested grids of a
 -- procurement document; saving is closed when an analytic of the credit document (Object_Credit
 -- under DICTIONARY_ANALITIC) is among the read-only records of the user (Get_Val_Rec_User).
 INSERT INTO s_objects (link, code, name) VALUES (30, 'DICTIONARY_ANALITIC', 'Аналитические признаки');
@@ -1253,7 +1253,7 @@ INSERT INTO s_note VALUES (2, 31, 'Текстовый', NULL);
 GO
 
 -- The records of a property of an object for a user (0 = the signed-in user's own, -1 = common),
--- kept in obj_prop_records (issue 6's table).
+-- kept in obj_prop_records (the table of the reference settings block).
 CREATE FUNCTION Get_Val_Rec_User @obj varchar(100), @prop varchar(100), @users int = 0 AS
 SELECT record FROM obj_prop_records WHERE obj_code = @obj AND prop_code = @prop
   AND uid IN (CASE WHEN ifnull(@users, 0) = 0 THEN (SELECT uid FROM sysusers WHERE name = SUSER_SNAME()) ELSE @users END, -1)
@@ -1298,7 +1298,7 @@ INSERT INTO gzw_equivalence_param (link_up, number, name, type, value, izm) SELE
 SET @nRes = 0
 GO
 
--- Navigator.aspx, A_Navigator.aspx (issue 8): the navigator's tree (procedure Navigator: the nodes
+-- Navigator.aspx, A_Navigator.aspx: the navigator's tree (procedure Navigator: the nodes
 -- under @nRel_id, NULL - the top level; one level a call), the main menu's toolbars, the user's
 -- correspondent and accounts (web_get_user_corr_data for a login, dbo.CORR_USER_DATA() for the
 -- signed-in user: the stand-in knows no signed-in user, so it answers all the rows), the unread
@@ -1376,7 +1376,7 @@ CREATE FUNCTION LBOPeriod () AS
 SELECT value FROM obj_prop_values WHERE obj = 'NASTR_LBO_PERIOD' AND prop = 'CASE_VALUE'
 GO
 
--- OPER_EDIT (issue 8): the automaton of operations (AUTOMAT_OPER) of a document: the automata
+-- OPER_EDIT: the automaton of operations (AUTOMAT_OPER) of a document: the automata
 -- that exist (OBJ_CLASS_ID_M('AUTOMAT_CLASS')), names of objects (OBJ_NAME, s_objects.name), the
 -- dictionary of operations (AUTOMAT_DICTIONARY, listed by LIST: CLOSE_CODE link, MSG_SEL_ONE shows
 -- name), the automaton's variables of the document (object_var of AUTO_FIELD_OPER bound by
@@ -1462,7 +1462,7 @@ DELETE FROM object_var_values WHERE @cTable = 'object_var' AND link_up IN (SELEC
 DELETE FROM object_var WHERE @cTable = 'object_var' AND link IN (SELECT Link FROM @cTempTable)
 GO
 
--- A_FormAjaxes (j2, issue 8): TestDictionaryInput checks a value typed into a document's field
+-- A_FormAjaxes: TestDictionaryInput checks a value typed into a document's field
 -- against the dictionary the field calls: the field of document DOC_AJAX_TEST (FIELD_KEY set for
 -- CORR, none for NOTE), the dictionary DICT_AJAX_CORR (OPEN_CODE link, CLOSE_CODE name) whose
 -- records LIST answers from list_documents.
@@ -1486,7 +1486,7 @@ INSERT INTO list_documents VALUES ('DICT_AJAX_NAMES', 29201, 'Лицей');
 INSERT INTO list_documents VALUES ('DICT_AJAX_NAMES', 29202, 'Лицей-интернат');
 GO
 
--- A_FormDictionary (j2, issue 8): the dictionary's columns (titles of DICT_AJAX_CORR), the budget
+-- A_FormDictionary: the dictionary's columns (titles of DICT_AJAX_CORR), the budget
 -- classification lines that EDIT answers for the links chosen in an MBT dictionary
 -- (DICTIONARY_DOC_BK_LIST, links in SYS_LINK under the call's RID) and the values of a document's
 -- common execution mode (DOC_ALL_MODE_EXEC: @cMode the mode, @nLink the record, NULL - the first).
@@ -1505,7 +1505,7 @@ CREATE PROCEDURE DOC_ALL_MODE_EXEC @nLink int = NULL, @cObjCode varchar(100), @c
 SELECT code, name FROM doc_all_mode_values WHERE obj_code = @cObjCode AND mode = @cMode AND (link = @nLink OR @nLink IS NULL) ORDER BY link
 GO
 
--- pda.ReportsList (k2, issue 9): the reports of a group of the navigator: gate nodes under the
+-- pda.ReportsList: the reports of a group of the navigator: gate nodes under the
 -- group (t_gate) that point at a user's variant of a query report (object_var of
 -- SQUERY_USER_VARIANT, gate.object_var). The menu of map reports (getmapmenuforEdit) is not a
 -- procedure of this database: sysobjects has no such row, OBJECTPROPERTY reads its type. The
@@ -1529,7 +1529,7 @@ CREATE FUNCTION user_id (@cName nvarchar(128)) AS
 SELECT uid FROM sysusers WHERE name = @cName
 GO
 
--- FormAnalitics (k2, issue 9): the analytic signs of the documents chosen (links in a #table):
+-- FormAnalitics: the analytic signs of the documents chosen (links in a #table):
 -- the sign's link (NOTE), its name (CNOTE), checked 0 on none of them, 1 on all, 2 on some; the class of a document object (dbo.obj_class_code)
 -- chooses DOC_ANALITIC_SELECT or, for the budget classes, DOC_ANALITIC_SELECT_CREDIT.
 CREATE TABLE obj_classes (code varchar(128) PRIMARY KEY, class varchar(128) NOT NULL);
@@ -1570,7 +1570,7 @@ DELETE FROM doc_analitic WHERE doc_link IN (SELECT LINK FROM @cTable) AND sign I
 INSERT INTO doc_analitic SELECT l.LINK, c.NOTE FROM @cTable l, @cChecks c WHERE c.checked = 1
 GO
 
--- FormAccState (issue 8): the title of DOCUMENTS_ACCSTATE, whose data EDIT answers (its columns, the rows
+-- FormAccState: the title of DOCUMENTS_ACCSTATE, whose data EDIT answers (its columns, the rows
 -- of acc_state, the accounts of dict_account), and Sys_Control_Corr_Acc_Delete, which drops the accounts
 -- picked under a RID once EDIT has read them.
 INSERT INTO web_doc_settings VALUES ('DOCUMENTS_ACCSTATE', 'TITLE', 'Состояние лицевых счетов');
@@ -1596,7 +1596,7 @@ SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE,
 SELECT OBJ_CODE, CLASS_NAME, FIELD_ALIAS, FIELD_KEY, FIELD_DATA, TITLE, ASPTYPE, VISIBLE, ATTRIBUTES, ORDERS, COPY_METHOD FROM web_bk_schema WHERE part = 3
 GO
 
--- FormSign.aspx (issue 12): the table of the images document, by which the page signs its files
+-- FormSign.aspx: the table of the images document, by which the page signs its files
 -- and sends their signatures through the file transfer service.
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IMG', 'SQL_TABLE_NAME', -1, 'IMAGES');
 GO
@@ -1998,7 +1998,7 @@ IF @nLink = 20560 SELECT p.name AS NAME, p.summa AS SUMMA FROM pda_income p JOIN
 IF @nLink = 20520 SELECT '<incomes date="' || substr(@cParams, 2, 8) || '">' || group_concat('<income name="' || name || '" summa="' || summa || '"/>', '') || '</incomes>' AS name FROM pda_income WHERE @cParams = '''' || dt || ''',1'
 GO
 
--- report service and report modes (issue 20, items 8-9): the print forms of a report
+-- report service and report modes: the print forms of a report
 -- (Allabex PrintAdapter: web_print_templates answers the templates of an object, LINK, obj_name,
 -- shablon, CHECKED; web_print_data the rows that a report prints). Report 1040 (the day's incomes)
 -- has two print forms, 20560 (below) one; their rows are those of the day of the report's date
@@ -2094,7 +2094,7 @@ INSERT INTO object_var_records VALUES (20562, 20580);
 INSERT INTO object_var_records VALUES (20562, 20581);
 GO
 
--- dictionaries and exchange (issue 19): the dictionary of economic classification codes DICT_KOSGU
+-- dictionaries and exchange: the dictionary of economic classification codes DICT_KOSGU
 -- (LIST: link the close code, name the open code as text), the users listed by the dictionary's
 -- user mode (web_get_users_list: login and full name), the edit mode of DICTIONARY_BK (its choice
 -- form kbkselect), the budget obligations read by the BK form (SELECT_DOC_7700281_CHANGES: the
@@ -2124,7 +2124,7 @@ SELECT link AS LINK, num_bo AS NUM_BO, date_bo AS DATE_BO, summa AS SUMMA, corr3
 WHERE (@cWhere = 'r2.link=' || link OR @cWhere LIKE 'r2.link=' || link || ' %') AND (ifnull(@cNum_BO, '') = '' OR num_bo = @cNum_BO)
 GO
 
--- dictionaries and exchange (issue 19): the lots of an XML file (FormImportXml: #prod_table, one
+-- dictionaries and exchange: the lots of an XML file (FormImportXml: #prod_table, one
 -- column a tag of <prod>) added as rows to the chosen procurement plans (GZW_ADD_ROWS_IN_PLAN,
 -- @cLinks the plans) or imported as documents (GZW_IMPORT_DOC); @cRes 'ok' or the reason.
 CREATE TABLE gzw_plans (link int PRIMARY KEY, name nvarchar(255) NOT NULL);
@@ -2144,7 +2144,7 @@ INSERT INTO gzw_import_docs (name, summa) SELECT name, summa FROM @cProdTable;
 SET @cRes = CASE WHEN @@ROWCOUNT = 0 THEN 'В файле нет лотов.' ELSE 'ok' END
 GO
 
--- dictionaries and exchange (issue 19): the "smart import" of a package's files (FormSmartImport
+-- dictionaries and exchange: the "smart import" of a package's files (FormSmartImport
 -- through ImportService): web_eod_import takes one file (@bContent, text lines
 -- 'номер|сумма|получатель' in windows-1251, as the exchange files are written), adds its
 -- documents to eod_import_docs under the object @cObjCode and answers the protocol (xmlheader, one
@@ -2161,7 +2161,7 @@ FROM (SELECT line, substr(line, instr(line, '|') + 1) AS r1 FROM (WITH RECURSIVE
 SELECT 'Протокол импорта документов' AS xmlheader, num AS [Номер], printf('%.2f', summa) AS [Сумма], name AS [Получатель], 'Принят' AS [Результат] FROM eod_import_docs WHERE link > @nLast ORDER BY link
 GO
 
--- dictionaries and exchange (issue 19): the signing routes of doc_eod_save.aspx: the signing
+-- dictionaries and exchange: the signing routes of doc_eod_save.aspx: the signing
 -- algorithm (NASTR_ALGO_CRYPT: the chosen number before '#'), the texts to sign of the links under
 -- @RID (SIGNGETTEXT over eds_text; DOCUMENTS_IMG keeps its files on the upload service), the
 -- signatures posted back (web_sign_DocsSign: @xmlLinks <Links><Link Link=".." Signature=".."/>..),
@@ -2205,7 +2205,7 @@ SELECT b.num AS NUM, b.ddate AS DDATE, b.name AS NAME, b.summa AS SUMMA FROM eod
 WHERE @cDocCode = 'DOCUMENTS_BO' AND @xmlconfig LIKE '%<Link Link="' || b.link || '"%' ORDER BY b.link
 GO
 
--- prints and reports (issue 20, items 1-7, 10): the prints izm_br, Rep1np18, SVod28n and
+-- prints and reports: the prints izm_br, Rep1np18, SVod28n and
 -- PrintReestr, a document class with two print variants of the user (ChoicePrintVariant), the sums
 -- of a summary report of a document class (FormSelectedReports) and the rows of form 3003 (report1).
 -- izm_br.aspx: changes of the budget list (DOCUMENTS_IZM_BR) by quarters, one row a document.
@@ -2323,7 +2323,7 @@ INSERT INTO svod_rows VALUES (3003, '020', 'Расходы', 76500.25);
 GO
 
 
--- maps, info portal, widgets (issue 21, items 1, 11, 12, 14): the head's map workstation MAP_1
+-- maps, info portal, widgets: the head's map workstation MAP_1
 -- (FormMaps.aspx, ControlPanel.aspx, FormMapDetails, FormMapPlanChart, FormMapInpayments): its
 -- settings, its dictionary of districts (s_corr with the values of s_corr_app: the district's colour
 -- on images/map_raion.bmp DICTIONARY_COLOR_IMNS, its name REFERENCE_NOTE, its database REFERENCE_BASE)
@@ -2454,7 +2454,7 @@ INSERT INTO wi_widget_accounts VALUES ('WI_ACCSTATE', 21020, '2026-12-01 00:00:0
 GO
 
 
--- procurement and signing (issue 22): the guest logins (web_gz_guest with the password each page
+-- procurement and signing: the guest logins (web_gz_guest with the password each page
 -- passes: FormLoginAdd "<GUEST_PASSWORD>", UserRegister "GUEST_PASSWORD"; guest with an empty one,
 -- UserRegister.SetBaseUrl), the registration files of a supplier (Object_Credit rows of
 -- DOCUMENTS_GZW_CORR_FILES: corr the supplier), whether an INN and name are taken, the signs of
@@ -2493,7 +2493,7 @@ INSERT INTO Object_Credit (link_up, object_dict, req)
 SELECT l.LINK, obj_id('DICTIONARY_ANALITIC'), c.NOTE FROM @cTable l, @cChecks c WHERE c.checked = 1
 GO
 
--- document forms (issue 18): A_FormEdit's control of a posted document before its save
+-- document forms: A_FormEdit's control of a posted document before its save
 -- (CONTROL_DOC over the form's #tables, here #news of BLOCK_NEWS): the protocol's rows (xmlheader,
 -- the remark, resolution: 1 - the document is not saved, 2 - it may be saved all the same; the
 -- hardest first), no rows when there is nothing to remark; a news item to edit. The primary
@@ -2531,7 +2531,7 @@ SELECT 'Протокол контроля', n.LINK, 'Текст новости �
 ORDER BY 4
 GO
 
--- user settings and editors (issue 21, items 2-10, 13): the settings of objects with their names
+-- user settings and editors: the settings of objects with their names
 -- and types (admin_Obj_Prop_Value over obj_props: CODE, NAME, DATA_TYPE, VALUE, OBJ_DICT - the
 -- dictionary of a refer setting, ALLOW 4 - the user's own value), the code of an object by its
 -- link (dbo.obj_code), the personal accounts (DICTIONARY_PERSONAL_ACCOUNT, listed by LIST) and the
@@ -2762,7 +2762,7 @@ CREATE PROCEDURE GRANT_PERM @cMode varchar(10) AS
 RETURN 0
 GO
 
--- sign-in (issue 17): the documents behind the figures of pda.ControlPanel's links (20.11.2025,
+-- sign-in: the documents behind the figures of pda.ControlPanel's links (20.11.2025,
 -- 12.01 and 13.01.2026, account 7, the panel's parts and rows; each link's documents add up to its
 -- figure), the report variants of its groups 101 and 102, a navigator node of a document list for
 -- ProxyNavigator, and a login whose control panel is of type 1 (director/director).

@@ -8,7 +8,7 @@ using Xunit;
 namespace WebBudget.Tests
 {
     /// <summary>
-    /// Document forms (issue 18): the save of an edited document (A_FormEdit, FormSave,
+    /// Document forms: the save of an edited document (A_FormEdit, FormSave,
     /// ShowSavedData), the list grid's rows (Handlers/HandlersGrid.ashx), the export of
     /// FormAzAccState, FormPrimaryDocuments with several files, ViewBrakReason and SelectOtbors.
     /// </summary>

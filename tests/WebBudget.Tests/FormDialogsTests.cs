@@ -5,7 +5,7 @@ using Xunit;
 
 namespace WebBudget.Tests
 {
-    /// <summary>The small Form* dialogs of WebBudget (issue 7, first half).</summary>
+    /// <summary>The small Form* dialogs of WebBudget.</summary>
     [Collection("site")]
     public class FormDialogsTests
     {

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace WebBudget.Tests
 {
-    /// <summary>FormEdit.aspx: the edit form of a document (issue 7).</summary>
+    /// <summary>FormEdit.aspx: the edit form of a document.</summary>
     [Collection("site")]
     public class FormEditTests
     {

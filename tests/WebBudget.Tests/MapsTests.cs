@@ -3,7 +3,7 @@ using Xunit;
 
 namespace WebBudget.Tests
 {
-    /// <summary>The head's map workstation MAP_1 (issue 21): FormMaps and its AjaxMethods, ControlPanel, the plan charts, the district's details and the inpayments by branch.</summary>
+    /// <summary>The head's map workstation MAP_1: FormMaps and its AjaxMethods, ControlPanel, the plan charts, the district's details and the inpayments by branch.</summary>
     [Collection("site")]
     public class MapsTests
     {

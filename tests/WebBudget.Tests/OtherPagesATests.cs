@@ -2,7 +2,7 @@ using Xunit;
 
 namespace WebBudget.Tests
 {
-    // Pages of 004_WebBudget/src/WebBudget that are not Form* pages (issue 8, first half).
+    // Pages of 004_WebBudget/src/WebBudget that are not Form* pages.
     [Collection("site")]
     public class OtherPagesATests
     {

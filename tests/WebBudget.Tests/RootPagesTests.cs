@@ -5,7 +5,7 @@ using Xunit;
 
 namespace WebBudget.Tests
 {
-    // The pages at the root of 004_WebBudget/src and ReportMaker's report.aspx (issue 9).
+    // The pages at the root of 004_WebBudget/src and ReportMaker's report.aspx.
     [Collection("site")]
     public class RootPagesTests
     {
