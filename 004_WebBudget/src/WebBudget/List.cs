@@ -353,6 +353,14 @@ namespace WebBudget
 			return value == null ? value : value.Replace("'", "''");
 		}
 
+		/// <summary>
+		/// Экранирует значение для строки в одинарных кавычках
+		/// </summary>
+		protected static string JsQuote(object value)
+		{
+			return Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'");
+		}
+
 		public void DoFastFindFilter()
 		{
 			string findValue = ListParams.StrFilterValue;

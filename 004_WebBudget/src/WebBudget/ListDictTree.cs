@@ -78,14 +78,6 @@ namespace WebBudget
         }
 
         /// <summary>
-        /// Экранирует значение для строки в одинарных кавычках
-        /// </summary>
-        private static string JsQuote(object value)
-        {
-            return Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'");
-        }
-
-        /// <summary>
         /// Представляет значение узла литералом выражения фильтра
         /// </summary>
         private static string FilterLiteral(string value)

@@ -44,7 +44,7 @@ namespace WebBudget
             {
                 // Node ids carry the prefix "ot" in front of the key.
                 return string.Format("{{'id':'ot{0}','text':'{1}','leaf':1,'iconCls':'{2}','expanded':true,'x_code':'{3}','x_bflags':0,'x_link':'{0}','checked':false}}",
-                    row[key], EscapeJs(row["NAME"]), iconCls, EscapeJs(row["CODE"]));
+                    row[key], JsQuote(row["NAME"]), iconCls, JsQuote(row["CODE"]));
             }
             
             string strChilds = string.Empty;
@@ -53,17 +53,12 @@ namespace WebBudget
                 strChilds += GetJSONData(dt, rows[i]) + (i == rows.Length - 1 ? "" : ",");
             }
             return String.Format("{{'id':'ot{0}','text':'{1}','leaf':0,'iconCls':'{2}','expanded':true,'x_code':'{3}','x_bflags':0,'x_link':'{0}','checked':false,'children':[{4}]}}",
-                row[key], EscapeJs(row["NAME"]), iconCls, EscapeJs(row["CODE"]), strChilds);
+                row[key], JsQuote(row["NAME"]), iconCls, JsQuote(row["CODE"]), strChilds);
         }
 
         public string NonExistNodes()
         {
             return "{'id':'otx','text':'-','leaf':1,'iconCls':'nav_ic_info','expanded':true,'x_code':'x'}";
-        }
-
-        private static string EscapeJs(object value)
-        {
-            return Convert.ToString(value).Replace("\\", "\\\\").Replace("'", "\\'");
         }
     }
 }
