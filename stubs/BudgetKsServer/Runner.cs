@@ -33,6 +33,8 @@ class Runner
     readonly List<string> prepared = new List<string>();
     // The rows of the result sets of a procedure run by INSERT ... EXEC, kept for the insert.
     List<object[]> captured;
+    // The statements run are a client's text given to sp_executesql: they are answered as a batch's.
+    bool clientText;
 
     static readonly Regex Licence = new Regex(@"xp_checkkey01|xp_logindbconnect|xp_logindbdisconnect|xp_logincomplex", RegexOptions.IgnoreCase);
     static readonly Regex DateLike = new Regex(@"^\d{4}-\d{2}-\d{2}( \d{2}:\d{2}(:\d{2}(\.\d+)?)?)?$");
@@ -183,15 +185,15 @@ class Runner
         // INSERT [INTO] t[(cols)] EXEC proc args: the procedure's rows go into t.
         int ex = sig.FindIndex(x => x.Is("EXEC") || x.Is("EXECUTE"));
         if (k0 == "INSERT" && ex > 0) { InsertExec(sig.GetRange(0, ex), sig.GetRange(ex, sig.Count - ex), vars, inProc); return; }
-        // A batch that starts with a procedure's name calls it, as EXEC would.
-        if (!inProc && sig[0].Kind == K.Word && Program.Procs.ContainsKey(SqlText.ProcKey(sig[0].Text)))
+        // A batch (or sp_executesql's text) that starts with a procedure's name calls it, as EXEC would.
+        if ((!inProc || clientText) && sig[0].Kind == K.Word && Program.Procs.ContainsKey(SqlText.ProcKey(sig[0].Text)))
         { sig.Insert(0, new Tok(K.Word, "EXEC")); Exec(sig, vars, inProc); return; }
         // A parameter holding a #table's name stands for that table (the real procedures build such SQL dynamically).
         st = st.Select(x => x.IsVar && vars.TryGetValue(x.Text, out var v) && v is string n && n.StartsWith("#") ? new Tok(K.Word, n) : x).ToList();
         string sql = SqlText.Rewrite(st);
-        // A batch's INSERT into a table whose trigger answers the new row (stub_insert_answers of the seed) answers it too.
+        // A batch's (or sp_executesql's text's) INSERT into a table whose trigger answers the new row (stub_insert_answers of the seed) answers it too.
         var ins = Regex.Match(sql, @"^INSERT INTO\s+(\w+)", RegexOptions.IgnoreCase);
-        if (!inProc && ins.Success)
+        if ((!inProc || clientText) && ins.Success)
         {
             var answer = Query("SELECT answer FROM stub_insert_answers WHERE table_name = @__table", new Dictionary<string, object> { { "@__table", ins.Groups[1].Value } });
             if (answer.Rows.Count > 0) sql += " RETURNING " + answer.Rows[0][0];
@@ -512,7 +514,10 @@ class Runner
         }
         bool outerNoCount = NoCount;
         returned = false; returnValue = 0L;
+        bool outerClientText = clientText;
+        clientText = key == "sp_executesql";
         Run(body, vars, true);
+        clientText = outerClientText;
         returned = false;
         NoCount = outerNoCount;
         int status = Convert.ToInt32(returnValue ?? 0L, CultureInfo.InvariantCulture);

@@ -305,6 +305,11 @@ CREATE TABLE IF NOT EXISTS corr_user_accounts (login nvarchar(128), caccount var
 INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000001', 'Управление образования', '7701000001');
 INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000001', 'Управление образования', '7701000001');
 INSERT INTO corr_user_accounts VALUES ('budget', '40204810000000000002', 'Управление образования', '7701000001');
+-- director: a row without an account beside the accounts (user_corr further on).
+INSERT INTO corr_user_accounts VALUES ('director', NULL, 'Администрация района', '7701000003');
+INSERT INTO corr_user_accounts VALUES ('director', '40204810000000000005', 'Администрация района', '7701000003');
+INSERT INTO corr_user_accounts VALUES ('director', '40204810000000000005', 'Администрация района', '7701000003');
+INSERT INTO corr_user_accounts VALUES ('director', '40204810000000000006', 'Администрация района', '7701000003');
 GO
 
 GO
@@ -438,7 +443,7 @@ GO
 -- document class (PRINT_SELECT_RECORDS_SQL, "[m.TempTable]" stands for the #table of the selected
 -- links), the footer template (NASTR_XL_FOOTER) and the signers' settings.
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_DOG', 'PRINT_SELECT_RECORDS_SQL', -1, 'exec print_bo_contracts ''[m.TempTable]''');
-INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_DOG', 'NASTR_XL_FOOTER', -1, 'Исполнитель USER_DOL USER_FIO, тел. USER_PHONE');
+INSERT INTO obj_prop_values VALUES ('DOCUMENTS_IZM_DOG', 'NASTR_XL_FOOTER', -1, 'Исполнитель USER_DOL USER_FIO, тел. USER_PHONE. Заместитель главного бухгалтера ZAM_BUH_FIO');
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_RASSHIFR_DOG', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_bo_contracts ''[m.TempTable]''');
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_RASSHIFR_DOG', 'NASTR_XL_FOOTER', -1, 'Главный бухгалтер BUH_FIO');
 INSERT INTO obj_prop_values VALUES ('DOCUMENTS_LIM_BO', 'PRINT_SELECT_RECORDS_SQL', -1, 'print_lim_bo ''[m.TempTable]''');
@@ -449,6 +454,7 @@ INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_MAKER', 'CHAR_VALUE', -1,
 INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_DOL', 'CHAR_VALUE', -1, 'бухгалтер');
 INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_USER_PHONE', 'CHAR_VALUE', -1, '22-33-44');
 INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_BUH_NAME', 'CHAR_VALUE', -1, 'Сидорова Е.В.');
+INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_ZAM_BUH_NAME', 'CHAR_VALUE', -1, 'Орлова Н.П.');
 INSERT INTO obj_prop_values VALUES ('NASTR_REPORT_BOSS_NAME', 'CHAR_VALUE', -1, 'Кузнецов И.И.');
 GO
 
@@ -1152,6 +1158,7 @@ GO
 -- (dbo.corr_user_data(), a function).
 CREATE TABLE user_corr (login nvarchar(128) PRIMARY KEY COLLATE NOCASE, corr int NOT NULL);
 INSERT INTO user_corr VALUES ('budget', 25);
+INSERT INTO user_corr VALUES ('director', 101);
 GO
 
 -- (corr_user_data is further on, with the accounts' links.)
@@ -2614,7 +2621,8 @@ GO
 -- of functions and conditions and their properties, the functions offered (AUTO_OPERATOR_CLASS),
 -- the users' simple queries (SQUERY_USER: object_var rows with a code SYS_...). An INSERT into
 -- object_var answers the new row's LINK, as the database's trigger does (stub_insert_answers: the
--- stand-in adds "RETURNING <answer>" to a batch's INSERT into such a table).
+-- stand-in adds "RETURNING <answer>" to a batch's INSERT into such a table, or to one in the text
+-- given to sp_executesql).
 CREATE TABLE stub_insert_answers (table_name varchar(100) PRIMARY KEY COLLATE NOCASE, answer varchar(200) NOT NULL);
 INSERT INTO stub_insert_answers VALUES ('object_var', 'link AS LINK');
 ALTER TABLE object_var ADD COLUMN code varchar(30);

@@ -34,6 +34,7 @@ namespace WebBudget.Tests
             Assert.Contains("075, 0702, 4219900, 001, 310", html);
             Assert.Contains("БО-12", html);
             Assert.Contains("Исполнитель бухгалтер Петрова А.С., тел. 22-33-44", html);
+            Assert.Contains("Заместитель главного бухгалтера Орлова Н.П.", html);
         }
 
         [Fact]

@@ -29,6 +29,11 @@ namespace WebBudget.Tests
             Assert.Single(Regex.Matches(html, "<td>40204810000000000001</td>"));
             Assert.Contains("<td>Отправленные</td><td>12</td>", html);
             Assert.Equal("{\"value\":\"Отправленные\"}", site.Ajax("WebBudget.FormUserInfo", "DocsInfo", "{\"mode\":\"SENT\",\"param\":null}"));
+            // A row without an account does not hide the accounts after it.
+            site.SignIn("director", "director");
+            html = site.GetText("FormUserInfo.aspx");
+            Assert.Single(Regex.Matches(html, "<td>40204810000000000005</td>"));
+            Assert.Contains("<td>40204810000000000006</td>", html);
         }
 
         [Fact]

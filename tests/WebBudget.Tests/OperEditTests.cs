@@ -66,12 +66,12 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void SaveAutomatValueStoresTheDocumentsSettingWithItsQuotesDoubled()
+        public void SaveAutomatValueStoresTheDocumentsSettingWithTheValuesAsParameters()
         {
             site.SignIn();
             site.GetText(OperEdit);
             Assert.Equal("{\"value\":true}", site.Ajax("WebBudget.UserSettingsOperEdit", "SaveAutomatValue", "{\"automatValue\":\"1@7;2@'8'\"}"));
-            Assert.Contains("g_adm_change_property 'DOCUMENTS_0531775','OPERATION_AUTOMAT','1@7;2@''8''', NULL", site.Log("database.log"));
+            Assert.Contains("g_adm_change_property @p0,@p1,@p2, NULL | @p0='DOCUMENTS_0531775', @p1='OPERATION_AUTOMAT', @p2='1@7;2@''8'''", site.Log("database.log"));
         }
 
         [Fact]

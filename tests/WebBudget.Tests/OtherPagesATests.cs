@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Net.Http;
 using Xunit;
 
 namespace WebBudget.Tests
@@ -11,6 +13,9 @@ namespace WebBudget.Tests
         public OtherPagesATests(SiteFixture site) { this.site = site; }
 
         private string Landing(string path) => site.Get(path).RequestMessage.RequestUri.PathAndQuery;
+
+        private HttpResponseMessage Go(string redirect) =>
+            site.Post("Go.aspx?r=" + redirect, new Dictionary<string, string> { { "u", "budget" }, { "p", "budget" } });
 
         [Fact]
         public void BudgetClassificationFormRegistersItsMethodsAndTheEditForms()
@@ -26,9 +31,9 @@ namespace WebBudget.Tests
         public void GoSignsInAndPassesTheComplexMaskThatChoiceComplexesSaves()
         {
             site.NewSession();
-            Assert.Equal("/pda.ControlPanel.aspx?cc=4", Landing("Go.aspx?u=budget&p=budget&r=pda.ControlPanel.aspx"));
+            Assert.Equal("/pda.ControlPanel.aspx?cc=4", Go("pda.ControlPanel.aspx").RequestMessage.RequestUri.PathAndQuery);
             Assert.Equal("{\"value\":null}", site.Ajax("WebBudget.ChoiceComplexes", "SaveElecteeMask", "{\"maska\":16}"));
-            Assert.Equal("/pda.ControlPanel.aspx?x=1&cc=16", Landing("Go.aspx?u=budget&p=budget&r=pda.ControlPanel.aspx%3Fx%3D1"));
+            Assert.Equal("/pda.ControlPanel.aspx?x=1&cc=16", Go("pda.ControlPanel.aspx%3Fx%3D1").RequestMessage.RequestUri.PathAndQuery);
             Assert.Contains("set_val 'NASTR_SHOW_COMPLEX_CHOICE', 'CASE_VALUE', 0, '2#Да#Нет'", site.Log("database.log"));
         }
 
@@ -36,8 +41,8 @@ namespace WebBudget.Tests
         public void GoRefusesARedirectToAnotherSite()
         {
             site.SignIn();
-            Assert.Contains("Недопустимый адрес перенаправления.", site.GetText("Go.aspx?u=budget&p=budget&r=http://example.com/x"));
-            Assert.Contains("Недопустимый адрес перенаправления.", site.GetText("Go.aspx?u=budget&p=budget&r=//example.com/x"));
+            Assert.Contains("Недопустимый адрес перенаправления.", Go("http://example.com/x").Content.ReadAsStringAsync().Result);
+            Assert.Contains("Недопустимый адрес перенаправления.", Go("//example.com/x").Content.ReadAsStringAsync().Result);
         }
 
         [Fact]

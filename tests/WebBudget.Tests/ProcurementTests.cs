@@ -53,6 +53,7 @@ namespace WebBudget.Tests
             var link = Regex.Match(saved, "^\\{\"value\":\"(\\d+)\"\\}$").Groups[1].Value;
             Assert.NotEqual("", link);
             Assert.Equal("{\"value\":false}", site.Ajax("LanvoNo.Procurement.UI.UserRegister", "IsLoginValid", "{\"val\":\"romashka\"}"));
+            Assert.Contains(">romashka</td>", site.GetText("UserLoginRegInfo.aspx?mode=2&lk=" + link));
 
             site.SignIn("admin", "admin");
             var card = site.GetText("UserLoginRegInfo.aspx?mode=1&lk=" + link);
@@ -145,10 +146,10 @@ namespace WebBudget.Tests
         }
 
         [Fact]
-        public void LoginCardInAdministratorsModeSendsOtherUsersToSignIn()
+        public void LoginCardOfAnotherSupplierSendsAUserWhoIsNotAnAdministratorToSignIn()
         {
             site.SignIn();
-            Assert.Contains(">postavshik</td>", site.GetText("UserLoginRegInfo.aspx?mode=2&lk=301"));
+            Assert.EndsWith("/login.aspx", site.Get("UserLoginRegInfo.aspx?mode=2&lk=301").RequestMessage.RequestUri.AbsolutePath);
             var answer = site.Get("UserLoginRegInfo.aspx?mode=1&lk=301");
             Assert.EndsWith("/login.aspx", answer.RequestMessage.RequestUri.AbsolutePath);
         }

@@ -116,6 +116,11 @@ namespace WebBudget.Tests
             var variant = Regex.Match(site.Ajax("WebBudget.A_FormReport", "createNewVariant", "{\"name\":\"Мой вариант\",\"link\":\"1030\",\"corrMap\":\"\"}"), "\"value\":\"(\\d+)\"").Groups[1].Value;
             Assert.Contains("var rvar =  new Array([{\"m_link\":\"" + variant + "\",\"m_name\":\"Мой вариант\",\"m_user\":\"\"}]);",
                 site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030"));
+            // Another user's variant is not deleted.
+            site.SignIn("admin", "admin");
+            site.Ajax("WebBudget.A_FormReport", "deleteVariant", "{\"link\":\"" + variant + "\",\"corrMap\":\"\"}");
+            site.SignIn();
+            Assert.Contains("\"m_link\":\"" + variant + "\"", site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030"));
             site.Ajax("WebBudget.A_FormReport", "deleteVariant", "{\"link\":\"" + variant + "\",\"corrMap\":\"\"}");
             // The same session lists it no more.
             Assert.Contains("var rvar =  new Array([]);", site.GetText("A_FormReport.aspx?code=SQUERY_INCOMES&link=1030"));

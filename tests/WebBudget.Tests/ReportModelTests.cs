@@ -154,6 +154,9 @@ namespace WebBudget.Tests
         public void ReportDialogPutsTheValuesOfTheChosenVariantIntoItsSettings()
         {
             site.SignIn();
+            // A date setting gets its caption and its box.
+            Assert.Contains("&nbsp&nbspДата</span><input type=\"text\" value=\"13.01.2026\" name=\"dDate\" id=\"dDate\" style=\"width:100px;\" />",
+                site.GetText("report.aspx?repNum=1040"));
             var html = site.GetText("report.aspx?repNum=20530");
             Assert.Contains("<option selected=\"selected\" value=\"20535\">Вариант земля</option>", html);
             Assert.Contains("<input type=\"text\" value=\"Земельный\" name=\"cName\"", html);

@@ -245,11 +245,11 @@ namespace WebBudget.Tests
             var html = Flat(site.GetText("OPER_EDIT.aspx?dc=DOCUMENTS_0401061&pc=OPERATION_AUTOMAT"));
             Assert.Contains("</IMG>1 - 7 Зачисление доходов<ul><li><IMG src='images/skin/Function.ico'></IMG>И<ul><li><IMG src='images/skin/Script.ico'></IMG>Сумма платежа > 1000</li>", html);
             Assert.Contains("</IMG>2 - 8 Кассовый расход</li>", html);
-            Assert.Contains("EXECUTE P_IMPORT_AUTOMAT AUTOMAT_OPER,DOCUMENTS_0401061,1", site.Log("database.log"));
+            Assert.Contains("EXECUTE P_IMPORT_AUTOMAT AUTOMAT_OPER,@p0,1 | @p0='DOCUMENTS_0401061'", site.Log("database.log"));
             Assert.Contains("value=\"$_IMPORTERROR_$\"", Import("not a script"));
 
             Assert.Equal("{\"value\":true}", site.Ajax(oper, "ReBuildAutomat", "{}"));
-            Assert.Contains("EXEC P_CREATE_AUTOMAT 'AUTOMAT_OPER','DOCUMENTS_0401061' EXEC GRANT_PERM 'p'", site.Log("database.log"));
+            Assert.Contains("EXEC P_CREATE_AUTOMAT 'AUTOMAT_OPER',@p0 EXEC GRANT_PERM 'p' | @p0='DOCUMENTS_0401061'", site.Log("database.log"));
         }
 
         // The page without the line breaks and indents between its tags.

@@ -175,19 +175,18 @@ namespace DocumentPrinting
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"USER_INN",USER_INN);
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"USER_FIO",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_USER_MAKER","CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"USER_DOL",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_USER_DOL","CHAR_VALUE"));
+			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name, @"ZAM_CHEF_FIO", WebBudget.Lib.Sql.get_prop(c_sql, @"NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
+			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name, @"ZAM_BUH_FIO", WebBudget.Lib.Sql.get_prop(c_sql, @"NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"CHEF_FIO",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_CHEF_DEP_NAME","CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"ZAM_BOSS_FIO",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_ZAM_BOSS_NAME","CHAR_VALUE"));
-			// BOSS_FIO is replaced after ZAM_BOSS_FIO, since otherwise the shorter token would
-			// also match inside the longer one and leave "ZAM_" in front of the value; CHEF_FIO
-			// and BUH_FIO likewise come before ZAM_CHEF_FIO and ZAM_BUH_FIO, so those longer
-			// tokens depend on how replaceCsIS matches.
+			// BOSS_FIO, CHEF_FIO and BUH_FIO are replaced after ZAM_BOSS_FIO, ZAM_CHEF_FIO and
+			// ZAM_BUH_FIO, since otherwise the shorter token would also match inside the longer
+			// one and leave "ZAM_" in front of the value.
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"BOSS_FIO",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_BOSS_NAME","CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"BUH_FIO",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_BUH_NAME","CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"RASH_DATE",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_RASH_DATE","DATE_VALUE"));    
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"USER_PHONE",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_USER_PHONE","CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"USER_COFK",USER_COFK);    
-            doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name, @"ZAM_CHEF_FIO", WebBudget.Lib.Sql.get_prop(c_sql, @"NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
-            doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name, @"ZAM_BUH_FIO", WebBudget.Lib.Sql.get_prop(c_sql, @"NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"CHEF_DOL",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_CHEF_DEP_DOL","CHAR_VALUE"));
 			doc_name = WebBudget.Lib.Comm.replaceCsIS(doc_name,@"BUH_DOL",WebBudget.Lib.Sql.get_prop(c_sql,@"NASTR_REPORT_BUH_DOL","CHAR_VALUE"));
 

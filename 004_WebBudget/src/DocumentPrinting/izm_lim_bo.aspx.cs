@@ -174,6 +174,8 @@ namespace DocumentPrinting
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_INN", f_org_inn);
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_FIO", Sql.get_prop(cn12, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_DOL", Sql.get_prop(cn12, "NASTR_REPORT_USER_DOL", "CHAR_VALUE"));
+            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_CHEF_FIO", Sql.get_prop(cn12, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
+            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_BUH_FIO", Sql.get_prop(cn12, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "CHEF_FIO", Sql.get_prop(cn12, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE"));
 
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_BOSS_FIO", Sql.get_prop(cn12, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE"));
@@ -186,8 +188,6 @@ namespace DocumentPrinting
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_COFK", f_org_cofk);
 
             //значения параметров администрации
-            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_CHEF_FIO", Sql.get_prop(cn12, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
-            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_BUH_FIO", Sql.get_prop(cn12, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "CHEF_DOL", Sql.get_prop(cn12, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "BUH_DOL", Sql.get_prop(cn12, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE"));
 

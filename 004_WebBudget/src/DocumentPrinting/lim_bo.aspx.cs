@@ -122,6 +122,8 @@ namespace DocumentPrinting
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_INN", inn);
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_DOL", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_USER_DOL", "CHAR_VALUE"));
+            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_CHEF_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
+            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_BUH_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "CHEF_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_BOSS_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "BOSS_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_BOSS_NAME", "CHAR_VALUE"));
@@ -129,8 +131,6 @@ namespace DocumentPrinting
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "RASH_DATE", WebBudget.Lib.Sql.get_prop(conn, "NASTR_RASH_DATE", "DATE_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_PHONE", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "USER_COFK", code_orfk);
-            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_CHEF_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
-            footer = WebBudget.Lib.Comm.replaceCsIS(footer, "ZAM_BUH_FIO", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "CHEF_DOL", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE"));
             footer = WebBudget.Lib.Comm.replaceCsIS(footer, "BUH_DOL", WebBudget.Lib.Sql.get_prop(conn, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE"));
             footer = footer.Replace(strCRLF, "&#60;br/&#62;");

@@ -192,6 +192,8 @@ namespace DocumentPrinting
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "USER_INN", userINN);
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "USER_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "USER_DOL", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_USER_DOL", "CHAR_VALUE"));
+            htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "ZAM_CHEF_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
+            htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "ZAM_BUH_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "CHEF_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "ZAM_BOSS_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "BOSS_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_BOSS_NAME", "CHAR_VALUE"));
@@ -199,8 +201,6 @@ namespace DocumentPrinting
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "RASH_DATE", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_RASH_DATE", "DATE_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "USER_PHONE", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "USER_COFK", userCOFK);
-            htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "ZAM_CHEF_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
-            htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "ZAM_BUH_FIO", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "CHEF_DOL", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE"));
             htmlFooter = WebBudget.Lib.Comm.replaceCsIS(htmlFooter, "BUH_DOL", WebBudget.Lib.Sql.get_prop(oConn, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE"));
             // Each CRLF in the template becomes a paragraph break in the HTML.

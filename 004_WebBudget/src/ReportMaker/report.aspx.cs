@@ -483,6 +483,9 @@ namespace ReportMaker
 					}
 					// ReSharper restore ReplaceWithStringIndexOf
 					// ReSharper restore StringIndexOfIsCultureSpecific.1
+					WebBudget.ControlWrap.CreateControl(fon, "label", string.Format("Width={0};Text=&nbsp&nbsp{1}", length, nameNastr));
+					Control dateBox = (Control)WebBudget.ControlWrap.CreateControl(fon, "textbox", string.Format("Width={0}; Text={1}", controlLength, data));
+					dateBox.ID = name;
 					break;
 				//В остальных случаях
 				default:

@@ -1801,7 +1801,11 @@ DELETE FROM #t_spisok WHERE ISNULL(users,0)<>0 AND users<>{1} and link<>{2} SELE
                 SqlCommand reportLink = new SqlCommand("select link_self from object_var where link = @link", connection);
                 reportLink.Parameters.AddWithValue("@link", link);
                 WBCache.Set(null, "reportControl" + reportLink.ExecuteScalar());
-                SqlCommon.ExecuteNonQuery(connection, string.Format("SELECT {0} AS LINK INTO #AAA EXECUTE DEL_STEP 'OBJECT_VAR','LINK','#AAA' DROP TABLE #AAA", link));
+                // Only a variant that the variant list shows this user (a common one or the user's own) is deleted.
+                SqlCommand deleteStep = new SqlCommand("SELECT LINK INTO #AAA FROM OBJECT_VAR WHERE LINK = @link AND OBJECT = (select dbo.obj_id('SQUERY_USER_VARIANT')) AND (ISNULL(USERS,0) = 0 OR USERS = @user) EXECUTE DEL_STEP 'OBJECT_VAR','LINK','#AAA' DROP TABLE #AAA", connection);
+                deleteStep.Parameters.AddWithValue("@link", link);
+                deleteStep.Parameters.AddWithValue("@user", UserID.Current.UID);
+                SqlCommon.ExecuteSQLCommand(connection, deleteStep);
             }
         }
         #endregion

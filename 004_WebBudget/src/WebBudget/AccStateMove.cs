@@ -68,7 +68,7 @@ namespace WebBudget
             GridSettID = Utils.GridID(SourceDT);
             GridSettings = ExtJSPattern.ExtGridModel.GetColumnsSettings(GridSettID);
             ListParams.StrFilterValue = ExtJSPattern.ExtGridModel.GetFilterSettings(GridSettID);
-            ListParams.StrOrderValue = ExtJSPattern.ExtGridModel.GetFilterSettings(GridSettID);
+            ListParams.StrOrderValue = ExtJSPattern.ExtGridModel.GetSortSettings(GridSettID);
             // Unused columns are removed before filtering and ordering run.
             RemoveRawUnusedColumns();
             DoFilter();

@@ -57,22 +57,17 @@ namespace WebBudget
             FieldsSQLInfo fields = new FieldsSQLInfo();
             for (int i = 0; i < ds.Tables.Count; i++)
             {
-                // Column entries are added once for every row, so a table with three rows and two
-                // columns gives six entries with duplicate names; an empty table adds none.
-                for (int j = 0; j < ds.Tables[i].Rows.Count; j++)
+                // Column entries are added once per column of the table, whatever its rows.
+                for (int t = 0; t < ds.Tables[i].Columns.Count; t++)
                 {
-                    for (int t = 0; t < ds.Tables[i].Columns.Count; t++)
+                    string dt = ds.Tables[i].Columns[t].DataType.FullName;
+                    fields.listFieldsInfo.Add(new FieldSQLInfo()
                     {
-                        string dt = ds.Tables[i].Columns[t].DataType.FullName;
-                        fields.listFieldsInfo.Add(new FieldSQLInfo()
-                        {
-                            Name = ds.Tables[i].Columns[t].ColumnName.ToLower() + i.ToString(),
-                            Type = Utils.StrSQLColumnType(dt),
-                            Size = (Utils.IsStringsEqual(dt, "varchar")) ? 8000 : 0
-                        });
-                    }
+                        Name = ds.Tables[i].Columns[t].ColumnName.ToLower() + i.ToString(),
+                        Type = Utils.StrSQLColumnType(dt),
+                        Size = (Utils.IsStringsEqual(dt, "varchar")) ? 8000 : 0
+                    });
                 }
-
             }
             return fields;
         }

@@ -23,8 +23,8 @@ namespace WebBudget
         protected void Page_Load(object sender, EventArgs e)
         {
             this.Page.Response.Cache.SetCacheability(HttpCacheability.NoCache);
-            string user = Request.QueryString["u"].Trim();
-            string pass = Request.QueryString["p"].Trim();
+            string user = Request.Form["u"].Trim();
+            string pass = Request.Form["p"].Trim();
             string redirect = Request.QueryString["r"].Trim();
 
             if (!IsLocalUrl(redirect))

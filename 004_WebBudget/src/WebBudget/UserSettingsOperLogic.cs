@@ -39,6 +39,19 @@ namespace WebBudget
         }
 
         /// <summary>
+        /// Создает команду, значения которой передаются параметрами @p0, @p1, ...
+        /// </summary>
+        private static SqlCommand NewCommand(string sql, params object[] values)
+        {
+            SqlCommand command = new SqlCommand(sql);
+            for (int i = 0; i < values.Length; i++)
+            {
+                command.Parameters.AddWithValue("@p" + i, values[i]);
+            }
+            return command;
+        }
+
+        /// <summary>
         /// Является ли текущий пользователь системным администратором
         /// </summary>
         public bool IsSysAdmin()
@@ -221,10 +234,10 @@ namespace WebBudget
                     return ret; //Автомата еще не существует - работать с ним не имеет смысла
                 }
                 strSql = string.Format("select dbo.obj_id('{0}') as Id "
-                                     + "select dbo.obj_id('{1}') as Id "
+                                     + "select dbo.obj_id(@p0) as Id "
                                      + "select dbo.get_val('{0}','AUTOMAT_DICTIONARY',null) as NAME "
-                                     + "execute g_admin_users_groups 6,null", automatName, docCode);
-                dsAutomat = SqlCommon.ExecuteDataSet(strSql);
+                                     + "execute g_admin_users_groups 6,null", automatName);
+                dsAutomat = SqlCommon.ExecuteDataSet(NewCommand(strSql, docCode));
                 autoId = dsAutomat.Tables[0].Rows[0]["Id"].ToString();
                 docId = dsAutomat.Tables[1].Rows[0]["Id"].ToString();
                 autoDict = dsAutomat.Tables[2].Rows[0]["NAME"].ToString();
@@ -236,8 +249,8 @@ namespace WebBudget
                 ret[0] = string.Format("{0} для {1}", captionStr1, captionStr2);
                 ret[1] = autoDict;
                 //Строим таблицу операций
-                strSql = string.Format("execute p_get_automat_objects '{0}','{1}'", automatName, docCode);
-                automatDS = SqlCommon.ExecuteDataSet(strSql);
+                strSql = string.Format("execute p_get_automat_objects '{0}',@p0", automatName);
+                automatDS = SqlCommon.ExecuteDataSet(NewCommand(strSql, docCode));
                 strSql = string.Format("execute get_val_1 '{0}', 'MSG_SEL_ONE',null "
                                      + " execute get_val_1 '{0}', 'CLOSE_CODE',null", autoDict);
                 dsAutomat = SqlCommon.ExecuteDataSet(strSql);
@@ -259,9 +272,9 @@ namespace WebBudget
                 strSql = string.Format("SELECT DISTINCT CONVERT(VARCHAR(70),NAME) AS NAME, OV.LINK "
                                      + " FROM OBJECT_VAR OV, T_Obj_Var TOV "
                                      + " WHERE OV.OBJECT=dbo.OBJ_ID('{0}') "
-                                     + " AND TOV.OBJECT=dbo.OBJ_ID('{1}') AND OV.LINK=TOV.OBJECT_VAR "
-                                     + " ORDER BY NAME", automatFieldName, docCode);
-                conditionDS = SqlCommon.ExecuteDataSet(strSql);
+                                     + " AND TOV.OBJECT=dbo.OBJ_ID(@p0) AND OV.LINK=TOV.OBJECT_VAR "
+                                     + " ORDER BY NAME", automatFieldName);
+                conditionDS = SqlCommon.ExecuteDataSet(NewCommand(strSql, docCode));
                 foreach (DataRow dr in conditionDS.Tables[0].Rows)
                 {
                     varList.Items.Add(dr["NAME"].ToString());
@@ -373,10 +386,10 @@ namespace WebBudget
         /// <returns>Возвращает True в случае успеха операции, False - в случае неудачи</returns>
         public bool SaveAutomatValue(string propCode, string automatValue)
         {
-            string strSQL = string.Format("g_adm_change_property '{0}','{1}','{2}', NULL", documentCode, EscapeQuotes(propCode), EscapeQuotes(automatValue));
+            string strSQL = "g_adm_change_property @p0,@p1,@p2, NULL";
             try
             {
-                SqlCommon.ExecuteNonQuery(strSQL);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, documentCode, propCode, automatValue));
                 return true;
             }
             catch (Exception ex)
@@ -394,14 +407,14 @@ namespace WebBudget
         /// <returns>При успешной операции возвращает код новой операции, иначе - сообщение об ошибке</returns>
         public string OperInsert(string opOrder, string opCode)
         {
-            string strSQL = string.Format("INSERT OBJECT_VAR (OBJECT,ORDERS,CODE) VALUES ({0},{1},'')", autoId, opOrder);
+            string strSQL = string.Format("INSERT OBJECT_VAR (OBJECT,ORDERS,CODE) VALUES ({0},@p0,'')", autoId);
             try
             {
-                DataSet ds = SqlCommon.ExecuteDataSet(strSQL);
+                DataSet ds = SqlCommon.ExecuteDataSet(NewCommand(strSQL, opOrder));
                 string opLink = ds.Tables[0].Rows[0]["LINK"].ToString();
-                strSQL = string.Format("INSERT Object_Var_Records (LINK_UP, RECORD) VALUES ({0}, '{1}')", opLink, opCode);
+                strSQL = string.Format("INSERT Object_Var_Records (LINK_UP, RECORD) VALUES ({0}, @p0)", opLink);
                 strSQL += string.Format(" INSERT T_OBJ_VAR (OBJECT_VAR, OBJECT) VALUES ({0}, {1})", opLink, docId);
-                SqlCommon.ExecuteNonQuery(strSQL);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, opCode));
                 return opLink;
             }
             catch (SqlException ex)
@@ -417,22 +430,22 @@ namespace WebBudget
         /// <param name="elemLink">Код записи-предка</param>
         public bool ItemCascadeDelete(string elemLink)
         {
-            string strSQL = string.Format("SELECT * FROM OBJECT_VAR WHERE LINK_SELF={0}", elemLink);
+            string strSQL = "SELECT * FROM OBJECT_VAR WHERE LINK_SELF=@p0";
             try
             {
-                DataSet dsItems = SqlCommon.ExecuteDataSet(strSQL);
+                DataSet dsItems = SqlCommon.ExecuteDataSet(NewCommand(strSQL, elemLink));
                 for (int i = 0; i < dsItems.Tables[0].Rows.Count; i++)
                 {
                     ItemCascadeDelete(dsItems.Tables[0].Rows[i]["LINK"].ToString());
                 }
                 //удаляем данные из OBJECT_VAR
-                strSQL = string.Format("IF object_id('tempdb..#T_Del') is not null DROP TABLE #T_Del " +
-                                        "select {0} as Link into #T_Del "+
+                strSQL = "IF object_id('tempdb..#T_Del') is not null DROP TABLE #T_Del " +
+                                        "select CONVERT(int, @p0) as Link into #T_Del "+
                                         "execute m_del_step 'object_var','link', '#T_Del' "+
-                                        "Drop Table #T_Del",elemLink);
+                                        "Drop Table #T_Del";
                 //удаляем записи из OBJECT_VAR_RECORDS
-                strSQL += string.Format(" delete from Object_Var_Records where Link_up={0}",elemLink);
-                SqlCommon.ExecuteNonQuery(strSQL);
+                strSQL += " delete from Object_Var_Records where Link_up=@p0";
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, elemLink));
                 return true;
             }
             catch (SqlException ex)
@@ -479,41 +492,46 @@ namespace WebBudget
         /// <param name="childObjects">Набор входящих элементов</param>
         public string FuncInsert(string funcType, string parentLink, string[] childObjects)
         {
-            string strSQL = string.Format("INSERT OBJECT_VAR (OBJECT, NAME, CODE, LINK_STATE) VALUES ( " +
-                                         "        dbo.OBJ_ID('AUTO_OPERATOR_{0}'),'{0}','', NULL)", funcType);
+            string strSQL = "INSERT OBJECT_VAR (OBJECT, NAME, CODE, LINK_STATE) VALUES ( " +
+                                         "        dbo.OBJ_ID('AUTO_OPERATOR_' + @p0),@p0,'', NULL)";
             try
             {
-                DataSet ds = SqlCommon.ExecuteDataSet(strSQL);
+                DataSet ds = SqlCommon.ExecuteDataSet(NewCommand(strSQL, funcType));
                 string link = ds.Tables[0].Rows[0]["LINK"].ToString();
+                List<object> values = new List<object> { funcType, parentLink };
                 strSQL = string.Format("INSERT OBJECT_VAR_VALUES (LINK_UP, PROPERTY, VALUE) VALUES " +
-                                        "({0}, dbo.PROP_ID('AUTO_OPERATOR_CODE'), '{1}') " +
-                                        "UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_OPERATOR_{1}'), " +
-                                        " NAME='{1}', " +
-                                        " LINK_SELF={2}, " +
-                                        " LINK_STATE=NULL WHERE LINK={0}", link, funcType, parentLink);
+                                        "({0}, dbo.PROP_ID('AUTO_OPERATOR_CODE'), @p0) " +
+                                        "UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_OPERATOR_' + @p0), " +
+                                        " NAME=@p0, " +
+                                        " LINK_SELF=@p1, " +
+                                        " LINK_STATE=NULL WHERE LINK={0}", link);
                 for (int i = 0; i < childObjects.Length; i += 3)
                 {
                     //Если функция
                     if (childObjects[i].IndexOf("AUTO_OPERATOR_") >= 0)
                     {
                         funcType = childObjects[i].Split("_".ToCharArray())[2];
-                        strSQL += string.Format(" UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_OPERATOR_{0}'), " +
-                                                 " NAME='{0}', " +
+                        values.Add(funcType);
+                        values.Add(childObjects[i + 1]);
+                        strSQL += string.Format(" UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_OPERATOR_' + @p{0}), " +
+                                                 " NAME=@p{0}, " +
                                                  " LINK_SELF={1}, " +
-                                                 " LINK_STATE=NULL WHERE LINK={2} " +
-                                                 " UPDATE OBJECT_VAR_VALUES SET  VALUE='{0}' WHERE LINK_UP={2} " +
+                                                 " LINK_STATE=NULL WHERE LINK=@p{2} " +
+                                                 " UPDATE OBJECT_VAR_VALUES SET  VALUE=@p{0} WHERE LINK_UP=@p{2} " +
                                                  "AND PROPERTY=dbo.PROP_ID('AUTO_OPERATOR_CODE') " +
-                                                 " AND PROPERTY<>dbo.PROP_ID('AUTO_FIELD_CODE')", funcType, link, childObjects[i + 1]);
+                                                 " AND PROPERTY<>dbo.PROP_ID('AUTO_FIELD_CODE')", values.Count - 2, link, values.Count - 1);
                     }//Если условие
                     else
                     {
+                        values.Add(childObjects[i + 2]);
+                        values.Add(childObjects[i + 1]);
                         strSQL += string.Format(" UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_EXPR'), " +
                                                 " NAME='Условие', " +
                                                 " LINK_SELF={0}, " +
-                                                " LINK_STATE={1} WHERE LINK={2}", link, childObjects[i + 2], childObjects[i + 1]);
+                                                " LINK_STATE=@p{1} WHERE LINK=@p{2}", link, values.Count - 2, values.Count - 1);
                     }
                 }
-                SqlCommon.ExecuteNonQuery(strSQL);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, values.ToArray()));
                 return link;
             }
             catch (Exception ex)
@@ -532,17 +550,17 @@ namespace WebBudget
         public bool FuncUpdate(string oid, string funcType, string parentLink)
         {
             bool ret = true;
-            string strSQL = string.Format("UPDATE OBJECT_VAR SET " +
-                                        " OBJECT=dbo.OBJ_ID('AUTO_OPERATOR_{0}'), " +
-                                        " NAME='{0}', " +
-                                        " LINK_SELF={1}, " +
-                                        " LINK_STATE=NULL WHERE LINK={2} " +
-                                        " UPDATE OBJECT_VAR_VALUES SET  VALUE='{0}' WHERE LINK_UP={2} " +
+            string strSQL = "UPDATE OBJECT_VAR SET " +
+                                        " OBJECT=dbo.OBJ_ID('AUTO_OPERATOR_' + @p0), " +
+                                        " NAME=@p0, " +
+                                        " LINK_SELF=@p1, " +
+                                        " LINK_STATE=NULL WHERE LINK=@p2 " +
+                                        " UPDATE OBJECT_VAR_VALUES SET  VALUE=@p0 WHERE LINK_UP=@p2 " +
                                         "AND PROPERTY=dbo.PROP_ID('AUTO_OPERATOR_CODE') " +
-                                        " AND PROPERTY<>dbo.PROP_ID('AUTO_FIELD_CODE')", funcType, parentLink, oid);
+                                        " AND PROPERTY<>dbo.PROP_ID('AUTO_FIELD_CODE')";
             try
             {
-                SqlCommon.ExecuteNonQuery(strSQL);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, funcType, parentLink, oid));
             }
             catch (SqlException ex)
             {
@@ -563,9 +581,9 @@ namespace WebBudget
             string strSQL = "";
             try
             {
-                strSQL = string.Format("INSERT OBJECT_VAR (OBJECT, NAME, CODE, LINK_STATE) VALUES ( " +
-                                        " dbo.OBJ_ID('AUTO_EXPR'), 'Условие', '', {0})", condValues[4]);
-                DataSet ds = SqlCommon.ExecuteDataSet(strSQL);
+                strSQL = "INSERT OBJECT_VAR (OBJECT, NAME, CODE, LINK_STATE) VALUES ( " +
+                                        " dbo.OBJ_ID('AUTO_EXPR'), 'Условие', '', @p0)";
+                DataSet ds = SqlCommon.ExecuteDataSet(NewCommand(strSQL, condValues[4]));
                 string link = ds.Tables[0].Rows[0]["LINK"].ToString();
                 string ret = link;
                 string[] codesParams = { "AUTO_FIELD_SOURCE_TYPE",
@@ -580,16 +598,16 @@ namespace WebBudget
                 }
                 strSQL += string.Format(" UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_EXPR'), " +
                                          " NAME='Условие', " +
-                                         " LINK_SELF={0}, " +
-                                         " LINK_STATE={1} WHERE LINK={2}", parentLink, condValues[4], link);
-                SqlCommon.ExecuteNonQuery(strSQL);
+                                         " LINK_SELF=@p0, " +
+                                         " LINK_STATE=@p1 WHERE LINK={0}", link);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, parentLink, condValues[4]));
                 strSQL = "";
                 for (int i = 0; i < checks.Length; i++)
                 {
-                    strSQL += string.Format(" INSERT Object_Var_Records (LINK_UP, RECORD) VALUES ({0}, {1})", link, checks[i]);
+                    strSQL += string.Format(" INSERT Object_Var_Records (LINK_UP, RECORD) VALUES ({0}, @p{1})", link, i);
                 }
                 if (checks.Length > 0)
-                    SqlCommon.ExecuteNonQuery(strSQL);
+                    SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, checks));
                 return ret;
             }
             catch (Exception ex)
@@ -608,17 +626,19 @@ namespace WebBudget
         public bool CondUpdate(string oid, string[] condValues, string[] checks, string parentLink)
         {
             bool ret = true;
-            string strSQL = string.Format("delete from Object_Var_Records where Link_up={0}", oid);
+            string strSQL = "delete from Object_Var_Records where Link_up=@p0";
             try
             {
-                SqlCommon.ExecuteNonQuery(strSQL);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, oid));
+                List<object> values = new List<object> { oid };
+                values.AddRange(checks);
                 strSQL = "";
                 for (int i = 0; i < checks.Length; i++)
                 {
-                    strSQL += string.Format(" INSERT Object_Var_Records (LINK_UP, RECORD) VALUES ({0}, {1})", oid, checks[i]);
+                    strSQL += string.Format(" INSERT Object_Var_Records (LINK_UP, RECORD) VALUES (@p0, @p{0})", i + 1);
                 }
                 if (checks.Length > 0)
-                    SqlCommon.ExecuteNonQuery(strSQL);
+                    SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, values.ToArray()));
                 string[] codesParams = { "AUTO_FIELD_SOURCE_TYPE",
                                        "AUTO_EXPR_OPERATOR",
                                        "AUTO_FIELD_SOURCE",
@@ -626,14 +646,14 @@ namespace WebBudget
                 strSQL = "";
                 for (int i = 0; i < codesParams.Length; i++)
                 {
-                    strSQL += string.Format(" UPDATE OBJECT_VAR_VALUES SET  VALUE='{0}' WHERE LINK_UP={1} " +
-                                             "AND PROPERTY=dbo.PROP_ID('{2}')", EscapeQuotes(condValues[i]), oid, codesParams[i]);
+                    strSQL += string.Format(" UPDATE OBJECT_VAR_VALUES SET  VALUE='{0}' WHERE LINK_UP=@p0 " +
+                                             "AND PROPERTY=dbo.PROP_ID('{1}')", EscapeQuotes(condValues[i]), codesParams[i]);
                 }
-                strSQL += string.Format(" UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_EXPR'), " +
+                strSQL += " UPDATE OBJECT_VAR SET  OBJECT=dbo.OBJ_ID('AUTO_EXPR'), " +
                                          " NAME='Условие', " +
-                                         " LINK_SELF={0}, " +
-                                         " LINK_STATE={1} WHERE LINK={2}", parentLink, condValues[4], oid);
-                SqlCommon.ExecuteDataSet(strSQL);
+                                         " LINK_SELF=@p1, " +
+                                         " LINK_STATE=@p2 WHERE LINK=@p0";
+                SqlCommon.ExecuteDataSet(NewCommand(strSQL, oid, parentLink, condValues[4]));
             }
             catch (Exception ex)
             {
@@ -733,7 +753,7 @@ namespace WebBudget
                     ret.Add(recData);
                     if (recData[0] == "OPERATION")
                     {
-                        strSQL = string.Format("{0}{1}) ', ''", strSelect, recData[4]);
+                        strSQL = string.Format("{0}{1}) ', ''", strSelect, int.Parse(recData[4]));
                         ds = SqlCommon.ExecuteDataSet(strSQL);
                         foreach (DataRow dr in ds.Tables[0].Rows)
                         {
@@ -848,7 +868,7 @@ namespace WebBudget
                     string quote = operLinks.Length > 1 ? "''" : "'";
                     for (int i = 0; i < operLinks.Length; i++)
                     {
-                        strSQL += " INSERT INTO #" + realTempTableName + "(LINK, SQL_TABLE) VALUES (" + operLinks[i] + ", " + quote + "OBJECT_VAR" + quote + ") \n";
+                        strSQL += " INSERT INTO #" + realTempTableName + "(LINK, SQL_TABLE) VALUES (" + int.Parse(operLinks[i]) + ", " + quote + "OBJECT_VAR" + quote + ") \n";
                     }
                     if (operLinks.Length > 1)
                     {
@@ -861,9 +881,9 @@ namespace WebBudget
                 }
                 else
                 {
-                    strSQL = string.Format("EXECUTE P_EXPORT_AUTOMAT '{0}','{1}',''",
-                        automatName, documentCode);
-                    ds = SqlCommon.ExecuteDataSet(strSQL);
+                    strSQL = string.Format("EXECUTE P_EXPORT_AUTOMAT '{0}',@p0,''",
+                        automatName);
+                    ds = SqlCommon.ExecuteDataSet(NewCommand(strSQL, documentCode));
                 }
                 TableDescription[] sqlTables = {
                     new TableDescription("object_var", new string[] {"int","varchar(30)","varchar(254)","int","int","int"}),
@@ -929,13 +949,13 @@ namespace WebBudget
             try
             {
                 string corrData = importData.Replace("\r\nGO\r\n\r\n", "\r\n   \r\n\r\n");
-                strSQL = string.Format("EXECUTE P_IMPORT_AUTOMAT {0},{1}", automatName, documentCode);
+                strSQL = string.Format("EXECUTE P_IMPORT_AUTOMAT {0},@p0", automatName);
                 if (replace)
                 {
                     strSQL += ",1";
                 }
                 strSQL = string.Format("{0} {1}", corrData, strSQL);
-                SqlCommon.ExecuteNonQuery(strSQL);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, documentCode));
                 return true;
             }
             catch (SqlException ex)
@@ -950,12 +970,11 @@ namespace WebBudget
         /// </summary>
         public bool GenerateAutomatSql()
         {
-            string strSQL = string.Format("EXEC P_CREATE_AUTOMAT '{0}','{1}' EXEC GRANT_PERM 'p'",
-                                          automatName,
-                                          documentCode);
+            string strSQL = string.Format("EXEC P_CREATE_AUTOMAT '{0}',@p0 EXEC GRANT_PERM 'p'",
+                                          automatName);
             try
             {
-                SqlCommon.ExecuteNonQuery(strSQL);
+                SqlCommon.ExecuteSQLCommand(NewCommand(strSQL, documentCode));
                 return true;
             }
             catch (SqlException ex)

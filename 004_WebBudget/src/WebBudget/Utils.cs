@@ -232,14 +232,14 @@ namespace WebBudget
                 while (rows.Length > i)
                 {
                     object nextChange = rows[i][fieldName];
+                    string filter = select;
                     if (nextChange == null || nextChange == DBNull.Value)
                     {
-                        // Null values cannot match "=" in a filter, so the null clause is added to
-                        // count the null rows as one group. The clause stays on the filter for
-                        // every later value.
-                        select = select + " OR {0} is null";
+                        // Null values cannot match "=" in a filter, so the null rows are counted
+                        // as one group by a clause of their own.
+                        filter = "{0} is null";
                     }
-                    DataRow[] nextChanges = datatable.Select(string.Format(select, fieldName, nextChange));
+                    DataRow[] nextChanges = datatable.Select(string.Format(filter, fieldName, nextChange));
                     int count = nextChanges.Length;
                     // Only the first row of each value group is kept, with all its columns.
                     clone.Rows.Add(rows[i].ItemArray);

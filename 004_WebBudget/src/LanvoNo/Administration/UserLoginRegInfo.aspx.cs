@@ -109,7 +109,7 @@ namespace LanvoNo.Administration
           m_link = Request.Params["lk"];
           link.Value = m_link;
 
-          if (!UserID.Current.IsAdmin && mode.Value != "2" && mode.Value != "0")
+          if (!UserID.Current.IsAdmin && ((mode.Value != "2" && mode.Value != "0") || m_link != (string)Session["regUserLink"]))
           {
               Response.Redirect("login.aspx", true);
               return;

@@ -214,6 +214,8 @@ namespace WebBudget.DocumentPrinting
 				Footer = Comm.replaceCsIS(Footer, "USER_INN", USER_INN);
 				Footer = Comm.replaceCsIS(Footer, "USER_FIO", Sql.get_prop(cn, "NASTR_REPORT_USER_MAKER", "CHAR_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "USER_DOL", Sql.get_prop(cn, "NASTR_REPORT_USER_DOL", "CHAR_VALUE"));
+				Footer = Comm.replaceCsIS(Footer, "ZAM_CHEF_FIO", Sql.get_prop(cn, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
+				Footer = Comm.replaceCsIS(Footer, "ZAM_BUH_FIO", Sql.get_prop(cn, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "CHEF_FIO", Sql.get_prop(cn, "NASTR_REPORT_CHEF_DEP_NAME", "CHAR_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "ZAM_BOSS_FIO", Sql.get_prop(cn, "NASTR_REPORT_ZAM_BOSS_NAME", "CHAR_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "BOSS_FIO", Sql.get_prop(cn, "NASTR_REPORT_BOSS_NAME", "CHAR_VALUE"));
@@ -221,8 +223,6 @@ namespace WebBudget.DocumentPrinting
 				Footer = Comm.replaceCsIS(Footer, "RASH_DATE", Sql.get_prop(cn, "NASTR_RASH_DATE", "DATE_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "USER_PHONE", Sql.get_prop(cn, "NASTR_REPORT_USER_PHONE", "CHAR_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "USER_COFK", USER_COFK);
-				Footer = Comm.replaceCsIS(Footer, "ZAM_CHEF_FIO", Sql.get_prop(cn, "NASTR_REPORT_ZAM_CHEF_DEP_NAME", "CHAR_VALUE"));
-				Footer = Comm.replaceCsIS(Footer, "ZAM_BUH_FIO", Sql.get_prop(cn, "NASTR_REPORT_ZAM_BUH_NAME", "CHAR_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "CHEF_DOL", Sql.get_prop(cn, "NASTR_REPORT_CHEF_DEP_DOL", "CHAR_VALUE"));
 				Footer = Comm.replaceCsIS(Footer, "BUH_DOL", Sql.get_prop(cn, "NASTR_REPORT_BUH_DOL", "CHAR_VALUE"));
 				Footer = Footer.Replace(cr, "&#60;br/&#62;");

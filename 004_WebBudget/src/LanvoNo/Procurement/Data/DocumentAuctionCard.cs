@@ -549,6 +549,9 @@ namespace LanvoNo.Procurement.Data
 			{
 				DataSet ds = SqlHelper.ExecuteDataset(WebBudget.UserID.Current.ConnectionString, CommandType.Text, Sql, WebBudget.UserID.Current.CommandTimeout, WebBudget.UserID.ConnStartSQL);
 				m_TradeInfoTable = ds.Tables[0];
+				// The rows of the first set are the lot's participants (USER_LINK, USER_NAME,
+				// USER_INN and USER_ADR of AuctionObject).
+				m_UserTable = ds.Tables[0];
 				// The third set is looked for only when a second set exists, so each table keeps
 				// its position by index.
 				if (ds.Tables.Count > 1)

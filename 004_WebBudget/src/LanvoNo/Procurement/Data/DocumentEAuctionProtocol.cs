@@ -140,6 +140,7 @@ namespace LanvoNo.Procurement.Data
              tableRowHead.Controls.Add(cellHeadProdSum);
              // добавление строки заголовка в таблицу
              tblProd.Controls.Add(tableRowHead);
+             ProcurementUtil.FillItemTableRows(new DocumentLot(docELot.Link), tblProd);
              
 
              // таблица с пользователями
