@@ -695,13 +695,11 @@ namespace PelvaVo
 					// file stays byte-for-byte aligned.
 					fsSource.Read(btHeader,0,31);
 
-					// The record header is read as little-endian words, but the high byte is
-					// weighted by 255, not 256, so any header or record length of 256 bytes or
-					// more comes out short by the high byte's value. Example: bytes 8..9 =
-					// 0x41,0x01 give 65 + 255 = 320, then minus 32 = 288 bytes of field
-					// descriptors to copy after the fixed 32-byte header.
-					int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-					int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+					// The header and record lengths are read as little-endian words. Example:
+					// bytes 8..9 = 0x41,0x01 give 65 + 256 = 321, then minus 32 = 289 bytes of
+					// field descriptors to copy after the fixed 32-byte header.
+					int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+					int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 					// Byte 29 of the header is overwritten with 201 in the copy; when it held any
 					// other value the record bytes are also transcoded from cp866 to windows-1251
@@ -975,8 +973,8 @@ namespace PelvaVo
 				byte[] btHeader = new byte[32];
 				fsSource.Read(btHeader,0,31);
 
-				int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-				int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+				int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+				int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 				if(btHeader[29]!=201)
 				{
@@ -1337,8 +1335,8 @@ namespace PelvaVo
 					byte[] btHeader = new byte[32];
 					fsSource.Read(btHeader,0,31);
 
-					int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-					int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+					int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+					int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 					if(btHeader[29]!=201)
 					{
@@ -1471,8 +1469,8 @@ namespace PelvaVo
 				byte[] btHeader = new byte[32];
 				fsSource.Read(btHeader,0,31);
 
-				int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-				int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+				int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+				int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 				if(btHeader[29]!=201)
 				{
@@ -1616,8 +1614,8 @@ namespace PelvaVo
 				byte[] btHeader = new byte[32];
 				fsSource.Read(btHeader,0,31);
 
-				int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-				int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+				int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+				int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 				if(btHeader[29]!=201)
 				{
@@ -1737,8 +1735,8 @@ namespace PelvaVo
 				byte[] btHeader = new byte[32];
 				fsSource.Read(btHeader,0,31);
 
-				int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-				int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+				int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+				int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 				if(btHeader[29]!=201)
 				{
@@ -2043,8 +2041,8 @@ namespace PelvaVo
 						byte[] btHeader = new byte[32];
 						fsSource.Read(btHeader,0,31);
 
-						int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-						int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+						int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+						int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 						if(btHeader[29]!=201)
 						{
@@ -2168,8 +2166,8 @@ namespace PelvaVo
 					byte[] btHeader = new byte[32];
 					fsSource.Read(btHeader,0,31);
 
-					int headerLength=Convert.ToInt32(btHeader[8]+255*btHeader[9])-32;
-					int dataLength=Convert.ToInt32((btHeader[10]+255*btHeader[11]));
+					int headerLength=Convert.ToInt32(btHeader[8]+256*btHeader[9])-32;
+					int dataLength=Convert.ToInt32((btHeader[10]+256*btHeader[11]));
 
 					if(btHeader[29]!=201)
 					{

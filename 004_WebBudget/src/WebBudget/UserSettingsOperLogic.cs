@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using Infragistics.WebUI.UltraWebGrid;
@@ -811,7 +812,7 @@ namespace WebBudget
                     string data;
                     if (table.Rows[i][j].GetType().ToString() != "System.DBNull")
                     {
-                        data = table.Rows[i].ItemArray[j].ToString();
+                        data = Convert.ToString(table.Rows[i].ItemArray[j], CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -820,6 +821,10 @@ namespace WebBudget
                     if (table.Rows[i][j].GetType().ToString() == "System.String")
                     {
                         Sql += string.Format("'{0}'", data.Replace("'","''"));
+                    }
+                    else if (table.Rows[i][j] is DateTime)
+                    {
+                        Sql += string.Format(CultureInfo.InvariantCulture, "'{0:yyyyMMdd HH:mm:ss}'", table.Rows[i][j]);
                     }
                     else
                     {

@@ -986,7 +986,7 @@ namespace WebBudget
                 }
             }
 
-            string[] strRows = sTypes[2].Split(new[] { sepType }, StringSplitOptions.None);
+            string[] strRows = sTypes.Length > 2 ? sTypes[2].Split(new[] { sepRows }, StringSplitOptions.None) : new string[0];
             int countBuffers = strRows.Length;
             for (int i = 0; i < countBuffers; i++)
             {
@@ -1291,7 +1291,7 @@ namespace WebBudget
                                    "dd.MM.yyyy", "yyyyMMdd"};
             DateTime valueDT;
             // Only the listed exact formats are accepted.
-            if (!DateTime.TryParseExact(value, formatDate, new CultureInfo("ru-RU"), DateTimeStyles.None, out valueDT))
+            if (!DateTime.TryParseExact(value, formatDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out valueDT))
             {
                 Exception exception = new Exception();
                 // The bad value is carried in HelpLink, and the Message stays the default one.
@@ -1347,10 +1347,9 @@ namespace WebBudget
         public static string RTF2Text(string input)
         {
             if (input == null) { return string.Empty; }
-            // The literal here is "{\\rtf" with two backslashes, so only input holding that
-            // doubled form goes through the RichTextBox. Any other text, including plain RTF with
-            // a single backslash, comes back unchanged.
-            if (input.ToLower().IndexOf("{\\\\rtf") == -1)
+            // Only text holding an RTF header "{\rtf" goes through the RichTextBox; any other
+            // text comes back unchanged.
+            if (input.ToLower().IndexOf("{\\rtf") == -1)
             {
                 return input;
             }

@@ -442,11 +442,11 @@ namespace Allabex.Reports
                 byte[] a = new byte[32];
                 textfile.Read(a, 0, 31);
                 // The header buffer holds 32 bytes, but only 31 are read and written. c is
-                // computed as a[8] + 255 * a[9] - 32; for example, a[8]=65 and a[9]=1 give 288
-                // bytes copied after the first 31. b is a[10] + 255 * a[11], the chunk size used
+                // computed as a[8] + 256 * a[9] - 32; for example, a[8]=65 and a[9]=1 give 289
+                // bytes copied after the first 31. b is a[10] + 256 * a[11], the chunk size used
                 // for the remaining copy.
-                int c = Convert.ToInt32(a[8] + 255 * a[9]) - 32;
-                int b = Convert.ToInt32(a[10] + 255 * a[11]);
+                int c = Convert.ToInt32(a[8] + 256 * a[9]) - 32;
+                int b = Convert.ToInt32(a[10] + 256 * a[11]);
                 // Only when byte 29 differs from 201 is it set to 201 and each later chunk
                 // re-encoded from cp866 to windows-1251. Files already marked 201 are copied byte
                 // for byte.
@@ -808,8 +808,8 @@ namespace Allabex.Reports
                 FileStream textfile1 = File.Open(dbfPath + "tmp", FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite);
                 byte[] a = new byte[32];
                 textfile.Read(a, 0, 31);
-                int c = Convert.ToInt32(a[8] + 255 * a[9]) - 32;
-                int b = Convert.ToInt32(a[10] + 255 * a[11]);
+                int c = Convert.ToInt32(a[8] + 256 * a[9]) - 32;
+                int b = Convert.ToInt32(a[10] + 256 * a[11]);
                 if (a[29] != 201)
                 {
                     Char = false;
@@ -1032,8 +1032,8 @@ namespace Allabex.Reports
                 FileStream textfile1 = File.Open(dbfPath + "tmp", FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite);
                 byte[] a = new byte[32];
                 textfile.Read(a, 0, 31);
-                int c = Convert.ToInt32(a[8] + 255 * a[9]) - 32;
-                int b = Convert.ToInt32(a[10] + 255 * a[11]);
+                int c = Convert.ToInt32(a[8] + 256 * a[9]) - 32;
+                int b = Convert.ToInt32(a[10] + 256 * a[11]);
                 // Unlike SaveDS1, this pass only sets byte 29 and copies the record bytes
                 // unchanged. The OLE DB provider is already using the RUSSIAN collation.
                 if (a[29] != 201)
@@ -1092,8 +1092,8 @@ namespace Allabex.Reports
                 OleDbCommandBuilder cb = new OleDbCommandBuilder(da);
                 try
                 {
-                    // This mode does no row-count check and has no fallback. Failures are only
-                    // logged, and the header pass below still runs.
+                    // This mode does no row-count check and has no fallback. Failures are
+                    // logged and passed on to the caller.
                     da.Update(ds, tablename);                    
                     DataSet ds1 = new DataSet();
                     OleDbDataAdapter oda = new OleDbDataAdapter("select * from " + tablename, oledb);
@@ -1102,10 +1102,12 @@ namespace Allabex.Reports
                 catch (OleDbException ex)
                 {
                     Logger.Error("Ошибка при выгрузке дбф", ex);
+                    throw;
                 }
                 catch (Exception ex)
                 {
                     Logger.Error("Ошибка при выгрузке дбф", ex);
+                    throw;
                 }
             }
             catch (Exception e)
@@ -1123,8 +1125,8 @@ namespace Allabex.Reports
 
                 byte[] a = new byte[32];
                 textfile.Read(a, 0, 31);
-                int c = Convert.ToInt32(a[8] + 255 * a[9]) - 32;
-                int b = Convert.ToInt32(a[10] + 255 * a[11]);
+                int c = Convert.ToInt32(a[8] + 256 * a[9]) - 32;
+                int b = Convert.ToInt32(a[10] + 256 * a[11]);
                 if (a[29] != 201)
                 {
                     a[29] = 201;
@@ -1224,8 +1226,8 @@ namespace Allabex.Reports
                 FileStream textfile1 = File.Open(dbfPath + "tmp", FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite);
                 byte[] a = new byte[32];
                 textfile.Read(a, 0, 31);
-                int c = Convert.ToInt32(a[8] + 255 * a[9]) - 32;
-                int b = Convert.ToInt32(a[10] + 255 * a[11]);
+                int c = Convert.ToInt32(a[8] + 256 * a[9]) - 32;
+                int b = Convert.ToInt32(a[10] + 256 * a[11]);
                 if (a[29] != 201)
                 {
                     a[29] = 201;
@@ -1269,8 +1271,8 @@ namespace Allabex.Reports
                 FileStream textfile1 = File.Open(dbfPath + "tmp", FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite);
                 byte[] a = new byte[32];
                 textfile.Read(a, 0, 31);
-                int c = Convert.ToInt32(a[8] + 255 * a[9]) - 32;
-                int b = Convert.ToInt32(a[10] + 255 * a[11]);
+                int c = Convert.ToInt32(a[8] + 256 * a[9]) - 32;
+                int b = Convert.ToInt32(a[10] + 256 * a[11]);
                 if (a[29] != 201)
                 {
                     a[29] = 201;

@@ -222,12 +222,10 @@ namespace LanvoNo.Procurement.Data
                 m_bidReasons = new string[size];
                 for (int i = 0; i < size; i++)
                 {
-                    m_userLinks[i] = LanvoNo.Procurement.Util.ProcurementUtil.IntFromValue(dt.Rows[i]["USER_INN"]);
+                    m_userLinks[i] = LanvoNo.Procurement.Util.ProcurementUtil.IntFromValue(dt.Rows[i]["USER_LINK"]);
                     m_userNames[i] = dt.Rows[i]["USER_NAME"].ToString();
                     m_userTypes[i] = dt.Rows[i]["USER_TYPE"].ToString();
                     m_userAdrs[i] = dt.Rows[i]["USER_ADR"].ToString();
-                    // USER_INN is read twice: as an int into m_userLinks (line 738) and as text
-                    // here.
                     m_userInns[i] = dt.Rows[i]["USER_INN"].ToString();
                     m_userMailAdrs[i] = dt.Rows[i]["USER_MAIL_ADR"].ToString();
                     m_userPhones[i] = dt.Rows[i]["USER_PHONE"].ToString();
